@@ -1,0 +1,9 @@
+namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
+{
+	public enum DeleteMode
+	{
+		No,
+		Delete,
+		Destroy
+	}
+}

@@ -1,0 +1,8 @@
+namespace Fenleno.ExtensionKit.Modules.DataTransfer.Config
+{
+	public enum ImportAsType
+	{
+		SingleFileDocument,
+		MultiFileDocument
+	}
+}

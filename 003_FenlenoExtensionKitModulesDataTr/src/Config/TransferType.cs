@@ -1,0 +1,9 @@
+namespace Fenleno.ExtensionKit.Modules.DataTransfer.Config
+{
+	public enum TransferType
+	{
+		FilesAndMetadata,
+		Files,
+		Metadata
+	}
+}

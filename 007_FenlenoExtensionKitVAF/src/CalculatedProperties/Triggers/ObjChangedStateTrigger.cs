@@ -1,0 +1,24 @@
+using Fenleno.ExtensionKit.VAF.Common.Triggers;
+
+namespace Fenleno.ExtensionKit.VAF.CalculatedProperties.Triggers
+{
+    public class ObjChangedStateTrigger : ObjTrigger
+    {
+        public override bool MatchesSource(Config.Common.Rules.TriggerBasedRule rule, MFiles.VAF.Common.ObjVerEx source)
+        {
+            // Any rule that is not a calculated-property rule never matches, so other rule types
+            // pass through this trigger without firing.
+            return rule is Config.CalculatedProperties.CalculatedPropertyRule calcRule && MatchesSource(calcRule, source) != TriggerMatchType.None;
+        }
+
+        public override TriggerMatchType MatchesSource(Config.CalculatedProperties.CalculatedPropertyRule rule, MFiles.VAF.Common.ObjVerEx obj)
+        {
+            if (rule is null || !rule.Enabled) { return TriggerMatchType.None; }
+
+            // The state-change check runs before the base mode match, so parent, child and single
+            // conditions are only evaluated for objects whose state changed.
+            if (IsChangedState(rule, obj) == false) { return TriggerMatchType.None; }
+            return base.MatchesSource(rule, obj);
+        }
+    }
+}

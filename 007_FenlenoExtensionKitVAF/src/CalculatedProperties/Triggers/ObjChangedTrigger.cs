@@ -1,0 +1,23 @@
+using Fenleno.ExtensionKit.VAF.Common.Triggers;
+
+namespace Fenleno.ExtensionKit.VAF.CalculatedProperties.Triggers
+{
+    public class ObjChangedTrigger : ObjTrigger
+    {
+        public override bool MatchesSource(Config.Common.Rules.TriggerBasedRule rule, MFiles.VAF.Common.ObjVerEx source)
+        {
+            // Any rule that is not a calculated-property rule never matches, so other rule types
+            // pass through this trigger without firing.
+            return rule is Config.CalculatedProperties.CalculatedPropertyRule calcRule && MatchesSource(calcRule, source) != TriggerMatchType.None;
+        }
+
+        public override TriggerMatchType MatchesSource(Config.CalculatedProperties.CalculatedPropertyRule rule, MFiles.VAF.Common.ObjVerEx obj)
+        {
+            if (rule is null || !rule.Enabled) { return TriggerMatchType.None; }
+            // Filters on monitored properties first, so a change to unrelated properties never
+            // reaches the mode and object condition checks.
+            if (MatchesMonitoredProperties(rule, obj) == false) { return TriggerMatchType.None; }
+            return base.MatchesSource(rule, obj);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using MFiles.VAF.Configuration;
+using System.Runtime.Serialization;
+
+namespace Fenleno.ExtensionKit.VAF.Common.Config
+{
+    /// <summary>
+    /// Value setter limited to Clear or Static modes, so the value is fixed in configuration rather
+    /// than computed.
+    /// </summary>
+    public class StaticPropertySetter : PropertySetter
+    {
+        private TypedValueSetter _Value;
+        /// <summary>
+        /// Hidden when the sibling ValueType is Function, since the function setter supplies the
+        /// value then.
+        /// </summary>
+        [DataMember(Order = 3, Name = "Value")]
+        [ValueSetter(Hidden = false,
+            HideWhen = ".parent._children{ .key == 'ValueType' && .value == 'Function' }",
+            AllowedModes = new TypedValueSettingMode[] { TypedValueSettingMode.Clear, TypedValueSettingMode.Static },
+            IsRequired = false,
+            PropertyDefReferencePath = ".parent._children{.key == 'Property' }")]
+        public override TypedValueSetter Value { get => _Value; set => _Value = value; }
+    }
+}

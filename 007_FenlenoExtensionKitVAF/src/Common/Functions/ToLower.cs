@@ -1,0 +1,17 @@
+using System;
+
+namespace Fenleno.ExtensionKit.VAF.Common.Functions
+{
+  public class ToLower : TextFunction
+  {
+    public ToLower(string separator)
+      : base(separator)
+    {
+    }
+
+    /// <summary>
+    /// Null input becomes an empty string so the join keeps its separator slots.
+    /// </summary>
+    public override string Modify(string input) => input?.ToLower() ?? string.Empty;
+  }
+}

@@ -1,0 +1,18 @@
+using MFiles.VAF.Common;
+using Fenleno.ExtensionKit.VAF.Common.Helpers;
+using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
+
+namespace Fenleno.ExtensionKit.VAF.Common.Triggers
+{
+    public class ObjChangedTrigger : ObjTrigger
+    {
+        public override bool MatchesSource(TriggerBasedRule rule, ObjVerEx source)
+        {
+            // The monitored-properties check runs first. Base matching is consulted only when it
+            // passes.
+            if (!ObjTrigger.MatchesMonitoredProperties(rule, source))
+                return false;
+            return base.MatchesSource(rule, source);
+        }
+    }
+}

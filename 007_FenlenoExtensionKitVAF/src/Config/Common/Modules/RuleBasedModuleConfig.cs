@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
+
+namespace Fenleno.ExtensionKit.VAF.Config.Common.Modules
+{
+    /// <summary>
+    /// Base configuration, buy only for rule based modules
+    /// </summary>
+    /// <typeparam name="R">Rule type</typeparam>
+    /// <typeparam name="A">System settings type</typeparam>
+    public class RuleBasedModuleConfig<R, A> : EKModuleConfig<A>
+        where R : Rule
+        where A : AdvancedModuleSettings, new()
+    {
+        /// <summary>
+        /// Collection of rules to be used in module
+        /// </summary>
+        public virtual IEnumerable<R> Rules { get; set; } = new List<R>();
+    }
+}

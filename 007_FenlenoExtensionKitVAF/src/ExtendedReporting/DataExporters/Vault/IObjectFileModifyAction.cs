@@ -1,0 +1,7 @@
+namespace Fenleno.ExtensionKit.VAF.ExtendedReporting.DataExporters.Vault
+{
+    public interface IObjectFileModifyAction
+    {
+        void Modify();
+    }
+}

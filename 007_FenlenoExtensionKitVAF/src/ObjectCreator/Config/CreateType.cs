@@ -1,0 +1,11 @@
+namespace Fenleno.ExtensionKit.VAF.ObjectCreator.Config
+{
+    public enum CreateType
+    {
+        /// <summary>
+        /// Manual is member zero, so it is the default create type.
+        /// </summary>
+        Manual,
+        FromTemplate
+    }
+}

@@ -1,0 +1,321 @@
+using MFiles.VAF;
+using MFiles.VAF.Common;
+using MFiles.VAF.Configuration;
+using MFilesAPI;
+using System;
+using System.Collections.Generic;
+
+using Fenleno.ExtensionKit.Common;
+using Fenleno.ExtensionKit.Common.ScheduledRules;
+using Fenleno.ExtensionKit.Common.EventHandling;
+using Fenleno.ExtensionKit.VAF.Config;
+using Fenleno.ExtensionKit.Module;
+using Fenleno.ExtensionKit.Module.Modules;
+using Fenleno.ExtensionKit.Module.EventHandling;
+
+using AutoNumberingProperties = Fenleno.ExtensionKit.Modules.AutoNumberingProperties;
+using AutoProperties = Fenleno.ExtensionKit.Modules.AutoProperties;
+using AutoStateTransition = Fenleno.ExtensionKit.Modules.AutoStateTransition;
+using DataTransfer = Fenleno.ExtensionKit.Modules.DataTransfer;
+using DocumentProcessing = Fenleno.ExtensionKit.Modules.DocumentProcessing;
+using EmailNotifications = Fenleno.ExtensionKit.Modules.EmailNotifications;
+using ExcelIntegration = Fenleno.ExtensionKit.Modules.ExcelIntegration;
+using ExcelWriter = Fenleno.ExtensionKit.Modules.ExcelWriter;
+using ExtendedAssignments = Fenleno.ExtensionKit.Modules.ExtendedAssignments;
+using ExtendedObjectTemplates = Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates;
+using ExtendedPermissions = Fenleno.ExtensionKit.Modules.ExtendedPermissions;
+using ExtendedReporting = Fenleno.ExtensionKit.Modules.ExtendedReporting;
+using ExtensionMethods = Fenleno.ExtensionKit.Modules.ExtensionMethods;
+using HttpIntegration = Fenleno.ExtensionKit.Modules.HttpIntegration;
+using ObjectCreator = Fenleno.ExtensionKit.Modules.ObjectCreator;
+using Orchestrator = Fenleno.ExtensionKit.Modules.Orchestrator;
+using PropertyBuilder = Fenleno.ExtensionKit.Modules.PropertyBuilder;
+using PropertyCalculations = Fenleno.ExtensionKit.Modules.PropertyCalculations;
+using PropertyOperations = Fenleno.ExtensionKit.Modules.PropertyOperations;
+using SqlIntegration = Fenleno.ExtensionKit.Modules.SqlIntegration;
+using Validator = Fenleno.ExtensionKit.Modules.Validator;
+using Versioning = Fenleno.ExtensionKit.Modules.Versioning;
+using VaultToVaultSync = Fenleno.ExtensionKit.Modules.VaultToVaultSync;
+using WordIntegration = Fenleno.ExtensionKit.Modules.WordIntegration;
+using WordWriter = Fenleno.ExtensionKit.Modules.WordWriter;
+
+namespace Fenleno.ExtensionKit.VAF
+{
+    /// <summary>
+    /// The vault application class.
+    /// </summary>
+    public partial class VaultApplication : VaultApplicationWithScheduledRules<Config.Configuration>
+    {
+        #region SqlIntegrationModule
+        /// <summary>
+        /// Findings come from the module's own Validate call. Any exception is wrapped by TryEnrich
+        /// with the validation message.
+        /// </summary>
+        public IEnumerable<ValidationFinding> ValidateSqlIntegrationModule(Config.Configuration config)
+        {
+            return this.TryEnrich(SqlIntegrationModule, () =>
+            {
+                return SqlIntegrationModule.Validate(config);
+            }, "There was an error validating module configuration.");
+        }
+
+        /// <summary>
+        /// The guards run in a fixed order before the module is called. The environment and its
+        /// object version must be present, React must accept the event, and the module must exist.
+        /// If any check fails, the event is skipped without error.
+        /// </summary>
+        private void SqlIntegrationEventHandler(EventHandlerEnvironment env)
+        {
+            if (env?.ObjVerEx == null)
+                return;
+
+            if (!React(env))
+                return;
+
+            if (SqlIntegrationModule == null)
+                return;
+
+            // Configuration may be null here, and in that case the module receives a null section
+            // rather than an exception being raised. The transaction is passed by its display
+            // value, not as the typed value.
+            SqlIntegrationModule.EventHandler(PermanentVault, Configuration?.SqlIntegration, env.ObjVerEx, env.CurrentUserID, env.CurrentTransactionID.DisplayValue, env.EventType);
+        }
+        #endregion
+
+        #region HttpIntegrationModule
+        /// <summary>
+        /// Enrich is given a null first argument, and the module is supplied through the delegate,
+        /// which returns the current property value.
+        /// </summary>
+        public void InitializeHttpIntegrationModule()
+        {
+            Enrich<HttpIntegration.HttpIntegrationModule>
+            (
+                null,
+                () =>
+                {
+                    return HttpIntegrationModule;
+                }
+            );
+        }
+
+        /// <summary>
+        /// Update receives this application together with the old and the new configuration, so the
+        /// module can compare the two. Errors are wrapped by TryEnrich with the given message.
+        /// </summary>
+        public void UpdateHttpIntegrationModule(Config.Configuration old, Config.Configuration @new)
+        {
+            TryEnrich(HttpIntegrationModule, () =>
+            {
+                HttpIntegrationModule.Update(this, old, @new);
+            }, "There was an error updating module configuration.");
+        }
+
+        /// <summary>
+        /// This validates the HTTP integration settings through TryEnrich, with the same error
+        /// message as the other modules.
+        /// </summary>
+        public IEnumerable<ValidationFinding> ValidateHttpIntegrationModule(Config.Configuration config)
+        {
+            return this.TryEnrich(HttpIntegrationModule, () =>
+            {
+                return HttpIntegrationModule.Validate(config);
+            }, "There was an error validating module configuration.");
+        }
+
+        /// <summary>
+        /// This handler applies the same guard sequence as the SQL integration handler, then
+        /// forwards the HTTP integration section of the configuration.
+        /// </summary>
+        private void HttpIntegrationEventHandler(EventHandlerEnvironment env)
+        {
+            if (env?.ObjVerEx == null)
+                return;
+
+            if (!React(env))
+                return;
+
+            if (HttpIntegrationModule == null)
+                return;
+
+            HttpIntegrationModule.EventHandler(PermanentVault, Configuration?.HttpIntegration, env.ObjVerEx, env.CurrentUserID, env.CurrentTransactionID.DisplayValue, env.EventType);
+        }
+        #endregion
+
+        #region VaultToVaultSyncModule
+        public void InitializeVaultToVaultSyncModule()
+        {
+            Enrich<VaultToVaultSync.VaultToVaultSyncModule>
+            (
+                null,
+                () =>
+                {
+                    return VaultToVaultSyncModule;
+                }
+            );
+        }
+
+        /// <summary>
+        /// The old and the new configuration are passed so the sync module can react to what
+        /// changed.
+        /// </summary>
+        public void UpdateVaultToVaultSyncModule(Config.Configuration old, Config.Configuration @new)
+        {
+            TryEnrich(VaultToVaultSyncModule, () =>
+            {
+                VaultToVaultSyncModule.Update(this, old, @new);
+            }, "There was an error updating module configuration.");
+        }
+
+        public IEnumerable<ValidationFinding> ValidateVaultToVaultSyncModule(Config.Configuration config)
+        {
+            return this.TryEnrich(VaultToVaultSyncModule, () =>
+            {
+                return VaultToVaultSyncModule.Validate(config);
+            }, "There was an error validating module configuration.");
+        }
+
+        /// <summary>
+        /// This handler applies the same guard sequence, then forwards the vault-to-vault sync
+        /// section of the configuration.
+        /// </summary>
+        private void VaultToVaultSyncEventHandler(EventHandlerEnvironment env)
+        {
+            if (env?.ObjVerEx == null)
+                return;
+
+            if (!React(env))
+                return;
+
+            if (VaultToVaultSyncModule == null)
+                return;
+
+            VaultToVaultSyncModule.EventHandler(PermanentVault, Configuration?.VaultToVaultSync, env.ObjVerEx, env.CurrentUserID, env.CurrentTransactionID.DisplayValue, env.EventType);
+        }
+        #endregion
+
+        #region VersioningModule
+        public void InitializeVersioningModule()
+        {
+            Enrich<Versioning.VersioningModule>
+            (
+                null,
+                () =>
+                {
+                    return VersioningModule;
+                }
+            );
+        }
+
+        /// <summary>
+        /// The old and the new configuration are passed so the versioning module can react to what
+        /// changed.
+        /// </summary>
+        public void UpdateVersioningModule(Config.Configuration old, Config.Configuration @new)
+        {
+            TryEnrich(VersioningModule, () =>
+            {
+                VersioningModule.Update(this, old, @new);
+            }, "There was an error updating module configuration.");
+        }
+
+        public IEnumerable<ValidationFinding> ValidateVersioningModule(Config.Configuration config)
+        {
+            return this.TryEnrich(VersioningModule, () =>
+            {
+                return VersioningModule.Validate(config);
+            }, "There was an error validating module configuration.");
+        }
+
+        /// <summary>
+        /// This handler applies the same guard sequence, then forwards the versioning section of
+        /// the configuration.
+        /// </summary>
+        private void VersioningEventHandler(EventHandlerEnvironment env)
+        {
+            if (env?.ObjVerEx == null)
+                return;
+
+            if (!React(env))
+                return;
+
+            if (VersioningModule == null)
+                return;
+
+            VersioningModule.EventHandler(PermanentVault, Configuration?.Versioning, env.ObjVerEx, env.CurrentUserID, env.CurrentTransactionID.DisplayValue, env.EventType);
+        }
+        #endregion
+
+        /// <summary>
+        /// Each module is called inside its own Enrich wrapper, in this fixed order. A module
+        /// therefore sees any property changes made by the modules above it in the same check-in.
+        /// For example, the validator runs after the property operations, calculations, auto
+        /// properties and auto numbering modules, so it checks the values they produced. Moving a
+        /// line changes which values later modules observe.
+        /// </summary>
+        [EventHandler(MFEventHandlerType.MFEventHandlerBeforeCheckInChangesFinalize)]
+        public void BeforeCheckInChangesFinalizeEventHandlerWithEnrichment(EventHandlerEnvironment env)
+        {
+            Enrich(OrchestratorModule, () => OrchestratorModule.BeforeCheckInEventHandler(env));
+            Enrich(PropertyOperationsModule, () => PropertyOperationsModule.BeforeCheckInEventHandler(env));
+            Enrich(PropertyCalculationsModule, () => PropertyCalculationsModule.BeforeCheckInEventHandler(env));
+            Enrich(AutoPropertiesModule, () => AutoPropertiesModule.BeforeCheckInEventHandler(env));
+            Enrich(AutoNumberingPropertiesModule, () => AutoNumberingPropertiesModule.BeforeCheckInEventHandler(env));
+            Enrich(VersioningModule, () => VersioningModule.BeforeCheckInEventHandler(env));
+            Enrich(ExtendedPermissionsModule, () => ExtendedPermissionsModule.BeforeCheckInEventHandler(env));
+            Enrich(ExtensionMethodsModule, () => ExtensionMethodsModule.BeforeCheckInEventHandler(env));
+            Enrich(DocumentProcessingModule, () => DocumentProcessingModule.BeforeCheckInEventHandler(env));
+            Enrich(ObjectCreatorModule, () => ObjectCreatorModule.BeforeCheckInEventHandler(env));
+            Enrich(ValidatorModule, () => ValidatorModule.BeforeCheckInEventHandler(env));
+            Enrich(PropertyBuilderModule, () => PropertyBuilderModule.BeforeCheckInEventHandler(env));
+            Enrich(SqlIntegrationModule, () => SqlIntegrationModule.BeforeCheckInEventHandler(env));
+            Enrich(HttpIntegrationModule, () => HttpIntegrationModule.BeforeCheckInEventHandler(env));
+            Enrich(ExtendedReportingModule, () => ExtendedReportingModule.BeforeCheckInEventHandler(env));
+            Enrich(EmailNotificationsModule, () => EmailNotificationsModule.BeforeCheckInEventHandler(env));
+            Enrich(VaultToVaultSyncModule, () => VaultToVaultSyncModule.BeforeCheckInEventHandler(env));
+            Enrich(DataTransferModule, () => DataTransferModule.BeforeCheckInEventHandler(env));
+            Enrich(ExcelIntegrationModule, () => ExcelIntegrationModule.BeforeCheckInEventHandler(env));
+            Enrich(WordIntegrationModule, () => WordIntegrationModule.BeforeCheckInEventHandler(env));
+            Enrich(ExcelWriterModule, () => ExcelWriterModule.BeforeCheckInEventHandler(env));
+            Enrich(WordWriterModule, () => WordWriterModule.BeforeCheckInEventHandler(env));
+        }
+
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCreateNewObjectFinalize)]
+        public void AfterCreateNewObjectFinalize(EventHandlerEnvironment env)
+        {
+            // Only the extended object templates module takes part after an object is first
+            // created. Changes made during creation pass through the check-in handlers above.
+            Enrich(ExtendedObjectTemplatesModule, () => ExtendedObjectTemplatesModule.AfterCreateEventHandler(env));
+        }
+
+        /// <summary>
+        /// Only three modules react after check-in. The Excel integration module runs first, before
+        /// the state transition and the property operations.
+        /// </summary>
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize)]
+        public void AfterCheckInChangesFinalizeEventHandlerWithEnrichment(EventHandlerEnvironment env)
+        {
+            Enrich(ExcelIntegrationModule, () => ExcelIntegrationModule.AfterCheckInEventHandler(env));
+            Enrich(AutoStateTransitionModule, () => AutoStateTransitionModule.AfterCheckInEventHandler(env));
+            Enrich(PropertyOperationsModule, () => PropertyOperationsModule.AfterCheckInEventHandler(env));
+        }
+
+        /// <summary>
+        /// One handler serves both deletion and destruction, so each module listed here receives
+        /// both event types through OnDeleteEventHandler. A module that needs to tell them apart
+        /// must inspect env.EventType itself.
+        /// </summary>
+        [EventHandler(MFEventHandlerType.MFEventHandlerBeforeDeleteObject)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerBeforeDestroyObject)]
+        public void OnDeleteEventHandlerWithEnrichment(EventHandlerEnvironment env)
+        {
+            // Extension methods run first on delete, ahead of the integration modules and the
+            // validator. The validator runs last.
+            Enrich(ExtensionMethodsModule, () => ExtensionMethodsModule.OnDeleteEventHandler(env));
+            Enrich(SqlIntegrationModule, () => SqlIntegrationModule.OnDeleteEventHandler(env));
+            Enrich(HttpIntegrationModule, () => HttpIntegrationModule.OnDeleteEventHandler(env));
+            Enrich(VaultToVaultSyncModule, () => VaultToVaultSyncModule.OnDeleteEventHandler(env));
+            Enrich(ValidatorModule, () => ValidatorModule.OnDeleteEventHandler(env));
+        }
+    }
+}

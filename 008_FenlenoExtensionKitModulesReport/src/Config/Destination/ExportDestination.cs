@@ -1,0 +1,10 @@
+namespace Fenleno.ExtensionKit.Modules.Reporting.Config.Destination
+{
+    public enum ExportDestination
+    {
+        Vault,
+        Disk,
+        Email,
+        Sftp
+    }
+}

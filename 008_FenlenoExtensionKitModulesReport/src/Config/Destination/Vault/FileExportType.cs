@@ -1,0 +1,8 @@
+namespace Fenleno.ExtensionKit.Modules.Reporting.Config.Destination.Vault
+{
+    public enum FileExportType
+    {
+        ReplaceExistingFile,
+        AddAsAdditionalFile
+    }
+}

@@ -1,0 +1,7 @@
+namespace Fenleno.ExtensionKit.Modules.Reporting.Config.FileFormat
+{
+    public enum ExportFileFormatExt
+    {
+        Word
+    }
+}

@@ -1,0 +1,7 @@
+namespace Fenleno.ExtensionKit.Modules.Reporting.Config.FileFormat.Word
+{
+    public enum FormatExt
+    {
+        Paragraph
+    }
+}

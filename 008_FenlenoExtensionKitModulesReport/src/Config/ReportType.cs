@@ -1,0 +1,8 @@
+namespace Fenleno.ExtensionKit.Modules.Reporting.Config
+{
+    public enum ReportType
+    {
+        Simple,
+        Advanced
+    }
+}

@@ -1,0 +1,8 @@
+namespace Fenleno.ExtensionKit.Modules.Reporting.Config.Source
+{
+    public enum SourceFileType
+    {
+        NewFile,
+        FromTrigger
+    }
+}

@@ -1,0 +1,7 @@
+namespace Fenleno.ExtensionKit.Modules.Reporting.DataExporters.Vault
+{
+    public interface IObjectFileModifyAction
+    {
+        void Modify();
+    }
+}

@@ -1,0 +1,36 @@
+using MFiles.VAF.Configuration;
+using MFiles.VAF.Configuration.AdminConfigurations;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
+using Fenleno.ExtensionKit.Common.Config.Common;
+using Fenleno.ExtensionKit.Common.Config.Common.Search;
+using Fenleno.ExtensionKit.Common.Image;
+
+namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.ActionSettings
+{
+    /// <summary>
+    /// Inserts a blank page into the files whose names match the wildcards.
+    /// </summary>
+    [DataContract]
+    public class AddBlankPageSettingsConfig : ActionSettingsConfig
+    {
+        /// <summary>
+        /// Stays null when unset so that the getter below can apply the "*" default.
+        /// </summary>
+        [DataMember(Order = 3, Name = "FilenameWildcards", IsRequired = false)]
+        [JsonConfEditor(Label = "Filename wildcards", ClearOnCopy = false, IsRequired = false, ChildTypeEditor = "placeholderText", HelpText = "Filename wildcards used to select files from object on which action will be executed.")]
+        public IEnumerable<string> FilenameWildcardsConfig { get; set; } = null;
+        /// <summary>
+        /// Only null falls back to "*". An empty list selects no files.
+        /// </summary>
+        [IgnoreDataMember]
+        public IEnumerable<string> FilenameWildcards => FilenameWildcardsConfig ?? new List<string> { "*" };
+        /// <summary>
+        /// Defaults to null. Callers have to handle the case where no blank page is configured.
+        /// </summary>
+        [DataMember(Order = 11, Name = "BlankPage")]
+        [JsonConfEditor(Label = "BlankPage")]
+        public BlankPageConfig BlankPage { get; set; } = null;
+    }
+}

@@ -1,0 +1,41 @@
+using Newtonsoft.Json;
+using Fenleno.ExtensionKit.ConfigurationMapper.Exceptions;
+
+namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingCondition
+{
+    public class Condition
+    {
+        [JsonProperty("type")]
+        public MappingConditionType ConditionType { get; set; }
+
+        [JsonProperty("value")]
+        public string CompareValue { get; set; }
+
+        public Condition()
+        {
+        }
+
+        public Condition(MappingConditionType conditionType, string compareValue)
+        {
+            ConditionType = conditionType;
+            CompareValue = compareValue;
+        }
+
+        /// <summary>
+        /// A null currentValue makes both comparisons throw. Comparison is ordinal and case
+        /// sensitive.
+        /// </summary>
+        public bool Satisfies(string currentValue)
+        {
+            switch (ConditionType)
+            {
+                case MappingConditionType.Equals:
+                    return currentValue.Equals(CompareValue);
+                case MappingConditionType.NotEquals:
+                    return !currentValue.Equals(CompareValue);
+                default:
+                    throw new InvalidOrUnsupportedMappingConditionTypeException(ConditionType);
+            }
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using Fenleno.ExtensionKit.Common.Config.Common;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
+using Fenleno.ExtensionKit.Modules.PropertyOperations.Config;
+using MFiles.VAF.Common;
+
+namespace Fenleno.ExtensionKit.Modules.PropertyOperations.Triggers
+{
+	/// <summary>
+	/// Object entered state trigger.
+	/// </summary>
+	public class ObjEnteredStateTrigger : ObjTrigger
+	{
+		/// <summary>
+		/// Non-property-operations rules never match; any non-None match kind counts as a match.
+		/// </summary>
+		public override bool MatchesSource(TriggerBasedRule rule, ObjVerEx source)
+		{
+			if (rule is PropertyOperationsRule)
+				return MatchesSource((PropertyOperationsRule)rule, source) != TriggerMatchType.None;
+
+			return false;
+		}
+
+		public override TriggerMatchType MatchesSource(PropertyOperationsRule rule, ObjVerEx obj)
+		{
+			if (rule == null || !rule.Enabled)
+				return TriggerMatchType.None;
+
+			// The object must have entered the rule's state before source or target conditions are
+			// considered.
+			if (!HasEnteredState(rule, obj))
+				return TriggerMatchType.None;
+
+			return base.MatchesSource(rule, obj);
+		}
+	}
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Runtime.Serialization;
+using Fenleno.ExtensionKit.Common.FileTransferBase.Exceptions;
+
+namespace Fenleno.ExtensionKit.Common.Sftp.Exceptions
+{
+    /// <summary>
+    /// Represents errors that occur while fetching a file from an SFTP server.
+    /// </summary>
+    [Serializable]
+    public class SftpFileFetchException : FileTransferBaseException
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SftpFileFetchException"/> class.
+        /// </summary>
+        /// <param name="filePath">The path of the file on the SFTP server that could not be fetched.</param>
+        /// <param name="innerException">The exception that is the cause of the current exception, or an empty reference if no inner exception is specified.</param>
+        public SftpFileFetchException(string filePath, Exception innerException)
+            : base(string.Concat("Error fetching file '", filePath, "' from SFTP server."), filePath, innerException)
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SftpFileFetchException"/> class with serialized data.
+        /// </summary>
+        /// <param name="info">The <see cref="SerializationInfo"/> that holds the serialized object data about the exception being thrown.</param>
+        /// <param name="context">The <see cref="StreamingContext"/> that contains contextual information about the source or destination.</param>
+        protected SftpFileFetchException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+}

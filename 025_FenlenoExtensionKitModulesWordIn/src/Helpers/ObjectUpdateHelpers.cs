@@ -1,0 +1,165 @@
+using MFiles.VAF.Common;
+using System.Collections.Generic;
+using System.Linq;
+using MFilesAPI;
+using Fenleno.ExtensionKit.Common.Helpers;
+using Fenleno.ExtensionKit.Common.VaultModifications;
+using Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles;
+using Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles.ColumnMappings;
+using Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles.RowMappings;
+using Fenleno.VAF.Helpers.Extensions;
+
+namespace Fenleno.ExtensionKit.Modules.WordIntegration.Helpers
+{
+    public static class ObjectUpdateHelpers
+    {
+        public static void HandleObjectUpdates(this UncommittedRuleModifications modifications,        
+            Dictionary<ObjVerEx, List<PropertyValue>> updates
+            )
+        {
+            // A null map is treated as empty, so nothing is queued.
+            if(updates == null)
+            {
+                updates = new Dictionary<ObjVerEx, List<PropertyValue>>();
+            }
+
+            foreach (var update in updates)
+            {
+                var properties = update.Value;
+                var target = update.Key;
+
+                // Null keys are skipped rather than failing the whole batch.
+                if (target == null)
+                {
+                    continue;
+                }
+
+                // Records whose stored properties already equal the table values are skipped, so
+                // only real changes are queued.
+                if (!ObjectHelpers.WasAnyPropertyModifiedOrDeleted(target.ObjVer, target.Properties,
+                    properties,
+                    null))
+                {
+                    continue;
+                }
+
+                var changed = new UncommittedModification(
+                    null,
+                    null,
+                    null
+                    );
+
+                var oujs = changed.ObjectsForUpdate;
+
+                // If ObjectsForUpdate is null, the modification is still queued but carries no
+                // object update.
+                if (oujs != null)
+                {
+                    oujs.Add(
+                        new ObjectForUpdate(
+                            target.TryGetObjIDString(),
+                            properties
+                        ));
+                }
+
+                // When the modifications list is null the built modification is dropped, and
+                // nothing is queued for this target.
+                var mes = modifications.Modifications;
+                if(mes == null)
+                {
+                    continue;
+                }
+
+                mes.Add(changed);
+            }            
+        }
+
+        /// <summary>
+        /// Pairs each target with the single row or column of table values that matched it, and
+        /// leaves unmatched targets out.
+        /// </summary>
+        public static Dictionary<ObjVerEx, List<PropertyValue>> GetObjectsForUpdate(
+            Config.MFiles.Word2MFilesAction action,
+            IEnumerable<ObjVerEx> targets,
+            List<List<PropertyValue>> rowOrColumnProperties,
+            Dictionary<string, List<string>> statusFieldValues
+            )
+        {
+            // Vertical actions treat each column as one record's values, and the index passed to
+            // Matches is the column position.
+            if (action.IsVertical)
+            {
+                var conditions = action.ColumnMatchTargetConfig;
+
+                // With no conditions configured, Any never matches, so the result is an empty
+                // dictionary.
+                if ( conditions == null)
+                {
+                    conditions = Enumerable.Empty<ColumnMatchTargetObjBy>();
+                }
+
+                // Each target may match at most one column, because the inner ToDictionary keys
+                // every match by the same target and throws ArgumentException on a second match.
+                // The outer ToDictionary likewise needs each target to appear only once in
+                // targets.
+                return targets
+                    .SelectMany(target =>
+                        rowOrColumnProperties
+                            .Select((obj, index) => new
+                            {
+                                obj = obj,
+                                index = index
+                            }).Where(
+                                x => conditions.Any(
+                                    condition => condition.Matches(
+                                        target, x.obj, x.index,
+                                        statusFieldValues
+                                        )
+                                    )
+                                ).ToDictionary(
+                                    x => target,
+                                    x => x.obj
+                                    )
+                                    
+                    ).ToDictionary(
+                        x => x.Key,
+                        x => x.Value
+                    );
+            }
+
+            var rConditions = action.RowMatchTargetConfig;
+
+            if(rConditions == null)
+            {
+                rConditions = Enumerable.Empty<RowMatchTargetObjBy>();
+            }
+
+            // Each target may match at most one row, because the inner ToDictionary keys every
+            // match by the same target and throws ArgumentException on a second match. Targets
+            // must also be distinct for the outer ToDictionary.
+            return targets
+                .SelectMany(target =>
+                    rowOrColumnProperties
+                        .Select((obj, index) => new
+                        {
+                            obj = obj,
+                            index = index
+                        }).Where(
+                            x => rConditions.Any(
+                                condition => condition.Matches(
+                                    target, x.obj, x.index,
+                                    statusFieldValues
+                                    )
+                                )
+                            ).ToDictionary(
+                                x => target,
+                                x => x.obj
+                                )
+                                
+                          ).ToDictionary(
+                              x => x.Key,
+                              x => x.Value
+                          );
+        }   
+    }
+}

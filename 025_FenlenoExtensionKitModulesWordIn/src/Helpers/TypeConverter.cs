@@ -1,0 +1,55 @@
+using Fenleno.WordIntegration.Core.Common;
+
+namespace Fenleno.ExtensionKit.Modules.WordIntegration.Helpers
+{
+    /// <summary>
+    /// Maps configuration enums onto the reader library's enums of the same names.
+    /// </summary>
+    public static class TypeConverter
+    {
+        /// <summary>
+        /// Any value other than Numbers or Currency, including a newly added one, silently becomes
+        /// Text.
+        /// </summary>
+        public static WordValueType Convert(ExtensionKit.Common.Config.Common.Word.WordValueType type)
+        {
+            switch (type)
+            {
+                case ExtensionKit.Common.Config.Common.Word.WordValueType.Numbers: return WordValueType.Numbers;
+                case ExtensionKit.Common.Config.Common.Word.WordValueType.Currency: return WordValueType.Currency;
+                default: return WordValueType.Text;
+            }
+        }
+
+        /// <summary>
+        /// Unmapped lookup result types fall back to Id rather than throwing, so a new
+        /// configuration value quietly reads as Id.
+        /// </summary>
+        public static ValueListLookupResultType Convert(
+            ExtensionKit.Common.Config.Integrations.ValueListLookupResultType type)
+        {
+            switch (type)
+            {
+                case ExtensionKit.Common.Config.Integrations.ValueListLookupResultType.Name: return ValueListLookupResultType.Name;
+                case ExtensionKit.Common.Config.Integrations.ValueListLookupResultType.Title: return ValueListLookupResultType.Title;
+                case ExtensionKit.Common.Config.Integrations.ValueListLookupResultType.Description: return ValueListLookupResultType.Description;
+                default: return ValueListLookupResultType.Id;
+            }
+        }
+
+        /// <summary>
+        /// Title, Date and Number map one to one; every other value falls back to Id.
+        /// </summary>
+        public static ObjectLookupResultTypeExt Convert(
+            ExtensionKit.Common.Config.Integrations.ObjectLookupResultTypeExt type)
+        {
+            switch (type)
+            {
+                case ExtensionKit.Common.Config.Integrations.ObjectLookupResultTypeExt.Title: return ObjectLookupResultTypeExt.Title;
+                case ExtensionKit.Common.Config.Integrations.ObjectLookupResultTypeExt.Date: return ObjectLookupResultTypeExt.Date;
+                case ExtensionKit.Common.Config.Integrations.ObjectLookupResultTypeExt.Number: return ObjectLookupResultTypeExt.Number;
+                default: return ObjectLookupResultTypeExt.Id;
+            }
+        }
+    }
+}

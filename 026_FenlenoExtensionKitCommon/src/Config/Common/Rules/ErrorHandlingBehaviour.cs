@@ -1,0 +1,18 @@
+namespace Fenleno.ExtensionKit.Common.Config.Common.Rules
+{
+    /// <summary>
+    /// Enum represents the error handling behavior.
+    /// </summary>
+    public enum ErrorHandlingBehaviour
+    {
+        /// <summary>
+        /// Stop the execution on error.
+        /// </summary>
+        Stop = 0,
+
+        /// <summary>
+        /// Continue e execution on error.
+        /// </summary>
+        Continue = 1
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+
+namespace Fenleno.ExtensionKit.Common.Exceptions
+{
+    /// <summary>
+    /// Represents exceptions that are thrown during preliminary configuration operations.
+    /// </summary>
+    [Serializable]
+    public class ConfigurationException : Exception
+    {
+        /// <summary>
+        /// Gets the name of the class where the exception occurred.
+        /// </summary>
+        public string ClassName { get; }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ConfigurationException"/> class with a specified error message and optional innerException.
+        /// </summary>
+        /// <param name="className">The name of the class where the exception occurred.</param>
+        /// <param name="message">The message that describes the error.</param>
+        /// <param name="innerException">The exception that is the cause of the current exception.</param>
+        public ConfigurationException(string className, string message, Exception innerException = null)
+            : base(message, innerException)
+        {
+            // Only this constructor sets ClassName; the others leave it null.
+            ClassName = className;
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ConfigurationException"/> class with a specified error message.
+        /// </summary>
+        /// <param name="message">The message that describes the error.</param>
+        public ConfigurationException(string message) : base(message) { }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ConfigurationException"/> class with a specified error message and inner exception.
+        /// </summary>
+        /// <param name="message">The message that describes the error.</param>
+        /// <param name="innerException">The inner exception.</param>
+        public ConfigurationException(string message, Exception innerException)
+            : base(message, innerException) { }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ConfigurationException"/> class with serialized data.
+        /// </summary>
+        protected ConfigurationException(
+          System.Runtime.Serialization.SerializationInfo info,
+          System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
+    }
+}

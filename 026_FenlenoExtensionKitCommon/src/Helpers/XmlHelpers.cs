@@ -1,0 +1,45 @@
+namespace Fenleno.ExtensionKit.Common.Helpers
+{
+  using System;
+  using System.Collections.Generic;
+  using System.Xml;
+
+  public static class XmlHelpers
+  {
+    /// <summary>
+    /// Builds a manager holding every prefix declared on any element, so XPath queries can use the
+    /// document's own prefixes.
+    /// </summary>
+    public static XmlNamespaceManager CreateNamespaceManagerForDocument(this
+      XmlDocument doc)
+    {
+      if (doc?.NameTable == null)
+      {
+        throw new ArgumentNullException(nameof(doc));
+      }
+
+      var nmsp = new XmlNamespaceManager(doc.NameTable);
+
+      System.Xml.XPath.IXPathNavigable nav = doc;
+      var ns = nav.CreateNavigator();
+
+      while (ns != null && ns.MoveToFollowing(System.Xml.XPath.XPathNodeType.Element))
+      {
+        var result = ns.GetNamespacesInScope(System.Xml.XmlNamespaceScope.Local);
+        var resultMap = result ?? new Dictionary<string, string>();
+
+        foreach (var pair in resultMap)
+        {
+          // The default namespace has an empty prefix and is skipped; a prefix redeclared deeper
+          // in the document overwrites the earlier mapping.
+          if (!string.IsNullOrWhiteSpace(pair.Key) && !string.IsNullOrWhiteSpace(pair.Value))
+          {
+            nmsp.AddNamespace(pair.Key, pair.Value);
+          }
+        }
+      }
+
+      return nmsp;
+    }
+  }
+}

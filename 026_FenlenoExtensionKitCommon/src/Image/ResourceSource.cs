@@ -1,0 +1,12 @@
+namespace Fenleno.ExtensionKit.Common.Image
+{
+    public enum ResourceSource
+    {
+        /// <summary>
+        /// Picks where an image resource is loaded from.
+        /// </summary>
+        FromPath,
+        FromSourceObject,
+        FromSearch
+    }
+}

@@ -1,0 +1,15 @@
+using MFiles.VAF.Common;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
+
+namespace Fenleno.ExtensionKit.Common.Triggers
+{
+    public interface ITrigger
+    {
+        bool MatchesSource(TriggerBasedRule rule, ObjVerEx source);
+
+        /// <summary>
+        /// On a match, vaultSearchResult holds the object found by the vault search.
+        /// </summary>
+        bool MatchesVaultSearch(TriggerBasedRule rule, ObjVerEx source, out ObjVerEx vaultSearchResult);
+    }
+}

@@ -1,0 +1,42 @@
+using MailKit.Security;
+
+namespace Fenleno.ExtensionKit.Common.Email.MailServers
+{
+    /// <summary>
+    /// Base class for mail server (inbox and smtp).
+    /// </summary>
+    public class MailServerBase
+    {
+         public string Host { get; set; }
+
+        public int Port { get; set; }
+
+        public string UserName { get; set; }
+
+        public string Password { get; set; }
+
+        public Security Security { get; set; }
+
+        /// <exception cref="System.ArgumentOutOfRangeException" />
+        public SecureSocketOptions SecurityToSecureSocketOptions()
+        {
+            switch (Security)
+            {
+                case Security.Auto:
+                    return SecureSocketOptions.Auto;
+                case Security.TLS:
+                    // TLS means STARTTLS when the server offers it, so the connection may stay
+                    // unencrypted if the server does not.
+                    return SecureSocketOptions.StartTlsWhenAvailable;
+                case Security.SSL:
+                    return SecureSocketOptions.SslOnConnect;
+                case Security.None:
+                    return SecureSocketOptions.None;
+                default:
+                    // Any value outside the four mapped options throws rather than falling back to
+                    // an unencrypted connection.
+                    throw new System.ArgumentOutOfRangeException(nameof(Security), $"Unrecognized Security option {Security}.");
+            }
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using Fenleno.ExtensionKit.Common.Config.Common;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
+using Fenleno.ExtensionKit.Common.Triggers;
+using Fenleno.ExtensionKit.Modules.PropertyCalculations.Actions;
+using Fenleno.ExtensionKit.Modules.PropertyCalculations.Config;
+using Fenleno.ExtensionKit.Modules.PropertyCalculations.Utils;
+
+namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Triggers
+{
+    /// <summary>
+    /// Fires a rule when the object has just left a workflow state, then applies the shared
+    /// condition checks.
+    /// </summary>
+    public class ObjLeftStateTrigger : ObjTrigger
+    {
+        public override bool MatchesSource(TriggerBasedRule rule, MFiles.VAF.Common.ObjVerEx source)
+        {
+            if (rule is PropertyCalculationRule pcr)
+                return MatchesSource(pcr, source) != TriggerMatchType.NoMatch;
+
+            return false;
+        }
+        
+        public override TriggerMatchType MatchesSource(PropertyCalculationRule rule, MFiles.VAF.Common.ObjVerEx obj)
+        {
+            if (rule == null || !rule.Enabled)
+                return TriggerMatchType.NoMatch;
+
+            // Only leaving a state counts here; entering or changing state is handled by the
+            // sibling triggers.
+            if (!HasLeftState(rule, obj))
+                return TriggerMatchType.NoMatch;
+
+            return base.MatchesSource(rule, obj);
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using Fenleno.ExtensionKit.Common.Config.Common;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
+using Fenleno.ExtensionKit.Common.Triggers;
+using Fenleno.ExtensionKit.Modules.PropertyCalculations.Actions;
+using Fenleno.ExtensionKit.Modules.PropertyCalculations.Config;
+using Fenleno.ExtensionKit.Modules.PropertyCalculations.Utils;
+
+namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Triggers
+{
+    /// <summary>
+    /// Fires a rule only when a new comment was added to the object, then applies the shared
+    /// condition checks.
+    /// </summary>
+    public class ObjOnCommentTrigger : ObjTrigger
+    {
+        public override bool MatchesSource(TriggerBasedRule rule, MFiles.VAF.Common.ObjVerEx source)
+        {
+            if (rule is PropertyCalculationRule pcr)
+                return MatchesSource(pcr, source) != TriggerMatchType.NoMatch;
+
+            return false;
+        }
+        
+        public override TriggerMatchType MatchesSource(PropertyCalculationRule rule, MFiles.VAF.Common.ObjVerEx obj)
+        {
+            if (rule == null || !rule.Enabled)
+                return TriggerMatchType.NoMatch;
+
+            // Saves without a new comment return NoMatch here.
+            if (!HasNewComment(rule, obj))
+                return TriggerMatchType.NoMatch;
+
+            return base.MatchesSource(rule, obj);
+        }
+    }
+}

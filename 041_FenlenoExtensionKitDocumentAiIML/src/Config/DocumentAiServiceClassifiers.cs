@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using MFiles.VAF.Configuration.JsonEditor;
+using MFiles.VAF.Configuration.AdminConfigurations;
+using Fenleno.ExtensionKit.Common.Config;
+using System.Linq;
+using Fenleno.ExtensionKit.DocumentAi.IML.Config;
+
+namespace Fenleno.ExtensionKit.DocumentAi.IML.Config {
+	/// <summary>
+	/// Supplies the classification model IDs of one named service as drop-down options.
+	/// </summary>
+	public class DocumentAiServiceClassifiers : IStableValueOptionsProvider {
+		private readonly string _serviceName;
+
+		public DocumentAiServiceClassifiers(string serviceName) {
+			_serviceName = serviceName;
+		}
+
+		public IEnumerable<ValueOption> GetOptions(IConfigurationRequestContext context) {
+			// An unknown service name yields no options.
+			if (!DocumentAiImlService.DocAiServices.TryGetValue(_serviceName, out var service)) {
+				yield break;
+			}
+			var models = service.Models[Fenleno.DocumentAi.AiActionType.Classification];
+			foreach (var model in models.Where(model => model != null)) {
+				yield return new ValueOption {
+					Label = model.ModelId,
+					Value = model.ModelId
+				};
+			}
+		}
+	}
+}

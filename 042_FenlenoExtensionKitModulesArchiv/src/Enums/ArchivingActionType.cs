@@ -1,0 +1,8 @@
+namespace Fenleno.ExtensionKit.Modules.Archiving.Enums
+{
+    public enum ArchivingActionType
+    {
+        Compress,
+        Decompress
+    }
+}
