@@ -32,8 +32,8 @@ using Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.MFiles.ColumnMappings
 using Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.MFiles.Helpers;
 using Fenleno.ExtensionKit.Modules.ExcelIntegration.Exceptions;
 using Fenleno.VAF.Helpers.Extensions;
-using Fenleno.Fenleno.ExcelIntegration.Core;
-using Fenleno.Fenleno.ExcelIntegration.Core.Common;
+using Fenleno.ExcelIntegration.Core;
+using Fenleno.ExcelIntegration.Core.Common;
 using ColumnMapping = Fenleno.ExcelIntegration.MFiles.Configuration.ColumnMapping;
 using IntegrationsHelpers = Fenleno.ExtensionKit.Common.Integrations.Helpers;
 

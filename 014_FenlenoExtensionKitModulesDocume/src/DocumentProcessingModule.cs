@@ -75,11 +75,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing
 				return new RemoveWatermarksStateAction(action.ActAsUser, removeWatermarksSettings.FilenameWildcards, Config).ExecuteAction(rule, objID, vault);
 			else if (settings is UndoMergeSettingsConfig undoMergeSettings)
 				return new UndoMergeStateAction(action.ActAsUser, undoMergeSettings.FilenameWildcards, Config).ExecuteAction(rule, objID, vault);
-			else if (settings is ConvertToPDFSettingsConfig convertToPdfSettings)
+			else if (settings is ConvertToPdfSettingsConfig convertToPdfSettings)
 				return new ConvertToPdfStateAction(action.ActAsUser, convertToPdfSettings.FilenameWildcards, Config).ExecuteAction(rule, objID, vault);
-			else if (settings is RestoreFromPDFSettingsConfig restoreFromPdfSettings)
+			else if (settings is RestoreFromPdfSettingsConfig restoreFromPdfSettings)
 				return new RestoreOriginalStateAction(action.ActAsUser, restoreFromPdfSettings.FilenameWildcards, Config).ExecuteAction(rule, objID, vault);
-			else if (settings is UndoConvertToPDFSettingsConfig undoConvertToPdfSettings)
+			else if (settings is UndoConvertToPdfSettingsConfig undoConvertToPdfSettings)
                 return new UndoConvertToPdfStateAction(action.ActAsUser, undoConvertToPdfSettings.FilenameWildcards, Config).ExecuteAction(rule, objID, vault);
             else if (settings is SyncFileNamesWithObjectTitleSettingsConfig syncTitleSetting)
                 return new SyncFileNamesWithObjectTitle(action.ActAsUser, syncTitleSetting.FilenameWildcards, Config).ExecuteAction(rule, objID, vault);

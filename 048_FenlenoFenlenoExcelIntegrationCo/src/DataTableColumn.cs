@@ -1,7 +1,7 @@
 using System;
 using NLog;
 
-namespace Fenleno.Fenleno.ExcelIntegration.Core
+namespace Fenleno.ExcelIntegration.Core
 {
     /// <summary>
     /// Identifies a table column either by index or by name; the constructor used decides which one

@@ -4,7 +4,7 @@ using System.Data;
 using Aspose.Cells;
 using NLog;
 
-namespace Fenleno.Fenleno.ExcelIntegration.Core
+namespace Fenleno.ExcelIntegration.Core
 {
     public static class DataTableExtensions
     {

@@ -1,7 +1,7 @@
 using System;
 using NLog;
 
-namespace Fenleno.Fenleno.ExcelIntegration.Core
+namespace Fenleno.ExcelIntegration.Core
 {
     /// <summary>
     /// Identifies an entry by index only, so RowIdx is always set after construction.

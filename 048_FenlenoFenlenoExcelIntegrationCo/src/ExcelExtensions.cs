@@ -3,7 +3,7 @@ using Aspose.Cells;
 using NLog;
 using System.IO;
 
-namespace Fenleno.Fenleno.ExcelIntegration.Core
+namespace Fenleno.ExcelIntegration.Core
 {
     /// <summary>
     /// Each helper builds a new workbook from the stream, so it reads the stream from its current

@@ -1,6 +1,6 @@
-using Fenleno.Fenleno.ExcelIntegration.Core.Common;
+using Fenleno.ExcelIntegration.Core.Common;
 
-namespace Fenleno.Fenleno.ExcelIntegration.Core
+namespace Fenleno.ExcelIntegration.Core
 {
     /// <summary>
     /// Describes one cell value to write; the optional members only carry what they were given, and

@@ -6,7 +6,7 @@ using System.Linq;
 using Aspose.Cells;
 using NLog;
 
-namespace Fenleno.Fenleno.ExcelIntegration.Core
+namespace Fenleno.ExcelIntegration.Core
 {
     public interface IExcelReader
     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-namespace Fenleno.Fenleno.ExcelIntegration.Core
+namespace Fenleno.ExcelIntegration.Core
 {
     /// <summary>
     /// Writes table data out and returns one result per written item; TryWriteData reports failures

@@ -10,7 +10,7 @@ using Fenleno.VAF.Helpers.Extensions;
 using System.Drawing.Drawing2D;
 using Fenleno.VAF.Helpers.Helpers;
 using MFilesAPI.Extensions;
-using Fenleno.Fenleno.ExcelIntegration.Core;
+using Fenleno.ExcelIntegration.Core;
 
 namespace Fenleno.ExcelIntegration.Excel
 {

@@ -5,7 +5,7 @@ using MFiles.VAF.Common;
 using NLog;
 using Aspose.Cells;
 using System.Linq;
-using Fenleno.Fenleno.ExcelIntegration.Core;
+using Fenleno.ExcelIntegration.Core;
 
 namespace Fenleno.ExcelIntegration.Excel
 {

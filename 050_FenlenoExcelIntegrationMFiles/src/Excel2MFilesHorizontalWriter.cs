@@ -8,8 +8,8 @@ using System.Linq;
 using Fenleno.ExcelIntegration.MFiles.Configuration;
 using Fenleno.ExcelIntegration.MFiles.Exceptions;
 using Fenleno.ExcelIntegration.MFiles.Helpers;
-using Fenleno.Fenleno.ExcelIntegration.Core;
-using Fenleno.Fenleno.ExcelIntegration.Core.Common;
+using Fenleno.ExcelIntegration.Core;
+using Fenleno.ExcelIntegration.Core.Common;
 using Fenleno.VAF.Helpers.Extensions;
 using Fenleno.VAF.Helpers.Extensions.TypedValue;
 

@@ -9,10 +9,10 @@ using Fenleno.ExcelIntegration.MFiles.Exceptions;
 using Fenleno.ExcelIntegration.MFiles.Helpers;
 using Fenleno.VAF.Helpers.Extensions;
 using Fenleno.VAF.Helpers.Extensions.TypedValue;
-using Fenleno.Fenleno.ExcelIntegration.Core;
+using Fenleno.ExcelIntegration.Core;
 using Exception = System.Exception;
 using NLog;
-using Fenleno.Fenleno.ExcelIntegration.Core.Common;
+using Fenleno.ExcelIntegration.Core.Common;
 
 namespace Fenleno.ExcelIntegration.MFiles;
 

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using Fenleno.Fenleno.ExcelIntegration.Core;
+using Fenleno.ExcelIntegration.Core;
 using Fenleno.VAF.Helpers;
 using Fenleno.VAF.Helpers.Extensions;
 using Fenleno.VAF.Helpers.Helpers;

@@ -6,7 +6,7 @@ namespace Fenleno.ExcelIntegration.Sql
     using System.Linq;
     using global::Fenleno.Common.Sql;
     using global::Fenleno.ExcelIntegration.Sql.Configuration;
-    using global::Fenleno.Fenleno.ExcelIntegration.Core;
+    using global::Fenleno.ExcelIntegration.Core;
 
     /// <summary>
     /// Writes a mapped DataTable to one configured table inside a single transaction. The table is

@@ -9,7 +9,7 @@ using Fenleno.VAF.Helpers.Extensions;
 using Fenleno.VAF.Helpers.Extensions.PropertyValue;
 using Fenleno.VAF.Helpers.Extensions.TypedValue;
 using Fenleno.WordIntegration.Core.Common;
-using Fenleno.WordIntegration.Core.WordData;
+using Fenleno.WordIntegration.Core;
 using Fenleno.WordIntegration.MFiles.Configuration;
 using Fenleno.WordIntegration.MFiles.Exceptions;
 using Fenleno.WordIntegration.MFiles.Helpers;

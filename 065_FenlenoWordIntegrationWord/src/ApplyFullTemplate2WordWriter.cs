@@ -5,7 +5,8 @@ using System.Linq;
 using Aspose.Words;
 using NLog;
 using Fenleno.WordIntegration.Core;
-using Fenleno.WordIntegration.Core.Enums;
+using Fenleno.ExtensionKit.Modules.WordWriter.Enums;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 using Fenleno.WordIntegration.Core.WordWriter;
 using Fenleno.WordIntegration.Word.Configuration;
 

@@ -6,7 +6,7 @@ using Aspose.Words;
 using Aspose.Words.Drawing;
 using NLog;
 using Fenleno.WordIntegration.Core;
-using Fenleno.WordIntegration.Core.Enums;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 using Fenleno.WordIntegration.Core.WordWriter;
 using Fenleno.WordIntegration.Word.Configuration;
 

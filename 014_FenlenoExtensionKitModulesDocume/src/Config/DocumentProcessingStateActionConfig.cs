@@ -34,7 +34,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
             Hidden = true,
             ShowWhen = ".parent._children{.key == 'Action' && .value == 'ConvertToPdf' }"
         )]
-        public ConvertToPDFSettingsConfig ConvertToPdf { get; set; } = new ConvertToPDFSettingsConfig();
+        public ConvertToPdfSettingsConfig ConvertToPdf { get; set; } = new ConvertToPdfSettingsConfig();
 
 
         /// <summary>
@@ -47,7 +47,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
             Hidden = true,
             ShowWhen = ".parent._children{.key == 'Action' && .value == 'UndoPdfConversion' }"
         )]
-        public UndoConvertToPDFSettingsConfig UndoConvertToPdf { get; set; } = new UndoConvertToPDFSettingsConfig();
+        public UndoConvertToPdfSettingsConfig UndoConvertToPdf { get; set; } = new UndoConvertToPdfSettingsConfig();
 
         [DataMember(Order = 10, Name = "RestoreOriginal")]
         [JsonConfEditor(
@@ -55,7 +55,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
             Hidden = true,
             ShowWhen = ".parent._children{.key == 'Action' && .value == 'RestoreOriginal' }"
         )]
-        public RestoreFromPDFSettingsConfig RestoreOriginal { get; set; } = new RestoreFromPDFSettingsConfig();
+        public RestoreFromPdfSettingsConfig RestoreOriginal { get; set; } = new RestoreFromPdfSettingsConfig();
 
 
         [DataMember(Order = 10, Name = "AddSignature")]

@@ -20,7 +20,7 @@ using Fenleno.WordIntegration.MFiles;
 using MFiles.VAF.Configuration;
 using Fenleno.WordIntegration.Core.WordReader;
 using Fenleno.VAF.Helpers.Core;
-using Fenleno.WordIntegration.Core.WordData;
+using Fenleno.WordIntegration.Core;
 using Integration = Fenleno.ExtensionKit.Common.Integrations;
 
 namespace Fenleno.ExtensionKit.Modules.WordIntegration.Actions

@@ -7,7 +7,7 @@ using NLog;
 using Fenleno.WordIntegration.Core;
 using Fenleno.WordIntegration.Core.Common;
 using Fenleno.WordIntegration.Core.Common.Extensions;
-using Fenleno.WordIntegration.Core.WordData;
+using Fenleno.WordIntegration.Core;
 using Fenleno.WordIntegration.Core.WordReader;
 using Fenleno.WordIntegration.MFiles;
 using Fenleno.WordIntegration.MFiles.Common;

@@ -7,7 +7,7 @@ using System.IO;
 
 namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Transformations
 {
-    public class JsonPathTransformation : Fenleno.ExtensionKit.Modules.HttpIntegration.IHttpResponseTransformation
+    public class JsonPathTransformation : Fenleno.ExtensionKit.Modules.HttpIntegration.Transformations.IHttpResponseTransformation
     {
         private string _jsonPathExpression;
 

@@ -1,4 +1,4 @@
-namespace Fenleno.Fenleno.ExcelIntegration.Core.Common
+namespace Fenleno.ExcelIntegration.Core.Common
 {
     /// <summary>
     /// Selects which identifier of a value list item a lookup returns.

@@ -1,6 +1,6 @@
 using MFIdentifier = MFiles.VAF.Configuration.MFIdentifier;
-using Fenleno.Fenleno.ExcelIntegration.Core.Common;
-using Fenleno.Fenleno.ExcelIntegration.Core;
+using Fenleno.ExcelIntegration.Core.Common;
+using Fenleno.ExcelIntegration.Core;
 using MFilesAPI;
 
 namespace Fenleno.ExcelIntegration.MFiles.Configuration

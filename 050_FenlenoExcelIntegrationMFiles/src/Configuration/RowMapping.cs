@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using Fenleno.Fenleno.ExcelIntegration.Core;
-using Fenleno.Fenleno.ExcelIntegration.Core.Common;
-using Fenleno.Fenleno.ExcelIntegration.Core.MFHelpers;
-using Fenleno.Fenleno.ExcelIntegration.Core.MFilesStructure.FenleNo;
+using Fenleno.ExcelIntegration.Core;
+using Fenleno.ExcelIntegration.Core.Common;
+using Fenleno.ExcelIntegration.Core.MFHelpers;
+using Fenleno.ExcelIntegration.Core.MFilesStructure.FenleNo;
 using Fenleno.ExcelIntegration.MFiles.Extensions;
 using MFiles.VAF.Configuration;
 using MFilesAPI;

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using MFiles.VAF.Configuration;
 using MFilesAPI;
-using Fenleno.Fenleno.ExcelIntegration.Core.Common;
-using Fenleno.Fenleno.ExcelIntegration.Core;
+using Fenleno.ExcelIntegration.Core.Common;
+using Fenleno.ExcelIntegration.Core;
 using Fenleno.VAF.Helpers.Constants;
 using MFiles.VAF.Core;
 using Fenleno.VAF.Helpers.Extensions;

@@ -1,4 +1,4 @@
-using Fenleno.Fenleno.ExcelIntegration.Core;
+using Fenleno.ExcelIntegration.Core;
 
 namespace Fenleno.ExcelIntegration.Sql.Configuration
 {

@@ -2,7 +2,7 @@ using Fenleno.Common.Sql;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using Fenleno.Fenleno.ExcelIntegration.Core;
+using Fenleno.ExcelIntegration.Core;
 
 namespace Fenleno.ExcelIntegration.Sql.Configuration
 {

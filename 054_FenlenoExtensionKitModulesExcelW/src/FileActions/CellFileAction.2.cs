@@ -2,7 +2,7 @@ using Serilog;
 using System.Collections.Generic;
 using Fenleno.ExtensionKit.Common.Config.Common.Target;
 using Fenleno.ExtensionKit.Common.VaultModifications;
-using Fenleno.Fenleno.ExcelIntegration.Core;
+using Fenleno.ExcelIntegration.Core;
 using Fenleno.ExcelIntegration.Excel;
 using Fenleno.ExtensionKit.Modules.ExcelWriter.Config;
 using Fenleno.ExtensionKit.Modules.ExcelWriter.Config.Cells;

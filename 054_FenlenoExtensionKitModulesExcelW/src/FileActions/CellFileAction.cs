@@ -13,7 +13,7 @@ using Fenleno.VAF.Logging;
 using Fenleno.ExtensionKit.Modules.ExcelWriter.Config;
 using Fenleno.ExtensionKit.Modules.ExcelWriter.Config.Cells;
 using Fenleno.ExtensionKit.Common.Constants;
-using Fenleno.Fenleno.ExcelIntegration.Core;
+using Fenleno.ExcelIntegration.Core;
 using Fenleno.ExtensionKit.Common.Placeholders.Processors.String;
 using Fenleno.ExtensionKit.Common.Placeholders.Processors.String.Resolvers;
 using Fenleno.ExtensionKit.Common.Placeholders.Processors.String.Resolvers.Providers;

@@ -7,7 +7,7 @@ using Fenleno.ExtensionKit.Common.Config.Common.Target;
 using Fenleno.ExtensionKit.Common.VaultModifications;
 using Fenleno.ExcelIntegration.Excel;
 using Fenleno.ExtensionKit.Modules.ExcelWriter.Config;
-using Fenleno.Fenleno.ExcelIntegration.Core;
+using Fenleno.ExcelIntegration.Core;
 
 namespace Fenleno.ExtensionKit.Modules.ExcelWriter.FileActions
 {

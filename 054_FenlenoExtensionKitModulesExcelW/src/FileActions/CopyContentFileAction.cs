@@ -15,7 +15,7 @@ using Fenleno.VAF.Logging;
 using Fenleno.ExtensionKit.Modules.ExcelWriter.Config;
 using Fenleno.ExtensionKit.Modules.ExcelWriter.Config.CopyContent;
 using Fenleno.ExtensionKit.Common.Constants;
-using Fenleno.Fenleno.ExcelIntegration.Core;
+using Fenleno.ExcelIntegration.Core;
 using System.IO;
 
 namespace Fenleno.ExtensionKit.Modules.ExcelWriter.FileActions

@@ -3,7 +3,7 @@ namespace Fenleno.WordIntegration.MFiles.Configuration
     using System.Collections.Generic;
     using global::MFiles.VAF.Configuration;
     using Fenleno.WordIntegration.Core.Common;
-    using Fenleno.WordIntegration.Core.WordData;
+    using Fenleno.WordIntegration.Core;
 
     /// <summary>
     /// Maps one header of the Word data to a target property, together with the settings used to

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using MFiles.VAF.Configuration;
 using Fenleno.WordIntegration.Core.Common;
-using Fenleno.WordIntegration.Core.WordData;
+using Fenleno.WordIntegration.Core;
 
 namespace Fenleno.WordIntegration.MFiles.Configuration
 {

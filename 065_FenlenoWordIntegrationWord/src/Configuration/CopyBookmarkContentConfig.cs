@@ -1,4 +1,4 @@
-using Fenleno.WordIntegration.Core.Enums;
+using Fenleno.ExtensionKit.Modules.WordWriter.Enums;
 
 namespace Fenleno.WordIntegration.Word.Configuration
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
-using Fenleno.WordIntegration.Core.Enums;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.WordIntegration.Word.Configuration
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using Fenleno.WordIntegration.Core.Enums;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.WordIntegration.Word.Configuration
 {

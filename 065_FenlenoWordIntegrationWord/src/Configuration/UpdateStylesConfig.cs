@@ -1,5 +1,5 @@
 using System.IO;
-using Fenleno.WordIntegration.Core.Enums;
+using Fenleno.ExtensionKit.Modules.WordWriter.Enums;
 
 namespace Fenleno.WordIntegration.Word.Configuration
 {

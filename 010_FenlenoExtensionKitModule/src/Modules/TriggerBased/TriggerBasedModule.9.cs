@@ -429,9 +429,6 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 
         #region Rule related abstract methods
 
-        public abstract OperationResultObject ExecuteAndCommitInTransaction(R rule, Vault v, ObjVerEx contextObject, ObjVerEx contextVaultObject, ExecutionContext executionContext);
-
-        public abstract OperationResultObject ExecuteAndCommitInTransaction(R rule, Vault v);
 
         #endregion Rule related abstract methods
 

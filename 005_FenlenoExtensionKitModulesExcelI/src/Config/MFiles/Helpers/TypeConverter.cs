@@ -1,5 +1,5 @@
 using ConfigTypes = Fenleno.ExtensionKit.Common.Config.Integrations;
-using CoreTypes = Fenleno.Fenleno.ExcelIntegration.Core.Common;
+using CoreTypes = Fenleno.ExcelIntegration.Core.Common;
 
 namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.MFiles.Helpers
 {

@@ -3,14 +3,14 @@ using MFiles.VAF.Configuration;
 using System.Runtime.Serialization;
 using MFilesAPI;
 
-namespace Fenleno.ExtensionKit.VAF.Config.Common.Rules
+namespace Fenleno.ExtensionKit.Common.Config.Common.Rules
 {
     /// <summary>
     /// Adds a default value and a daily recalculation switch to a rule that calculates a property.
     /// </summary>
     [DataContract]
     [JsonConfEditor(NameMember = "Name")]
-    public abstract class AutoPropertyRule : PropertyBasedRule
+    public abstract class AutomaticPropertyRule : PropertyBasedRule
     {
         /// <summary>
         /// By default this uses Fixed mode with no value set. The editor's PropertyDefReferencePath

@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 using MFiles.VAF.Configuration.JsonAdaptor;
 using MFilesAPI;
 
-namespace Fenleno.ExtensionKit.VAF.Config.Common.Rules
+namespace Fenleno.ExtensionKit.Common.Config.Common.Rules
 {
     /// <summary>
     /// PropertyBasedRule

@@ -1,10 +1,10 @@
 using MFiles.VAF.Configuration;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Fenleno.ExtensionKit.VAF.Config.Common.Search;
-using Fenleno.ExtensionKit.VAF.Config.Common.ScheduledTrigger;
+using Fenleno.ExtensionKit.Common.Config.Common.Search;
+using Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger;
 
-namespace Fenleno.ExtensionKit.VAF.Config.Common.Rules
+namespace Fenleno.ExtensionKit.Common.Config.Common.Rules
 {
     /// <summary>
     /// Base for rules fired by an event, a schedule or a one-off run; derived types fix how the

@@ -3,7 +3,7 @@ using System;
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.VAF.Common.Helpers;
 
-namespace Fenleno.ExtensionKit.VAF.Config.Common.ScheduledTrigger
+namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
 {
     /// <summary>
     /// Holds one job's timing. Only the fields that apply to the chosen Frequency are shown in the

@@ -3,7 +3,7 @@ using Serilog.Context;
 using System;
 using System.Collections.Generic;
 
-namespace Fenleno.ExtensionKit.VAF.Config.Common.ScheduledTrigger
+namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
 {
     public static class ScheduleHelpers
     {

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using System.Linq;
+using MFilesAPI;
+using Fenleno.ExtensionKit.Modules.AutoProperties.Config;
+
+namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
+{
+    /// <summary>
+    /// Base of the parsers applied to the text after placeholder expansion. It stands nowhere else in this
+    /// first commit (the MacroProperties copy in 007 has another ParseExpression); written from the parsers of
+    /// this folder: the IAfterExpansionParser member they override and the parameter splitting they call.
+    /// </summary>
+    public abstract class AfterExpansionParser : Parser, IAfterExpansionParser
+    {
+        public abstract string ParseExpression(AutoPropertyRule rule, string expression, Vault vault = null);
+
+        /// <summary>
+        /// Splits a function's parameter text. Unquoted text is split on commas, trimmed, and empty entries
+        /// are dropped; text in single quotes is split on the quoted-comma separators ('a','b') and empty
+        /// entries are kept only when removeEmpty is false.
+        /// </summary>
+        protected internal static IEnumerable<string> GetFunctionParameters(string input, bool removeEmpty = true)
+        {
+            if (input == null)
+                return new List<string>();
+
+            if (input.Length < 2 || !input.StartsWith("'") || !input.EndsWith("'"))
+            {
+                return input.Split(new[] { "," }, System.StringSplitOptions.RemoveEmptyEntries)
+                    .Select(s => s.Trim())
+                    .Where(s => !string.IsNullOrEmpty(s))
+                    .ToList();
+            }
+
+            return input.Substring(1, input.Length - 2)
+                .Split(new[] { "','", "', '", "' , '", "' ,'" }, System.StringSplitOptions.None)
+                .Where(s => !removeEmpty || !string.IsNullOrEmpty(s))
+                .ToList();
+        }
+    }
+}

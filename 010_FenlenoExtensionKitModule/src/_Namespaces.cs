@@ -1,0 +1,13 @@
+// Namespaces that files of this program import but that hold no type in this first commit.
+namespace Fenleno.ExtensionKit.Module.EventHandling { }
+namespace Fenleno.ExtensionKit.Module.Extensions { }
+namespace Fenleno.ExtensionKit.Module.FileTransfer.Gui.ConfEdit { }
+namespace Fenleno.ExtensionKit.Module.GlobalEvents { }
+namespace Fenleno.ExtensionKit.Module.Helpers { }
+namespace Fenleno.ExtensionKit.Module.ModuleAdministration { }
+namespace Fenleno.ExtensionKit.Module.Modules.Base { }
+namespace Fenleno.ExtensionKit.Module.Modules.BaseConfigClasses { }
+namespace Fenleno.ExtensionKit.Module.PublicProcess.Context { }
+namespace Fenleno.ExtensionKit.Module.Utils { }
+namespace Fenleno.ExtensionKit.Module.Utils.Factory { }
+namespace Fenleno.ExtensionKit.Module.VAFLogic.VAFExtensions { }

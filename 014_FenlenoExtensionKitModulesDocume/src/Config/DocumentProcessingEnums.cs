@@ -1,0 +1,133 @@
+namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
+{
+    // The document processing enums the module's files use from this namespace; they stand nowhere else in this
+    // first commit, so they are written from the callers with the members these use. The older DocumentApproval copy
+    // (007 Config/DocumentApproval/DocumentApproval.cs, namespace Fenleno.ExtensionKit.VAF.Config.DocumentApproval)
+    // holds the first members of these with the same values; the later members come from this module's callers.
+
+    public enum Anchor
+    {
+        TopLeft = 0,
+        TopCenter = 1,
+        TopRight = 2,
+        BottomLeft = 3,
+        BottomCenter = 4,
+        BottomRight = 5
+    }
+
+    public enum PageFilter
+    {
+        All = 0,
+        Even = 1,
+        Odd = 2,
+        First = 3,
+        Last = 4
+    }
+
+    public enum SignaturePlacement
+    {
+        Location = 0,
+        Placeholder = 1,
+        Overlay = 2
+    }
+
+    public enum SignatureType
+    {
+        Text = 0,
+        Image = 1
+    }
+
+    public enum StateActionType
+    {
+        ConvertToPdf = 0,
+        RestoreOriginal = 1,
+        AddWatermark = 2,
+        AddSignature = 3,
+        RemoveWatermark = 4,
+        RemoveSignature = 5,
+        UndoPdfConversion,
+        MergeDocuments,
+        UndoMergeDocuments,
+        SyncFileNamesWithObjectTitle,
+        AddBarcode,
+        ReadBarcode,
+        AddOrReplaceFile,
+        RemoveFile,
+        AddBlankPage
+    }
+
+    public enum DocumentInsertLocation
+    {
+        Start,
+        AfterPage,
+        End
+    }
+
+    public enum MergeMode
+    {
+        AddToSourceFile,
+        CreateNewFileOnSource,
+        CreateNewObject,
+        Merge,
+        MergeOnSame,
+        MergeOnCopy,
+        MergeOnNew,
+        New,
+        NewWithOldVersion
+    }
+
+    public enum SplitMode
+    {
+        Interval,
+        FixedPoints
+    }
+
+    public enum SaveMode
+    {
+        SaveAsObjects,
+        SaveAsSingleObject,
+        SaveToSource,
+        Update
+    }
+
+    public enum FileActionMode
+    {
+        AddToCustomObject,
+        AddFromCustomObject,
+        ReplaceOnCustomObject,
+        ReplaceFromCustomObject
+    }
+
+    public enum RemoveFileActionMode
+    {
+        RemoveFromSourceObject,
+        RemoveFromCustomObject
+    }
+
+    public enum BlankPagePlacement
+    {
+        Start,
+        FirstPage,
+        LastPage
+    }
+
+    /// <summary>
+    /// Barcode symbology; the member name is handed to the barcode library's encode type by name.
+    /// </summary>
+    public enum SimbologyType
+    {
+        QR
+    }
+
+    public enum PageSelector
+    {
+        First,
+        Last,
+        Specify
+    }
+
+    public enum PageFilterExt
+    {
+        First
+    }
+}

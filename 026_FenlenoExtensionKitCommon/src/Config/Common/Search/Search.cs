@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using MFiles.VAF.Common;
+using MFilesAPI;
+
+namespace Fenleno.ExtensionKit.Common.Config.Common.Search
+{
+    /// <summary>
+    /// A vault search filter (status and property conditions) as the target and integration rules configure it.
+    /// This type stands nowhere else in this first commit (the older Fenleno.ExtensionKit.VAF.Common.Config.Search
+    /// has another API); written from its callers (Target/TargetObject*.cs, Http/HttpNewObjectRule.cs,
+    /// Integrations/ToMFilesActionRule.cs, Helpers/SearchHelpers.cs): the conditions and the search are SearchExt's,
+    /// with the source object as the only dynamic value source.
+    /// </summary>
+    [DataContract]
+    public class Search : SearchExt
+    {
+        public virtual IEnumerable<ObjVerEx> Find(ObjVerEx source, VaultSearchSort sort, int searchTimeout, bool excludeSource = true)
+            => Find(source, null, null, sort, searchTimeout, excludeSource);
+
+        public new virtual IEnumerable<ObjVerEx> Find(Vault vault, VaultSearchSort sort, int searchTimeout)
+            => base.Find(vault, sort, searchTimeout);
+    }
+}

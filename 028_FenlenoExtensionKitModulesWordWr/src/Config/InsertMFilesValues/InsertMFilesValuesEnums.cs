@@ -1,0 +1,33 @@
+namespace Fenleno.ExtensionKit.Modules.WordWriter.Config.InsertMFilesValues
+{
+    // The enums InsertMFilesValuesConfig.cs uses. In this first commit they stand only in the piece
+    // InsertMFilesValuesConfig.2.cs, which is left out of the build (its class is a thinner other copy of
+    // InsertMFilesValuesConfig); the members are the ones the callers use, in the piece's order.
+
+    public enum ValueType
+    {
+        Text,
+        Lookup
+    }
+
+    public enum MultiValueInsert
+    {
+        First,
+        All
+    }
+
+    public enum MultiValueItemsInsertAs
+    {
+        SimpleValue,
+        HorizontalTable,
+        VerticalTable,
+        UnorderedList,
+        NumberedList
+    }
+
+    public enum MultiValueItemsSort
+    {
+        ById,
+        ByName
+    }
+}
