@@ -9,7 +9,7 @@ using Fenleno.ExtensionKit.Common.ScheduledRules;
 using Fenleno.ExtensionKit.Module.Modules;
 using Fenleno.ExtensionKit.Modules.DataTransfer.Config;
 using Fenleno.ExtensionKit.Modules.Versioning.Config;
-using Fenleno.ExtensionKit.Modules.ExtensionMethods.Config;
+using Fenleno.ExtensionKit.VAF.Config.ExtensionMethods;
 using Fenleno.ExtensionKit.Modules.WordWriter.Config;
 using Fenleno.ExtensionKit.Modules.WordIntegration.Config;
 using Fenleno.ExtensionKit.Modules.ExcelWriter.Config;
@@ -39,6 +39,8 @@ using Fenleno.ExtensionKit.VAF.Config;
 using Fenleno.ExtensionKit.Modules.ExtendedPermissions.Config;
 using Fenleno.ExtensionKit.Common.Email.MailServers;
 using Fenleno.ExtensionKit.Common.Config.Common;
+using MFilesAPI;
+using MFiles.VAF.Common;
 #pragma warning disable CA1001 // Allow the VaultApplication to release these objects. Conditionally initialized for different commands.
 #pragma warning disable CA1063
  
@@ -106,7 +108,7 @@ namespace Fenleno.ExtensionKit.VAF
 			// module is null still returns normally.
 			throw new InvalidOperationException("Unsupported rule type: " + fullTypeName + ".");
 		}
-		public AdvancedModuleSettings GetAdvancedModuleConfigurationByKey(string key)
+		public Fenleno.ExtensionKit.Common.Config.Common.AdvancedModuleSettings GetAdvancedModuleConfigurationByKey(string key)
 		{
 			// The key must match exactly one module. Two modules sharing the key make
 			// SingleOrDefault throw. A null module list or no match ends in the "Unrecognized
@@ -174,7 +176,8 @@ namespace Fenleno.ExtensionKit.VAF
 		/// The checks run in this order: a missing object version, then the React filter, then the
 		/// module itself. An absent module must not throw while handlers are still attached.
 		/// </summary>
-		private void CalculatePropertiesOnChangeCreateEventHandler(MFiles.VAF.Common.EventHandlerEnvironment env)
+		[EventHandler(MFEventHandlerType.MFAdvancedEventHandlerObjectTypeOnChange, Class = "MFBuiltInObjectTypeDocument", Event = "Change")]
+		public void CalculatePropertiesOnChangeCreateEventHandler(MFiles.VAF.Common.EventHandlerEnvironment env)
 		{
 			if (env?.ObjVerEx == null)
 				return;
@@ -194,7 +197,9 @@ namespace Fenleno.ExtensionKit.VAF
 				env.EventType
 			);
 		}
-		private void CalculatePropertiesOnDeleteDestroyEventHandler(MFiles.VAF.Common.EventHandlerEnvironment env)
+		[EventHandler(MFEventHandlerType.MFAdvancedEventHandlerObjectTypeOnDestroy, Class = "MFBuiltInObjectTypeDocument", Event = "AfterDestroy")]
+		[EventHandler(MFEventHandlerType.MFAdvancedEventHandlerObjectTypeOnDelete, Class = "MFBuiltInObjectTypeDocument", Event = "AfterDelete")]
+		public void CalculatePropertiesOnDeleteDestroyEventHandler(MFiles.VAF.Common.EventHandlerEnvironment env)
 		{
 			if (env?.ObjVerEx == null)
 				return;
@@ -297,7 +302,13 @@ namespace Fenleno.ExtensionKit.VAF
 					, "There was an error validating module configuration."
 				);
 		}
-		private void ExtendedObjectTemplatesEventHandler(MFiles.VAF.Common.EventHandlerEnvironment env)
+		[StateAction("ExtendedObjectTemplates", typeof(Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates.Config.ExtendedObjectTemplatesRule))]
+		[StateAction("EOT", typeof(Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates.Config.ExtendedObjectTemplatesRule))]
+		[EventHandler(MFEventHandlerType.MFAdvancedEventHandlerPropertyDef, Class = "MFBuiltInPropertyDefVirtualTemplate", Event = "VirtualTemplateCreateObjectByDistributionInstance")]
+		[EventHandler(MFEventHandlerType.MFAdvancedEventHandlerObjectDef, Class = "MFBuiltInObjectTypeVirtualTemplate", Event = "VirtualTemplateCreateObjectByDistributionInstance")]
+		[EventHandler(MFEventHandlerType.MFEventHandlerBeforeCreateNewObjectFinalize)]
+		[EventHandler(MFEventHandlerType.MFEventHandlerAfterCreateNewObjectFinalize)]
+		public void ExtendedObjectTemplatesEventHandler(MFiles.VAF.Common.EventHandlerEnvironment env)
 		{
 			if (env?.ObjVerEx == null)
 				return;
@@ -310,13 +321,13 @@ namespace Fenleno.ExtensionKit.VAF
 				return;
 
 			// Security level is current user
-			var taskID = this.TaskManager?.AddTask(env.Vault, TaskQueueId, ExtendedObjectTemplateTaskType, new Common.TaskDirectives.ExtendedObjectTemplateTaskDirective(env.ObjVer?.ObjID, env.CurrentUserID));
+			var taskID = this.TaskManager?.AddTask(env.Vault, TaskQueueId, ExtendedObjectTemplateTaskType, new Fenleno.ExtensionKit.Common.TaskDirectives.ExtendedObjectTemplateTaskDirective(env.ObjVer?.ObjID, env.CurrentUserID));
 			// This runs even when no task was added; the trace then shows a null task ID.
 			Logger.Trace("Queued {TaskType} task {TaskID} for background execution on object {Obj} in queue {TaskQueueId}.", ExtendedObjectTemplateTaskType, taskID, Fenleno.VAF.Helpers.Extensions.MFUtilsExtensions.TryGetObjIDString(env.ObjVerEx.ObjID), TaskQueueId);
 		}
 		public void InitializeSqlIntegrationModule()
 		{
-			Enrich<SqlIntegrationModule>(null, CreateSqlIntegrationModule);
+			Enrich<SqlIntegrationModule>(null, SqlIntegrationModule_Startup);
 		}
 		public void UpdateSqlIntegrationModule(Fenleno.ExtensionKit.VAF.Config.Configuration old, Fenleno.ExtensionKit.VAF.Config.Configuration @new)
 		{

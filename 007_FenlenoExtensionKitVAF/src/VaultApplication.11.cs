@@ -94,7 +94,7 @@ namespace Fenleno.ExtensionKit.VAF
                 null,
                 () =>
                 {
-                    return HttpIntegrationModule;
+                    return HttpIntegrationModule_Startup();
                 }
             );
         }
@@ -150,7 +150,7 @@ namespace Fenleno.ExtensionKit.VAF
                 null,
                 () =>
                 {
-                    return VaultToVaultSyncModule;
+                    return VaultToVaultSyncModule_Startup();
                 }
             );
         }
@@ -202,7 +202,7 @@ namespace Fenleno.ExtensionKit.VAF
                 null,
                 () =>
                 {
-                    return VersioningModule;
+                    return VersioningModule_Startup();
                 }
             );
         }
@@ -231,7 +231,15 @@ namespace Fenleno.ExtensionKit.VAF
         /// This handler applies the same guard sequence, then forwards the versioning section of
         /// the configuration.
         /// </summary>
-        private void VersioningEventHandler(EventHandlerEnvironment env)
+        [EventHandler(MFEventHandlerType.MFEventHandlerBeforeCreateNewObjectFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCreateNewObjectFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterIsVersioningRequired)]
+        [EventHandler(MFEventHandlerType.MFAdvancedEventHandlerPropertyDefSetRegularOrNameOrTitlePropertyValue, Class = "MFBuiltInPropertyDefClassType", Event = "SetRegularOrNameOrTitlePropertyValue")]
+        [EventHandler(MFEventHandlerType.MFAdvancedEventHandlerPropertyDefSetRegularOrNameOrTitlePropertyValue, Class = "MFBuiltInPropertyDefVersion", Event = "SetRegularOrNameOrTitlePropertyValue")]
+        [EventHandler(MFEventHandlerType.MFAdvancedEventHandlerPropertyDefGetRegularOrNameOrTitlePropertyValue, Class = "MFBuiltInPropertyDefClassType", Event = "GetRegularOrNameOrTitlePropertyValue")]
+        [EventHandler(MFEventHandlerType.MFAdvancedEventHandlerPropertyDefGetRegularOrNameOrTitlePropertyValue, Class = "MFBuiltInPropertyDefVersion", Event = "GetRegularOrNameOrTitlePropertyValue")]
+        [EventHandler(MFEventHandlerType.MFAdvancedEventHandlerObjectFileAddNewFileFromExplorer, Class = "MFBuiltInObjectTypeDocument", Event = "AddNewFileFromExplorer")]
+        public void VersioningEventHandler(EventHandlerEnvironment env)
         {
             if (env?.ObjVerEx == null)
                 return;

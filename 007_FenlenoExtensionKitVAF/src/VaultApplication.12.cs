@@ -17,7 +17,7 @@ using ValidationFinding = MFiles.VAF.Configuration.ValidationFinding;
 
 namespace Fenleno.ExtensionKit.VAF
 {
-    public partial class VaultApplication : VaultApplicationWithScheduledRules<Configuration>
+    public partial class VaultApplication : VaultApplicationWithScheduledRules<Config.Configuration>
     {
         /// <summary>
         /// One handler serves destroy, delete and undelete, so property calculations must handle
@@ -28,7 +28,7 @@ namespace Fenleno.ExtensionKit.VAF
         [EventHandler(MFEventHandlerType.MFEventHandlerAfterUndeleteObject)]
         public void OnDeleteDestroyEventHandlerWithEnrichment(EventHandlerEnvironment env)
         {
-            Enrich(PropertyCalculationsModule, () => PropertyCalculationsEventHandler(env));
+            Enrich(PropertyCalculationsModule, () => CalculatePropertiesOnDeleteDestroyEventHandler(env));
         }
 
         [EventHandler(MFEventHandlerType.MFEventHandlerBeforeRollbackTransaction)]
@@ -42,7 +42,7 @@ namespace Fenleno.ExtensionKit.VAF
 
         public void InitializeDataTransferModule()
         {
-            this.Enrich<DataTransferModule>(null, CreateDataTransferModule);
+            this.Enrich<DataTransferModule>(null, DataTransferModule_Startup);
         }
 
         public void UpdateDataTransferModule(Configuration old, Configuration @new)

@@ -19,7 +19,7 @@ using Fenleno.ExtensionKit.Modules.Notifications;
 
 namespace Fenleno.ExtensionKit.VAF
 {
-    public partial class VaultApplication : Common.ScheduledRules.VaultApplicationWithScheduledRules<Config.Configuration>
+    public partial class VaultApplication : Fenleno.ExtensionKit.Common.ScheduledRules.VaultApplicationWithScheduledRules<Config.Configuration>
     {
         #region Admin task definitions.  
 

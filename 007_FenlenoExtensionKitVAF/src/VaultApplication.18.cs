@@ -37,6 +37,7 @@ using Fenleno.ExtensionKit.Modules.ExtendedAssignments;
 using Fenleno.ExtensionKit.Modules.PropertyCalculations;
 using Fenleno.ExtensionKit.Modules.EmailNotifications;
 using Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates;
+using Fenleno.ExtensionKit.VAF.ExtensionMethods;
 
 namespace Fenleno.ExtensionKit.VAF
 {
@@ -52,7 +53,7 @@ namespace Fenleno.ExtensionKit.VAF
         {
             // The factory assigns WordWriterModule itself; the other module methods depend on that
             // property after this call.
-            Enrich<WordWriterModule>(null, CreateWordWriterModule);
+            Enrich<WordWriterModule>(null, WordWriterModule_Startup);
         }
 
         public void UpdateWordWriterModule(Config.Configuration old, Config.Configuration @new)

@@ -15,7 +15,7 @@ using Fenleno.ExtensionKit.Module.Modules.PropertyBased;
 using Fenleno.ExtensionKit.Common.ExtensionMethods;
 namespace Fenleno.ExtensionKit.VAF
 {
-    public partial class VaultApplication : VaultApplicationWithScheduledRules<Configuration>
+    public partial class VaultApplication : VaultApplicationWithScheduledRules<Config.Configuration>
     {
         /// <summary>
         /// Builds the SQL integration module and publishes it through a static property of
@@ -43,9 +43,9 @@ namespace Fenleno.ExtensionKit.VAF
         /// environments, this type's full name, the permanent vault and the task manager, then
         /// store it statically.
         /// </summary>
-        private Fenleno.ExtensionKit.Modules.HttpIntegration.HttpIntegrationModule HttpIntegrationModule_Startup()
+        private HttpIntegration.HttpIntegrationModule HttpIntegrationModule_Startup()
         {
-            var result = new Fenleno.ExtensionKit.Modules.HttpIntegration.HttpIntegrationModule(
+            var result = new HttpIntegration.HttpIntegrationModule(
                           this.License,
                           this.Configuration?.HttpIntegration,
                           this.Configuration?.Environments,

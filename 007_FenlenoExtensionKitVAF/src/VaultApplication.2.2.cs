@@ -8,7 +8,7 @@ using MFiles.VAF.Common;
 using MFiles.VAF.Extensions;
 using MFilesAPI;
 using NLog;
-using static Fenleno.ExtensionKit.VAF.Core.ExtensionMethods;
+using Fenleno.ExtensionKit.VAF.Core.ExtensionMethods;
 using Fenleno.ExtensionKit.VAF.Config;
 using Fenleno.ExtensionKit.Common.ScheduledRules;
 using Fenleno.ExtensionKit.Common.Config.Common;
@@ -23,7 +23,7 @@ namespace Fenleno.ExtensionKit.VAF
         public void InitializeWordIntegrationModule()
         {
             // Creates the module through the enrich helper with no existing instance.
-            Enrich<WordIntegrationModule>(null, () => new WordIntegrationModule());
+            Enrich<WordIntegrationModule>(null, WordIntegrationModule_Startup);
         }
 
         public void UpdateWordIntegrationModule(Config.Configuration old, Config.Configuration @new)

@@ -9,6 +9,8 @@ using Fenleno.ExtensionKit.Modules.ExtendedPermissions;
 using Fenleno.ExtensionKit.Modules.ExtensionMethods;
 using Fenleno.ExtensionKit.Modules.Reporting;
 using Fenleno.ExtensionKit.VAF.Orchestrator;
+using MFilesAPI;
+using Fenleno.ExtensionKit.VAF.ExtensionMethods;
 
 namespace Fenleno.ExtensionKit.VAF
 {
@@ -72,7 +74,22 @@ namespace Fenleno.ExtensionKit.VAF
             return TryEnrich(ExtendedPermissionsModule, () => ExtendedPermissionsModule.Validate(config.ExtendedPermissions), "There was an error validating module configuration.");
         }
 
-        private void ExtendedPermissionsEventHandler(EventHandlerEnvironment env)
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterGetAccessoryRoles)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterGetEffectiveObjectPermissions)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterGetGlobalUserPermissions)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterGetObjectTypeRightStatus)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterGetPowerUserPermissions)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterGetProjectAccessControlList)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterGetProjectRoleDescription)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterGetProjectUserRoles)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterGetUserRoleDescription)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterGetUserRolePrincipals)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterGetUserRoles)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterIsUserGroupExcludedFromProjectRole)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterIsUserGroupMemberOfProjectRole)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterIsUserGroupUsedInProjectRole)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterIsUserGroupUsedInUserRole)]
+        public void ExtendedPermissionsEventHandler(EventHandlerEnvironment env)
         {
             // This loop body runs exactly once; every early exit is a return from the method.
             do
@@ -149,7 +166,7 @@ namespace Fenleno.ExtensionKit.VAF
 
         public void UpdateExtensionMethodsModule(Config.Configuration old, Config.Configuration @new)
         {
-            TryEnrich(ExtensionMethodsModule, () => ExtensionMethodsModule.Update(this, old.ExtensionMethods, @new.ExtensionMethods, PersistentConfigurationPath), "There was an error updating module configuration.");
+            TryEnrich(ExtensionMethodsModule, () => ExtensionMethodsModule_OnConfigUpdate(old, @new), "There was an error updating module configuration.");
         }
 
         public IEnumerable<ValidationFinding> ValidateExtensionMethodsModule(Config.Configuration config)
@@ -157,7 +174,16 @@ namespace Fenleno.ExtensionKit.VAF
             return TryEnrich(ExtensionMethodsModule, () => ExtensionMethodsModule.Validate(config.ExtensionMethods), "There was an error validating module configuration.");
         }
 
-        private void ExtensionMethodsEventHandler(EventHandlerEnvironment env)
+        [EventHandler(MFEventHandlerType.MFEventHandlerBeforeCreateNewObjectFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCreateNewObjectFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckOutFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckInChanges)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerBeforeCheckInChangesFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterUndoCheckOutFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerBeforeDeleteFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterDeleteFinalize)]
+        public void ExtensionMethodsEventHandler(EventHandlerEnvironment env)
         {
             do
             {

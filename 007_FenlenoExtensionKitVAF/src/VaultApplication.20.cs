@@ -6,7 +6,7 @@ using Fenleno.ExtensionKit.Common.Config.Common;
 using Fenleno.ExtensionKit.Common.ScheduledRules;
 using Fenleno.ExtensionKit.Modules.AutoProperties.Config;
 using Fenleno.ExtensionKit.Modules.AutoNumberingProperties.Config;
-using Fenleno.ExtensionKit.Modules.ExtensionMethods.Config;
+using Fenleno.ExtensionKit.VAF.Config.ExtensionMethods;
 using Fenleno.ExtensionKit.Modules.PropertyBuilder.Config;
 using Fenleno.ExtensionKit.Modules.PropertyCalculations.Config;
 using AutomaticPropertyModuleExtMethodInput = Fenleno.ExtensionKit.Common.ExtensionMethods.AutomaticPropertyModuleExtMethodInput;
@@ -18,7 +18,7 @@ namespace Fenleno.ExtensionKit.VAF
     /// <summary>
     /// Main entry point for the M-Files Vault Application Framework (VAF) extension.
     /// </summary>
-    public partial class VaultApplication : VaultApplicationWithScheduledRules<Configuration>
+    public partial class VaultApplication : VaultApplicationWithScheduledRules<Config.Configuration>
     {
         #region Module_Methods
         /// <summary>

@@ -11,7 +11,7 @@ using Fenleno.ExtensionKit.VAF.Config;
 using Fenleno.ExtensionKit.Modules.AutoProperties.Config;
 using Fenleno.ExtensionKit.Modules.AutoNumberingProperties.Config;
 using Fenleno.ExtensionKit.Modules.PropertyCalculations.Config;
-using Fenleno.ExtensionKit.Modules.ExtensionMethods.Config;
+using Fenleno.ExtensionKit.VAF.Config.ExtensionMethods;
 using Fenleno.ExtensionKit.Common.Config.Common;
 using Fenleno.ExtensionKit.Common.ExtensionMethods;
 using Fenleno.ExtensionKit.Common.Helpers;
@@ -24,6 +24,7 @@ using Fenleno.ExtensionKit.Modules.AutoProperties;
 using Fenleno.ExtensionKit.Modules.AutoNumberingProperties;
 using Fenleno.ExtensionKit.Modules.ExtensionMethods;
 using Newtonsoft.Json;
+using MFilesAPI;
 
 namespace Fenleno.ExtensionKit.VAF
 {
@@ -38,7 +39,7 @@ namespace Fenleno.ExtensionKit.VAF
         public void UpdateOrchestratorModule(Config.Configuration old, Config.Configuration @new)
         {
             // Update the OrchestratorModule
-            TryEnrich(OrchestratorModule, () => OrchestratorModule?.UpdateConfiguration(this.PermanentVault, @new.Orchestrator), "There was an error updating module configuration.");
+            TryEnrich(OrchestratorModule, () => OrchestratorModule_OnConfigUpdate(old, @new), "There was an error updating module configuration.");
         }
         /// <summary>
         /// Method that validates the given configuration
@@ -47,9 +48,21 @@ namespace Fenleno.ExtensionKit.VAF
         /// <returns></returns>
         public IEnumerable<ValidationFinding> ValidateOrchestratorModule(Config.Configuration config)
         {
-            return TryEnrich(OrchestratorModule, () => OrchestratorModule?.ValidateConfiguration(this.PermanentVault, config.Orchestrator), "There was an error validating module configuration.");
+            return TryEnrich(OrchestratorModule, () => OrchestratorModule_ValidateConfig(config), "There was an error validating module configuration.");
         }
-        private void OrchestratorEventHandler(EventHandlerEnvironment env)
+        [EventHandler(MFEventHandlerType.MFEventHandlerBeforeCreateNewObjectFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCreateNewObjectFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckOutFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckInChanges)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterUndoCheckOutFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerBeforeDeleteFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterDeleteFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerBeforeAddFileFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerBeforeRemoveFileFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterDestroy)]
+        [EventHandler(MFEventHandlerType.MFAdvancedEventHandlerAssociatedObjectVersionsInsertFinalize)]
+        public void OrchestratorEventHandler(EventHandlerEnvironment env)
         {
             if (env?.ObjVerEx == null)
                 return;

@@ -6,6 +6,7 @@ using MFiles.VAF.Configuration.AdminConfigurations;
 using Fenleno.ExtensionKit.VAF.Config;
 using Fenleno.ExtensionKit.Modules.AutoProperties;
 using MFiles.VAF.Common;
+using MFilesAPI;
 
 namespace Fenleno.ExtensionKit.VAF
 {
@@ -291,12 +292,13 @@ namespace Fenleno.ExtensionKit.VAF
         /// <param name="updateExternals">Is an update to all external systems needed?</param>
         protected override void OnConfigurationUpdated(Fenleno.ExtensionKit.VAF.Config.Configuration oldConfiguration, bool isValid, bool updateExternals)
         {
-            using (var op = new Common.Config.Common.Logging.Operation(af, "Configuration update", NLog.LogLevel.Debug, NLog.LogLevel.Trace))
+            using (var op = new Fenleno.ExtensionKit.Common.Config.Common.Logging.Operation(af, "Configuration update", NLog.LogLevel.Debug, NLog.LogLevel.Trace))
             {
                 base.OnConfigurationUpdated(oldConfiguration, isValid, updateExternals);
                 // Modules are updated before the task queues, and both receive the old
                 // configuration so they can compare it with the new one.
                 UpdateModules(oldConfiguration);
+                OnConfigUpdate(PermanentVault, Configuration, oldConfiguration);
                 UpdateTaskQueues(oldConfiguration);
                 // The operation is marked complete only when every step above succeeds; an
                 // exception skips this line.
@@ -343,7 +345,7 @@ namespace Fenleno.ExtensionKit.VAF
         /// through the same wrapper as the calls that use it.
         /// </summary>
         private void InitializeAutoPropertiesModule() =>
-            Enrich(null, () => new AutoPropertiesModule(this));
+            Enrich(null, CreateAutoPropertiesModule);
 
         /// <summary>
         /// Update the AutoPropertiesModule when the configurations value changes
@@ -351,7 +353,7 @@ namespace Fenleno.ExtensionKit.VAF
         /// <param name="old"></param>
         /// <param name="new"></param>
         public void UpdateAutoPropertiesModule(Config.Configuration old, Config.Configuration @new) =>
-            TryEnrich(AutoPropertiesModule, () => AutoPropertiesModule.Update(old, @new),
+            TryEnrich(AutoPropertiesModule, () => AutoPropertiesModule_OnConfigUpdate(old, @new),
                     $"There was an error updating module configuration.");
 
         /// <summary>
@@ -360,7 +362,7 @@ namespace Fenleno.ExtensionKit.VAF
         /// <param name="config">configuration to be validated</param>
         /// <returns></returns>
         public IEnumerable<ValidationFinding> ValidateAutoPropertiesModule(Config.Configuration config) =>
-            TryEnrich(AutoPropertiesModule, () => AutoPropertiesModule.Validate(config),
+            TryEnrich(AutoPropertiesModule, () => AutoPropertiesModule_ValidateConfig(config),
                     $"There was an error validating module configuration.");
 
         /// <summary>
@@ -377,7 +379,14 @@ namespace Fenleno.ExtensionKit.VAF
         /// The event is skipped when React rejects it, or when the module was never created or is
         /// turned off.
         /// </summary>
-        private void MacroPropertiesEventHandler(MFiles.VAF.Common.EventHandlerEnvironment env)
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCreateNewObjectFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckOutFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterAddFile)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterAddShortcutFile)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterAddFolder)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterAddReferencedFolder)]
+        public void MacroPropertiesEventHandler(MFiles.VAF.Common.EventHandlerEnvironment env)
         {
             if (!React(env))
                 return;

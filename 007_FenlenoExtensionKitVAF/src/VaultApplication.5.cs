@@ -105,7 +105,7 @@ namespace Fenleno.ExtensionKit.VAF
                     MainKey = MainKey,
                     AltKey = AltKey
                 };
-                License = new LicenseManagerBase<Common.License>(decoder);
+                License = new LicenseManagerBase<Fenleno.ExtensionKit.Common.License>(decoder);
             }
             catch (Exception e)
             {
@@ -239,7 +239,7 @@ namespace Fenleno.ExtensionKit.VAF
         }
         public void InitializePropertyOperationsModule()
         {
-            Enrich<PropertyOperationsModule>(null, EnrichPropertyOperationsModule);
+            Enrich<PropertyOperationsModule>(null, CreatePropertyOperationsModule);
         }
 
         public void UpdatePropertyOperationsModule(Config.Configuration old, Config.Configuration @new)
@@ -248,14 +248,14 @@ namespace Fenleno.ExtensionKit.VAF
             {
                 try
                 {
-                    PropertyOperationsModule?.UpdateConfiguration(@new.PropertyOperations);
+                    PropertyOperationsModule_OnConfigUpdate(old, @new);
                 }
                 catch (Exception)
                 {
                     // If applying the new settings fails, the module is put back on the previous
                     // configuration before the exception is rethrown, so it is not left
                     // half-updated.
-                    PropertyOperationsModule?.UpdateConfiguration(old.PropertyOperations);
+                    PropertyOperationsModule_OnConfigUpdate(@new, old);
                     throw;
                 }
             }, "There was an error updating module configuration.");
@@ -265,10 +265,13 @@ namespace Fenleno.ExtensionKit.VAF
         {
             // Unlike the update methods, the module is used without a null check inside the
             // delegate.
-            return TryEnrich(PropertyOperationsModule, () => PropertyOperationsModule.ValidateConfiguration(config.PropertyOperations), "There was an error validating module configuration.");
+            return TryEnrich(PropertyOperationsModule, () => PropertyOperationsModule_ValidateConfig(config), "There was an error validating module configuration.");
         }
 
-        private void CopyPropertiesEventHandler(EventHandlerEnvironment env)
+        [EventHandler(MFEventHandlerType.MFEventHandlerBeforeCreateNewObjectFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCreateNewObjectFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerBeforeCheckInChangesFinalize)]
+        public void CopyPropertiesEventHandler(EventHandlerEnvironment env)
         {
             if (env?.ObjVerEx == null)
                 return;
@@ -287,7 +290,7 @@ namespace Fenleno.ExtensionKit.VAF
         }
         private void InitializeDocumentProcessingModule()
         {
-            Enrich<DocumentProcessingModule>(null, EnrichDocumentProcessingModule);
+            Enrich<DocumentProcessingModule>(null, CreateDocumentProcessingModule);
         }
 
         public void UpdateDocumentProcessingModule(Config.Configuration old, Config.Configuration @new)
@@ -296,13 +299,13 @@ namespace Fenleno.ExtensionKit.VAF
             {
                 try
                 {
-                    DocumentProcessingModule?.UpdateConfiguration(@new.DocumentProcessing);
+                    DocumentProcessingModule_OnConfigUpdate(old, @new);
                 }
                 catch (Exception)
                 {
                     // Rolls back to the old document-processing settings before rethrowing, as
                     // with property operations.
-                    DocumentProcessingModule?.UpdateConfiguration(old.DocumentProcessing);
+                    DocumentProcessingModule_OnConfigUpdate(@new, old);
                     throw;
                 }
             }, "There was an error updating module configuration.");
@@ -310,7 +313,7 @@ namespace Fenleno.ExtensionKit.VAF
 
         public IEnumerable<ValidationFinding> ValidateDocumentProcessingModule(Config.Configuration config)
         {
-            return TryEnrich(DocumentProcessingModule, () => DocumentProcessingModule.ValidateConfiguration(config.DocumentProcessing), "There was an error validating module configuration.");
+            return TryEnrich(DocumentProcessingModule, () => DocumentProcessingModule_ValidateConfig(config), "There was an error validating module configuration.");
         }
     }
 }

@@ -47,7 +47,7 @@ namespace Fenleno.ExtensionKit.VAF
 
         public void UpdateObjectCreatorModule(Fenleno.ExtensionKit.VAF.Config.Configuration old, Fenleno.ExtensionKit.VAF.Config.Configuration @new) => this.TryEnrich(ObjectCreatorModule, () =>
         {
-            ObjectCreatorModule.Update(this, old?.ObjectCreator, @new?.ObjectCreator);
+            ObjectCreatorModule_OnConfigUpdate(old, @new);
             ObjectCreatorModule.SetEventEnabled(old?.ModuleSettings?.ReactivateOnAnyConfigurationChange ?? true);
         }, "There was an error updating module configuration.");
 
@@ -74,7 +74,7 @@ namespace Fenleno.ExtensionKit.VAF
 
         public void UpdatePropertyBuilderModule(Fenleno.ExtensionKit.VAF.Config.Configuration old, Fenleno.ExtensionKit.VAF.Config.Configuration @new) => this.TryEnrich(PropertyBuilderModule, () =>
         {
-            PropertyBuilderModule.Update(this, old?.PropertyBuilder, @new?.PropertyBuilder);
+            PropertyBuilderModule_OnConfigUpdate(old, @new);
             PropertyBuilderModule.SetEventEnabled(old?.ModuleSettings?.ReactivateOnAnyConfigurationChange ?? true);
         }, "There was an error updating module configuration.");
 
@@ -117,7 +117,7 @@ namespace Fenleno.ExtensionKit.VAF
 
         public void UpdateValidatorModule(Fenleno.ExtensionKit.VAF.Config.Configuration old, Fenleno.ExtensionKit.VAF.Config.Configuration @new) => this.TryEnrich(ValidatorModule, () =>
         {
-            ValidatorModule.Update(this, old?.Validator, @new?.Validator);
+            ValidatorModule_OnConfigUpdate(old, @new);
             ValidatorModule.SetEventEnabled(old?.ModuleSettings?.ReactivateOnAnyConfigurationChange ?? true);
         }, "There was an error updating module configuration.");
 

@@ -36,10 +36,12 @@ using NLog;
 using MFiles.VAF.Configuration;
 using MFiles.VAF.Configuration.AdminConfigurations;
 using MFilesAPI;
+using Fenleno.ExtensionKit.VAF.ExtensionMethods;
+using Fenleno.ExtensionKit.VAF.HttpIntegration;
 
 namespace Fenleno.ExtensionKit.VAF
 {
-    public partial class VaultApplication : VaultApplicationWithScheduledRules<Configuration>
+    public partial class VaultApplication : VaultApplicationWithScheduledRules<Config.Configuration>
     {
         #region "Update Configurations"
 
@@ -95,6 +97,12 @@ namespace Fenleno.ExtensionKit.VAF
             });
         }
 
+        [EventHandler(MFEventHandlerType.MFEventHandlerBeforeCreateNewObjectFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCreateNewObjectFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckOutFinalize)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckInChanges)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterUndoCheckOutFinalize)]
         public void AssignmentsEventHandler(EventHandlerEnvironment env)
         {
             // React decides whether this event should be processed at all; when it returns false
@@ -121,6 +129,7 @@ namespace Fenleno.ExtensionKit.VAF
             });
         }
 
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize)]
         public void AssignmentsEventHandlerAfterCheckin(EventHandlerEnvironment env)
         {
             // Same guard as the check-out handler: skip the event unless React accepts it, and

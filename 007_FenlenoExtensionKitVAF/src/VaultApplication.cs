@@ -114,7 +114,7 @@ namespace Fenleno.ExtensionKit.VAF
         /// renaming the class changes the key and the stored state with it.
         /// </summary>
         public void InitializeExcelIntegrationModule()
-            => Enrich(null, () => ExcelIntegrationModule = new ExcelIntegrationModule(PersistentState.ExclusiveSection(nameof(ExcelIntegrationModule))));
+            => Enrich(null, CreateExcelIntegrationModule);
 
         /// <summary>
         /// The old configuration is null on the first load, so it is passed with a
@@ -167,8 +167,8 @@ namespace Fenleno.ExtensionKit.VAF
         /// <summary>
         /// The generated license, if used.
         /// </summary>
-        public Common.License LicenseContent 
-            => base.License is not null && base.License.HasContent ? base.License.Content<Common.License>() : null;
+        public Fenleno.ExtensionKit.Common.License LicenseContent 
+            => base.License is not null && base.License.HasContent ? base.License.Content<Fenleno.ExtensionKit.Common.License>() : null;
 
         public override string GetDashboardContent(IConfigurationRequestContext context)
         {
@@ -297,7 +297,7 @@ namespace Fenleno.ExtensionKit.VAF
         /// Same pattern as the Excel integration module, with its own persistent state section.
         /// </summary>
         public void InitializeExcelWriterModule()
-            => Enrich(null, () => ExcelWriterModule = new ExcelWriterModule(PersistentState.ExclusiveSection(nameof(ExcelWriterModule))));
+            => Enrich(null, CreateExcelWriterModule);
 
         /// <summary>
         /// As with the Excel integration module, the old configuration may be null on first load,

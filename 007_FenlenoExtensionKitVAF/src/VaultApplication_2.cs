@@ -45,7 +45,7 @@ namespace Fenleno.ExtensionKit.VAF
         /// Blocks the calling thread for the module's configured delay before its rules run; any
         /// failure is only logged as a warning, so rules still run without the delay.
         /// </summary>
-        private void WaitForConfiguredAmountOfTime(IEKModule module, IEnumerable<(string RuleName, Common.Config.Common.TriggerMatchType RuleMatchType)>? rules)
+        private void WaitForConfiguredAmountOfTime(IEKModule module, IEnumerable<(string RuleName, Fenleno.ExtensionKit.Common.Config.Common.TriggerMatchType RuleMatchType)>? rules)
         {
             try
             {
@@ -164,7 +164,7 @@ namespace Fenleno.ExtensionKit.VAF
                     // loop below runs zero times.
                     var runOnceRules = module?.GetRunOnceRules()?.Where(r => r is not null && r.Enabled);
 
-                    foreach (var rule in runOnceRules ?? new Common.Config.Common.Rules.TriggerBasedRule[0])
+                    foreach (var rule in runOnceRules ?? new Fenleno.ExtensionKit.Common.Config.Common.Rules.TriggerBasedRule[0])
                     {
                         try
                         {

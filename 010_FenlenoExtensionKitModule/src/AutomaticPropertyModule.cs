@@ -13,7 +13,6 @@ using Fenleno.ExtensionKit.Common.Config.Environments;
 using Fenleno.VAF.Helpers.Extensions;
 using MFiles.VAF.Common.Core;
 using Fenleno.ExtensionKit.Common.Helpers.Extensions;
-using Fenleno.VAF.Helpers.Extensions.MFilesAPI;
 using Fenleno.ExtensionKit.Common.ExtMethods;
 
 namespace Fenleno.ExtensionKit.Module

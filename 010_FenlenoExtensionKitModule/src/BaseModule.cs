@@ -208,6 +208,15 @@ namespace Fenleno.ExtensionKit.Module
             return errors;
         }
 
+        /// <summary>
+        /// Takes the new module configuration and environments - available to override in module childs
+        /// </summary>
+        public virtual void OnConfigUpdate(Vault vault, T oldConfig, T newConfig, EnvironmentsConfiguration env)
+        {
+            Config = newConfig;
+            Environment = env;
+        }
+
 
         /// <summary>
         /// Executes an extension method

@@ -17,6 +17,10 @@ using Fenleno.ExtensionKit.ConfigurationMapper.Exceptions;
 using Newtonsoft.Json.Schema;
 using Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.OnPath.CastAction;
 using Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.Anywhere;
+using Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.AddAction;
+using Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.ArrayValuesAction;
+using Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.CastAction;
+
 
 namespace Fenleno.ExtensionKit.ConfigurationMapper
 {

@@ -104,7 +104,7 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration
             
             switch (rule.TargetType)
             {
-                case WordActionTargetType.MFiles:
+                case WordIntegrationTargetType.MFiles:
                     MFilesActions.ExecuteMFilesActions(rule, source, mainFile, out updates, out objectsForCreation);
                     return;
                 

@@ -106,12 +106,13 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter
                         Config
                     ).ExecuteAction(rule, target, vault, (CopyModeExt?)rule?.SourceMode ?? CopyModeExt.LatestVersion) != null;
 
-                // A null action or null settings also reaches this branch, because no pattern
-                // above matches null.
+                // The other settings types (ReplaceHeaderFooter, UpdateStyles, CopyContentFromBookmark,
+                // ApplyFullTemplate) get their action from FileActionFactory, which throws for a null or
+                // unsupported settings type.
                 default:
-                    // The thrown message names the module but not the settings type that was not
-                    // matched.
-                    throw new InvalidOperationException($"Unsupported {Name} action type: settings");
+                    var fileAction = Helpers.FileActionFactory.CreateAction(rule, action, actionSettings, Config);
+                    fileAction.ErrorHandlingBehaviour = rule?.ErrorHandlingBehaviour ?? fileAction.ErrorHandlingBehaviour;
+                    return fileAction.ExecuteAction(rule, target, vault, (CopyModeExt?)rule?.SourceMode ?? CopyModeExt.LatestVersion) != null;
             }
         }
     }

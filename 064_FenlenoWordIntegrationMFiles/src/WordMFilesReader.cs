@@ -6,7 +6,7 @@ using System.Linq;
 using Fenleno.VAF.Helpers.Extensions;
 using MFilesAPI.Extensions;
 using Fenleno.VAF.Helpers.Helpers;
-using Fenleno.WordIntegration.Core.WordReader;
+using Fenleno.WordIntegration.Core;
 
 namespace Fenleno.WordIntegration.MFiles
 {

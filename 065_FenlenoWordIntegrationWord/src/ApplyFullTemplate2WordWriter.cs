@@ -36,7 +36,7 @@ namespace Fenleno.WordIntegration.Word
                 {
                     // Always replaces every header and footer, whatever type a caller might want;
                     // the configurable variant is ReplaceHeaderFooter2WordWriter.
-                    targetDoc.ReplaceHeaderFooter(templateDoc, ReplaceHeaderFooterType.ReplaceAll);
+                    targetDoc.ReplaceHeaderFooter(templateDoc, ReplaceHeaderFooterType.Both);
                 }
                 catch (Exception exception)
                 {

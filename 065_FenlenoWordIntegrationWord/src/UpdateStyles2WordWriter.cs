@@ -30,13 +30,13 @@ namespace Fenleno.WordIntegration.Word
                 // resaved target.
                 switch (config.StyleType)
                 {
-                    case UpdateStyleType.Paragraph:
+                    case UpdateStyleType.Paragraphs:
                         UpdateParagraphStyles(templateDoc, targetDoc);
                         break;
-                    case UpdateStyleType.Table:
+                    case UpdateStyleType.Tables:
                         UpdateTableStyles(templateDoc, targetDoc);
                         break;
-                    case UpdateStyleType.ParagraphAndHeading:
+                    case UpdateStyleType.Headings:
                         UpdateParagraphStyles(templateDoc, targetDoc, includeHeadings: true);
                         break;
                     case UpdateStyleType.All:

@@ -17,7 +17,7 @@ namespace Aspose.Words
     public enum HeaderFooterType { HeaderEven, HeaderPrimary, FooterEven, FooterPrimary, HeaderFirst, FooterFirst }
     public enum ProtectionType { AllowOnlyRevisions = 0, AllowOnlyComments = 1, AllowOnlyFormFields = 2, ReadOnly = 3, NoProtection = -1 }
 
-    public static class ControlChar
+    public static partial class ControlChar
     {
         public const string Cr = "\r";
         public const string CrLf = "\r\n";
@@ -36,7 +36,7 @@ namespace Aspose.Words
         public const char TabChar = '\t';
     }
 
-    public abstract class DocumentBase : CompositeNode
+    public abstract partial class DocumentBase : CompositeNode
     {
         protected DocumentBase() : base(null) { Styles = new StyleCollection(this); }
         public override DocumentBase Document => this;
@@ -56,12 +56,14 @@ namespace Aspose.Words
         }
     }
 
-    public class Document : DocumentBase
+    public partial class Document : DocumentBase
     {
         internal byte[] SourcePackage;          // the docx package this document was loaded from (kept for round trip)
         internal Dictionary<string, byte[]> Images = new Dictionary<string, byte[]>();
 
         public override NodeType NodeType => NodeType.Document;
+        private Lists.ListCollection _lists;
+        public Lists.ListCollection Lists { get => _lists ?? (_lists = new Lists.ListCollection(this)); internal set => _lists = value; }
         public LoadFormat OriginalLoadFormat { get; internal set; } = LoadFormat.Docx;
         public string OriginalFileName { get; internal set; }
         public ProtectionType ProtectionType { get; internal set; } = ProtectionType.NoProtection;
@@ -118,6 +120,7 @@ namespace Aspose.Words
             d.Styles = Styles.CloneFor(d);
             d.SetDocument(d);
             d.Watermark = new Watermark(d);
+            d._lists = _lists?.CloneFor(d);
             return d;
         }
 
@@ -164,7 +167,7 @@ namespace Aspose.Words
                     break;
                 case SaveFormat.Docx: case SaveFormat.Docm: case SaveFormat.Dotx: case SaveFormat.Dotm: case SaveFormat.Doc: case SaveFormat.Dot:
                     // Doc (binary Word) is not written by any served package: it is saved as OOXML.
-                    DocxIO.Save(this, stream, saveOptions as OoxmlSaveOptions);
+                    DocxIO.Save(this, stream, saveOptions as OoxmlSaveOptions ?? (saveOptions is DocSaveOptions ds ? new OoxmlSaveOptions(SaveFormat.Docx) { Password = ds.Password } : null));
                     break;
                 default:
                     throw new NotSupportedException($"Saving as {saveOptions.SaveFormat} is not supported by this stand-in.");
@@ -186,9 +189,9 @@ namespace Aspose.Words
         }
     }
 
-    public class SaveOutputParameters { public string ContentType { get; internal set; } }
+    public partial class SaveOutputParameters { public string ContentType { get; internal set; } }
 
-    public class BuiltInDocumentProperties
+    public partial class BuiltInDocumentProperties
     {
         public string Title { get; set; }
         public string Author { get; set; }
@@ -196,7 +199,7 @@ namespace Aspose.Words
         public int Pages { get; set; }
     }
 
-    public class Section : CompositeNode
+    public partial class Section : CompositeNode
     {
         public Section(DocumentBase doc) : base(doc) { PageSetup = new PageSetup(); }
         public override NodeType NodeType => NodeType.Section;
@@ -216,7 +219,7 @@ namespace Aspose.Words
     public enum SectionStart { Continuous, NewColumn, NewPage, EvenPage, OddPage }
     public enum Orientation { Portrait = 1, Landscape = 2 }
 
-    public class PageSetup
+    public partial class PageSetup
     {
         public double PageWidth { get; set; } = 595.3;    // A4 in points
         public double PageHeight { get; set; } = 841.9;
@@ -234,7 +237,7 @@ namespace Aspose.Words
     }
 
     /// <summary>The main text of a section.</summary>
-    public abstract class Story : CompositeNode
+    public abstract partial class Story : CompositeNode
     {
         protected Story(DocumentBase doc) : base(doc) { }
         public ParagraphCollection Paragraphs => new ParagraphCollection(this);
@@ -244,7 +247,7 @@ namespace Aspose.Words
         public void DeleteShapes() { foreach (var s in GetChildNodes(NodeType.Shape, true).ToArray()) s.Remove(); }
     }
 
-    public class Body : Story
+    public partial class Body : Story
     {
         public Body(DocumentBase doc) : base(doc) { }
         public override NodeType NodeType => NodeType.Body;
@@ -252,7 +255,7 @@ namespace Aspose.Words
         public void EnsureMinimum() { if (LastParagraph == null) AppendChild(new Paragraph(Document)); }
     }
 
-    public class HeaderFooter : Story
+    public partial class HeaderFooter : Story
     {
         public HeaderFooter(DocumentBase doc, HeaderFooterType headerFooterType) : base(doc) { HeaderFooterType = headerFooterType; }
         public override NodeType NodeType => NodeType.HeaderFooter;
@@ -263,7 +266,7 @@ namespace Aspose.Words
     }
 
     /// <summary>A piece of OOXML the model does not interpret, written back as it was read.</summary>
-    public class RawNode : Node
+    public partial class RawNode : Node
     {
         internal string Xml;
         internal string Text;
@@ -274,7 +277,7 @@ namespace Aspose.Words
 
     public enum WatermarkType { Text, Image, None }
 
-    public class Watermark
+    public partial class Watermark
     {
         private readonly Document _doc;
         internal Watermark(Document doc) { _doc = doc; }
@@ -307,7 +310,7 @@ namespace Aspose.Words
     }
 
     /// <summary>Licence stand-in: no licence can be set here; SetLicense always refuses.</summary>
-    public class License
+    public partial class License
     {
         public void SetLicense(string licenseName) => throw new InvalidOperationException("No Aspose.Words licence is available in this build; the licence was not set.");
         public void SetLicense(Stream stream) => throw new InvalidOperationException("No Aspose.Words licence is available in this build; the licence was not set.");

@@ -7,7 +7,7 @@ using Aspose.Words.Drawing;
 
 namespace Aspose.Words
 {
-    public class DocumentBuilder
+    public partial class DocumentBuilder
     {
         private Paragraph _para;     // paragraph holding the cursor
         private Node _before;        // inline node the cursor stands before; null = end of paragraph
@@ -241,7 +241,7 @@ namespace Aspose.Words
         }
     }
 
-    public static class ConvertUtil
+    public static partial class ConvertUtil
     {
         public static double PixelToPoint(double pixels) => PixelToPoint(pixels, 96);
         public static double PixelToPoint(double pixels, double resolution) => pixels * 72.0 / resolution;

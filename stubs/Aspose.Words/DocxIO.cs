@@ -15,11 +15,11 @@ using Aspose.Words.Tables;
 
 namespace Aspose.Words
 {
-    public class UnsupportedFileFormatException : Exception { public UnsupportedFileFormatException(string m) : base(m) { } }
-    public class IncorrectPasswordException : Exception { public IncorrectPasswordException(string m) : base(m) { } }
-    public class FileCorruptedException : Exception { public FileCorruptedException(string m, Exception inner) : base(m, inner) { } }
+    public partial class UnsupportedFileFormatException : Exception { public UnsupportedFileFormatException(string m) : base(m) { } }
+    public partial class IncorrectPasswordException : Exception { public IncorrectPasswordException(string m) : base(m) { } }
+    public partial class FileCorruptedException : Exception { public FileCorruptedException(string m, Exception inner) : base(m, inner) { } }
 
-    internal static class DocxIO
+    internal static partial class DocxIO
     {
         private const string RelNs = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
 
@@ -29,12 +29,10 @@ namespace Aspose.Words
             var ms = new MemoryStream();
             stream.CopyTo(ms);
             var bytes = ms.ToArray();
-            if (bytes.Length >= 4 && bytes[0] == 0xD0 && bytes[1] == 0xCF && bytes[2] == 0x11 && bytes[3] == 0xE0)
+            if (OoxmlCrypto.IsCompoundFile(bytes))
             {
-                // An OLE compound file: a binary .doc or a password-encrypted .docx. No served package reads either.
-                if (!string.IsNullOrEmpty(options?.Password))
-                    throw new IncorrectPasswordException("The document is encrypted; decrypting Office documents is not supported by this stand-in.");
-                throw new UnsupportedFileFormatException("Binary Word (.doc) and encrypted documents are not supported by this stand-in; only .docx.");
+                // An OLE compound file: a password-encrypted .docx (decrypted here) or a binary .doc (not read).
+                bytes = OoxmlCrypto.Decrypt(bytes, options?.Password);
             }
             if (bytes.Length < 4 || bytes[0] != 0x50 || bytes[1] != 0x4B)
                 throw new UnsupportedFileFormatException("The file is not a .docx (OOXML) document.");
@@ -48,6 +46,7 @@ namespace Aspose.Words
                     var main = wd.MainDocumentPart;
                     if (wd.DocumentType == WordprocessingDocumentType.Template) doc.OriginalLoadFormat = LoadFormat.Dotx;
                     ReadStyles(doc, main.StyleDefinitionsPart?.Styles);
+                    ReadLists(doc, main.NumberingDefinitionsPart?.Numbering);
                     var settings = main.DocumentSettingsPart?.Settings;
                     bool evenOdd = settings?.GetFirstChild<W.EvenAndOddHeaders>() != null;
                     var prot = settings?.GetFirstChild<W.DocumentProtection>();
@@ -114,6 +113,43 @@ namespace Aspose.Words
             }
         }
 
+        private static void ReadLists(Document doc, W.Numbering numbering)
+        {
+            if (numbering == null) return;
+            foreach (var num in numbering.Elements<W.NumberingInstance>())
+            {
+                int aid = num.AbstractNumId?.Val?.Value ?? -1;
+                var abs = numbering.Elements<W.AbstractNum>().FirstOrDefault(a => a.AbstractNumberId?.Value == aid);
+                doc.Lists.Items.Add(new Lists.List(doc, num.NumberID?.Value ?? 0, aid, num.OuterXml, abs?.OuterXml));
+            }
+        }
+
+        private static void WriteLists(Document doc, MainDocumentPart main)
+        {
+            var added = doc.Lists.Where(l => l.Added).ToList();
+            if (added.Count == 0) return;
+            var part = main.NumberingDefinitionsPart ?? main.AddNewPart<NumberingDefinitionsPart>();
+            if (part.Numbering == null) part.Numbering = new W.Numbering();
+            var numbering = part.Numbering;
+            // Identifiers are made unique against what the part already holds.
+            int nextAbs = numbering.Elements<W.AbstractNum>().Select(a => a.AbstractNumberId?.Value ?? 0).DefaultIfEmpty(-1).Max() + 1;
+            int nextNum = numbering.Elements<W.NumberingInstance>().Select(n => n.NumberID?.Value ?? 0).DefaultIfEmpty(0).Max() + 1;
+            foreach (var l in added)
+            {
+                if (l.AbstractXml == null || l.NumXml == null) continue;
+                var abs = new W.AbstractNum(l.AbstractXml) { AbstractNumberId = nextAbs };
+                abs.RemoveAllChildren<W.Nsid>();
+                var lastAbs = numbering.Elements<W.AbstractNum>().LastOrDefault();
+                if (lastAbs != null) numbering.InsertAfter(abs, lastAbs); else numbering.PrependChild(abs);
+                var num = new W.NumberingInstance(l.NumXml) { NumberID = nextNum };
+                num.AbstractNumId = new W.AbstractNumId { Val = nextAbs };
+                numbering.AppendChild(num);
+                l.ListId = nextNum; l.AbstractId = nextAbs; l.Added = false;
+                nextAbs++; nextNum++;
+            }
+            numbering.Save();
+        }
+
         private static ParagraphAlignment Align(W.JustificationValues v)
             => v == W.JustificationValues.Center ? ParagraphAlignment.Center : v == W.JustificationValues.Right || v == W.JustificationValues.End ? ParagraphAlignment.Right
              : v == W.JustificationValues.Both ? ParagraphAlignment.Justify : v == W.JustificationValues.Distribute ? ParagraphAlignment.Distributed : ParagraphAlignment.Left;
@@ -177,7 +213,11 @@ namespace Aspose.Words
                     case W.SectionProperties _: return null;
                     case W.BookmarkStart bs: return null;
                     case W.BookmarkEnd be: return null;
-                    default: return new RawNode(Doc, el.OuterXml, el.InnerText);
+                    default:
+                        // Block content controls and the like: their paragraphs' text, each ending with a paragraph break.
+                        var paras = el.Descendants<W.Paragraph>().ToList();
+                        var text = paras.Count > 0 ? string.Concat(paras.Select(p => p.InnerText + ControlChar.ParagraphBreak)) : el.InnerText;
+                        return new RawNode(Doc, el.OuterXml, text);
                 }
             }
 
@@ -296,6 +336,7 @@ namespace Aspose.Words
                         case W.NoBreakHyphen _: sb.Append('\u001e'); break;
                         case W.Drawing _:
                         case W.Picture _:
+                        case AlternateContent _ when c.Descendants<W.Drawing>().Any() || c.Descendants<W.Picture>().Any():
                             Flush();
                             para.AppendChild(ReadShape(c, r, part));
                             break;
@@ -325,6 +366,13 @@ namespace Aspose.Words
                 var ext = Regex.Match(xml, "<wp:extent cx=\"(\\d+)\" cy=\"(\\d+)\"");
                 if (ext.Success) { shape.Width = long.Parse(ext.Groups[1].Value) / 12700.0; shape.Height = long.Parse(ext.Groups[2].Value) / 12700.0; }
                 shape.WrapType = xml.Contains("<wp:inline") ? WrapType.Inline : WrapType.None;
+                // Text box content becomes the shape's children (editable); it is written back into the kept XML.
+                var txbx = el.Descendants<W.TextBoxContent>().FirstOrDefault();
+                if (txbx != null)
+                {
+                    shape.HasTextBoxContent = true;
+                    foreach (var b in txbx.ChildElements) { var n = Block(b, part); if (n != null) shape.AppendChild(n); }
+                }
                 var rid = Regex.Match(xml, "r:(?:embed|id)=\"([^\"]+)\"").Groups[1].Value;
                 if (rid.Length > 0)
                 {
@@ -343,8 +391,6 @@ namespace Aspose.Words
         // ---------------------------------------------------------------- save
         public static void Save(Document doc, Stream output, Saving.OoxmlSaveOptions options)
         {
-            if (!string.IsNullOrEmpty(options?.Password))
-                throw new NotSupportedException("Saving password-encrypted documents is not supported by this stand-in (no served package encrypts OOXML).");
             var ms = new MemoryStream();
             WordprocessingDocument wd;
             if (doc.SourcePackage != null)
@@ -369,6 +415,7 @@ namespace Aspose.Words
                 foreach (var hp in main.HeaderParts.ToList()) main.DeletePart(hp);
                 foreach (var fp in main.FooterParts.ToList()) main.DeletePart(fp);
                 WriteStyles(doc, main);
+                WriteLists(doc, main);
                 var settingsPart = main.DocumentSettingsPart ?? main.AddNewPart<DocumentSettingsPart>();
                 if (settingsPart.Settings == null) settingsPart.Settings = new W.Settings();
                 var settings = settingsPart.Settings;
@@ -414,6 +461,7 @@ namespace Aspose.Words
                 main.Document.Save();
             }
             ms.Position = 0;
+            if (!string.IsNullOrEmpty(options?.Password)) { OoxmlCrypto.Encrypt(ms.ToArray(), options.Password, output); return; }
             ms.CopyTo(output);
         }
 
@@ -665,7 +713,15 @@ namespace Aspose.Words
                         var rid = AddImage(part, s.ImageData.Bytes);
                         xml = Regex.Replace(xml, "r:(embed|id)=\"[^\"]+\"", m => $"r:{m.Groups[1].Value}=\"{rid}\"");
                     }
-                    return ParseInline(xml);
+                    var el = ParseInline(xml);
+                    if (s.HasTextBoxContent && el != null)
+                        foreach (var txbx in el.Descendants<W.TextBoxContent>().ToList())
+                        {
+                            txbx.RemoveAllChildren();
+                            foreach (var n in s.Children) { var b = Block(n, part); if (b != null) txbx.AppendChild(b); }
+                            if (!txbx.HasChildren) txbx.AppendChild(new W.Paragraph());
+                        }
+                    return el;
                 }
                 var id = _shapeId++;
                 if (s.ShapeType == ShapeType.Image && s.ImageData.HasImage) return Picture(s, part, id);
@@ -736,7 +792,9 @@ namespace Aspose.Words
                 var name = string.IsNullOrEmpty(s.Name) ? "Shape" + id : s.Name;
                 var type = s.ShapeType == ShapeType.TextPlainText ? " type=\"#_x0000_t136\"" : s.ShapeType == ShapeType.TextBox ? " type=\"#_x0000_t202\"" : "";
                 var tag = s.ShapeType == ShapeType.Rectangle && !s.HasChildNodes && s.Fill.ImageBytes == null ? "v:rect" : "v:shape";
-                var shapeXml = $"<{tag} id=\"{Esc(name)}\" o:spid=\"_x0000_s{id}\"{type} style=\"{style}\" {fill} {stroke}>{inner}</{tag}>";
+                var shapeType = s.ShapeType == ShapeType.TextPlainText ? "<v:shapetype id=\"_x0000_t136\" coordsize=\"21600,21600\" o:spt=\"136\" path=\"m@7,l@8,m@5,21600l@6,21600e\"><v:path textpathok=\"t\" o:connecttype=\"custom\"/><v:textpath on=\"t\" fitshape=\"t\"/></v:shapetype>"
+                    : s.ShapeType == ShapeType.TextBox ? "<v:shapetype id=\"_x0000_t202\" coordsize=\"21600,21600\" o:spt=\"202\" path=\"m,l,21600r21600,l21600,xe\"><v:stroke joinstyle=\"miter\"/><v:path gradientshapeok=\"t\" o:connecttype=\"rect\"/></v:shapetype>" : "";
+                var shapeXml = shapeType + $"<{tag} id=\"{Esc(name)}\" o:spid=\"_x0000_s{id}\"{type} style=\"{style}\" {fill} {stroke}>{inner}</{tag}>";
                 var run = new W.Run();
                 run.InnerXml = $"<w:pict xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\" xmlns:v=\"urn:schemas-microsoft-com:vml\" xmlns:o=\"urn:schemas-microsoft-com:office:office\" xmlns:r=\"{RelNs}\">{shapeXml}</w:pict>";
                 return run;

@@ -13,7 +13,7 @@ namespace Aspose.Words.Drawing
     public enum HorizontalAlignment { None = 0, Default = 0, Left = 1, Center = 2, Right = 3, Inside = 4, Outside = 5 }
     public enum VerticalAlignment { None = -1, Inline = -1, Default = 0, Top = 1, Center = 2, Bottom = 3, Inside = 4, Outside = 5 }
 
-    public class Shape : CompositeNode
+    public partial class Shape : CompositeNode
     {
         public Shape(DocumentBase doc, ShapeType shapeType) : base(doc)
         {
@@ -22,6 +22,7 @@ namespace Aspose.Words.Drawing
         public override NodeType NodeType => NodeType.Shape;
         public ShapeType ShapeType { get; }
         internal string RawXml;            // shapes read from docx are written back as read
+        internal bool HasTextBoxContent;   // RawXml holds w:txbxContent, regenerated from the children
         public string Name { get; set; } = string.Empty;
         public string AlternativeText { get; set; } = string.Empty;
         public string Title { get; set; } = string.Empty;
@@ -60,9 +61,9 @@ namespace Aspose.Words.Drawing
         }
     }
 
-    public abstract class ShapePart { internal object MemberwiseCloneInternal() => MemberwiseClone(); }
+    public abstract partial class ShapePart { internal object MemberwiseCloneInternal() => MemberwiseClone(); }
 
-    public class ImageData : ShapePart
+    public partial class ImageData : ShapePart
     {
         internal byte[] Bytes;
         public byte[] ImageBytes { get => Bytes; set => Bytes = value; }
@@ -76,7 +77,7 @@ namespace Aspose.Words.Drawing
         internal ImageData Clone() => (ImageData)MemberwiseClone();
     }
 
-    public class TextBox : ShapePart
+    public partial class TextBox : ShapePart
     {
         public bool FitShapeToText { get; set; }
         public double InternalMarginBottom { get; set; } = 3.6;
@@ -85,7 +86,7 @@ namespace Aspose.Words.Drawing
         public double InternalMarginRight { get; set; } = 7.2;
     }
 
-    public class TextPath : ShapePart
+    public partial class TextPath : ShapePart
     {
         public string Text { get; set; } = string.Empty;
         public string FontFamily { get; set; } = "Arial";
@@ -95,7 +96,7 @@ namespace Aspose.Words.Drawing
         public bool On { get; set; } = true;
     }
 
-    public class Fill : ShapePart
+    public partial class Fill : ShapePart
     {
         public bool Visible { get; set; } = true;
         public Color Color { get; set; } = Color.White;
@@ -107,7 +108,7 @@ namespace Aspose.Words.Drawing
         internal Fill Clone() => (Fill)MemberwiseClone();
     }
 
-    public class Stroke : ShapePart
+    public partial class Stroke : ShapePart
     {
         public bool On { get; set; } = true;
         public Color Color { get; set; } = Color.Black;

@@ -4,7 +4,7 @@ using System.Drawing;
 
 namespace Aspose.Words.Fields
 {
-    public class BarcodeParameters
+    public partial class BarcodeParameters
     {
         public string BarcodeType { get; set; }
         public string BarcodeValue { get; set; }
@@ -31,7 +31,7 @@ namespace Aspose.Words.Fields
         Image GetOldBarcodeImage(BarcodeParameters parameters);
     }
 
-    public class FieldOptions
+    public partial class FieldOptions
     {
         public IBarcodeGenerator BarcodeGenerator { get; set; }
     }

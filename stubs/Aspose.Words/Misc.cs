@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Aspose.Words.Loading
 {
-    public class LoadOptions
+    public partial class LoadOptions
     {
         public LoadOptions() { }
         public LoadOptions(string password) { Password = password; }
@@ -20,7 +20,7 @@ namespace Aspose.Words.Saving
 {
     public enum OoxmlCompliance { Ecma376_2006, Iso29500_2008_Transitional, Iso29500_2008_Strict }
 
-    public abstract class SaveOptions
+    public abstract partial class SaveOptions
     {
         public abstract SaveFormat SaveFormat { get; set; }
         public bool PrettyFormat { get; set; }
@@ -38,7 +38,7 @@ namespace Aspose.Words.Saving
         public static SaveOptions CreateSaveOptions(string fileName) => CreateSaveOptions(Document.SaveFormatFromExtension(System.IO.Path.GetExtension(fileName)));
     }
 
-    public class OoxmlSaveOptions : SaveOptions
+    public partial class OoxmlSaveOptions : SaveOptions
     {
         public OoxmlSaveOptions() { }
         public OoxmlSaveOptions(SaveFormat saveFormat) { SaveFormat = saveFormat; }
@@ -48,7 +48,7 @@ namespace Aspose.Words.Saving
         public OoxmlCompliance Compliance { get; set; } = OoxmlCompliance.Ecma376_2006;
     }
 
-    public class DocSaveOptions : SaveOptions
+    public partial class DocSaveOptions : SaveOptions
     {
         public DocSaveOptions() { }
         public DocSaveOptions(SaveFormat saveFormat) { SaveFormat = saveFormat; }
@@ -56,19 +56,19 @@ namespace Aspose.Words.Saving
         public string Password { get; set; }
     }
 
-    public class TxtSaveOptions : SaveOptions
+    public partial class TxtSaveOptions : SaveOptions
     {
         public override SaveFormat SaveFormat { get; set; } = SaveFormat.Text;
     }
 
-    public class PdfSaveOptions : SaveOptions
+    public partial class PdfSaveOptions : SaveOptions
     {
         public override SaveFormat SaveFormat { get; set; } = SaveFormat.Pdf;
         public PageSet PageSet { get; set; }
         public bool EmbedFullFonts { get; set; }
     }
 
-    public class PageSet
+    public partial class PageSet
     {
         public PageSet(params int[] pages) { Pages = pages ?? new int[0]; }
         internal int[] Pages;
@@ -77,7 +77,7 @@ namespace Aspose.Words.Saving
 
 namespace Aspose.Words.Rendering
 {
-    public class PageInfo
+    public partial class PageInfo
     {
         internal PageInfo(float width, float height) { WidthInPoints = width; HeightInPoints = height; }
         public float WidthInPoints { get; }
@@ -90,7 +90,7 @@ namespace Aspose.Words.Rendering
 namespace Aspose.Words.Layout
 {
     /// <summary>Page numbers of nodes in the simple layout (1-based, like the real collector).</summary>
-    public class LayoutCollector
+    public partial class LayoutCollector
     {
         public LayoutCollector(Document doc) { Document = doc; }
         public Document Document { get; set; }

@@ -14,7 +14,7 @@ namespace Aspose.Words
         Run, Shape, GroupShape, FieldStart, FieldSeparator, FieldEnd, SpecialChar, Raw
     }
 
-    public abstract class Node
+    public abstract partial class Node
     {
         private DocumentBase _document;
         protected Node(DocumentBase doc) { _document = doc; }
@@ -23,6 +23,8 @@ namespace Aspose.Words
         public virtual DocumentBase Document => _document ?? (this as DocumentBase);
         internal void SetDocument(DocumentBase doc) { _document = doc; if (this is CompositeNode c) foreach (var n in c.Children) n.SetDocument(doc); }
         public CompositeNode ParentNode { get; internal set; }
+        /// <summary>The node this one was cloned from, so layout answers for a clone match the original.</summary>
+        internal Node CloneSource;
         public virtual bool IsComposite => false;
 
         public Node NextSibling
@@ -70,6 +72,7 @@ namespace Aspose.Words
         {
             var copy = (Node)MemberwiseClone();
             copy.ParentNode = null;
+            copy.CloneSource = this;
             copy.CloneState(this);
             if (copy is CompositeNode cc)
             {
@@ -84,7 +87,7 @@ namespace Aspose.Words
         internal virtual void CloneState(Node source) { }
     }
 
-    public abstract class CompositeNode : Node, IEnumerable<Node>
+    public abstract partial class CompositeNode : Node, IEnumerable<Node>
     {
         internal List<Node> Children = new List<Node>();
         protected CompositeNode(DocumentBase doc) : base(doc) { }
@@ -183,7 +186,7 @@ namespace Aspose.Words
     }
 
     /// <summary>A live view of the child (or descendant) nodes of one type.</summary>
-    public class NodeCollection : IEnumerable<Node>
+    public partial class NodeCollection : IEnumerable<Node>
     {
         internal readonly CompositeNode Owner;
         internal readonly NodeType Type;
@@ -233,25 +236,25 @@ namespace Aspose.Words
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class SectionCollection : NodeCollection
+    public partial class SectionCollection : NodeCollection
     {
         internal SectionCollection(CompositeNode owner) : base(owner, NodeType.Section, false) { }
         public new Section this[int index] => (Section)base[index];
         public new Section[] ToArray() => Items.Cast<Section>().ToArray();
     }
-    public class ParagraphCollection : NodeCollection
+    public partial class ParagraphCollection : NodeCollection
     {
         internal ParagraphCollection(CompositeNode owner) : base(owner, NodeType.Paragraph, false) { }
         public new Paragraph this[int index] => (Paragraph)base[index];
         public new Paragraph[] ToArray() => Items.Cast<Paragraph>().ToArray();
     }
-    public class RunCollection : NodeCollection
+    public partial class RunCollection : NodeCollection
     {
         internal RunCollection(CompositeNode owner) : base(owner, NodeType.Run, false) { }
         public new Run this[int index] => (Run)base[index];
         public new Run[] ToArray() => Items.Cast<Run>().ToArray();
     }
-    public class HeaderFooterCollection : NodeCollection
+    public partial class HeaderFooterCollection : NodeCollection
     {
         internal HeaderFooterCollection(CompositeNode owner) : base(owner, NodeType.HeaderFooter, false) { }
         public new HeaderFooter this[int index] => (HeaderFooter)base[index];
@@ -262,19 +265,19 @@ namespace Aspose.Words
 
 namespace Aspose.Words.Tables
 {
-    public class TableCollection : NodeCollection
+    public partial class TableCollection : NodeCollection
     {
         internal TableCollection(CompositeNode owner) : base(owner, NodeType.Table, false) { }
         public new Table this[int index] => (Table)base[index];
         public new Table[] ToArray() => Items.Cast<Table>().ToArray();
     }
-    public class RowCollection : NodeCollection
+    public partial class RowCollection : NodeCollection
     {
         internal RowCollection(CompositeNode owner) : base(owner, NodeType.Row, false) { }
         public new Row this[int index] => (Row)base[index];
         public new Row[] ToArray() => Items.Cast<Row>().ToArray();
     }
-    public class CellCollection : NodeCollection
+    public partial class CellCollection : NodeCollection
     {
         internal CellCollection(CompositeNode owner) : base(owner, NodeType.Cell, false) { }
         public new Cell this[int index] => (Cell)base[index];

@@ -10,21 +10,21 @@ using PdfSharp.Pdf;
 
 namespace Aspose.Words.Layout
 {
-    internal class LaidLine { public string Text; public double Size; public bool Bold; public bool Italic; public double X; public double Y; public ParagraphAlignment Align; public double Width; }
-    internal class LaidPage { public double Width, Height, Left, Right, Top, Bottom; public List<LaidLine> Lines = new List<LaidLine>(); public List<(Drawing.Shape shape, double x, double y)> Images = new List<(Drawing.Shape, double, double)>(); }
+    internal partial class LaidLine { public string Text; public double Size; public bool Bold; public bool Italic; public double X; public double Y; public ParagraphAlignment Align; public double Width; }
+    internal partial class LaidPage { public Section Section; public int IndexInSection; public double Width, Height, Left, Right, Top, Bottom; public List<LaidLine> Lines = new List<LaidLine>(); public List<(Drawing.Shape shape, double x, double y)> Images = new List<(Drawing.Shape, double, double)>(); }
 
-    internal class DocumentLayout
+    internal partial class DocumentLayout
     {
         public List<LaidPage> Pages = new List<LaidPage>();
         private readonly Dictionary<Node, (int start, int end)> _spans = new Dictionary<Node, (int, int)>();
-        private LaidPage _page; private double _y; private PageSetup _ps;
+        private LaidPage _page; private double _y; private PageSetup _ps; private Section _section; private int _inSection;
 
         public static DocumentLayout Build(Document doc)
         {
             var l = new DocumentLayout();
             foreach (Section s in doc.Sections)
             {
-                l._ps = s.PageSetup;
+                l._ps = s.PageSetup; l._section = s; l._inSection = 0;
                 if (l._page == null || s.PageSetup.SectionStart != SectionStart.Continuous) l.NewPage();
                 int sStart = l.Pages.Count - 1;
                 if (s.Body != null) l.Blocks(s.Body);
@@ -36,7 +36,7 @@ namespace Aspose.Words.Layout
 
         private void NewPage()
         {
-            _page = new LaidPage { Width = _ps.PageWidth, Height = _ps.PageHeight, Left = _ps.LeftMargin, Right = _ps.RightMargin, Top = _ps.TopMargin, Bottom = _ps.BottomMargin };
+            _page = new LaidPage { Section = _section, IndexInSection = _inSection++, Width = _ps.PageWidth, Height = _ps.PageHeight, Left = _ps.LeftMargin, Right = _ps.RightMargin, Top = _ps.TopMargin, Bottom = _ps.BottomMargin };
             Pages.Add(_page); _y = _page.Top;
         }
         private void Mark(Node n, int start) { _spans[n] = (start, Pages.Count - 1); }
@@ -138,6 +138,7 @@ namespace Aspose.Words.Layout
         private (int start, int end) Find(Node n)
         {
             if (_spans.TryGetValue(n, out var s)) return s;
+            for (var src = n.CloneSource; src != null; src = src.CloneSource) if (_spans.TryGetValue(src, out s)) return s;
             for (var p = n.ParentNode; p != null; p = p.ParentNode) if (_spans.TryGetValue(p, out s)) return s;   // headers/footers etc.: first page of their section
             return (0, 0);
         }
@@ -146,7 +147,7 @@ namespace Aspose.Words.Layout
 
 namespace Aspose.Words
 {
-    internal static class PdfRender
+    internal static partial class PdfRender
     {
         public static void Save(Document doc, Stream stream, Saving.PdfSaveOptions options)
         {
@@ -175,6 +176,8 @@ namespace Aspose.Words
                         }
                         g.DrawString(l.Text, font, XBrushes.Black, new XPoint(x, l.Y + l.Size));
                     }
+                    DrawHeaderFooter(g, lp, i, true);
+                    DrawHeaderFooter(g, lp, i, false);
                     foreach (var (shape, x, y) in lp.Images)
                     {
                         try
@@ -189,10 +192,37 @@ namespace Aspose.Words
             if (pdf.PageCount == 0) pdf.AddPage();
             pdf.Save(stream, false);
         }
+
+        /// <summary>Draws the header (top) or footer (bottom) text that applies to the page, one line per paragraph.</summary>
+        private static void DrawHeaderFooter(XGraphics g, Layout.LaidPage lp, int pageIndex, bool header)
+        {
+            var s = lp.Section; if (s == null) return;
+            var ps = s.PageSetup;
+            HeaderFooterType first = header ? HeaderFooterType.HeaderFirst : HeaderFooterType.FooterFirst;
+            HeaderFooterType even = header ? HeaderFooterType.HeaderEven : HeaderFooterType.FooterEven;
+            HeaderFooterType primary = header ? HeaderFooterType.HeaderPrimary : HeaderFooterType.FooterPrimary;
+            HeaderFooter hf = null;
+            if (lp.IndexInSection == 0 && ps.DifferentFirstPageHeaderFooter) hf = s.HeadersFooters[first];
+            else if (ps.OddAndEvenPagesHeaderFooter && (pageIndex + 1) % 2 == 0) hf = s.HeadersFooters[even];
+            else hf = s.HeadersFooters[primary];
+            if (hf == null) return;
+            var lines = hf.Paragraphs.ToArray().Select(p => new { Text = string.Concat(p.Runs.ToArray().Select(r => r.Text)).Replace("\t", "    "), Size = p.Runs.ToArray().Select(r => r.Font.Size).DefaultIfEmpty(10).Max(), Align = p.ParagraphFormat.Alignment })
+                .Where(l => l.Text.Trim().Length > 0).ToList();
+            double y = header ? ps.HeaderDistance : lp.Height - ps.FooterDistance - lines.Sum(l => l.Size * 1.2);
+            foreach (var l in lines)
+            {
+                var font = new XFont(FontSetup.Family, l.Size, XFontStyleEx.Regular);
+                double width = lp.Width - lp.Left - lp.Right, x = lp.Left;
+                var w = g.MeasureString(l.Text, font).Width;
+                if (l.Align == ParagraphAlignment.Center) x += (width - w) / 2; else if (l.Align == ParagraphAlignment.Right) x += width - w;
+                g.DrawString(l.Text, font, XBrushes.Black, new XPoint(x, y + l.Size));
+                y += l.Size * 1.2;
+            }
+        }
     }
 
     /// <summary>PDFsharp needs a font resolver on Linux/Mono: DejaVu Sans from the system fonts.</summary>
-    internal static class FontSetup
+    internal static partial class FontSetup
     {
         public const string Family = "DejaVu Sans";
         private static readonly object Lock = new object();
@@ -206,7 +236,7 @@ namespace Aspose.Words
         }
     }
 
-    internal class SystemFontResolver : IFontResolver
+    internal partial class SystemFontResolver : IFontResolver
     {
         private static readonly string[] Dirs = { "/usr/share/fonts", "/usr/local/share/fonts", Environment.GetFolderPath(Environment.SpecialFolder.Fonts) };
         private static string FindFile(string name)

@@ -15,7 +15,7 @@ namespace Aspose.Words.Replacing
         ReplaceAction Replacing(ReplacingArgs args);
     }
 
-    public class FindReplaceOptions
+    public partial class FindReplaceOptions
     {
         public FindReplaceOptions() { }
         public FindReplaceOptions(IReplacingCallback replacingCallback) { ReplacingCallback = replacingCallback; }
@@ -28,7 +28,7 @@ namespace Aspose.Words.Replacing
         public Font ApplyFont { get; } = new Font(null);
     }
 
-    public class ReplacingArgs
+    public partial class ReplacingArgs
     {
         internal ReplacingArgs(Match match, Node matchNode, int matchOffset, string replacement)
         { Match = match; MatchNode = matchNode; MatchOffset = matchOffset; Replacement = replacement; }
@@ -40,7 +40,7 @@ namespace Aspose.Words.Replacing
         public string GroupName { get; set; }
     }
 
-    internal static class Replacer
+    internal static partial class Replacer
     {
         /// <summary>Replaces within each paragraph under root; a match may span runs. Returns the number replaced.</summary>
         public static int Run(Node root, string pattern, Regex regex, string replacement, FindReplaceOptions options)

@@ -8,7 +8,7 @@ namespace Aspose.Words.Tables
     public enum CellMerge { None, First, Previous }
     public enum AutoFitBehavior { AutoFitToContents, AutoFitToWindow, FixedColumnWidths }
 
-    public class Table : CompositeNode
+    public partial class Table : CompositeNode
     {
         public Table(DocumentBase doc) : base(doc) { }
         public override NodeType NodeType => NodeType.Table;
@@ -43,7 +43,7 @@ namespace Aspose.Words.Tables
         }
     }
 
-    public class Row : CompositeNode
+    public partial class Row : CompositeNode
     {
         public Row(DocumentBase doc) : base(doc) { RowFormat = new RowFormat(); }
         public override NodeType NodeType => NodeType.Row;
@@ -64,7 +64,7 @@ namespace Aspose.Words.Tables
         }
     }
 
-    public class RowFormat
+    public partial class RowFormat
     {
         public bool AllowBreakAcrossPages { get; set; } = true;
         public bool HeadingFormat { get; set; }
@@ -73,7 +73,7 @@ namespace Aspose.Words.Tables
         internal RowFormat Clone() => (RowFormat)MemberwiseClone();
     }
 
-    public class Cell : Story
+    public partial class Cell : Story
     {
         public Cell(DocumentBase doc) : base(doc) { CellFormat = new CellFormat(); }
         public override NodeType NodeType => NodeType.Cell;
@@ -90,17 +90,12 @@ namespace Aspose.Words.Tables
         }
     }
 
-    public class CellFormat
+    public partial class CellFormat
     {
         public double Width { get; set; }
         public CellMerge HorizontalMerge { get; set; }
         public CellMerge VerticalMerge { get; set; }
         public System.Drawing.Color BackgroundColor { get; set; } = System.Drawing.Color.Empty;
         internal CellFormat Clone() => (CellFormat)MemberwiseClone();
-    }
-
-    public class TableStyle : Style
-    {
-        internal TableStyle(StyleCollection owner, string name, string id) : base(owner, StyleType.Table, name, id) { }
     }
 }

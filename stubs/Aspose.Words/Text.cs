@@ -10,6 +10,7 @@ using System.Text;
 namespace Aspose.Words
 {
     public enum ParagraphAlignment { Left = 0, Center = 1, Right = 2, Justify = 3, Distributed = 4, ArabicMediumKashida = 5, ArabicHighKashida = 7, ArabicLowKashida = 8, ThaiDistributed = 9 }
+    public enum LineSpacingRule { AtLeast = 0, Exactly = 1, Multiple = 5 }
     public enum StyleType { Paragraph = 1, Character = 2, Table = 3, List = 4 }
     public enum Underline { None = 0, Single = 1, Words = 2, Double = 3, Dotted = 4 }
     public enum LineStyle { None = 0, Single = 1, Thick = 2, Double = 3, Dot = 6 }
@@ -21,7 +22,7 @@ namespace Aspose.Words
         User = 4094, Nil = 4095
     }
 
-    public class Paragraph : CompositeNode
+    public partial class Paragraph : CompositeNode
     {
         public Paragraph(DocumentBase doc) : base(doc) { ParagraphFormat = new ParagraphFormat(this); ParagraphBreakFont = new Font(this); }
         public override NodeType NodeType => NodeType.Paragraph;
@@ -53,7 +54,7 @@ namespace Aspose.Words
         public Run AppendText(string text) => AppendChild(new Run(Document, text));
     }
 
-    public class Run : Node
+    public partial class Run : Node
     {
         public Run(DocumentBase doc) : this(doc, string.Empty) { }
         public Run(DocumentBase doc, string text) : base(doc) { Text = text ?? string.Empty; Font = new Font(this); }
@@ -71,7 +72,7 @@ namespace Aspose.Words
         }
     }
 
-    public class Border
+    public partial class Border
     {
         public Color Color { get; set; } = Color.Empty;
         public double LineWidth { get; set; }
@@ -83,7 +84,7 @@ namespace Aspose.Words
     }
 
     /// <summary>Character formatting. A null value means "not set here" (inherited from the style).</summary>
-    public class Font
+    public partial class Font
     {
         internal Font(object owner) { }
         internal string _name; internal double? _size; internal bool? _bold, _italic; internal Color? _color; internal Underline? _underline;
@@ -104,7 +105,7 @@ namespace Aspose.Words
         public void ClearFormatting() { _name = null; _size = null; _bold = _italic = null; _color = null; _underline = null; }
     }
 
-    public class ParagraphFormat
+    public partial class ParagraphFormat
     {
         internal ParagraphFormat(object owner) { }
         internal ParagraphAlignment? _alignment; internal Style _style;
@@ -123,12 +124,14 @@ namespace Aspose.Words
         public double RightIndent { get; set; }
         public double FirstLineIndent { get; set; }
         public bool KeepWithNext { get; set; }
+        public double LineSpacing { get; set; } = 12;
+        public LineSpacingRule LineSpacingRule { get; set; } = LineSpacingRule.Multiple;
         public bool PageBreakBefore { get; set; }
         internal ParagraphFormat CloneFor(object owner) => (ParagraphFormat)MemberwiseClone();
         public void ClearFormatting() { _alignment = null; _style = null; }
     }
 
-    public class Style
+    public partial class Style
     {
         internal Style(StyleCollection owner, StyleType type, string name, string styleId)
         {
@@ -149,7 +152,7 @@ namespace Aspose.Words
         public StyleIdentifier StyleIdentifier => StyleCollection.IdentifierOf(Name);
         public string[] Aliases => new string[0];
         public void Remove() => Styles?.RemoveStyle(this);
-        internal Style CloneFor(StyleCollection owner)
+        internal virtual Style CloneFor(StyleCollection owner)
         {
             var s = (Style)MemberwiseClone(); s.Styles = owner;
             s.Font = Font.CloneFor(s); s.ParagraphFormat = ParagraphFormat.CloneFor(s);
@@ -157,7 +160,38 @@ namespace Aspose.Words
         }
     }
 
-    public class StyleCollection : IEnumerable<Style>
+    /// <summary>A table style: borders, shading and cell padding besides the common style formatting.</summary>
+    public partial class TableStyle : Style
+    {
+        internal TableStyle(StyleCollection owner, string name, string id) : base(owner, StyleType.Table, name, id) { }
+        public BorderCollection Borders { get; private set; } = new BorderCollection();
+        public Shading Shading { get; private set; } = new Shading();
+        public double LeftPadding { get; set; } = 5.4;
+        public double RightPadding { get; set; } = 5.4;
+        public double TopPadding { get; set; }
+        public double BottomPadding { get; set; }
+        internal override Style CloneFor(StyleCollection owner)
+        {
+            var t = (TableStyle)base.CloneFor(owner); t.Borders = Borders.Clone(); t.Shading = Shading.Clone(); return t;
+        }
+    }
+
+    public partial class BorderCollection
+    {
+        public LineStyle LineStyle { get; set; } = LineStyle.None;
+        public Color Color { get; set; } = Color.Empty;
+        public double LineWidth { get; set; }
+        internal BorderCollection Clone() => (BorderCollection)MemberwiseClone();
+    }
+
+    public partial class Shading
+    {
+        public Color BackgroundPatternColor { get; set; } = Color.Empty;
+        public Color ForegroundPatternColor { get; set; } = Color.Empty;
+        internal Shading Clone() => (Shading)MemberwiseClone();
+    }
+
+    public partial class StyleCollection : IEnumerable<Style>
     {
         private readonly List<Style> _styles = new List<Style>();
         internal StyleCollection(DocumentBase doc)
@@ -182,7 +216,8 @@ namespace Aspose.Words
                 {
                     var type = sti == StyleIdentifier.DefaultParagraphFont || sti == StyleIdentifier.Strong || sti == StyleIdentifier.Emphasis || sti == StyleIdentifier.Hyperlink ? StyleType.Character
                         : sti == StyleIdentifier.TableGrid || sti == StyleIdentifier.TableNormal ? StyleType.Table : StyleType.Paragraph;
-                    s = new Style(this, type, name, name.Replace(" ", "")) { BuiltIn = true };
+                    s = type == StyleType.Table ? new TableStyle(this, name, name.Replace(" ", "")) : new Style(this, type, name, name.Replace(" ", ""));
+                    s.BuiltIn = true;
                     if (sti >= StyleIdentifier.Heading1 && sti <= StyleIdentifier.Heading9) { s.Font.Bold = true; s.Font.Size = 16 - (int)sti; s.BaseStyleName = "Normal"; }
                     if (sti == StyleIdentifier.Title) { s.Font.Size = 28; }
                     _styles.Add(s);
@@ -196,7 +231,7 @@ namespace Aspose.Words
             if (this[name] != null) throw new ArgumentException($"A style named '{name}' already exists.");
             var id = new string(name.Where(char.IsLetterOrDigit).ToArray());
             if (id.Length == 0 || _styles.Any(s => s.StyleId == id)) id = "Style" + (_styles.Count + 1);
-            var st = new Style(this, type, name, id);
+            var st = type == StyleType.Table ? new TableStyle(this, name, id) : new Style(this, type, name, id);
             _styles.Add(st);
             return st;
         }
@@ -210,7 +245,8 @@ namespace Aspose.Words
         {
             var existing = _styles.FirstOrDefault(s => s.StyleId == id || s.Name == name);
             if (existing != null) _styles.Remove(existing);
-            var st = new Style(this, type, name, id) { RawXml = rawXml, BuiltIn = existing?.BuiltIn ?? false };
+            var st = type == StyleType.Table ? new TableStyle(this, name, id) : new Style(this, type, name, id);
+            st.RawXml = rawXml; st.BuiltIn = existing?.BuiltIn ?? false;
             _styles.Add(st); return st;
         }
         internal Style ById(string id) => id == null ? null : _styles.FirstOrDefault(s => s.StyleId == id);
@@ -276,7 +312,7 @@ namespace Aspose.Words
         }
     }
 
-    public class BookmarkStart : Node
+    public partial class BookmarkStart : Node
     {
         public BookmarkStart(DocumentBase doc, string name) : base(doc) { Name = name; }
         public override NodeType NodeType => NodeType.BookmarkStart;
@@ -284,7 +320,7 @@ namespace Aspose.Words
         internal string Id;
         public Bookmark Bookmark => new Bookmark(this);
     }
-    public class BookmarkEnd : Node
+    public partial class BookmarkEnd : Node
     {
         public BookmarkEnd(DocumentBase doc, string name) : base(doc) { Name = name; }
         public override NodeType NodeType => NodeType.BookmarkEnd;
@@ -293,7 +329,7 @@ namespace Aspose.Words
     }
 
     /// <summary>A bookmark: the nodes between a BookmarkStart and the BookmarkEnd of the same name.</summary>
-    public class Bookmark
+    public partial class Bookmark
     {
         internal Bookmark(BookmarkStart start) { BookmarkStart = start; }
         public BookmarkStart BookmarkStart { get; }
@@ -309,8 +345,8 @@ namespace Aspose.Words
                 {
                     if (n == BookmarkStart) { inside = true; continue; }
                     if (n == end) break;
-                    if (inside && !(n is CompositeNode)) sb.Append(n.GetText());
-                    else if (inside && n is Paragraph && sb.Length > 0) sb.Append(ControlChar.ParagraphBreak);
+                    if (inside && n is Paragraph && sb.Length > 0) sb.Append(ControlChar.ParagraphBreak);
+                    else if (inside && !(n is CompositeNode)) sb.Append(n.GetText());
                 }
                 return sb.ToString();
             }
@@ -335,7 +371,7 @@ namespace Aspose.Words
         public void Remove() { BookmarkEnd?.Remove(); BookmarkStart.Remove(); }
     }
 
-    public class BookmarkCollection : IEnumerable<Bookmark>
+    public partial class BookmarkCollection : IEnumerable<Bookmark>
     {
         private readonly Node _owner;
         internal BookmarkCollection(Node owner) { _owner = owner; }
@@ -352,7 +388,7 @@ namespace Aspose.Words
     }
 
     /// <summary>The text of a node's subtree, with find/replace (see Replacing/Replacer.cs).</summary>
-    public class Range
+    public partial class Range
     {
         private readonly Node _node;
         internal Range(Node node) { _node = node; }

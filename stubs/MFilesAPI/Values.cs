@@ -131,7 +131,12 @@ namespace MFilesAPI
                         var result = new Lookups();
                         if (v is Lookups ls) return ls.Clone();
                         if (v is Lookup one) { result.Add(-1, one.Clone()); return result; }
-                        if (v is string s && s.Trim().Length == 0) return result;
+                        if (v is string s)
+                        {
+                            foreach (var part in s.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+                                if (part.Trim().Length > 0) result.Add(-1, new Lookup { Item = int.Parse(part.Trim(), NumberStyles.Integer, inv) });
+                            return result;
+                        }
                         if (v is IEnumerable e && !(v is string))
                         {
                             foreach (var x in e)

@@ -52,11 +52,11 @@ namespace Fenleno.ExtensionKit.VAF.Common.Modules
         /// Called with both the old and the new application configuration so that a module can
         /// react to what changed.
         /// </summary>
-        void OnAppConfigUpdate(Vault vault, Config.Configuration oldConfig, Config.Configuration newConfig);
+        void OnAppConfigUpdate(Vault vault, VAF.Config.Configuration oldConfig, VAF.Config.Configuration newConfig);
         /// <summary>
         /// Findings are reported to the configuration editor instead of being thrown.
         /// </summary>
-        IEnumerable<ValidationFinding> ValidateOnAppConfigUpdate(Config.Configuration config);
+        IEnumerable<ValidationFinding> ValidateOnAppConfigUpdate(VAF.Config.Configuration config);
     }
 
     /// <summary>
@@ -68,7 +68,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Modules
         /// Pulls this module's section out of the full application configuration; the result may be
         /// null.
         /// </summary>
-        T GetConfigFromAppConfig(Config.Configuration appConfig);
+        T GetConfigFromAppConfig(VAF.Config.Configuration appConfig);
         void OnConfigUpdate(Vault vault, T oldConfig, T newConfig);
         IEnumerable<ValidationFinding> Validate(T config);
     }

@@ -3,6 +3,7 @@ using MFilesAPI;
 using System;
 using Fenleno.ExtensionKit.VAF.Common.Triggers;
 using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.Common
 {

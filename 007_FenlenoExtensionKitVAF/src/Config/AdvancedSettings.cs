@@ -5,6 +5,7 @@ namespace Fenleno.ExtensionKit.VAF.Config
     using MFiles.VAF.Configuration;
     using MFiles.VAF.Extensions;
     using Fenleno.ExtensionKit.Common.Config.Common;
+    using ScheduledTrigger = Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger;
 
     /// <summary>
     /// Only members marked DataMember are serialized; the Order values fix their sequence in the

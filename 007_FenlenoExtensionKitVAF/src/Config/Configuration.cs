@@ -15,7 +15,7 @@ using Fenleno.ExtensionKit.Modules.ExcelWriter.Config;
 using Fenleno.ExtensionKit.Modules.ExtendedAssignments.Config;
 using Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates.Config;
 using Fenleno.ExtensionKit.Modules.ExtendedPermissions.Config;
-using Fenleno.ExtensionKit.Modules.ExtensionMethods.Config;
+using Fenleno.ExtensionKit.VAF.Config.ExtensionMethods;
 using Fenleno.ExtensionKit.Modules.HttpIntegration.Config;
 using Fenleno.ExtensionKit.Modules.ObjectCreator.Config;
 using Fenleno.ExtensionKit.Modules.Orchestrator.Config;
@@ -78,11 +78,11 @@ namespace Fenleno.ExtensionKit.VAF.Config
 		/// module's generic Configuration would otherwise clash with it. The initializer gives an
 		/// empty section rather than null for a freshly constructed instance.
 		/// </summary>
-		private Fenleno.ExtensionKit.Modules.Orchestrator.Config.Configuration<OrchestratedRule> _orchestrator = new Fenleno.ExtensionKit.Modules.Orchestrator.Config.Configuration<OrchestratedRule>();
+		private Fenleno.ExtensionKit.Modules.Orchestrator.Config.Configuration<Fenleno.ExtensionKit.VAF.Orchestrator.Configuration.OrchestratedRule> _orchestrator = new Fenleno.ExtensionKit.Modules.Orchestrator.Config.Configuration<Fenleno.ExtensionKit.VAF.Orchestrator.Configuration.OrchestratedRule>();
 
 		[DataMember(Order = 1, Name = "Orchestrator")]
 		[JsonConfEditor(Label = "Orchestrator", IsRequired = false)]
-		public Fenleno.ExtensionKit.Modules.Orchestrator.Config.Configuration<OrchestratedRule> Orchestrator
+		public Fenleno.ExtensionKit.Modules.Orchestrator.Config.Configuration<Fenleno.ExtensionKit.VAF.Orchestrator.Configuration.OrchestratedRule> Orchestrator
 		{
 			get { return _orchestrator; }
 			set { _orchestrator = value; }
@@ -310,11 +310,11 @@ namespace Fenleno.ExtensionKit.VAF.Config
 			set { _wordWriter = value; }
 		}
 
-		private Fenleno.ExtensionKit.Modules.ExtensionMethods.Config.Configuration _extensionMethods = new Fenleno.ExtensionKit.Modules.ExtensionMethods.Config.Configuration();
+		private Fenleno.ExtensionKit.VAF.Config.ExtensionMethods.Configuration _extensionMethods = new Fenleno.ExtensionKit.VAF.Config.ExtensionMethods.Configuration();
 
 		[DataMember( Order = 115, Name = "ExtensionMethods" )]
 		[JsonConfEditor( Label = "Extension Methods", IsRequired = false )]
-		public Fenleno.ExtensionKit.Modules.ExtensionMethods.Config.Configuration ExtensionMethods
+		public Fenleno.ExtensionKit.VAF.Config.ExtensionMethods.Configuration ExtensionMethods
 		{
 			get { return _extensionMethods; }
 			set { _extensionMethods = value; }

@@ -13,7 +13,8 @@ using Serilog.Context;
 using Fenleno.ExtensionKit.VAF.Config.ExtensionMethods;
 using Fenleno.ExtensionKit.VAF.Integrations;
 using Fenleno.ExtensionKit.VAF.Config.Common;
-using static Fenleno.VAF.Helpers.VaultHelpers.PropertyHelpers;
+using Fenleno.VAF.Helpers.VaultHelpers.PropertyHelpers;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.ExtensionMethods
 {

@@ -29,7 +29,7 @@ namespace Fenleno.ExtensionKit.VAF.Orchestrator
     /// Coordinates the event-, property- and file-driven modules of the vault application and lists
     /// their names and rules as configuration choices; it always leaves itself out of every list.
     /// </summary>
-    public class OrchestratorModule : OrchestratorModuleBase<OrchestratedRule>
+    public class OrchestratorModule : OrchestratorModuleBase<Fenleno.ExtensionKit.VAF.Orchestrator.Configuration.OrchestratedRule>
     {
         public OrchestratorModule
         (

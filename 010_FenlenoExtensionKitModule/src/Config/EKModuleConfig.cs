@@ -36,7 +36,7 @@ namespace Fenleno.ExtensionKit.Module.Config
         /// Configuration mode
         /// </summary>
         [DataMember(Order = 1, Name = "ConfigurationMode")]
-        [JsonConfEditor(Label = "Configuration mode", IsRequired = false, DefaultValue = ConfigurationMode.BASIC, HelpText = "Display basic or advanced configuration options for module.")]
+        [JsonConfEditor(Label = "Configuration mode", IsRequired = false, DefaultValue = ConfigurationMode.Simple, HelpText = "Display basic or advanced configuration options for module.")]
         public virtual ConfigurationMode ConfigurationMode { get => _configurationMode; set => _configurationMode = value; }
 
         /// <summary>

@@ -173,6 +173,13 @@ namespace Fenleno.ExtensionKit.Module.Modules
             return findings;
         }
 
+        /// <inheritdoc cref="IEKModule{TConfig, TAdvancedModuleSettings}.OnConfigUpdate" />
+        public virtual void OnConfigUpdate(Vault vault, TModuleConfig oldConfig, TModuleConfig newConfig, EnvironmentsConfiguration env)
+        {
+            Config = newConfig;
+            Environment = env;
+        }
+
         #endregion IEKModule Methods and Properties
 
         #region Extension Methods

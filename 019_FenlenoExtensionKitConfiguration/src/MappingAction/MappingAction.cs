@@ -12,7 +12,7 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction
     /// Base for a single configuration migration step; subclasses do the work in ExecuteAction and
     /// callers run it through Modify.
     /// </summary>
-    public abstract class MappingAction : IMappingAction
+    public abstract class MappingAction
     {
         protected readonly string _path;
         protected readonly string _key;

@@ -22,11 +22,26 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingCondition
         }
 
         /// <summary>
+        /// The value compared when the checked value is empty (key missing).
+        /// </summary>
+        [JsonProperty("default")]
+        public string DefaultValue { get; set; }
+
+        public Condition(MappingConditionType conditionType, string compareValue, string defaultValue)
+            : this(conditionType, compareValue)
+        {
+            DefaultValue = defaultValue;
+        }
+
+        /// <summary>
         /// A null currentValue makes both comparisons throw. Comparison is ordinal and case
         /// sensitive.
         /// </summary>
         public bool Satisfies(string currentValue)
         {
+            if (string.IsNullOrEmpty(currentValue) && DefaultValue != null)
+                currentValue = DefaultValue;
+
             switch (ConditionType)
             {
                 case MappingConditionType.Equals:

@@ -18,7 +18,7 @@ using Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles.ColumnMappings;
 using Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles.RowMappings;
 using Fenleno.WordIntegration.MFiles;
 using MFiles.VAF.Configuration;
-using Fenleno.WordIntegration.Core.WordReader;
+using Fenleno.WordIntegration.Core;
 using Fenleno.VAF.Helpers.Core;
 using Fenleno.WordIntegration.Core;
 using Integration = Fenleno.ExtensionKit.Common.Integrations;

@@ -8,7 +8,7 @@ using Fenleno.WordIntegration.Core;
 using Fenleno.WordIntegration.Core.Common;
 using Fenleno.WordIntegration.Core.Common.Extensions;
 using Fenleno.WordIntegration.Core;
-using Fenleno.WordIntegration.Core.WordReader;
+using Fenleno.WordIntegration.Core;
 using Fenleno.WordIntegration.MFiles;
 using Fenleno.WordIntegration.MFiles.Common;
 using Fenleno.WordIntegration.MFiles.Common.Extensions;

@@ -47,7 +47,9 @@ namespace Fenleno.ExtensionKit.Common
     public enum ExecutionContext
     {
         EventHandler,
-        Task
+        Task,
+        // Also used by the Modules.* framework of part 010 (added by helper framework).
+        MFiles, FromEvent, Internal, External
     }
 
     /// <summary>

@@ -43,7 +43,7 @@ namespace Fenleno.ExtensionKit.Common.Functions
                     var set = new HashSet<int>();
                     // Lookups from all properties are flattened before de-duplication, so [1,2]
                     // and [2,3] give 3.
-                    var x = valuesList.SelectMany(v => v.GetValueAsLookups().Cast<Lookup>())?.Select(i => i.Item) ??
+                    var x = valuesList.SelectMany(v => v.GetValueAsLookups().Cast<MFilesAPI.Lookup>())?.Select(i => i.Item) ??
                             new int[] { };
                     foreach (var item in x)
                         set.Add(item);

@@ -17,6 +17,9 @@ namespace Fenleno.ExtensionKit.Common.Functions
         /// <param name="toPropDef">The property definition of the destination property.</param>
         public abstract TypedValue Calculate(IEnumerable<TypedValue> values, MFDataType fromDataType, MFDataType toDataType, int toValueList, Vault vault);
 
+        /// <summary>Returns the result as a .NET value; only functions that support it override this.</summary>
+        public virtual object Calculate(IEnumerable<TypedValue> values, MFDataType fromDataType, Vault vault) => throw new System.NotSupportedException(GetType().Name);
+
         /// <summary>
         /// Virtual so a function can use full property definitions; the default reduces them to
         /// data types and the value list.

@@ -11,6 +11,6 @@ namespace Fenleno.ExtensionKit.Common.Functions
         /// </summary>
         PropertyValue Calculate(IEnumerable<TypedValue> values, PropertyDef fromPropertyDef, PropertyDef toPropDef, Vault vault);
 
-        TypedValue Calculate(IEnumerable<TypedValue> values, MFDataType fromDataType, MFDataType toPropDefDataType, int toPropDefValueList, Vault vault);
+        TypedValue Calculate(IEnumerable<TypedValue> values, MFDataType fromDataType, MFDataType toPropDefDataType, int toPropDefValueList = -1, Vault vault = null);
     }
 }

@@ -111,7 +111,7 @@ namespace Fenleno.ExtensionKit.Common.Functions
 			else if (dataType == MFDataType.MFDatatypeMultiSelectLookup)
 			{
 				intLookupItems =
-					items?.SelectMany(i => i.GetValueAsLookups()?.Cast<Lookup>()?.Select(l => l.Item)) ?? new int[0];
+					items?.SelectMany(i => i.GetValueAsLookups()?.Cast<MFilesAPI.Lookup>()?.Select(l => l.Item)) ?? new int[0];
 			}
 			// Duplicate item IDs, within one multi-select value or across values, collapse to one,
 			// so the result can be shorter than the input.

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Fenleno.ExtensionKit.Common.Config.Common;
+using ScheduledTrigger = Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger;
+
 
 namespace Fenleno.ExtensionKit.Common.Helpers
 {

@@ -9,6 +9,8 @@ namespace Fenleno.ExtensionKit.Common.OperationExecution
         NotRun,
         Succeeded,
         Failed,
-        Skipped
+        Skipped,
+        PartiallySucceeded
+
     }
 }

@@ -166,7 +166,7 @@ namespace Fenleno.ExtensionKit.Common.Triggers
                 // With AllObjVersions, each condition is checked on its own against the history.
                 // The class, state and filter matches may therefore come from different versions,
                 // and no single version has to meet them all.
-                if (conditions.LookIn == LookIn.CurrentObjVersion)
+                if (conditions.LookIn == LookIn.LatestObjVersion)
                 {
                     // Only check the current object if configured.
                     if (!conditions.DynamicFilterConditions.Any(c =>
@@ -229,7 +229,7 @@ namespace Fenleno.ExtensionKit.Common.Triggers
             {
                 // LookIn values other than CurrentObjVersion and AllObjVersions fall through both
                 // branches, and the filters then count as matched.
-                if (conditions.LookIn == LookIn.CurrentObjVersion)
+                if (conditions.LookIn == LookIn.LatestObjVersion)
                 {
                     // Only check the current object if configured.
                     if (!conditions.FilterConditions.Any(c =>
@@ -286,7 +286,7 @@ namespace Fenleno.ExtensionKit.Common.Triggers
             // This current-version check applies only under CurrentObjVersion; under
             // AllObjVersions the state may have been reached in any version, including the current
             // one.
-            if (conditions.LookIn == LookIn.CurrentObjVersion && conditions.State.ID != source.State)
+            if (conditions.LookIn == LookIn.LatestObjVersion && conditions.State.ID != source.State)
             {
                 // No match
                 Logger.Trace("Object {Obj}, version {Obj} is not in workflow state {ObjWorkflowStateCondition}.",
@@ -331,7 +331,7 @@ namespace Fenleno.ExtensionKit.Common.Triggers
                 return true;
             }
 
-            if (conditions.LookIn == LookIn.CurrentObjVersion && conditions.Workflow.ID != source.Workflow)
+            if (conditions.LookIn == LookIn.LatestObjVersion && conditions.Workflow.ID != source.Workflow)
             {
                 // No match
                 Logger.Trace("Object {Obj}, version {Obj} is not in workflow {ObjWorkflowCondition}.",
@@ -376,7 +376,7 @@ namespace Fenleno.ExtensionKit.Common.Triggers
                 return true;
             }
 
-            if (conditions.LookIn == LookIn.CurrentObjVersion && conditions.Class.ID != source.Class)
+            if (conditions.LookIn == LookIn.LatestObjVersion && conditions.Class.ID != source.Class)
             {
                 // No match
                 Logger.Trace("Object {Obj}, version {Obj} is not of class {ObjTypeCondition}.",

@@ -47,6 +47,43 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.FileActions
             // missing one is rejected here.
             Config = config ?? throw new ArgumentNullException(nameof(config));
         }
+
+        /// <summary>
+        /// Error handling handed to the stream-based actions; the module sets it from the rule (Stop, the rule's
+        /// default, until then).
+        /// </summary>
+        public Fenleno.ExtensionKit.Common.Config.Common.Rules.ErrorHandlingBehaviour ErrorHandlingBehaviour { get; set; }
+
+        /// <summary>
+        /// Joins the stream-based actions (ReplaceHeaderFooter, UpdateStyles, CopyContentFromBookmark,
+        /// ApplyFullTemplate) to the common file action: the file is read into memory, modified, and a returned
+        /// stream replaces the file content.
+        /// </summary>
+        protected override void ExecuteModifications(Vault vault, ObjVer obj, ObjectFile objFile, CopyModeExt copyMode,
+            out ObjectFileForUpdate updatedFile, ObjVer sourceObj = null, ObjectFile sourceFile = null)
+        {
+            updatedFile = null;
+            if (objFile == null)
+                return;
+            var content = new MemoryStream();
+            using (var temporaryFileDownloadLocation = new UniqueTmpFileDownloadLocation())
+            {
+                temporaryFileDownloadLocation.CleanDirectoryOnDisposal = true;
+                using (var fileStream = temporaryFileDownloadLocation.DownloadFile(objFile, vault).TargetFile.OpenRead())
+                    fileStream.CopyTo(content);
+            }
+            content.Position = 0;
+            var result = ExecuteModifications(vault, obj, objFile, content, copyMode, ErrorHandlingBehaviour, sourceObj ?? obj, sourceFile);
+            if (result != null)
+                updatedFile = new ObjectFileForUpdate(objFile, result);
+        }
+
+        /// <summary>
+        /// Stream-based modification: returns the modified content, or null to leave the file unchanged.
+        /// </summary>
+        protected virtual Stream ExecuteModifications(Vault vault, ObjVer obj, ObjectFile objFile, Stream objFileStream, CopyModeExt copyMode,
+            Fenleno.ExtensionKit.Common.Config.Common.Rules.ErrorHandlingBehaviour errorHandlingBehaviour, ObjVer sourceObj = null, ObjectFile sourceFile = null)
+            => null;
     }
 
     /// <summary>

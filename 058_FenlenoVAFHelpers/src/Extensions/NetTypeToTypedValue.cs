@@ -16,9 +16,9 @@ namespace Fenleno.VAF.Helpers.Extensions
 		/// Joins the items with their ToString text; only text and multi-line text targets take a
 		/// value.
 		/// </summary>
-		public static TypedValue ConvertTo(this IEnumerable<object> value, MFDataType targetType, Vault vault)
+		public static MFilesAPI.TypedValue ConvertTo(this IEnumerable<object> value, MFDataType targetType, Vault vault)
 		{
-			var valueToSet = new TypedValue();
+			var valueToSet = new MFilesAPI.TypedValue();
 
 			switch (targetType)
 			{
@@ -43,9 +43,9 @@ namespace Fenleno.VAF.Helpers.Extensions
 		/// Treats the integers as item IDs in the value list valueListID when the target is a
 		/// lookup or multi-select lookup.
 		/// </summary>
-		public static TypedValue ConvertTo(this IEnumerable<int> value, MFDataType targetType, Vault vault, int valueListID)
+		public static MFilesAPI.TypedValue ConvertTo(this IEnumerable<int> value, MFDataType targetType, Vault vault, int valueListID)
 		{
-			var valueToSet = new TypedValue();
+			var valueToSet = new MFilesAPI.TypedValue();
 
 			switch (targetType)
 			{
@@ -67,7 +67,7 @@ namespace Fenleno.VAF.Helpers.Extensions
 					{
 						// A single lookup holds one item, so only the first ID is used and any
 						// further IDs are dropped.
-						valueToSet = TypedValueCreate.CreateLookupTypedValue(value.First().ToString(), valueListID, vault);
+						valueToSet = TypedValue.TypedValueCreate.CreateLookupTypedValue(vault, value.First().ToString(), valueListID);
 					}
 					break;
 				case MFDataType.MFDatatypeMultiSelectLookup:
@@ -77,7 +77,7 @@ namespace Fenleno.VAF.Helpers.Extensions
 					}
 					else
 					{
-						valueToSet = TypedValueCreate.CreateMultiSelectLookupTypedValue(value.Select(v => v.ToString()), valueListID, vault);
+						valueToSet = TypedValue.TypedValueCreate.CreateMultiSelectLookupTypedValue(vault, value.Select(v => v.ToString()), valueListID);
 					}
 					break;
 				default:
@@ -89,9 +89,9 @@ namespace Fenleno.VAF.Helpers.Extensions
 			return valueToSet;
 		}
 
-		public static TypedValue ConvertTo(this DateTime value, MFDataType targetType)
+		public static MFilesAPI.TypedValue ConvertTo(this DateTime value, MFDataType targetType)
 		{
-			var valueToSet = new TypedValue();
+			var valueToSet = new MFilesAPI.TypedValue();
 
 			switch (targetType)
 			{
@@ -119,9 +119,9 @@ namespace Fenleno.VAF.Helpers.Extensions
 		/// Parses text into the target type; null input or text that fails to parse gives NULL of
 		/// the target type.
 		/// </summary>
-		public static TypedValue ConvertTo(this string value, MFDataType targetType)
+		public static MFilesAPI.TypedValue ConvertTo(this string value, MFDataType targetType)
 		{
-			var valueToSet = new TypedValue();
+			var valueToSet = new MFilesAPI.TypedValue();
 
 			// The value starts as NULL so every branch that fails to parse returns NULL without
 			// setting it again.
@@ -201,9 +201,9 @@ namespace Fenleno.VAF.Helpers.Extensions
 			return valueToSet;
 		}
 
-		public static TypedValue ConvertTo(this bool value, MFDataType targetType)
+		public static MFilesAPI.TypedValue ConvertTo(this bool value, MFDataType targetType)
 		{
-			var valueToSet = new TypedValue();
+			var valueToSet = new MFilesAPI.TypedValue();
 
 			switch (targetType)
 			{
@@ -228,27 +228,27 @@ namespace Fenleno.VAF.Helpers.Extensions
 		/// These overloads share NumberToTypedValue; valueListID is only used for lookup targets
 		/// and the default -1 leaves those NULL.
 		/// </summary>
-		public static TypedValue ConvertTo(this int value, MFDataType targetType, Vault vault, int valueListID = -1)
+		public static MFilesAPI.TypedValue ConvertTo(this int value, MFDataType targetType, Vault vault, int valueListID = -1)
 		{
 			return NumberToTypedValue(targetType, value, vault, valueListID);
 		}
 
-		public static TypedValue ConvertTo(this long value, MFDataType targetType, Vault vault, int valueListID = -1)
+		public static MFilesAPI.TypedValue ConvertTo(this long value, MFDataType targetType, Vault vault, int valueListID = -1)
 		{
 			return NumberToTypedValue(targetType, value, vault, valueListID);
 		}
 
-		public static TypedValue ConvertTo(this float value, MFDataType targetType, Vault vault, int valueListID = -1)
+		public static MFilesAPI.TypedValue ConvertTo(this float value, MFDataType targetType, Vault vault, int valueListID = -1)
 		{
 			return NumberToTypedValue(targetType, value, vault, valueListID);
 		}
 
-		public static TypedValue ConvertTo(this double value, MFDataType targetType, Vault vault, int valueListID = -1)
+		public static MFilesAPI.TypedValue ConvertTo(this double value, MFDataType targetType, Vault vault, int valueListID = -1)
 		{
 			return NumberToTypedValue(targetType, value, vault, valueListID);
 		}
 
-		public static TypedValue ConvertTo(this decimal value, MFDataType targetType, Vault vault, int valueListID = -1)
+		public static MFilesAPI.TypedValue ConvertTo(this decimal value, MFDataType targetType, Vault vault, int valueListID = -1)
 		{
 			return NumberToTypedValue(targetType, value, vault, valueListID);
 		}
@@ -257,9 +257,9 @@ namespace Fenleno.VAF.Helpers.Extensions
 		/// Returns NULL of the target type when the value is not numeric or the conversion does not
 		/// fit the target.
 		/// </summary>
-		private static TypedValue NumberToTypedValue(MFDataType targetType, object value, Vault vault, int valueListID)
+		private static MFilesAPI.TypedValue NumberToTypedValue(MFDataType targetType, object value, Vault vault, int valueListID)
 		{
-			var tv = new TypedValue();
+			var tv = new MFilesAPI.TypedValue();
 			tv.SetValueToNULL(targetType);
 
 			if (value == null || !NumberHelpers.IsNumeric(value))
@@ -288,7 +288,7 @@ namespace Fenleno.VAF.Helpers.Extensions
 					// at a lookup stays NULL, as does a missing valueListID.
 					if (value is int && valueListID >= 0)
 					{
-						tv = TypedValueCreate.CreateLookupTypedValue(Convert.ToInt32(value).ToString(), valueListID, vault);
+						tv = TypedValue.TypedValueCreate.CreateLookupTypedValue(vault, Convert.ToInt32(value).ToString(), valueListID);
 					}
 
 					break;
@@ -296,7 +296,7 @@ namespace Fenleno.VAF.Helpers.Extensions
 
 					if (value is int && valueListID >= 0)
 					{
-						tv = TypedValueCreate.CreateMultiSelectLookupTypedValue(new List<string>() { Convert.ToInt32(value).ToString() }, valueListID, vault);
+						tv = TypedValue.TypedValueCreate.CreateMultiSelectLookupTypedValue(vault, new List<string>() { Convert.ToInt32(value).ToString() }, valueListID);
 					}
 
 					break;
@@ -312,7 +312,7 @@ namespace Fenleno.VAF.Helpers.Extensions
 		/// Whole numbers are written as is; fractional types use Culture.DecimalFormat. A numeric
 		/// type matched by none of these leaves the value NULL.
 		/// </summary>
-		private static void TrySetValueAsText(MFDataType targetType, object value, TypedValue tv)
+		private static void TrySetValueAsText(MFDataType targetType, object value, MFilesAPI.TypedValue tv)
 		{
 			if (NumberHelpers.IsWholeNumber(value))
 			{
@@ -336,7 +336,7 @@ namespace Fenleno.VAF.Helpers.Extensions
 		/// Fractional values are rounded before conversion, so 2.5 gives 2 under Math.Round's
 		/// default to-even rule; overflow is caught and leaves NULL.
 		/// </summary>
-		private static void TrySetValueAsInt(Object value, TypedValue tv)
+		private static void TrySetValueAsInt(Object value, MFilesAPI.TypedValue tv)
 		{
 			var type = MFDataType.MFDatatypeInteger;
 
@@ -372,7 +372,7 @@ namespace Fenleno.VAF.Helpers.Extensions
 		/// <summary>
 		/// Same rules as TrySetValueAsInt, with the long range as the limit.
 		/// </summary>
-		private static void TrySetValueAsLong(Object value, TypedValue tv)
+		private static void TrySetValueAsLong(Object value, MFilesAPI.TypedValue tv)
 		{
 			var type = MFDataType.MFDatatypeInteger64;
 

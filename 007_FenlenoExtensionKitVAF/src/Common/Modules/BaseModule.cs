@@ -31,7 +31,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Modules
         public abstract string Description { get; }
         public IApplicationLicense License { get; private set; }
         public T Config { get; protected set; }
-        public abstract T GetConfigFromAppConfig(Config.Configuration appConfig);
+        public abstract T GetConfigFromAppConfig(VAF.Config.Configuration appConfig);
         public List<CustomDomainCommand> Commands => commands;
         public ModuleStatus Status
         {
@@ -74,7 +74,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Modules
 
         #region Protected
 
-        protected BaseModule(IApplicationLicense license, Config.Configuration appConfig)
+        protected BaseModule(IApplicationLicense license, VAF.Config.Configuration appConfig)
         {
             // Name and Key are abstract members read during base construction, so overrides must
             // not depend on state set in a derived constructor.
@@ -156,12 +156,12 @@ namespace Fenleno.ExtensionKit.VAF.Common.Modules
             Config = newConfig;
         }
 
-        public void OnAppConfigUpdate(Vault vault, Config.Configuration oldConfig, Config.Configuration newConfig)
+        public void OnAppConfigUpdate(Vault vault, VAF.Config.Configuration oldConfig, VAF.Config.Configuration newConfig)
         {
             OnConfigUpdate(vault, GetConfigFromAppConfig(oldConfig), GetConfigFromAppConfig(newConfig));
         }
 
-        public IEnumerable<ValidationFinding> ValidateOnAppConfigUpdate(Config.Configuration config)
+        public IEnumerable<ValidationFinding> ValidateOnAppConfigUpdate(VAF.Config.Configuration config)
         {
             return Validate(GetConfigFromAppConfig(config));
         }

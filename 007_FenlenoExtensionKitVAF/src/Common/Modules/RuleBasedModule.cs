@@ -16,6 +16,8 @@ using Fenleno.ExtensionKit.VAF.Config.Common.Modules;
 using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
 using Fenleno.ExtensionKit.VAF.Logging;
 using Fenleno.VAF.Helpers.Extensions;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
+using Rule = Fenleno.ExtensionKit.Common.Config.Common.Rules.Rule;
 
 namespace Fenleno.ExtensionKit.VAF.Common.Modules
 {
@@ -26,7 +28,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Modules
     {
         #region Constructors
 
-        protected RuleBasedModule(IApplicationLicense license, Config.Configuration config) : base(license, config)
+        protected RuleBasedModule(IApplicationLicense license, VAF.Config.Configuration config) : base(license, config)
         {
             // The config is read once here, so the confirmation texts list the RunOnce rules
             // present at start-up. OnConfigUpdate rebuilds the commands whenever the configuration

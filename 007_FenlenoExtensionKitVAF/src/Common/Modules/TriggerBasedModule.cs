@@ -15,6 +15,8 @@ using Fenleno.ExtensionKit.VAF.Config.Common;
 using Fenleno.ExtensionKit.VAF.Config.Common.Modules;
 using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
 using Fenleno.VAF.Helpers.Extensions;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
+using Rule = Fenleno.ExtensionKit.Common.Config.Common.Rules.Rule;
 using Trigger = Fenleno.ExtensionKit.VAF.Config.Common.Trigger;
 
 namespace Fenleno.ExtensionKit.VAF.Common.Modules
@@ -24,7 +26,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Modules
         where R : TriggerBasedRule
         where A : AdvancedModuleSettings, new()
     {
-        protected TriggerBasedModule(IApplicationLicense license, Config.Configuration config) : base(license, config)
+        protected TriggerBasedModule(IApplicationLicense license, VAF.Config.Configuration config) : base(license, config)
         {
             Commands?.Add(ExecuteRunOnceCommand(GetConfigFromAppConfig(config)));
             Commands?.Add(StopRunOnceCommand(GetConfigFromAppConfig(config)));

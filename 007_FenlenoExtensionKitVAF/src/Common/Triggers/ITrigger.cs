@@ -1,5 +1,6 @@
 using MFiles.VAF.Common;
 using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.Common.Triggers
 {

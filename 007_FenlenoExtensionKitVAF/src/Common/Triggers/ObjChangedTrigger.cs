@@ -1,6 +1,7 @@
 using MFiles.VAF.Common;
 using Fenleno.ExtensionKit.VAF.Common.Helpers;
 using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.Common.Triggers
 {

@@ -8,6 +8,7 @@ using Fenleno.ExtensionKit.VAF.Config.Common.Search;
 using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
 using Fenleno.ExtensionKit.VAF.Config.Common;
 using Fenleno.ExtensionKit.VAF.Config.Common.ScheduledTrigger;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 
 namespace Fenleno.ExtensionKit.VAF.Common.Triggers

@@ -4,6 +4,7 @@ using Fenleno.ExtensionKit.VAF.Common.Numbering;
 using Fenleno.ExtensionKit.VAF.Config.Common.Modules;
 using Fenleno.ExtensionKit.VAF.Config.Common.Numbering;
 using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.Config.AutoNumbering
 {

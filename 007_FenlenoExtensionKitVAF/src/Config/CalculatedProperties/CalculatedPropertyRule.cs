@@ -16,6 +16,7 @@ using Fenleno.ExtensionKit.VAF.Config.Common.Dialogs;
 using Fenleno.VAF.Helpers.Extensions;
 using Function = Fenleno.ExtensionKit.VAF.Config.CalculatedProperties.Function;
 using Mode = Fenleno.ExtensionKit.VAF.Config.CalculatedProperties.Mode;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.Config.CalculatedProperties
 {

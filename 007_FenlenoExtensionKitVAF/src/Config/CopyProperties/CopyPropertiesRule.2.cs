@@ -9,6 +9,7 @@ using Fenleno.ExtensionKit.VAF.Config.Common;
 using Fenleno.ExtensionKit.VAF.Config.Common.PropertySetters;
 using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
 using Fenleno.ExtensionKit.VAF.Config.Common.Search;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.Config.CopyProperties
 {

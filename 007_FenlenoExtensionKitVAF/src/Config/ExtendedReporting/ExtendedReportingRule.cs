@@ -4,6 +4,7 @@ using Fenleno.ExtensionKit.VAF.Config.Common;
 using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
 using MFiles.VAF.Configuration;
 using Fenleno.ExtensionKit.VAF.Config.ExtendedReporting.Source;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.Config.ExtendedReporting
 {

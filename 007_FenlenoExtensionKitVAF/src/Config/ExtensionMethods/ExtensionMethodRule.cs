@@ -2,6 +2,8 @@ using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.VAF.Config.Common;
 using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
 using MFiles.VAF.Configuration;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
+using ExecutionMode = Fenleno.ExtensionKit.Common.Config.Common.ExecutionMode;
 
 namespace Fenleno.ExtensionKit.VAF.Config.ExtensionMethods
 {

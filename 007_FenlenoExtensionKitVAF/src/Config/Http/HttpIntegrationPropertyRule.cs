@@ -2,6 +2,7 @@ using MFiles.VAF.Configuration;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.Config.Http
 {

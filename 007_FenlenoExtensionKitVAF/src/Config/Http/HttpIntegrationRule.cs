@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.VAF.Config.Common;
 using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
 using ResultCardinality = Fenleno.ExtensionKit.VAF.Config.Common.ResultCardinality;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.Config.Http
 {

@@ -3,6 +3,7 @@ using MFiles.VAF.Configuration;
 using Serilog.Events;
 using Fenleno.ExtensionKit.VAF.Config.Common;
 using Fenleno.ExtensionKit.VAF.Config.Common.Modules;
+using Fenleno.ExtensionKit.Common.Config.Logging;
 
 namespace Fenleno.ExtensionKit.VAF.Config.Logging
 {

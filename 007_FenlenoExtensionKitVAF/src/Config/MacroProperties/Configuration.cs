@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using MFiles.VAF.Configuration;
 using static Fenleno.ExtensionKit.VAF.Config.MacroProperties.AdvancedModuleSettings;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.Config.MacroProperties
 {

@@ -2,6 +2,7 @@ using MFiles.VAF.Configuration;
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.VAF.Config.Common;
 using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.Config.MacroProperties
 {
@@ -11,7 +12,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.MacroProperties
     /// </summary>
     [DataContract]
     [JsonConfEditor(NameMember = "Name")]
-    public class MacroPropertyRule : Common.Rules.AutoPropertyRule
+    public class MacroPropertyRule : AutomaticPropertyRule
     {
         /// <summary>
         /// Hidden outside Advanced mode and defaults to false, so simple setups never rewrite file

@@ -6,6 +6,7 @@ using MFiles.VAF.Configuration;
 using Fenleno.ExtensionKit.VAF.Config.Common;
 using MFiles.VAF.Configuration.JsonEditor;
 using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.Config.Notifications
 {

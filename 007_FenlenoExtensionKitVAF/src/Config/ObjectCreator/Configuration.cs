@@ -7,6 +7,7 @@ using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
 using Fenleno.ExtensionKit.VAF.Config.Common;
 
 using ObjectCreatorConfig = Fenleno.ExtensionKit.VAF.ObjectCreator.Config;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.Config.ObjectCreator
 {

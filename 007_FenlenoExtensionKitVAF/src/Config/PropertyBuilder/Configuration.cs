@@ -7,6 +7,7 @@ using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
 using Fenleno.ExtensionKit.VAF.Config.Common.Modules;
 using Fenleno.ExtensionKit.VAF.Config.Common;
 using MFiles.VAF.Configuration.JsonEditor;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.Config.PropertyBuilder
 {
@@ -41,7 +42,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.PropertyBuilder
     /// </summary>
     [DataContract]
     [JsonConfEditor(NameMember = "Name")]
-    public class AutoPropertyBuilderRule : AutoPropertyRule
+    public class AutoPropertyBuilderRule : AutomaticPropertyRule
     {
         private PropertyType propertyType;
         private Fenleno.ExtensionKit.VAF.Config.Sql.SqlSettings sqlSettings;

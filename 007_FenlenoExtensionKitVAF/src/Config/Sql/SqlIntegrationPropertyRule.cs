@@ -1,6 +1,7 @@
 using MFiles.VAF.Configuration;
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.Config.Sql
 {

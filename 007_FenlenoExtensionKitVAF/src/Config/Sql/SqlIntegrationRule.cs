@@ -2,6 +2,7 @@ using Fenleno.ExtensionKit.VAF.Config.Common;
 using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
 using MFiles.VAF.Configuration;
 using System.Runtime.Serialization;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.Config.Sql
 {

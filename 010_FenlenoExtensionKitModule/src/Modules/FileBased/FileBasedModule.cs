@@ -147,6 +147,25 @@ namespace Fenleno.ExtensionKit.Module.Modules.FileBased
         return r?.Trigger == Trigger.EvaluatePropertyComparison;
       });
     }
+
+    /// <summary>
+    /// Runs the rules queued by the event handler (IFileBasedModule; called by the task processors).
+    /// </summary>
+    public void ExecuteInBackground(ObjID objID, Vault vault, IEnumerable<FileBasedRule> rules)
+    {
+      if (!Enabled) return;
+      ExecuteRules(rules, objID, vault);
+    }
+
+    /// <summary>
+    /// Runs one rule for the orchestrator on the object it hands over.
+    /// </summary>
+    public Common.OperationExecution.OperationResult OrchestrateRule(FileBasedRule rule, Vault permanentVault, ObjVerEx triggerObj, ObjVerEx vaultSearchResult, Common.ExecutionContext executionContext)
+    {
+      if (!Enabled || rule is null || triggerObj is null) return Common.OperationExecution.OperationResult.NotRun;
+      ExecuteRule(rule, triggerObj.ObjID, permanentVault ?? triggerObj.Vault, out var isSuccess);
+      return isSuccess ? Common.OperationExecution.OperationResult.Succeeded : Common.OperationExecution.OperationResult.Failed;
+    }
     
     public virtual void EventHandler(Vault permanentVault, C config, IEnumerable<R> rules, ObjVerEx source, int currentUserID, string transactionID, MFEventHandlerType eventType)
     {

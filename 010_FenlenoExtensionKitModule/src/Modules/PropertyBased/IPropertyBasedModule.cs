@@ -11,6 +11,7 @@ using Fenleno.ExtensionKit.Common.VaultModifications;
 
 namespace Fenleno.ExtensionKit.Module.Modules.PropertyBased
 {
+    using ExecutionContext = Fenleno.ExtensionKit.Common.ExecutionContext; // inside the namespace so it wins over Fenleno.ExtensionKit.Module.ExecutionContext (older generation)
     /// <summary>
     /// Contract for modules whose rules react to property values; rules run on demand, periodically
     /// or under orchestration against the given vault.

@@ -143,6 +143,15 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
 		#region IStateBasedModule
 
 		/// <summary>
+		/// Runs the state actions of the rules queued by the event handler (called by the task processors).
+		/// </summary>
+		public void ExecuteInBackground(ObjID objID, MFilesAPI.Vault vault, IEnumerable<StateBasedRule> rules, int currentStateID)
+		{
+			if (!Enabled) return;
+			ExecuteRules(rules?.OfType<R>(), objID, vault, currentStateID);
+		}
+
+		/// <summary>
 		/// Get all configured rules for an object state.
 		/// </summary>
 		/// <param name="obj">State of the object.</param>

@@ -13,6 +13,7 @@ using Fenleno.ExtensionKit.Common.Utils.MFilesUtils;
 
 namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 {
+    using ExecutionContext = Fenleno.ExtensionKit.Common.ExecutionContext; // inside the namespace so it wins over Fenleno.ExtensionKit.Module.ExecutionContext (older generation)
     /// <summary>
     /// Contract for modules whose rules react to object events, scheduled, run once, in the
     /// background or orchestrated.

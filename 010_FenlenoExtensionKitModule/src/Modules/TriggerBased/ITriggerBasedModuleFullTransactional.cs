@@ -14,6 +14,6 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
         /// <summary>
         /// Each rule is named together with how its trigger matched.
         /// </summary>
-        void ExecuteRulesUnsafe(ObjID obj, Vault vault, IEnumerable<(string ruleName, TriggerMatchType)> rules);
+        void ExecuteRulesUnsafe(ObjID obj, Vault vault, IEnumerable<(string RuleName, TriggerMatchType MatchType)> rules);
     }
 }

@@ -14,7 +14,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
         /// Returns one uncommitted set of modifications per rule, with nothing yet written to the
         /// vault.
         /// </summary>
-        IEnumerable<UncommittedRuleModifications> ExecuteRulesInMemory(ObjID obj, Vault vault, IEnumerable<(string ruleName, TriggerMatchType)> rules);
+        IEnumerable<UncommittedRuleModifications> ExecuteRulesInMemory(ObjID obj, Vault vault, IEnumerable<(string RuleName, TriggerMatchType MatchType)> rules);
 
         /// <summary>
         /// Applies one prepared set to the vault; currentUserID defaults to -1.

@@ -9,6 +9,6 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
     /// </summary>
     public interface ITriggerBasedModuleUnsafe : ITriggerBasedModule
     {
-        void ExecuteRulesUnsafe(ObjID obj, Vault vault, IEnumerable<(string ruleName, TriggerMatchType)> rules);
+        void ExecuteRulesUnsafe(ObjID obj, Vault vault, IEnumerable<(string RuleName, TriggerMatchType MatchType)> rules);
     }
 }

@@ -20,10 +20,7 @@ using Fenleno.ExtensionKit.Common.Exceptions;
 using Fenleno.ExtensionKit.Common.LogEvents;
 using Fenleno.ExtensionKit.Common.OperationExecution;
 using Fenleno.ExtensionKit.Common.VaultModifications;
-using Fenleno.ExtensionKit.Module.Common.Config.Web;
-using Fenleno.ExtensionKit.Module.Common.Dashboards;
 using Fenleno.ExtensionKit.Module.Config;
-using Fenleno.ExtensionKit.VAF.VaultApplication;
 using Fenleno.VAF.Helpers.Extensions;
 
 namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased

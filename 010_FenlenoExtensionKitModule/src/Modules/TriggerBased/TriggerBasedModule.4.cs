@@ -22,6 +22,7 @@ using Polly;
 #nullable enable
 namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 {
+	using ExecutionContext = Fenleno.ExtensionKit.Common.ExecutionContext; // inside the namespace so it wins over Fenleno.ExtensionKit.Module.ExecutionContext (older generation)
 	public abstract partial class TriggerBasedModule<C, G, R, A> : BaseModule<C, A>, ITriggerBasedModule, IEKModule
 		where C : TriggerBasedModuleConfig<G, R, A>
 		where G : RuleGroup<R>
@@ -57,7 +58,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 			catch (Exception ex)
 			{
 				a.Warn(ex, "Error executing rule on source {Obj}, version {ObjVer}.", source?.TryGetObjIDString(), source?.TryGetObjVerString());
-				return new OperationResultObject(OperationResult.Error, ex.Message);
+				return new OperationResultObject(OperationResult.Failed, ex.Message);
 			}
 		}
 
@@ -83,7 +84,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 				using var voperation = new Operation(a, $"Rule execution", LogLevel.Debug, LogLevel.Trace);
 
 				var operationResult = RunExecuteAndCommitExtMethod(rule, permanentVault, ExecutionContext.FromEvent, out string? error);
-				if (operationResult?.OperationResult == OperationResult.Error)
+				if (operationResult?.OperationResult == OperationResult.Failed)
 				{
 					a.Warn("Rule execution {RuleExecutionResult}. {RuleExecutionError}", operationResult, error);
 				}
@@ -92,9 +93,9 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 					a.Info("Rule execution {RuleExecutionResult}.", operationResult);
 				}
 
-				// The operation is marked complete only on OK, so Error and Info outcomes are left
+				// The operation is marked complete only on Succeeded, so Failed and NotRun outcomes are left
 				// uncompleted when it is disposed.
-				if (operationResult?.OperationResult == OperationResult.OK)
+				if (operationResult?.OperationResult == OperationResult.Succeeded)
 					voperation?.Complete();
 
 				return operationResult;
@@ -102,7 +103,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 			catch (Exception ex)
 			{
 				a.Warn(ex, $"Error executing rule.");
-				return new OperationResultObject(OperationResult.Error, ex.Message);
+				return new OperationResultObject(OperationResult.Failed, ex.Message);
 			}
 		}
 
@@ -123,15 +124,15 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 
 				error = output?.Error;
 				if (!string.IsNullOrWhiteSpace(output != null ? output.Error : null))
-					return new OperationResultObject(OperationResult.Error, error);
-				// A missing output with no error is reported as Info rather than OK, because
+					return new OperationResultObject(OperationResult.Failed, error);
+				// A missing output with no error is reported as NotRun rather than Succeeded, because
 				// nothing confirms the rule actually ran.
-				return new OperationResultObject(output is not null ? OperationResult.OK : OperationResult.Info, error);
+				return new OperationResultObject(output is not null ? OperationResult.Succeeded : OperationResult.NotRun, error);
 			}
-			// Without a rule nothing is executed; the caller gets Info and an empty, non-null
+			// Without a rule nothing is executed; the caller gets NotRun and an empty, non-null
 			// error.
 			error = string.Empty;
-			return new OperationResultObject(OperationResult.Info, error);
+			return new OperationResultObject(OperationResult.NotRun, error);
 		}
 
 		public virtual CommittedRuleVaultModifications? CommitRuleModifications(UncommittedRuleModifications modifications, Vault vault,

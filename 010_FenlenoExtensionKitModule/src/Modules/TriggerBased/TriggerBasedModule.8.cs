@@ -83,7 +83,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             return triggerMatches;
         }
 
-        public override IEnumerable<ValidationFinding> GetStateEnumerator(C config)
+        public IEnumerable<ValidationFinding> GetStateEnumerator(C config)
         {
             var ruleNames = new HashSet<string>();
             foreach (var r in (config as TriggerBasedModuleConfig<G, R, A>)?.Rules ?? new List<R>())

@@ -22,6 +22,7 @@ using Fenleno.ExtensionKit.Module.Modules.Base;
 
 namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 {
+    using ExecutionContext = Fenleno.ExtensionKit.Common.ExecutionContext; // inside the namespace so it wins over Fenleno.ExtensionKit.Module.ExecutionContext (older generation)
     public abstract partial class TriggerBasedModule<C, G, R, A> : BaseModule<C, A>, ITriggerBasedModule
         where C : TriggerBasedModuleConfig<G, R, A>
         where G : RuleGroup<R>

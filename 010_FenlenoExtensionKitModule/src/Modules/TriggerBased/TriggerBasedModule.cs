@@ -21,8 +21,6 @@ using Fenleno.ExtensionKit.Common.Exceptions;
 using Fenleno.ExtensionKit.Common.Interfaces;
 using Fenleno.ExtensionKit.Module.Config;
 using Fenleno.VAF.Helpers.Extensions;
-using Fenleno.VAF.Helpers.Vault;
-using Fenleno.VAF.Helpers.Vault.VaultEvents;
 using Fenleno.VAF.Helpers.Core;
 
 namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased

@@ -14,6 +14,7 @@ using Fenleno.ExtensionKit.Module.Config;
 
 namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 {
+    using ExecutionContext = Fenleno.ExtensionKit.Common.ExecutionContext; // inside the namespace so it wins over Fenleno.ExtensionKit.Module.ExecutionContext (older generation)
     /// <summary>
     /// Module whose rules first compute their changes in memory as UncommittedRuleModifications,
     /// which can then be committed immediately or later.

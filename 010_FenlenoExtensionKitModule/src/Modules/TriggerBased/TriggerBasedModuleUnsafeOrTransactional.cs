@@ -13,6 +13,7 @@ using Fenleno.ExtensionKit.Module.Config;
 
 namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 {
+    using ExecutionContext = Fenleno.ExtensionKit.Common.ExecutionContext; // inside the namespace so it wins over Fenleno.ExtensionKit.Module.ExecutionContext (older generation)
     /// <summary>
     /// Shared base for modules whose rules write to the vault directly, either in a transaction or
     /// outside one.

@@ -3,6 +3,8 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.Common.Email.Config;
 using Fenleno.ExtensionKit.Common.Config.Environments;
+using MailServerEnvironment = Fenleno.ExtensionKit.Common.Config.Environments.MailServerEnvironment;
+
 using MFiles.VAF.Configuration;
 
 namespace Fenleno.ExtensionKit.Common.Config.Reporting

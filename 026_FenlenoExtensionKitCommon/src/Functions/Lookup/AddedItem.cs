@@ -9,7 +9,7 @@ using Fenleno.ExtensionKit.Common.Exceptions;
 
 public class AddedItem : Function
 {
-    public override TypedValue Calculate(IEnumerable<TypedValue> values, MFDataType fromDataType, MFDataType toPropDefDataType, int toPropDefValueList, Vault vault, string format = null)
+    public override TypedValue Calculate(IEnumerable<TypedValue> values, MFDataType fromDataType, MFDataType toPropDefDataType, int toPropDefValueList, Vault vault)
     {
         var result = new TypedValueClass();
         result.SetValueToNULL(toPropDefDataType);

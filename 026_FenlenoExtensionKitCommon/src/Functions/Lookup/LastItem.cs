@@ -21,10 +21,9 @@ namespace Fenleno.ExtensionKit.Common.Functions.Lookup
 		/// <param name="toPropDefDataType">The target (this to which we are converting) data type.</param>
 		/// <param name="toPropDefValueList">Type of the of data for the Lookup/MultiselectLookup/Lookups, -1 for other.</param>
 		/// <param name="vault">Instance of vault.</param>
-		/// <param name="format">String format for a value conversion.</param>
 		/// <returns>TypedValue object with the value according to the <paramref name="toPropDefDataType"/>.</returns>
 		public override TypedValue Calculate(IEnumerable<MFilesAPI.TypedValue> values, MFilesAPI.MFDataType fromDataType,
-			MFilesAPI.MFDataType toPropDefDataType, int toPropDefValueList, MFilesAPI.Vault vault, string format = null)
+			MFilesAPI.MFDataType toPropDefDataType, int toPropDefValueList, MFilesAPI.Vault vault)
         {
             // Starts as an empty value of the target type, so an empty input or a missing lookup
             // yields an empty field.

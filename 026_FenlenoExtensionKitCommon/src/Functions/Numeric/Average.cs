@@ -3,6 +3,7 @@ using System.Linq;
 using MFilesAPI;
 
 namespace Fenleno.ExtensionKit.Common.Functions.Numeric {
+    using Lookup = MFilesAPI.Lookup;
     /// <summary>
     /// Computes the mean of the source values; lookup properties are rejected.
     /// </summary>

@@ -3,6 +3,7 @@ using System.Linq;
 using MFilesAPI;
 
 namespace Fenleno.ExtensionKit.Common.Functions.Numeric {
+    using Lookup = MFilesAPI.Lookup;
     /// <summary>
     /// Divides the first value by each later one in turn; nulls are skipped first.
     /// </summary>

@@ -7,6 +7,7 @@ using Fenleno.VAF.Helpers.Extensions.TypedValue;
 
 namespace Fenleno.ExtensionKit.Common.Functions.Numeric
 {
+	using Lookup = MFilesAPI.Lookup;
 	/// <summary>
 	/// Picks the last element of an already ordered sequence; it never compares values itself, so
 	/// the result is only a maximum if the caller sorted ascending.

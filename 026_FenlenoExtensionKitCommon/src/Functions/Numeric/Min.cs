@@ -7,6 +7,7 @@ using Fenleno.VAF.Helpers.Extensions.TypedValue;
 
 namespace Fenleno.ExtensionKit.Common.Functions.Numeric
 {
+	using Lookup = MFilesAPI.Lookup;
 	/// <summary>
 	/// Mirror of Max that takes the first element of the caller's ordered sequence, so it is a
 	/// minimum only for an ascending sort.

@@ -5,6 +5,7 @@ using MFilesAPI;
 
 namespace Fenleno.ExtensionKit.Common.Functions.Numeric
 {
+    using Lookup = MFilesAPI.Lookup;
     /// <summary>
     /// Represents a function that multiplies.
     /// </summary>

@@ -6,6 +6,7 @@ using Fenleno.VAF.Helpers.Extensions.TypedValue;
 
 namespace Fenleno.ExtensionKit.Common.Functions.Numeric
 {
+    using Lookup = MFilesAPI.Lookup;
     /// <summary>
     /// Represents a function that takes numeric values as parameters.
     /// </summary>

@@ -6,6 +6,7 @@ using MFilesAPI;
 
 namespace Fenleno.ExtensionKit.Common.Functions.Numeric
 {
+    using Lookup = MFilesAPI.Lookup;
     /// <summary>
     /// Chains percentages left to right: the first non-null value is the base and each later value
     /// is a percentage applied to the running result, so 200, 50, 10 gives 200 * 0.5 * 0.1 = 10.

@@ -6,6 +6,7 @@ using MFilesAPI;
 
 namespace Fenleno.ExtensionKit.Common.Functions.Numeric
 {
+    using Lookup = MFilesAPI.Lookup;
     /// <summary>
     /// Subtracts every later non-null value from the first, so 10, 3, 2 gives 5; order of the input
     /// decides the result.

@@ -5,6 +5,7 @@ using MFilesAPI;
 
 namespace Fenleno.ExtensionKit.Common.Functions.Numeric
 {
+    using Lookup = MFilesAPI.Lookup;
     public class Sum : NumericFunction
     {
         public override int? Calculate(IEnumerable<int?> values)

@@ -7,6 +7,7 @@ using Fenleno.VAF.Helpers.Extensions.TypedValue;
 
 namespace Fenleno.ExtensionKit.Common.Functions.Text
 {
+	using Lookup = MFilesAPI.Lookup;
 	/// <summary>
 	/// Base for functions that turn each source value into text, change it, and join the results.
 	/// </summary>

@@ -2,6 +2,8 @@ using System.Runtime.Serialization;
 using MFiles.VAF.Configuration;
 using Fenleno.ExtensionKit.Common.Config.Common;
 using Fenleno.ExtensionKit.Common.Config.Environments;
+using SqlSettingsEnvironment = Fenleno.ExtensionKit.Common.Config.Environments.SqlSettingsEnvironment;
+
 using Fenleno.ExtensionKit.Common.Helpers;
 using SettingSource = Fenleno.ExtensionKit.Common.Config.SettingSource;
 
@@ -12,7 +14,8 @@ namespace Fenleno.ExtensionKit.Common.Sql.Config
     /// no value source option.
     /// </summary>
     [DataContract]
-    public class AutoPropertiesSqlSettings : IntegrationResultPropertyExt
+    public class AutoPropertiesSqlSettings : IntegrationResultPropertyExt, ISqlConnectionSourceSettings
+
     {
         /// <summary>
         /// The data member names match SqlSettings, so both use the same configuration keys.

@@ -6,6 +6,8 @@ using MFiles.VAF.Extensions;
 using MFilesAPI;
 using Fenleno.ExtensionKit.Common.Config.Common;
 using Fenleno.ExtensionKit.Common.Config.Environments;
+using SqlSettingsEnvironment = Fenleno.ExtensionKit.Common.Config.Environments.SqlSettingsEnvironment;
+
 using Fenleno.ExtensionKit.Common.Helpers;
 using MFCommon = MFiles.VAF.Common;
 using SettingSource = Fenleno.ExtensionKit.Common.Config.SettingSource;
@@ -16,7 +18,8 @@ namespace Fenleno.ExtensionKit.Common.Sql.Config
     /// Per-rule SQL settings: connection source, main query and optional rollback query.
     /// </summary>
     [DataContract]
-    public class SqlSettings
+    public class SqlSettings : ISqlConnectionSourceSettings
+
     {
         /// <summary>
         /// Selects the object used for placeholder expansion and dynamic parameter values.

@@ -11,7 +11,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Modules
     /// </summary>
     public class PropertyBasedModuleConfig<P, A> 
               : EKModuleConfig<A>
-                where P : PropertyBasedRule
+                where P : Fenleno.ExtensionKit.Common.Config.Common.Rules.PropertyBasedRule
                 where A : AdvancedModuleSettings, new()
     {
         [DataMember(Order = 1, Name = "RuleGroups"), JsonConfEditor(Label = "Rule groups", IsRequired = false, ChildName = "Group")]

@@ -9,7 +9,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Modules
     /// <typeparam name="R">Rule type</typeparam>
     /// <typeparam name="A">System settings type</typeparam>
     public class RuleBasedModuleConfig<R, A> : EKModuleConfig<A>
-        where R : Rule
+        where R : Fenleno.ExtensionKit.Common.Config.Common.Rules.Rule
         where A : AdvancedModuleSettings, new()
     {
         /// <summary>

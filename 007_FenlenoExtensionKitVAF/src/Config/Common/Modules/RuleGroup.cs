@@ -18,7 +18,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Modules
     /// <summary>
     /// Group of property-based rules for PropertyBasedModuleConfig.
     /// </summary>
-    public class PropertyGroup<P> : Group where P : PropertyBasedRule
+    public class PropertyGroup<P> : Group where P : Fenleno.ExtensionKit.Common.Config.Common.Rules.PropertyBasedRule
     {
         /// <summary>
         /// Starts as an empty list so a new group enumerates without a null check.
@@ -30,7 +30,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Modules
     /// <summary>
     /// Group of rules for TriggerBasedModuleConfig; any Rule subtype is allowed.
     /// </summary>
-    public class RuleGroup<R> : Group where R : Rule
+    public class RuleGroup<R> : Group where R : Fenleno.ExtensionKit.Common.Config.Common.Rules.Rule
     {
         [DataMember(Order = 1, Name = "Rules"), JsonConfEditor(IsRequired = false, ChildName = "Rule", Label = "Rules")]
         virtual public IEnumerable<R> Rules { get; set; } = new List<R>();

@@ -9,7 +9,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Modules
     /// <summary>
     /// Module config whose rules are triggered, organised in groups.
     /// </summary>
-    public class TriggerBasedModuleConfig<R, A> : EKModuleConfig<A> where R : Rule where A : AdvancedModuleSettings, new()
+    public class TriggerBasedModuleConfig<R, A> : EKModuleConfig<A> where R : Fenleno.ExtensionKit.Common.Config.Common.Rules.Rule where A : AdvancedModuleSettings, new()
     {
         [DataMember(Order = 1, Name = "RuleGroups"), JsonConfEditor(Label = "Rule groups", IsRequired = false, ChildName = "Group")]
         virtual public IEnumerable<RuleGroup<R>> RuleGroups { get; set; } = new List<RuleGroup<R>>();

@@ -19,27 +19,47 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Rules
         /// </summary>
         [DataMember(Order = 0, Name = "Name"), TextEditor(IsRequired = true, HelpText = "Unique rule name.")]
         override public string Name { get; set; }
-        [DataMember(Order = 10, Name = "Trigger"), JsonConfEditor(IsRequired = false, DefaultValue = Trigger.ObjectChanged, Label = "Trigger type", HelpText = "Type of event that triggers the execution of this rule.")]
-        virtual public Trigger Trigger { get; set; } = Trigger.ObjectChanged;
+        [DataMember(Order = 10, Name = "Trigger"), JsonConfEditor(IsRequired = false, DefaultValue = "ObjectChanged", Label = "Trigger type", HelpText = "Type of event that triggers the execution of this rule.")]
+        virtual public string TriggerDropdown { get; set; } = nameof(Trigger.ObjectChanged);
+        /// <summary>
+        /// Read from TriggerDropdown (case-insensitive); an unknown name throws.
+        /// </summary>
+        virtual public Trigger Trigger
+        {
+            get => System.Enum.TryParse(TriggerDropdown, true, out Trigger t) ? t : throw new System.InvalidOperationException($"Invalid trigger: {TriggerDropdown}.");
+            set => TriggerDropdown = value.ToString();
+        }
         /// <summary>
         /// Shown only when Trigger is Scheduled; it is still serialized when hidden, so it may hold
         /// stale entries for other triggers.
         /// </summary>
         [DataMember(Order = 11, Name = "Schedule"), JsonConfEditor(IsRequired = false, Hidden = true, ShowWhen = ".parent._children{(.key == 'Trigger' && .value == 'Scheduled' )}", Label = "Schedule", HelpText = "Rule schedule.")]
-        public List<Schedule> Schedule { get; set; }
+        public List<ScheduledTrigger.Schedule> Schedule { get; set; }
         /// <summary>
         /// Shares Order 11 with Schedule; the data contract serializer then orders the two
         /// alphabetically by name. Hidden for any trigger other than ObjectChanged.
         /// </summary>
         [MFPropertyDef(AllowEmpty = true)]
         [DataMember(Order = 11, Name = "MonitoredProperties"), JsonConfEditor(IsRequired = false, Hidden = false, HideWhen = ".parent._children{(.key == 'Trigger' && .value != 'ObjectChanged' )}", Label = "Monitored properties", HelpText = "Optional filter by properties on source object whose change triggers rule execution.")]
-        virtual public List<MFIdentifier> MonitoredProperties { get; set; }
+        virtual public List<Conditions.MonitoredPropertyCondition> MonitoredProperties { get; set; }
+        /// <summary>
+        /// The state an object must have left, for the ObjectLeftState trigger.
+        /// </summary>
+        virtual public Conditions.WorkflowStateCondition MonitoredWorkflowState { get; set; }
         /// <summary>
         /// Plays two roles: for event triggers it filters the changed object, for Scheduled and
         /// RunOnce it selects the objects to run on.
         /// </summary>
         [DataMember(Order = 13, Name = "Source"), JsonConfEditor(IsRequired = false, Label = "Trigger source", HelpText = "For event based triggers, these filters define source object whose change will trigger rule execution. \nFor Scheduled and RunOnce triggers, these filters will be used to find objects rule will be executed on.")]
-        virtual public TriggerSourceObj TriggerObj { get; set; }
+        virtual public TriggerSourceObj TriggerObjConfig { get; set; }
+        /// <summary>
+        /// The trigger source as configured (TriggerObjConfig); what the trigger checks read.
+        /// </summary>
+        virtual public TriggerSourceObj TriggerObj { get => TriggerObjConfig; set => TriggerObjConfig = value; }
+        /// <summary>
+        /// The objects a Scheduled rule runs on: the trigger source, only when the trigger is Scheduled.
+        /// </summary>
+        virtual public TriggerSourceObj ScheduleTriggerObj => Trigger == Trigger.Scheduled ? TriggerObj : null;
         /// <summary>
         /// Filters are ORed together, conditions inside one filter are ANDed. The ShowWhen keys
         /// compare against the data member names, not the property names.
@@ -71,5 +91,15 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Rules
         [DataMember(Order = 10100, Name = "BusinessCritical"), JsonConfEditor(DefaultValue = false, Label = "Business critical", HelpText = "If set to true, rule will be logged in SEQ.", Hidden = true, ShowWhen = ".parent._children{.key == 'ConfigurationMode' && .value == 'Advanced' }")]
         virtual public bool BusinessCritical { get; set; } = false;
         public abstract ExecutionMode ExecutionMode { get; }
+        /// <summary>
+        /// How a failing rule is handled; derived rules store it under their own key.
+        /// </summary>
+        public virtual ErrorHandlingBehaviour ErrorHandlingBehaviourConfig { get; set; }
+        public virtual ErrorHandlingBehaviour ErrorHandlingBehaviour => ErrorHandlingBehaviourConfig;
+        /// <summary>
+        /// How a failing property inside the rule is handled; by default as the rule.
+        /// </summary>
+        public virtual ErrorHandlingBehaviour PropertyErrorHandlingBehaviour => ErrorHandlingBehaviour;
+
     }
 }

@@ -2,6 +2,8 @@ using MFiles.VAF.Configuration;
 using System;
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.VAF.Common.Helpers;
+using Fenleno.ExtensionKit.Common.Helpers;
+
 
 namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
 {
@@ -133,7 +135,46 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
             }
         }
 
+        /// <summary>
+        /// Next run strictly after the given UTC time (default: now); the times of the schedule are UTC.
+        /// </summary>
+        public DateTimeOffset? GetNextExecutionUtc(DateTime? afterUtc = null)
+        {
+            var after = DateTime.SpecifyKind(afterUtc ?? DateTime.UtcNow, DateTimeKind.Utc);
+            var next = NextExecution(after);
+            // NextExecution may give the reference instant itself; the run after it is wanted.
+            if (next.HasValue && next.Value <= after)
+                next = NextExecution(after.AddMinutes(1));
+            return next.HasValue ? new DateTimeOffset(DateTime.SpecifyKind(next.Value, DateTimeKind.Utc)) : (DateTimeOffset?)null;
+        }
+
+        /// <summary>
+        /// Last run at or before the given UTC time (default: now), in UTC.
+        /// </summary>
+        public DateTime? GetLastExecutionUtc(DateTime? beforeUtc = null)
+        {
+            var last = LastExecution(DateTime.SpecifyKind(beforeUtc ?? DateTime.UtcNow, DateTimeKind.Utc));
+            return last.HasValue ? DateTime.SpecifyKind(last.Value, DateTimeKind.Utc) : (DateTime?)null;
+        }
+
+        /// <summary>
+        /// One line for the dashboard, e.g. "Daily at 08:00 UTC".
+        /// </summary>
+        public string ToDashboardDisplayString()
+        {
+            switch (Frequency)
+            {
+                case TimeInterval.Once: return $"Once on {Date:yyyy-MM-dd} at {TimeOfDay:hh\\:mm} UTC";
+                case TimeInterval.Hourly: return $"Hourly at minute {Minutes}";
+                case TimeInterval.Daily: return $"Daily at {TimeOfDay:hh\\:mm} UTC";
+                case TimeInterval.Weekly: return $"Weekly on {Weekday} at {TimeOfDay:hh\\:mm} UTC";
+                case TimeInterval.Monthly: return $"Monthly on day {DayOfMonth} at {TimeOfDay:hh\\:mm} UTC";
+                default: return Frequency.ToString();
+            }
+        }
+
         private DateTime? GetOnceSchedule()
+
         {
             var last = Date;
             if (last.HasValue == false)

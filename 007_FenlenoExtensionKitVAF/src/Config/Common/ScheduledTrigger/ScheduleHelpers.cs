@@ -8,6 +8,17 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
     public static class ScheduleHelpers
     {
         /// <summary>
+        /// One dashboard line per schedule.
+        /// </summary>
+        public static IEnumerable<string> ToDashboardDisplayString(this IEnumerable<Schedule> schedules)
+        {
+            foreach (var s in schedules ?? new List<Schedule>())
+                if (s != null)
+                    yield return s.ToDashboardDisplayString();
+        }
+
+
+        /// <summary>
         /// Returns the earliest non-null last execution among the schedules, or null if there is
         /// none. For example, 08:00 and 06:00 give 06:00.
         /// </summary>

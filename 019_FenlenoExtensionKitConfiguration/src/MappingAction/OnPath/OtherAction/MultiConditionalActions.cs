@@ -38,7 +38,7 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.OnPath.OtherAct
                 bool conditionSatisfied = _multiConditions != null && _multiConditions.Satisfies(token);
 
                 // Each token at the path must be a JObject, or the cast throws.
-                Mapper.RemapActions((JObject)token, conditionSatisfied ? _actionsTrue : _actionsFalse, null);
+                Mapper.RemapActions((JObject)token, conditionSatisfied ? _actionsTrue : _actionsFalse);
 
                 // Success means at least one token was found at the path, whichever branch ran.
                 status = true;

@@ -13,6 +13,12 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Rules
         /// <summary>
         /// Continue e execution on error.
         /// </summary>
-        Continue = 1
+        Continue = 1,
+
+        /// <summary>
+        /// Log the error to the application error log; a failed lookup may then be created by name.
+        /// </summary>
+        ApplicationErrorLogger = 2
+
     }
 }

@@ -174,7 +174,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Rules
             "\n- Background: in background, with no transaction. " +
             "\n- BackgroundTransaction: in background transaction.", 
             Hidden = true, ShowWhen = ".parent._children{.key == 'ConfigurationMode' && .value == 'Advanced' }")]
-        public BackgroundExecutionMode ExecutionModeConfig { get => _backgroundExecMode; set => _backgroundExecMode = value; }
+        public virtual BackgroundExecutionMode ExecutionModeConfig { get => _backgroundExecMode; set => _backgroundExecMode = value; }
 
         /// <summary>
         /// Maps the configured background mode onto the ExecutionMode that the base rule exposes.
@@ -192,7 +192,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Rules
             "\n- Continue: log errors and continue execution. " +
             "\n- Suspend transaction: rollback transaction and show error message.", Hidden = true, DefaultValue = ErrorHandlingBehaviour.Stop,
             ShowWhen = ".parent._children{.key == 'ConfigurationMode' && .value == 'Advanced' }")]
-        public ErrorHandlingBehaviour ErrorHandlingBehaviourConfig { get => _errorHandlingBehaviour; set => _errorHandlingBehaviour = value; }
+        public override ErrorHandlingBehaviour ErrorHandlingBehaviourConfig { get => _errorHandlingBehaviour; set => _errorHandlingBehaviour = value; }
 
         /// <summary>
         /// Zero means no limit. Per the help text, this applies only to the search that gathers

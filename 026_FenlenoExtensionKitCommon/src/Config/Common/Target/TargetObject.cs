@@ -39,7 +39,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Target
 		/// </summary>
 		[DataMember(Order = 0, Name = "FindTargets")]
 		[JsonConfEditor(IsRequired = false, DefaultValue = FindTargetsType.ViaProperty, Label = "Find targets", HelpText = "Specify how to find targets: via property reference or vault search.")]
-		public FindTargetsType FindTargets { get; set; }
+		public virtual FindTargetsType FindTargets { get; set; }
 
 		/// <summary>
 		/// MFIdentifier to the target reference
@@ -47,21 +47,21 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Target
 		[DataMember(Order = 1, Name = "Reference")]
 		[JsonConfEditor(IsRequired = false, Hidden = false, HideWhen = ".parent._children{ .key == 'FindTargets' && .value == 'ViaSearch' }", HelpText = "Property that acts as a reference between source and target objects.")]
 		[MFPropertyDef(Datatypes = new[] { MFDataType.MFDatatypeLookup, MFDataType.MFDatatypeMultiSelectLookup }, Required = false, AllowEmpty = true)]
-		public MFIdentifier Reference { get; set; }
+		public virtual MFIdentifier Reference { get; set; }
 
 		/// <summary>
 		/// How the found targets should be matched with the original target object
 		/// </summary>
 		[DataMember(Order = 2, Name = "ReferenceDirection")]
 		[JsonConfEditor(IsRequired = false, DefaultValue = CopyDirection.Direct, Label = "Reference Direction", Hidden = false, HideWhen = ".parent._children{ .key == 'FindTargets' && .value == 'ViaSearch' }", HelpText = "Type of reference between source and target objects. Direct is when source object references target objects, indirect is when target objects reference the source object.")]
-		public CopyDirection Direction { get; set; }
+		public virtual CopyDirection Direction { get; set; }
 
 		/// <summary>
 		/// Initial filter for target search
 		/// </summary>
 		[DataMember(Order = 3, Name = "FilterConditions")]
 		[JsonConfEditor(IsRequired = false, DefaultValue = null, Label = "Filter Conditions", Hidden = false, HideWhen = ".parent._children{ .key == 'FindTargets' && .value == 'ViaSearch' }", HelpText = "Optional search conditions used to find the targets.")]
-		public SearchConditionsJA FilterConditions { get; set; }
+		public virtual SearchConditionsJA FilterConditions { get; set; }
 
 		/// <summary>
 		/// Multiple searches combined with OR condition
@@ -75,7 +75,15 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Target
 		/// </summary>
 		[DataMember(Order = 5, Name = "VaultSearchSort")]
 		[JsonConfEditor(IsRequired = false, Label = "Vault search sort", HelpText = "Sort vault search results.", Hidden = true, ShowWhen = ".parent{ ._children{ (.key == 'ConfigurationMode' && .value == 'Advanced') } && ._children{ (.key == 'VaultSearchFilters' && .value != 'null') } }")]
-		public VaultSearchSort SearchSort { get; set; }
+		public virtual VaultSearchSort SearchSort { get; set; }
+
+		public virtual IEnumerable<Conditions.PropertyConditionExt> DynamicPropertyConditions { get; set; }
+
+		public virtual IEnumerable<TargetObjectMultiLevel> MultiLevelReferences { get; set; }
+
+		public virtual ReferenceLevel ReferenceLevel { get; set; }
+
+		public virtual LookIn LookIn { get; set; }
 
 		/// <summary>
 		/// Tells whether an object qualifies as a target. Filter conditions only apply when targets

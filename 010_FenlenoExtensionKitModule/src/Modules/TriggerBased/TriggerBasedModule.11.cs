@@ -1,0 +1,59 @@
+// Added by helper "framework" (wave 2): the ITriggerBasedModule members that no piece of this
+// partial class wrote, built on the members the pieces do have (ExecuteRuleOnDemand(R...) of .3,
+// ExecuteAndCommitLogic of TriggerBasedModule.cs, GetRule). Callers: VaultApplication_2.cs (run-once
+// and on-demand tasks), VaultApplication.3.cs (the "ExecuteAndCommit" vault extension method that
+// RunExecuteAndCommitExtMethod of .4 calls), 015 OrchestratorModuleBase.cs.
+using System;
+using MFiles.VAF.Common;
+using MFilesAPI;
+using Fenleno.ExtensionKit.Common.Config.Common;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
+using Fenleno.ExtensionKit.Common.OperationExecution;
+using Fenleno.ExtensionKit.Common.VaultModifications;
+using Fenleno.ExtensionKit.Module.Config;
+
+namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
+{
+    using ExecutionContext = Fenleno.ExtensionKit.Common.ExecutionContext;
+
+    public abstract partial class TriggerBasedModule<C, G, R, A>
+    {
+        /// <summary>
+        /// Runs the rule on every object its trigger finds; a rule of another module's type is not run.
+        /// </summary>
+        public void ExecuteRuleOnDemand(TriggerBasedRule rule, Vault permanentVault, Func<TriggerBasedRule, bool> cancelFunction = null)
+        {
+            ExecuteRuleOnDemand(rule as R, permanentVault, (Func<R, bool>)cancelFunction);
+        }
+
+        /// <summary>
+        /// Runs the rule for the orchestrator on the object it hands over, in the orchestrator's
+        /// transaction (no extension method round trip).
+        /// </summary>
+        public OperationResultObject OrchestrateRule(TriggerBasedRule rule, Vault permanentVault, ObjVerEx triggerObj, ObjVerEx vaultSearchResult, ExecutionContext executionContext)
+        {
+            if (!Enabled || rule is not R r)
+                return new OperationResultObject(OperationResult.NotRun, null);
+
+            var committed = ExecuteAndCommitLogic(triggerObj, vaultSearchResult, r,
+                triggerObj is null ? TriggerMatchType.None : TriggerMatchType.Source, executionContext, default(MFEventHandlerType));
+            return new OperationResultObject(committed is null ? OperationResult.NotRun : OperationResult.Succeeded, null);
+        }
+
+        /// <summary>
+        /// Runs a rule named by the caller on objects given as ObjVer strings ("(type-id-version)"),
+        /// as the "ExecuteAndCommit" extension method does inside its own transaction.
+        /// </summary>
+        public CommittedRuleVaultModifications ExecuteAndCommit(Vault vault, string triggerObjVerString, string vaultSearchObjVerString, string ruleName, ExecutionContext executionContext, MFEventHandlerType eventType, int currentUserID = -1)
+        {
+            if (vault is null || GetRule(ruleName) is not R rule)
+                return null;
+
+            var triggerObj = string.IsNullOrWhiteSpace(triggerObjVerString) ? null : ObjVerEx.Parse(vault, triggerObjVerString);
+            var vaultSearch = string.IsNullOrWhiteSpace(vaultSearchObjVerString) ? null : ObjVerEx.Parse(vault, vaultSearchObjVerString);
+
+            return ExecuteAndCommitLogic(triggerObj, vaultSearch, rule,
+                triggerObj is null ? TriggerMatchType.None : TriggerMatchType.Source, executionContext, eventType, currentUserID);
+        }
+    }
+}
