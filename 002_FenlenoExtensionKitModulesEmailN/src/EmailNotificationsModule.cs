@@ -31,6 +31,7 @@ using Fenleno.ExtensionKit.Modules.EmailNotifications.Config;
 using Fenleno.VAF.Helpers;
 using Fenleno.VAF.Helpers.Extensions;
 using EmailMessage = Fenleno.ExtensionKit.Common.Email.EmailMessage;
+using AdvancedModuleSettings = Fenleno.ExtensionKit.Common.Email.Config.AdvancedModuleSettings;
 
 namespace Fenleno.ExtensionKit.Modules.EmailNotifications
 {
@@ -126,7 +127,7 @@ namespace Fenleno.ExtensionKit.Modules.EmailNotifications
 
       // Rules of the instant notification type are left out of run-once processing. Rules that are
       // not EmailNotificationRule instances pass through unfiltered.
-      return emailNotificationRules.Where(r => !(r is EmailNotificationRule erule) || erule.NotificationType != NotificationType.Instant);
+      return emailNotificationRules.Where(r => !(r is EmailNotificationRule erule) || erule.NotificationType != NotificationType.EventTriggered);
     }
 
     protected override void TestConnection()
@@ -148,7 +149,7 @@ namespace Fenleno.ExtensionKit.Modules.EmailNotifications
       // When the notification takes its values from a vault search, the search result is used as
       // the message source instead of the triggering object. This applies to recipients gathered
       // from history as well.
-      var source = rule.Notification?.ValueFrom == ValueFrom.VaultSearch ? vaultSearchResult : obj;
+      var source = rule.Notification?.ValueFrom == ValueFromExt.VaultSearch ? vaultSearchResult : obj;
 
       EmailMessage message = CreateEmailMessage(source, rule, comRetry);
       if (message == null) return false;
@@ -165,11 +166,11 @@ namespace Fenleno.ExtensionKit.Modules.EmailNotifications
         }
       }
 
-      if (rule.EmailSendType == EmailSendToType.Instant)
+      if (rule.EmailSendType == EmailSendToType.SingleEmail)
       {
         return SendEmail(message, rule, source);
       }
-      else if (rule.EmailSendType == EmailSendToType.Annoying)
+      else if (rule.EmailSendType == EmailSendToType.SeparateEmails)
       {
         // Annoying mode sends one message per recipient. The loop walks a copy of To because To is
         // cleared and refilled with a single address on each pass. The result is true if at least
@@ -210,11 +211,11 @@ namespace Fenleno.ExtensionKit.Modules.EmailNotifications
 
       message.To ??= new HashSet<string>();
 
-      if (rule.EmailSendType == EmailSendToType.Instant)
+      if (rule.EmailSendType == EmailSendToType.SingleEmail)
       {
         return SendInSingleEmail(message, rule, objs);
       }
-      else if (rule.EmailSendType == EmailSendToType.Annoying)
+      else if (rule.EmailSendType == EmailSendToType.SeparateEmails)
       {
         // Unlike per-object sending, the digest counts as sent only if every recipient's message
         // succeeded. One failure makes the result false.

@@ -24,9 +24,9 @@ using Config = Fenleno.ExtensionKit.Modules.DataTransfer.Config.Configuration;
 
 namespace Fenleno.ExtensionKit.Modules.DataTransfer
 {
-    public class DataTransferModule : TriggerBasedModuleUnsafe<Config, DataTransferRuleGroup, DataTransferRule, AdvancedModuleSettings>
+    public class DataTransferModule : TriggerBasedModuleUnsafe<Config.Configuration, DataTransferRuleGroup, DataTransferRule, AdvancedModuleSettings>
     {
-        public DataTransferModule(IApplicationLicense license, Config config, EnvironmentsConfiguration env, string vaultApplicationClassName, Vault permanentVault, TaskManager taskManager) : base(license, config, env, vaultApplicationClassName, permanentVault, taskManager)
+        public DataTransferModule(IApplicationLicense license, Config.Configuration config, EnvironmentsConfiguration env, string vaultApplicationClassName, Vault permanentVault, TaskManager taskManager) : base(license, config, env, vaultApplicationClassName, permanentVault, taskManager)
         {
         }
 
@@ -59,8 +59,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer
 
             // Only event and scheduled executions may run a rule. Any other context throws instead
             // of returning false, so the caller sees the misuse rather than a silent no-op.
-            if (executionContext != ExecutionContext.EventExecution && executionContext !=
-                ExecutionContext.ScheduledExecution)
+            if (executionContext != ExecutionContext.Internal && executionContext !=
+                ExecutionContext.MFiles)
             {
                 throw new DataTransferException(
                     $"{Name} rules cannot be executed in event handler.");
@@ -188,7 +188,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer
         /// <param name="data">Data to export.</param>
         /// <param name="source">Object providing data, if export is data-driven with source object.</param>
         /// <returns><c>true</c> if file was exported; otherwise, <c>false</c>.</returns>
-        private static bool Export(Export exportConfig, ObjVerEx data, ObjVerEx source = null)
+        private static bool Export(Config.Export exportConfig, ObjVerEx data, ObjVerEx source = null)
         {
             // A missing export configuration throws. Inside the export loop this marks each object
             // as Failure.
@@ -273,13 +273,13 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer
                     anySuccess = result || anySuccess;
                     // A false result from the exporter is recorded as Skipped. Only an exception
                     // is recorded as Failure.
-                    context.SetObjectOperationResult(objectForExport, result ? OperationResult.Success : OperationResult.Skipped);
+                    context.SetObjectOperationResult(objectForExport, result ? OperationResult.Succeeded : OperationResult.Skipped);
                 }
                 catch(Exception ex)
                 {
                     // A failure on one object is recorded and logged, and the loop continues with
                     // the next object.
-                    context.SetObjectOperationResult(objectForExport, OperationResult.Failure);
+                    context.SetObjectOperationResult(objectForExport, OperationResult.Failed);
                     Logger.Warn(ex, "Error exporting object {Obj}, version {ObjVer}.",
                         objectForExport?.TryGetObjIDString(),
                         objectForExport?.TryGetObjVerString());
@@ -344,13 +344,13 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer
                     anySuccess = result || anySuccess;
                     // An importer returning false, or a blank item, counts as Skipped. Only
                     // exceptions count as Failure.
-                    context.SetObjectOperationResult(itemForImport, result ? OperationResult.Success : OperationResult.Skipped);
+                    context.SetObjectOperationResult(itemForImport, result ? OperationResult.Succeeded : OperationResult.Skipped);
                 }
                 catch (Exception ex)
                 {
                     // A failing item does not stop the run. The remaining items are still
                     // imported.
-                    context.SetObjectOperationResult(itemForImport, OperationResult.Failure);
+                    context.SetObjectOperationResult(itemForImport, OperationResult.Failed);
                     Logger.Warn(ex, "Error importing object {Item}.", itemForImport);
                 }
             }
@@ -367,7 +367,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer
         /// <param name="source">Object used as the source for the search.</param>
         /// <param name="timeout">Query timeout in seconds.</param>
         /// <returns>Metadata for export.</returns>
-        private static IEnumerable<ObjVerEx> GetObjectsForExport(Export config, ObjVerEx source, int timeout)
+        private static IEnumerable<ObjVerEx> GetObjectsForExport(Config.Export config, ObjVerEx source, int timeout)
         {
             // Throwing here, rather than returning null, sends a missing export configuration to
             // the caller's catch, where it is logged.
@@ -388,7 +388,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer
         /// <param name="vault">Vault context.</param>
         /// <param name="timeout">Query timeout in seconds.</param>
         /// <returns>Metadata for export.</returns>
-        private static IEnumerable<ObjVerEx> GetObjectsForExport(Export config, Vault vault, int timeout)
+        private static IEnumerable<ObjVerEx> GetObjectsForExport(Config.Export config, Vault vault, int timeout)
         {
             if (config is null)
             {
@@ -406,7 +406,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer
         /// <param name="config">Configuration for the retrieval.</param>
         /// <param name="importer">An implementation of <see cref="IImporter"/> for the data transfer type.</param>
         /// <returns>Metadata for import.</returns>
-        private static IEnumerable<string> GetDataForImport(Import config, IImporter importer)
+        private static IEnumerable<string> GetDataForImport(Config.Import config, IImporter importer)
         {
             if (config is null)
             {

@@ -7,3 +7,5 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.PropertyHandlers { }
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.Visitors { }
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Diagnostic { }
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Precompiled { }
+namespace Fenleno.ExtensionKit.Modules.DataTransfer.Managers { }
+namespace Fenleno.ExtensionKit.Common.FileTransfer.Models { } // imported (unused) by Models/Json/Properties/DTJsonText/Time/TimestampProperty.cs

@@ -1,4 +1,5 @@
 using MFiles.VAF.Common;
+using MFiles.VAF.Configuration;
 using MFilesAPI;
 using Newtonsoft.Json;
 using NLog;
@@ -163,7 +164,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoNumberingProperties
             // or fail to parse.
             switch (NumberingType)
             {
-                case NumberingType.Number:
+                case NumberingType.Simple:
                     return SimpleNumbering.TryParse(valueString, config?.NumberFormat, out var num) ?
                         num
                         : null;

@@ -84,7 +84,7 @@ namespace Fenleno.ExtensionKit.Modules.Validator
                         if (!VaultSearchMatches(ruleObj, obj, out var vaultSearchResult))
                             continue;
 
-                        ExecuteRuleInMemory(obj, vaultSearchResult, ruleObj, matchType, ExecutionContext.Event, currentUserID);
+                        ExecuteRuleInMemory(obj, vaultSearchResult, ruleObj, matchType, ExecutionContext.EventHandler, currentUserID);
                     }
                     catch (Exception ex)
                     {
@@ -104,7 +104,7 @@ namespace Fenleno.ExtensionKit.Modules.Validator
                 // by one block per failed rule.
                 if (!string.IsNullOrWhiteSpace(Config?.ErrorMessage))
                     exceptionSb.AppendLine(Config.ErrorMessage);
-                exceptionSb.AppendLine(string.Join(Environment.NewLine, validationExceptions));
+                exceptionSb.AppendLine(string.Join(System.Environment.NewLine, validationExceptions));
 
                 // Throwing out of the event handler is what blocks the change.
                 throw new ValidationRuleException(exceptionSb.ToString());

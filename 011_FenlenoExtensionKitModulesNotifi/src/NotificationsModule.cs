@@ -17,6 +17,7 @@ using Fenleno.ExtensionKit.Modules.Notifications.Config;
 using Fenleno.ExtensionKit.Module.Config;
 using Fenleno.ExtensionKit.Module.Modules.TriggerBased;
 using Fenleno.VAF.Helpers.Extensions;
+using AdvancedModuleSettings = Fenleno.ExtensionKit.Common.Config.Common.AdvancedModuleSettings;
 
 namespace Fenleno.ExtensionKit.Modules.Notifications
 {
@@ -149,7 +150,7 @@ namespace Fenleno.ExtensionKit.Modules.Notifications
                 // them. They run only on the schedule, through ProcessDigestBasedRule.
                 if (rule != null && rule.Enabled && source != null && rule is NotificationRule<N> notificationsRule && notificationsRule.NotificationType != NotificationType.Digest)
                 {
-                    ret = base.SourceMatches(rule, source, transactionID, eventType) != TriggerMatchType.False;
+                    ret = base.SourceMatches(rule, source, transactionID, eventType) != TriggerMatchType.None;
                 }
 
                 logger.Trace(
@@ -162,7 +163,7 @@ namespace Fenleno.ExtensionKit.Modules.Notifications
 
                 // Any non-False result from the base is reduced to True, so callers only ever see
                 // True or False from this module.
-                return ret ? TriggerMatchType.True : TriggerMatchType.False;
+                return ret ? TriggerMatchType.Source : TriggerMatchType.None;
             }
         }     
 
@@ -211,7 +212,7 @@ namespace Fenleno.ExtensionKit.Modules.Notifications
 
                 // Separated sends one notification per object. Any other email type sends one
                 // combined digest for all changed objects.
-                if (rule.EmailType == EmailType.Separated)
+                if (rule.EmailType == EmailType.SeparateEmails)
                     SendSeparated(rule, changed);
                 else
                     SendInSingleMail(rule, changed);

@@ -75,7 +75,7 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
 
     private List<(OrchestratorRule<OR>, Common.Config.Common.TriggerMatchType)> GetMatchedRules(IEnumerable<Common.Config.Common.Rules.TriggerBasedRule> triggerBasedRules, ObjVerEx source, string transactionID, MFEventHandlerType eventType)
     {
-      var rules = triggerBasedRules?.Select(r => ((r as OrchestratorRule<OR>), SourceMatches(r, source, transactionID, eventType)))?.Where(t => t.Item2 != Common.Config.Common.TriggerMatchType.NotMatched)?.ToList();
+      var rules = triggerBasedRules?.Select(r => ((r as OrchestratorRule<OR>), SourceMatches(r, source, transactionID, eventType)))?.Where(t => t.Item2 != Common.Config.Common.TriggerMatchType.None)?.ToList();
       if (rules == null)
       {
         rules = new List<(OrchestratorRule<OR>, Common.Config.Common.TriggerMatchType)>();
@@ -255,10 +255,10 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
       catch (Exception e)
       {
         Logger.Warn(e, "Orchestration on object {Obj}, version {ObjVer}, encountered an error in orchestrated rule {OrchestratedRule}.", source?.TryGetObjIDString(), source?.TryGetObjVerString(), config.RuleAlias);
-        // This second BypassRule check covers exceptions thrown outside the per-source loop, such
+        // This second Continue check covers exceptions thrown outside the per-source loop, such
         // as from GetSources; exceptions already rethrown from inside the loop reach this point
         // too.
-        if (config.OnError != Common.Config.Common.Rules.ErrorHandlingBehaviour.BypassRule)
+        if (config.OnError != Common.Config.Common.Rules.ErrorHandlingBehaviour.Continue)
         {
           throw;
         }
@@ -280,7 +280,7 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
       catch (Exception e)
       {
         Logger.Warn(e, "Orchestration on object {Obj}, version {ObjVer}, encountered an error in orchestrated rule {OrchestratedRule}.", source?.TryGetObjIDString(), source?.TryGetObjVerString(), config.RuleAlias);
-        if (config.OnError != Common.Config.Common.Rules.ErrorHandlingBehaviour.BypassRule)
+        if (config.OnError != Common.Config.Common.Rules.ErrorHandlingBehaviour.Continue)
         {
           throw;
         }
@@ -302,7 +302,7 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
       catch (Exception e)
       {
         Logger.Warn(e, "Orchestration on object {Obj}, version {ObjVer}, encountered an error in orchestrated rule {OrchestratedRule}.", source?.TryGetObjIDString(), source?.TryGetObjVerString(), config.RuleAlias);
-        if (config.OnError != Common.Config.Common.Rules.ErrorHandlingBehaviour.BypassRule)
+        if (config.OnError != Common.Config.Common.Rules.ErrorHandlingBehaviour.Continue)
         {
           throw;
         }
@@ -495,7 +495,7 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
           if (status.OperationResult == Common.OperationExecution.OperationResult.Failed)
           {
             // Only the module keyed "Validator" turns a failed status with a message into
-            // ValidationException, which ExecuteRule rethrows even under BypassRule. A failure
+            // ValidationException, which ExecuteRule rethrows even under Continue. A failure
             // without a message, or from any other module, becomes OrchestratorException.
             if (module.Key == "Validator")
             {
@@ -511,10 +511,10 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
         catch (Exception e)
         {
           Logger.Warn(e, "Error executing rule on object {Obj}, version {ObjVer}.", src?.TryGetObjIDString(), src?.TryGetObjVerString());
-          // With BypassRule the failure for this source object is logged and the loop continues
+          // With Continue the failure for this source object is logged and the loop continues
           // with the next source. Any other setting rethrows, which stops the remaining sources
           // and, unless bypassed again higher up, the remaining orchestrated rules.
-          if (ruleToExecute.OnError != Common.Config.Common.Rules.ErrorHandlingBehaviour.BypassRule)
+          if (ruleToExecute.OnError != Common.Config.Common.Rules.ErrorHandlingBehaviour.Continue)
           {
             throw;
           }
@@ -545,7 +545,7 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
         catch (Exception e)
         {
           Logger.Warn(e, "Error executing rule on object {Obj}, version {ObjVer}.", src?.TryGetObjIDString(), src?.TryGetObjVerString());
-          if (ruleToExecute.OnError != Common.Config.Common.Rules.ErrorHandlingBehaviour.BypassRule)
+          if (ruleToExecute.OnError != Common.Config.Common.Rules.ErrorHandlingBehaviour.Continue)
           {
             throw;
           }
@@ -577,7 +577,7 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
         catch (Exception e)
         {
           Logger.Warn(e, "Error executing rule on object {Obj}, version {ObjVer}.", src?.TryGetObjIDString(), src?.TryGetObjVerString());
-          if (ruleToExecute.OnError != Common.Config.Common.Rules.ErrorHandlingBehaviour.BypassRule)
+          if (ruleToExecute.OnError != Common.Config.Common.Rules.ErrorHandlingBehaviour.Continue)
           {
             throw;
           }

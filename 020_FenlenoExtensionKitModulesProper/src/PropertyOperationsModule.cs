@@ -28,6 +28,7 @@ using Fenleno.ExtensionKit.Modules.PropertyOperations.Triggers;
 using Fenleno.VAF.Helpers;
 using Fenleno.VAF.Helpers.Exceptions;
 using Fenleno.VAF.Helpers.Extensions;
+using TriggerMatchType = Fenleno.ExtensionKit.Common.Config.Common.TriggerMatchType;
 
 namespace Fenleno.ExtensionKit.Modules.PropertyOperations
 {
@@ -133,7 +134,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyOperations
 					{
 						// Source and target are the same object, and the rule's own Mappings are
 						// used. Every other mode uses TargetObj.Mappings for each target.
-						case CopyMode.WithinObject:
+						case PropertyOperations.Config.CopyMode.OnSourceObject:
 							var props = GetUpdatedTargetProperties(source, source, vaultSearch, rule, rule.Mappings);
 
 							if (props == null)
@@ -147,7 +148,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyOperations
 							if (!propsToUpdate.Any())
 								break;
 
-							mod.ObjectsForUpdate?.Add(new ObjectForUpdate(source.TryGetObjIDString(), instancePropertiesForUpdate: propsToUpdate));
+							mod.ObjectsForUpdate?.Add(new ObjectForUpdate(source.TryGetObjIDString(), updatedProperties: propsToUpdate));
 							break;
 						default:
 
@@ -168,7 +169,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyOperations
 								if (!updatedList.Any())
 									continue;
 
-								mod.ObjectsForUpdate?.Add(new ObjectForUpdate(target.TryGetObjIDString(), instancePropertiesForUpdate: updatedList));
+								mod.ObjectsForUpdate?.Add(new ObjectForUpdate(target.TryGetObjIDString(), updatedProperties: updatedList));
 							}
 
 							break;
@@ -226,7 +227,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyOperations
 			{
 				var trigger = TriggersFactory.CreateTrigger(rule);
 
-				return trigger?.MatchesSource(rule, source) ?? TriggerMatchType.None;
+				return (TriggerMatchType?)trigger?.MatchesSource(rule, source) ?? TriggerMatchType.None;
 			}
 			catch (Exception ex)
 			{
@@ -302,12 +303,12 @@ namespace Fenleno.ExtensionKit.Modules.PropertyOperations
 					var src = current == null
 						? null
 						: current.ValueFrom.GetObjects(
-							host: host,
+							source: host,
 							vaultSearch: vaultSearch,
-							excludeSourceFromVaultSearchResults: current.ExcludeSourceFromVaultSearchResults,
+							excludeSource: current.ExcludeSourceFromVaultSearchResults,
 							staticFilters: current.StaticVaultSearchFilters,
 							dynamicFilters: current.DynamicSearchFilters,
-							specifySort: current.SpecifySearchSort
+							sort: current.SpecifySearchSort
 						);
 
 

@@ -32,6 +32,14 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedPermissions
                 permissionSet.ChangePermissionsPermission, userOrGroupId, isGroup);
         }
 
+        public static AccessControlList OverwriteAcl(MFiles.VAF.Common.ObjVerEx objVerEx)
+        {
+            // The object's ACL without its custom entries; automatic components are kept.
+            var acl = ((IObjectVersionPermissions)objVerEx.Permissions).AccessControlList.Clone();
+            acl.CustomComponent.AccessControlEntries.Clear();
+            return acl;
+        }
+
         public static void Delete(this AccessControlList acl, int userOrGroupId, bool isGroup)
         {
             // The key is built exactly as in AddOrReplace, so this removes the entry that call

@@ -15,6 +15,10 @@ namespace Fenleno.VaultTranslate.Framework
 		[DataMember(Order = 2, Name = "SecurityKey")]
 		public virtual string SecurityKey { get; set; } = "";
 
+		// Service address; empty means the public Microsoft Translator endpoint (added by helper "props").
+		[DataMember(Order = 3, Name = "Endpoint")]
+		public virtual string Endpoint { get; set; } = "";
+
 		#endregion // Properties
 
 		#region GetHashCode, Equal
@@ -30,7 +34,8 @@ namespace Fenleno.VaultTranslate.Framework
 			// unequal.
 			return other != null &&
 				   this.Type == other.Type &&
-				   this.SecurityKey == other.SecurityKey;
+				   this.SecurityKey == other.SecurityKey &&
+				   this.Endpoint == other.Endpoint;
 		}
 
 		public override int GetHashCode()
@@ -40,6 +45,7 @@ namespace Fenleno.VaultTranslate.Framework
 			var hashCode = -1194679945;
 			hashCode = hashCode * -1521134295 + this.Type.GetHashCode();
 			hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.SecurityKey);
+			hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this.Endpoint);
 			return hashCode;
 		}
 

@@ -43,7 +43,7 @@ namespace Fenleno.VaultTranslate.Framework
             switch (config?.Type)
             {
                 case ServiceType.MicrosoftTranslator:
-                    return new MSTranslator(config.SecurityKey);
+                    return new MSTranslator(config.SecurityKey, config.Endpoint);
 
                 default:
                     throw new ArgumentException(string.Format("Unrecognized service type: {0}.", config?.Type));

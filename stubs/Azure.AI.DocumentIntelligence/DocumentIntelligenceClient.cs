@@ -13,12 +13,12 @@ using Azure.Core.Pipeline;
 
 namespace Azure.AI.DocumentIntelligence
 {
-    public class DocumentIntelligenceClientOptions : ClientOptions
+    public partial class DocumentIntelligenceClientOptions : ClientOptions
     {
         public string ApiVersion { get; set; } = "2024-11-30";
     }
 
-    public class AnalyzeDocumentOptions
+    public partial class AnalyzeDocumentOptions
     {
         public AnalyzeDocumentOptions(string modelId, Uri uriSource) { ModelId = modelId ?? throw new ArgumentNullException(nameof(modelId)); UriSource = uriSource; }
         public AnalyzeDocumentOptions(string modelId, BinaryData bytesSource) { ModelId = modelId ?? throw new ArgumentNullException(nameof(modelId)); BytesSource = bytesSource; }
@@ -32,7 +32,7 @@ namespace Azure.AI.DocumentIntelligence
         public IList<AnalyzeOutputOption> Output { get; } = new List<AnalyzeOutputOption>();
     }
 
-    public class ClassifyDocumentOptions
+    public partial class ClassifyDocumentOptions
     {
         public ClassifyDocumentOptions(string classifierId, Uri uriSource) { ClassifierId = classifierId ?? throw new ArgumentNullException(nameof(classifierId)); UriSource = uriSource; }
         public ClassifyDocumentOptions(string classifierId, BinaryData bytesSource) { ClassifierId = classifierId ?? throw new ArgumentNullException(nameof(classifierId)); BytesSource = bytesSource; }
@@ -43,7 +43,7 @@ namespace Azure.AI.DocumentIntelligence
     }
 
     /// <summary>Puts the resource key into the Ocp-Apim-Subscription-Key header of each request.</summary>
-    internal sealed class KeyHeaderPolicy : HttpPipelineSynchronousPolicy
+    internal sealed partial class KeyHeaderPolicy : HttpPipelineSynchronousPolicy
     {
         private readonly AzureKeyCredential _credential;
         public KeyHeaderPolicy(AzureKeyCredential credential) { _credential = credential; }
@@ -51,7 +51,7 @@ namespace Azure.AI.DocumentIntelligence
     }
 
     /// <summary>Shared request plumbing of both clients.</summary>
-    internal sealed class RestCore
+    internal sealed partial class RestCore
     {
         private readonly Uri _endpoint;
         private readonly string _apiVersion;
@@ -125,7 +125,7 @@ namespace Azure.AI.DocumentIntelligence
     }
 
     /// <summary>The long-running analyze/classify operation, polled at its Operation-Location.</summary>
-    internal sealed class AnalyzeResultOperation : Operation<AnalyzeResult>
+    internal sealed partial class AnalyzeResultOperation : Operation<AnalyzeResult>
     {
         private readonly RestCore _core;
         private readonly string _location;
@@ -189,7 +189,7 @@ namespace Azure.AI.DocumentIntelligence
         }
     }
 
-    public class DocumentIntelligenceClient
+    public partial class DocumentIntelligenceClient
     {
         private readonly RestCore _core;
 
@@ -259,7 +259,7 @@ namespace Azure.AI.DocumentIntelligence
         });
     }
 
-    public class DocumentIntelligenceAdministrationClient
+    public partial class DocumentIntelligenceAdministrationClient
     {
         private readonly RestCore _core;
 

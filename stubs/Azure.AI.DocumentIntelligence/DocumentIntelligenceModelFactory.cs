@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Azure.AI.DocumentIntelligence
 {
-    public static class DocumentIntelligenceModelFactory
+    public static partial class DocumentIntelligenceModelFactory
     {
         public static DocumentSpan DocumentSpan(int offset = 0, int length = 0) => new DocumentSpan { Offset = offset, Length = length };
 

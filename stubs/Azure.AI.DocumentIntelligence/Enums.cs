@@ -13,7 +13,7 @@ namespace Azure.AI.DocumentIntelligence
     public enum DocumentTableCellKind { Content, RowHeader, ColumnHeader, StubHead, Description }
     public enum ParagraphRole { PageHeader, PageFooter, PageNumber, Title, SectionHeading, Footnote, FormulaBlock }
 
-    internal static class WireNames
+    internal static partial class WireNames
     {
         /// <summary>camelCase wire name of an enum value ("KeyValuePairs" -> "keyValuePairs").</summary>
         public static string Of(Enum value)

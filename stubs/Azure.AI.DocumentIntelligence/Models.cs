@@ -8,7 +8,7 @@ using System.Text.Json;
 
 namespace Azure.AI.DocumentIntelligence
 {
-    internal static class J
+    internal static partial class J
     {
         public static string Str(JsonElement e, string name) => e.ValueKind == JsonValueKind.Object && e.TryGetProperty(name, out var p) && p.ValueKind == JsonValueKind.String ? p.GetString() : null;
         public static float? Float(JsonElement e, string name) => e.ValueKind == JsonValueKind.Object && e.TryGetProperty(name, out var p) && p.ValueKind == JsonValueKind.Number ? p.GetSingle() : (float?)null;
@@ -26,21 +26,21 @@ namespace Azure.AI.DocumentIntelligence
         public static IReadOnlyList<BoundingRegion> Regions(JsonElement e) => List(e, "boundingRegions", BoundingRegion.FromJson);
     }
 
-    public class DocumentSpan
+    public partial class DocumentSpan
     {
         public int Offset { get; internal set; }
         public int Length { get; internal set; }
         internal static DocumentSpan FromJson(JsonElement e) => new DocumentSpan { Offset = J.Int(e, "offset"), Length = J.Int(e, "length") };
     }
 
-    public class BoundingRegion
+    public partial class BoundingRegion
     {
         public int PageNumber { get; internal set; }
         public IReadOnlyList<float> Polygon { get; internal set; } = new List<float>();
         internal static BoundingRegion FromJson(JsonElement e) => new BoundingRegion { PageNumber = J.Int(e, "pageNumber"), Polygon = J.Floats(e, "polygon") };
     }
 
-    public class DocumentWord
+    public partial class DocumentWord
     {
         public string Content { get; internal set; }
         public IReadOnlyList<float> Polygon { get; internal set; } = new List<float>();
@@ -53,7 +53,7 @@ namespace Azure.AI.DocumentIntelligence
         };
     }
 
-    public class DocumentLine
+    public partial class DocumentLine
     {
         public string Content { get; internal set; }
         public IReadOnlyList<float> Polygon { get; internal set; } = new List<float>();
@@ -61,7 +61,7 @@ namespace Azure.AI.DocumentIntelligence
         internal static DocumentLine FromJson(JsonElement e) => new DocumentLine { Content = J.Str(e, "content"), Polygon = J.Floats(e, "polygon"), Spans = J.Spans(e) };
     }
 
-    public class DocumentSelectionMark
+    public partial class DocumentSelectionMark
     {
         public DocumentSelectionMarkState State { get; internal set; }
         public IReadOnlyList<float> Polygon { get; internal set; } = new List<float>();
@@ -72,7 +72,7 @@ namespace Azure.AI.DocumentIntelligence
         };
     }
 
-    public class DocumentBarcode
+    public partial class DocumentBarcode
     {
         public string Kind { get; internal set; }
         public string Value { get; internal set; }
@@ -80,7 +80,7 @@ namespace Azure.AI.DocumentIntelligence
         internal static DocumentBarcode FromJson(JsonElement e) => new DocumentBarcode { Kind = J.Str(e, "kind"), Value = J.Str(e, "value"), Confidence = J.Float(e, "confidence") ?? 0 };
     }
 
-    public class DocumentPage
+    public partial class DocumentPage
     {
         public int PageNumber { get; internal set; }
         public float? Angle { get; internal set; }
@@ -101,7 +101,7 @@ namespace Azure.AI.DocumentIntelligence
         };
     }
 
-    public class DocumentParagraph
+    public partial class DocumentParagraph
     {
         public ParagraphRole? Role { get; internal set; }
         public string Content { get; internal set; }
@@ -114,7 +114,7 @@ namespace Azure.AI.DocumentIntelligence
         };
     }
 
-    public class DocumentTableCell
+    public partial class DocumentTableCell
     {
         public DocumentTableCellKind? Kind { get; internal set; }
         public int RowIndex { get; internal set; }
@@ -133,7 +133,7 @@ namespace Azure.AI.DocumentIntelligence
         };
     }
 
-    public class DocumentTable
+    public partial class DocumentTable
     {
         public int RowCount { get; internal set; }
         public int ColumnCount { get; internal set; }
@@ -147,14 +147,14 @@ namespace Azure.AI.DocumentIntelligence
         };
     }
 
-    public class DocumentCaption
+    public partial class DocumentCaption
     {
         public string Content { get; internal set; }
         public IReadOnlyList<DocumentSpan> Spans { get; internal set; } = new List<DocumentSpan>();
         internal static DocumentCaption FromJson(JsonElement e) => new DocumentCaption { Content = J.Str(e, "content"), Spans = J.Spans(e) };
     }
 
-    public class DocumentFigure
+    public partial class DocumentFigure
     {
         public string Id { get; internal set; }
         public DocumentCaption Caption { get; internal set; }
@@ -166,14 +166,14 @@ namespace Azure.AI.DocumentIntelligence
         };
     }
 
-    public class DocumentSection
+    public partial class DocumentSection
     {
         public IReadOnlyList<DocumentSpan> Spans { get; internal set; } = new List<DocumentSpan>();
         public IReadOnlyList<string> Elements { get; internal set; } = new List<string>();
         internal static DocumentSection FromJson(JsonElement e) => new DocumentSection { Spans = J.Spans(e), Elements = J.List(e, "elements", x => x.GetString()) };
     }
 
-    public class DocumentKeyValueElement
+    public partial class DocumentKeyValueElement
     {
         public string Content { get; internal set; }
         public IReadOnlyList<BoundingRegion> BoundingRegions { get; internal set; } = new List<BoundingRegion>();
@@ -181,7 +181,7 @@ namespace Azure.AI.DocumentIntelligence
         internal static DocumentKeyValueElement FromJson(JsonElement e) => new DocumentKeyValueElement { Content = J.Str(e, "content"), BoundingRegions = J.Regions(e), Spans = J.Spans(e) };
     }
 
-    public class DocumentKeyValuePair
+    public partial class DocumentKeyValuePair
     {
         public DocumentKeyValueElement Key { get; internal set; }
         public DocumentKeyValueElement Value { get; internal set; }
@@ -194,7 +194,7 @@ namespace Azure.AI.DocumentIntelligence
         };
     }
 
-    public class DocumentStyle
+    public partial class DocumentStyle
     {
         public bool? IsHandwritten { get; internal set; }
         public string SimilarFontFamily { get; internal set; }
@@ -208,7 +208,7 @@ namespace Azure.AI.DocumentIntelligence
         };
     }
 
-    public class DocumentLanguage
+    public partial class DocumentLanguage
     {
         public string Locale { get; internal set; }
         public IReadOnlyList<DocumentSpan> Spans { get; internal set; } = new List<DocumentSpan>();
@@ -216,7 +216,7 @@ namespace Azure.AI.DocumentIntelligence
         internal static DocumentLanguage FromJson(JsonElement e) => new DocumentLanguage { Locale = J.Str(e, "locale"), Spans = J.Spans(e), Confidence = J.Float(e, "confidence") ?? 0 };
     }
 
-    public class DocumentIntelligenceWarning
+    public partial class DocumentIntelligenceWarning
     {
         public string Code { get; internal set; }
         public string Message { get; internal set; }
@@ -224,7 +224,7 @@ namespace Azure.AI.DocumentIntelligence
         internal static DocumentIntelligenceWarning FromJson(JsonElement e) => new DocumentIntelligenceWarning { Code = J.Str(e, "code"), Message = J.Str(e, "message"), Target = J.Str(e, "target") };
     }
 
-    public class CurrencyValue
+    public partial class CurrencyValue
     {
         public double Amount { get; internal set; }
         public string CurrencySymbol { get; internal set; }
@@ -232,7 +232,7 @@ namespace Azure.AI.DocumentIntelligence
         internal static CurrencyValue FromJson(JsonElement e) => new CurrencyValue { Amount = J.Double(e, "amount") ?? 0, CurrencySymbol = J.Str(e, "currencySymbol"), CurrencyCode = J.Str(e, "currencyCode") };
     }
 
-    public class AddressValue
+    public partial class AddressValue
     {
         public string HouseNumber { get; internal set; }
         public string PoBox { get; internal set; }
@@ -257,7 +257,7 @@ namespace Azure.AI.DocumentIntelligence
     }
 
     /// <summary>One extracted field; the Value* member matching FieldType holds the value.</summary>
-    public class DocumentField
+    public partial class DocumentField
     {
         public DocumentFieldType FieldType { get; internal set; }
         public string ValueString { get; internal set; }
@@ -305,7 +305,7 @@ namespace Azure.AI.DocumentIntelligence
         }
     }
 
-    public class AnalyzedDocument
+    public partial class AnalyzedDocument
     {
         public string DocumentType { get; internal set; }
         public IReadOnlyList<BoundingRegion> BoundingRegions { get; internal set; } = new List<BoundingRegion>();
@@ -321,7 +321,7 @@ namespace Azure.AI.DocumentIntelligence
     }
 
     /// <summary>The result of one analysis (or classification) operation.</summary>
-    public class AnalyzeResult
+    public partial class AnalyzeResult
     {
         public string ApiVersion { get; internal set; }
         public string ModelId { get; internal set; }
@@ -348,7 +348,7 @@ namespace Azure.AI.DocumentIntelligence
         };
     }
 
-    public class ClassifierDocumentTypeDetails
+    public partial class ClassifierDocumentTypeDetails
     {
         public string SourceKind { get; internal set; }
         public string ContainerUrl { get; internal set; }
@@ -360,7 +360,7 @@ namespace Azure.AI.DocumentIntelligence
         }
     }
 
-    public class DocumentClassifierDetails
+    public partial class DocumentClassifierDetails
     {
         public string ClassifierId { get; internal set; }
         public string Description { get; internal set; }
@@ -376,7 +376,7 @@ namespace Azure.AI.DocumentIntelligence
         };
     }
 
-    public class DocumentModelDetails
+    public partial class DocumentModelDetails
     {
         public string ModelId { get; internal set; }
         public string Description { get; internal set; }

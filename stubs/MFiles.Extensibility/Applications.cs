@@ -14,7 +14,7 @@ namespace MFiles.Extensibility.Applications
     }
 
     /// <summary>Plain operation context the host hands to the application and its services.</summary>
-    public class OperationContext : IOperationContext
+    public partial class OperationContext : IOperationContext
     {
         public OperationContext(Vault transactionVault) { TransactionVault = transactionVault; }
         public Vault TransactionVault { get; }
@@ -27,7 +27,7 @@ namespace MFiles.Extensibility.Applications
         Guid Guid { get; }
     }
 
-    public class ApplicationInfo
+    public partial class ApplicationInfo
     {
         public string Name { get; set; }
         public string Version { get; set; }
@@ -35,7 +35,7 @@ namespace MFiles.Extensibility.Applications
     }
 
     /// <summary>What the host tells the application about itself and its vault.</summary>
-    public class ApplicationContext
+    public partial class ApplicationContext
     {
         public string Name { get; set; }
         public Guid Guid { get; set; }
@@ -49,7 +49,7 @@ namespace MFiles.Extensibility.Framework.Applications
     using MFiles.Extensibility.Applications;
 
     /// <summary>Base of an application loaded by the intelligence service host.</summary>
-    public abstract class VaultApplication
+    public abstract partial class VaultApplication
     {
         public ApplicationContext ApplicationContext { get; protected set; } = new ApplicationContext();
 
@@ -80,13 +80,13 @@ namespace MFiles.Extensibility.Framework.Applications
     /// The licence decoder stand-in: it always refuses. No licence can be decoded here, so every
     /// licence string ends as a format error in LoadAndEvaluate.
     /// </summary>
-    public sealed class RefusingLicenseDecoder : ILicenseDecoder
+    public sealed partial class RefusingLicenseDecoder : ILicenseDecoder
     {
         public string Decode(string license) => throw new InvalidOperationException("The licence cannot be verified: no licence decoder is available in this environment.");
     }
 
     /// <summary>An application whose licence is loaded and evaluated by the derived class.</summary>
-    public abstract class LicensedVaultApplication<TLicense> : VaultApplication where TLicense : class
+    public abstract partial class LicensedVaultApplication<TLicense> : VaultApplication where TLicense : class
     {
         private TLicense _license;
 

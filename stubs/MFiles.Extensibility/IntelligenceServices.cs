@@ -23,20 +23,20 @@ namespace MFiles.Extensibility.IntelligenceServices
 
     /// <summary>Which term of the provider feeds which property definition.</summary>
     [DataContract]
-    public class MetadataSuggestionDeclaration
+    public partial class MetadataSuggestionDeclaration
     {
         [DataMember] public string Term { get; set; }
         [DataMember] public int? PropertyDefId { get; set; }
     }
 
     [DataContract]
-    public class IntelligenceServiceDeclaration
+    public partial class IntelligenceServiceDeclaration
     {
         [DataMember] public List<MetadataSuggestionDeclaration> Suggestions { get; set; } = new List<MetadataSuggestionDeclaration>();
     }
 
     /// <summary>One file of a metadata request.</summary>
-    public class FileContent
+    public partial class FileContent
     {
         private readonly byte[] _bytes;
         public FileContent(string extension, byte[] bytes) { Extension = extension ?? ""; _bytes = bytes ?? new byte[0]; }
@@ -46,7 +46,7 @@ namespace MFiles.Extensibility.IntelligenceServices
     }
 
     /// <summary>A request for metadata: the files, the object's current properties and its version.</summary>
-    public class MetadataRequest
+    public partial class MetadataRequest
     {
         public List<FileContent> FileContents { get; set; } = new List<FileContent>();
         public PropertyValues ExistingMetadata { get; set; }
@@ -54,7 +54,7 @@ namespace MFiles.Extensibility.IntelligenceServices
     }
 
     /// <summary>One suggested value for a term.</summary>
-    public abstract class MetadataSuggestion
+    public abstract partial class MetadataSuggestion
     {
         protected MetadataSuggestion(string term, double confidence, bool isClassSuggestion = false)
         {
@@ -69,35 +69,35 @@ namespace MFiles.Extensibility.IntelligenceServices
         public override string ToString() => $"{Term}: {RawValue}";
     }
 
-    public class TextValueMetadataSuggestion : MetadataSuggestion
+    public partial class TextValueMetadataSuggestion : MetadataSuggestion
     {
         public TextValueMetadataSuggestion(string term, string value, double confidence, bool isClassSuggestion = false) : base(term, confidence, isClassSuggestion) { Value = value; }
         public string Value { get; }
         public override object RawValue => Value;
     }
 
-    public class IntValueMetadataSuggestion : MetadataSuggestion
+    public partial class IntValueMetadataSuggestion : MetadataSuggestion
     {
         public IntValueMetadataSuggestion(string term, int value, double confidence) : base(term, confidence) { Value = value; }
         public int Value { get; }
         public override object RawValue => Value;
     }
 
-    public class DoubleValueMetadataSuggestion : MetadataSuggestion
+    public partial class DoubleValueMetadataSuggestion : MetadataSuggestion
     {
         public DoubleValueMetadataSuggestion(string term, double value, double confidence) : base(term, confidence) { Value = value; }
         public double Value { get; }
         public override object RawValue => Value;
     }
 
-    public class BooleanValueMetadataSuggestion : MetadataSuggestion
+    public partial class BooleanValueMetadataSuggestion : MetadataSuggestion
     {
         public BooleanValueMetadataSuggestion(string term, bool value, double confidence) : base(term, confidence) { Value = value; }
         public bool Value { get; }
         public override object RawValue => Value;
     }
 
-    public class DateValueMetadataSuggestion : MetadataSuggestion
+    public partial class DateValueMetadataSuggestion : MetadataSuggestion
     {
         public DateValueMetadataSuggestion(string term, ushort year, ushort month, ushort day, double confidence) : base(term, confidence)
         {
@@ -109,7 +109,7 @@ namespace MFiles.Extensibility.IntelligenceServices
         public override object RawValue => new DateTime(Year, Month, Day).ToString("yyyy-MM-dd");
     }
 
-    public class TimeValueMetadataSuggestion : MetadataSuggestion
+    public partial class TimeValueMetadataSuggestion : MetadataSuggestion
     {
         public TimeValueMetadataSuggestion(string term, ushort hour, ushort minute, ushort second, double confidence) : base(term, confidence)
         {
@@ -121,7 +121,7 @@ namespace MFiles.Extensibility.IntelligenceServices
         public override object RawValue => new TimeSpan(Hour, Minute, Second).ToString();
     }
 
-    public class DateTimeValueMetadataSuggestion : MetadataSuggestion
+    public partial class DateTimeValueMetadataSuggestion : MetadataSuggestion
     {
         public DateTimeValueMetadataSuggestion(string term, DateTime value, double confidence) : base(term, confidence) { Value = value; }
         public DateTime Value { get; }
@@ -129,7 +129,7 @@ namespace MFiles.Extensibility.IntelligenceServices
     }
 
     /// <summary>The answer to a metadata request.</summary>
-    public class MetadataResult
+    public partial class MetadataResult
     {
         public bool Cacheable { get; set; } = true;
         public List<MetadataSuggestion> Suggestions { get; set; } = new List<MetadataSuggestion>();
@@ -143,14 +143,14 @@ namespace MFiles.Extensibility.Framework.IntelligenceServices
 
     /// <summary>The configuration of one service instance: the declaration plus the application's own part.</summary>
     [DataContract]
-    public class IntelligenceServiceConfiguration<TCustom> where TCustom : class, new()
+    public partial class IntelligenceServiceConfiguration<TCustom> where TCustom : class, new()
     {
         [DataMember] public IntelligenceServiceDeclaration Declaration { get; set; } = new IntelligenceServiceDeclaration();
         [DataMember] public TCustom CustomConfiguration { get; set; } = new TCustom();
     }
 
     /// <summary>Base of an intelligence service: builds providers from configuration, gives terminology and a dashboard.</summary>
-    public abstract class IntelligenceService<TConfiguration> : IService where TConfiguration : class, new()
+    public abstract partial class IntelligenceService<TConfiguration> : IService where TConfiguration : class, new()
     {
         protected IntelligenceService(IOperationContext operationContext, VaultApplication vaultApplication)
         {

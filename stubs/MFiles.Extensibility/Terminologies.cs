@@ -18,7 +18,7 @@ namespace MFiles.Extensibility.Framework.Terminologies
     using MFiles.Extensibility.Terminologies;
 
     /// <summary>A term of the thesaurus; root terms added "as types" are term types.</summary>
-    public class Term
+    public partial class Term
     {
         public Term(string name, bool isType) { Name = name; IsType = isType; }
         public string Name { get; }
@@ -26,7 +26,7 @@ namespace MFiles.Extensibility.Framework.Terminologies
         public List<Term> Children { get; } = new List<Term>();
     }
 
-    public class Thesaurus
+    public partial class Thesaurus
     {
         private readonly List<Term> _roots = new List<Term>();
         public IReadOnlyList<Term> RootTerms => _roots;
@@ -41,7 +41,7 @@ namespace MFiles.Extensibility.Framework.Terminologies
     }
 
     /// <summary>A terminology built in memory.</summary>
-    public class TerminologyRaw : ITerminology
+    public partial class TerminologyRaw : ITerminology
     {
         public TerminologyRaw(string name) { Name = name ?? ""; }
         public string Name { get; }

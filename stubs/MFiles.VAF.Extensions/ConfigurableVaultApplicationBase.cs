@@ -18,7 +18,7 @@ using MFilesAPI;
 
 namespace MFiles.VAF.Extensions
 {
-    public class ConfigurableVaultApplicationBase<TSecureConfiguration> : MFiles.VAF.Core.ConfigurableVaultApplicationBase<TSecureConfiguration>
+    public partial class ConfigurableVaultApplicationBase<TSecureConfiguration> : MFiles.VAF.Core.ConfigurableVaultApplicationBase<TSecureConfiguration>
         where TSecureConfiguration : class, new()
     {
         /// <summary>The task manager, as the extended one.</summary>

@@ -8,7 +8,7 @@ namespace MFiles.VAF.Extensions.Dashboards
 {
     /// <summary>Shows a task processor's queue on the dashboard under a name.</summary>
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = false)]
-    public class ShowOnDashboardAttribute : Attribute
+    public partial class ShowOnDashboardAttribute : Attribute
     {
         public ShowOnDashboardAttribute(string name) { Name = name; }
         public string Name { get; set; }
@@ -21,12 +21,12 @@ namespace MFiles.VAF.Extensions.Dashboards
 
     /// <summary>Keeps a task processor off the dashboard.</summary>
     [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = false)]
-    public class HideOnDashboardAttribute : Attribute
+    public partial class HideOnDashboardAttribute : Attribute
     {
     }
 
     /// <summary>Raw HTML, rendered inside a span so that styles and attributes apply to it inline.</summary>
-    public class DashboardCustomContentEx : DashboardCustomContent
+    public partial class DashboardCustomContentEx : DashboardCustomContent
     {
         public DashboardCustomContentEx() { }
         public DashboardCustomContentEx(string content) : base(content) { }

@@ -7,7 +7,7 @@ using System.Globalization;
 
 namespace MFiles.VAF.Extensions.ExtensionMethods
 {
-    public static class DictionaryExtensionMethods
+    public static partial class DictionaryExtensionMethods
     {
         /// <summary>Sets the value of the key, adding it when missing.</summary>
         public static void AddOrUpdate<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, TValue value)
@@ -27,7 +27,7 @@ namespace MFiles.VAF.Extensions.PropertyConditions.OperatorModifiers
         CaseInsensitive = 1
     }
 
-    public static class OperatorModifierExtensions
+    public static partial class OperatorModifierExtensions
     {
         public static StringComparison ToStringComparison(this StringComparisonModifier modifier)
             => modifier == StringComparisonModifier.CaseInsensitive ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
@@ -39,7 +39,7 @@ namespace MFiles.VAF.Extensions.PropertyConditions
     using MFiles.VAF.Extensions.PropertyConditions.OperatorModifiers;
 
     /// <summary>Compares the text forms of two values with a comparison operator.</summary>
-    public static class TextComparison
+    public static partial class TextComparison
     {
         public static bool Compare(string actual, MFilesAPI.MFConditionType op, string expected, StringComparisonModifier modifier = StringComparisonModifier.CaseInsensitive)
         {
@@ -66,7 +66,7 @@ namespace MFiles.VAF.Extensions.PropertyConditions
 namespace MFiles.VAF.Extensions.ScheduledRuleExtension
 {
     /// <summary>Key of a scheduled rule in a queue ("queue-taskType").</summary>
-    public static class ScheduledRuleKey
+    public static partial class ScheduledRuleKey
     {
         public static string Create(string queueId, string taskType) => $"{queueId}-{taskType}";
     }
@@ -75,7 +75,7 @@ namespace MFiles.VAF.Extensions.ScheduledRuleExtension
 namespace MFiles.VAF.Extensions.MultiServerMode.ConfigurationStorage
 {
     /// <summary>Named value storage namespace used for the application's configuration.</summary>
-    public static class ConfigurationStorageNames
+    public static partial class ConfigurationStorageNames
     {
         public static string ForApplication(string applicationNamespace) => (applicationNamespace ?? "") + ".Configuration";
     }
@@ -84,7 +84,7 @@ namespace MFiles.VAF.Extensions.MultiServerMode.ConfigurationStorage
 namespace MFiles.VAF.Extentions
 {
     /// <summary>Invariant text of a value (the misspelt namespace of older releases).</summary>
-    public static class InvariantText
+    public static partial class InvariantText
     {
         public static string Of(object value) => Convert.ToString(value, CultureInfo.InvariantCulture) ?? "";
     }

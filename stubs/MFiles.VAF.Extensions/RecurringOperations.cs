@@ -11,7 +11,7 @@ namespace MFiles.VAF.Extensions
 {
     /// <summary>Marks a configuration member (a TimeSpan or an IRecurrenceConfiguration) as the schedule of a task processor.</summary>
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = true)]
-    public class RecurringOperationConfigurationAttribute : Attribute
+    public partial class RecurringOperationConfigurationAttribute : Attribute
     {
         public RecurringOperationConfigurationAttribute(string queueId, string taskType)
         {
@@ -31,7 +31,7 @@ namespace MFiles.VAF.Extensions
     /// The recurring operations found in a configuration, keyed by queue and task type; reads the members
     /// marked with <see cref="RecurringOperationConfigurationAttribute"/> anywhere in the object graph.
     /// </summary>
-    public class RecurringOperationConfigurationCollection
+    public partial class RecurringOperationConfigurationCollection
         : Dictionary<string, Tuple<RecurringOperationConfigurationAttribute, IRecurrenceConfiguration>>
     {
         public static string Key(string queueId, string taskType) => $"{queueId}-{taskType}";

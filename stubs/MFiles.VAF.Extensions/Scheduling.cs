@@ -31,7 +31,7 @@ namespace MFiles.VAF.Extensions
 
     /// <summary>Either a fixed interval or a schedule.</summary>
     [DataContract]
-    public class Frequency : IRecurrenceConfiguration
+    public partial class Frequency : IRecurrenceConfiguration
     {
         [DataMember]
         [JsonConfEditor(DefaultValue = "Interval")]
@@ -106,7 +106,7 @@ namespace MFiles.VAF.Extensions.ScheduledExecution
 
     /// <summary>Base of the trigger configurations: the times of day (local) to run at.</summary>
     [DataContract]
-    public abstract class TriggerBase
+    public abstract partial class TriggerBase
     {
         [DataMember]
         public List<TimeSpan> TriggerTimes { get; set; } = new List<TimeSpan>();
@@ -136,14 +136,14 @@ namespace MFiles.VAF.Extensions.ScheduledExecution
     }
 
     [DataContract]
-    public class DailyTrigger : TriggerBase
+    public partial class DailyTrigger : TriggerBase
     {
         public override DateTimeOffset? GetNextExecution(DateTimeOffset? after = null) => NextOnDays(after, d => true);
         public override string ToString() => $"Daily at {string.Join(", ", (TriggerTimes ?? new List<TimeSpan>()).OrderBy(t => t).Select(t => t.ToString(@"hh\:mm")))}";
     }
 
     [DataContract]
-    public class WeeklyTrigger : TriggerBase
+    public partial class WeeklyTrigger : TriggerBase
     {
         [DataMember]
         public List<DayOfWeek> TriggerDays { get; set; } = new List<DayOfWeek>();
@@ -155,7 +155,7 @@ namespace MFiles.VAF.Extensions.ScheduledExecution
     }
 
     [DataContract]
-    public class DayOfMonthTrigger : TriggerBase
+    public partial class DayOfMonthTrigger : TriggerBase
     {
         [DataMember]
         public List<int> TriggerDays { get; set; } = new List<int>();
@@ -180,7 +180,7 @@ namespace MFiles.VAF.Extensions.ScheduledExecution
 
     /// <summary>One trigger of a schedule; the configuration matching Type is used.</summary>
     [DataContract]
-    public class Trigger
+    public partial class Trigger
     {
         [DataMember]
         public ScheduleTriggerType Type { get; set; } = ScheduleTriggerType.Daily;
@@ -214,7 +214,7 @@ namespace MFiles.VAF.Extensions.ScheduledExecution
 
     /// <summary>A set of triggers; the schedule runs at the earliest next time of any of them.</summary>
     [DataContract]
-    public class Schedule : MFiles.VAF.Extensions.IRecurrenceConfiguration
+    public partial class Schedule : MFiles.VAF.Extensions.IRecurrenceConfiguration
     {
         [DataMember]
         public bool Enabled { get; set; } = true;

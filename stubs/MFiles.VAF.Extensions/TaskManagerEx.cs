@@ -13,7 +13,7 @@ namespace MFiles.VAF.Extensions
 {
     /// <summary>A task directive with a text shown for it on the dashboard.</summary>
     [DataContract]
-    public class TaskDirectiveWithDisplayName : TaskDirective
+    public partial class TaskDirectiveWithDisplayName : TaskDirective
     {
         [DataMember]
         public string DisplayName { get; set; }
@@ -22,7 +22,7 @@ namespace MFiles.VAF.Extensions
     }
 
     /// <summary>MFiles.VAF's task manager, owned by an application built on <see cref="ConfigurableVaultApplicationBase{T}"/>, plus rescheduling.</summary>
-    public class TaskManagerEx<TConfiguration> : TaskManager
+    public partial class TaskManagerEx<TConfiguration> : TaskManager
         where TConfiguration : class, new()
     {
         public TaskManagerEx(ConfigurableVaultApplicationBase<TConfiguration> vaultApplication, string id, Vault permanentVault, IVaultTransactionRunner transactionRunner = null)
@@ -58,7 +58,7 @@ namespace MFiles.VAF.Extensions
     }
 
     /// <summary>Reads the recurring operations of the configuration and keeps one waiting execution of each in its queue.</summary>
-    public class RecurringOperationConfigurationManager<TConfiguration> : RecurringOperationConfigurationCollection
+    public partial class RecurringOperationConfigurationManager<TConfiguration> : RecurringOperationConfigurationCollection
         where TConfiguration : class, new()
     {
         public RecurringOperationConfigurationManager(ConfigurableVaultApplicationBase<TConfiguration> vaultApplication)

@@ -3,32 +3,32 @@
 namespace MFiles.VAF.MultiserverMode
 {
     /// <summary>This build runs one server: multi-server mode is off.</summary>
-    public static class MultiServerModeState { public static bool IsMultiServerMode => false; }
+    public static partial class MultiServerModeState { public static bool IsMultiServerMode => false; }
 }
 namespace MFiles.VAF.ConfigurationStorage
 {
     /// <summary>The named-value namespace/key the configuration is stored under.</summary>
-    public static class ConfigurationStorageDefaults { public const string Key = "configuration"; }
+    public static partial class ConfigurationStorageDefaults { public const string Key = "configuration"; }
 }
 namespace MFiles.VAF.MetadataStructure
 {
-    public static class MetadataStructureDefaults { public const int RecursionLimit = 10; }
+    public static partial class MetadataStructureDefaults { public const int RecursionLimit = 10; }
 }
 namespace MFiles.VAF.Logging
 {
-    public static class VafLoggingDefaults { public const string LoggerName = "MFiles.VAF"; }
+    public static partial class VafLoggingDefaults { public const string LoggerName = "MFiles.VAF"; }
 }
 namespace MFiles.VAF.CustomConfigurationMapping
 {
-    public static class ConfigurationMappingDefaults { public const string Prefix = ""; }
+    public static partial class ConfigurationMappingDefaults { public const string Prefix = ""; }
 }
 namespace MFiles.VAF.Common.Core
 {
-    public static class VafCoreDefaults { public const int SystemUserID = -102; }
+    public static partial class VafCoreDefaults { public const int SystemUserID = -102; }
 }
 namespace MFiles.VAF.Common.Modules
 {
-    public static class VafModulesDefaults { public const string Name = "Modules"; }
+    public static partial class VafModulesDefaults { public const string Name = "Modules"; }
 }
 namespace MFiles.VAF.Common
 {

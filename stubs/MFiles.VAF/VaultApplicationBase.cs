@@ -10,7 +10,6 @@ using MFiles.VAF.AppTasks;
 using MFiles.VAF.Common;
 using MFiles.VAF.Configuration;
 using MFilesAPI;
-using MFiles.VAF.Common;
 
 namespace MFiles.VAF
 {
@@ -20,14 +19,14 @@ namespace MFiles.VAF
         void RunTransaction(Action<Vault> action);
     }
 
-    public class VaultTransactionRunner : IVaultTransactionRunner
+    public partial class VaultTransactionRunner : IVaultTransactionRunner
     {
         public VaultTransactionRunner(Vault vault) { Vault = vault; }
         public Vault Vault { get; }
         public void RunTransaction(Action<Vault> action) => action?.Invoke(Vault);
     }
 
-    public abstract class VaultApplicationBase
+    public abstract partial class VaultApplicationBase
     {
         private readonly object dispatchLock = new object();
         private List<(MethodInfo Method, EventHandlerAttribute Attr)> eventHandlers;

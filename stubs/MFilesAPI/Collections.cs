@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 namespace MFilesAPI
 {
     /// <summary>1-based list like the COM collections: Item(1), [1], Count, Add(-1, x), Remove(1), foreach.</summary>
-    public class MFCollection<T> : IEnumerable<T>
+    public partial class MFCollection<T> : IEnumerable<T>
     {
         internal readonly List<T> list = new List<T>();
 
@@ -37,15 +37,15 @@ namespace MFilesAPI
         IEnumerator IEnumerable.GetEnumerator() => list.GetEnumerator();
     }
 
-    public class Strings : MFCollection<string>
+    public partial class Strings : MFCollection<string>
     {
         public Strings Clone() { var c = new Strings(); c.list.AddRange(list); return c; }
     }
-    public class StringsClass : Strings { }
+    public partial class StringsClass : Strings { }
 
-    public class IDs : MFCollection<int>
+    public partial class IDs : MFCollection<int>
     {
         public IDs Clone() { var c = new IDs(); c.list.AddRange(list); return c; }
     }
-    public class IDsClass : IDs { }
+    public partial class IDsClass : IDs { }
 }

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace MFilesAPI
 {
-    public class VaultObjectOperations : VaultOperationsBase
+    public partial class VaultObjectOperations : VaultOperationsBase
     {
         internal VaultObjectOperations(Vault v) : base(v) { }
         private int depth;
@@ -370,12 +370,12 @@ namespace MFilesAPI
         }
     }
 
-    public static class ObjIDStubHelpers
+    public static partial class ObjIDStubHelpers
     {
         internal static ObjVer ToObjVer(this ObjID id) => new ObjVer { Type = id.Type, ID = id.ID, Version = -1 };
     }
 
-    public class VaultObjectPropertyOperations : VaultOperationsBase
+    public partial class VaultObjectPropertyOperations : VaultOperationsBase
     {
         internal VaultObjectPropertyOperations(Vault v) : base(v) { }
         private VaultObjectOperations Ops => vault.ObjectOperations;
@@ -468,14 +468,14 @@ namespace MFilesAPI
         public ObjectVersionAndProperties SetVersionComment(ObjVer objVer, PropertyValue versionComment) => SetProperty(objVer, versionComment);
     }
 
-    public class FileDownloadSession
+    public partial class FileDownloadSession
     {
         public int DownloadID { get; set; }
         public long FileSize { get; set; }
         public int FileSize32 => (int)FileSize;
     }
 
-    public class VaultObjectFileOperations : VaultOperationsBase
+    public partial class VaultObjectFileOperations : VaultOperationsBase
     {
         internal VaultObjectFileOperations(Vault v) : base(v) { }
         private readonly Dictionary<int, byte[]> downloads = new Dictionary<int, byte[]>();
@@ -608,7 +608,7 @@ namespace MFilesAPI
         public long GetFileSize(FileVer fileVer) => S.FindFile(fileVer.ID, fileVer.Version).Content.LongLength;
     }
 
-    public class VaultObjectSearchOperations : VaultOperationsBase
+    public partial class VaultObjectSearchOperations : VaultOperationsBase
     {
         internal VaultObjectSearchOperations(Vault v) : base(v) { }
 

@@ -7,19 +7,19 @@ using System.Linq;
 
 namespace MFilesAPI
 {
-    public class ObjVers : MFCollection<ObjVer>
+    public partial class ObjVers : MFCollection<ObjVer>
     {
         public ObjVers Clone() { var c = new ObjVers(); foreach (var o in list) c.list.Add(o.Clone()); return c; }
     }
-    public class ObjVersClass : ObjVers { }
+    public partial class ObjVersClass : ObjVers { }
 
-    public class ObjIDs : MFCollection<ObjID>
+    public partial class ObjIDs : MFCollection<ObjID>
     {
         public ObjIDs Clone() { var c = new ObjIDs(); foreach (var o in list) c.list.Add(o.Clone()); return c; }
     }
-    public class ObjIDsClass : ObjIDs { }
+    public partial class ObjIDsClass : ObjIDs { }
 
-    public class FileVer
+    public partial class FileVer
     {
         public int ID { get; set; }
         public int Version { get; set; } = -1;
@@ -27,10 +27,10 @@ namespace MFilesAPI
         public FileVer Clone() => new FileVer { ID = ID, Version = Version };
         public override string ToString() => ID + "-" + Version;
     }
-    public class FileVerClass : FileVer { }
-    public class FileVers : MFCollection<FileVer> { }
+    public partial class FileVerClass : FileVer { }
+    public partial class FileVers : MFCollection<FileVer> { }
 
-    public class ObjectFile
+    public partial class ObjectFile
     {
         public int ID { get; set; }
         public int Version { get; set; }
@@ -48,31 +48,31 @@ namespace MFilesAPI
         public ObjectFile Clone() => (ObjectFile)MemberwiseClone();
         public override string ToString() => GetNameForFileSystem();
     }
-    public class ObjectFileClass : ObjectFile { }
+    public partial class ObjectFileClass : ObjectFile { }
 
-    public class ObjectFiles : MFCollection<ObjectFile>
+    public partial class ObjectFiles : MFCollection<ObjectFile>
     {
         public ObjectFile GetObjectFileByNameForFileSystem(string name) => list.FirstOrDefault(f => string.Equals(f.GetNameForFileSystem(), name, StringComparison.OrdinalIgnoreCase)) ?? throw Err.NotFound("File " + name);
         public int GetObjectFileIndexByNameForFileSystem(string name) { for (int i = 0; i < list.Count; i++) if (string.Equals(list[i].GetNameForFileSystem(), name, StringComparison.OrdinalIgnoreCase)) return i + 1; return -1; }
         public ObjectFile GetObjectFileByID(int id) => list.FirstOrDefault(f => f.ID == id) ?? throw Err.NotFound("File " + id);
     }
-    public class ObjectFilesClass : ObjectFiles { }
+    public partial class ObjectFilesClass : ObjectFiles { }
 
-    public class SourceObjectFile
+    public partial class SourceObjectFile
     {
         public string SourceFilePath { get; set; }
         public string Title { get; set; } = "";
         public string Extension { get; set; } = "";
     }
-    public class SourceObjectFileClass : SourceObjectFile { }
+    public partial class SourceObjectFileClass : SourceObjectFile { }
 
-    public class SourceObjectFiles : MFCollection<SourceObjectFile>
+    public partial class SourceObjectFiles : MFCollection<SourceObjectFile>
     {
         public void AddFile(string title, string extension, string sourcePath) => Add(-1, new SourceObjectFile { Title = title, Extension = extension, SourceFilePath = sourcePath });
     }
-    public class SourceObjectFilesClass : SourceObjectFiles { }
+    public partial class SourceObjectFilesClass : SourceObjectFiles { }
 
-    public class ObjectVersion
+    public partial class ObjectVersion
     {
         public ObjVer ObjVer { get; set; } = new ObjVer();
         public string Title { get; set; } = "";
@@ -111,27 +111,27 @@ namespace MFilesAPI
             return c;
         }
     }
-    public class ObjectVersionClass : ObjectVersion { }
+    public partial class ObjectVersionClass : ObjectVersion { }
 
-    public class ObjectVersions : MFCollection<ObjectVersion>
+    public partial class ObjectVersions : MFCollection<ObjectVersion>
     {
         public ObjVers GetAsObjVers() { var v = new ObjVers(); foreach (var o in list) v.Add(-1, o.ObjVer.Clone()); return v; }
     }
 
-    public class ObjectVersionAndProperties
+    public partial class ObjectVersionAndProperties
     {
         public ObjVer ObjVer { get; set; } = new ObjVer();
         public ObjectVersion VersionData { get; set; } = new ObjectVersion();
         public PropertyValues Properties { get; set; } = new PropertyValues();
         public Vault Vault { get; set; }
     }
-    public class ObjectVersionAndPropertiesClass : ObjectVersionAndProperties { }
+    public partial class ObjectVersionAndPropertiesClass : ObjectVersionAndProperties { }
 
-    public class ObjectVersionAndPropertiesOfMultipleObjects : MFCollection<ObjectVersionAndProperties> { }
+    public partial class ObjectVersionAndPropertiesOfMultipleObjects : MFCollection<ObjectVersionAndProperties> { }
 
-    public class PropertyValuesOfMultipleObjects : MFCollection<PropertyValues> { }
+    public partial class PropertyValuesOfMultipleObjects : MFCollection<PropertyValues> { }
 
-    public class ObjectSearchResults : MFCollection<ObjectVersion>
+    public partial class ObjectSearchResults : MFCollection<ObjectVersion>
     {
         public bool MoreResults { get; set; }
         public ObjVers ObjVers { get { var v = new ObjVers(); foreach (var o in list) v.Add(-1, o.ObjVer.Clone()); return v; } }

@@ -11,13 +11,13 @@ namespace MFilesAPI
     public enum MFValueListItemPropertyDef { MFValueListItemPropertyDefID = 1, MFValueListItemPropertyDefName = 2, MFValueListItemPropertyDefDeleted = 3, MFValueListItemPropertyDefOwner = 4, MFValueListItemPropertyDefParent = 5, MFValueListItemPropertyDefExtID = 6, MFValueListItemPropertyDefItemGUID = 7 }
     public enum MFFullTextSearchFlags { MFFullTextSearchFlagsNone = 0, MFFullTextSearchFlagsLookInMetaData = 1, MFFullTextSearchFlagsLookInFileData = 2, MFFullTextSearchFlagsTypeAnyWords = 4, MFFullTextSearchFlagsTypeAllWords = 8 }
 
-    public class DataFunctionCall
+    public partial class DataFunctionCall
     {
         public int DataFunction { get; set; }
         public void SetDataDate() => DataFunction = 1;
     }
 
-    public class Expression
+    public partial class Expression
     {
         public MFExpressionType Type { get; set; }
         public int DataPropertyValuePropertyDef { get; set; }
@@ -52,9 +52,9 @@ namespace MFilesAPI
 
         public Expression Clone() => (Expression)MemberwiseClone();
     }
-    public class ExpressionClass : Expression { }
+    public partial class ExpressionClass : Expression { }
 
-    public class SearchCondition
+    public partial class SearchCondition
     {
         public Expression Expression { get; set; } = new Expression();
         public MFConditionType ConditionType { get; set; } = MFConditionType.MFConditionTypeEqual;
@@ -65,26 +65,26 @@ namespace MFilesAPI
 
         public SearchCondition Clone() => new SearchCondition { Expression = Expression.Clone(), ConditionType = ConditionType, TypedValue = TypedValue?.Clone() };
     }
-    public class SearchConditionClass : SearchCondition { }
+    public partial class SearchConditionClass : SearchCondition { }
 
-    public class SearchConditions : MFCollection<SearchCondition>
+    public partial class SearchConditions : MFCollection<SearchCondition>
     {
         public SearchConditions Clone() { var c = new SearchConditions(); foreach (var x in list) c.list.Add(x.Clone()); return c; }
         public void AppendFromExportedSearchString(string s) => throw Err.Fail("Exported search strings are not supported here.");
     }
-    public class SearchConditionsClass : SearchConditions { }
+    public partial class SearchConditionsClass : SearchConditions { }
 
-    public class SearchConditionEx
+    public partial class SearchConditionEx
     {
         public SearchCondition SearchCondition { get; set; } = new SearchCondition();
         public bool Enabled { get; set; } = true;
         public bool Ignored { get; set; }
         public bool SpecialNULL { get; set; }
     }
-    public class SearchConditionExs : MFCollection<SearchConditionEx> { }
+    public partial class SearchConditionExs : MFCollection<SearchConditionEx> { }
 
     /// <summary>Evaluates search conditions against in-memory values.</summary>
-    internal static class ConditionEvaluator
+    internal static partial class ConditionEvaluator
     {
         /// <summary>Compares a found value (null = missing/empty) with the condition's value.</summary>
         public static bool Match(TypedValue actual, MFConditionType type, TypedValue wanted)

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace MFilesAPI
 {
-    public class CustomApplication
+    public partial class CustomApplication
     {
         public string ID { get; set; } = "";
         public string Name { get; set; } = "";
@@ -23,9 +23,9 @@ namespace MFilesAPI
         /// <summary>The application package (.mfappx) as it was installed.</summary>
         public byte[] Package { get; set; }
     }
-    public class CustomApplications : MFCollection<CustomApplication> { }
+    public partial class CustomApplications : MFCollection<CustomApplication> { }
 
-    public class VaultCustomApplicationManagementOperations
+    public partial class VaultCustomApplicationManagementOperations
     {
         internal readonly List<CustomApplication> apps = new List<CustomApplication>();
         public CustomApplications GetCustomApplications() { var r = new CustomApplications(); foreach (var a in apps) r.Add(-1, a); return r; }
@@ -55,7 +55,7 @@ namespace MFilesAPI
         public void EnableCustomApplication(string applicationId, bool enabled) => GetCustomApplication(applicationId).Enabled = enabled;
     }
 
-    public class VaultOnServer
+    public partial class VaultOnServer
     {
         internal Vault vault;
         public string Name { get; set; } = "";
@@ -65,7 +65,7 @@ namespace MFilesAPI
         public Vault LogInAsUser(MFAuthType authType, string userName = null, string password = null, string domain = null) => LogIn();
         public Vault LogInEx(bool allowUI = false, string reason = null) => LogIn();
     }
-    public class VaultsOnServer : MFCollection<VaultOnServer>
+    public partial class VaultsOnServer : MFCollection<VaultOnServer>
     {
         public VaultOnServer GetVaultByName(string name) =>
             list.FirstOrDefault(v => string.Equals(v.Name, name, StringComparison.OrdinalIgnoreCase)) ?? throw Err.NotFound("The vault " + name + " does not exist on the server.");
@@ -73,21 +73,21 @@ namespace MFilesAPI
             list.FirstOrDefault(v => string.Equals(v.GUID.Trim('{', '}'), guid?.Trim('{', '}'), StringComparison.OrdinalIgnoreCase)) ?? throw Err.NotFound("The vault " + guid + " does not exist on the server.");
     }
 
-    public class MFilesVersion
+    public partial class MFilesVersion
     {
         public int Major { get; set; } = 24; public int Minor { get; set; } = 1; public int Build { get; set; } = 0; public int Patch { get; set; } = 0;
         public string Display => Major + "." + Minor + "." + Build + "." + Patch;
     }
 
     /// <summary>A server known to the in-memory registry.</summary>
-    public class ServerRegistryEntry
+    public partial class ServerRegistryEntry
     {
         public string NetworkAddress { get; set; }
         public readonly List<Vault> Vaults = new List<Vault>();
         internal readonly Dictionary<string, VaultCustomApplicationManagementOperations> Applications = new Dictionary<string, VaultCustomApplicationManagementOperations>(StringComparer.OrdinalIgnoreCase);
     }
 
-    public class MFilesServerApplication
+    public partial class MFilesServerApplication
     {
         private static readonly Dictionary<string, ServerRegistryEntry> servers = new Dictionary<string, ServerRegistryEntry>(StringComparer.OrdinalIgnoreCase);
         private ServerRegistryEntry connected;
@@ -159,7 +159,7 @@ namespace MFilesAPI
             return ops;
         }
     }
-    public class MFilesServerApplicationClass : MFilesServerApplication { }
+    public partial class MFilesServerApplicationClass : MFilesServerApplication { }
 
     public enum MFServerConnection { MFServerConnectionAnonymous = 0, MFServerConnectionAuthenticated = 1 }
 }

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace MFilesAPI
 {
-    internal class StoredFile
+    internal partial class StoredFile
     {
         public int ID, Version;
         public string Title = "", Extension = "";
@@ -16,7 +16,7 @@ namespace MFilesAPI
         public ObjectFile ToObjectFile() => new ObjectFile { ID = ID, Version = Version, Title = Title, Extension = Extension, LogicalSize = Content.LongLength, ChangeTimeUtc = Changed, CreationTimeUtc = Created, FileGUID = Guid };
     }
 
-    internal class StoredVersion
+    internal partial class StoredVersion
     {
         public int Version;
         public PropertyValues Properties = new PropertyValues();
@@ -35,7 +35,7 @@ namespace MFilesAPI
         };
     }
 
-    internal class StoredObject
+    internal partial class StoredObject
     {
         public int Type, ID;
         public string Guid = System.Guid.NewGuid().ToString("B").ToUpperInvariant();
@@ -57,13 +57,13 @@ namespace MFilesAPI
         }
     }
 
-    internal class StoredUser
+    internal partial class StoredUser
     {
         public UserAccount Account;
         public LoginAccount Login;
     }
 
-    internal class VaultStore
+    internal partial class VaultStore
     {
         private readonly Vault vault;
         public VaultStore(Vault vault) { this.vault = vault; }
@@ -189,7 +189,13 @@ namespace MFilesAPI
                 IEnumerable<Lookup> lookups = raw is Lookup l ? new[] { l } : raw is Lookups ls ? (IEnumerable<Lookup>)ls : Enumerable.Empty<Lookup>();
                 foreach (var lk in lookups)
                 {
-                    if (valueList > 0 || pv.PropertyDef == 46) { lk.ObjectType = pv.PropertyDef == 46 ? 0 : valueList; lk.DisplayValue = DisplayName(lk.ObjectType, lk.Item); }
+                    if (valueList > 0 || pv.PropertyDef == 46)
+                    {
+                        lk.ObjectType = pv.PropertyDef == 46 ? 0 : valueList;
+                        lk.DisplayValue = DisplayName(lk.ObjectType, lk.Item);
+                        var target = GetObject(lk.ObjectType, lk.Item, false);
+                        if (target != null) { lk.Deleted = target.Deleted; lk.ItemGUID = target.Guid; lk.DisplayID = target.ID.ToString(); }
+                    }
                 }
             }
             return result;
@@ -308,7 +314,7 @@ namespace MFilesAPI
         }
     }
 
-    internal static class PropertyValuesHelper
+    internal static partial class PropertyValuesHelper
     {
         public static PropertyValues With(this PropertyValues pvs, PropertyValue pv) { pvs.Add(-1, pv); return pvs; }
     }

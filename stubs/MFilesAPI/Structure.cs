@@ -7,7 +7,7 @@ using System.Linq;
 namespace MFilesAPI
 {
     /// <summary>Semantic aliases: one string, aliases separated by semicolons.</summary>
-    public class SemanticAliases
+    public partial class SemanticAliases
     {
         public string Value { get; set; } = "";
         public SemanticAliases Clone() => new SemanticAliases { Value = Value };
@@ -19,7 +19,7 @@ namespace MFilesAPI
     public interface IPropertyDefAdmin { PropertyDef PropertyDef { get; set; } SemanticAliases SemanticAliases { get; set; } }
     public interface IUserGroup { int ID { get; set; } string Name { get; set; } IDs Members { get; set; } }
 
-    public class ObjType
+    public partial class ObjType
     {
         public int ID { get; set; }
         public string NameSingular { get; set; } = "";
@@ -38,10 +38,10 @@ namespace MFilesAPI
         public int ReadOnlyPropertiesDuringModify { get; set; }
         public ObjType Clone() => (ObjType)MemberwiseClone();
     }
-    public class ObjTypeClass : ObjType { }
-    public class ObjTypes : MFCollection<ObjType> { }
+    public partial class ObjTypeClass : ObjType { }
+    public partial class ObjTypes : MFCollection<ObjType> { }
 
-    public class ObjTypeAdmin : IObjectTypeAdmin
+    public partial class ObjTypeAdmin : IObjectTypeAdmin
     {
         public ObjType ObjectType { get; set; } = new ObjType();
         public SemanticAliases SemanticAliases { get; set; } = new SemanticAliases();
@@ -49,16 +49,16 @@ namespace MFilesAPI
         public MFExternalDBRefreshType ExternalDBRefreshType { get; set; }
         public ObjTypeAdmin Clone() => new ObjTypeAdmin { ObjectType = ObjectType.Clone(), SemanticAliases = SemanticAliases.Clone() };
     }
-    public class ObjTypeAdmins : MFCollection<ObjTypeAdmin> { }
+    public partial class ObjTypeAdmins : MFCollection<ObjTypeAdmin> { }
 
-    public class AssociatedPropertyDef
+    public partial class AssociatedPropertyDef
     {
         public int PropertyDef { get; set; }
         public bool Required { get; set; }
     }
-    public class AssociatedPropertyDefs : MFCollection<AssociatedPropertyDef> { }
+    public partial class AssociatedPropertyDefs : MFCollection<AssociatedPropertyDef> { }
 
-    public class ObjectClass
+    public partial class ObjectClass
     {
         public int ID { get; set; }
         public string Name { get; set; } = "";
@@ -68,9 +68,9 @@ namespace MFilesAPI
         public bool ForceWorkflow { get; set; }
         public AssociatedPropertyDefs AssociatedPropertyDefs { get; set; } = new AssociatedPropertyDefs();
     }
-    public class ObjectClasses : MFCollection<ObjectClass> { }
+    public partial class ObjectClasses : MFCollection<ObjectClass> { }
 
-    public class ObjectClassAdmin : IObjectClassAdmin
+    public partial class ObjectClassAdmin : IObjectClassAdmin
     {
         public int ID { get; set; }
         public string Name { get; set; } = "";
@@ -82,15 +82,20 @@ namespace MFilesAPI
         public SemanticAliases SemanticAliases { get; set; } = new SemanticAliases();
         public string GUID { get; set; } = Guid.NewGuid().ToString("B").ToUpperInvariant();
     }
-    public class ObjectClassesAdmin : MFCollection<ObjectClassAdmin> { }
+    public partial class ObjectClassesAdmin : MFCollection<ObjectClassAdmin> { }
 
-    public class AutomaticValue
+    public partial class AutomaticValue
     {
-        public string CalculationExpression { get; set; }
-        public string SimpleConcatenation { get; set; }
+        /// <summary>Calculated value (VBScript) code.</summary>
+        public string CVVCode { get; set; } = "";
+        /// <summary>Automatic numbering (VBScript) code.</summary>
+        public string ANVCode { get; set; } = "";
+        public string SimpleConcatenation { get; set; } = "";
+        public int CalculationOrderNumber { get; set; }
+        public AutomaticValue Clone() => (AutomaticValue)MemberwiseClone();
     }
 
-    public class PropertyDef
+    public partial class PropertyDef
     {
         public int ID { get; set; }
         public string Name { get; set; } = "";
@@ -103,29 +108,29 @@ namespace MFilesAPI
         public int ObjectType { get; set; }
         public string GUID { get; set; } = Guid.NewGuid().ToString("B").ToUpperInvariant();
         public MFAutomaticValueType AutomaticValueType { get; set; }
-        public AutomaticValue AutomaticValue { get; set; } = new AutomaticValue();
         public bool ThisIsConflictPD { get; set; }
         public bool ThisIsDefaultPD { get; set; }
         public PropertyDef Clone() => (PropertyDef)MemberwiseClone();
     }
-    public class PropertyDefClass : PropertyDef { }
-    public class PropertyDefs : MFCollection<PropertyDef> { }
+    public partial class PropertyDefClass : PropertyDef { }
+    public partial class PropertyDefs : MFCollection<PropertyDef> { }
 
-    public class PropertyDefAdmin : IPropertyDefAdmin
+    public partial class PropertyDefAdmin : IPropertyDefAdmin
     {
         public PropertyDef PropertyDef { get; set; } = new PropertyDef();
         public SemanticAliases SemanticAliases { get; set; } = new SemanticAliases();
-        public PropertyDefAdmin Clone() => new PropertyDefAdmin { PropertyDef = PropertyDef.Clone(), SemanticAliases = SemanticAliases.Clone() };
+        public AutomaticValue AutomaticValue { get; set; } = new AutomaticValue();
+        public PropertyDefAdmin Clone() => new PropertyDefAdmin { PropertyDef = PropertyDef.Clone(), SemanticAliases = SemanticAliases.Clone(), AutomaticValue = AutomaticValue?.Clone() };
     }
-    public class PropertyDefsAdmin : MFCollection<PropertyDefAdmin> { }
+    public partial class PropertyDefsAdmin : MFCollection<PropertyDefAdmin> { }
 
-    public class ObjectTypeValueList
+    public partial class ObjectTypeValueList
     {
         public int ID { get; set; }
         public string Name { get; set; }
     }
 
-    public class ValueListItem
+    public partial class ValueListItem
     {
         public int ID { get; set; }
         public int ValueListID { get; set; }
@@ -139,24 +144,24 @@ namespace MFilesAPI
         public int ParentID { get; set; }
         public ValueListItem Clone() => (ValueListItem)MemberwiseClone();
     }
-    public class ValueListItemClass : ValueListItem { }
-    public class ValueListItems : MFCollection<ValueListItem> { }
+    public partial class ValueListItemClass : ValueListItem { }
+    public partial class ValueListItems : MFCollection<ValueListItem> { }
 
-    public class ValueListItemSearchResults : MFCollection<ValueListItem>
+    public partial class ValueListItemSearchResults : MFCollection<ValueListItem>
     {
         public bool MoreResults { get; set; }
     }
 
-    public class State
+    public partial class State
     {
         public int ID { get; set; }
         public string Name { get; set; } = "";
         public int Workflow { get; set; }
         public bool SelectableFlag { get; set; } = true;
     }
-    public class States : MFCollection<State> { }
+    public partial class States : MFCollection<State> { }
 
-    public class StateAdmin
+    public partial class StateAdmin
     {
         public bool ActionAssignToUser { get; set; }
         public ActionAssignToUserDefinition ActionAssignToUserDefinition { get; set; } = new ActionAssignToUserDefinition();
@@ -166,9 +171,9 @@ namespace MFilesAPI
         public string GUID { get; set; } = Guid.NewGuid().ToString("B").ToUpperInvariant();
         public bool SelectableFlag { get; set; } = true;
     }
-    public class StatesAdmin : MFCollection<StateAdmin> { }
+    public partial class StatesAdmin : MFCollection<StateAdmin> { }
 
-    public class ActionAssignToUserDefinition
+    public partial class ActionAssignToUserDefinition
     {
         public string Title { get; set; } = "";
         public string Description { get; set; } = "";
@@ -177,22 +182,22 @@ namespace MFilesAPI
         public bool Deadline { get; set; }
     }
 
-    public class IndirectPropertyIDLevel
+    public partial class IndirectPropertyIDLevel
     {
         public int ID { get; set; }
         public int LevelType { get; set; }
     }
-    public class IndirectPropertyID : MFCollection<IndirectPropertyIDLevel> { }
+    public partial class IndirectPropertyID : MFCollection<IndirectPropertyIDLevel> { }
 
-    public class UserOrUserGroupIDEx
+    public partial class UserOrUserGroupIDEx
     {
         public int UserOrGroupID { get; set; }
         public MFUserOrUserGroupType UserOrGroupType { get; set; } = MFUserOrUserGroupType.MFUserOrUserGroupTypeUser;
         public IndirectPropertyID IndirectProperty { get; set; }
     }
-    public class UserOrUserGroupIDExs : MFCollection<UserOrUserGroupIDEx> { }
+    public partial class UserOrUserGroupIDExs : MFCollection<UserOrUserGroupIDEx> { }
 
-    public class StateTransition
+    public partial class StateTransition
     {
         public int ID { get; set; }
         public string Name { get; set; } = "";
@@ -200,17 +205,17 @@ namespace MFilesAPI
         public int ToState { get; set; }
         public SemanticAliases SemanticAliases { get; set; } = new SemanticAliases();
     }
-    public class StateTransitions : MFCollection<StateTransition> { }
+    public partial class StateTransitions : MFCollection<StateTransition> { }
 
-    public class Workflow
+    public partial class Workflow
     {
         public int ID { get; set; }
         public string Name { get; set; } = "";
         public int ObjectClass { get; set; }
     }
-    public class Workflows : MFCollection<Workflow> { }
+    public partial class Workflows : MFCollection<Workflow> { }
 
-    public class WorkflowAdmin
+    public partial class WorkflowAdmin
     {
         public Workflow Workflow { get; set; } = new Workflow();
         public StatesAdmin States { get; set; } = new StatesAdmin();
@@ -218,9 +223,9 @@ namespace MFilesAPI
         public SemanticAliases SemanticAliases { get; set; } = new SemanticAliases();
         public string GUID { get; set; } = Guid.NewGuid().ToString("B").ToUpperInvariant();
     }
-    public class WorkflowsAdmin : MFCollection<WorkflowAdmin> { }
+    public partial class WorkflowsAdmin : MFCollection<WorkflowAdmin> { }
 
-    public class ObjectVersionWorkflowState
+    public partial class ObjectVersionWorkflowState
     {
         public TypedValue Workflow { get; set; } = new TypedValue();
         public TypedValue State { get; set; } = new TypedValue();
@@ -229,7 +234,7 @@ namespace MFilesAPI
         public string VersionComment { get; set; }
     }
 
-    public class UserAccount
+    public partial class UserAccount
     {
         public int ID { get; set; }
         public string LoginName { get; set; } = "";
@@ -238,9 +243,9 @@ namespace MFilesAPI
         public bool VaultRoles { get; set; }
         public string AccountName => LoginName;
     }
-    public class UserAccounts : MFCollection<UserAccount> { }
+    public partial class UserAccounts : MFCollection<UserAccount> { }
 
-    public class LoginAccount
+    public partial class LoginAccount
     {
         public string AccountName { get; set; } = "";
         public string UserName { get; set; } = "";
@@ -250,11 +255,11 @@ namespace MFilesAPI
         public bool Enabled { get; set; } = true;
         public MFLoginAccountType AccountType { get; set; } = MFLoginAccountType.MFLoginAccountTypeMFiles;
     }
-    public class LoginAccounts : MFCollection<LoginAccount> { }
+    public partial class LoginAccounts : MFCollection<LoginAccount> { }
 
     public enum MFLoginAccountType { MFLoginAccountTypeWindows = 1, MFLoginAccountTypeMFiles = 2 }
 
-    public class UserGroup : IUserGroup
+    public partial class UserGroup : IUserGroup
     {
         public int ID { get; set; }
         public string Name { get; set; } = "";
@@ -262,15 +267,15 @@ namespace MFilesAPI
         /// <summary>Members: user IDs, and group IDs as negative numbers (like the server).</summary>
         public IDs Members { get; set; } = new IDs();
     }
-    public class UserGroups : MFCollection<UserGroup> { }
+    public partial class UserGroups : MFCollection<UserGroup> { }
 
-    public class UserGroupAdmin
+    public partial class UserGroupAdmin
     {
         public UserGroup UserGroup { get; set; } = new UserGroup();
         public SemanticAliases SemanticAliases { get; set; } = new SemanticAliases();
     }
 
-    public class NamedValues
+    public partial class NamedValues
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
@@ -286,19 +291,19 @@ namespace MFilesAPI
         public int Count => values.Count;
         public NamedValues Clone() { var c = new NamedValues(); foreach (var kv in values) c.values[kv.Key] = kv.Value; return c; }
     }
-    public class NamedValuesClass : NamedValues { }
+    public partial class NamedValuesClass : NamedValues { }
 
     // ACLs: plain data.
-    public class AccessControlEntryKey
+    public partial class AccessControlEntryKey
     {
         public int UserOrGroupID { get; set; }
         public bool IsGroup { get; set; }
         public void SetUserOrGroupID(int id, bool isGroup) { UserOrGroupID = id; IsGroup = isGroup; }
         public AccessControlEntryKey Clone() => (AccessControlEntryKey)MemberwiseClone();
     }
-    public class AccessControlEntryKeyClass : AccessControlEntryKey { }
+    public partial class AccessControlEntryKeyClass : AccessControlEntryKey { }
 
-    public class AccessControlEntryData
+    public partial class AccessControlEntryData
     {
         public MFPermission ReadPermission { get; set; }
         public MFPermission EditPermission { get; set; }
@@ -308,9 +313,9 @@ namespace MFilesAPI
         public void SetAllPermissions(MFPermission permission) { ReadPermission = EditPermission = DeletePermission = AttachObjectsPermission = ChangePermissionsPermission = permission; }
         public AccessControlEntryData Clone() => (AccessControlEntryData)MemberwiseClone();
     }
-    public class AccessControlEntryDataClass : AccessControlEntryData { }
+    public partial class AccessControlEntryDataClass : AccessControlEntryData { }
 
-    public class AccessControlEntryContainer
+    public partial class AccessControlEntryContainer
     {
         internal readonly List<KeyValuePair<AccessControlEntryKey, AccessControlEntryData>> entries = new List<KeyValuePair<AccessControlEntryKey, AccessControlEntryData>>();
         public bool IsEmpty() => entries.Count == 0;
@@ -322,9 +327,9 @@ namespace MFilesAPI
         public void Clear() => entries.Clear();
         public AccessControlEntryContainer Clone() { var c = new AccessControlEntryContainer(); foreach (var e in entries) c.entries.Add(new KeyValuePair<AccessControlEntryKey, AccessControlEntryData>(e.Key.Clone(), e.Value.Clone())); return c; }
     }
-    public class AccessControlEntryKeys : MFCollection<AccessControlEntryKey> { }
+    public partial class AccessControlEntryKeys : MFCollection<AccessControlEntryKey> { }
 
-    public class AccessControlListComponent
+    public partial class AccessControlListComponent
     {
         public AccessControlEntryContainer AccessControlEntries { get; set; } = new AccessControlEntryContainer();
         public bool HasCurrentUser { get; set; }
@@ -333,18 +338,18 @@ namespace MFilesAPI
         public bool IsActive { get; set; } = true;
         public AccessControlListComponent Clone() => new AccessControlListComponent { AccessControlEntries = AccessControlEntries.Clone(), HasCurrentUser = HasCurrentUser, NamedACLLink = NamedACLLink, CanDeactivate = CanDeactivate, IsActive = IsActive };
     }
-    public class AccessControlListComponentClass : AccessControlListComponent { }
+    public partial class AccessControlListComponentClass : AccessControlListComponent { }
 
-    public class AccessControlListComponentKey
+    public partial class AccessControlListComponentKey
     {
         public int ItemType { get; set; }
         public int ItemID { get; set; }
         public void SetItemTypeAndID(int type, int id) { ItemType = type; ItemID = id; }
     }
-    public class AccessControlListComponentKeys : MFCollection<AccessControlListComponentKey> { }
-    public class AccessControlListComponentKeysClass : AccessControlListComponentKeys { }
+    public partial class AccessControlListComponentKeys : MFCollection<AccessControlListComponentKey> { }
+    public partial class AccessControlListComponentKeysClass : AccessControlListComponentKeys { }
 
-    public class AccessControlListComponentContainer
+    public partial class AccessControlListComponentContainer
     {
         internal readonly Dictionary<string, AccessControlListComponent> items = new Dictionary<string, AccessControlListComponent>();
         internal readonly Dictionary<string, AccessControlListComponentKey> keys = new Dictionary<string, AccessControlListComponentKey>();
@@ -359,7 +364,7 @@ namespace MFilesAPI
         public AccessControlListComponentContainer Clone() { var c = new AccessControlListComponentContainer(); foreach (var kv in items) { c.items[kv.Key] = kv.Value.Clone(); c.keys[kv.Key] = keys[kv.Key]; } return c; }
     }
 
-    public class AccessControlList
+    public partial class AccessControlList
     {
         public bool IsFullyAuthoritative { get; set; }
         public bool AutomaticComponentsCanBeDeactivated { get; set; }
@@ -368,23 +373,23 @@ namespace MFilesAPI
         public AccessControlList Clone() => new AccessControlList { IsFullyAuthoritative = IsFullyAuthoritative, CustomComponent = CustomComponent.Clone(), AutomaticComponents = AutomaticComponents.Clone() };
         public void CloneFrom(AccessControlList other) { IsFullyAuthoritative = other.IsFullyAuthoritative; CustomComponent = other.CustomComponent.Clone(); AutomaticComponents = other.AutomaticComponents.Clone(); }
     }
-    public class AccessControlListClass : AccessControlList { }
+    public partial class AccessControlListClass : AccessControlList { }
 
-    public class ObjectVersionPermissions
+    public partial class ObjectVersionPermissions
     {
         public AccessControlList AccessControlList { get; set; } = new AccessControlList();
         public ObjVer ObjVer { get; set; }
     }
 
-    public class Language
+    public partial class Language
     {
         public int ID { get; set; }
         public string Name { get; set; }
         public string LanguageCode { get; set; }
     }
-    public class Languages : MFCollection<Language> { }
+    public partial class Languages : MFCollection<Language> { }
 
-    public class View
+    public partial class View
     {
         public int ID { get; set; }
         public string Name { get; set; } = "";
@@ -392,5 +397,5 @@ namespace MFilesAPI
         public int Parent { get; set; }
         public SearchConditions SearchConditions { get; set; } = new SearchConditions();
     }
-    public class Views : MFCollection<View> { }
+    public partial class Views : MFCollection<View> { }
 }

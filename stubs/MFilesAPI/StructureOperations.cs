@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace MFilesAPI
 {
-    public abstract class VaultOperationsBase
+    public abstract partial class VaultOperationsBase
     {
         protected readonly Vault vault;
         internal VaultStore S => vault.Store;
@@ -23,7 +23,7 @@ namespace MFilesAPI
         internal static bool SameGuid(string a, string b) => string.Equals(a?.Trim('{', '}'), b?.Trim('{', '}'), StringComparison.OrdinalIgnoreCase);
     }
 
-    public class VaultPropertyDefOperations : VaultOperationsBase
+    public partial class VaultPropertyDefOperations : VaultOperationsBase
     {
         internal VaultPropertyDefOperations(Vault v) : base(v) { }
         public PropertyDef GetPropertyDef(int propertyDef) => S.GetPropertyDef(propertyDef).PropertyDef.Clone();
@@ -45,7 +45,7 @@ namespace MFilesAPI
         public void RemovePropertyDefAdmin(int propertyDef) => S.PropertyDefs.Remove(propertyDef);
     }
 
-    public class VaultClassOperations : VaultOperationsBase
+    public partial class VaultClassOperations : VaultOperationsBase
     {
         internal VaultClassOperations(Vault v) : base(v) { }
         private ObjectClassAdmin Get(int id) => S.Classes.TryGetValue(id, out var c) ? c : throw Err.NotFound("The class " + id + " does not exist.");
@@ -78,7 +78,7 @@ namespace MFilesAPI
         public void UpdateObjectClassAdmin(ObjectClassAdmin admin) { Get(admin.ID); S.Classes[admin.ID] = Copy(admin); }
     }
 
-    public class VaultObjectTypeOperations : VaultOperationsBase
+    public partial class VaultObjectTypeOperations : VaultOperationsBase
     {
         internal VaultObjectTypeOperations(Vault v) : base(v) { }
         private ObjTypeAdmin Get(int id) => S.ObjectTypes.TryGetValue(id, out var t) ? t : throw Err.NotFound("The object type " + id + " does not exist.");
@@ -98,7 +98,7 @@ namespace MFilesAPI
         public void UpdateObjectTypeAdmin(ObjTypeAdmin admin) { Get(admin.ObjectType.ID); S.ObjectTypes[admin.ObjectType.ID] = admin.Clone(); }
     }
 
-    public class VaultValueListOperations : VaultOperationsBase
+    public partial class VaultValueListOperations : VaultOperationsBase
     {
         internal VaultValueListOperations(Vault v) : base(v) { }
         public ObjType GetValueList(int valueList) => vault.ObjectTypeOperations.GetObjectType(valueList);
@@ -109,7 +109,7 @@ namespace MFilesAPI
         public ObjTypeAdmin AddValueListAdmin(ObjTypeAdmin admin) { admin.ObjectType.RealObjectType = false; return vault.ObjectTypeOperations.AddObjectTypeAdmin(admin); }
     }
 
-    public class VaultValueListItemOperations : VaultOperationsBase
+    public partial class VaultValueListItemOperations : VaultOperationsBase
     {
         internal VaultValueListItemOperations(Vault v) : base(v) { }
 
@@ -186,7 +186,7 @@ namespace MFilesAPI
         }
     }
 
-    public class VaultWorkflowOperations : VaultOperationsBase
+    public partial class VaultWorkflowOperations : VaultOperationsBase
     {
         internal VaultWorkflowOperations(Vault v) : base(v) { }
         private WorkflowAdmin Get(int id) => S.Workflows.TryGetValue(id, out var w) ? w : throw Err.NotFound("The workflow " + id + " does not exist.");
@@ -219,7 +219,7 @@ namespace MFilesAPI
         public void UpdateWorkflowAdmin(WorkflowAdmin admin) { Get(admin.Workflow.ID); S.Workflows[admin.Workflow.ID] = admin; }
     }
 
-    public class VaultUserOperations : VaultOperationsBase
+    public partial class VaultUserOperations : VaultOperationsBase
     {
         internal VaultUserOperations(Vault v) : base(v) { }
         private StoredUser Get(int id) => S.Users.TryGetValue(id, out var u) ? u : throw Err.NotFound("The user " + id + " does not exist.");
@@ -239,7 +239,7 @@ namespace MFilesAPI
         }
     }
 
-    public class VaultUserGroupOperations : VaultOperationsBase
+    public partial class VaultUserGroupOperations : VaultOperationsBase
     {
         internal VaultUserGroupOperations(Vault v) : base(v) { }
         private UserGroupAdmin Get(int id) => S.Groups.TryGetValue(id, out var g) ? g : throw Err.NotFound("The user group " + id + " does not exist.");
@@ -256,7 +256,7 @@ namespace MFilesAPI
         public void UpdateUserGroupAdmin(UserGroupAdmin admin) { Get(admin.UserGroup.ID); S.Groups[admin.UserGroup.ID] = admin; }
     }
 
-    public class VaultNamedValueStorageOperations : VaultOperationsBase
+    public partial class VaultNamedValueStorageOperations : VaultOperationsBase
     {
         internal VaultNamedValueStorageOperations(Vault v) : base(v) { }
         public NamedValues GetNamedValues(MFNamedValueType type, string ns) => S.GetNvs(type, ns).Clone();
@@ -272,7 +272,7 @@ namespace MFilesAPI
         }
     }
 
-    public class VaultExtensionMethodOperations : VaultOperationsBase
+    public partial class VaultExtensionMethodOperations : VaultOperationsBase
     {
         internal VaultExtensionMethodOperations(Vault v) : base(v) { }
         /// <summary>Raises MFEventHandlerVaultExtensionMethod and returns the handler's output.</summary>
@@ -285,11 +285,35 @@ namespace MFilesAPI
         public bool DoesActiveVaultExtensionMethodExist(string methodIdentifier) => true;
     }
 
-    public class VaultViewOperations : VaultOperationsBase
+    public partial class VaultViewOperations : VaultOperationsBase
     {
         internal VaultViewOperations(Vault v) : base(v) { }
         public Views GetViews() { var r = new Views(); foreach (var x in S.Views) r.Add(-1, x); return r; }
         public View GetView(int id) => S.Views.FirstOrDefault(x => x.ID == id) ?? throw Err.NotFound("The view " + id + " does not exist.");
         public View AddTemporarySearchView(View view) { if (view.ID <= 0) view.ID = S.Views.Select(x => x.ID).DefaultIfEmpty(100).Max() + 1; S.Views.Add(view); return view; }
+    }
+}
+
+namespace MFilesAPI
+{
+    /// <summary>The vault's application task queues (names only; the tasks themselves live in the VAF task manager).</summary>
+    public partial class VaultApplicationTaskOperations : VaultOperationsBase
+    {
+        internal VaultApplicationTaskOperations(Vault v) : base(v) { }
+        private readonly List<string> queues = new List<string>();
+
+        /// <summary>Raised with the queue id when a queue is cleared and destroyed (the task manager drops its tasks).</summary>
+        public event EventHandler<string> TaskQueueDestroyed;
+
+        /// <summary>Stand-in: the task manager registers each queue it serves.</summary>
+        public void RegisterTaskQueue(string queueId) { if (!queues.Contains(queueId)) queues.Add(queueId); }
+
+        public Strings GetTaskQueues() { var s = new Strings(); foreach (var q in queues) s.Add(-1, q); return s; }
+
+        public void ClearAndDestroyTaskQueue(string queueId)
+        {
+            if (!queues.Remove(queueId)) throw Err.NotFound("The task queue " + queueId + " does not exist.");
+            TaskQueueDestroyed?.Invoke(vault, queueId);
+        }
     }
 }

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace MFilesAPI
 {
-    public class Lookup
+    public partial class Lookup
     {
         public int Item { get; set; }
         public int ObjectType { get; set; }
@@ -24,18 +24,18 @@ namespace MFilesAPI
         public void CloneFrom(Lookup other) { Item = other.Item; ObjectType = other.ObjectType; Version = other.Version; DisplayValue = other.DisplayValue; DisplayID = other.DisplayID; ItemGUID = other.ItemGUID; Deleted = other.Deleted; Hidden = other.Hidden; }
         public override string ToString() => DisplayValue ?? Item.ToString();
     }
-    public class LookupClass : Lookup { }
+    public partial class LookupClass : Lookup { }
 
-    public class Lookups : MFCollection<Lookup>
+    public partial class Lookups : MFCollection<Lookup>
     {
         public Lookups Clone() { var c = new Lookups(); foreach (var l in list) c.list.Add(l?.Clone()); return c; }
         public void CloneFrom(Lookups other) { list.Clear(); foreach (var l in other) list.Add(l?.Clone()); }
         public int GetLookupIndexByItem(int item) { for (int i = 0; i < list.Count; i++) if (list[i].Item == item) return i + 1; return -1; }
         public Lookup GetLookupByItem(int item) => list.FirstOrDefault(l => l.Item == item) ?? throw Err.Fail("Not found: lookup item " + item);
     }
-    public class LookupsClass : Lookups { }
+    public partial class LookupsClass : Lookups { }
 
-    public class TypedValue
+    public partial class TypedValue
     {
         private object value;
 
@@ -241,12 +241,12 @@ namespace MFilesAPI
 
         public override string ToString() => GetValueAsUnlocalizedText();
     }
-    public class TypedValueClass : TypedValue { }
+    public partial class TypedValueClass : TypedValue { }
 
-    public class TypedValues : MFCollection<TypedValue> { }
+    public partial class TypedValues : MFCollection<TypedValue> { }
 
     /// <summary>A date and time split into parts.</summary>
-    public class Timestamp
+    public partial class Timestamp
     {
         public int Year { get; set; } = 1; public int Month { get; set; } = 1; public int Day { get; set; } = 1;
         public int Hour { get; set; } public int Minute { get; set; } public int Second { get; set; } public int Fraction { get; set; }
@@ -258,20 +258,23 @@ namespace MFilesAPI
         public Timestamp LocalTimeToUtc() => FromDateTime(ToDateTime().ToUniversalTime());
     }
 
-    public class PropertyValue
+    public partial class PropertyValue
     {
         public int PropertyDef { get; set; }
         public TypedValue TypedValue { get; set; } = new TypedValue();
         /// <summary>The value (same object as TypedValue).</summary>
         public TypedValue Value { get => TypedValue; set => TypedValue = value; }
 
+        public string GetValueAsLocalizedText() => TypedValue?.GetValueAsLocalizedText() ?? "";
+        public string GetValueAsUnlocalizedText() => TypedValue?.GetValueAsUnlocalizedText() ?? "";
+
         public PropertyValue Clone() => new PropertyValue { PropertyDef = PropertyDef, TypedValue = TypedValue?.Clone() };
         public void CloneFrom(PropertyValue other) { PropertyDef = other.PropertyDef; TypedValue = other.TypedValue?.Clone(); }
         public override string ToString() => PropertyDef + "=" + TypedValue?.GetValueAsUnlocalizedText();
     }
-    public class PropertyValueClass : PropertyValue { }
+    public partial class PropertyValueClass : PropertyValue { }
 
-    public class PropertyValues : MFCollection<PropertyValue>
+    public partial class PropertyValues : MFCollection<PropertyValue>
     {
         /// <summary>1-based index of the property, -1 when absent.</summary>
         public int IndexOf(int propertyDef)
@@ -310,9 +313,9 @@ namespace MFilesAPI
             if (i < 0) list.Add(pv.Clone()); else list[i - 1] = pv.Clone();
         }
     }
-    public class PropertyValuesClass : PropertyValues { }
+    public partial class PropertyValuesClass : PropertyValues { }
 
-    public class ObjID
+    public partial class ObjID
     {
         public int Type { get; set; }
         public int ID { get; set; }
@@ -323,9 +326,9 @@ namespace MFilesAPI
         public override int GetHashCode() => Type * 397 ^ ID;
         public override string ToString() => "(" + Type + "-" + ID + ")";
     }
-    public class ObjIDClass : ObjID { }
+    public partial class ObjIDClass : ObjID { }
 
-    public class ObjVer
+    public partial class ObjVer
     {
         public int Type { get; set; }
         public int ID { get; set; }
@@ -340,10 +343,10 @@ namespace MFilesAPI
         public override int GetHashCode() => (Type * 397 ^ ID) * 397 ^ Version;
         public override string ToString() => "(" + Type + "-" + ID + "-" + Version + ")";
     }
-    public class ObjVerClass : ObjVer { }
+    public partial class ObjVerClass : ObjVer { }
 
     /// <summary>COM-style failure of an M-Files operation (the real API raises COMException).</summary>
-    internal static class Err
+    internal static partial class Err
     {
         public static System.Runtime.InteropServices.COMException Fail(string message) => new System.Runtime.InteropServices.COMException(message, unchecked((int)0x8004000B));
         public static System.Runtime.InteropServices.COMException NotFound(string what) => new System.Runtime.InteropServices.COMException("Not found. " + what, unchecked((int)0x8004000B));

@@ -7,7 +7,7 @@ using System.Linq;
 namespace MFilesAPI
 {
     /// <summary>The arguments of a server event raised by the in-memory vault (see the stand-in contract).</summary>
-    public class VaultEventArgs : EventArgs
+    public partial class VaultEventArgs : EventArgs
     {
         public MFEventHandlerType EventType { get; set; }
         public Vault Vault { get; set; }
@@ -25,7 +25,7 @@ namespace MFilesAPI
         public bool Handled { get; set; }
     }
 
-    public class SessionInfo
+    public partial class SessionInfo
     {
         public int UserID { get; set; }
         public string AccountName { get; set; } = "";
@@ -36,7 +36,7 @@ namespace MFilesAPI
         public string Language { get; set; } = "en";
     }
 
-    public class Vault
+    public partial class Vault
     {
         internal readonly VaultStore Store;
 
@@ -62,6 +62,7 @@ namespace MFilesAPI
             UserGroupOperations = new VaultUserGroupOperations(this);
             ExtensionMethodOperations = new VaultExtensionMethodOperations(this);
             ViewOperations = new VaultViewOperations(this);
+            ApplicationTaskOperations = new VaultApplicationTaskOperations(this);
             Store.AddBuiltIns();
         }
 
@@ -105,6 +106,7 @@ namespace MFilesAPI
         public VaultUserGroupOperations UserGroupOperations { get; }
         public VaultExtensionMethodOperations ExtensionMethodOperations { get; }
         public VaultViewOperations ViewOperations { get; }
+        public VaultApplicationTaskOperations ApplicationTaskOperations { get; }
 
         /// <summary>The server's events (see the stand-in contract).</summary>
         public event EventHandler<VaultEventArgs> VaultEvent;
@@ -128,5 +130,5 @@ namespace MFilesAPI
         public override string ToString() => Name;
     }
 
-    public class VaultClass : Vault { }
+    public partial class VaultClass : Vault { }
 }

@@ -15,7 +15,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Config
         /// <summary>
         /// Gets translation service type.
         /// </summary>
-        [DataMember(Order = 1, Name = "Type"), JsonConfEditor(Label = "Type", HelpText = "Translation service type.", DefaultValue = ServiceType.Local)]
+        [DataMember(Order = 1, Name = "Type"), JsonConfEditor(Label = "Type", HelpText = "Translation service type.", DefaultValue = default(ServiceType))]
         public override ServiceType Type
         {
             // Overridden only to attach the data contract and editor attributes; storage stays in

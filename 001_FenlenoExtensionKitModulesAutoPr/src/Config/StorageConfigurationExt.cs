@@ -15,7 +15,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Config
         /// <summary>
         /// Gets or sets translation storage type.
         /// </summary>
-        [DataMember(Order = 2, Name = "Type"), JsonConfEditor(Label = "Type", HelpText = "Storage type.", DefaultValue = StorageType.Local)]
+        [DataMember(Order = 2, Name = "Type"), JsonConfEditor(Label = "Type", HelpText = "Storage type.", DefaultValue = default(StorageType))]
         public override StorageType Type
         {
             // Order starts at 2 here, unlike the service configuration, which starts at 1;

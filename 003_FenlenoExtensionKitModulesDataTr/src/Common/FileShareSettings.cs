@@ -11,7 +11,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
         /// <summary>
         /// A null config gives an instance with all three values null instead of throwing.
         /// </summary>
-        public FileShareSettings(Config.FileShareSettings config)
+        public FileShareSettings(DataTransfer.Config.FileShareSettings config)
         {
             this.Domain = config?.Domain;
             this.Username = config?.Username;

@@ -27,7 +27,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
             
         }
 
-        public FileTransportSettings(Config.TransferBase config)
+        public FileTransportSettings(DataTransfer.Config.TransferBase config)
         {
             if (config == null) throw new ArgumentNullException("config", "File transport not configured.");
 
@@ -42,7 +42,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
                 case TransportType.FileShare:
                     // A missing file share section falls back to default settings, whereas SFTP
                     // passes its section through unchanged.
-                    FileShareSettings = new FileShareSettings(config.FileShareSettings ?? new Config.FileShareSettings());
+                    FileShareSettings = new FileShareSettings(config.FileShareSettings ?? new DataTransfer.Config.FileShareSettings());
 				    break;
                 default:
                     throw new Fenleno.ExtensionKit.Modules.DataTransfer.Exceptions.DataTransferException("Invalid transport type.");

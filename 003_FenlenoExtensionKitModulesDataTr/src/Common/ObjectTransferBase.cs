@@ -26,7 +26,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
 			return Settings?.GetObjectFilesAndFolders( Connection, transferItemIdExpression, Folder );
 		}
 
-		protected string GetFolder( ObjVerEx obj, Config.Export config, ObjVerEx source = null )
+		protected string GetFolder( ObjVerEx obj, DataTransfer.Config.Export config, ObjVerEx source = null )
 		{
 			// The configured folder is resolved first, so the per-object folder is built under the
 			// expanded path; returns null when Settings is null.
@@ -84,7 +84,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
 			}
 		}
 
-		public static string GetDynamicFolder( Config.Export config, ObjVerEx data, ObjVerEx source = null )
+		public static string GetDynamicFolder( DataTransfer.Config.Export config, ObjVerEx data, ObjVerEx source = null )
 		{
 			// Placeholders are expanded only for the dynamic types; any other value uses
 			// config.Folder unchanged.

@@ -49,7 +49,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
 
                 // The file name is left bare here because the object folder already identifies the
                 // object.
-                case DataTransferFolderStructure.Hierarchical:
+                case DataTransferFolderStructure.Hierarchy:
                     return file.GetNameForFileSystem();
 
                 default:
@@ -78,7 +78,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
                     return folder;
 
                 // Each object version gets its own subfolder under the given folder.
-                case DataTransferFolderStructure.Hierarchical:
+                case DataTransferFolderStructure.Hierarchy:
                     return Path.Combine(folder, objVerString);
 
                 default:
@@ -97,7 +97,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
             switch (FolderStructure)
             {
                 // One entry is returned, the object's folder path; its existence is not checked.
-                case DataTransferFolderStructure.Hierarchical:
+                case DataTransferFolderStructure.Hierarchy:
                     return new string[] { GetObjectFolder(objVerString, folder) };
 
                 case DataTransferFolderStructure.Flat:

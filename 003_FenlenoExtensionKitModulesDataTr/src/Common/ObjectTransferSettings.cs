@@ -23,7 +23,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
             
         }
 
-        public ObjectTransferSettings(Config.TransferBase config)
+        public ObjectTransferSettings(DataTransfer.Config.TransferBase config)
             : base(config)
         {
             // Unreachable after the base constructor, which already throws on a null config.
@@ -58,7 +58,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
 
             switch (FolderStructure)
             {
-                case DataTransferFolderStructure.Nested:
+                case DataTransferFolderStructure.Hierarchy:
                     return file;
                 case DataTransferFolderStructure.Flat:
                     // Flat layout prefixes the file with the id, e.g. id "1234", separator "_" and
@@ -85,7 +85,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
 
             switch (FolderStructure)
             {
-                case DataTransferFolderStructure.Nested:
+                case DataTransferFolderStructure.Hierarchy:
                     // Without a connection no path separator is known, so the nested path cannot
                     // be built and null is returned.
                     if (connection == null) return null;
@@ -109,7 +109,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
 
             switch (FolderStructure)
             {
-                case DataTransferFolderStructure.Nested:
+                case DataTransferFolderStructure.Hierarchy:
                     return new string[] { GetObjectFolder(connection, transferItemIdExpression, folder) };
                 case DataTransferFolderStructure.Flat:
                      var files = connection.GetDirectoryFiles(folder);

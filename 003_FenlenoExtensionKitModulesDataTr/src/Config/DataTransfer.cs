@@ -26,7 +26,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Config
         /// from the editor.
         /// </summary>
         [IgnoreDataMember]
-        public override ExecutionMode ExecutionMode => ExecutionMode.Async;
+        public override ExecutionMode ExecutionMode => ExecutionMode.Background;
 
         private TriggerSourceObj triggerObjConfig;
 
@@ -90,10 +90,10 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Config
         /// while property errors are logged and execution continues.
         /// </summary>
         [IgnoreDataMember]
-        public override ErrorHandlingBehaviour ErrorHandlingBehaviour => ErrorHandlingBehaviour.Inherited;
+        public override ErrorHandlingBehaviour ErrorHandlingBehaviour => ErrorHandlingBehaviour.Stop;
 
         [IgnoreDataMember]
-        public override ErrorHandlingBehaviour PropertyErrorHandlingBehaviour => ErrorHandlingBehaviour.OnFailureLogErrorAndContinueExecution;
+        public override ErrorHandlingBehaviour PropertyErrorHandlingBehaviour => ErrorHandlingBehaviour.Continue;
     }
 
     /// <summary>

@@ -17,10 +17,10 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Config
         /// 
         /// </summary>
         [DataMember(Order = 1, Name = "CryptoAlgorithm")]
-        [JsonConfEditor(Label = "Encryption type", DefaultValue = CryptoAlgorithm.AES256, IsRequired = false,
+        [JsonConfEditor(Label = "Encryption type", DefaultValue = CryptoAlgorithm.AESx256, IsRequired = false,
             HelpText =
                 "Specifies the encryption algorithm used to secure the file. Determines the strength and type of encryption applied during the encryption process.")]
-        public CryptoAlgorithm CryptoAlgorithm { get; set; } = CryptoAlgorithm.AES256;
+        public CryptoAlgorithm CryptoAlgorithm { get; set; } = CryptoAlgorithm.AESx256;
 
 
         /// <summary>

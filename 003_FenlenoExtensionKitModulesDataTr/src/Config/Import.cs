@@ -142,7 +142,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Config
         /// </summary>
         [DataMember(Order = 115, Name = "PropertyErrorHandlingBehaviour")]
         [JsonConfEditor(Label = "Property error handling behaviour",
-            IsRequired = false, DefaultValue = ErrorHandlingBehaviour.StopExecutingRule,
+            IsRequired = false, DefaultValue = ErrorHandlingBehaviour.Stop,
             HelpText =
             "Defines how errors in setting properties are handled: \n" +
             "- Stop: if there is error in updating one property no properties will be updated. \n" +

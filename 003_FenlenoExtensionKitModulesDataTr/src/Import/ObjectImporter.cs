@@ -339,7 +339,7 @@ public abstract class ObjectImporter : ObjectTransferBase<ObjectImportSettings>,
             } catch (Exception e) {
                 // With ThrowException, one bad property aborts the whole object. Otherwise that
                 // property is skipped and logged, and the rest are still set.
-                if (propErrorHandlingBehaviour == ErrorHandlingBehaviour.ThrowException) {
+                if (propErrorHandlingBehaviour == ErrorHandlingBehaviour.Stop) {
                     throw new ImportException($"Error setting property {prop.Key}.", e);
                 }
 
@@ -366,7 +366,7 @@ public abstract class ObjectImporter : ObjectTransferBase<ObjectImportSettings>,
                 
                 properties.Values.Add(-1, propVal);
             } catch (Exception e) {
-                if (propErrorHandlingBehaviour == ErrorHandlingBehaviour.ThrowException) {
+                if (propErrorHandlingBehaviour == ErrorHandlingBehaviour.Stop) {
                     throw new ImportException($"Error setting file attribute property {fileAttrProp?.ObjectProperty}.", e);
                 }
 
@@ -395,7 +395,7 @@ public abstract class ObjectImporter : ObjectTransferBase<ObjectImportSettings>,
                 properties.Values.Add(-1, propVal);
 
             } catch (Exception e) {
-                if (propErrorHandlingBehaviour == ErrorHandlingBehaviour.ThrowException) {
+                if (propErrorHandlingBehaviour == ErrorHandlingBehaviour.Stop) {
                     throw new ImportException($"Error setting property {staticProp?.Property}.", e);
                 }
 

@@ -8,7 +8,7 @@ using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 using Fenleno.ExtensionKit.Common.Config.Environments;
 using Fenleno.ExtensionKit.Common.V25;
 using Fenleno.ExtensionKit.Common.V25.Utils;
-using Fenleno.ExtensionKit.Module;
+using IEKModule = Fenleno.ExtensionKit.Module.Modules.IEKModule;
 using Fenleno.ExtensionKit.Module.Modules;
 using Fenleno.ExtensionKit.Module.Modules.FileBased;
 using Fenleno.ExtensionKit.Module.Modules.PropertyBased;

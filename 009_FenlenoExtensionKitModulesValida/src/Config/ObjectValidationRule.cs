@@ -103,15 +103,15 @@ namespace Fenleno.ExtensionKit.Modules.Validator.Config
         /// default.
         /// </summary>
         [IgnoreDataMember]
-        public override ExecutionMode ExecutionMode => ExecutionMode.Serial;
+        public override ExecutionMode ExecutionMode => ExecutionMode.EventHandler;
         /// <summary>
         /// Each failing rule raises its own error, while failures among one rule's property
         /// conditions are combined into one aggregate error.
         /// </summary>
         [IgnoreDataMember]
-        public override ErrorHandlingBehaviour ErrorHandlingBehaviour => ErrorHandlingBehaviour.ThrowIndividualErrors;
+        public override ErrorHandlingBehaviour ErrorHandlingBehaviour => ErrorHandlingBehaviour.Stop;
         [IgnoreDataMember]
-        public override ErrorHandlingBehaviour PropertyErrorHandlingBehaviour => ErrorHandlingBehaviour.ThrowAggregateError;
+        public override ErrorHandlingBehaviour PropertyErrorHandlingBehaviour => ErrorHandlingBehaviour.Stop;
     }
     [DataContract]
     public class ObjectValidationRuleGroup : RuleGroup<ObjectValidationRule>
@@ -140,7 +140,7 @@ namespace Fenleno.ExtensionKit.Modules.Validator.Config
         /// are unused in the editor.
         /// </summary>
         [DataMember(Order = 10, Name = "ValueFrom")]
-        [JsonConfEditor(Label = "Value from", IsRequired = false, DefaultValue = ValueFromExt.TriggerSource, HelpText = "Whether to get property to validate from trigger source, from vault search result in ths rule, or from explicitly specified vault search.", Hidden = true, ShowWhen = ".parent{ ._children{ .key == 'ConfigurationMode' && .value == 'Advanced' } }")]
+        [JsonConfEditor(Label = "Value from", IsRequired = false, DefaultValue = ValueFromExt.Source, HelpText = "Whether to get property to validate from trigger source, from vault search result in ths rule, or from explicitly specified vault search.", Hidden = true, ShowWhen = ".parent{ ._children{ .key == 'ConfigurationMode' && .value == 'Advanced' } }")]
         public ValueFromExt ValueFrom
         {
             get => _valueFrom;

@@ -27,7 +27,7 @@ namespace Fenleno.ExtensionKit.Module.Modules
     /// Shared base for vault modules: works out status from license and settings, validates
     /// configuration, and wraps extension method calls and COM retries.
     /// </summary>
-    public abstract class BaseModule<TModuleConfig, TAdvancedSettings> : IEKModule<TModuleConfig, TAdvancedSettings>
+    public abstract partial class BaseModule<TModuleConfig, TAdvancedSettings> : IEKModule<TModuleConfig, TAdvancedSettings>
         where TModuleConfig : EKModuleConfig<TAdvancedSettings>
         where TAdvancedSettings : AdvancedModuleSettings, new()
     {
@@ -137,7 +137,7 @@ namespace Fenleno.ExtensionKit.Module.Modules
 
             // Audience is compared by enum order, so a license whose UserType ranks below this
             // module's Audience does not cover it even when the module key is listed.
-            if (LicenseContent == null || LicenseContent.UserType < Audience)
+            if (LicenseContent == null || (int)LicenseContent.UserType < (int)Audience)
             {
                 return false;
             }

@@ -77,10 +77,10 @@ namespace Fenleno.ExtensionKit.Modules.Notifications.Config
         /// <see cref="EmailSendToType"/>
         /// </summary>
         [DataMember(Order=15, Name = "EmailSendType", IsRequired =false)]
-        [JsonConfEditor(DefaultValue = EmailSendToType.ToEveryone, ClearOnCopy = false, Label = "Email recipients type",
+        [JsonConfEditor(DefaultValue = EmailSendToType.SingleEmail, ClearOnCopy = false, Label = "Email recipients type",
             HelpText = "How to send email:\n1. Send single email with all recipients in To field.\n2. Send separate email to every recipient in To field.", 
             Hidden = true, ShowWhen = ".parent._children{.key == 'ConfigurationMode' && .value == 'Advanced' }")]
-        public EmailSendToType EmailSendType { get; set; } = EmailSendToType.ToEveryone;
+        public EmailSendToType EmailSendType { get; set; } = EmailSendToType.SingleEmail;
 
         /// <summary>
         /// <see cref="EmailType"/>
@@ -116,13 +116,13 @@ namespace Fenleno.ExtensionKit.Modules.Notifications.Config
         /// configuration holds.
         /// </summary>
         [IgnoreDataMember]
-        public override ExecutionMode ExecutionMode => ExecutionMode.BackgroundThread;
+        public override ExecutionMode ExecutionMode => ExecutionMode.Background;
 
         /// <summary>
         /// Fixed and not serialized: a failing rule is logged instead of using another error
         /// behaviour.
         /// </summary>
         [IgnoreDataMember]
-        public override ErrorHandlingBehaviour ErrorHandlingBehaviour => ErrorHandlingBehaviour.ErrorGoesToLog;
+        public override ErrorHandlingBehaviour ErrorHandlingBehaviour => ErrorHandlingBehaviour.ApplicationErrorLogger;
     }
 }

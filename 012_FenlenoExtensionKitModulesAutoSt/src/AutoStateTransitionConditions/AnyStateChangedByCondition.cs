@@ -24,7 +24,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoStateTransition.AutoStateTransitionCo
 		{
 			var objVer = objEx?.ObjVer;
 			var vault = objEx?.Vault;
-			var wfIdentifier = objEx?.Workflow != null ? (MFIdentifier)objEx.Workflow.Value : null;
+			var wfIdentifier = objEx?.Workflow != null ? (MFIdentifier)objEx.Workflow : null;
 			if (wfIdentifier == null)
 			{
 				return false;
@@ -59,7 +59,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoStateTransition.AutoStateTransitionCo
 
 			// History versions are scanned until the first match; the current version is skipped
 			// so the user who made this version cannot satisfy the rule alone.
-			foreach (var historyItem in objEx?.History ?? new ObjVerEx[] { })
+			foreach (var historyItem in objEx?.History ?? new List<ObjVerEx>())
 			{
 				if (historyItem.Version != currentVersion)
 				{
@@ -80,7 +80,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoStateTransition.AutoStateTransitionCo
 
 			// The label and comment are set on the same version as the state change and written
 			// together by the single save below.
-			PropertyValue templabel = CreateVersionLabel(objEx);
+			PropertyValue templabel = Common.Helpers.ObjectHelpers.CreateVersionLabel(objEx, "Triggered by Extension Kit");
 			objEx.SetProperty(templabel);
 
 			objEx.SetWorkflowState(wfIdentifier, nextStateId);

@@ -26,7 +26,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoStateTransition.AutoStateTransitionCo
         /// </summary>
         public int LastActualStateChangedBy(ObjVerEx obj)
         {
-            foreach (var objVerEx in obj?.History ?? new ObjVerEx[] { })
+            foreach (var objVerEx in obj?.History ?? new System.Collections.Generic.List<ObjVerEx>())
             {
                 var lastModifiedBy = objVerEx?.GetProperty(MFBuiltInPropertyDef.MFBuiltInPropertyDefLastModifiedBy);
                 // Skips versions with no modifier or a non-positive user id.

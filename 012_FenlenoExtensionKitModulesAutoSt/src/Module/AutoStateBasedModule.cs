@@ -187,7 +187,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoStateTransition.Module
             if (rule != null)
             {
                 WorkflowFilter? workflowFilter = rule.WorkflowFilter;
-                if (workflowFilter == WorkflowFilter.SpecificWorkflows)
+                if (workflowFilter == WorkflowFilter.SelectedWorkflows)
                 {
                     // Only SpecificWorkflows rules are evaluated; any other filter value makes the
                     // rule report no transition. A null WorkflowAutoStateTransitions list throws

@@ -19,9 +19,9 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator.Config
     public abstract class OrchestratedRuleBase
     {
         /// <summary>
-        /// Starts at RunAndLog so an instance built without this member matches the editor default.
+        /// Starts at Stop so an instance built without this member matches the editor default.
         /// </summary>
-        private ErrorHandlingBehaviour onError = ErrorHandlingBehaviour.RunAndLog;
+        private ErrorHandlingBehaviour onError = ErrorHandlingBehaviour.Stop;
         /// <summary>
         /// Not initialised here, so it starts at the enum's zero value, which need not be the
         /// editor default Source.
@@ -36,7 +36,7 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator.Config
         public abstract string RuleAlias { get; }
 
         [DataMember(Order = 3, Name = nameof(OnError))]
-        [JsonConfEditor(IsRequired = false, DefaultValue = ErrorHandlingBehaviour.RunAndLog,
+        [JsonConfEditor(IsRequired = false, DefaultValue = ErrorHandlingBehaviour.Stop,
             Label = "On error", HelpText = "Rule error handling.")]
         public ErrorHandlingBehaviour OnError
         {

@@ -23,21 +23,21 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator.Config
     {
         /// <summary>
         /// Stores the trigger as the enum member name, so the editor option values must stay equal
-        /// to the VAFTriggerType names produced by nameof.
+        /// to the Trigger names produced by nameof.
         /// </summary>
-        private string _triggerDropdown = nameof(VAFTriggerType.ObjectChanged);
+        private string _triggerDropdown = nameof(Trigger.ObjectChanged);
         [DataMember(Order = 10, Name = "Trigger")]
-        [JsonConfEditor(IsRequired = false, DefaultValue = nameof(VAFTriggerType.ObjectChanged), HelpText = "Type of event that triggers the execution of this rule.", Label = "Trigger type",
+        [JsonConfEditor(IsRequired = false, DefaultValue = nameof(Trigger.ObjectChanged), HelpText = "Type of event that triggers the execution of this rule.", Label = "Trigger type",
             TypeEditor = "options",
-            Options = @"{selectOptions:[ { label:""Object created"", value:""" + nameof(VAFTriggerType.ObjectCreated) + @""" }," +
-                @"{ label:""Object changed"", value:""" + nameof(VAFTriggerType.ObjectChanged) + @""" }," +
-                @"{ label:""Object metadata changed"", value:""" + nameof(VAFTriggerType.ObjectMetadataChanged) + @""" }," +
-                @"{ label:""Object changed state"", value:""" + nameof(VAFTriggerType.ObjectChangedState) + @""" }," +
-                @"{ label:""Object entered state"", value:""" + nameof(VAFTriggerType.ObjectEnteredState) + @""" }," +
-                @"{ label:""Object left state"", value:""" + nameof(VAFTriggerType.ObjectLeftState) + @""" }," +
-                @"{ label:""On comment"", value:""" + nameof(VAFTriggerType.OnComment) + @""" }," +
-                @"{ label:""Scheduled"", value:""" + nameof(VAFTriggerType.Scheduled) + @""" }," +
-                @"{ label:""Run once"", value:""" + nameof(VAFTriggerType.RunOnce) + @""" } ]}")]
+            Options = @"{selectOptions:[ { label:""Object created"", value:""" + nameof(Trigger.ObjectCreated) + @""" }," +
+                @"{ label:""Object changed"", value:""" + nameof(Trigger.ObjectChanged) + @""" }," +
+                @"{ label:""Object metadata changed"", value:""" + nameof(Trigger.ObjectMetadataChanged) + @""" }," +
+                @"{ label:""Object changed state"", value:""" + nameof(Trigger.ObjectChangedState) + @""" }," +
+                @"{ label:""Object entered state"", value:""" + nameof(Trigger.ObjectEnteredState) + @""" }," +
+                @"{ label:""Object left state"", value:""" + nameof(Trigger.ObjectLeftState) + @""" }," +
+                @"{ label:""On comment"", value:""" + nameof(Trigger.OnComment) + @""" }," +
+                @"{ label:""Scheduled"", value:""" + nameof(Trigger.Scheduled) + @""" }," +
+                @"{ label:""Run once"", value:""" + nameof(Trigger.RunOnce) + @""" } ]}")]
         public override string TriggerDropdown
         {
             get { return _triggerDropdown; }
@@ -56,7 +56,7 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator.Config
         /// </summary>
         [DataMember(Order = 11, Name = nameof(MonitoredProperties))]
         [JsonConfEditor(IsRequired = false, Hidden = false,
-            HideWhen = ".parent._children{ .key == 'OrchestratorTrigger' && (.value != '" + nameof(VAFTriggerType.ObjectChanged) + "' && .value != '" + nameof(VAFTriggerType.ObjectMetadataChanged) + "') }",
+            HideWhen = ".parent._children{ .key == 'OrchestratorTrigger' && (.value != '" + nameof(Trigger.ObjectChanged) + "' && .value != '" + nameof(Trigger.ObjectMetadataChanged) + "') }",
             Label = "Monitored properties", ChildName = "Monitored property condition", HelpText = "Optional filter by properties on source object whose change triggers rule execution.")]
         public override List<MonitoredPropertyCondition> MonitoredProperties
         {
@@ -116,7 +116,7 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator.Config
             nameof(ErrorHandlingBehaviour.Continue) + ": log errors and continue execution. \n- " +
             nameof(ErrorHandlingBehaviour.Stop) + ": rollback transaction and show error message.", Hidden = true, DefaultValue = ErrorHandlingBehaviour.Stop,
             ShowWhen = ".parent._children{.key == '" + nameof(OrchestratorRule<OR>.ConfigurationMode) +
-            "' && .value == '" + nameof(DisplayMode.Advanced) + "' }")]
+            "' && .value == '" + nameof(ConfigurationMode.Advanced) + "' }")]
         public ErrorHandlingBehaviour ErrorHandlingBehaviourConfig
         {
             get { return _errorHandlingBehaviourConfig; }

@@ -138,26 +138,26 @@ namespace Fenleno.ExtensionKit.Modules.PropertyOperations.Config
             }
 
             // determine target
-            FindTargetsType? findTargets = TargetObj?.FindTargets;
+            var findTargets = TargetObj?.FindTargets;
             // With no target configuration there is no way to walk back to a source.
             if (findTargets == null)
             {
                 return null;
             }
 
-            // Only ByReference is resolved here; for BySearch the list stays empty and the result
+            // Only ViaProperty is resolved here; for ViaSearch the list stays empty and the result
             // is null.
             List<ObjVerEx> targets = new List<ObjVerEx>();
-            if (TargetObj.FindTargets == FindTargetsType.ByReference)
+            if (TargetObj.FindTargets == Common.Config.Common.Target.FindTargetsType.ViaProperty)
             {
                 // Directions are swapped relative to GetTargetsByReference: going from target back
                 // to source reverses which side holds the reference.
                 switch (TargetObj.Direction)
                 {
-                    case CopyDirection.TargetToSource:
+                    case Common.Config.Common.Target.CopyDirection.Direct:
                         target.TryGetIndirectReferences(out targets, TargetObj.Reference, null, null, SearchTimeout);
                         break;
-                    case CopyDirection.SourceToTarget:
+                    case Common.Config.Common.Target.CopyDirection.Indirect:
                         target.TryGetDirectReferences(out targets, TargetObj.Reference, null, null, true);
                         break;
                     default:
@@ -193,9 +193,9 @@ namespace Fenleno.ExtensionKit.Modules.PropertyOperations.Config
             // find targets
             switch (TargetObj.FindTargets)
             {
-                case FindTargetsType.ByReference:
+                case Common.Config.Common.Target.FindTargetsType.ViaProperty:
                     return GetTargetsByReference(host);
-                case FindTargetsType.BySearch:
+                case Common.Config.Common.Target.FindTargetsType.ViaSearch:
                     return GetTargetsBySearch(host);
                 default:
                     // Fails loudly so an unknown lookup type is not silently treated as "no
@@ -256,12 +256,12 @@ namespace Fenleno.ExtensionKit.Modules.PropertyOperations.Config
 
             switch (TargetObj.Direction)
             {
-                case CopyDirection.TargetToSource:
-                    // TargetToSource follows references held by the host itself; SourceToTarget
+                case Common.Config.Common.Target.CopyDirection.Direct:
+                    // Direct follows references held by the host itself; Indirect
                     // follows objects that refer to the host.
                     host.TryGetDirectReferences(out targets, TargetObj.Reference, null, null, true);
                     break;
-                case CopyDirection.SourceToTarget:
+                case Common.Config.Common.Target.CopyDirection.Indirect:
                     host.TryGetIndirectReferences(out targets, TargetObj.Reference, null, null, SearchTimeout);
                     break;
                 default:

@@ -54,7 +54,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyOperations.Triggers
 		{
 			// Any non-default copy mode disables target matching entirely, so such rules can only
 			// match as Source.
-			if (rule != null && rule.Mode == default(CopyMode))
+			if (rule != null && rule.Mode == default)
 			{
 				return MatchesTargetObjectFilterConditions(rule.TargetObj, obj);
 			}
@@ -76,7 +76,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyOperations.Triggers
 
 			// Only the default target-finding type is filtered against the object itself; other
 			// types never match here.
-			return conditions.FindTargets == default(FindTargetsType) && conditions.MatchesFilterConditions(obj);
+			return conditions.FindTargets == default && conditions.MatchesFilterConditions(obj);
 		}
 
 		public bool MatchesVaultSearch(PropertyOperationsRule rule, ObjVerEx source, out ObjVerEx vaultSearchResult)

@@ -21,25 +21,25 @@ namespace Fenleno.ExtensionKit.Modules.PropertyOperations.Triggers
 			// throws.
 			switch (rule?.Trigger)
 			{
-				case Common.Config.Common.Trigger.Create:
+				case Common.Config.Common.Trigger.ObjectCreated:
 					return new ObjCreatedTrigger();
-				case Common.Config.Common.Trigger.EnterState:
+				case Common.Config.Common.Trigger.ObjectEnteredState:
 					return new ObjEnteredStateTrigger();
-				case Common.Config.Common.Trigger.ChangeState:
+				case Common.Config.Common.Trigger.ObjectChangedState:
 					return new ObjChangedStateTrigger();
-				case Common.Config.Common.Trigger.LeaveState:
+				case Common.Config.Common.Trigger.ObjectLeftState:
 					return new ObjLeftStateTrigger();
 				case Common.Config.Common.Trigger.OnComment:
 					return new ObjOnCommentTrigger();
-				case Common.Config.Common.Trigger.Edit:
+				case Common.Config.Common.Trigger.ObjectChanged:
 					return new ObjChangedTrigger();
-				case Common.Config.Common.Trigger.EditMetadata:
+				case Common.Config.Common.Trigger.ObjectMetadataChanged:
 					return new ObjMetadataChangedTrigger();
-				// Selection, schedule and button runs share one trigger, which applies only the
+				// Orchestrated, scheduled and run-once runs share one trigger, which applies only the
 				// source and target condition checks.
-				case Common.Config.Common.Trigger.OnSelection:
-				case Common.Config.Common.Trigger.Schedule:
-				case Common.Config.Common.Trigger.Button:
+				case Common.Config.Common.Trigger.Orchestrated:
+				case Common.Config.Common.Trigger.Scheduled:
+				case Common.Config.Common.Trigger.RunOnce:
 					return new OnDemandTrigger();
 				default:
 					// Any trigger value without a case here, including a new enum member, fails

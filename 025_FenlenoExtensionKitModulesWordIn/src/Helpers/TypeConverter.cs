@@ -15,8 +15,8 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Helpers
         {
             switch (type)
             {
-                case ExtensionKit.Common.Config.Common.Word.WordValueType.Numbers: return WordValueType.Numbers;
-                case ExtensionKit.Common.Config.Common.Word.WordValueType.Currency: return WordValueType.Currency;
+                case ExtensionKit.Common.Config.Common.Word.WordValueType.ValueListItem: return WordValueType.ValueListLookup;
+                case ExtensionKit.Common.Config.Common.Word.WordValueType.Object: return WordValueType.ObjectLookup;
                 default: return WordValueType.Text;
             }
         }
@@ -30,9 +30,9 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Helpers
         {
             switch (type)
             {
-                case ExtensionKit.Common.Config.Integrations.ValueListLookupResultType.Name: return ValueListLookupResultType.Name;
-                case ExtensionKit.Common.Config.Integrations.ValueListLookupResultType.Title: return ValueListLookupResultType.Title;
-                case ExtensionKit.Common.Config.Integrations.ValueListLookupResultType.Description: return ValueListLookupResultType.Description;
+                case ExtensionKit.Common.Config.Integrations.ValueListLookupResultType.ValueListItemName: return ValueListLookupResultType.ItemName;
+                case ExtensionKit.Common.Config.Integrations.ValueListLookupResultType.ValueListItemID: return ValueListLookupResultType.ItemID;
+                case ExtensionKit.Common.Config.Integrations.ValueListLookupResultType.ExternalValueListItemID: return ValueListLookupResultType.ExternalItemID;
                 default: return ValueListLookupResultType.Id;
             }
         }
@@ -45,9 +45,9 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Helpers
         {
             switch (type)
             {
-                case ExtensionKit.Common.Config.Integrations.ObjectLookupResultTypeExt.Title: return ObjectLookupResultTypeExt.Title;
-                case ExtensionKit.Common.Config.Integrations.ObjectLookupResultTypeExt.Date: return ObjectLookupResultTypeExt.Date;
-                case ExtensionKit.Common.Config.Integrations.ObjectLookupResultTypeExt.Number: return ObjectLookupResultTypeExt.Number;
+                case ExtensionKit.Common.Config.Integrations.ObjectLookupResultTypeExt.ObjectName: return ObjectLookupResultTypeExt.Title;
+                case ExtensionKit.Common.Config.Integrations.ObjectLookupResultTypeExt.ExternalObjectID: return ObjectLookupResultTypeExt.ExternalID;
+                case ExtensionKit.Common.Config.Integrations.ObjectLookupResultTypeExt.ObjectProperty: return ObjectLookupResultTypeExt.ByProperty;
                 default: return ObjectLookupResultTypeExt.Id;
             }
         }

@@ -20,6 +20,8 @@ using Fenleno.ExtensionKit.Common.Config.Integrations;
 using Fenleno.ExtensionKit.Modules.WordIntegration.Config;
 using Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles;
 using Fenleno.ExtensionKit.Modules.WordIntegration.Exceptions;
+using ValueListLookupResultType = Fenleno.WordIntegration.Core.Common.ValueListLookupResultType;
+using ObjectLookupResultTypeExt = Fenleno.WordIntegration.Core.Common.ObjectLookupResultTypeExt;
 
 namespace Fenleno.ExtensionKit.Modules.WordIntegration.Helpers;
 
@@ -66,7 +68,7 @@ public static class Word2MFilesHelpers
         {
             switch (item.WordMappingSource)
             {
-                case WordMappingSource.Value:
+                case WordMappingSource.FromData:
                     var values = AddPropertiesFromData(source, action, item, data);
                     // Mappings are processed in configuration order; when two mappings target the
                     // same property, the earlier one wins and the later one is only logged.
@@ -76,17 +78,17 @@ public static class Word2MFilesHelpers
                         result.Add(item.Property, values);
                     break;
 
-                case WordMappingSource.Header:
+                case WordMappingSource.FromHeader:
                     // Header values are valid only for a plain table read with column names in the
                     // first row or column; other configurations are skipped with a warning rather
                     // than an exception.
-                    if (action.ActionType != ActionType.DataTable || action.LookupType != WordLookupType.None || !action.ColumnNamesInFirstRow)
+                    if (action.ActionType != ActionType.Range || action.LookupType != WordLookupType.Cell || !action.ColumnNamesInFirstRow)
                         _logger.Warn("Cannot get header value for action {ActionName}. Either data source is not a table or headers are not extracted from first row/column.", actionName);
                     else
                         headerValues.AddRange(AddPropertiesFromHeader(source, item, data));
                     break;
                     
-                case WordMappingSource.Filename:
+                case WordMappingSource.FromSourceName:
                     sourceNameValues.AddRange(AddPropertiesFromSourceName(source, item, data));
                     break;
 
@@ -128,7 +130,7 @@ public static class Word2MFilesHelpers
             // replaces the item's data. For example, a 2x2 table of a, b, c, d with delimiter ";"
             // becomes "a;b;c;d;", with a trailing delimiter. Only the first element of each cell
             // is kept.
-            if (action.ActionType == ActionType.DataTable)
+            if (action.ActionType == ActionType.Range)
             {
                 StringBuilder sb = new StringBuilder();
                 dynamic[,] dataArray = item.Data;
@@ -148,21 +150,21 @@ public static class Word2MFilesHelpers
             var conversions = new List<TableMapping>
             {
                 new TableMapping(
-                    column: 1,
-                    row: 1,
-                    property: action.Property,
-                    mappingValueType: TypeConverter.Convert(action.ValueType),
-                    mappingObjectClass: action.ObjectClass == null ? -1 : action.ObjectClass.ID,
-                    mappingCreateIfNotExists: action.CreateIfNotExists ?? false,
-                    mappingDelimiter: action.Delimiter ?? ";",
-                    validateMultiSelect: true,
-                    resultFormat: "",
-                    valueCulture: "",
-                    mapValueListLookupBy: ValueListLookupResultType.ValueAlias,
-                    mapObjectLookupBy: ObjectLookupResultTypeExt.MFilesObject,
-                    mappingObjectType: null,
-                    objectClass: null,
-                    resultObjectProperty: null,
+                    dataTableColumn: 1,
+                    dataTableRow: 1,
+                    targetProperty: action.Property,
+                    resultType: TypeConverter.Convert(action.ValueType),
+                    classId: action.ObjectClass == null ? -1 : action.ObjectClass.ID,
+                    createIfDoesNotExist: action.CreateIfNotExists ?? false,
+                    itemsSeparator: action.Delimiter ?? ";",
+                    simpleConfiguration: true,
+                    itemFormat: "",
+                    culture: "",
+                    vlResultType: ValueListLookupResultType.ValueAlias,
+                    olResultType: ObjectLookupResultTypeExt.MFilesObject,
+                    resultObjectType: null,
+                    resultObjClass: null,
+                    resultObjProperty: null,
                     60)
             };
 
@@ -191,7 +193,7 @@ public static class Word2MFilesHelpers
 
             // With no lookup type, a single cell is read: the start and end row and column are the
             // same, giving a one-cell range.
-            case WordLookupType.None:
+            case WordLookupType.Cell:
                 return reader.ReadCellsRange(file.GetNameForFileSystem(), action.TablesWildcards,
                     action.Row, action.Column, action.Row, action.Column,
                     action.ColumnNamesInFirstRow, action.IsVertical, action.Increment);
@@ -222,21 +224,21 @@ public static class Word2MFilesHelpers
             var conversions = new List<TableMapping>
             {
                 new TableMapping(
-                    column: item.WordColumn,
-                    row: item.WordRow,
-                    property: item.Property,
-                    mappingValueType: TypeConverter.Convert(item.MappingValueType),
-                    mappingObjectClass: item.MappingObjectClass == null ? -1 : item.MappingObjectClass.ID,
-                    mappingCreateIfNotExists: item.MappingCreateIfNotExists,
-                    mappingDelimiter: item.MappingDelimiter ?? ";",
-                    validateMultiSelect: false,
-                    resultFormat: item.ResultFormat ?? "",
-                    valueCulture: item.ValueCulture ?? "",
-                    mapValueListLookupBy: TypeConverter.Convert(item.MapValueListLookupBy),
-                    mapObjectLookupBy: TypeConverter.Convert(item.MapObjectLookupBy),
-                    mappingObjectType: item.MappingObjectType == null ? -1 : item.MappingObjectType.ID,
-                    objectClass: item.MappingObjectClass ?? -1,
-                    resultObjectProperty: item.ResultObjectProperty == null ? -1 : item.ResultObjectProperty.ID,
+                    dataTableColumn: item.WordColumn,
+                    dataTableRow: item.WordRow,
+                    targetProperty: item.Property,
+                    resultType: TypeConverter.Convert(item.MappingValueType),
+                    classId: item.MappingObjectClass == null ? -1 : item.MappingObjectClass.ID,
+                    createIfDoesNotExist: item.MappingCreateIfNotExists,
+                    itemsSeparator: item.MappingDelimiter ?? ";",
+                    simpleConfiguration: false,
+                    itemFormat: item.ResultFormat ?? "",
+                    culture: item.ValueCulture ?? "",
+                    vlResultType: TypeConverter.Convert(item.MapValueListLookupBy),
+                    olResultType: TypeConverter.Convert(item.MapObjectLookupBy),
+                    resultObjectType: item.MappingObjectType == null ? -1 : item.MappingObjectType.ID,
+                    resultObjClass: item.MappingObjectClass ?? -1,
+                    resultObjProperty: item.ResultObjectProperty == null ? -1 : item.ResultObjectProperty.ID,
                     item.SearchTimeout)
             };
 
@@ -250,21 +252,21 @@ public static class Word2MFilesHelpers
             var conversions = new List<TableMapping>
             {
                 new TableMapping(
-                    column: item.WordRow,
-                    row: item.WordColumn,
-                    property: item.Property,
-                    mappingValueType: TypeConverter.Convert(item.MappingValueType),
-                    mappingObjectClass: item.MappingObjectClass == null ? -1 : item.MappingObjectClass.ID,
-                    mappingCreateIfNotExists: item.MappingCreateIfNotExists,
-                    mappingDelimiter: item.MappingDelimiter ?? ";",
-                    validateMultiSelect: false,
-                    resultFormat: item.ResultFormat ?? "",
-                    valueCulture: item.ValueCulture ?? "",
-                    mapValueListLookupBy: TypeConverter.Convert(item.MapValueListLookupBy),
-                    mapObjectLookupBy: TypeConverter.Convert(item.MapObjectLookupBy),
-                    mappingObjectType: item.MappingObjectType == null ? -1 : item.MappingObjectType.ID,
-                    objectClass: item.MappingObjectClass ?? -1,
-                    resultObjectProperty: item.ResultObjectProperty == null ? -1 : item.ResultObjectProperty.ID,
+                    dataTableColumn: item.WordRow,
+                    dataTableRow: item.WordColumn,
+                    targetProperty: item.Property,
+                    resultType: TypeConverter.Convert(item.MappingValueType),
+                    classId: item.MappingObjectClass == null ? -1 : item.MappingObjectClass.ID,
+                    createIfDoesNotExist: item.MappingCreateIfNotExists,
+                    itemsSeparator: item.MappingDelimiter ?? ";",
+                    simpleConfiguration: false,
+                    itemFormat: item.ResultFormat ?? "",
+                    culture: item.ValueCulture ?? "",
+                    vlResultType: TypeConverter.Convert(item.MapValueListLookupBy),
+                    olResultType: TypeConverter.Convert(item.MapObjectLookupBy),
+                    resultObjectType: item.MappingObjectType == null ? -1 : item.MappingObjectType.ID,
+                    resultObjClass: item.MappingObjectClass ?? -1,
+                    resultObjProperty: item.ResultObjectProperty == null ? -1 : item.ResultObjectProperty.ID,
                     item.SearchTimeout)
             };
 
@@ -287,20 +289,20 @@ public static class Word2MFilesHelpers
         var conversions = new List<HeaderMapping>
         {
             new HeaderMapping(
-                index: item.HeaderIndex,
-                property: item.Property,
-                mappingValueType: TypeConverter.Convert(item.MappingValueType),
-                mappingObjectClass: item.MappingObjectClass == null ? -1 : item.MappingObjectClass.ID,
-                mappingCreateIfNotExists: item.MappingCreateIfNotExists,
-                mappingDelimiter: item.MappingDelimiter ?? ";",
-                validateMultiSelect: false,
-                resultFormat: item.ResultFormat ?? "",
-                valueCulture: item.ValueCulture ?? "",
-                mapValueListLookupBy: TypeConverter.Convert(item.MapValueListLookupBy),
-                mapObjectLookupBy: TypeConverter.Convert(item.MapObjectLookupBy),
-                mappingObjectType: item.MappingObjectType == null ? -1 : item.MappingObjectType.ID,
-                objectClass: item.MappingObjectClass ?? -1,
-                resultObjectProperty: item.ResultObjectProperty == null ? -1 : item.ResultObjectProperty.ID,
+                headerIndex: item.HeaderIndex,
+                targetProperty: item.Property,
+                resultType: TypeConverter.Convert(item.MappingValueType),
+                classId: item.MappingObjectClass == null ? -1 : item.MappingObjectClass.ID,
+                createIfDoesNotExist: item.MappingCreateIfNotExists,
+                itemsSeparator: item.MappingDelimiter ?? ";",
+                simpleConfiguration: false,
+                itemFormat: item.ResultFormat ?? "",
+                culture: item.ValueCulture ?? "",
+                vlResultType: TypeConverter.Convert(item.MapValueListLookupBy),
+                olResultType: TypeConverter.Convert(item.MapObjectLookupBy),
+                resultObjectType: item.MappingObjectType == null ? -1 : item.MappingObjectType.ID,
+                resultObjClass: item.MappingObjectClass ?? -1,
+                resultObjProperty: item.ResultObjectProperty == null ? -1 : item.ResultObjectProperty.ID,
                 item.SearchTimeout)
         };
 
@@ -321,19 +323,19 @@ public static class Word2MFilesHelpers
         var conversions = new List<SourceNameMapping>
         {
             new SourceNameMapping(
-                property: item.Property,
-                mappingValueType: TypeConverter.Convert(item.MappingValueType),
-                mappingObjectClass: item.MappingObjectClass == null ? -1 : item.MappingObjectClass.ID,
-                mappingCreateIfNotExists: item.MappingCreateIfNotExists,
-                mappingDelimiter: item.MappingDelimiter ?? ";",
-                validateMultiSelect: false,
-                resultFormat: item.ResultFormat ?? "",
-                valueCulture: item.ValueCulture ?? "",
-                mapValueListLookupBy: TypeConverter.Convert(item.MapValueListLookupBy),
-                mapObjectLookupBy: TypeConverter.Convert(item.MapObjectLookupBy),
-                mappingObjectType: item.MappingObjectType == null ? -1 : item.MappingObjectType.ID,
-                objectClass: item.MappingObjectClass ?? -1,
-                resultObjectProperty: item.ResultObjectProperty == null ? -1 : item.ResultObjectProperty.ID,
+                targetProperty: item.Property,
+                resultType: TypeConverter.Convert(item.MappingValueType),
+                classId: item.MappingObjectClass == null ? -1 : item.MappingObjectClass.ID,
+                createIfDoesNotExist: item.MappingCreateIfNotExists,
+                itemsSeparator: item.MappingDelimiter ?? ";",
+                simpleConfiguration: false,
+                itemFormat: item.ResultFormat ?? "",
+                culture: item.ValueCulture ?? "",
+                vlResultType: TypeConverter.Convert(item.MapValueListLookupBy),
+                olResultType: TypeConverter.Convert(item.MapObjectLookupBy),
+                resultObjectType: item.MappingObjectType == null ? -1 : item.MappingObjectType.ID,
+                resultObjClass: item.MappingObjectClass ?? -1,
+                resultObjProperty: item.ResultObjectProperty == null ? -1 : item.ResultObjectProperty.ID,
                 item.SearchTimeout)
         };
 

@@ -34,7 +34,7 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.Config
         [JsonConfEditor(
             IsRequired = false,
             Label = "Template",
-            DefaultValue = TemplateType.SourceObject,
+            DefaultValue = TemplateType.Source,
             HelpText = "Controls how template object is found: source object, by reference on source object, statically or by search. \n" +
                        "Note that template can be any arbitrary object, it does not need to be marked as template."
         )]

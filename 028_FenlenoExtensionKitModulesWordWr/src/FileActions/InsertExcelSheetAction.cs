@@ -54,7 +54,7 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.FileActions
             {
                 // Only worksheet images are handled; any other insert type aborts the whole action
                 // instead of being skipped.
-                if (action.InsertAs != ExcelWordInsertType.WorksheetImage)
+                if (action.InsertAs != InsertExcelSheetBehaviour.SheetPicture)
                     throw new ArgumentOutOfRangeException($"Word file config action {action.InsertAs} is not recognized");
                 // Each config starts again from the stored file, so only the last config's result
                 // is kept.
@@ -62,11 +62,11 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.FileActions
             }
             if (docStream == null)
             {
-                Logging.Log.Warn("Rule action failed to insert excel object in word file {FileName}", objFile.GetNameForFileSystem());
+                Log.Warn("Rule action failed to insert excel object in word file {FileName}", objFile.GetNameForFileSystem());
                 return;
             }
             
-            Logging.Log.Info("Rule action sucesfully inserted excel object in word file {FileName}", objFile.GetNameForFileSystem());
+            Log.Info("Rule action sucesfully inserted excel object in word file {FileName}", objFile.GetNameForFileSystem());
             // return file if method InsertWorksheetImageToWord was executed correctly
             updatedFile = new ObjectFileForUpdate(objFile, docStream);
         }
@@ -90,8 +90,8 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.FileActions
             foreach (var image in wbs)
             {
                 var insertImageObjectConfig =
-                    new InsertImageObjectConfig(docStream, config?.WordBookmark, image,
-                                                config?.MaxWidth, config?.MaxHeight, true);
+                    new InsertImageObjectConfig(docStream, config?.WordBookmark, new List<Stream> { image },
+                                                config?.MaxWidth, config?.MaxHeight, Common.Config.Common.Rules.ErrorHandlingBehaviour.Stop, true);
                 docStream = new Image2WordWriter().WriteData(insertImageObjectConfig).FirstOrDefault();
             }
 

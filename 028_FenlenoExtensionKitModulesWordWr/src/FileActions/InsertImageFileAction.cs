@@ -69,8 +69,8 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.FileActions
 
                     var insertImageObjectConfig =
                         new InsertImageObjectConfig(docStream, imageConfig.WordBookmark,
-                                                    image, imageConfig.MaxWidth, imageConfig.MaxHeight,
-                                                    imageConfig.InsertImageBehaviour ==
+                                                    new List<Stream> { image }, imageConfig.MaxWidth, imageConfig.MaxHeight,
+                                                    ErrorHandlingBehaviour, imageConfig.InsertImageBehaviour ==
                                                     InsertImageBehaviour.Replace);
                     // The writer's first output becomes the input of the next loop pass; if it
                     // yields nothing, docStream turns null and later configs get a null stream.
@@ -82,12 +82,12 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.FileActions
             // was.
             if (docStream != null)
             {
-                Logging.Log.Info("Rule action sucessfully inserted image in word file {FileName}",  objFile.GetNameForFileSystem());
+                Log.Info("Rule action sucessfully inserted image in word file {FileName}",  objFile.GetNameForFileSystem());
                 updatedFile = new ObjectFileForUpdate(objFile, docStream);
                 return;
             }
 
-            Logging.Log.Warn("Rule action failed to insert image in word file {FileName}", objFile.GetNameForFileSystem());
+            Log.Warn("Rule action failed to insert image in word file {FileName}", objFile.GetNameForFileSystem());
         }
     }
 }

@@ -31,13 +31,13 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.Helpers
             {
                 // The latest version strategy takes the template file from the source object
                 // itself.
-                case TemplateType.LATEST_VERSION:
+                case TemplateType.Source:
                     return source.GetFile(null, new[] { templateFileWildcard });
-                case TemplateType.OBJECT_REFERENCE:
+                case TemplateType.ReferenceOnSource:
                     return GetTemplateFromReference(source, templateConfig.TemplateProperty, templateFileWildcard, templateConfig.Direction, templateConfig.FilterConditions);
-                case TemplateType.STATIC_OBJECT:
+                case TemplateType.StaticObject:
                     return GetStaticTemplate(source, templateConfig.TemplateObject, templateFileWildcard);
-                case TemplateType.DYNAMIC_SEARCH:
+                case TemplateType.SearchResult:
                     var dynamicSearchTemplate = source.GetObjectUsingSpecifySearch(true, templateConfig.StaticVaultSearchFilters, templateConfig.DynamicSearchFilters, templateConfig.SpecifySearchSort);
                     return dynamicSearchTemplate.GetFile(null, new[] { templateFileWildcard });
                 // An unknown template type gives null, the same as when no template is found.
@@ -45,7 +45,7 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.Helpers
             }
         }
 
-        public static Stream GetTemplateFromReference(ObjVerEx source, MFIdentifier templateProperty, string filenameWildcard, CopyDirection direction = CopyDirection.FROM_DOCUMENT, SearchConditionsJA searchFilter = null)
+        public static Stream GetTemplateFromReference(ObjVerEx source, MFIdentifier templateProperty, string filenameWildcard, CopyDirection direction = CopyDirection.Direct, SearchConditionsJA searchFilter = null)
         {
             if (templateProperty == null || templateProperty.IsEmpty) throw new WordWriterException("Template search not configured properly. Template property is not selected.");
             List<ObjVerEx> references = new List<ObjVerEx>();
@@ -54,10 +54,10 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.Helpers
             // point at the source through it.
             switch (direction)
             {
-                case CopyDirection.FROM_DOCUMENT:
+                case CopyDirection.Direct:
                     references = source?.GetDirectReferences(templateProperty, false, true);
                     break;
-                case CopyDirection.TO_DOCUMENT:
+                case CopyDirection.Indirect:
                     references = source?.GetIndirectReferences(templateProperty, null, null);
                     break;
             }

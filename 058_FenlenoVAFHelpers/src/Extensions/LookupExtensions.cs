@@ -221,7 +221,7 @@ namespace Fenleno.VAF.Helpers.Extensions
             {
                 // Name matching is exact and case-sensitive, and the first item with that name
                 // wins.
-                ValueListItem vali = vault?.ValueListItemOperations?.GetValueListItems(valueListId)?.Cast<ValueListItem>()?.FirstOrDefault(i => i != null && i.Name == itemIdOrGuidOrName);
+                MFilesAPI.ValueListItem vali = vault?.ValueListItemOperations?.GetValueListItems(valueListId)?.Cast<MFilesAPI.ValueListItem>()?.FirstOrDefault(i => i != null && i.Name == itemIdOrGuidOrName);
                 if (vali == null)
                     throw new Exception("PropertySetError");
 
@@ -257,7 +257,7 @@ namespace Fenleno.VAF.Helpers.Extensions
         /// <exception cref="Exception">Exception thrown here make the lookup invalid in some way.</exception>
         public static Lookup CreateLookupToValueList(Vault vault, int valueListId, int item)
         {
-            ValueListItem vali = vault?.ValueListItemOperations?.GetValueListItemByID(valueListId, item);
+            MFilesAPI.ValueListItem vali = vault?.ValueListItemOperations?.GetValueListItemByID(valueListId, item);
             if (vali != null)
             {
                 return new Lookup()

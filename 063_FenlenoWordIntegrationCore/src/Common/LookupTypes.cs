@@ -14,35 +14,33 @@ namespace Fenleno.WordIntegration.Core.Common
 
     /// <summary>
     /// What a Word value is matched against when looking up a value list item.
-    /// (Id/Name/Description are the names the ExtensionKit converter maps to; ItemID/ItemName/ExternalItemID the
-    /// ones the M-Files writer switches on.)
+    /// (the members the M-Files writer switches on, and the names 025 uses for two of them)
     /// </summary>
     public enum ValueListLookupResultType
     {
-        Id,
-        Name,
         Title,
-        Description,
         ItemID,
         ItemName,
         ExternalItemID,
-        SingleValue
+        SingleValue,
+        // Names 025 uses: Id (its converter's default) is the item ID; ValueAlias (its one-value table path) the single value.
+        Id = ItemID,
+        ValueAlias = SingleValue
     }
 
     /// <summary>
     /// What a Word value is matched against when looking up an object.
-    /// (Id/Date/Number are the names the ExtensionKit converter maps to; ID/ExternalID/ByProperty the ones the
-    /// M-Files writer switches on.)
+    /// (the members the M-Files writer switches on, and the names 025 uses for two of them)
     /// </summary>
     public enum ObjectLookupResultTypeExt
     {
-        Id,
         Title,
-        Date,
-        Number,
         ID,
         ExternalID,
         ByProperty,
-        SingleValue
+        SingleValue,
+        // Names 025 uses: Id (its converter's default) is the object ID; MFilesObject (its one-value table path) the single value.
+        Id = ID,
+        MFilesObject = SingleValue
     }
 }

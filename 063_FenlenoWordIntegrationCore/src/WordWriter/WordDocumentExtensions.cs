@@ -280,6 +280,15 @@ namespace Fenleno.WordIntegration.Core
                 if (block == startBlock) inRange = true;
                 if (!inRange) continue;
                 var copy = result.ImportNode(block, true, ImportFormatMode.KeepSourceFormatting);
+                // Inline content before the start (in the first block) and after the end (in the last) is not part of it.
+                if (copy is CompositeNode composite)
+                {
+                    var leaves = composite.GetChildNodes(NodeType.Any, true).ToArray().Where(n => !n.IsComposite).ToList();
+                    var s = leaves.FindIndex(n => n is BookmarkStart bs && bs.Name == bookmark.Name);
+                    var e = leaves.FindIndex(n => n is BookmarkEnd be && be.Name == bookmark.Name);
+                    if (block == startBlock && s >= 0) leaves.Take(s).ToList().ForEach(n => n.Remove());
+                    if (block == endBlock && e >= 0) leaves.Skip(e + 1).ToList().ForEach(n => n.Remove());
+                }
                 foreach (var marker in ((CompositeNode)copy).GetChildNodes(NodeType.BookmarkStart, true).ToArray()
                              .Concat(((CompositeNode)copy).GetChildNodes(NodeType.BookmarkEnd, true).ToArray()))
                     marker.Remove();
@@ -310,6 +319,15 @@ namespace Fenleno.WordIntegration.Core
                 case BookmarkContentDestination.ExistingBookmark:
                     var existing = document.Range.Bookmarks[name] ?? throw new ArgumentException($"Bookmark '{name}' not found in target document.");
                     existing.DeleteBookmarkContent();
+                    var blocks = bookmarkDocument.FirstSection?.Body?.ChildNodes.ToArray() ?? new Node[0];
+                    if (blocks.Length == 1 && blocks[0] is Paragraph single)
+                    {
+                        // One paragraph goes inline, between the bookmark's start and end.
+                        Node after = existing.BookmarkStart;
+                        foreach (var inline in single.ChildNodes.ToArray())
+                            after = after.ParentNode.InsertAfter(document.ImportNode(inline, true, ImportFormatMode.KeepSourceFormatting), after);
+                        return;
+                    }
                     builder.MoveToBookmark(name, false, false);
                     builder.InsertDocument(bookmarkDocument, ImportFormatMode.KeepSourceFormatting);
                     return;

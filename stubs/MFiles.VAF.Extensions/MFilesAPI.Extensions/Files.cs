@@ -6,7 +6,7 @@ using System.IO;
 namespace MFilesAPI.Extensions
 {
     /// <summary>Dispose pattern base: DisposeManagedObjects runs once, on Dispose.</summary>
-    public abstract class DisposableBase : IDisposable
+    public abstract partial class DisposableBase : IDisposable
     {
         public bool IsDisposed { get; private set; }
 
@@ -29,7 +29,7 @@ namespace MFilesAPI.Extensions
     }
 
     /// <summary>A folder that vault files are downloaded into (a unique folder under the temp path by default).</summary>
-    public class FileDownloadLocation : DisposableBase
+    public partial class FileDownloadLocation : DisposableBase
     {
         public FileDownloadLocation() : this(Path.GetTempPath(), Guid.NewGuid().ToString("N")) { }
 
@@ -83,7 +83,7 @@ namespace MFilesAPI.Extensions
     }
 
     /// <summary>A file downloaded to disk; deleted on Dispose.</summary>
-    public class TemporaryFileDownload : DisposableBase
+    public partial class TemporaryFileDownload : DisposableBase
     {
         public TemporaryFileDownload(FileInfo targetFile, ObjectFile objectFile)
         {
@@ -102,7 +102,7 @@ namespace MFilesAPI.Extensions
     }
 
     /// <summary>Read-only stream over a vault file, fetched block by block from the vault's download session.</summary>
-    public class FileDownloadStream : Stream
+    public partial class FileDownloadStream : Stream
     {
         private readonly Vault _vault;
         private readonly MFFileFormat _format;
@@ -157,7 +157,7 @@ namespace MFilesAPI.Extensions
     }
 
     /// <summary>Write-only stream that replaces the content of an existing vault file (committed on Close/Dispose or Commit).</summary>
-    public class FileUploadStream : Stream
+    public partial class FileUploadStream : Stream
     {
         private readonly Vault _vault;
         private readonly MemoryStream _buffer = new MemoryStream();
@@ -209,7 +209,7 @@ namespace MFilesAPI.Extensions
 
 namespace MFilesAPI.Extensions
 {
-    public static class ObjectFileExtensionMethods
+    public static partial class ObjectFileExtensionMethods
     {
         /// <summary>Downloads the file to the given path (overwriting it) and returns the download.</summary>
         public static TemporaryFileDownload Download(this ObjectFile objectFile, Vault vault, FileInfo target, int blockSize = 81920, MFFileFormat fileFormat = MFFileFormat.MFFileFormatNative)
@@ -230,7 +230,7 @@ namespace MFilesAPI.Extensions
             => (location ?? throw new ArgumentNullException(nameof(location))).DownloadFile(objectFile, vault, blockSize, fileFormat);
     }
 
-    public static class StringExtensionMethods
+    public static partial class StringExtensionMethods
     {
         private static readonly char[] Invalid = { '\\', '/', ':', '*', '?', '"', '<', '>', '|' };
 

@@ -13,7 +13,7 @@ namespace MFiles.VAF.AppTasks
 {
     /// <summary>Base class of the data handed to a task.</summary>
     [DataContract]
-    public class TaskDirective
+    public partial class TaskDirective
     {
         public virtual string GetDisplayName() => GetType().Name;
     }
@@ -24,7 +24,7 @@ namespace MFiles.VAF.AppTasks
 
     /// <summary>Marks a method (taking ITaskProcessingJob&lt;TDirective&gt;) as the processor of a task type in a queue.</summary>
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true, Inherited = true)]
-    public class TaskProcessorAttribute : Attribute
+    public partial class TaskProcessorAttribute : Attribute
     {
         public TaskProcessorAttribute(string queueId, string taskType) { QueueId = queueId; TaskType = taskType; }
         public string QueueId { get; }
@@ -36,7 +36,7 @@ namespace MFiles.VAF.AppTasks
 
     /// <summary>Says what happens to a task whose processor throws an exception carrying one of the given codes.</summary>
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true, Inherited = true)]
-    public class TaskExceptionBehaviorAttribute : Attribute
+    public partial class TaskExceptionBehaviorAttribute : Attribute
     {
         public TaskExceptionBehaviorAttribute(TaskProcessingJobResult result, params string[] errorCodes) { Result = result; ErrorCodes = errorCodes ?? new string[0]; }
         public TaskProcessingJobResult Result { get; }
@@ -46,7 +46,7 @@ namespace MFiles.VAF.AppTasks
 
     /// <summary>Declares a task queue on a static string field of the application.</summary>
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Class, AllowMultiple = true)]
-    public class TaskQueueAttribute : Attribute
+    public partial class TaskQueueAttribute : Attribute
     {
         public TaskQueueAttribute() { }
         public TaskQueueAttribute(string queueId) { QueueId = queueId; }
@@ -54,7 +54,7 @@ namespace MFiles.VAF.AppTasks
         public int MaxConcurrency { get; set; } = 1;
     }
 
-    public class TaskQueueSettings
+    public partial class TaskQueueSettings
     {
         public int MaxConcurrency { get; set; } = 1;
         public TimeSpan TaskPollInterval { get; set; } = TimeSpan.FromSeconds(10);
@@ -62,7 +62,7 @@ namespace MFiles.VAF.AppTasks
     }
 
     /// <summary>One task of a queue.</summary>
-    public class ApplicationTaskInfo
+    public partial class ApplicationTaskInfo
     {
         public string TaskID { get; set; }
         public string TaskId => TaskID;
@@ -89,7 +89,7 @@ namespace MFiles.VAF.AppTasks
         }
     }
 
-    public class TaskInfo<TDirective> : ApplicationTaskInfo where TDirective : TaskDirective
+    public partial class TaskInfo<TDirective> : ApplicationTaskInfo where TDirective : TaskDirective
     {
         public TDirective Directive { get; set; }
         public static TaskInfo<TDirective> From(ApplicationTaskInfo t)
@@ -116,7 +116,7 @@ namespace MFiles.VAF.AppTasks
         void Update(string status = null, int? percentage = null);
     }
 
-    public class TaskProcessingJob<TDirective> : ITaskProcessingJob<TDirective> where TDirective : TaskDirective
+    public partial class TaskProcessingJob<TDirective> : ITaskProcessingJob<TDirective> where TDirective : TaskDirective
     {
         public TaskProcessingJob(Vault vault, ApplicationTaskInfo info, TDirective directive) { Vault = vault; TaskInfo = info; Directive = directive; }
         public Vault Vault { get; }
@@ -129,7 +129,7 @@ namespace MFiles.VAF.AppTasks
         public void Update(string status = null, int? percentage = null) { TaskInfo.LatestStatus = percentage == null ? status : $"{status} ({percentage}%)"; }
     }
 
-    public class TaskManagerEventArgs : EventArgs
+    public partial class TaskManagerEventArgs : EventArgs
     {
         public TaskManagerEventType EventType { get; set; }
         public List<string> Queues { get; set; } = new List<string>();
@@ -139,7 +139,7 @@ namespace MFiles.VAF.AppTasks
     }
 
     /// <summary>A registered processor: queue, task type and the method that runs it.</summary>
-    public class Processor
+    public partial class Processor
     {
         public string QueueId { get; set; }
         public string Type { get; set; }
@@ -151,7 +151,7 @@ namespace MFiles.VAF.AppTasks
     }
 
     /// <summary>Finds the queues and the [TaskProcessor] methods of an object (the application).</summary>
-    public class TaskQueueResolver
+    public partial class TaskQueueResolver
     {
         private readonly Dictionary<string, List<Processor>> queues = new Dictionary<string, List<Processor>>(StringComparer.OrdinalIgnoreCase);
 
@@ -189,7 +189,7 @@ namespace MFiles.VAF.AppTasks
     }
 
     /// <summary>A queue as seen through TaskManager.GetQueue.</summary>
-    public class TaskQueue
+    public partial class TaskQueue
     {
         internal TaskQueue(string id, TaskQueueSettings settings) { Id = id; settings_ = settings; }
         private TaskQueueSettings settings_;

@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 
 namespace MFiles.VAF.AppTasks
 {
-    public class TaskManager
+    public partial class TaskManager
     {
         internal static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.None, NullValueHandling = NullValueHandling.Include };
         private readonly List<ApplicationTaskInfo> tasks = new List<ApplicationTaskInfo>();

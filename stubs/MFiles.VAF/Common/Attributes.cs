@@ -8,7 +8,7 @@ namespace MFiles.VAF.Common
 {
     /// <summary>Marks a method (void or string, taking EventHandlerEnvironment) as a handler of a vault event.</summary>
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true, Inherited = true)]
-    public class EventHandlerAttribute : Attribute
+    public partial class EventHandlerAttribute : Attribute
     {
         public EventHandlerAttribute(MFEventHandlerType eventType) { EventType = eventType; }
         public MFEventHandlerType EventType { get; }
@@ -23,7 +23,7 @@ namespace MFiles.VAF.Common
 
     /// <summary>Marks a method as the handler of a vault extension method.</summary>
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true, Inherited = true)]
-    public class VaultExtensionMethodAttribute : Attribute
+    public partial class VaultExtensionMethodAttribute : Attribute
     {
         public VaultExtensionMethodAttribute(string methodName) { MethodName = methodName; }
         public string MethodName { get; }
@@ -33,7 +33,7 @@ namespace MFiles.VAF.Common
 
     /// <summary>Marks a method as a workflow state action: run when an object enters a state whose alias matches.</summary>
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true, Inherited = true)]
-    public class StateActionAttribute : Attribute
+    public partial class StateActionAttribute : Attribute
     {
         public StateActionAttribute(string alias) { Alias = alias; }
         public StateActionAttribute(string alias, Type configurationType) { Alias = alias; ConfigurationType = configurationType; }
@@ -43,7 +43,7 @@ namespace MFiles.VAF.Common
 
     /// <summary>Marks a method as the calculator of a property's value on check-in (by property alias).</summary>
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true, Inherited = true)]
-    public class PropertyCustomValueAttribute : Attribute
+    public partial class PropertyCustomValueAttribute : Attribute
     {
         public PropertyCustomValueAttribute(string propertyAlias) { PropertyAlias = propertyAlias; }
         public string PropertyAlias { get; }

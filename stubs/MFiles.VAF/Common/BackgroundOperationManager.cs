@@ -8,7 +8,7 @@ using MFiles.VAF.AppTasks;
 
 namespace MFiles.VAF.Common
 {
-    public class BackgroundOperation
+    public partial class BackgroundOperation
     {
         internal Action Action;
         public string Name { get; internal set; }
@@ -17,7 +17,7 @@ namespace MFiles.VAF.Common
         public bool IsRunning { get; internal set; }
     }
 
-    public class BackgroundOperationManager
+    public partial class BackgroundOperationManager
     {
         private static readonly List<BackgroundOperationManager> all = new List<BackgroundOperationManager>();
         private readonly List<BackgroundOperation> operations = new List<BackgroundOperation>();

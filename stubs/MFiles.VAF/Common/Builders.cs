@@ -8,7 +8,7 @@ using MFilesAPI;
 
 namespace MFiles.VAF.Common
 {
-    public class MFSearchBuilder
+    public partial class MFSearchBuilder
     {
         public MFSearchBuilder(Vault vault) : this(vault, null) { }
         public MFSearchBuilder(Vault vault, SearchConditions conditions)
@@ -39,6 +39,7 @@ namespace MFiles.VAF.Common
 
         public MFSearchBuilder ObjType(MFIdentifier objType) => Status(MFStatusType.MFStatusTypeObjectTypeID, MFConditionType.MFConditionTypeEqual, MFDataType.MFDatatypeLookup, Resolve(objType, typeof(ObjType)));
         public MFSearchBuilder ObjType(MFBuiltInObjectType objType) => ObjType((int)objType);
+        public MFSearchBuilder ObjType(int objType) => ObjType(new MFIdentifier(objType));
         public MFSearchBuilder Deleted(bool deleted) => Status(MFStatusType.MFStatusTypeDeleted, MFConditionType.MFConditionTypeEqual, MFDataType.MFDatatypeBoolean, deleted);
         public MFSearchBuilder Object(int id) => Status(MFStatusType.MFStatusTypeObjectID, MFConditionType.MFConditionTypeEqual, MFDataType.MFDatatypeInteger, id);
         public MFSearchBuilder Object(ObjID objID) { ObjType(objID.Type); return Object(objID.ID); }
@@ -105,12 +106,12 @@ namespace MFiles.VAF.Common
         public ObjectVersion FindOne(MFSearchFlags flags = MFSearchFlags.MFSearchFlagNone) => Find(flags, false, 1).FirstOrDefault();
     }
 
-    internal static class LookupsWith
+    internal static partial class LookupsWith
     {
         public static Lookups With(this Lookups l, Lookup x) { l.Add(-1, x); return l; }
     }
 
-    public class MFPropertyValuesBuilder
+    public partial class MFPropertyValuesBuilder
     {
         public MFPropertyValuesBuilder(Vault vault) : this(vault, null) { }
         public MFPropertyValuesBuilder(Vault vault, PropertyValues values)
@@ -146,6 +147,7 @@ namespace MFiles.VAF.Common
             return Add(pv);
         }
         public MFPropertyValuesBuilder Add(MFBuiltInPropertyDef prop, MFDataType dataType, object value) => Add((int)prop, dataType, value);
+        public MFPropertyValuesBuilder Add(int prop, MFDataType dataType, object value) => Add(new MFIdentifier(prop), dataType, value);
         public MFPropertyValuesBuilder Remove(MFIdentifier prop) { var i = Values.IndexOf(PropID(prop)); if (i > 0) Values.Remove(i); return this; }
 
         public MFPropertyValuesBuilder SetClass(MFIdentifier objClass)

@@ -5,7 +5,7 @@ using MFilesAPI;
 
 namespace MFiles.VAF.Common
 {
-    public class EventHandlerEnvironment
+    public partial class EventHandlerEnvironment
     {
         private ObjVerEx objVerEx;
         private ObjVerEx previous;

@@ -16,7 +16,7 @@ namespace MFiles.VAF
     }
 
     /// <summary>The licence manager. It never accepts any licence: status stays "not installed" or "invalid".</summary>
-    public class LicenseManagerBase<TContent> : IApplicationLicense where TContent : class
+    public partial class LicenseManagerBase<TContent> : IApplicationLicense where TContent : class
     {
         public LicenseManagerBase() { }
         public LicenseManagerBase(MFiles.Crypto.LicenseDecoder decoder) { Decoder = decoder; }
@@ -38,7 +38,7 @@ namespace MFiles.VAF
 namespace MFiles.Crypto
 {
     /// <summary>Stand-in for the licence decoder: holds the keys it is given and decodes nothing.</summary>
-    public class LicenseDecoder
+    public partial class LicenseDecoder
     {
         public enum EncMode { PublicDecOnly, PrivateEncDec }
         public LicenseDecoder(EncMode mode) { Mode = mode; }

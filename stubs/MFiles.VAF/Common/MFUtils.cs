@@ -10,7 +10,7 @@ using MFilesAPI;
 
 namespace MFiles.VAF.Common
 {
-    public static class MFUtils
+    public static partial class MFUtils
     {
         private static readonly Regex ObjIDRx = new Regex(@"^\(?\s*(-?\d+)\s*-\s*(-?\d+)\s*\)?$", RegexOptions.Compiled);
         private static readonly Regex ObjVerRx = new Regex(@"^\(?\s*(-?\d+)\s*-\s*(-?\d+)\s*-\s*(-?\d+)\s*\)?$", RegexOptions.Compiled);

@@ -12,7 +12,7 @@ using MFilesAPI;
 
 namespace MFiles.VAF.Common
 {
-    public class ObjVerEx
+    public partial class ObjVerEx
     {
         private ObjectVersion info;
         private PropertyValues properties;
@@ -150,13 +150,16 @@ namespace MFiles.VAF.Common
             return id < 0 ? null : Properties.SearchForPropertyEx(id, true);
         }
         public PropertyValue GetProperty(MFBuiltInPropertyDef prop) => GetProperty((int)prop);
+        public PropertyValue GetProperty(int prop) => GetProperty(new MFIdentifier(prop));
         public bool TryGetProperty(MFIdentifier prop, out PropertyValue value) { value = GetProperty(prop); return value != null; }
         public bool HasProperty(MFIdentifier prop) => GetProperty(prop) != null;
         public bool HasProperty(MFBuiltInPropertyDef prop) => HasProperty((int)prop);
+        public bool HasProperty(int prop) => HasProperty(new MFIdentifier(prop));
         public bool HasValue(MFIdentifier prop) { var p = GetProperty(prop); return p != null && !p.TypedValue.IsNULL(); }
 
         public string GetPropertyText(MFIdentifier prop) => GetProperty(prop)?.TypedValue?.DisplayValue ?? string.Empty;
         public string GetPropertyText(MFBuiltInPropertyDef prop) => GetPropertyText((int)prop);
+        public string GetPropertyText(int prop) => GetPropertyText(new MFIdentifier(prop));
 
         public int GetLookupID(MFIdentifier prop)
         {
@@ -183,6 +186,7 @@ namespace MFiles.VAF.Common
         }
         public void SetProperty(MFIdentifier prop, MFDataType dataType, object value) => SetProperty(MakeValue(PropID(prop), dataType, value));
         public void SetProperty(MFBuiltInPropertyDef prop, MFDataType dataType, object value) => SetProperty((int)prop, dataType, value);
+        public void SetProperty(int prop, MFDataType dataType, object value) => SetProperty(new MFIdentifier(prop), dataType, value);
 
         public void RemoveProperty(MFIdentifier prop)
         {
@@ -190,6 +194,7 @@ namespace MFiles.VAF.Common
             if (i > 0) Properties.Remove(i);
         }
         public void RemoveProperty(MFBuiltInPropertyDef prop) => RemoveProperty((int)prop);
+        public void RemoveProperty(int prop) => RemoveProperty(new MFIdentifier(prop));
 
         public void AddLookup(MFIdentifier prop, ObjVer objVer, bool exactVersion = false)
         {
@@ -229,6 +234,7 @@ namespace MFiles.VAF.Common
         }
         public void SaveProperty(MFIdentifier prop, MFDataType dataType, object value) => SaveProperty(MakeValue(PropID(prop), dataType, value));
         public void SaveProperty(MFBuiltInPropertyDef prop, MFDataType dataType, object value) => SaveProperty((int)prop, dataType, value);
+        public void SaveProperty(int prop, MFDataType dataType, object value) => SaveProperty(new MFIdentifier(prop), dataType, value);
 
         private void Accept(ObjectVersionAndProperties r)
         {

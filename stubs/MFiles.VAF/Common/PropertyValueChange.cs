@@ -9,7 +9,7 @@ namespace MFiles.VAF.Common
         NoChange = MFPropertyValueNoChange, Added = MFPropertyValueAdded, Removed = MFPropertyValueRemoved, Modified = MFPropertyValueModified
     }
 
-    public class PropertyValueChange
+    public partial class PropertyValueChange
     {
         public PropertyValueChange(PropertyValue oldValue, PropertyValue newValue) { OldValue = oldValue; NewValue = newValue; }
         public PropertyValue OldValue { get; }

@@ -7,7 +7,7 @@ using System.Diagnostics;
 
 namespace MFiles.VAF.Common
 {
-    public static class SysUtils
+    public static partial class SysUtils
     {
         private static readonly List<string> entries = new List<string>();
         /// <summary>Everything reported to the "event log" so far (for the host program).</summary>
@@ -31,7 +31,7 @@ namespace MFiles.VAF.Common
     }
 
     /// <summary>The values of the application definition; the host (or VaultApplicationBase) may set them.</summary>
-    public static class ApplicationDefinition
+    public static partial class ApplicationDefinition
     {
         public static string Name { get; set; } = "Vault application";
         public static Version Version { get; set; } = new Version(1, 0, 0, 0);

@@ -15,7 +15,7 @@ using Newtonsoft.Json;
 namespace MFiles.VAF
 {
     /// <summary>Where the configuration JSON is stored: named value storage (configuration values) namespace + key.</summary>
-    public class SecureConfigurationManager<TSecureConfiguration> where TSecureConfiguration : class, new()
+    public partial class SecureConfigurationManager<TSecureConfiguration> where TSecureConfiguration : class, new()
     {
         public SecureConfigurationManager(string @namespace, string key, SecurityAttribute.UserLevel userLevel = SecurityAttribute.UserLevel.VaultAdmin, object options = null)
         {
@@ -45,7 +45,7 @@ namespace MFiles.VAF
 
 namespace MFiles.VAF.Core
 {
-    public abstract class ConfigurableVaultApplicationBase<TSecureConfiguration> : VaultApplicationBase
+    public abstract partial class ConfigurableVaultApplicationBase<TSecureConfiguration> : VaultApplicationBase
         where TSecureConfiguration : class, new()
     {
         private SecureConfigurationManager<TSecureConfiguration> configurationManager;

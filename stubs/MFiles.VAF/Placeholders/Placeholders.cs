@@ -18,14 +18,14 @@ namespace MFiles.VAF.Placeholders
 {
     public interface IExpansionContext : IEnumerable { ExpansionContextType ContextType { get; } }
 
-    public class TextContext : List<string>, IExpansionContext
+    public partial class TextContext : List<string>, IExpansionContext
     {
         public TextContext() { }
         public TextContext(IEnumerable<string> items) : base(items ?? Enumerable.Empty<string>()) { }
         public ExpansionContextType ContextType => ExpansionContextType.Text;
     }
 
-    public class ObjectContext : List<ObjVerEx>, IExpansionContext
+    public partial class ObjectContext : List<ObjVerEx>, IExpansionContext
     {
         public ObjectContext() { }
         public ObjectContext(IEnumerable<ObjVerEx> items) : base(items ?? Enumerable.Empty<ObjVerEx>()) { }
@@ -33,13 +33,13 @@ namespace MFiles.VAF.Placeholders
     }
 
     /// <summary>Typed values (of the property at the last level).</summary>
-    public class TypedValueContext : List<TypedValue>, IExpansionContext
+    public partial class TypedValueContext : List<TypedValue>, IExpansionContext
     {
         public ExpansionContextType ContextType => ExpansionContextType.GeneralExpansion;
     }
 
     /// <summary>Keeps loaded objects while one template is expanded.</summary>
-    public class ObjVerExReadCache
+    public partial class ObjVerExReadCache
     {
         private readonly Dictionary<string, ObjVerEx> cache = new Dictionary<string, ObjVerEx>();
         public ObjVerExReadCache(Vault vault) { Vault = vault; }
@@ -53,7 +53,7 @@ namespace MFiles.VAF.Placeholders
     }
 
     /// <summary>One level of a placeholder path ("PROPERTY_{PD.X}", "NOW"...).</summary>
-    public class PlaceholderLevel
+    public partial class PlaceholderLevel
     {
         public PlaceholderLevel(string text, PlaceholderLevelType type) { Text = text; Type = type; }
         public string Text { get; }
@@ -62,7 +62,7 @@ namespace MFiles.VAF.Placeholders
         public override string ToString() => Text;
     }
 
-    public class ExpandedLevel
+    public partial class ExpandedLevel
     {
         public ExpandedLevel(PlaceholderLevel level, IExpansionContext input, IExpansionContext output, string text = null, List<PlaceholderTemplateIssue> issues = null)
         { Level = level; Input = input; Output = output; Text = text; Issues = issues ?? new List<PlaceholderTemplateIssue>(); }
@@ -73,7 +73,7 @@ namespace MFiles.VAF.Placeholders
         public List<PlaceholderTemplateIssue> Issues { get; }
     }
 
-    public class ClientPlaceholderCommand
+    public partial class ClientPlaceholderCommand
     {
         public string Name { get; set; }
         public string DisplayName { get; set; }
@@ -81,7 +81,7 @@ namespace MFiles.VAF.Placeholders
     }
 
     /// <summary>Base of a placeholder command.</summary>
-    public abstract class PlaceholderCommandHandler
+    public abstract partial class PlaceholderCommandHandler
     {
         public PlaceholderLevel Level { get; set; }
         public abstract ExpansionContextType ContextType { get; }
@@ -101,7 +101,7 @@ namespace MFiles.VAF.Placeholders
         PlaceholderCommandHandler Create();
     }
 
-    public class PlaceholderCommandProvider<THandler> : IPlaceholderCommandProvider where THandler : PlaceholderCommandHandler, new()
+    public partial class PlaceholderCommandProvider<THandler> : IPlaceholderCommandProvider where THandler : PlaceholderCommandHandler, new()
     {
         public PlaceholderCommandProvider(string commandName, string displayName = null) { CommandName = commandName; DisplayName = displayName ?? commandName; }
         public string CommandName { get; }
@@ -109,19 +109,19 @@ namespace MFiles.VAF.Placeholders
         public PlaceholderCommandHandler Create() => new THandler();
     }
 
-    public class CommandProviders : List<IPlaceholderCommandProvider>
+    public partial class CommandProviders : List<IPlaceholderCommandProvider>
     {
         public static CommandProviders GetDefaultProviders() => new CommandProviders();
         public IPlaceholderCommandProvider Find(string name) => this.LastOrDefault(p => string.Equals(p.CommandName, name, StringComparison.OrdinalIgnoreCase));
     }
 
-    public class TemplateContext
+    public partial class TemplateContext
     {
         public Vault Vault { get; set; }
         public ObjVerEx Object { get; set; }
     }
 
-    public class PlaceholderTemplateSettings
+    public partial class PlaceholderTemplateSettings
     {
         public bool HideMissingValues { get; set; } = true;
         public CommandProviders CommandProviders { get; set; } = CommandProviders.GetDefaultProviders();
@@ -129,7 +129,7 @@ namespace MFiles.VAF.Placeholders
     }
 
     /// <summary>The result of expanding a template: the text and the values of each placeholder.</summary>
-    public class ExpandedPlaceholderTemplate
+    public partial class ExpandedPlaceholderTemplate
     {
         public string Template { get; set; }
         public string Text { get; set; }
@@ -162,7 +162,7 @@ namespace MFiles.VAF.Placeholders
     }
 
     /// <summary>Expands templates; derived environments add commands in GetCommandProviders.</summary>
-    public class PlaceholderEnvironment
+    public partial class PlaceholderEnvironment
     {
         private static readonly Regex Token = new Regex("%([^%\\s]+)%", RegexOptions.Compiled);
 
@@ -236,7 +236,7 @@ namespace MFiles.VAF.Placeholders
     }
 
     /// <summary>A template text that expands with the commands of TEnvironment.</summary>
-    public class PlaceholderTextEx<TEnvironment> where TEnvironment : PlaceholderEnvironment, new()
+    public partial class PlaceholderTextEx<TEnvironment> where TEnvironment : PlaceholderEnvironment, new()
     {
         public PlaceholderTextEx() { }
         public PlaceholderTextEx(string template) { Template = template; }

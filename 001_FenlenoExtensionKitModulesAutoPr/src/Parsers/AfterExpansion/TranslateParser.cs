@@ -105,7 +105,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
         /// The Translated string within TRANSLATE function, or in case of empty translation, returns 
         /// the original string within TRANSLATE function.
         /// </returns>
-        public override string ParseExpression(AutoPropertyRule rule, string expression)
+        public override string ParseExpression(AutoPropertyRule rule, string expression, MFilesAPI.Vault vault = null)
         {
             // Surrounding whitespace is trimmed before matching, so padded expressions are still
             // accepted.

@@ -79,7 +79,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.BeforeExpansion
             // When the chain resolves to objects, their name or title is used; otherwise the
             // property values are expanded directly as strings.
             List<string> results = expandedObjVerExTree.Any()
-                ? expandedObjVerExTree.Select(o => o?.GetPropertyText((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefNameOrTitle)).ToList()
+                ? expandedObjVerExTree.Select(o => o?.GetPropertyText(MFBuiltInPropertyDef.MFBuiltInPropertyDefNameOrTitle)).ToList()
                 : obj.ExpandReferenceTreeChainAsStrings(new string[] { @params[1] });
 
             return results;

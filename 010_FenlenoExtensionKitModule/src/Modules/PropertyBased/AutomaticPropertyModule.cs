@@ -10,6 +10,7 @@ using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 using Fenleno.ExtensionKit.Common.Config.Environments;
 using Fenleno.ExtensionKit.Module.Config;
 using Fenleno.VAF.Helpers.Extensions;
+using Fenleno.VAF.Helpers.Extensions.TypedValue;
 
 namespace Fenleno.ExtensionKit.Module.Modules.PropertyBased
 {
@@ -59,7 +60,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.PropertyBased
             // Define nlog scopes
             using (NLog.ScopeContext.PushProperty("ModuleName", Name))
             using (NLog.ScopeContext.PushProperty("Rules", new string[] { rule.Name }))
-            using (var op = new Operation(_log, $"Executing event-based action for {obj.TryGetObjIDString()}, version {obj.TryGetObjVerString()}"))
+            using (var op = new Operation(_log, $"Executing event-based action for {obj.TryGetObjIDString()}, version {obj.TryGetObjVerString()}", LogLevel.Debug, LogLevel.Debug))
             {
                 // Try and calculate the value
                 value = CalculateAutoProperty(obj, rule);

@@ -22,7 +22,7 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedPermissions.Config.Permissions
     public class PermissionSet
     {
         [DataMember(Name = nameof(SetPermissionsOn), Order = 1)]
-        [JsonConfEditor(Label = "Set permissions on", DefaultValue = ValueFromExt.OriginObject, HelpText = "Object to set permissions on. Permission can be set on source object, object in vault search or object in specified vault search.")]
+        [JsonConfEditor(Label = "Set permissions on", DefaultValue = ValueFromExt.Source, HelpText = "Object to set permissions on. Permission can be set on source object, object in vault search or object in specified vault search.")]
         public ValueFromExt SetPermissionsOn { get; set; }
 
         /// <summary>
@@ -67,11 +67,11 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedPermissions.Config.Permissions
         public bool ExcludeSourceFromVaultSearchResults { get; set; }
 
         /// <summary>
-        /// The editor default is LookIn.Current, not a PermissionSetVersion member, so the value
+        /// The editor default is LookIn.LatestObjVersion, not a PermissionSetVersion member, so the value
         /// picked up depends on how the two enums line up.
         /// </summary>
         [DataMember(Name = nameof(SetPermissionVersion), Order = 6)]
-        [JsonConfEditor(Label = "Set permissions on version", DefaultValue = LookIn.Current, HelpText = "Whether source object must match the specified conditions in current version, all previous versions or all versions.")]
+        [JsonConfEditor(Label = "Set permissions on version", DefaultValue = LookIn.LatestObjVersion, HelpText = "Whether source object must match the specified conditions in current version, all previous versions or all versions.")]
         public PermissionSetVersion SetPermissionVersion { get; set; }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedPermissions.Config.Permissions
         /// group.
         /// </summary>
         [DataMember(Name = nameof(UserSource), Order = 10)]
-        [JsonConfEditor(Label = "User source", DefaultValue = Common.Config.UserSource.Property, HideWhen = ".parent{" +
+        [JsonConfEditor(Label = "User source", DefaultValue = Common.Config.UserSource.Dynamic, HideWhen = ".parent{" +
             "._children{.key == 'ModifyPermissionMode' && .value == 'DisableAutoPermissions' }}")]
         public Common.Config.UserSource UserSource { get; set; }
 
@@ -170,8 +170,8 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedPermissions.Config.Permissions
             {
                 // The expression resolves from the given object version and may itself set isGroup
                 // when the property points to a group.
-                case Common.Config.UserSource.Property:
-                    return UserParser.GetUserFromPropertyExpression(objVerEx, Value, ref isGroup);
+                case Common.Config.UserSource.Dynamic:
+                    return UserParser.GetUserFromPropertyExpression(objVerEx, Value, out isGroup);
                 case Common.Config.UserSource.User:
                     // Takes the configured user's id; isGroup stays false.
                     return (int)User;

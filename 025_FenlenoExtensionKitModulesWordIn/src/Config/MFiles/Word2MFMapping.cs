@@ -49,7 +49,7 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles
         /// Mapping result value type
         /// </summary>
         [DataMember(Order = 5, Name = "MappingValueType")]
-        [JsonConfEditor(Label = "Mapping type", DefaultValue = WordValueType.Text, HelpText = "Type of property value to set.")]
+        [JsonConfEditor(Label = "Mapping type", DefaultValue = WordValueType.SimpleValue, HelpText = "Type of property value to set.")]
         public WordValueType MappingValueType { get; set; }
 
         /// <summary>
@@ -77,14 +77,14 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles
         /// How to map result of object lookup property
         /// </summary>
         [DataMember(Order = 9, Name = "MapObjectLookupBy")]
-        [JsonConfEditor(IsRequired = false, DefaultValue = ObjectLookupResultTypeExt.Id, Hidden = true, Label = "Map Object lookup by", ShowWhen = ".parent._children{.key == 'MappingValueType' && (.value == 'Object') }", HelpText = "How to map result of object lookup property.")]
+        [JsonConfEditor(IsRequired = false, DefaultValue = ObjectLookupResultTypeExt.ObjectID, Hidden = true, Label = "Map Object lookup by", ShowWhen = ".parent._children{.key == 'MappingValueType' && (.value == 'Object') }", HelpText = "How to map result of object lookup property.")]
         public ObjectLookupResultTypeExt MapObjectLookupBy { get; set; }
 
         /// <summary>
         /// How to map result of value list lookup property
         /// </summary>
         [DataMember(Order = 10, Name = "MapValueListLookupBy")]
-        [JsonConfEditor(IsRequired = false, Hidden = true, DefaultValue = ValueListLookupResultType.Id, Label = "Map Value list lookup by", ShowWhen = ".parent._children{.key == 'MappingValueType' && (.value == 'ValueListItem') }", HelpText = "How to map result of value list lookup property.")]
+        [JsonConfEditor(IsRequired = false, Hidden = true, DefaultValue = ValueListLookupResultType.ValueListItemID, Label = "Map Value list lookup by", ShowWhen = ".parent._children{.key == 'MappingValueType' && (.value == 'ValueListItem') }", HelpText = "How to map result of value list lookup property.")]
         public ValueListLookupResultType MapValueListLookupBy { get; set; }
 
         /// <summary>

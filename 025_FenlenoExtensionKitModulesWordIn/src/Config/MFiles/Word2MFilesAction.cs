@@ -19,13 +19,13 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles
     {
         [JsonConfEditor(
             Label = "Value type",
-            DefaultValue = WordValueType.Simple,
+            DefaultValue = WordValueType.SimpleValue,
             HelpText = "Type of property value to set.",
             Hidden = false,
             HideWhen = ".parent._children{ .key == 'ActionType' && .value == 'Range' }"
         )]
         [DataMember(Name = "ValueType", Order = 6)]
-        public WordValueType ValueType { get; set; } = WordValueType.Simple;
+        public WordValueType ValueType { get; set; } = WordValueType.SimpleValue;
 
         [JsonConfEditor(
             Label = "Lookup type",
@@ -250,10 +250,10 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles
             {
                 switch (ValueType)
                 {
-                    case WordValueType.Simple:
+                    case WordValueType.SimpleValue:
                         return this.SimpleProperty;
-                    case WordValueType.Lookup:
-                    case WordValueType.MultiSelectLookup:
+                    case WordValueType.ValueListItem:
+                    case WordValueType.Object:
                         return this.LookupProperty;
                     default:
                         return null;

@@ -366,7 +366,7 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.Config.InsertMFilesValues
             }
         }
 
-        private SortType _multiValueItemsSortDirection = SortType.Acending;
+        private SortType _multiValueItemsSortDirection = SortType.Ascending;
 
         /// <summary>
         /// WHICH DIRECTION TO SORT
@@ -375,7 +375,7 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.Config.InsertMFilesValues
         [JsonConfEditor(
             Label = "Multi-select lookup item sort direction",
             HelpText = "Sort direction of multi-select lookup values",
-            DefaultValue = SortType.Acending)]
+            DefaultValue = SortType.Ascending)]
         public SortType MultiValueItemsSortDirection
         {
             get
@@ -402,10 +402,10 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.Config.InsertMFilesValues
             }
 
             IEnumerable<string> result = null;
-            // Every direction other than Acending sorts descending.
+            // Every direction other than Ascending sorts descending.
             switch (this.MultiValueItemsSortDirection)
             {
-                case SortType.Acending:
+                case SortType.Ascending:
                     // An unrecognised sort key falls back to sorting by display name.
                     switch (this.MultiValueItemsSort)
                     {

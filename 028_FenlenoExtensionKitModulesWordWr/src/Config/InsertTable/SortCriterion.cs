@@ -28,7 +28,7 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.Config.InsertTable
         /// The direction of sorting
         /// </summary>
         [DataMember(Order = 1, Name = "SortDirection")]
-        [JsonConfEditor(Label = "Sort direction", DefaultValue = SortType.Asc, HelpText = "Sort direction for this column.")]
+        [JsonConfEditor(Label = "Sort direction", DefaultValue = SortType.Ascending, HelpText = "Sort direction for this column.")]
         public SortType SortDirection { get; set; }
     }
 }

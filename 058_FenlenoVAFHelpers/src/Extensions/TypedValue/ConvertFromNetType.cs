@@ -1,6 +1,4 @@
 using Fenleno.VAF.Helpers.Constants;
-using Fenleno.VAF.Helpers.Extensions.Object;
-using Fenleno.VAF.Helpers.Extensions.String;
 using Fenleno.VAF.Helpers.Helpers;
 using MFilesAPI;
 using NLog;

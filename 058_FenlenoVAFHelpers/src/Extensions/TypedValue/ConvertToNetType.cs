@@ -2,7 +2,6 @@ using Fenleno.VAF.Helpers.Constants;
 using Fenleno.VAF.Helpers.Helpers;
 using MFilesAPI;
 using System;
-using Fenleno.VAF.Helpers.Extensions.Object;
 
 namespace Fenleno.VAF.Helpers.Extensions.TypedValue
 {

@@ -36,7 +36,7 @@ namespace Fenleno.VAF.Helpers.Extensions.TypedValue
             if (string.IsNullOrWhiteSpace(expression))
                 return dataType.CreateEmptyTypedValue();
 
-            var expanded = sourceObject?.ExpandPlaceholders(expression, Defaults.DefaultPlaceholderTemplateSettings(true));
+            var expanded = sourceObject?.ExpandPlaceholders(expression, Placeholders.Defaults.DefaultPlaceholderTemplateSettings(true));
 
 
             var expandedTypedValues = expanded?.GetExpandedValues<TypedValue>();

@@ -91,7 +91,7 @@ namespace Fenleno.VAF.Helpers.Extensions.TypedValue
 
             // The typed value keeps the data type read from the property definition, so the result
             // matches that property.
-            return Helpers.Extensions.PropertyValue.PropertyValueCreation.CreatePropertyValue(propDef, typedVal);
+            return Extensions.PropertyValue.PropertyValueCreation.CreatePropertyValue(propDef, typedVal);
         }
 
         public static MFilesAPI.PropertyValue CreateDynamicPropertyValue(this MFiles.VAF.Configuration.TypedValueSetter value, MFilesAPI.Vault vault, int propDefID, bool normalizeWhitespaces = true)
@@ -112,7 +112,7 @@ namespace Fenleno.VAF.Helpers.Extensions.TypedValue
                 typedVal = TypedValueCreate.CreateDynamicTypedValue(value.DynamicValue, propDef.DataType, propDef.ValueList, normalizeWhitespaces);
             }
 
-            return Helpers.Extensions.PropertyValue.PropertyValueCreation.CreatePropertyValue(propDef, typedVal);
+            return Extensions.PropertyValue.PropertyValueCreation.CreatePropertyValue(propDef, typedVal);
         }
 
         public static MFilesAPI.PropertyValue CreateStaticPropertyValue(this MFiles.VAF.Configuration.TypedValueSetter value, int propDefID, MFilesAPI.Vault vault, bool normalizeWhitespaces = true)
@@ -124,7 +124,7 @@ namespace Fenleno.VAF.Helpers.Extensions.TypedValue
             if (propDef == null)
                 throw new Exception("Unrecognized property definition.");
 
-            return Helpers.Extensions.PropertyValue.PropertyValueCreation.CreatePropertyValue(propDef, typedVal);
+            return Extensions.PropertyValue.PropertyValueCreation.CreatePropertyValue(propDef, typedVal);
         }
     }
 }

@@ -71,7 +71,7 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles.ColumnMappi
         {
             switch (statusFieldProperty.Field)
             {
-                case Common.Config.Common.StatusFieldTypeExt.ObjectId:
+                case Common.Config.Common.StatusFieldTypeExt.ID:
                     var objId = target.ID;
                     // Status field values are keyed by the enum name, so the key must equal
                     // Field.ToString(), and at most one entry may carry it.
@@ -82,7 +82,7 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles.ColumnMappi
                     // Compared as text, so the row value must be the plain decimal ID, e.g. 42
                     // matches "42" but not "042".
                     return objId.ToString() == statusFieldObjId;
-                case Common.Config.Common.StatusFieldTypeExt.ObjectDisplayId:
+                case Common.Config.Common.StatusFieldTypeExt.ExternalID:
                     var objDispId = target.Info.DisplayID;
                     var keyValuePairIbjDispId = statusFieldValues.SingleOrDefault(s => s.Key == statusFieldProperty.Field.ToString());
                     var statusFieldObjDispId = keyValuePairIbjDispId.Value[index];

@@ -65,14 +65,14 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles.RowMappings
             {
                 // Both status cases look up the Word values by the enum name, for example
                 // "ObjectId". The index picks which Word row's value in that list is compared.
-                case StatusFieldTypeExt.ObjectId:
+                case StatusFieldTypeExt.ID:
                     string statusString = target.ID.ToString();
                     var statusFieldRowObjectID = statusFieldValues.SingleOrDefault(s => s.Key == statusFieldProperty.Field.ToString());
                     string wordRowValueObjectID = statusFieldRowObjectID.Value[index];
                     // This is an exact string comparison. Target ID 42 matches "42" but not "042"
                     // or " 42".
                     return statusString == wordRowValueObjectID;
-                case StatusFieldTypeExt.DisplayId:
+                case StatusFieldTypeExt.ExternalID:
                     string displayStatusString = target.Info.DisplayID;
                     var statusFieldRowDisplayID = statusFieldValues.SingleOrDefault(s => s.Key == statusFieldProperty.Field.ToString());
                     string wordRowValueDisplayID = statusFieldRowDisplayID.Value[index];

@@ -1,0 +1,10 @@
+// Own type missing in the first commit (added by helper "notify" from its only caller, ExtendedPermissionsModule):
+// the NLog scope-property names that the other modules write as literals ("Rules", "BusinessCritical").
+namespace Fenleno.ExtensionKit.Modules.ExtendedPermissions
+{
+    internal static class NLogConstants
+    {
+        public const string Rules = "Rules";
+        public const string BusinessCritical = "BusinessCritical";
+    }
+}

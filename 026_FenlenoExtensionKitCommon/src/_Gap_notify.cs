@@ -1,0 +1,72 @@
+// Gap filled by helper "notify": the objects a ValueFromExt setting names (the trigger source, the rule's vault search
+// result, or a search specified by static filters and dynamic conditions), written from its callers in
+// 002/008/009/017/020/024/034 (`x.ValueFrom.GetObjects(source, vaultSearch, exclude, static, dynamic, sort)`).
+using System.Collections.Generic;
+using System.Linq;
+using MFiles.VAF.Common;
+using MFilesAPI;
+using Fenleno.ExtensionKit.Common.Config.Common.Conditions;
+using Fenleno.ExtensionKit.Common.Config.Common.PropertySetters;
+using Fenleno.ExtensionKit.Common.Config.Common.Search;
+
+namespace Fenleno.ExtensionKit.Common.Config.Common
+{
+    public static class ValueFromExtObjects
+    {
+        /// <summary>Specify search: static filter conditions and dynamic conditions (resolved on source) all AND-ed.</summary>
+        public static IEnumerable<ObjVerEx> GetObjects(this ValueFromExt from, ObjVerEx source, ObjVerEx vaultSearch, bool excludeSource,
+            IEnumerable<Filter> staticFilters, IEnumerable<PropertyCondition> dynamicFilters, VaultSearchSort sort)
+            => GetObjects(from, source, vaultSearch, excludeSource, staticFilters, sort, (builder) =>
+            {
+                foreach (var c in dynamicFilters ?? Enumerable.Empty<PropertyCondition>())
+                    c?.AddToSearchConditions(builder.Conditions, source);
+            });
+
+        /// <summary>Specify search: the dynamic condition groups are OR-ed (conditions inside one group AND-ed).</summary>
+        public static IEnumerable<ObjVerEx> GetObjects(this ValueFromExt from, ObjVerEx source, ObjVerEx vaultSearch, bool excludeSource,
+            IEnumerable<Filter> staticFilters, IEnumerable<DynamicSearchConditions> dynamicFilters, VaultSearchSort sort)
+        {
+            var groups = dynamicFilters?.Where(g => g?.DynamicVaultSearchConditions?.Any(c => c != null) == true).ToList() ?? new List<DynamicSearchConditions>();
+            if (from != ValueFromExt.Specify || groups.Count == 0)
+                return GetObjects(from, source, vaultSearch, excludeSource, staticFilters, sort, null);
+            var found = new List<ObjVerEx>();
+            foreach (var g in groups)
+                foreach (var o in GetObjects(from, source, vaultSearch, excludeSource, staticFilters, null, (builder) =>
+                {
+                    foreach (var c in g.DynamicVaultSearchConditions)
+                        c?.AddToSearchConditions(builder.Conditions, source);
+                }))
+                    if (!found.Any(f => f.ObjID.Type == o.ObjID.Type && f.ObjID.ID == o.ObjID.ID))
+                        found.Add(o);
+            return sort == null || source?.Vault == null ? found : sort.SortSearchResults(found, source.Vault).ToList();
+        }
+
+        private static IEnumerable<ObjVerEx> GetObjects(ValueFromExt from, ObjVerEx source, ObjVerEx vaultSearch, bool excludeSource,
+            IEnumerable<Filter> staticFilters, VaultSearchSort sort, System.Action<MFSearchBuilder> addDynamic)
+        {
+            switch (from)
+            {
+                case ValueFromExt.Source:
+                    return source == null ? new List<ObjVerEx>() : new List<ObjVerEx> { source };
+                case ValueFromExt.VaultSearch:
+                    return vaultSearch == null ? new List<ObjVerEx>() : new List<ObjVerEx> { vaultSearch };
+                case ValueFromExt.Specify:
+                    if (source?.Vault == null)
+                        return new List<ObjVerEx>();
+                    var builder = new MFSearchBuilder(source.Vault);
+                    builder.Deleted(false);
+                    foreach (var filter in staticFilters ?? Enumerable.Empty<Filter>())
+                        foreach (var x in filter?.SearchConditions ?? Enumerable.Empty<MFiles.VAF.Configuration.JsonAdaptor.SearchConditionJA>())
+                            if (x != null)
+                                builder.Conditions.Add(-1, x.ToApiObject(source.Vault));
+                    addDynamic?.Invoke(builder);
+                    IEnumerable<ObjVerEx> results = builder.FindEx() ?? new List<ObjVerEx>();
+                    if (excludeSource)
+                        results = results.Where(o => !(o.ObjID.Type == source.ObjID.Type && o.ObjID.ID == source.ObjID.ID));
+                    return (sort == null ? results : sort.SortSearchResults(results, source.Vault)).ToList();
+                default:
+                    return new List<ObjVerEx>();
+            }
+        }
+    }
+}
