@@ -9,7 +9,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer
     /// either throws DataTransferException, does nothing, returns null, false or an empty sequence,
     /// or passes the call on. Which one depends on the member, so check each before relying on it.
     /// </summary>
-    public class FileSystemConnection
+    public partial class FileSystemConnection
     {
         private readonly IFileOperations _fileOperations;
         private readonly IDirectoryOperations _directoryOperations;

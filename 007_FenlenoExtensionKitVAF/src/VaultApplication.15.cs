@@ -57,7 +57,6 @@ using System.Net.NetworkInformation;
 using System.Security.Policy;
 using Newtonsoft.Json;
 
-using Fenleno.ExtensionKit.Module.Vault;
 using Fenleno.ExtensionKit.Common.Helpers;
 using Fenleno.ExtensionKit.Common.VaultModifications;
 

@@ -146,7 +146,6 @@ namespace Fenleno.ExtensionKit.VAF
 }
 
 // Namespaces that pieces .8 and .15 import but that hold no type in this first commit.
-namespace Fenleno.ExtensionKit.Module.Vault { }
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common.Config { }
 namespace Fenleno.ExtensionKit.Modules.ObjectCreator.Common.Config { }
 namespace Fenleno.ExtensionKit.Common.Common { }

@@ -205,20 +205,19 @@ namespace Fenleno.ExtensionKit.Modules.Validator
 
                 try
                 {
-                    // Each matching object from the vault search is checked in turn. A pass clears
-                    // every error gathered so far for this rule, including errors from earlier
-                    // property rules, so under "All" only the failures after the last pass remain.
+                    // Each matching object from the vault search is checked in turn.
                     foreach (var validateOn in propertyRule.ValueFrom.GetObjects(triggerSource, vaultSearchResult, propertyRule.ExcludeSourceFromVaultSearchResults, propertyRule.StaticVaultSearchFilters, propertyRule.DynamicVaultSearchFilters, propertyRule.SpecifySearchSort))
                     {
                         var result = ValidateProperty(propertyRule, validateOn);
                         if (result)
                         {
-                            validationErrors = new List<string>();
-
                             // Under "Any", the first passing object returns at once with an empty
                             // error list, which lets the whole rule pass.
                             if (rule.MatchType == PropertyValidationRulesMatchType.Any)
+                            {
+                                validationErrors = new List<string>();
                                 return;
+                            }
                         }
 
                         // A failed object adds its own message. A custom message has its

@@ -83,7 +83,7 @@ namespace Fenleno.ExtensionKit.Modules.Notifications
 
             return runOnceRules.Where(r =>
             {
-                var rule = r as NotificationRule<R>;
+                var rule = r as NotificationRule<N>;
 
                 // Digest rules are left out of run-once execution for the same reason. Rules that
                 // do not cast to the notification type pass through unchanged.

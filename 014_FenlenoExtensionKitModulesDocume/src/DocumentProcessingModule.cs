@@ -94,8 +94,9 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing
             else if (settings is AddBlankPageSettingsConfig addBlankPageSettings)
                 return new AddBlankPageStateAction(action.ActAsUser, addBlankPageSettings, addBlankPageSettings.FilenameWildcards, Config).ExecuteAction(rule, objID, vault);
 
-            // The message contains the literal word "settings" rather than the settings type name.
-            throw new InvalidOperationException($"Unsupported {Name} action type: settings");
+            // The other settings types (split, encrypt, decrypt, digital signature, searchable PDF,
+            // text extraction) are created by the factory, which throws for an unsupported type.
+            return Factories.StateActionFactory.CreateAction(action, settings, Config, new MFiles.VAF.Common.ObjVerEx(vault, vault.ObjectOperations.GetLatestObjVer(objID, false))).ExecuteAction(rule, objID, vault);
 		}
     }
 }

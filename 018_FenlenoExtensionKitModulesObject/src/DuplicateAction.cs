@@ -13,7 +13,6 @@ using Fenleno.ExtensionKit.Common.Helpers;
 using Fenleno.ExtensionKit.Common.VaultModifications;
 using Fenleno.ExtensionKit.Modules.ObjectCreator.Config.DuplicateAction;
 using Fenleno.VAF.Helpers.Extensions;
-using Fenleno.VAF.Helpers.Extensions.PropertyValue;
 
 namespace Fenleno.ExtensionKit.Modules.ObjectCreator
 {
@@ -44,16 +43,16 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
 
 			switch (rule.TemplateType)
 			{
-				case TemplateType.SameObject:
+				case Config.TemplateType.Source:
 					templates = new List<ObjVerEx> { source };
 					break;
-				case TemplateType.Reference:
+				case Config.TemplateType.ReferenceOnSource:
 					templates = Helpers.GetTemplatesFromReference(source, rule.TemplateProperty);
 					break;
-				case TemplateType.StaticObject:
+				case Config.TemplateType.StaticObject:
 					templates = Helpers.GetStaticTemplates(source, rule.TemplateObject);
 					break;
-				case TemplateType.Search:
+				case Config.TemplateType.SearchResult:
 					templates = Helpers.SearchForTemplates(source, rule.SearchForObject, searchTimeout);
 					break;
 			}
@@ -116,11 +115,11 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
 
 				// The template's own single-file value is dropped so that only the value computed
 				// for the copy remains.
-				propertiesForDuplication.RemoveProperty((int) MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFile);
+				propertiesForDuplication.RemoveProperty((int) MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFileObject);
 
 				var singleFileProperty = new PropertyValue
 				{
-					PropertyDef = (int) MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFile
+					PropertyDef = (int) MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFileObject
 				};
 
 				singleFileProperty.Value?.SetValue(MFDataType.MFDatatypeBoolean, isSingleFile);

@@ -59,7 +59,7 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
         #endregion Choose static template
 
         #region Get templates from references
-        public static List<ObjVerEx> GetTemplatesFromReference(ObjVerEx source, MFIdentifier templateProperty, CopyDirection direction = CopyDirection.DirectToTarget, SearchConditionsJA searchFilter = null)
+        public static List<ObjVerEx> GetTemplatesFromReference(ObjVerEx source, MFIdentifier templateProperty, CopyDirection direction = CopyDirection.Direct, SearchConditionsJA searchFilter = null)
         {
             if (templateProperty == null || templateProperty.IsEmpty)
                 throw new ObjectOperationsRuleException("Rule not configured properly. Template property is not selected.");
@@ -68,10 +68,10 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
             var templateObjects = new List<ObjVerEx>();
             switch (direction)
             {
-                case CopyDirection.DirectToTarget:
+                case CopyDirection.Direct:
                     templateObjects = source?.GetDirectReferences(templateProperty);
                     break;
-                case CopyDirection.ReversedToTarget:
+                case CopyDirection.Indirect:
                     templateObjects = source?.GetIndirectReferences(templateProperty);
                     break;
             }
@@ -120,11 +120,11 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
             {
                 // Any failure, including the ones thrown above, is wrapped so callers see a single
                 // PropertySetException type.
-                throw new PropertySetException($"Error setting properties on source object {source.TryGetObjVerString()}.", ex);
+                throw new PropertySetException(null, $"Error setting properties on source object {source.TryGetObjVerString()}.", ex);
             }
         }
 
-        public static void UpdateReferencePropertyOnObject(ObjVerEx host, Dictionary<Reference, List<ObjVerEx>> references, List<PropertyValue> sourceProperties = null, int currentUserID = -1)
+        public static void UpdateReferencePropertyOnObject(ObjVerEx host, Dictionary<Config.Reference, List<ObjVerEx>> references, List<PropertyValue> sourceProperties = null, int currentUserID = -1)
         {
             try
             {
@@ -176,7 +176,7 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
             }
             catch (Exception ex)
             {
-                throw new PropertySetException($"Error updating reference property on object {host.TryGetObjVerString()}.", ex);
+                throw new PropertySetException(null, $"Error updating reference property on object {host.TryGetObjVerString()}.", ex);
             }
         }
 
@@ -198,7 +198,7 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
                 var propertyToBeUpdated = latestHost.GetProperty(reference);
                 // The listed objects are removed from the property's current lookups rather than
                 // the property being replaced.
-                var updateProp = UpdateReferenceProperty(vault, reference, propertyToBeUpdated, valuesToRemove, MultiSelectLookupAndTextBehaviour.RemoveListedValues);
+                var updateProp = UpdateReferenceProperty(vault, reference, propertyToBeUpdated, valuesToRemove, MultiSelectLookupAndTextBehaviour.Remove);
 
                 var checkOutRequired = latestHost.StartRequireCheckedOut();
                 
@@ -503,7 +503,7 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
             // user's date format, not the server's.
             Culture.SetThreadCultureToUserCulture();
 
-            if (settings.IntervalPropertiesFrom == IntervalPropertiesFromType.Static)
+            if (settings.IntervalPropertiesFrom == IntervalPropertiesFrom.Static)
                 return settings.StaticStartDate ?? DateTime.Now;
 
             if (settings.DynamicStartDate == null)
@@ -525,7 +525,7 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
 
             // Unlike the start date, the end date has no fallback. A missing static value, a
             // missing dynamic property or unparsable text all end in the exception below.
-            if (settings.IntervalPropertiesFrom == IntervalPropertiesFromType.Static)
+            if (settings.IntervalPropertiesFrom == IntervalPropertiesFrom.Static)
                 endDate = settings.StaticEndDate;
             else
             {

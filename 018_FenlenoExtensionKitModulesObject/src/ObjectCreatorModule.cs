@@ -61,11 +61,11 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
             var newObjects = rule.NewObjects?.ToArray() ?? new NewObject[0];
             if (!newObjects.Any())
             {
-                // With no new objects, only ThrowException fails the rule; every other behaviour
+                // With no new objects, only Stop fails the rule; every other behaviour
                 // logs a warning and returns the empty modification set.
                 switch(rule.ErrorHandlingBehaviour)
                 {
-                    case ErrorHandlingBehaviour.ThrowException:
+                    case ErrorHandlingBehaviour.Stop:
                         throw new ObjectCreatorRuleException(rule, $"Error creating objects using rule '{rule.Name}'. No new objects configured.");
                     default:
                         logger.Warn("Error creating objects using rule on source {Obj}, version {ObjVer}. No new objects configured.", triggerObj.TryGetObjIDString(), triggerObj.TryGetObjVerString());
@@ -104,7 +104,7 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
                             vaultSearch,
                             newObjects[idx],
                             rule?.SearchTimeout ?? 60,
-                            rule?.PropertyErrorHandlingBehaviour ?? ErrorHandlingBehaviour.ThrowException,
+                            rule?.PropertyErrorHandlingBehaviour ?? ErrorHandlingBehaviour.Stop,
                             item,
                             ++counter);
 
@@ -121,7 +121,7 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
                     return new UncommittedModification(updated, created);
                 }
 
-                IEnumerable<ObjectForCreation> objects_to_create = CreateObject(triggerObj, vaultSearch, newObjects != null ? newObjects[idx] : null, rule?.SearchTimeout ?? 60, rule?.PropertyErrorHandlingBehaviour ?? ErrorHandlingBehaviour.ThrowException);
+                IEnumerable<ObjectForCreation> objects_to_create = CreateObject(triggerObj, vaultSearch, newObjects != null ? newObjects[idx] : null, rule?.SearchTimeout ?? 60, rule?.PropertyErrorHandlingBehaviour ?? ErrorHandlingBehaviour.Stop);
 
                 if (newObjects[idx]?.CheckForDuplicates == true)
                 {
@@ -140,7 +140,7 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
                 // returns null so the remaining new objects of the rule still run.
                 logger.Warn("Error creating {Idx}. object using rule on source {Obj}, version {ObjVer}. " + OtherHelpers.GetAllExceptionMessages(ex), idx + 1, triggerObj.TryGetObjIDString(), triggerObj.TryGetObjVerString());
                 if(rule != null)
-                    if (rule.ErrorHandlingBehaviour == ErrorHandlingBehaviour.ThrowException)
+                    if (rule.ErrorHandlingBehaviour == ErrorHandlingBehaviour.Stop)
                         throw new ObjectCreatorRuleException(rule, $"Error creating {idx + 1}. object using rule '{rule.Name}'.", ex);
                 return null;
             }
@@ -200,10 +200,10 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
             {
                 // Skipping adds nothing to either list, so this object is neither created nor
                 // updated.
-                case DuplicateObjectBehavior.SkipCreatingNewOne:
+                case DuplicateObjectBehavior.Skip:
                     logger.Info("Skipping creating new object, because it is a duplicate of object {DuplicateOriginalObject}.", duplicate.ObjVer.TryGetObjVerString());
                     return;
-                case DuplicateObjectBehavior.OverwriteExisting:
+                case DuplicateObjectBehavior.Overwrite:
                     logger.Info("Overwriting object {DuplicateOriginalObject}.", duplicate.ObjVer.TryGetObjVerString());
                     // Every property built for creation is sent as an update to the existing
                     // original, including class and forced workflow values.
@@ -211,7 +211,7 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
                     updated.Add(object_for_update);
 
                     return;
-                case DuplicateObjectBehavior.CreateNewObjectAnyway:
+                case DuplicateObjectBehavior.CreateNew:
                     logger.Info("Creating new object, although it is a duplicate of object {DuplicateOriginalObject}.", duplicate.ObjVer.TryGetObjVerString());
                     break;
                 default:

@@ -9,7 +9,6 @@ using System.Linq;
 using Fenleno.ExtensionKit.Common;
 using Fenleno.ExtensionKit.Common.Config.Common;
 using Fenleno.ExtensionKit.Common.Config.Common.PropertySetters;
-using Fenleno.ExtensionKit.Common.Config.Common.PropertyValues;
 using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 using Fenleno.ExtensionKit.Common.Config.Common.Search;
 using Fenleno.ExtensionKit.Common.Config.Common.Search.Conditions;
@@ -303,12 +302,12 @@ namespace Fenleno.ExtensionKit.Modules.PropertyOperations
 					var src = current == null
 						? null
 						: current.ValueFrom.GetObjects(
-							source: host,
-							vaultSearch: vaultSearch,
-							excludeSource: current.ExcludeSourceFromVaultSearchResults,
-							staticFilters: current.StaticVaultSearchFilters,
-							dynamicFilters: current.DynamicSearchFilters,
-							sort: current.SpecifySearchSort
+							host,
+							vaultSearch,
+							current.ExcludeSourceFromVaultSearchResults,
+							current.StaticVaultSearchFilters,
+							current.DynamicSearchFilters,
+							current.SpecifySearchSort
 						);
 
 

@@ -14,19 +14,21 @@ namespace Fenleno.ExtensionKit.Common.Config.Common
     public static class ValueFromExtObjects
     {
         /// <summary>Specify search: static filter conditions and dynamic conditions (resolved on source) all AND-ed.</summary>
-        public static IEnumerable<ObjVerEx> GetObjects(this ValueFromExt from, ObjVerEx source, ObjVerEx vaultSearch, bool excludeSource,
-            IEnumerable<Filter> staticFilters, IEnumerable<PropertyCondition> dynamicFilters, VaultSearchSort sort)
-            => GetObjects(from, source, vaultSearch, excludeSource, staticFilters, sort, (builder) =>
+        public static IEnumerable<ObjVerEx> GetObjects(this ValueFromExt from, ObjVerEx triggerSource, ObjVerEx vaultSearchResult, bool excludeSourceFromVaultSearchResults,
+            IEnumerable<Filter> staticVaultSearchFilters, IEnumerable<PropertyCondition> dynamicSearchFilters, VaultSearchSort specifySearchSort)
+            => GetObjects(from, triggerSource, vaultSearchResult, excludeSourceFromVaultSearchResults, staticVaultSearchFilters, specifySearchSort, (builder) =>
             {
-                foreach (var c in dynamicFilters ?? Enumerable.Empty<PropertyCondition>())
-                    c?.AddToSearchConditions(builder.Conditions, source);
+                foreach (var c in dynamicSearchFilters ?? Enumerable.Empty<PropertyCondition>())
+                    c?.AddToSearchConditions(builder.Conditions, triggerSource);
             });
 
         /// <summary>Specify search: the dynamic condition groups are OR-ed (conditions inside one group AND-ed).</summary>
-        public static IEnumerable<ObjVerEx> GetObjects(this ValueFromExt from, ObjVerEx source, ObjVerEx vaultSearch, bool excludeSource,
-            IEnumerable<Filter> staticFilters, IEnumerable<DynamicSearchConditions> dynamicFilters, VaultSearchSort sort)
+        public static IEnumerable<ObjVerEx> GetObjects(this ValueFromExt from, ObjVerEx triggerSource, ObjVerEx vaultSearchResult, bool excludeSourceFromVaultSearchResults,
+            IEnumerable<Filter> staticVaultSearchFilters, IEnumerable<DynamicSearchConditions> dynamicSearchFilters, VaultSearchSort specifySearchSort)
         {
-            var groups = dynamicFilters?.Where(g => g?.DynamicVaultSearchConditions?.Any(c => c != null) == true).ToList() ?? new List<DynamicSearchConditions>();
+            var source = triggerSource; var vaultSearch = vaultSearchResult; var excludeSource = excludeSourceFromVaultSearchResults;
+            var staticFilters = staticVaultSearchFilters; var sort = specifySearchSort;
+            var groups = dynamicSearchFilters?.Where(g => g?.DynamicVaultSearchConditions?.Any(c => c != null) == true).ToList() ?? new List<DynamicSearchConditions>();
             if (from != ValueFromExt.Specify || groups.Count == 0)
                 return GetObjects(from, source, vaultSearch, excludeSource, staticFilters, sort, null);
             var found = new List<ObjVerEx>();

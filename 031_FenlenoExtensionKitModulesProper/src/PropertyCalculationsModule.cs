@@ -21,6 +21,7 @@ using Fenleno.ExtensionKit.Modules.PropertyCalculations.Config;
 using Fenleno.ExtensionKit.Modules.PropertyCalculations.Triggers;
 using Fenleno.VAF.Helpers.Extensions;
 using Fenleno.VAF.Helpers.Extensions.PropertyValue;
+using TriggerMatchType = Fenleno.ExtensionKit.Common.Config.Common.TriggerMatchType;
 
 namespace Fenleno.ExtensionKit.Modules.PropertyCalculations
 {
@@ -135,9 +136,9 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations
 					return result;
 
 				UncommittedModification calculatedModification = null;
-				// TriggerMatchType is treated as a flag set. Any value that includes TargetMatched
+				// TriggerMatchType is treated as a flag set. Any value that includes Target
 				// calculates directly on the trigger object.
-				if ((matchType & TriggerMatchType.TargetMatched) != 0)
+				if ((matchType & TriggerMatchType.Target) != 0)
 				{
 					calculatedModification = CalculateWhenTargetMatched(rule, triggerObj, vaultSearch);
 					if (null != calculatedModification)
@@ -145,9 +146,9 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations
 				}
 
 				// This is an equality test, not a flag test. A match type that combines
-				// ChildMatched with other flags does not take the child path, while TargetMatched
+				// Child with other flags does not take the child path, while Target
 				// is tested bitwise above.
-				if (matchType == TriggerMatchType.ChildMatched)
+				if (matchType == TriggerMatchType.Child)
 				{
 					IEnumerable<UncommittedModification> calculatedChildrenModifications = CalculateWhenChildMatched(rule, triggerObj, vaultSearch);
 					List<UncommittedModification> childrenResults = calculatedChildrenModifications?.ToList();
@@ -225,8 +226,10 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations
 			{
 				var trigger = TriggersFactory.CreateTrigger(rule);
 
-				// A rule whose trigger cannot be created, or that has no trigger, never matches.
-				return trigger?.MatchesSource(rule, source) ?? TriggerMatchType.None;
+				// A rule whose trigger cannot be created, or that has no trigger, never matches. A parent or
+				// single-object match calculates on the object itself (Target); a child match recalculates its parents.
+				var match = trigger?.MatchesSource(rule, source);
+				return match == Triggers.TriggerMatchType.Child ? TriggerMatchType.Child : match == Triggers.TriggerMatchType.Parent || match == Triggers.TriggerMatchType.Single ? TriggerMatchType.Target : TriggerMatchType.None;
 			}
 			catch(Exception ex)
 			{
@@ -392,7 +395,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations
 				// With OnlyIfEmpty, nothing is written when every calculated input value is empty.
 				// All() is true on an empty list, so a rule whose inputs resolve to no property
 				// values is also skipped here.
-				if (rule.Update == UpdateOptions.OnlyIfEmpty && calculationPropertyValues.All(p => p.IsEmpty()))
+				if (rule.Update == UpdateOptions.OnlyWhenTargetEmpty && calculationPropertyValues.All(p => p.IsEmpty()))
 				{
 					Logger.Trace("Rule hasn't changed object {Obj}, version {ObjVer}. Calculated value is empty.", matchedObj.TryGetObjIDString(), matchedObj.TryGetObjVerString());
 					return null;
@@ -411,7 +414,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations
 
 				// With OnlyIfNotEmpty, a target whose calculated property already holds a value is
 				// left untouched and no modification is returned.
-				if (rule.Update == UpdateOptions.OnlyIfNotEmpty && !originalValue.IsEmpty())
+				if (rule.Update == UpdateOptions.OnlyWhenSourceNotEmpty && !originalValue.IsEmpty())
 				{
 					Logger.Trace("Rule hasn't changed object {Obj}, version {ObjVer}. Existing value is not empty.", matchedObj.TryGetObjIDString(), matchedObj.TryGetObjVerString());
 					return null;

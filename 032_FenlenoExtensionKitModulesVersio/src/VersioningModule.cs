@@ -69,9 +69,9 @@ namespace Fenleno.ExtensionKit.Modules.Versioning
 
                 var hostObject = triggerObj;
 
-                // Only VaultSearchObject redirects the actions; every other ExecuteOn value acts
+                // Only VaultSearch redirects the actions; every other ExecuteOn value acts
                 // on the trigger object.
-                if (rule.ExecuteOn == Common.Config.Common.ExecuteOn.VaultSearchObject)
+                if (rule.ExecuteOn == Common.Config.Common.ExecuteOn.VaultSearch)
                     hostObject = vaultSearch;
 
                 // The vault search object may be null even when the trigger is not, so the check

@@ -330,7 +330,7 @@ namespace Fenleno.ExcelIntegration.Excel
         }
 
         private ObjectFile GetObjectFile(ObjVerEx obj, string filenameOrWildcard) =>
-            obj?.Vault?.ObjectFileOperations.GetFiles(obj.ObjVer)?.Cast<ObjectFile>().FirstOrDefault(f => ObjectHelpers.FilenameMatchesWildcard(obj, f, filenameOrWildcard));
+            obj?.Vault?.ObjectFileOperations.GetFiles(obj.ObjVer)?.Cast<ObjectFile>().FirstOrDefault(f => ObjectHelpers.FilenameMatchesWildcard(obj, f, new[] { filenameOrWildcard }));
 
         private static SaveFormat GetSaveFormatFromExtension(string fileExtension)
         {

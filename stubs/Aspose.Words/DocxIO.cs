@@ -27,6 +27,7 @@ namespace Aspose.Words
         public static void Load(Document doc, Stream stream, Loading.LoadOptions options)
         {
             var ms = new MemoryStream();
+            if (stream.CanSeek) stream.Position = 0;   // Aspose reads the whole stream, wherever the caller left it
             stream.CopyTo(ms);
             var bytes = ms.ToArray();
             if (OoxmlCrypto.IsCompoundFile(bytes))
@@ -362,6 +363,10 @@ namespace Aspose.Words
                 var name = Regex.Match(xml, "<wp:docPr[^>]*\\bname=\"([^\"]*)\"").Groups[1].Value;
                 if (string.IsNullOrEmpty(name)) name = Regex.Match(xml, "<v:shape [^>]*\\bid=\"([^\"]*)\"").Groups[1].Value;
                 shape.Name = System.Net.WebUtility.HtmlDecode(name);
+                var alt = Regex.Match(xml, "<wp:docPr[^>]*\\bdescr=\"([^\"]*)\"").Groups[1].Value;
+                if (string.IsNullOrEmpty(alt)) alt = Regex.Match(xml, "<v:(?:shape|rect|roundrect|oval|image) [^>]*\\balt=\"([^\"]*)\"").Groups[1].Value;
+                shape.AlternativeText = System.Net.WebUtility.HtmlDecode(alt);
+                shape.Title = System.Net.WebUtility.HtmlDecode(Regex.Match(xml, "<wp:docPr[^>]*\\btitle=\"([^\"]*)\"").Groups[1].Value);
                 if (isText == ShapeType.TextPlainText) shape.TextPath.Text = System.Net.WebUtility.HtmlDecode(Regex.Match(xml, "<v:textpath [^>]*\\bstring=\"([^\"]*)\"").Groups[1].Value);
                 var ext = Regex.Match(xml, "<wp:extent cx=\"(\\d+)\" cy=\"(\\d+)\"");
                 if (ext.Success) { shape.Width = long.Parse(ext.Groups[1].Value) / 12700.0; shape.Height = long.Parse(ext.Groups[2].Value) / 12700.0; }
@@ -475,7 +480,7 @@ namespace Aspose.Words
             foreach (var st in doc.Styles)
             {
                 W.Style ws;
-                if (st.RawXml != null) ws = new W.Style(st.RawXml);
+                if (st.RawXml != null) { ws = new W.Style(st.RawXml); ApplyStyleModel(doc, st, ws); }
                 else
                 {
                     ws = new W.Style
@@ -500,6 +505,24 @@ namespace Aspose.Words
                 styles.AppendChild(ws);
             }
             part.Styles = styles;
+        }
+        /// <summary>Writes the style's current values (possibly edited after loading) over the XML it was read from.</summary>
+        private static void ApplyStyleModel(Document doc, Style st, W.Style ws)
+        {
+            var baseSt = doc.Styles[st.BaseStyleName];
+            if (baseSt != null) ws.BasedOn = new W.BasedOn { Val = baseSt.StyleId };
+            if (st.ParagraphFormat._alignment != null && st.Type == StyleType.Paragraph)
+            {
+                var pp = ws.StyleParagraphProperties ?? (ws.StyleParagraphProperties = new W.StyleParagraphProperties());
+                pp.Justification = new W.Justification { Val = Jc(st.ParagraphFormat.Alignment) };
+            }
+            var rp = ws.StyleRunProperties ?? new W.StyleRunProperties();
+            if (st.Font._name != null) rp.RunFonts = new W.RunFonts { Ascii = st.Font._name, HighAnsi = st.Font._name };
+            if (st.Font._bold != null) rp.Bold = new W.Bold { Val = st.Font._bold.Value };
+            if (st.Font._italic != null) rp.Italic = new W.Italic { Val = st.Font._italic.Value };
+            if (st.Font._color != null && st.Font._color.Value != System.Drawing.Color.Empty) rp.Color = new W.Color { Val = Hex(st.Font._color.Value) };
+            if (st.Font._size != null) rp.FontSize = new W.FontSize { Val = ((int)Math.Round(st.Font._size.Value * 2)).ToString() };
+            if (ws.StyleRunProperties == null && rp.HasChildren) ws.StyleRunProperties = rp;
         }
         private static string WordName(string name) => name != null && Regex.IsMatch(name, "^Heading [1-9]$") ? "heading " + name.Substring(8) : name;
         internal static string Hex(System.Drawing.Color c) => $"{c.R:X2}{c.G:X2}{c.B:X2}";
@@ -737,13 +760,13 @@ namespace Aspose.Words
                 string wpNs = "http://schemas.openxmlformats.org/drawingml/2006/wordprocessingDrawing";
                 string inner;
                 if (s.WrapType == WrapType.Inline)
-                    inner = $@"<wp:inline distT=""0"" distB=""0"" distL=""0"" distR=""0"" xmlns:wp=""{wpNs}""><wp:extent cx=""{cx}"" cy=""{cy}""/><wp:docPr id=""{id}"" name=""{Esc(name)}""/>{graphic}</wp:inline>";
+                    inner = $@"<wp:inline distT=""0"" distB=""0"" distL=""0"" distR=""0"" xmlns:wp=""{wpNs}""><wp:extent cx=""{cx}"" cy=""{cy}""/><wp:docPr id=""{id}"" name=""{Esc(name)}""{(string.IsNullOrEmpty(s.AlternativeText) ? "" : $" descr=\"{Esc(s.AlternativeText)}\"")}{(string.IsNullOrEmpty(s.Title) ? "" : $" title=\"{Esc(s.Title)}\"")}/>{graphic}</wp:inline>";
                 else
                 {
                     string relH = HRel(s.RelativeHorizontalPosition), relV = VRel(s.RelativeVerticalPosition);
                     string posH = s.HorizontalAlignment != HorizontalAlignment.None ? $"<wp:align>{s.HorizontalAlignment.ToString().ToLowerInvariant()}</wp:align>" : $"<wp:posOffset>{(long)Math.Round(s.Left * 12700)}</wp:posOffset>";
                     string posV = s.VerticalAlignment > VerticalAlignment.Default ? $"<wp:align>{s.VerticalAlignment.ToString().ToLowerInvariant()}</wp:align>" : $"<wp:posOffset>{(long)Math.Round(s.Top * 12700)}</wp:posOffset>";
-                    inner = $@"<wp:anchor distT=""0"" distB=""0"" distL=""0"" distR=""0"" simplePos=""0"" relativeHeight=""{Math.Max(1, s.ZOrder) + 251658240}"" behindDoc=""{(s.BehindText ? 1 : 0)}"" locked=""0"" layoutInCell=""1"" allowOverlap=""1"" xmlns:wp=""{wpNs}""><wp:simplePos x=""0"" y=""0""/><wp:positionH relativeFrom=""{relH}"">{posH}</wp:positionH><wp:positionV relativeFrom=""{relV}"">{posV}</wp:positionV><wp:extent cx=""{cx}"" cy=""{cy}""/><wp:effectExtent l=""0"" t=""0"" r=""0"" b=""0""/><wp:wrapNone/><wp:docPr id=""{id}"" name=""{Esc(name)}""/><wp:cNvGraphicFramePr/>{graphic}</wp:anchor>";
+                    inner = $@"<wp:anchor distT=""0"" distB=""0"" distL=""0"" distR=""0"" simplePos=""0"" relativeHeight=""{Math.Max(1, s.ZOrder) + 251658240}"" behindDoc=""{(s.BehindText ? 1 : 0)}"" locked=""0"" layoutInCell=""1"" allowOverlap=""1"" xmlns:wp=""{wpNs}""><wp:simplePos x=""0"" y=""0""/><wp:positionH relativeFrom=""{relH}"">{posH}</wp:positionH><wp:positionV relativeFrom=""{relV}"">{posV}</wp:positionV><wp:extent cx=""{cx}"" cy=""{cy}""/><wp:effectExtent l=""0"" t=""0"" r=""0"" b=""0""/><wp:wrapNone/><wp:docPr id=""{id}"" name=""{Esc(name)}""{(string.IsNullOrEmpty(s.AlternativeText) ? "" : $" descr=\"{Esc(s.AlternativeText)}\"")}{(string.IsNullOrEmpty(s.Title) ? "" : $" title=\"{Esc(s.Title)}\"")}/><wp:cNvGraphicFramePr/>{graphic}</wp:anchor>";
                 }
                 var run = new W.Run();
                 run.InnerXml = $@"<w:drawing xmlns:w=""http://schemas.openxmlformats.org/wordprocessingml/2006/main"">{inner}</w:drawing>";

@@ -67,19 +67,23 @@ namespace MFiles.VAF
         {
             PermanentVault = vaultPersistent ?? throw new ArgumentNullException(nameof(vaultPersistent));
             if (License == null) License = new LicenseManagerBase<object>();
+            ApplicationRunningStatus = ApplicationRunningStatus.starting;
             InitializeApplication(vaultPersistent);
             InitializeTaskManager();
             Subscribe(vaultPersistent);
             StartApplication();
             IsStarted = true;
+            ApplicationRunningStatus = ApplicationRunningStatus.started;
         }
 
         /// <summary>Called by the host when the vault goes offline.</summary>
         public virtual void StopOperations(Vault vaultPersistent)
         {
+            ApplicationRunningStatus = ApplicationRunningStatus.stopping;
             UninitializeApplication(vaultPersistent ?? PermanentVault);
             Unsubscribe();
             IsStarted = false;
+            ApplicationRunningStatus = ApplicationRunningStatus.stopped;
         }
 
         protected virtual void InitializeApplication(Vault vault) { }
@@ -93,6 +97,8 @@ namespace MFiles.VAF
         {
             if (TaskQueueResolver == null) TaskQueueResolver = new TaskQueueResolver(this);
             if (TaskManager == null) TaskManager = CreateTaskManager();
+            foreach (var queueId in TaskQueueResolver.GetQueues())
+                TaskManager.RegisterQueue(queueId);
         }
         /// <summary>Host: runs every due task of every queue now. Returns the tasks that ran (with their State/Result/Error).</summary>
         public virtual List<ApplicationTaskInfo> ProcessTaskQueues(bool includeFuture = false)
@@ -160,11 +166,7 @@ namespace MFiles.VAF
 
         private bool Matches(EventHandlerAttribute a, EventHandlerEnvironment env)
         {
-            if (!string.IsNullOrEmpty(a.ObjectType))
-            {
-                var id = new MFIdentifier(a.ObjectType);
-                if (!id.TryResolve(env.Vault, typeof(ObjType)) || env.ObjVer == null || env.ObjVer.Type != id.ID) return false;
-            }
+            if (a.ObjectType >= 0 && (env.ObjVer == null || env.ObjVer.Type != a.ObjectType)) return false;
             if (!string.IsNullOrEmpty(a.Class))
             {
                 var id = new MFIdentifier(a.Class);

@@ -26,7 +26,7 @@ namespace MFilesAPI
     public enum MFBuiltInPropertyDef
     {
         MFBuiltInPropertyDefNameOrTitle = 0, MFBuiltInPropertyDefCreated = 20, MFBuiltInPropertyDefLastModified = 21,
-        MFBuiltInPropertyDefSingleFileObject = 22, MFBuiltInPropertyDefLastModifiedBy = 23, MFBuiltInPropertyDefCreatedBy = 25,
+        MFBuiltInPropertyDefSingleFileObject = 22, MFBuiltInPropertyDefSingleFile = 22, MFBuiltInPropertyDefLastModifiedBy = 23, MFBuiltInPropertyDefCreatedBy = 25,
         MFBuiltInPropertyDefVersionLabel = 29, MFBuiltInPropertyDefComment = 33, MFBuiltInPropertyDefVersionComment = 33,
         MFBuiltInPropertyDefIsTemplate = 37, MFBuiltInPropertyDefWorkflow = 38, MFBuiltInPropertyDefState = 39,
         MFBuiltInPropertyDefAssignedTo = 44, MFBuiltInPropertyDefCompletedBy = 45, MFBuiltInPropertyDefCollectionMemberDocuments = 46,

@@ -42,7 +42,7 @@ namespace MFilesAPI
         public MFDataType DataType { get; private set; }
 
         /// <summary>The raw value: string, int, long, double, bool, DateTime, Lookup (single) or Lookups (multi).</summary>
-        public object Value
+        public dynamic Value
         {
             get
             {

@@ -25,8 +25,9 @@ namespace Fenleno.ExtensionKit.Tests
         {
             var (logger, target) = NewLogger();
             var source = new ActivitySource("tests");
-            using (ActivitySource.AddActivityListener(new ActivityListener { ShouldListenTo = _ => true, Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.AllData }))
+            using (var listener = new ActivityListener { ShouldListenTo = _ => true, Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.AllData })
             {
+                ActivitySource.AddActivityListener(listener);
                 var op = new Operation(logger, "Import", LogLevel.Info, source, ActivityKind.Internal);
                 op.Dispose();
                 op.Dispose();

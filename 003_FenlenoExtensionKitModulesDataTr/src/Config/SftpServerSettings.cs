@@ -8,7 +8,6 @@ using Fenleno.ExtensionKit.Common.Sftp;
 using Fenleno.ExtensionKit.Common.Sftp.Exceptions;
 using Fenleno.ExtensionKit.Modules.DataTransfer.Common;
 using Fenleno.ExtensionKit.Modules.DataTransfer.Exceptions;
-using Fenleno.ExtensionKit.Modules.DataTransfer.ObjectVersion;
 
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Config
 {

@@ -18,7 +18,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Config
         private ShortcutType shortcutType;
 
         [DataMember(Order = 1, Name = "ShortcutType")]
-        [JsonConfEditor(IsRequired = false, DefaultValue = ShortcutType.DesktopClient, Label = "Type of shortcut", HelpText = "Type of shortcut to create.")]
+        [JsonConfEditor(IsRequired = false, DefaultValue = ShortcutType.MfLink, Label = "Type of shortcut", HelpText = "Type of shortcut to create.")]
         public ShortcutType ShortcutType { get => shortcutType; set => shortcutType = value; }
 
         /// <summary>

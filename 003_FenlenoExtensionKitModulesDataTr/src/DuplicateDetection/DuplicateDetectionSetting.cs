@@ -1,5 +1,6 @@
 using MFiles.VAF.Configuration;
 using System.Collections.Generic;
+using Fenleno.ExtensionKit.Common.Config.Common.DuplicateDetection;
 
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.DuplicateDetection
 {

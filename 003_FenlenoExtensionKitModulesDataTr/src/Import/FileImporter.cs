@@ -293,7 +293,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import
                 }
 
                 return UpdateDuplicate(vault, path, duplicateObject, builder, sfs, sfd, 
-                    Settings?.FileUpdateBehavior ?? FileUpdateBehavior.ToPreviousFileObject);
+                    Settings?.FileUpdateBehavior ?? FileUpdateBehavior.AppendAndReplace);
             }
         }
 
@@ -324,13 +324,13 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import
                     // Skip returns the existing object, so a shortcut to it is still created and
                     // the source files are still deleted.
                     return duplicate;
-                case DuplicateObjectBehavior.Update:
+                case DuplicateObjectBehavior.Overwrite:
                     Logger.Trace("Updating object {DuplicateOriginalObject} from {ImportFile}.",
                         duplicate.ObjVer?.TryGetObjVerString(), path);
                     // The update uses the duplicate's own type and ID. fileUpdateBehavior defaults
-                    // to ToPreviousFileObject when no Settings are present.
+                    // to AppendAndReplace when no Settings are present.
                     return ObjectHelpers.UpdateObject(vault, duplicate.Type, duplicate.ID, builder, sfs, fileUpdateBehavior);
-                case DuplicateObjectBehavior.Import:
+                case DuplicateObjectBehavior.CreateNew:
                     Logger.Trace("Importing object {ImportFile}, although it is a duplicate of object {DuplicateOriginalObject}.",
                         path, duplicate.ObjVer?.TryGetObjVerString());
                     return CreateNewObject(vault, builder, sfs, sfd);

@@ -584,10 +584,10 @@ public abstract class ObjectImporter : ObjectTransferBase<ObjectImportSettings>,
                 // existing vault object, even though nothing is written.
                 created[duplicateKey] = duplicate.ID; 
                 return;
-            case DuplicateObjectBehavior.Update:
+            case DuplicateObjectBehavior.Overwrite:
                 created[duplicateKey] = duplicate.ID;
                 break;
-            case DuplicateObjectBehavior.Import:
+            case DuplicateObjectBehavior.CreateNew:
                 // Import mode creates a new object regardless and stores the new ID under the key,
                 // replacing nothing in the vault.
                 CreateObject(obj, created, duplicateKey, vault, properties);

@@ -11,7 +11,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Mapping
     /// </summary>
     public class MappingSettings
     {
-        public MappingSettings(Import config, MFilesAPI.Vault vault)
+        public MappingSettings(Config.Import config, MFilesAPI.Vault vault)
         {
             Settings = new List<MappingSetting>();
             // A missing config or rule collection just contributes no settings, and the list stays

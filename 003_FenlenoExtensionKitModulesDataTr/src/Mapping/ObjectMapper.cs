@@ -137,7 +137,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Mapping
                 var objType = MapObjectType(settings);
                 var objClass = MapObjectClass(settings);
 
-                DTObject clone = new DTObject(Vault?.GetGUID(), @object.ID, @object.ExternalID, @object.Title, objType, objClass);
+                DTObject clone = new DTObject(Vault?.GetGUID(), @object.ID, @object.ExternalID, @object.Title, objType, @class: objClass);
                 // The file list is a new list, but it holds the same file instances as the source
                 // object.
                 clone.Files = new List<DTObjectFile>();
@@ -149,7 +149,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Mapping
                 clone.Properties = new Dictionary<string, DTProperty>();
                 // Strict mode keeps only the configured target properties; keep-all mode copies
                 // every source property and replaces only those with a working mapping.
-                if (settings.MappingBehavior == MappingBehavior.MapPropertiesStrict)
+                if (settings.MappingBehavior == MappingBehavior.KeepOnlyMappedProperties)
                 {
                     MapConfiguredProperties(@object, settings, clone);
                 }

@@ -22,7 +22,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Common
         /// </summary>
         public static List<List<int>> BuildIntervalGroups(int pageCount, ObjVerEx source, SplitOptionsConfig cfg)
         {
-            var step = cfg.PagesPerSplitType == PagesPerSplitType.Static ? cfg.PagesPerSplit : PropertyHelpers.GetDynamicValue(cfg.DynamicPagesPerSplit, source);
+            var step = cfg.PagesPerSplitType == PageSplitValueType.Static ? cfg.PagesPerSplit : PropertyHelpers.GetDynamicValue(cfg.DynamicPagesPerSplit, source);
             // A zero or negative step, static or read from the object, would never advance the
             // loop; clamping to 1 gives one page per group instead.
             if (step <= 0)

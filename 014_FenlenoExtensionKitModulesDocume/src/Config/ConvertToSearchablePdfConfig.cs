@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using MFiles.VAF.Configuration;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Enums;
+using Fenleno.ExtensionKit.Common.Ocr;
 
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
 {

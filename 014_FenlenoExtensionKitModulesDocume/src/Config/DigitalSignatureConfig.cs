@@ -2,6 +2,7 @@ using System.Runtime.Serialization;
 using MFiles.VAF.Common;
 using Fenleno.ExtensionKit.Common;
 using Fenleno.ExtensionKit.Common.Placeholders;
+using Fenleno.ExtensionKit.Common.Image;
 
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
 {

@@ -173,7 +173,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
         /// Maps the selected Action to its settings object. Adding an action type needs a new
         /// property here and a new case, or the action resolves to null.
         /// </summary>
-        public override Common.Config.Common.ActionSettingsConfig GetActionSettings()
+        public override Fenleno.ExtensionKit.Common.Config.Common.ActionSettingsConfig GetActionSettings()
         {
             // A null Action matches no case and falls through to the null return.
             switch (Action)

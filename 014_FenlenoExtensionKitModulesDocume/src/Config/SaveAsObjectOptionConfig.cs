@@ -82,11 +82,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
 
             // The name is only set from the title when the configured setters left it missing,
             // NULL, empty or blank.
-            var namePropertyValue = pv.Values.GetProperty((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefName);
+            var namePropertyValue = pv.Values.GetProperty((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefNameOrTitle);
 
             if (namePropertyValue?.TypedValue == null ||
                 namePropertyValue.TypedValue.IsNULL() ||
-                namePropertyValue.TypedValue.IsEmpty() ||
+                namePropertyValue.TypedValue.IsUninitialized() ||
                 string.IsNullOrWhiteSpace(namePropertyValue.TypedValue.Value as string))
             {
                 pv.SetTitle(titleToSet, OnNewClass);

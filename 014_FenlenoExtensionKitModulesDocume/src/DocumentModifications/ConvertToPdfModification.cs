@@ -4,7 +4,7 @@ using MFilesAPI;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.Common;
 
-namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications
+namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.Common
 {
     public class ConvertToPdfModification : BaseModification
     {

@@ -48,14 +48,12 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Factories
                         addWatermarkSettings.Watermark,
                         addWatermarkSettings.GetFilenameWildcards(obj),
                         addWatermarkSettings.FromOriginal,
-                        addWatermarkSettings.FileTargetFormat,
                         config);
 
                 case RemoveSignaturesSettingsConfig removeSignaturesSettings:
                     return new RemoveSignaturesStateAction(
                         action.ActAsUser,
                         removeSignaturesSettings.GetFilenameWildcards(obj),
-                        removeSignaturesSettings.RemovalMode,
                         config);
 
                 case RemoveWatermarksSettingsConfig removeWatermarksSettings:
@@ -81,8 +79,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Factories
                     return new ConvertToPdfStateAction(
                         action.ActAsUser,
                         convertToPdfSettings.GetFilenameWildcards(obj),
-                        config,
-                        convertToPdfSettings.HideDocxCommentsInPdf);
+                        config);
 
                 case RestoreFromPdfSettingsConfig restoreFromPdfSettings:
                     return new RestoreOriginalStateAction(

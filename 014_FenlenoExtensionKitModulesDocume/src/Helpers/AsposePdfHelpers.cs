@@ -6,6 +6,7 @@ using Fenleno.ExtensionKit.Common.Config;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Base;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers;
 using System;
+using System.IO;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
@@ -115,6 +116,36 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers
             }
         }
 
+
+        /// <summary>
+        /// Applies overlays that work on the whole document stream (digital signatures) one after the
+        /// other: each reads the PDF from the working stream and writes its result back into it. The
+        /// final document is copied to destFile. Any failure is wrapped in an InvalidOperationException.
+        /// </summary>
+        public static void CreateFile(Stream sourceFile, Stream destFile, IEnumerable<AsposePdfOverlay<Stream>> overlays, Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.ModifiedDocumentInfo docInfo)
+        {
+            try
+            {
+                using (var work = new MemoryStream())
+                {
+                    if (sourceFile.CanSeek) sourceFile.Position = 0;
+                    sourceFile.CopyTo(work);
+
+                    foreach (var overlay in overlays ?? new List<AsposePdfOverlay<Stream>>())
+                    {
+                        work.Position = 0;
+                        overlay?.Draw(work);
+                    }
+
+                    work.Position = 0;
+                    work.CopyTo(destFile);
+                }
+            }
+            catch (Exception e)
+            {
+                throw new InvalidOperationException($"Error constructing PDF file {docInfo?.Filename}.", e);
+            }
+        }
 
         private static void CreatePage(Document originalPdf, Document newPdf, Page originalPage, IEnumerable<AsposePdfOverlay> overlays, int pageNo)
         {

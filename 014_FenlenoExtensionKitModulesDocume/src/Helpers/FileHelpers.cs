@@ -148,7 +148,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers
                 if (objString == null || fileList == null)
                     throw new ArgumentException("Object or object file that is to be deleted is null.");
 
-                var objID = objString.ParseObjIDString();
+                var objID = MFUtils.ParseObjIDString(objString);
                 var objVer = vault?.ObjectOperations?.GetLatestObjVerEx(objID, true);
 
                 objEx = new ObjVerEx(vault, objVer);

@@ -11,6 +11,7 @@ using Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.Comm
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.Docx;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.Pdf;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers;
+using ConvertToPdfModification = Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.Common.ConvertToPdfModification;
 using Fenleno.VAF.Helpers.Extensions;
 
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions

@@ -14,6 +14,8 @@ using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.ActionSettings;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Exceptions;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers;
+using FileHelpers = Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers.FileHelpers;
+using UniqueTmpFileDownloadLocation = Fenleno.ExtensionKit.Common.UniqueTmpFileDownloadLocation;
 using Fenleno.VAF.Helpers.Extensions;
 
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
@@ -45,7 +47,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         private readonly AddOrReplaceFileSettingsConfig _addOrReplaceFileConfig;
         public AddOrReplaceFileSettingsConfig AddOrReplaceFileConfig => _addOrReplaceFileConfig;
 
-        public AddOrReplaceFileStateAction(Common.Config.Common.Impersonation impersonation, AddOrReplaceFileSettingsConfig addOrReplaceFileConfig, IEnumerable<string> filenameWildcards, Config.Configuration config) : base(impersonation, filenameWildcards, config)
+        public AddOrReplaceFileStateAction(Fenleno.ExtensionKit.Common.Config.Common.Impersonation impersonation, AddOrReplaceFileSettingsConfig addOrReplaceFileConfig, IEnumerable<string> filenameWildcards, Config.Configuration config) : base(impersonation, filenameWildcards, config)
         {
             _addOrReplaceFileConfig = addOrReplaceFileConfig;
         }

@@ -11,6 +11,7 @@ using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.ActionSettings;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.Common;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers;
+using FileHelpers = Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers.FileHelpers;
 using Fenleno.VAF.Helpers.Extensions;
 
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions

@@ -358,7 +358,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             // is cleared.
             var propDef = obj.Vault?.PropertyDefOperations?.GetPropertyDef((int)property);
             var typedValue = propDef != null
-                ? ConvertFromNetType.ConvertTo(value, propDef.DataType, vault: obj.Vault, listMatch: true, valueList: propDef.ValueList, isMultiline: true)
+                ? ConvertFromNetType.ConvertTo(value, propDef.DataType, obj.Vault, normalizeWhitespaces: false, valueListID: propDef.ValueList)
                 : null;
 
             return new PropertyValue

@@ -14,6 +14,7 @@ using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.ActionSettings;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Exceptions;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers;
+using FileHelpers = Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers.FileHelpers;
 
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
 {
@@ -367,7 +368,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
 
             if (objectFiles.Count == 1)
             {
-                obj.SaveProperty(MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFile, MFDataType.MFDatatypeBoolean, true);
+                obj.SaveProperty(MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFileObject, MFDataType.MFDatatypeBoolean, true);
             }
         }
 

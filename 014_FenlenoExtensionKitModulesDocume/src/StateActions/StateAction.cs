@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using MFiles.VAF.Common;
 using MFilesAPI;
+using MFilesAPI.Extensions;
 using NLog;
 using Fenleno.ExtensionKit.Common;
 using Fenleno.ExtensionKit.Common.Config.Common;
@@ -31,7 +32,21 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         private readonly IEnumerable<string> _filenameWildcards;
         private readonly Impersonation _impersonation;
 
-        protected abstract string ExecuteModifications(Vault vault, ObjVer obj, ObjectFile objFile, string file, out ObjectFile[] createdFiles, out string newTitle, out List<MFilesAPI.PropertyValue> propertyValues);
+        protected virtual string ExecuteModifications(Vault vault, ObjVer obj, ObjectFile objFile, string file, out ObjectFile[] createdFiles, out string newTitle, out List<MFilesAPI.PropertyValue> propertyValues)
+        {
+            // Actions written on streams: the file is read into a stream and the result is written beside it.
+            var docInfo = new Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.ModifiedDocumentInfo(Path.GetFileNameWithoutExtension(file), Path.GetExtension(file).TrimStart('.'));
+            Stream output;
+            using (var input = new MemoryStream(File.ReadAllBytes(file)))
+                output = ExecuteModifications(vault, obj, objFile, input, out createdFiles, out newTitle, out propertyValues, docInfo);
+            if (output == null) return null;
+            var outFile = Path.Combine(Path.GetDirectoryName(file), docInfo.Filename + "." + (docInfo.NewExtension ?? docInfo.Extension));
+            using (output) { output.Position = 0; using (var fs = File.Create(outFile)) output.CopyTo(fs); }
+            return outFile;
+        }
+
+        protected virtual Stream ExecuteModifications(Vault vault, ObjVer obj, ObjectFile objFile, Stream file, out ObjectFile[] createdFiles, out string newTitle, out List<MFilesAPI.PropertyValue> propertyValues, Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.ModifiedDocumentInfo docInfo)
+            => throw new NotSupportedException(GetType().Name + " works on files.");
 
         public Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.Configuration Config => _config;
         public IEnumerable<string> FilenameWildcards => _filenameWildcards;
@@ -352,6 +367,19 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                     return new Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.Txt.ConvertToPdfModification(Config).Execute(vault, obj, objFile, file, out _);
                 default:
                     return new Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.Common.ConvertToPdfModification(Config).Execute(vault, obj, objFile, file, out _);
+            }
+        }
+
+        protected Stream ConvertToPdf(Vault vault, ObjVer obj, ObjectFile objFile, Stream file, Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.ModifiedDocumentInfo docInfo)
+        {
+            using (var tmp = new UniqueTmpFileDownloadLocation() { CleanDirectoryOnDisposal = true })
+            {
+                var path = Path.Combine(tmp.Directory.FullName, docInfo.Filename + "." + docInfo.Extension);
+                using (var fs = File.Create(path)) { file.Position = 0; file.CopyTo(fs); }
+                var pdf = ConvertToPdf(vault, obj, objFile, path);
+                if (pdf == null) return null;
+                docInfo.NewExtension = "pdf";
+                return new MemoryStream(File.ReadAllBytes(pdf));
             }
         }
 

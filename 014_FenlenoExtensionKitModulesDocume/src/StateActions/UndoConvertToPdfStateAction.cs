@@ -7,7 +7,6 @@ using MFilesAPI;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers;
 using MFiles.VAF.Extensions;
 using Aspose.Words;
-using Fenleno.ExtensionKit.Common.MFiles;
 using Fenleno.ExtensionKit.Common.Services;
 using Fenleno.ExtensionKit.Common.Exceptions;
 using Document = Aspose.Pdf.Document;

@@ -6,7 +6,6 @@ using MFiles.VAF.Configuration;
 using Fenleno.ExtensionKit.Common;
 using Fenleno.ExtensionKit.Common.Config.Common;
 using Fenleno.ExtensionKit.Common.Config.Common.Rules;
-using Fenleno.ExtensionKit.Common.Lookups;
 
 namespace Fenleno.ExtensionKit.Modules.Orchestrator.Config
 {

@@ -11,7 +11,6 @@ using Fenleno.ExtensionKit.Common.VaultModifications;
 using Fenleno.ExtensionKit.Modules.WordWriter.Config;
 using Fenleno.ExtensionKit.Modules.WordWriter.Config.InsertMFilesValues;
 using Fenleno.ExtensionKit.Modules.WordWriter.Config.InsertTable;
-using Document = MFilesAPI.Document;
 using File = System.IO.File;
 using MFFileFormat = MFilesAPI.MFFileFormat;
 using Fenleno.WordIntegration.Word;

@@ -42,7 +42,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Config
         [JsonConfEditor(
             Label = "Update option",
             IsRequired = false,
-            DefaultValue = UpdateOptions.AlwaysOverride,
+            DefaultValue = UpdateOptions.Always,
             Hidden = true,
             ShowWhen = ".parent._children{.key == 'ConfigurationMode' && .value == 'Advanced' }",
             HelpText = "This flag indicates under which condition this rule will be executed.\n1. Always.\n2. Only when target is empty (do not override).\n3. Only when calculated value is not empty (do not update with empty value).")]
@@ -65,7 +65,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Config
         [JsonConfEditor(
             Label = "Calculate property on",
             IsRequired = false,
-            DefaultValue = ExecuteOn.Trigger,
+            DefaultValue = ExecuteOn.TriggerObject,
             Hidden = true,
             ShowWhen = ".parent._children{ .key == 'ConfigurationMode' && .value == 'Advanced' }",
             HelpText = "Object to set calculated property on.")]
@@ -138,18 +138,18 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Config
         /// </summary>
         [IgnoreDataMember]
 		public override ExecutionMode ExecutionMode => Mode == Mode.SingleObject
-            ? ExecutionMode.WithoutVaultAccess
-			: ExecutionMode.WithParentChildrenMultiple;
+            ? ExecutionMode.EventHandler
+			: ExecutionMode.Background;
 
 		/// <summary>
 		/// Failures inside the rule are reported as exceptions thrown by the rule, while bad
 		/// property settings are reported as invalid parameters.
 		/// </summary>
 		[IgnoreDataMember]
-		public override ErrorHandlingBehaviour ErrorHandlingBehaviour => ErrorHandlingBehaviour.ExceptionThrownInRule;
+		public override ErrorHandlingBehaviour ErrorHandlingBehaviour => ErrorHandlingBehaviour.Stop;
 
 		[IgnoreDataMember]
-		public override ErrorHandlingBehaviour PropertyErrorHandlingBehaviour => ErrorHandlingBehaviour.InvalidParameters;
+		public override ErrorHandlingBehaviour PropertyErrorHandlingBehaviour => ErrorHandlingBehaviour.Stop;
         
         #endregion Rule type members
 
@@ -281,7 +281,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Config
 
             // For VaultObject the calculation target comes from the caller's search result, not
             // from walking relationships, so no reference lookup happens.
-            if (ParentType == ExecuteOn.VaultObject)
+            if (ParentType == ExecuteOn.VaultSearch)
             {
                 return new List<ObjVerEx> { vaultSearchResult };
             }
@@ -385,7 +385,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Config
 		{
 			try
 			{
-				var vaultOps = (vault as IVault)?.PropertyDefOperations;
+				var vaultOps = (vault as Vault)?.PropertyDefOperations;
 				return vaultOps?.GetPropertyDef(CalculatedProp?.ID ?? -1);
 			}
 			catch (Exception e)
@@ -407,7 +407,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Config
                     // failing.
                     if (propId?.IsIDAvailable == true)
                     {
-                        propDefs[propId.ID] = (vault as IVault)?.PropertyDefOperations?.GetPropertyDef(propId.ID);
+                        propDefs[propId.ID] = (vault as Vault)?.PropertyDefOperations?.GetPropertyDef(propId.ID);
                     }
                 }
             }

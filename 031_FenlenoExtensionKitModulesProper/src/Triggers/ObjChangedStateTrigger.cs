@@ -18,7 +18,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Triggers
         public override bool MatchesSource(TriggerBasedRule rule, ObjVerEx source)
         {
             if (rule is PropertyCalculationRule pcr)
-                return MatchesSource(pcr, source) != TriggerMatchType.NoMatch;
+                return MatchesSource(pcr, source) != TriggerMatchType.None;
 
             return false;
         }
@@ -26,12 +26,12 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Triggers
         public override TriggerMatchType MatchesSource(PropertyCalculationRule rule, ObjVerEx obj)
         {
             if (rule == null || !rule.Enabled)
-                return TriggerMatchType.NoMatch;
+                return TriggerMatchType.None;
 
             // The state-change test runs before the condition checks, so an unchanged state never
             // reaches the more expensive object matching.
             if (!HasChangedState(rule, obj))
-                return TriggerMatchType.NoMatch;
+                return TriggerMatchType.None;
 
             return base.MatchesSource(rule, obj);
         }

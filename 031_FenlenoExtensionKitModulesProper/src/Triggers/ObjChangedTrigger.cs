@@ -17,7 +17,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Triggers
         public override bool MatchesSource(TriggerBasedRule rule, ObjVerEx source)
         {
             if (rule is PropertyCalculationRule pcr)
-                return MatchesSource(pcr, source) != TriggerMatchType.NoMatch;
+                return MatchesSource(pcr, source) != TriggerMatchType.None;
 
             return false;
         }
@@ -25,12 +25,12 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Triggers
         public override TriggerMatchType MatchesSource(PropertyCalculationRule rule, ObjVerEx obj)
         {
             if (rule == null || !rule.Enabled)
-                return TriggerMatchType.NoMatch;
+                return TriggerMatchType.None;
 
             // Filtering on monitored properties first keeps edits to unrelated properties from
             // firing the rule.
             if (!MatchesMonitoredProperties(rule, obj)) 
-                return TriggerMatchType.NoMatch;
+                return TriggerMatchType.None;
 
             return base.MatchesSource(rule, obj);
         }

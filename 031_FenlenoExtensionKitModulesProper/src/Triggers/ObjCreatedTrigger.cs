@@ -15,7 +15,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Triggers
         public override bool MatchesSource(TriggerBasedRule rule, MFiles.VAF.Common.ObjVerEx source)
         {
             if (rule is PropertyCalculationRule pcr)
-                return MatchesSource(pcr, source) != TriggerMatchType.NoMatch;
+                return MatchesSource(pcr, source) != TriggerMatchType.None;
 
             return false;
         }
@@ -23,11 +23,11 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Triggers
         public override TriggerMatchType MatchesSource(PropertyCalculationRule rule, MFiles.VAF.Common.ObjVerEx obj)
         {
             if (rule == null || !rule.Enabled)
-                return TriggerMatchType.NoMatch;
+                return TriggerMatchType.None;
 
             // Objects that were not just created stop here, before any condition is evaluated.
             if (!IsCreated(rule, obj))
-                return TriggerMatchType.NoMatch;
+                return TriggerMatchType.None;
 
             return base.MatchesSource(rule, obj);
         }

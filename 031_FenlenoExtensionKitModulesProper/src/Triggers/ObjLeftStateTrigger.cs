@@ -16,7 +16,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Triggers
         public override bool MatchesSource(TriggerBasedRule rule, MFiles.VAF.Common.ObjVerEx source)
         {
             if (rule is PropertyCalculationRule pcr)
-                return MatchesSource(pcr, source) != TriggerMatchType.NoMatch;
+                return MatchesSource(pcr, source) != TriggerMatchType.None;
 
             return false;
         }
@@ -24,12 +24,12 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Triggers
         public override TriggerMatchType MatchesSource(PropertyCalculationRule rule, MFiles.VAF.Common.ObjVerEx obj)
         {
             if (rule == null || !rule.Enabled)
-                return TriggerMatchType.NoMatch;
+                return TriggerMatchType.None;
 
             // Only leaving a state counts here; entering or changing state is handled by the
             // sibling triggers.
             if (!HasLeftState(rule, obj))
-                return TriggerMatchType.NoMatch;
+                return TriggerMatchType.None;
 
             return base.MatchesSource(rule, obj);
         }

@@ -16,7 +16,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Triggers
         public override bool MatchesSource(TriggerBasedRule rule, MFiles.VAF.Common.ObjVerEx source)
         {
             if (rule is PropertyCalculationRule pcr)
-                return MatchesSource(pcr, source) != TriggerMatchType.NoMatch;
+                return MatchesSource(pcr, source) != TriggerMatchType.None;
 
             return false;
         }
@@ -24,15 +24,15 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Triggers
         public override TriggerMatchType MatchesSource(PropertyCalculationRule rule, MFiles.VAF.Common.ObjVerEx source)
         {
             if (rule == null || !rule.Enabled)
-                return TriggerMatchType.NoMatch;
+                return TriggerMatchType.None;
 
             // A save that changed no property returns NoMatch before the monitored-property check
             // runs.
-            if (!HasAnyPropertyChanged(rule, source)) return TriggerMatchType.NoMatch;
+            if (!HasAnyPropertyChanged(rule, source)) return TriggerMatchType.None;
 
             // Even when properties changed, the rule fires only if the changed ones are among
             // those the rule monitors.
-            if (!MatchesMonitoredProperties(rule, source)) return TriggerMatchType.NoMatch;
+            if (!MatchesMonitoredProperties(rule, source)) return TriggerMatchType.None;
 
             return base.MatchesSource(rule, source);
         }

@@ -16,7 +16,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Triggers
         {
             // Rules of any other type never match, since only PropertyCalculationRule carries the
             // mode and object conditions used below.
-            return rule is PropertyCalculationRule pcr && MatchesSource(pcr, source) != TriggerMatchType.NoMatch;
+            return rule is PropertyCalculationRule pcr && MatchesSource(pcr, source) != TriggerMatchType.None;
         }
 
         /// <summary>
@@ -25,25 +25,25 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Triggers
         public virtual TriggerMatchType MatchesSource(PropertyCalculationRule rule, MFiles.VAF.Common.ObjVerEx source)
         {
             if (rule == null || !rule.Enabled)
-                return TriggerMatchType.NoMatch;
+                return TriggerMatchType.None;
 
             // Order matters: in ParentChildren mode the parent (TriggerObj) conditions win over
             // the children conditions, so a source matching both is reported as
-            // MatchParentConditions.
+            // Parent.
             if (MatchesParentObjectConditions(rule, source))
-                return TriggerMatchType.MatchParentConditions;
+                return TriggerMatchType.Parent;
 
             // Reached only when the source did not match the parent conditions; the source is then
             // treated as a child object.
             if (MatchesChildrenObjectConditions(rule, source))
-                return TriggerMatchType.MatchChildrenConditions;
+                return TriggerMatchType.Child;
 
             // Checked last; it succeeds only in SingleObject mode, so it never competes with the
             // two ParentChildren results.
             if (MatchesSingleObjectConditions(rule, source)) 
-                return TriggerMatchType.MatchObjConditions;
+                return TriggerMatchType.Single;
 
-            return TriggerMatchType.NoMatch;
+            return TriggerMatchType.None;
         }
 
         /// <summary>

@@ -17,21 +17,21 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Triggers
             var trigger = rule?.Trigger;
             switch (trigger)
             {
-                case Trigger.ObjCreated:
+                case Trigger.ObjectCreated:
                     return new ObjCreatedTrigger();
-                case Trigger.ObjEnterState:
+                case Trigger.ObjectEnteredState:
                     return new ObjEnteredStateTrigger();
-                case Trigger.ObjChangedState:
+                case Trigger.ObjectChangedState:
                     return new ObjChangedStateTrigger();
-                case Trigger.ObjLeftState:
+                case Trigger.ObjectLeftState:
                     return new ObjLeftStateTrigger();
-                case Trigger.OnDemand:
+                case Trigger.Orchestrated: case Trigger.Scheduled: case Trigger.RunOnce:
                     return new OnDemandTrigger();
-                case Trigger.ObjOnComment:
+                case Trigger.OnComment:
                     return new ObjOnCommentTrigger();
-                case Trigger.ObjChanged:
+                case Trigger.ObjectChanged:
                     return new ObjChangedTrigger();
-                case Trigger.ObjMetadataChanged:
+                case Trigger.ObjectMetadataChanged:
                     return new ObjMetadataChangedTrigger();
                 // Any trigger value not listed here, including a missing rule, is rejected with an
                 // exception instead of being silently skipped.

@@ -38,9 +38,9 @@ namespace Fenleno.ExtensionKit.Modules.Versioning.Actions
             {
                 case NewNumberingValueType.Static:
                     return config.CalculateStaticVersion();
-                case NewNumberingValueType.Max:
+                case NewNumberingValueType.Numbered:
                 {
-                    // Max mode looks up the highest existing value of this property in the vault
+                    // Numbered mode looks up the highest existing value of this property in the vault
                     // before stepping to the next.
                     var maxVersionNumber = ((NumberingConfig)config).GetMaxFromVault(obj, this.Property);
                     return config.Next(maxVersionNumber, obj, this.Property);

@@ -20,7 +20,7 @@ namespace Fenleno.ExtensionKit.Modules.Versioning.Config
         ///  Specify whether extension method result will update property on trigger source object or vault search result object.
         /// </summary>
         [DataMember(Order = 19, Name = "ExecuteOn")]
-        [JsonConfEditor(Label = "Execute on", IsRequired = false, DefaultValue = ExecuteOn.SourceObject, HelpText = "Specify whether extension method result will update property on trigger source object or vault search result object.", Hidden = true, ShowWhen = ".parent._children{.key == 'ConfigurationMode' && .value == 'Advanced' }")]
+        [JsonConfEditor(Label = "Execute on", IsRequired = false, DefaultValue = ExecuteOn.TriggerObject, HelpText = "Specify whether extension method result will update property on trigger source object or vault search result object.", Hidden = true, ShowWhen = ".parent._children{.key == 'ConfigurationMode' && .value == 'Advanced' }")]
         public ExecuteOn ExecuteOn { get; set; }
 
         /// <summary>
@@ -47,13 +47,13 @@ namespace Fenleno.ExtensionKit.Modules.Versioning.Config
         /// Not used.
         /// </summary>
         [IgnoreDataMember]
-        public override ErrorHandlingBehaviour ErrorHandlingBehaviour { get; } = ErrorHandlingBehaviour.Throw;
+        public override ErrorHandlingBehaviour ErrorHandlingBehaviour { get; } = ErrorHandlingBehaviour.Stop;
 
         /// <summary>
         /// Not used.
         /// </summary>
         [IgnoreDataMember]
-        public override ErrorHandlingBehaviour PropertyErrorHandlingBehaviour { get; } = ErrorHandlingBehaviour.Skip;
+        public override ErrorHandlingBehaviour PropertyErrorHandlingBehaviour { get; } = ErrorHandlingBehaviour.Continue;
     }
 
     /// <summary>

@@ -24,6 +24,18 @@ namespace MFiles.VAF.AppTasks
             Id = id;
             Vault = permanentVault;
             TransactionRunner = transactionRunner;
+            if (permanentVault?.ApplicationTaskOperations != null)
+                permanentVault.ApplicationTaskOperations.TaskQueueDestroyed += (sender, queueId) => DropQueue(queueId);
+        }
+
+        /// <summary>The server destroyed the queue: its tasks and settings go.</summary>
+        private void DropQueue(string queueId)
+        {
+            lock (sync)
+            {
+                tasks.RemoveAll(t => string.Equals(t.QueueID, queueId, StringComparison.OrdinalIgnoreCase));
+                queues.Remove(queueId ?? "");
+            }
         }
 
         public VaultApplicationBase VaultApplication { get; }
@@ -46,6 +58,7 @@ namespace MFiles.VAF.AppTasks
                 {
                     if (CurrentResolver?.GetQueues().Contains(queueId, StringComparer.OrdinalIgnoreCase) != true) return null;
                     q = queues[queueId] = new TaskQueue(queueId, new TaskQueueSettings());
+                    Vault?.ApplicationTaskOperations?.RegisterTaskQueue(queueId);
                 }
                 return q;
             }
@@ -54,6 +67,7 @@ namespace MFiles.VAF.AppTasks
         {
             lock (sync) if (!queues.ContainsKey(queueId)) queues[queueId] = new TaskQueue(queueId, settings ?? new TaskQueueSettings());
             CurrentResolver?.AddQueue(queueId);
+            Vault?.ApplicationTaskOperations?.RegisterTaskQueue(queueId);
         }
 
         /// <summary>Queues a task; returns its id.</summary>

@@ -12,8 +12,8 @@ namespace MFiles.VAF.Common
     {
         public EventHandlerAttribute(MFEventHandlerType eventType) { EventType = eventType; }
         public MFEventHandlerType EventType { get; }
-        /// <summary>Object type alias or ID ("" = any).</summary>
-        public string ObjectType { get; set; }
+        /// <summary>Object type ID (-1 = any); callers pass the ID.</summary>
+        public int ObjectType { get; set; } = -1;
         /// <summary>Class alias or ID ("" = any).</summary>
         public string Class { get; set; }
         /// <summary>Free event name (advanced handlers).</summary>

@@ -1,7 +1,7 @@
 // Stand-in for two VAF helpers the parts call (added by helper "notify", written from the callers in 004/007/011/026/
 // 012, 007 triggers): SearchConditions.AddPropertyCondition(propertyDef, conditionType, typedValue | dataType+value)
-// (also called as SearchConditionsExtender.AddPropertyCondition(conditions, ...)), and SearchConditionsJA.IsMatch(obj, thisVersion[,
-// timeout]): whether an object meets a configured condition list, checked by a real search in the vault.
+// (also called as SearchConditionsExtender.AddPropertyCondition(conditions, ...)), and SearchConditionsJA.IsMatch(obj, returnIfNoConditions[,
+// timeout]) (026 names the bool): whether an object meets a configured condition list, checked by a real search in the vault.
 using MFiles.VAF.Configuration.JsonAdaptor;
 using MFilesAPI;
 
@@ -30,16 +30,16 @@ namespace MFiles.VAF.Common
     public static class SearchConditionsJAExtensions
     {
         /// <summary>
-        /// True when the object meets every condition. thisVersion: check the given version (else the latest one);
+        /// True when the object (this version) meets every condition; an empty condition list gives returnIfNoConditions.
         /// searchTimeoutInSeconds is accepted for the callers' sake (the in-memory search does not time out).
         /// </summary>
-        public static bool IsMatch(this SearchConditionsJA conditions, ObjVerEx obj, bool thisVersion, int searchTimeoutInSeconds = 0)
+        public static bool IsMatch(this SearchConditionsJA conditions, ObjVerEx obj, bool returnIfNoConditions, int searchTimeoutInSeconds = 0)
         {
             if (conditions == null || obj?.Vault == null || obj.ObjVer == null)
                 return false;
-            var objVer = new ObjVer();
-            objVer.SetIDs(obj.ObjVer.Type, obj.ObjVer.ID, thisVersion ? obj.ObjVer.Version : -1);
-            return conditions.IsMatch(obj.Vault, objVer);
+            if (conditions.Count == 0)
+                return returnIfNoConditions;
+            return conditions.IsMatch(obj.Vault, obj.ObjVer);
         }
     }
 }

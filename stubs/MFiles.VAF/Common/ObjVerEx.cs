@@ -97,7 +97,7 @@ namespace MFiles.VAF.Common
         public ObjectFiles Files => Info?.Files;
 
         /// <summary>The versions of the object, oldest first.</summary>
-        public List<ObjVerEx> History => Vault.ObjectOperations.GetHistory(ObjID).Select(v => new ObjVerEx(Vault, v)).OrderBy(v => v.ObjVer.Version).ToList();
+        public IEnumerable<ObjVerEx> History => Vault.ObjectOperations.GetHistory(ObjID).Select(v => new ObjVerEx(Vault, v)).OrderBy(v => v.ObjVer.Version).ToList();
 
         /// <summary>The previous version (from the event when there is one), or null for the first version.</summary>
         public ObjVerEx PreviousVersion

@@ -2,6 +2,7 @@ using MFiles.VAF.Configuration;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.Modules.DataTransfer.DuplicateDetection;
+using Fenleno.ExtensionKit.Common.Config.Common.DuplicateDetection;
 
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Config.DuplicateDetection
 {

@@ -29,7 +29,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Config.Mapping
         [JsonConfIntegerEditor(Label = "Id",
             HelpText = "Id.",
             IsRequired = false,
-            Min = 0L)]
+            Min = 0)]
         public int? Id { get; set; }
 
         [DataMember(Order = 13, Name = "Name")]

@@ -119,6 +119,16 @@ namespace Fenleno.ExtensionKit.Module.Modules.PropertyBased
         }
 
         /// <summary>
+        /// Before check-in dispatch of VaultApplication (VaultApplication.11): the configured rules run on the
+        /// version being checked in, so the calculated values are saved with it.
+        /// </summary>
+        public virtual void BeforeCheckInEventHandler(EventHandlerEnvironment env)
+        {
+            if (env?.ObjVerEx == null) return;
+            ExecuteInEventHandler(env.ObjVerEx, Config?.Rules, env.CurrentUserID);
+        }
+
+        /// <summary>
         /// Vault extension method entry ("{Key}Rule"): the input names the trigger object, the properties and the user.
         /// Returns "True" when properties were changed, "False" when not, empty when no rule applies.
         /// </summary>

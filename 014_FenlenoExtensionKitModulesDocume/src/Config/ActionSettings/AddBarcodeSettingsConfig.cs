@@ -30,5 +30,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.ActionSettings
         [DataMember(Order = 11, Name = "Barcodes")]
         [JsonConfEditor(Label = "Barcodes", ChildName = "Barcode")]
         public IEnumerable<BarcodeConfig> Barcode { get; set; } = new List<BarcodeConfig>();
+
+        /// <summary>
+        /// The wildcards with their placeholders expanded on the given object.
+        /// </summary>
+        public IEnumerable<string> GetFilenameWildcards(MFiles.VAF.Common.ObjVerEx obj)
+            => System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(FilenameWildcards, w => obj?.ExpandPlaceholderText(w) ?? w));
     }
 }

@@ -32,5 +32,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.ActionSettings
         [DataMember(Order = 11, Name = "BlankPage")]
         [JsonConfEditor(Label = "BlankPage")]
         public BlankPageConfig BlankPage { get; set; } = null;
+
+        /// <summary>
+        /// The wildcards with their placeholders expanded on the given object.
+        /// </summary>
+        public IEnumerable<string> GetFilenameWildcards(MFiles.VAF.Common.ObjVerEx obj)
+            => System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(FilenameWildcards, w => obj?.ExpandPlaceholderText(w) ?? w));
     }
 }

@@ -43,5 +43,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.ActionSettings
         [JsonConfEditor(Label = "Signatures", ChildName = "Signature")]
         public IEnumerable<SignatureConfig> Signature { get; set; } = new List<SignatureConfig>();
         #endregion
+
+        /// <summary>
+        /// The wildcards with their placeholders expanded on the given object.
+        /// </summary>
+        public IEnumerable<string> GetFilenameWildcards(MFiles.VAF.Common.ObjVerEx obj)
+            => System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(FilenameWildcards, w => obj?.ExpandPlaceholderText(w) ?? w));
     }
 }

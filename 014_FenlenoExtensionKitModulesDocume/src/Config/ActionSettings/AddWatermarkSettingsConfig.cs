@@ -71,5 +71,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.ActionSettings
         [DataMember(Order = 11, Name = "Watermarks")]
         [JsonConfEditor(Label = "Watermarks", ChildName = "Watermark")]
         public IEnumerable<WatermarkConfig> Watermark { get; set; } = new List<WatermarkConfig>();
+
+        /// <summary>
+        /// The wildcards with their placeholders expanded on the given object.
+        /// </summary>
+        public IEnumerable<string> GetFilenameWildcards(MFiles.VAF.Common.ObjVerEx obj)
+            => System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(FilenameWildcards, w => obj?.ExpandPlaceholderText(w) ?? w));
     }
 }

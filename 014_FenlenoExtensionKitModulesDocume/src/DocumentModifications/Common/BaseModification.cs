@@ -19,6 +19,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
     public abstract class BaseModification
     {
         private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
+        protected static readonly Logger Log = LogManager.GetCurrentClassLogger();
 
         private readonly Configuration _config;
         public Configuration Config => _config;
@@ -51,7 +52,39 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
             return Modify(vault, obj, objFile, file, out createdFiles);
         }
 
-        protected abstract string Modify(Vault vault, ObjVer obj, ObjectFile objFile, string file, out ObjectFile[] createdObjectFiles);
+        protected virtual string Modify(Vault vault, ObjVer obj, ObjectFile objFile, string file, out ObjectFile[] createdObjectFiles)
+        {
+            // Modifications written on streams: the file is read into a stream and the result is written beside it.
+            var docInfo = new Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.ModifiedDocumentInfo(Path.GetFileNameWithoutExtension(file), Path.GetExtension(file).TrimStart('.'));
+            Stream output;
+            using (var input = new MemoryStream(File.ReadAllBytes(file)))
+                output = Modify(vault, obj, objFile, input, out createdObjectFiles, docInfo);
+            if (output == null) return null;
+            var outFile = Path.Combine(Path.GetDirectoryName(file), docInfo.Filename + "." + (docInfo.NewExtension ?? docInfo.Extension));
+            using (output) { output.Position = 0; using (var fs = File.Create(outFile)) output.CopyTo(fs); }
+            return outFile;
+        }
+
+        public Stream Execute(Vault vault, ObjVer obj, ObjectFile objFile, Stream file, out ObjectFile[] createdFiles, Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.ModifiedDocumentInfo docInfo)
+        {
+            if (file == null) throw new ArgumentNullException("file", "File to be modified must exist.");
+            Validate(vault, obj, objFile, docInfo?.Filename + "." + docInfo?.Extension);
+            return Modify(vault, obj, objFile, file, out createdFiles, docInfo);
+        }
+
+        protected virtual Stream Modify(Vault vault, ObjVer obj, ObjectFile objFile, Stream file, out ObjectFile[] createdObjectFiles, Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.ModifiedDocumentInfo docInfo)
+        {
+            // Modifications written on file paths: the stream is written to a temporary file first.
+            using (var tmp = new UniqueTmpFileDownloadLocation { CleanDirectoryOnDisposal = true })
+            {
+                var path = Path.Combine(tmp.Directory.FullName, docInfo.Filename + "." + docInfo.Extension);
+                using (var fs = File.Create(path)) { file.Position = 0; file.CopyTo(fs); }
+                var result = Modify(vault, obj, objFile, path, out createdObjectFiles);
+                if (result == null) return null;
+                docInfo.NewExtension = Path.GetExtension(result).TrimStart('.');
+                return new MemoryStream(File.ReadAllBytes(result));
+            }
+        }
 
         #region MERGE MODIFICATION HELPERS
 
@@ -146,7 +179,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
 
                 // A single-file object cannot take a second file, so in these merge modes it is
                 // switched to a multi-file object before adding.
-                if (checkedOutObj.GetProperty((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFileObject).GetValue<bool>())
+                if (true.Equals(checkedOutObj.GetProperty((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFileObject)?.TypedValue?.Value))
                 {
                     switch (mergeMode)
                     {
@@ -168,6 +201,49 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
             {
                 tempLocation?.Dispose();
             }
+        }
+        /// <summary>
+        /// Adds the file to the (checked-out) source object, switching a single-file object to a
+        /// multi-file one first, and returns the new object file found by title.
+        /// </summary>
+        public static ObjectFile AddObjectFileToExisting(ObjVerEx sourceObject, ObjectFile objectFile, Fenleno.ExtensionKit.Common.VaultModifications.ObjectFileToAdd file)
+        {
+            if (sourceObject == null || file?.File == null) return null;
+            var vault = sourceObject.Vault;
+            using (var tempLocation = new UniqueTmpFileDownloadLocation { CleanDirectoryOnDisposal = true })
+            {
+                var path = WriteToTemp(tempLocation, file);
+                if (true.Equals(sourceObject.GetProperty((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFileObject)?.TypedValue?.Value))
+                    vault.ObjectOperations.SetSingleFileObject(sourceObject.ObjVer, false);
+                var fileVer = vault.ObjectFileOperations.AddFile(sourceObject.ObjVer, file.Title, file.Extension, path);
+                return vault.ObjectFileOperations.GetFiles(sourceObject.ObjVer)?.Cast<ObjectFile>()
+                    .FirstOrDefault(f => f?.ID == fileVer?.ID);
+            }
+        }
+
+        /// <summary>
+        /// Creates and checks in a new object of the given type with the properties and files.
+        /// </summary>
+        public static ObjVerEx CreateNewObjectWithFiles(Vault vault, int type, PropertyValues props, IEnumerable<Fenleno.ExtensionKit.Common.VaultModifications.ObjectFileToAdd> files)
+        {
+            if (vault == null) throw new ArgumentNullException("vault");
+            var fileList = files?.Where(f => f?.File != null).ToList() ?? new List<Fenleno.ExtensionKit.Common.VaultModifications.ObjectFileToAdd>();
+            using (var tempLocation = new UniqueTmpFileDownloadLocation { CleanDirectoryOnDisposal = true })
+            {
+                var sourceFiles = new SourceObjectFiles();
+                foreach (var f in fileList)
+                    sourceFiles.AddFile(f.Title, f.Extension, WriteToTemp(tempLocation, f));
+                var created = vault.ObjectOperations.CreateNewObjectEx(type, props, sourceFiles, fileList.Count == 1, true);
+                return new ObjVerEx(vault, created.ObjVer);
+            }
+        }
+
+        private static string WriteToTemp(UniqueTmpFileDownloadLocation tempLocation, Fenleno.ExtensionKit.Common.VaultModifications.ObjectFileToAdd file)
+        {
+            var path = Path.Combine(tempLocation.Directory.FullName, Guid.NewGuid().ToString("N") + "." + file.Extension);
+            if (file.File.CanSeek) file.File.Position = 0;
+            using (var fs = File.Create(path)) file.File.CopyTo(fs);
+            return path;
         }
         #endregion MERGE MODIFICATION HELPERS
     }

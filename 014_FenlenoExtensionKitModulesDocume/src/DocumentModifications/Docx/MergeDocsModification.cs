@@ -10,6 +10,7 @@ using Fenleno.ExtensionKit.Common;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.ActionSettings;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.Common;
+using Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.Word;
 using Fenleno.VAF.Helpers.Extensions;
 
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.Docx

@@ -80,7 +80,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
 
 			// The new file is created as a copy of the original first, then downloaded, merged and
 			// uploaded back over the new file's version.
-			if (!(CreateObjectFile(vault, objVer: obj, objectFile: fileForModification, title: mergeConfig.GetMergedFilename(objVer: obj, originalTitle: fileForModification.Title), mode: mergeConfig.MergeMode) is ObjectFile createdObjectFile))
+			if (!(CreateObjectFile(vault, obj, fileForModification, mergeConfig.GetMergedFilename(obj, fileForModification.Title), mergeConfig.MergeMode) is ObjectFile createdObjectFile))
 				return null;
 
 			// The temporary directory is deleted on disposal, so the downloaded copy must be fully

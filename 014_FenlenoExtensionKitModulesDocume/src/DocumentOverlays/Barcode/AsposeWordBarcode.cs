@@ -93,7 +93,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Barco
         }
 
         /// <inheritdoc/>
-        protected override (float X, float Y) GetRectPosition(float width, float height, Anchor position, float offsetX, float offsetY, float pageWidth, float pageHeight)
+        protected override (float x, float y) GetRectPosition(float width, float height, Anchor position, float offsetX, float offsetY, float pageWidth, float pageHeight)
         {
             // Offsets measure inward from the chosen edges, with Y growing downward. Centre
             // anchors ignore offsetX, e.g. page 600 and width 100 gives X 250. An unknown anchor

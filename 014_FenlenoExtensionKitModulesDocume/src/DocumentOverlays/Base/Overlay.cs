@@ -23,7 +23,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Base
         /// <param name="pageWidth">The page width.</param>
         /// <param name="pageHeight">The page height.</param>
         /// <returns>The calculated position.</returns>
-        protected abstract (float X, float Y) GetRectPosition(float width, float height, DocumentProcessing.Config.Anchor position, float offsetX, float offsetY, float pageWidth, float pageHeight);
+        protected abstract (float x, float y) GetRectPosition(float width, float height, DocumentProcessing.Config.Anchor position, float offsetX, float offsetY, float pageWidth, float pageHeight);
 
         /// <inheritdoc/>
         protected abstract void Dispose(bool safeToDispose);

@@ -180,7 +180,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Digit
             // against the page as displayed.
             var pageRect = pdPage.GetPageRect(true);
 
-            var pos = DocumentHelpers.GetRectPosition(width, height, Anchor, OffsetX, OffsetY, (float)pageRect.Width, (float)pageRect.Height);
+            var pos = GetRectPosition(width, height, Anchor, OffsetX, OffsetY, (float)pageRect.Width, (float)pageRect.Height);
 
             // Coordinates and size are truncated to whole points.
             return new System.Drawing.Rectangle((int)pos.x, (int)pos.y, (int)width, (int)height);

@@ -17,7 +17,6 @@ using Fenleno.ExtensionKit.Common.Helpers;
 using Fenleno.ExtensionKit.Common.Placeholders;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Enums;
-using Fenleno.ExtensionKit.Modules.DocumentProcessing.Extensions;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers;
 
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.DigitalSignature

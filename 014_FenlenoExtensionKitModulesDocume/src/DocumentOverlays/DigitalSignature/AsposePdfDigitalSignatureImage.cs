@@ -3,7 +3,6 @@ using MFiles.VAF.Common;
 using System.IO;
 using Fenleno.ExtensionKit.Common.Helpers;
 using Fenleno.ExtensionKit.Common.Image;
-using Fenleno.ExtensionKit.Common.IO;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Enums;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers;

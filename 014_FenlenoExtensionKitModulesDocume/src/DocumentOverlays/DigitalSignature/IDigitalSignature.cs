@@ -1,4 +1,5 @@
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Enums;
+using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config;
 
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.DigitalSignature
 {

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Base;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Enums;
+using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config;
 
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Watermark
 {

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Fenleno.ExtensionKit.Common.Helpers;
 using Fenleno.ExtensionKit.Common.Image;
-using Fenleno.ExtensionKit.Common.Models;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Base;
 
@@ -145,11 +144,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Factories.Signature
             {
                 switch (img.ResourceType.GetValueOrDefault())
                 {
-                    case ResourceSource.File:
+                    case ResourceSource.FromPath:
                         return FileHelpers.GetFile(obj.ExpandPlaceholderText(img.Path));
-                    case ResourceSource.Property:
+                    case ResourceSource.FromSourceObject:
                         return ObjectHelpers.GetFile(obj, img.Property, img.FilenameWildcards);
-                    case ResourceSource.SearchId:
+                    case ResourceSource.FromSearch:
                         // With no search hit, FirstOrDefault passes null on to
                         // ObjectHelpers.GetFile.
                         var objs = SearchHelpers.Find(img.ResourceSearch, obj, img.SearchTimeout, true);

@@ -1,6 +1,7 @@
 using Aspose.Pdf;
 using System.Collections.Generic;
 using System.Drawing;
+using Color = System.Drawing.Color;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Base;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Watermark;

@@ -6,6 +6,7 @@ using Fenleno.ExtensionKit.Modules.DocumentProcessing.Common;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Base;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Watermark;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Enums;
+using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config;
 
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Factories.Watermark
 {

@@ -103,8 +103,7 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator.Config.DuplicateDetection
                 return null;
 
             // KeyProperties may be null when the rule listed no unique properties.
-            return DuplicateDetection.GetOriginal(properties,
-                                                  vault,
+            return properties.GetOriginal(vault,
                                                   typeId,
                                                   Settings[typeId]?.KeyProperties);
         }

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Fenleno.ExtensionKit.Common.Logging;
-using Fenleno.ExtensionKit.Common.Vault;
 using Fenleno.ExtensionKit.Modules.DataTransfer.Attributes;
 using Fenleno.ExtensionKit.Modules.DataTransfer.Common;
 using Fenleno.ExtensionKit.Modules.DataTransfer.Exceptions;
@@ -36,8 +35,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties
             var value = sourceProperty?.Value;
             switch (valueType)
             {
-                case DTDataType.Object:
-                case DTDataType.Multiselect:
+                case DTDataType.Lookup:
+                case DTDataType.Lookups:
                     // Only the first item of a multiselect source is kept, since a lookup holds
                     // one value; an empty list gives a null value.
                     var dtObject = (value as DTObject) ?? (value as List<DTObject>)?.FirstOrDefault();

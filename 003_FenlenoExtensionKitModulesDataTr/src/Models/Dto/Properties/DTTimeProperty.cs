@@ -43,7 +43,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties
                         break;
                     }
                 case DTDataType.Text:
-                case DTDataType.MultiLineText:
+                case DTDataType.MultilineText:
                     if (value is String _s)
                         TimeValue = TimeSpan.TryParse(_s, out TimeSpan _d) ? (TimeSpan?)_d : null;
                     break;

@@ -37,7 +37,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties
                         TimestampValue = _d;
                     break;
                 case DTDataType.Text:
-                case DTDataType.MultiLineText:
+                case DTDataType.MultilineText:
                     if (value is String _s)
                         TimestampValue = DateTime.TryParse(_s, out DateTime _date) ? (DateTime?)_date : null;
                     break;

@@ -245,19 +245,16 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties
 
         // Type and class also come from the first item, and a missing owner, parent, type or class
         // is passed as -1.
-        TypedValue typedValue = item?.Title?.ConvertTo(
+        TypedValue itemValue = item?.Title?.ConvertTo(
           MFDataType.MFDatatypeLookup,
           vault,
-          isObjPropDef: true,
-          typeID: LookupsValue?.First()?.Type?.Id ?? -1,
+          valueListID: LookupsValue?.First()?.Type?.Id ?? -1,
           classID: LookupsValue?.First()?.Class?.Id ?? -1,
-          parseTypes: true,
-          propDefID: 60,
-          belongsTo: ownerId ?? -1,
-          anotherObject: parentId ?? -1);
-        if (typedValue != null)
+          ownerItemId: ownerId ?? -1,
+          parentItemId: parentId ?? -1);
+        if (itemValue != null)
         {
-          mObjects.Add(typedValue);
+          mObjects.Add(itemValue);
         }
       }
 

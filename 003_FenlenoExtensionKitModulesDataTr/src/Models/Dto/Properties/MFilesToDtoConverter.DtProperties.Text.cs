@@ -57,7 +57,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties
       switch (valueType)
       { 
         case DTDataType.Text:
-        case DTDataType.MultiLineText:
+        case DTDataType.MultilineText:
           // For text types a non-string value becomes null through the as cast instead of being
           // converted with ToString.
           this.TextValue = value as string;
@@ -108,7 +108,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties
       return new PropertyValue
       {
         PropertyDef = this.Id,
-        TypedValue = string.IsNullOrWhiteSpace(this.TextValue) ? TypedValueCreate.CreateEmptyTypedValue(this.DataType.ToMFDataType()) : TextValue.ConvertTo(ConvertTo: this.DataType.ToMFDataType(), vault: vault, isObjPropDef: true),
+        TypedValue = string.IsNullOrWhiteSpace(this.TextValue) ? TypedValueCreate.CreateEmptyTypedValue(this.DataType.ToMFDataType()) : TextValue.ConvertTo(targetType: this.DataType.ToMFDataType(), vault: vault),
       };
     }
 
