@@ -103,7 +103,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
                     var objProperties = updatedObject.Value;
 
                     // Objects whose new values equal their current ones produce no modification.
-                    if (obj == null || !ObjectHelpers.WasAnyPropertyModifiedOrDeleted(obj.ObjVer, obj.Properties, objProperties))
+                    if (obj == null || !ObjectHelpers.WasAnyPropertyModifiedOrDeleted(obj.ObjVer, obj.Properties, objProperties, null))
                     {
                         continue;
                     }
@@ -316,7 +316,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
                     continue;
 
                 // Index -1 appends to the end of the collection.
-                propertiesToSet.Values?.Add(-1, setter.CreatePropertyValue(source));
+                propertiesToSet.Values?.Add(-1, setter.CreatePropertyValue(source, null));
             }
 
             if (propertiesToSet.Values == null || propertiesToSet.Values.Count <= 0)
@@ -379,9 +379,9 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
             }
             if (action.ActionType != ActionType.Search)
             {
-                // With CurrentObject, the source itself is the only target. Otherwise the targets
+                // With SourceObject, the source itself is the only target. Otherwise the targets
                 // found are kept only if they meet the target filter conditions.
-                if (action.MapMode != CopyModeExt.CurrentObject)
+                if (action.MapMode != CopyModeExt.SourceObject)
                 {
                     return TargetSearch.GetTargets(source, action.TargetObj, timeout)?.Where(t => action.TargetObj != null && action.TargetObj.MatchesFilterConditions(t)).ToList();
                 }
@@ -1066,7 +1066,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
                 config.ErrorHandlingBehavior = action.ErrorHandlingBehavior;
                 // With SkipErrorValues, conversion errors are skipped; otherwise they are passed
                 // on.
-                config.DataConversionErrorBehavior = action.SkipErrorValues ? DataConversionErrorBehavior.Skip : DataConversionErrorBehavior.PropagateError;
+                config.DataConversionErrorBehavior = action.SkipErrorValues ? DataConversionErrorBehavior.Ignore : DataConversionErrorBehavior.Throw;
                 config.Annotation = source.ExpandPlaceholderText(action.DataAnnotationExpression, true, false);
                 config.WriteMode = action.WriteMode;
 

@@ -335,7 +335,7 @@ namespace Fenleno.ExtensionKit.VAF
 			// configuration update.
 			TryEnrich(SqlIntegrationModule, () =>
 			{
-				SqlIntegrationModule.UpdateConfiguration(old?.SqlIntegration, @new?.SqlIntegration);
+				SqlIntegrationModule.OnConfigUpdate(PermanentVault, old?.SqlIntegration, @new?.SqlIntegration, @new?.Environments);
 			}, "There was an error updating module configuration.");
 		}
     }

@@ -55,7 +55,7 @@ namespace Fenleno.ExtensionKit.VAF
         {
             return this.TryEnrich(SqlIntegrationModule, () =>
             {
-                return SqlIntegrationModule.Validate(config);
+                return SqlIntegrationModule.Validate(config?.SqlIntegration);
             }, "There was an error validating module configuration.");
         }
 
@@ -163,7 +163,7 @@ namespace Fenleno.ExtensionKit.VAF
         {
             TryEnrich(VaultToVaultSyncModule, () =>
             {
-                VaultToVaultSyncModule.Update(this, old, @new);
+                VaultToVaultSyncModule.OnConfigUpdate(PermanentVault, old?.VaultToVaultSync, @new?.VaultToVaultSync, @new?.Environments);
             }, "There was an error updating module configuration.");
         }
 
@@ -171,7 +171,7 @@ namespace Fenleno.ExtensionKit.VAF
         {
             return this.TryEnrich(VaultToVaultSyncModule, () =>
             {
-                return VaultToVaultSyncModule.Validate(config);
+                return VaultToVaultSyncModule.Validate(config?.VaultToVaultSync);
             }, "There was an error validating module configuration.");
         }
 
@@ -276,11 +276,11 @@ namespace Fenleno.ExtensionKit.VAF
             Enrich(ObjectCreatorModule, () => ObjectCreatorModule.BeforeCheckInEventHandler(env));
             Enrich(ValidatorModule, () => ValidatorModule.BeforeCheckInEventHandler(env));
             Enrich(PropertyBuilderModule, () => PropertyBuilderModule.BeforeCheckInEventHandler(env));
-            Enrich(SqlIntegrationModule, () => SqlIntegrationModule.BeforeCheckInEventHandler(env));
+            Enrich(SqlIntegrationModule, () => SqlIntegrationEventHandler(env));
             Enrich(HttpIntegrationModule, () => HttpIntegrationModule.BeforeCheckInEventHandler(env));
             Enrich(ExtendedReportingModule, () => ExtendedReportingModule.BeforeCheckInEventHandler(env));
             Enrich(EmailNotificationsModule, () => EmailNotificationsModule.BeforeCheckInEventHandler(env));
-            Enrich(VaultToVaultSyncModule, () => VaultToVaultSyncModule.BeforeCheckInEventHandler(env));
+            Enrich(VaultToVaultSyncModule, () => VaultToVaultSyncEventHandler(env));
             Enrich(DataTransferModule, () => DataTransferModule.BeforeCheckInEventHandler(env));
             Enrich(ExcelIntegrationModule, () => ExcelIntegrationModule.BeforeCheckInEventHandler(env));
             Enrich(WordIntegrationModule, () => WordIntegrationModule.BeforeCheckInEventHandler(env));
@@ -320,9 +320,9 @@ namespace Fenleno.ExtensionKit.VAF
             // Extension methods run first on delete, ahead of the integration modules and the
             // validator. The validator runs last.
             Enrich(ExtensionMethodsModule, () => ExtensionMethodsModule.OnDeleteEventHandler(env));
-            Enrich(SqlIntegrationModule, () => SqlIntegrationModule.OnDeleteEventHandler(env));
+            Enrich(SqlIntegrationModule, () => SqlIntegrationEventHandler(env));
             Enrich(HttpIntegrationModule, () => HttpIntegrationModule.OnDeleteEventHandler(env));
-            Enrich(VaultToVaultSyncModule, () => VaultToVaultSyncModule.OnDeleteEventHandler(env));
+            Enrich(VaultToVaultSyncModule, () => VaultToVaultSyncEventHandler(env));
             Enrich(ValidatorModule, () => ValidatorModule.OnDeleteEventHandler(env));
         }
     }

@@ -36,7 +36,7 @@ namespace Fenleno.ExtensionKit.VAF
         {
             // Each module is enriched separately, so both rollback hooks run in this order, SQL
             // then HTTP.
-            Enrich(SqlIntegrationModule, () => SqlIntegrationModule.BeforeRollbackTransaction(env));
+            Enrich(SqlIntegrationModule, () => SqlIntegrationModule.RollbackEventHandler(env.CurrentTransactionID.DisplayValue));
             Enrich(HttpIntegrationModule, () => HttpIntegrationModule.BeforeRollbackTransaction(env));
         }
 

@@ -497,7 +497,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
                 case null:
                     break;
 
-                case OAuth2Credentials.CredentialsLocation.Body:
+                case OAuth2Credentials.CredentialsLocation.RequestBody:
                     AddAuthToAccessTokenRequestBody(oAuth2Credentials, accessTokenRequestBody);
                     break;
 
@@ -528,7 +528,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
                 case null:
                     break;
 
-                case OAuth2Credentials.CredentialsLocation.Body:
+                case OAuth2Credentials.CredentialsLocation.RequestBody:
                     AddAuthToAccessTokenRequestBody(oAuth2Credentials, refreshTokenRequestBody);
                     break;
 

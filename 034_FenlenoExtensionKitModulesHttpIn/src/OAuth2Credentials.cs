@@ -289,7 +289,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
 
             // In-memory values are cleared first so the instance is empty even if removing the
             // stored entry fails.
-            TryRemoveValueFromNVS(vault, this.NvsKey, out _, NvsSectionName, NvsValueType);
+            NamedValueStorageOperations.TryRemoveValueFromNVS(vault, this.NvsKey, out _, NvsSectionName, NvsValueType);
         }
 
         /// <summary>
@@ -300,7 +300,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
         public OAuthTokens GetTokensFromStorage(Vault vault)
         {
             var nvsKey = this.NvsKey;
-            var json = GetValueFromNVS(vault, nvsKey, NvsSectionName, NvsValueType);
+            var json = NamedValueStorageOperations.GetValueFromNVS(vault, nvsKey, NvsSectionName, NvsValueType);
 
             if (!string.IsNullOrWhiteSpace(json))
             {
@@ -325,7 +325,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
             };
 
             // Storing also replaces any earlier entry under the same key.
-            var success = TrySetValueToNVS(vault, this.NvsKey, JsonConvert.SerializeObject(tokens), NvsSectionName, NvsValueType);
+            var success = NamedValueStorageOperations.TrySetValueToNVS(vault, this.NvsKey, JsonConvert.SerializeObject(tokens), NvsSectionName, NvsValueType);
             Log.Trace(success ? "Succesfully stored OAuth access token TO NVS." : "OAuth access token was not stored to NVS successfully.");
 
             // Each store also sweeps the whole section, so entries written by other credentials
@@ -349,7 +349,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
 
         private static void DeleteExpiredNvsItems(Vault vault)
         {
-            var authSettingsItems = GetValuesFromNVS(vault, NvsSectionName, NvsValueType);
+            var authSettingsItems = NamedValueStorageOperations.GetValuesFromNVS(vault, NvsSectionName, NvsValueType);
 
             // A null result from storage is treated as an empty section.
             foreach (var item in authSettingsItems ?? new KeyValuePair<string, string>[0])
@@ -378,7 +378,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
                 }
 
                 // A failure on one entry is caught so the remaining entries are still processed.
-                TryRemoveValueFromNVS(vault, item.Key, out _, NvsSectionName, NvsValueType);
+                NamedValueStorageOperations.TryRemoveValueFromNVS(vault, item.Key, out _, NvsSectionName, NvsValueType);
             }
             catch (Exception)
             {

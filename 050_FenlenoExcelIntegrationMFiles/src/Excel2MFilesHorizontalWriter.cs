@@ -316,7 +316,7 @@ namespace Fenleno.ExcelIntegration.MFiles
                 case MFDataType.MFDatatypeMultiLineText:
                     // Text is the only type that keeps every item, rejoined with the same
                     // separator, so "a;b" splits and comes back as "a;b" unchanged.
-                    return propDef.DataType.CreateTextTypedValue(string.Join(separator, valuesList), noteAllowedForMultiLineText: true);
+                    return propDef.DataType.CreateTextTypedValue(string.Join(separator, valuesList));
 
                 case MFDataType.MFDatatypeBoolean:
                     // Only the first split item is used for every single-value type; with

@@ -318,48 +318,48 @@ public class Excel2MFilesWriter : IExcelWriter<PropertyValue>
 
          switch (propDef.DataType)
          {
-             case MFDataType.Text:
-             case MFDataType.MultiLineText:
+             case MFDataType.MFDatatypeText:
+             case MFDataType.MFDatatypeMultiLineText:
                  // Text keeps every item, rejoined with the same separator, so "A;B" stays "A;B".
                  // Scalar types further down use only the first item.
                  return TypedValueCreate.CreateTextTypedValue(propDef.DataType, string.Join(separator, itemCollection));
 
-             case MFDataType.Boolean:
+             case MFDataType.MFDatatypeBoolean:
                  var boolStringResult = CheckValue(itemCollection.FirstOrDefault());
                  return TypedValueCreate.CreateBooleanTypedValue(propDef.DataType, boolStringResult);
 
-             case MFDataType.FloatingPoint:
+             case MFDataType.MFDatatypeFloating:
                  return TypedValueCreate.CreateFloatingTypedValue(propDef.DataType, itemCollection.FirstOrDefault(),
                      culture);
 
-             case MFDataType.Integer:
+             case MFDataType.MFDatatypeInteger:
                  return TypedValueCreate.CreateIntegerTypedValue(propDef.DataType, itemCollection.FirstOrDefault(),
                      culture);
 
-             case MFDataType.Integer64:
+             case MFDataType.MFDatatypeInteger64:
                  return TypedValueCreate.CreateInteger64TypedValue(propDef.DataType, itemCollection.FirstOrDefault(),
                      culture);
 
-             case MFDataType.Date:
+             case MFDataType.MFDatatypeDate:
                  return TypedValueCreate.CreateDateTypedValue(propDef.DataType, itemCollection.FirstOrDefault(), culture,
                      itemFormat);
 
-             case MFDataType.Time:
+             case MFDataType.MFDatatypeTime:
                  return TypedValueCreate.CreateTimeTypedValue(propDef.DataType, itemCollection.FirstOrDefault(), culture,
                      itemFormat);
 
-             case MFDataType.Timestamp:
+             case MFDataType.MFDatatypeTimestamp:
                  return TypedValueCreate.CreateTimestampTypeValue(propDef.DataType, itemCollection.FirstOrDefault(),
                      culture, itemFormat);
 
-             case MFDataType.Lookup:
+             case MFDataType.MFDatatypeLookup:
                  // A single-select lookup uses only the first item, so "A;B" resolves "A" and
                  // drops "B".
                  var lookupValue = itemCollection.FirstOrDefault(); // Get first item only
                  return TypedValueCreate.CreateLookupTypedValueByName(Vault, lookupValue, propDef.ValueList,
                      createIfNotExists, classID);
 
-             case MFDataType.MultiSelectLookup:
+             case MFDataType.MFDatatypeMultiSelectLookup:
                  // Every item is looked up by name in the property's value list. With
                  // createIfNotExists, missing names may be created using classID.
                  return TypedValueCreate.CreateMultiSelectLookupTypedValueByName(Vault, itemCollection,

@@ -63,6 +63,8 @@ namespace MFiles.VAF.Configuration
 					return byAlias ? vault.WorkflowOperations.GetWorkflowStateIDByAlias(Alias) : vault.WorkflowOperations.GetWorkflowStateIDByGUID(Guid);
 				case "StateTransition":
 					return byAlias ? vault.WorkflowOperations.GetWorkflowStateTransitionIDByAlias(Alias) : -1;
+				case "UserGroup":
+					return byAlias ? vault.UserGroupOperations.GetUserGroupIDByAlias(Alias) : -1;
 				case "UserAccount":
 				case "User":
 					return byAlias ? vault.UserOperations.GetUserIDByLoginName(Alias) : -1;

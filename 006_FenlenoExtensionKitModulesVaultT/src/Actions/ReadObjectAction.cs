@@ -199,7 +199,7 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
                 files = new SourceObjectFiles();
                 // The configured FileUpdateBehavior decides which target files replace the source
                 // files. Only the files it reports back are passed on for the update.
-                source.TryUpdateObjectFiles(sourceObjectFiles, Configuration.FileUpdateBehavior, out updatedFiles);
+                source.TryUpdateObjectFiles(sourceObjectFiles, Configuration.FileUpdateBehavior.ToCommon(), out updatedFiles);
                 foreach (SourceObjectFile updatedFile in updatedFiles)
                 {
                     // -1 appends at the end of the collection.

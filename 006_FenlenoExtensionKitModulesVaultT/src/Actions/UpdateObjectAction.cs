@@ -181,7 +181,7 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
                 var sourceFiles = MFFileHelper.ObjectFilesToSourceFiles(source.Vault, source) ?? new SourceObjectFilesClass();
                 // The update behaviour from the configuration decides which source files come back
                 // as needing replacement on the target.
-                target.TryUpdateObjectFiles(sourceFiles, Configuration.FileUpdateBehavior, out var updatedFiles);
+                target.TryUpdateObjectFiles(sourceFiles, Configuration.FileUpdateBehavior.ToCommon(), out var updatedFiles);
                 files = new SourceObjectFilesClass();
 
                 // Index -1 appends to the end of the collection.
@@ -258,7 +258,7 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
                 var targetPropValue = target.GetProperty((MFIdentifier)targetProp.ID);
                 PropertyValue updatedValue = MapProperty(
                     source, 
-                    GetSourceValue(source, mapping), 
+                    (dynamic)GetSourceValue(source, mapping), 
                     mapping, 
                     propertyErrorHandlingBehaviour, 
                     SearchTimeout);

@@ -479,7 +479,7 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
 
 				var createSettings = new CreateTypedValueObjectSettings
 				{
-					PropertyType = mfPropType,
+					PropertyType = mfPropType.ToCommon(),
 
 					ItemFormat = null,
 					Culture = null,
@@ -487,10 +487,10 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
 					Items = stringValues?.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(i => i.Trim()),
 					ItemsSeparator = ";",
 					
-					VlResultType = mapping.MapValueListLookupBy,
+					VlResultType = mapping.MapValueListLookupBy.ToCommon(),
 					ResultObjectTypeID = -1,
 					
-					OlResultType = mapping.MapObjectLookupBy,
+					OlResultType = mapping.MapObjectLookupBy.ToCommon(),
 
 					NameItems = strName?.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(i => i.Trim()),
 
@@ -573,7 +573,7 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
 
 				var createSettings = new CreateTypedValueObjectSettings
 				{
-					PropertyType = sourceMFPropertyType,
+					PropertyType = sourceMFPropertyType.ToCommon(),
 
 					ItemFormat = null,
 					Culture = null,
@@ -581,10 +581,10 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
 					Items = stringValues?.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(i => i.Trim()),
 					ItemsSeparator = ";",
 					
-					VlResultType = mapping.MapValueListLookupBy,
+					VlResultType = mapping.MapValueListLookupBy.ToCommon(),
 					ResultObjectTypeID = -1,
 					
-					OlResultType = mapping.MapObjectLookupBy,
+					OlResultType = mapping.MapObjectLookupBy.ToCommon(),
 
 					NameItems = strName?.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(i => i.Trim()),
 

@@ -36,11 +36,12 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         {
             // Actions written on streams: the file is read into a stream and the result is written beside it.
             var docInfo = new Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.ModifiedDocumentInfo(Path.GetFileNameWithoutExtension(file), Path.GetExtension(file).TrimStart('.'));
-            Stream output;
-            using (var input = new MemoryStream(File.ReadAllBytes(file)))
-                output = ExecuteModifications(vault, obj, objFile, input, out createdFiles, out newTitle, out propertyValues, docInfo);
-            if (output == null) return null;
+            // The result may be the input stream itself (file left as it was), so the input is disposed only with it.
+            var input = new MemoryStream(File.ReadAllBytes(file));
+            Stream output = ExecuteModifications(vault, obj, objFile, input, out createdFiles, out newTitle, out propertyValues, docInfo);
+            if (output == null) { input.Dispose(); return null; }
             var outFile = Path.Combine(Path.GetDirectoryName(file), docInfo.Filename + "." + (docInfo.NewExtension ?? docInfo.Extension));
+            using (input)
             using (output) { output.Position = 0; using (var fs = File.Create(outFile)) output.CopyTo(fs); }
             return outFile;
         }
@@ -374,7 +375,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         {
             using (var tmp = new UniqueTmpFileDownloadLocation() { CleanDirectoryOnDisposal = true })
             {
-                var path = Path.Combine(tmp.Directory.FullName, docInfo.Filename + "." + docInfo.Extension);
+                var path = Path.Combine(tmp.Directory.FullName, docInfo.Filename + "." + (docInfo.NewExtension ?? docInfo.Extension));
                 using (var fs = File.Create(path)) { file.Position = 0; file.CopyTo(fs); }
                 var pdf = ConvertToPdf(vault, obj, objFile, path);
                 if (pdf == null) return null;

@@ -18,7 +18,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
     {
         public IEnumerable<string> OriginalFilenameWildcards { get; set; }
 
-        public UndoConvertToPDFStateAction(Fenleno.ExtensionKit.Common.Config.Common.Impersonation impersonation, IEnumerable<string> filenameWildcards, Modules.DocumentProcessing.Config.Configuration config)
+        public UndoConvertToPDFStateAction(Common.Config.Common.Impersonation impersonation, IEnumerable<string> filenameWildcards, Modules.DocumentProcessing.Config.Configuration config)
             : base(impersonation, new string[] { "*.pdf" }, config)
         {
             OriginalFilenameWildcards = filenameWildcards;

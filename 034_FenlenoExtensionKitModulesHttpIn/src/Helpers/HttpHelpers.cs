@@ -154,7 +154,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Helpers
             }
         }
 
-        public static IHttpResponseTransformation GetHttpResponseTransformation(TargetProperty property, ObjVerEx obj)
+        public static IHttpResponseTransformation GetHttpResponseTransformation(this TargetProperty property, ObjVerEx obj)
         {
             var propertyResponseTransformation = property?.ResponseTransformation;
             // A null property or an unset transformation gives a pass-through.
@@ -308,7 +308,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Helpers
             return source.ExpandPlaceholderText(file?.Filename);
         }
 
-        public static bool IsSuccessStatusCode(HttpStatusCode statusCode)
+        public static bool IsSuccessStatusCode(this HttpStatusCode statusCode)
         {
             // Every 2xx code counts as success, inclusive at both ends. For example, 204 gives
             // true and 304 gives false.

@@ -4,7 +4,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpFiles
     using Vault = MFilesAPI.Vault;
     using ObjID = MFilesAPI.ObjID;
     using PropertyDef = MFilesAPI.PropertyDef;
-    using MFDatatype = MFilesAPI.MFDatatype;
+    using MFDatatype = MFilesAPI.MFDataType;
     using ObjectFile = MFilesAPI.ObjectFile;
     using Fenleno.ExtensionKit.Common.Config.Http;
     using Fenleno.ExtensionKit.Modules.HttpIntegration.Helpers;
@@ -36,7 +36,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpFiles
             }
 
             // The name is read from the raw reply text, not from the transformed content.
-            var filename = HttpHelpers.GetFilenameFromJson(file, source, responseStr);
+            var filename = HttpHelpers.GetFilenameFromResponse(file, source, responseStr);
 
             if (filename == null || filename == "")
             {

@@ -21,6 +21,14 @@ namespace Fenleno.ExcelIntegration.Core.Common
         /// External value list item ID
         /// </summary>
         ExternalValueListItemID,
+        // Names the 050 mappings use for the same choices (helper "data").
+        NameBasedAutomaticLookup = ValueListItemName,
+        ItemName = ValueListItemName,
+        FindBasedDisplayIDLookup = ValueListItemID,
+        FindBasedIDLookup = ExternalValueListItemID,
+        // Read only by CreateTypedValue, on the same branch as FindBasedDisplayIDLookup; its own value so
+        // both case labels stay distinct.
+        FindBasedDisplayIDAutomaticLookup = 4,
     }
 
     /// <summary>
@@ -44,6 +52,12 @@ namespace Fenleno.ExcelIntegration.Core.Common
         /// Object property
         /// </summary>
         ObjectProperty,
+        // Names the 050 mappings and CreateTypedValue use for the same choices (helper "data").
+        NameBasedAutomaticLookup = ObjectName,
+        ObjectDisplayName = ObjectName,
+        FindBasedIDLookup = ObjectID,
+        FindBasedIDLookup_ExternalID = ExternalObjectID,
+        PropertyBasedGuidedLookup = ObjectProperty,
     }
 
     /// <summary>
@@ -55,5 +69,16 @@ namespace Fenleno.ExcelIntegration.Core.Common
         SimpleValue,
         ValueListLookup,
         ObjectLookup,
+        // Names the 050 writers use for the same choices (helper "data").
+        MFilesPropertyTypeNone = None,
+        MFilesPropertyTypeValue = SimpleValue,
+        MFilesPropertyTypeValueListId = ValueListLookup,
+        MFilesPropertyTypeObjectId = ObjectLookup,
+        ValueList = ValueListLookup,
+        ObjectType = ObjectLookup,
+        // The two plain-value result types of Excel2MFilesWriter (typed by the property's data type);
+        // None is written as a plain value too (Excel2MFilesHorizontalWriter).
+        Text = SimpleValue,
+        MultiSelect = None,
     }
 }

@@ -96,8 +96,8 @@ namespace MFiles.VAF.Common
 
         public ObjectSearchResults Find(MFSearchFlags flags = MFSearchFlags.MFSearchFlagNone, bool sortResults = false, int maxResults = 0, int searchTimeoutInSeconds = 0)
             => Vault.ObjectSearchOperations.SearchForObjectsByConditionsEx(Conditions, flags, sortResults, maxResults, searchTimeoutInSeconds);
-        public List<ObjVerEx> FindEx(MFSearchFlags flags = MFSearchFlags.MFSearchFlagNone, bool sortResults = false, int maxResults = 0, int searchTimeoutInSeconds = 0)
-            => Find(flags, sortResults, maxResults, searchTimeoutInSeconds).Select(v => new ObjVerEx(Vault, v)).ToList();
+        public List<ObjVerEx> FindEx(MFSearchFlags flags = MFSearchFlags.MFSearchFlagNone, bool sortResults = false, int maxResults = 0, int searchTimeout = 0)
+            => Find(flags, sortResults, maxResults, searchTimeout).Select(v => new ObjVerEx(Vault, v)).ToList();
         public ObjVerEx FindOneEx(MFSearchFlags flags = MFSearchFlags.MFSearchFlagNone, int searchTimeoutInSeconds = 0)
         {
             var v = Find(flags, false, 1, searchTimeoutInSeconds).FirstOrDefault();

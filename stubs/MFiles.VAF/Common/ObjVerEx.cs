@@ -313,7 +313,10 @@ namespace MFiles.VAF.Common
             return new ObjVerEx(vault, new ObjVer { Type = objType, ID = l.Item, Version = l.Version });
         }
 
-        public List<ObjVerEx> GetDirectReferences(MFIdentifier prop, bool includeDeleted = false, bool latestVersions = true)
+        /// <summary>The objects the lookups of the property (or of every object-type lookup property) point at. removeDeleted drops
+        /// deleted ones, removeMissing drops lookups to objects that do not exist (brokenReferences keeps them as bare
+        /// ObjVerEx), latestVersion reads each at its latest version instead of the version the lookup names.</summary>
+        public List<ObjVerEx> GetDirectReferences(MFIdentifier prop, bool removeDeleted = true, bool removeMissing = true, bool latestVersion = true, bool brokenReferences = false)
         {
             var result = new List<ObjVerEx>();
             IEnumerable<PropertyValue> props = prop is null
@@ -324,20 +327,39 @@ namespace MFiles.VAF.Common
                 {
                     if (l == null) continue;
                     if (!IsObjectTypeLookup(p.PropertyDef)) continue;
-                    var o = new ObjVerEx(Vault, new ObjVer { Type = ObjectTypeOfProperty(p.PropertyDef), ID = l.Item, Version = latestVersions ? -1 : l.Version });
-                    try { if (!includeDeleted && o.IsDeleted) continue; } catch (Exception) { continue; }
+                    var o = new ObjVerEx(Vault, new ObjVer { Type = ObjectTypeOfProperty(p.PropertyDef), ID = l.Item, Version = latestVersion ? -1 : l.Version });
+                    bool deleted;
+                    try { deleted = o.IsDeleted; }
+                    catch (Exception)
+                    {
+                        if (removeMissing && !brokenReferences) continue;
+                        result.Add(o); continue;
+                    }
+                    if (removeDeleted && deleted) continue;
                     result.Add(o);
                 }
             return result;
         }
-        public List<ObjVerEx> GetDirectReferences(MFIdentifier prop, MFIdentifier objType, MFIdentifier objClass, bool latestVersions)
+        /// <summary>As above, filtered by object type and class; recursive follows the property again from each object found.</summary>
+        public List<ObjVerEx> GetDirectReferences(MFIdentifier prop, MFIdentifier objType, MFIdentifier objClass, bool recursive)
         {
-            var list = GetDirectReferences(prop, false, latestVersions);
+            var list = GetDirectReferences(prop);
+            if (recursive)
+            {
+                var seen = new HashSet<string>(list.Select(o => o.ObjID.ToString())) { ObjID.ToString() };
+                var frontier = list;
+                while (frontier.Count > 0)
+                {
+                    var next = frontier.SelectMany(o => o.GetDirectReferences(prop)).Where(o => seen.Add(o.ObjID.ToString())).ToList();
+                    list.AddRange(next);
+                    frontier = next;
+                }
+            }
             if (objType is not null) { objType.TryResolve(Vault, typeof(ObjType)); list = list.Where(o => o.Type == objType.ID).ToList(); }
             if (objClass is not null) { objClass.TryResolve(Vault, typeof(ObjectClass)); list = list.Where(o => o.Class == objClass.ID).ToList(); }
             return list;
         }
-        public List<ObjVerEx> GetDirectReferences() => GetDirectReferences(null, false, true);
+        public List<ObjVerEx> GetDirectReferences() => GetDirectReferences(null);
 
         /// <summary>Objects that refer to this one (through the given property, or any).</summary>
         public List<ObjVerEx> GetIndirectReferences(MFIdentifier prop = null, MFIdentifier objType = null, MFIdentifier objClass = null)
@@ -352,12 +374,12 @@ namespace MFiles.VAF.Common
         }
 
         /// <summary>Follows a chain of lookup properties ("PD.Alias1.PD.Alias2", ids or aliases separated by '/' or one identifier).</summary>
-        public List<ObjVerEx> ExpandReferenceTree(MFIdentifier prop, bool latest = true) => GetDirectReferences(prop, false, latest);
+        public List<ObjVerEx> ExpandReferenceTree(MFIdentifier prop, bool latest = true) => GetDirectReferences(prop, true, true, latest);
         public List<ObjVerEx> ExpandReferenceTree(string expression, bool latest = true)
         {
             var current = new List<ObjVerEx> { this };
             foreach (var part in (expression ?? "").Split(new[] { '/', '>' }, StringSplitOptions.RemoveEmptyEntries))
-                current = current.SelectMany(o => o.GetDirectReferences(new MFIdentifier(part.Trim()), false, latest)).ToList();
+                current = current.SelectMany(o => o.GetDirectReferences(new MFIdentifier(part.Trim()), true, true, latest)).ToList();
             return current;
         }
 
@@ -381,19 +403,22 @@ namespace MFiles.VAF.Common
         private static readonly Regex Placeholder = new Regex(@"%([A-Za-z_]+(?:\{[^}]*\}|[0-9]+)?(?:\.[A-Za-z_]+(?:\{[^}]*\}|[0-9]+)?)*)%", RegexOptions.Compiled);
 
         /// <summary>Replaces %OBJID%, %OBJVER%, %OBJTYPE%, %TITLE%, %DISPLAYID%, %VERSION%, %INTERNALID%, %EXTERNALID%,
-        /// %CURRENT_DATE%, %PROPERTY_123% / %PROPERTY_{Alias}% (chains joined with '.') in the text.</summary>
-        public string ExpandPlaceholderText(string text, bool removeUnresolved = true, bool encode = false)
+        /// %CURRENT_DATE%, %PROPERTY_123% / %PROPERTY_{Alias}% (chains joined with '.') in the text
+        /// (returnEmptyIfNotFound: an unresolved placeholder becomes empty, else it stays; removeBreaklines: line breaks in the
+        /// result become spaces; getRawForLookups: lookup values give the item IDs instead of their names.)</summary>
+        public string ExpandPlaceholderText(string text, bool returnEmptyIfNotFound = true, bool removeBreaklines = false, bool getRawForLookups = false)
         {
             if (string.IsNullOrEmpty(text)) return text ?? string.Empty;
-            return Placeholder.Replace(text, m =>
+            var result = Placeholder.Replace(text, m =>
             {
-                var value = ResolvePlaceholder(m.Groups[1].Value);
-                if (value == null) return removeUnresolved ? string.Empty : m.Value;
-                return encode ? System.Net.WebUtility.HtmlEncode(value) : value;
+                var value = ResolvePlaceholder(m.Groups[1].Value, getRawForLookups);
+                if (value == null) return returnEmptyIfNotFound ? string.Empty : m.Value;
+                return value;
             });
+            return removeBreaklines ? Regex.Replace(result, @"\r\n|\r|\n", " ") : result;
         }
 
-        private string ResolvePlaceholder(string expr)
+        private string ResolvePlaceholder(string expr, bool rawLookups = false)
         {
             switch (expr.ToUpperInvariant())
             {
@@ -414,8 +439,11 @@ namespace MFiles.VAF.Common
                 if (!m.Success) return null;
                 MFIdentifier id = m.Groups[1].Success ? new MFIdentifier(m.Groups[1].Value) : new MFIdentifier(int.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture));
                 if (i == parts.Length - 1)
-                    return string.Join("; ", objs.Select(o => o.GetPropertyText(id)).Where(s => !string.IsNullOrEmpty(s)));
-                objs = objs.SelectMany(o => o.GetDirectReferences(id, false, true)).ToList();
+                    return string.Join("; ", objs.Select(o => rawLookups && o.GetProperty(id)?.TypedValue is TypedValue tv
+                            && (tv.DataType == MFDataType.MFDatatypeLookup || tv.DataType == MFDataType.MFDatatypeMultiSelectLookup)
+                        ? string.Join("; ", tv.GetValueAsLookups().Select(l => l.Item.ToString(CultureInfo.InvariantCulture)))
+                        : o.GetPropertyText(id)).Where(s => !string.IsNullOrEmpty(s)));
+                objs = objs.SelectMany(o => o.GetDirectReferences(id)).ToList();
             }
             return null;
         }

@@ -1,6 +1,6 @@
 // Stand-in for the VAF's object-version form of SearchConditionsJA.IsMatch (MFiles.VAF.Common): whether an
 // ObjVerEx meets the conditions, checked by the configuration stand-in's IsMatch(vault, objVer) against the vault.
-// Also the VAF's PropertyValues helpers (Exists, GetProperty, RemoveProperty by property ID) that 005/018 call.
+// Also the VAF's PropertyValues helpers (Exists, GetProperty by property ID) that 005/018 call (RemoveProperty: MFilesAPI/h58.cs).
 using MFiles.VAF.Configuration.JsonAdaptor;
 using MFilesAPI;
 
@@ -21,17 +21,5 @@ namespace MFiles.VAF.Common
         /// <summary>The value of the property definition, or null when the collection has none.</summary>
         public static PropertyValue GetProperty(this PropertyValues props, int propertyDef)
             => props?.SearchForPropertyEx(propertyDef, true);
-
-        /// <summary>Removes every value of the property definition; true when one was removed.</summary>
-        public static bool RemoveProperty(this PropertyValues props, int propertyDef)
-        {
-            var removed = false;
-            for (var i = props?.IndexOf(propertyDef) ?? -1; i != -1; i = props.IndexOf(propertyDef))
-            {
-                props.Remove(i);
-                removed = true;
-            }
-            return removed;
-        }
     }
 }

@@ -209,7 +209,7 @@ namespace MFiles.VAF.Placeholders
                         foreach (var o in objs) { var p = o.GetProperty(id); if (p != null && !p.TypedValue.IsNULL()) tvs.Add(p.TypedValue); }
                         ctx = tvs;
                     }
-                    else ctx = new ObjectContext(objs.SelectMany(o => o.GetDirectReferences(id, false, true)));
+                    else ctx = new ObjectContext(objs.SelectMany(o => o.GetDirectReferences(id)));
                     continue;
                 }
                 var name = lvl.Trim('{', '}');

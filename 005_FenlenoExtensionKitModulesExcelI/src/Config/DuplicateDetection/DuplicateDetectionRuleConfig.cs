@@ -95,7 +95,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.DuplicateDetectio
             var createdObjPropVal = createdObj.Cast<PropertyValue>().FirstOrDefault(pv => pv.PropertyDef == property.ID)?.TypedValue;
             var newObjectPropVal = newObj.Cast<PropertyValue>().FirstOrDefault(pv => pv.PropertyDef == property.ID)?.TypedValue;
 
-            var op = OperatorsFactory.GetOperator(MFConditionTypeExt.EQUAL);
+            var op = OperatorsFactory.GetOperator(MFConditionTypeExt.MFConditionTypeEqual);
             return op != null ? op.Compare(createdObjPropVal, newObjectPropVal) : false;
         }
     }

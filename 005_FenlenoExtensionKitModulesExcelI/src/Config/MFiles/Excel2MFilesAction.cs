@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.Common.Config.Common.Search;
 using Fenleno.ExtensionKit.Common.Config.Integrations;
+using Fenleno.ExtensionKit.Common.Config.ExcelIntegration;
 using Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.DuplicateDetection;
 using Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.MFiles.ColumnMappings;
 

@@ -23,7 +23,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.MFiles
         [DataMember(Order = 2, Name = "ResultType")]
         public virtual MFilesPropertyType ResultType { get; set; } = MFilesPropertyType.SimpleValue;
 
-        [JsonConfEditor(Label = "Cell value kind", HelpText = "Kind of value in cell.", DefaultValue = ResultKind.String)]
+        [JsonConfEditor(Label = "Cell value kind", HelpText = "Kind of value in cell.", DefaultValue = ResultKind.Text)]
         [DataMember(Order = 3, Name = "ValueKind")]
         public virtual ResultKind ValueKind { get; set; }
 

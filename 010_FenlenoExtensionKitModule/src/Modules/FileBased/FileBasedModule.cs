@@ -123,7 +123,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.FileBased
       // A null from GetRules passes through as null, while a disabled module or null input gives
       // an empty list.
       if (configured is null) return null;
-      return configured.Where(r => r?.ExecutionMode == ExecutionMode.BackgroundTransactional);
+      return configured.Where(r => r?.ExecutionMode == ExecutionMode.BackgroundTransaction);
     }
 
     public IEnumerable<FileBasedRule> GetBackgroundNonTransactionalRules(IEnumerable<(string, TriggerMatchType)> rules)
@@ -132,7 +132,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.FileBased
       var ruleNames = rules.Select(r => r.Item1).ToList();
       var configured = GetRules(ruleNames);
       if (configured is null) return null;
-      return configured.Where(r => r?.ExecutionMode == ExecutionMode.BackgroundNonTransactional);
+      return configured.Where(r => r?.ExecutionMode == ExecutionMode.Background);
     }
 
     public IEnumerable<FileBasedRule> GetOrchestratedRules()
@@ -144,7 +144,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.FileBased
       if (!Enabled || rules is null || !(rules.Any())) return new List<FileBasedRule>();
       return rules.Where(r =>
       {
-        return r?.Trigger == Trigger.EvaluatePropertyComparison;
+        return r?.Trigger == Trigger.Orchestrated;
       });
     }
 
@@ -180,15 +180,15 @@ namespace Fenleno.ExtensionKit.Module.Modules.FileBased
       ExecuteInEventHandler(source, deletedRules);
       // All matching rules go to each queue method, which keeps only its own execution mode, so a
       // rule lands in at most one path.
-      QueueNonTransactionalBgTasks(source, deletedRules.Select(r => (r, TriggerMatchType.Current)));
-      QueueTransactionalBgTasks(source, deletedRules.Select(r => (r, TriggerMatchType.Current)));
+      QueueNonTransactionalBgTasks(source, deletedRules.Select(r => (r, TriggerMatchType.Source)));
+      QueueTransactionalBgTasks(source, deletedRules.Select(r => (r, TriggerMatchType.Source)));
     }
 
     private void QueueNonTransactionalBgTasks(ObjVerEx source, IEnumerable<(FileBasedRule, TriggerMatchType)> rules)
     {
       if (source is null) return;
 
-      var transactionalRules = rules?.Where(r => r.Item1?.ExecutionMode == ExecutionMode.BackgroundNonTransactional)?.ToList();
+      var transactionalRules = rules?.Where(r => r.Item1?.ExecutionMode == ExecutionMode.Background)?.ToList();
       if (transactionalRules is null) transactionalRules = new List<(FileBasedRule, TriggerMatchType)>();
       _logger.Trace("There are {RuleCnt} non-transactional background rules to execute on source {Obj}: {Rules}.", transactionalRules.Count, source.TryGetObjIDString(), transactionalRules.Select(r => r.Item1?.Name));
       if (!(transactionalRules.Any())) return;
@@ -204,7 +204,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.FileBased
     {
       if (source is null) return;
 
-      var transactionalRules = rules?.Where(r => r.Item1?.ExecutionMode == ExecutionMode.BackgroundTransactional)?.ToList();
+      var transactionalRules = rules?.Where(r => r.Item1?.ExecutionMode == ExecutionMode.BackgroundTransaction)?.ToList();
       if (transactionalRules is null) transactionalRules = new List<(FileBasedRule, TriggerMatchType)>();
       _logger.Trace("There are {RuleCnt} transactional background rules to execute on source {Obj}: {Rules}.", transactionalRules.Count, source.TryGetObjIDString(), transactionalRules.Select(r => r.Item1?.Name));
       if (!(transactionalRules.Any())) return;
@@ -223,7 +223,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.FileBased
     private void ExecuteInEventHandler(ObjVerEx obj, IEnumerable<FileBasedRule> rules)
     {
       if (obj is null  || !Enabled || rules is null) return;
-      var foregroundRules = rules?.Where(r => r?.ExecutionMode == ExecutionMode.ForegroundInEventHandler)?.ToList();
+      var foregroundRules = rules?.Where(r => r?.ExecutionMode == ExecutionMode.EventHandler)?.ToList();
       if (!(foregroundRules?.Any() ?? false)) return;
       ExecuteRules(foregroundRules, obj.ObjID, obj.Vault);
     }
@@ -287,7 +287,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.FileBased
     {
       if (sourceObjID is null || targetObject is null) return null;
 
-      if (copyMode == CopyModeExt.VersionSpecific) return sourceObjID;
+      if (copyMode == CopyModeExt.SourceObject) return sourceObjID;
       // If ObjectOperations is null, ovr is null and the ObjVerEx is built from a null version.
       var ovr = vault.ObjectOperations?.GetLatestObjVerEx(sourceObjID, false, false, false);
       var candidates = Fenleno.ExtensionKit.Common.Integrations.TargetSearch.GetTargets(new ObjVerEx(vault, ovr), targetObject, timeout);

@@ -243,7 +243,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
 			}
 			else
 			{
-				return existingRules.Where(r => r != null && r.ExecutionMode == ExecutionMode.Transactional);
+				return existingRules.Where(r => r != null && r.ExecutionMode == ExecutionMode.BackgroundTransaction);
 			}
 		}
 
@@ -268,7 +268,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
 			}
 			else
 			{
-				return existingRules.Where(r => r != null && r.ExecutionMode == ExecutionMode.NonTransactional);
+				return existingRules.Where(r => r != null && r.ExecutionMode == ExecutionMode.Background);
 			}
 		}
 
@@ -303,10 +303,10 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
 			if (eventType != MFEventHandlerType.MFEventHandlerAfterCreateNewObjectFinalize)
 			{
 				//Execute non-transactional actions in background
-				QueueNonTransactionalBgTasks(source, rulesList.Select(r => (r, TriggerMatchType.Match)));
+				QueueNonTransactionalBgTasks(source, rulesList.Select(r => (r, TriggerMatchType.Source)));
 
 				//Execute transactional actions in background
-				QueueTransactionalBgTasks(source, rulesList.Select(r => (r, TriggerMatchType.Match)));
+				QueueTransactionalBgTasks(source, rulesList.Select(r => (r, TriggerMatchType.Source)));
 			}
 		}
 
@@ -325,7 +325,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
 			// The rule is read through StateBasedRule so ExecutionMode can be checked for any R; a
 			// null rule yields a null mode and is dropped. A null input becomes an empty list, so
 			// nothing is queued.
-			var ntRules = (rules?.Where(r => (r.Item1 as StateBasedRule)?.ExecutionMode == ExecutionMode.NonTransactional)?.ToList()) ?? new List<(R, TriggerMatchType)>();
+			var ntRules = (rules?.Where(r => (r.Item1 as StateBasedRule)?.ExecutionMode == ExecutionMode.Background)?.ToList()) ?? new List<(R, TriggerMatchType)>();
 			Log.Trace("There are {RuleCnt} non-transactional background rules to execute on source {Obj}: {Rules}.", ntRules.Count, source.TryGetObjIDString(), ntRules.Select(r => r.Item1?.Name));
 
 			if (!ntRules.Any())
@@ -361,7 +361,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
 				return;
 			}
 
-			var tRules = (rules?.Where(r => (r.Item1 as StateBasedRule)?.ExecutionMode == ExecutionMode.Transactional)?.ToList()) ?? new List<(R, TriggerMatchType)>();
+			var tRules = (rules?.Where(r => (r.Item1 as StateBasedRule)?.ExecutionMode == ExecutionMode.BackgroundTransaction)?.ToList()) ?? new List<(R, TriggerMatchType)>();
 			Log.Trace("There are {RuleCnt} transactional background rules to execute on source {Obj}: {Rules}.", tRules.Count, source.TryGetObjIDString(), tRules.Select(r => r.Item1?.Name));
 
 			if (!tRules.Any())
@@ -398,7 +398,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
 
 			// Only InEventHandler rules run synchronously here; background modes are left for the
 			// queueing methods, so each rule runs on exactly one path.
-			var irRules = (rules?.Where(r => (r as StateBasedRule)?.ExecutionMode == ExecutionMode.InEventHandler)?.ToList());
+			var irRules = (rules?.Where(r => (r as StateBasedRule)?.ExecutionMode == ExecutionMode.EventHandler)?.ToList());
 
 			if (irRules == null || !irRules.Any())
 			{

@@ -107,7 +107,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             // Rules whose trigger does not match give TriggerMatchType.None and are dropped; the
             // match type of each kept rule travels into the queued task directives.
             var eventBasedRules = rules.FilterEventBasedRules()
-                ?.Select(r => (Rule: (R)r, MatchType: r.IsTriggered(source, eventType)))
+                ?.Select(r => (Rule: (R)r, MatchType: SourceMatches(r, source, transactionID, eventType)))
                 .Where(t => t.MatchType != TriggerMatchType.None)
                 .ToList() ?? new List<(R Rule, TriggerMatchType MatchType)>();
             
@@ -119,12 +119,12 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             TryPersistRollbackData(source, transactionID, eventBasedRules.Select(r => r.Rule).ToList());
             
             ExecuteInEventHandler(source,
-                eventBasedRules.Where(r => (r.Rule as TriggerBasedRule)?.ExecutionMode == ExecutionMode.ExecuteInEventHandlerInline),
+                eventBasedRules.Where(r => (r.Rule as TriggerBasedRule)?.ExecutionMode == ExecutionMode.EventHandler),
                 currentUserID,
                 eventType);
 
             var backgroundableRules = eventBasedRules
-                .Where(r => (r.Rule as TriggerBasedRule)?.ExecutionMode == ExecutionMode.PersistAndExecuteInEventHandlerInBackground).ToList();
+                .Where(r => (r.Rule as TriggerBasedRule)?.ExecutionMode == ExecutionMode.BackgroundTransaction).ToList();
 
             // Background tasks are queued only on the after-create-finalize event; on any other
             // event, rules in the background modes are matched and their undo data stored, but
@@ -141,7 +141,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             }
             
             var nonTransactionBackgroundable = eventBasedRules
-                .Where(r => (r.Rule as TriggerBasedRule)?.ExecutionMode == ExecutionMode.PersistAndExecuteInEventHandlerInBackgroundNonTransactional).ToList();
+                .Where(r => (r.Rule as TriggerBasedRule)?.ExecutionMode == ExecutionMode.Background).ToList();
             
             // Non-transactional background rules go in a separate task of their own type, and only
             // on the after-create-finalize event.

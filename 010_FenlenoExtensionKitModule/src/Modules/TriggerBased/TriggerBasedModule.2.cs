@@ -45,8 +45,8 @@ public abstract partial class TriggerBasedModule<C, G, R, A>
                 // different time zones.
                 var stateRecord = new EventHandlerNvsValue(
                     ruleName: rule.Item1.Name,
-                    triggerType: rule.triggerType,
-                    executed: DateTime.UtcNow
+                    matchType: rule.triggerType,
+                    timestamp: DateTime.UtcNow
                 );
 
                 // One value is written per rule, all under the same transaction ID key, so each
@@ -110,7 +110,7 @@ public abstract partial class TriggerBasedModule<C, G, R, A>
     protected virtual void ExecuteInBackground(ObjVerEx source, List<(R, TriggerMatchType triggerType)> matchedRules, MFEventHandlerType eventType)
     {
 
-        var backgroundRules = matchedRules.Where(r => r.Item1?.ExecutionMode == ExecutionMode.MFBackgroundExecutionModeTransactional).ToList();
+        var backgroundRules = matchedRules.Where(r => r.Item1?.ExecutionMode == ExecutionMode.BackgroundTransaction).ToList();
 
         a.Trace("There are {RuleCnt} transactional background rules to execute on source {Obj}: {Rules}.",
             backgroundRules.Count,
@@ -138,7 +138,7 @@ public abstract partial class TriggerBasedModule<C, G, R, A>
 
         // Rules in any other execution mode, such as event-handler rules, match neither filter and
         // are ignored here.
-        var nonTransactionalBackgroundRules = matchedRules.Where(r => r.Item1?.ExecutionMode == ExecutionMode.MFBackgroundExecutionModeNonTransactional).ToList();
+        var nonTransactionalBackgroundRules = matchedRules.Where(r => r.Item1?.ExecutionMode == ExecutionMode.Background).ToList();
 
         a.Trace("There are {RuleCnt} non-transactional background rules to execute on source {Obj}: {Rules}.",
             nonTransactionalBackgroundRules.Count,

@@ -104,7 +104,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 						// A rule set to throw aborts the remaining rules and escalates to the
 						// outer handler; any other behaviour logs a warning and moves on to the
 						// next rule.
-						if (r.Rule is { ErrorHandlingBehaviour: ErrorHandlingBehaviour.Throw })
+						if (r.Rule is { ErrorHandlingBehaviour: ErrorHandlingBehaviour.Stop })
 							throw;
 
 						Log.Warn(ex, "Error occurred executing rule on source {Obj}, version {ObjVer}.",
@@ -117,7 +117,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 				// Rethrows when any rule in the batch demands it, even one that never ran because
 				// an earlier rule failed; otherwise the error is logged and the outer operation is
 				// left incomplete.
-				if (rulesToExecute.Any(r => r.Rule is { ErrorHandlingBehaviour: ErrorHandlingBehaviour.Throw }))
+				if (rulesToExecute.Any(r => r.Rule is { ErrorHandlingBehaviour: ErrorHandlingBehaviour.Stop }))
 					throw;
 
 				// ruleName holds the last rule reached in the loop, so the scope names the rule
@@ -160,7 +160,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 			}
 
 			Log.Trace("Getting objects that match rule conditions.");
-			var objects = TryGetMatchingObjects(rule, permanentVault)?.ToList();
+			var objects = TryGetMatchingObjects(rule, permanentVault, null, default)?.ToList();
 			// Checked again after the search, because collecting matching objects can take long
 			// enough for a cancel request to arrive.
 			if (IsCanceled(rule, cancelFunction))

@@ -98,8 +98,8 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 				// held-back workflow changes are dropped.
 				if (workflowChanges != null && eventType == MFEventHandlerType.MFEventHandlerAfterCreateNewObjectFinalize)
 				{
-					var taskID = TaskManager?.AddTask(obj.Vault, QueueId, b, new ChangeStateInRuleTaskDirective(obj.ObjVer?.ObjID, workflowChanges, obj.Vault, Key, rule.Name));
-					a.Trace(@"Queued {TaskType} task {TaskID} for background state change on object {Obj} in queue {TaskQueueId}.", b, taskID, obj.TryGetObjIDString(), QueueId);
+					var taskID = TaskManager?.AddTask(obj.Vault, QueueId, ChangeStateRuleName, new ChangeStateInRuleTaskDirective(obj.ObjVer?.ObjID, workflowChanges, obj.Vault, Key, rule.Name));
+					a.Trace(@"Queued {TaskType} task {TaskID} for background state change on object {Obj} in queue {TaskQueueId}.", ChangeStateRuleName, taskID, obj.TryGetObjIDString(), QueueId);
 				}
 				
 				var workflowRemovals = workflowPropertyRemovals.FirstOrDefault(p => MFilesHelpers.IsStateProperty(p)) ??
@@ -109,8 +109,8 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 				if (workflowRemovals == null || eventType != MFEventHandlerType.MFEventHandlerAfterCreateNewObjectFinalize)
 					return;
 
-				var taskID1 = TaskManager?.AddTask(obj.Vault, QueueId, c, new RemoveStateInRuleTaskDirective(obj.ObjVer?.ObjID, Key, rule.Name));
-				a.Trace(@"Queued {TaskType} task {TaskID} for background state removal on object {Obj} in queue {TaskQueueId}.", c, taskID1, obj.TryGetObjIDString(), QueueId);
+				var taskID1 = TaskManager?.AddTask(obj.Vault, QueueId, RemoveStateRuleName, new RemoveStateInRuleTaskDirective(obj.ObjVer?.ObjID, Key, rule.Name));
+				a.Trace(@"Queued {TaskType} task {TaskID} for background state removal on object {Obj} in queue {TaskQueueId}.", RemoveStateRuleName, taskID1, obj.TryGetObjIDString(), QueueId);
 			}
 		}
 

@@ -187,11 +187,11 @@ public abstract partial class TriggerBasedModule<C, G, R, A> : BaseModule<C, A>,
     {
         return new CustomDomainCommand
         {
-            ID = e + Key + "Cmd",
+            ID = Common.Constants.TaskQueues.RunOnce.TaskType + Key + "Cmd",
             DisplayName = "Execute RunOnce rules",
             Blocking = false,
             ConfirmMessage = "Are you sure?",
-            Execute = OnExecuteRunOnce
+            Execute = RunOnceTask_StartHandler
         };
     }
 
@@ -207,7 +207,7 @@ public abstract partial class TriggerBasedModule<C, G, R, A> : BaseModule<C, A>,
             DisplayName = "Stop RunOnce rules",
             Blocking = false,
             ConfirmMessage = "Are you sure?",
-            Execute = OnStopRunOnce
+            Execute = RunOnceTask_StopHandler
         };
     }
 
@@ -223,14 +223,14 @@ public abstract partial class TriggerBasedModule<C, G, R, A> : BaseModule<C, A>,
         // The filter combines state, task type and queue, so it returns only RunOnce tasks in the
         // requested states and not other tasks in the queue.
         query.TaskState(states);
-        query.TaskType(e);
-        query.Queue(d);
+        query.TaskType(Common.Constants.TaskQueues.RunOnce.TaskType);
+        query.Queue(Common.Constants.TaskQueues.RunOnce.TaskQueueId);
 
         var tasks = query.FindTasks<RunOnceTaskDirective>(TaskManager);
 
         // A null result from the query becomes null here, not an empty sequence, so callers must
         // handle null.
-        return tasks?.Where(FilterRunOnceTask);
+        return tasks?.Where(IsRunOnceTask);
     }
     #endregion Commands
 

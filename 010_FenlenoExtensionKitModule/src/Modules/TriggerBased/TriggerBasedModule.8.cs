@@ -23,6 +23,8 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
         where A : AdvancedModuleSettings, new()
     {
         private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
+        private static Logger a => _logger; // the other pieces log through 'a' (and .3 through 'Log')
+        private static Logger Log => _logger;
 
         protected IEnumerable<(ObjVerEx newObject,
             ObjVerEx oldObject,
@@ -41,7 +43,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 
             // A rule counts only when both it and its rule group are enabled.
             var rule =
-                (Config as TriggerBasedModuleConfig<G, R, A>)?.Rules?.Where(rr => rr.Enabled && rr.RuleGroup.Enabled);
+                (Config as TriggerBasedModuleConfig<G, R, A>)?.Rules?.Where(rr => rr.Enabled && (Config.GetRuleGroup(rr)?.Enabled ?? false));
 
             var rulesWithSearch = rule?.ToList();
 
@@ -122,8 +124,8 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                 {
                     TaskManager?.AddTask(
                         c?.Vault,
-                        RunOnce_TaskQueueId,
-                        RunOnce_TaskType,
+                        Common.Constants.TaskQueues.RunOnce.TaskQueueId,
+                        Common.Constants.TaskQueues.RunOnce.TaskType,
                         new RunOnceTaskDirective() {ModuleName = Name});
 
                     _logger.Info("Queued RunOnce command execution.");

@@ -125,14 +125,13 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 
             if (duplicates.Any())
             {
-                var message = $"All rules must have a unique Name property. Duplicate names found: {string.Join(Environment.NewLine + ", ", duplicates)}";
+                var message = $"All rules must have a unique Name property. Duplicate names found: {string.Join(System.Environment.NewLine + ", ", duplicates)}";
 
                 yield return new ValidationFinding
                 {
-                    Valid = false,
-                    ShortMessage = "Duplicate rule names detected.",
-                    FullMessage = message,
-                    Severity = MFModuleState.MFStateCritical
+                    Type = ValidationFindingType.Error,
+                    Context = "Duplicate rule names detected.",
+                    Message = message
                 };
             }
         }
@@ -157,14 +156,13 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 
             if (duplicates.Any())
             {
-                var message = $"All rules must have a unique Alias property. Duplicate aliases found: {string.Join(Environment.NewLine + ", ", duplicates)}";
+                var message = $"All rules must have a unique Alias property. Duplicate aliases found: {string.Join(System.Environment.NewLine + ", ", duplicates)}";
 
                 yield return new ValidationFinding
                 {
-                    Valid = false,
-                    ShortMessage = "Duplicate rule aliases detected.",
-                    FullMessage = message,
-                    Severity = MFModuleState.MFStateCritical
+                    Type = ValidationFindingType.Error,
+                    Context = "Duplicate rule aliases detected.",
+                    Message = message
                 };
             }
         }
@@ -267,7 +265,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             var ofType = ruleNames.FilterEventBasedRules();
 
             //Matched rules (which trigger condition was fulfilled)
-            var rules = ofType?.Select(rule => (Rule: (R)rule, MatchType: rule.IsMatch(source))).Where(t => t.MatchType != TriggerMatchType.NotMatched).ToList() ?? new List<(R Rule, TriggerMatchType MatchType)>();
+            var rules = ofType?.Select(rule => (Rule: (R)rule, MatchType: SourceMatches(rule, source, transactionID, eventType))).Where(t => t.MatchType != TriggerMatchType.None).ToList() ?? new List<(R Rule, TriggerMatchType MatchType)>();
 
             // Logs each matched rule with its execution mode, so the log shows which rules ran in
             // the handler and which went to the background.
@@ -279,11 +277,11 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                 return;
 
             // Rules executed directly in the event handler
-            var eventHandlerRules = rules.Where(t => t.Rule?.ExecutionMode == ExecutionMode.Default).ToList();
+            var eventHandlerRules = rules.Where(t => t.Rule?.ExecutionMode == ExecutionMode.EventHandler).ToList();
 
             a.Trace("There are {RuleCnt} event handler rules to execute on source {Obj}: {Rules}.", eventHandlerRules.Count, source?.TryGetObjIDString(), eventHandlerRules);
 
-            // Rules in Default mode run synchronously inside the event handler, before any
+            // Rules in EventHandler mode run synchronously inside the event handler, before any
             // background rules are queued for the same event.
             if (eventHandlerRules.Any())
                 ExecuteEventHandlerRules(source, currentUserID, transactionID, eventType, eventHandlerRules);

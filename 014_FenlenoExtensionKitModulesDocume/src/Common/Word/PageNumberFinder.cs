@@ -21,7 +21,12 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.Word
 
         public Document Document => _collector?.Document;
 
-        public int GetPage(Node node) => _collector.GetStartPageIndex(node);
+        /// <summary>
+        /// The page a node's content is on: a node that starts with a page break begins on the page
+        /// before its content, so its last page is taken.
+        /// </summary>
+        public int GetPage(Node node)
+            => node.GetText().StartsWith(ControlChar.PageBreak) ? _collector.GetEndPageIndex(node) : _collector.GetStartPageIndex(node);
 
         /// <summary>
         /// Nodes of the given type on pages startPage..endPage (1-based). For sections, each section
@@ -55,6 +60,12 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.Word
                 {
                     if (!onPages.Contains(blocks[i])) copyBlocks[i].Remove();
                 }
+
+                // A part that begins with the page break that ended the previous page would start
+                // with an empty page; that break is dropped.
+                var firstRun = (copy.Body.FirstChild as Paragraph)?.Runs.ToArray().FirstOrDefault();
+                if (firstRun != null && firstRun.Text.StartsWith(ControlChar.PageBreak))
+                    firstRun.Text = firstRun.Text.Substring(ControlChar.PageBreak.Length);
                 result.Add(copy);
             }
             return result;

@@ -56,11 +56,12 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
         {
             // Modifications written on streams: the file is read into a stream and the result is written beside it.
             var docInfo = new Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.ModifiedDocumentInfo(Path.GetFileNameWithoutExtension(file), Path.GetExtension(file).TrimStart('.'));
-            Stream output;
-            using (var input = new MemoryStream(File.ReadAllBytes(file)))
-                output = Modify(vault, obj, objFile, input, out createdObjectFiles, docInfo);
-            if (output == null) return null;
+            // The result may be the input stream itself (file left as it was), so the input is disposed only with it.
+            var input = new MemoryStream(File.ReadAllBytes(file));
+            Stream output = Modify(vault, obj, objFile, input, out createdObjectFiles, docInfo);
+            if (output == null) { input.Dispose(); return null; }
             var outFile = Path.Combine(Path.GetDirectoryName(file), docInfo.Filename + "." + (docInfo.NewExtension ?? docInfo.Extension));
+            using (input)
             using (output) { output.Position = 0; using (var fs = File.Create(outFile)) output.CopyTo(fs); }
             return outFile;
         }
@@ -68,7 +69,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
         public Stream Execute(Vault vault, ObjVer obj, ObjectFile objFile, Stream file, out ObjectFile[] createdFiles, Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.ModifiedDocumentInfo docInfo)
         {
             if (file == null) throw new ArgumentNullException("file", "File to be modified must exist.");
-            Validate(vault, obj, objFile, docInfo?.Filename + "." + docInfo?.Extension);
+            // The name checked is the one the stream has now (a converted file carries its new extension).
+            Validate(vault, obj, objFile, docInfo?.Filename + "." + (docInfo?.NewExtension ?? docInfo?.Extension));
             return Modify(vault, obj, objFile, file, out createdFiles, docInfo);
         }
 
@@ -77,7 +79,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
             // Modifications written on file paths: the stream is written to a temporary file first.
             using (var tmp = new UniqueTmpFileDownloadLocation { CleanDirectoryOnDisposal = true })
             {
-                var path = Path.Combine(tmp.Directory.FullName, docInfo.Filename + "." + docInfo.Extension);
+                var path = Path.Combine(tmp.Directory.FullName, docInfo.Filename + "." + (docInfo.NewExtension ?? docInfo.Extension));
                 using (var fs = File.Create(path)) { file.Position = 0; file.CopyTo(fs); }
                 var result = Modify(vault, obj, objFile, path, out createdObjectFiles);
                 if (result == null) return null;
