@@ -56,7 +56,7 @@ namespace Fenleno.ExtensionKit.VAF
 			// happens.
 			if (new Dictionary<string, IEKModule>()
 			{
-				{ typeof(OrchestratorRule<OrchestratedRule>).FullName, OrchestratorModule }
+				{ typeof(OrchestratorRule<Fenleno.ExtensionKit.VAF.Orchestrator.Configuration.OrchestratedRule>).FullName, OrchestratorModule }
 				,
 				{ typeof(ExtendedPermissionsRule).FullName, ExtendedPermissionsModule }
 				,
@@ -158,7 +158,7 @@ namespace Fenleno.ExtensionKit.VAF
 		{
 			TryEnrich(PropertyCalculationsModule, () =>
 			{
-				PropertyCalculationsModule.UpdateConfiguration(old?.PropertyCalculations, @new?.PropertyCalculations);
+				PropertyCalculationsModule.OnConfigUpdate(PermanentVault, old?.PropertyCalculations, @new?.PropertyCalculations, @new?.Environments);
 			}, "There was an error updating module configuration.");
 		}
         public System.Collections.Generic.IEnumerable<MFiles.VAF.Configuration.ValidationFinding> ValidatePropertyCalculationsModule(Fenleno.ExtensionKit.VAF.Config.Configuration config)
@@ -167,7 +167,7 @@ namespace Fenleno.ExtensionKit.VAF
             return 
                 this.TryEnrich(
                     PropertyCalculationsModule, () =>
-                        config?.PropertyCalculations?.ValidateRules() ??
+                        PropertyCalculationsModule.Validate(config?.PropertyCalculations) ??
                         System.Linq.Enumerable.Empty<MFiles.VAF.Configuration.ValidationFinding>()
 					, "There was an error validating module configuration."
 				);
@@ -184,11 +184,11 @@ namespace Fenleno.ExtensionKit.VAF
 			if (!this.React(env))
 				return;
 
-			if (this.PropertyCalculationsModule == null) // Just in case event handlers don't unregister in time
+			if (PropertyCalculationsModule == null) // Just in case event handlers don't unregister in time
 				return;
 			// The transaction ID is read without a null guard here, unlike the notification
 			// handler.
-			this.PropertyCalculationsModule.EventHandler(
+			PropertyCalculationsModule.EventHandler(
 				this.PermanentVault,
 				this.Configuration?.PropertyCalculations,
 				env.ObjVerEx,
@@ -206,10 +206,10 @@ namespace Fenleno.ExtensionKit.VAF
 			if (!this.React(env))
 				return;
 
-			if (this.PropertyCalculationsModule == null) // Just in case event handlers don't unregister in time
+			if (PropertyCalculationsModule == null) // Just in case event handlers don't unregister in time
 				return;
 			// Deletes also receive the task manager, unlike change and create events.
-			this.PropertyCalculationsModule.OnDeleteEventHandler(
+			PropertyCalculationsModule.OnDeleteEventHandler(
 				this.TaskManager,
 				this.PermanentVault,
 				this.Configuration?.PropertyCalculations,
@@ -228,7 +228,7 @@ namespace Fenleno.ExtensionKit.VAF
 		{
 			this.TryEnrich(EmailNotificationsModule, () =>
 			{
-				EmailNotificationsModule.UpdateConfiguration(old?.EmailNotifications, @new?.EmailNotifications);
+				EmailNotificationsModule.OnConfigUpdate(PermanentVault, old?.EmailNotifications, @new?.EmailNotifications, @new?.Environments);
 			}, "There was an error updating module configuration.");
 		}
         public System.Collections.Generic.IEnumerable<MFiles.VAF.Configuration.ValidationFinding> ValidateEmailNotificationsModule(
@@ -237,7 +237,7 @@ namespace Fenleno.ExtensionKit.VAF
             return
                 this.TryEnrich(
                     EmailNotificationsModule, () =>
-                    config?.EmailNotifications?.ValidateRules() ??
+                    EmailNotificationsModule.Validate(config?.EmailNotifications) ??
                         System.Linq.Enumerable.Empty<MFiles.VAF.Configuration.ValidationFinding>()
                     , "There was an error validating module configuration."
                 );
@@ -252,9 +252,9 @@ namespace Fenleno.ExtensionKit.VAF
 				return;
 			if (!this.React(env))
 				return;
-			if (this.EmailNotificationsModule == null) // Just in case event handlers don't unregister in time
+			if (EmailNotificationsModule == null) // Just in case event handlers don't unregister in time
 				return;
-			this.EmailNotificationsModule.EventHandler(
+			EmailNotificationsModule.EventHandler(
 				this.PermanentVault,
 				this.Configuration?.EmailNotifications,
 				env.ObjVerEx,
@@ -289,7 +289,7 @@ namespace Fenleno.ExtensionKit.VAF
 		{
 			TryEnrich(ExtendedObjectTemplatesModule, () =>
 			{
-				ExtendedObjectTemplatesModule.UpdateConfiguration(old?.ExtendedObjectTemplates, @new?.ExtendedObjectTemplates);
+				ExtendedObjectTemplatesModule.OnConfigUpdate(PermanentVault, old?.ExtendedObjectTemplates, @new?.ExtendedObjectTemplates, @new?.Environments);
 			}, "There was an error updating module configuration.");
 		}
         public IEnumerable<ValidationFinding> ValidateExtendedObjectTemplatesModule(Fenleno.ExtensionKit.VAF.Config.Configuration config)
@@ -297,7 +297,7 @@ namespace Fenleno.ExtensionKit.VAF
             return
                 this.TryEnrich(
                     ExtendedObjectTemplatesModule, () =>
-                        config?.ExtendedObjectTemplates?.ValidateRules() ??
+                        ExtendedObjectTemplatesModule.Validate(config?.ExtendedObjectTemplates) ??
                         Enumerable.Empty<ValidationFinding>()
 					, "There was an error validating module configuration."
 				);

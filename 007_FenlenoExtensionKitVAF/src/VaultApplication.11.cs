@@ -197,7 +197,7 @@ namespace Fenleno.ExtensionKit.VAF
         #region VersioningModule
         public void InitializeVersioningModule()
         {
-            Enrich<Versioning.VersioningModule>
+            Enrich<Fenleno.ExtensionKit.Modules.Versioning.VersioningModule>
             (
                 null,
                 () =>
@@ -215,7 +215,7 @@ namespace Fenleno.ExtensionKit.VAF
         {
             TryEnrich(VersioningModule, () =>
             {
-                VersioningModule.Update(this, old, @new);
+                VersioningModule.OnConfigUpdate(PermanentVault, old?.Versioning, @new?.Versioning, @new?.Environments);
             }, "There was an error updating module configuration.");
         }
 
@@ -223,7 +223,7 @@ namespace Fenleno.ExtensionKit.VAF
         {
             return this.TryEnrich(VersioningModule, () =>
             {
-                return VersioningModule.Validate(config);
+                return VersioningModule.Validate(config?.Versioning);
             }, "There was an error validating module configuration.");
         }
 
@@ -264,28 +264,28 @@ namespace Fenleno.ExtensionKit.VAF
         [EventHandler(MFEventHandlerType.MFEventHandlerBeforeCheckInChangesFinalize)]
         public void BeforeCheckInChangesFinalizeEventHandlerWithEnrichment(EventHandlerEnvironment env)
         {
-            Enrich(OrchestratorModule, () => OrchestratorModule.BeforeCheckInEventHandler(env));
+            Enrich(OrchestratorModule, () => OrchestratorEventHandler(env));
             Enrich(PropertyOperationsModule, () => PropertyOperationsModule.BeforeCheckInEventHandler(env));
-            Enrich(PropertyCalculationsModule, () => PropertyCalculationsModule.BeforeCheckInEventHandler(env));
+            Enrich(PropertyCalculationsModule, () => CalculatePropertiesOnChangeCreateEventHandler(env));
             Enrich(AutoPropertiesModule, () => AutoPropertiesModule.BeforeCheckInEventHandler(env));
             Enrich(AutoNumberingPropertiesModule, () => AutoNumberingPropertiesModule.BeforeCheckInEventHandler(env));
-            Enrich(VersioningModule, () => VersioningModule.BeforeCheckInEventHandler(env));
-            Enrich(ExtendedPermissionsModule, () => ExtendedPermissionsModule.BeforeCheckInEventHandler(env));
+            Enrich(VersioningModule, () => VersioningEventHandler(env));
+            Enrich(ExtendedPermissionsModule, () => ExtendedPermissionsEventHandler(env));
             Enrich(ExtensionMethodsModule, () => ExtensionMethodsModule.BeforeCheckInEventHandler(env));
-            Enrich(DocumentProcessingModule, () => DocumentProcessingModule.BeforeCheckInEventHandler(env));
-            Enrich(ObjectCreatorModule, () => ObjectCreatorModule.BeforeCheckInEventHandler(env));
-            Enrich(ValidatorModule, () => ValidatorModule.BeforeCheckInEventHandler(env));
+            Enrich(DocumentProcessingModule, () => DocumentProcessingEventHandler(env));
+            Enrich(ObjectCreatorModule, () => ObjectCreatorEventHandler(env));
+            Enrich(ValidatorModule, () => ValidatorEventHandler(env));
             Enrich(PropertyBuilderModule, () => PropertyBuilderModule.BeforeCheckInEventHandler(env));
             Enrich(SqlIntegrationModule, () => SqlIntegrationEventHandler(env));
-            Enrich(HttpIntegrationModule, () => HttpIntegrationModule.BeforeCheckInEventHandler(env));
-            Enrich(ExtendedReportingModule, () => ExtendedReportingModule.BeforeCheckInEventHandler(env));
-            Enrich(EmailNotificationsModule, () => EmailNotificationsModule.BeforeCheckInEventHandler(env));
+            Enrich(HttpIntegrationModule, () => HttpIntegrationEventHandler(env));
+            Enrich(ExtendedReportingModule, () => ExtendedReportingEventHandler(env));
+            Enrich(EmailNotificationsModule, () => EmailNotificationsEventHandler(env));
             Enrich(VaultToVaultSyncModule, () => VaultToVaultSyncEventHandler(env));
-            Enrich(DataTransferModule, () => DataTransferModule.BeforeCheckInEventHandler(env));
-            Enrich(ExcelIntegrationModule, () => ExcelIntegrationModule.BeforeCheckInEventHandler(env));
-            Enrich(WordIntegrationModule, () => WordIntegrationModule.BeforeCheckInEventHandler(env));
-            Enrich(ExcelWriterModule, () => ExcelWriterModule.BeforeCheckInEventHandler(env));
-            Enrich(WordWriterModule, () => WordWriterModule.BeforeCheckInEventHandler(env));
+            Enrich(DataTransferModule, () => DataTransferEventHandler(env));
+            Enrich(ExcelIntegrationModule, () => ExcelIntegrationEventHandler(env));
+            Enrich(WordIntegrationModule, () => WordIntegrationEventHandler(env));
+            Enrich(ExcelWriterModule, () => ExcelWriterEventHandler(env));
+            Enrich(WordWriterModule, () => WordWriterEventHandler(env));
         }
 
         [EventHandler(MFEventHandlerType.MFEventHandlerAfterCreateNewObjectFinalize)]
@@ -303,9 +303,9 @@ namespace Fenleno.ExtensionKit.VAF
         [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize)]
         public void AfterCheckInChangesFinalizeEventHandlerWithEnrichment(EventHandlerEnvironment env)
         {
-            Enrich(ExcelIntegrationModule, () => ExcelIntegrationModule.AfterCheckInEventHandler(env));
-            Enrich(AutoStateTransitionModule, () => AutoStateTransitionModule.AfterCheckInEventHandler(env));
-            Enrich(PropertyOperationsModule, () => PropertyOperationsModule.AfterCheckInEventHandler(env));
+            Enrich(ExcelIntegrationModule, () => ExcelIntegrationEventHandler(env));
+            Enrich(AutoStateTransitionModule, () => AutoStateTransitionEventHandler(env));
+            Enrich(PropertyOperationsModule, () => CopyPropertiesEventHandler(env));
         }
 
         /// <summary>
@@ -319,11 +319,11 @@ namespace Fenleno.ExtensionKit.VAF
         {
             // Extension methods run first on delete, ahead of the integration modules and the
             // validator. The validator runs last.
-            Enrich(ExtensionMethodsModule, () => ExtensionMethodsModule.OnDeleteEventHandler(env));
+            Enrich(ExtensionMethodsModule, () => ExtensionMethodsEventHandler(env));
             Enrich(SqlIntegrationModule, () => SqlIntegrationEventHandler(env));
-            Enrich(HttpIntegrationModule, () => HttpIntegrationModule.OnDeleteEventHandler(env));
+            Enrich(HttpIntegrationModule, () => HttpIntegrationEventHandler(env));
             Enrich(VaultToVaultSyncModule, () => VaultToVaultSyncEventHandler(env));
-            Enrich(ValidatorModule, () => ValidatorModule.OnDeleteEventHandler(env));
+            Enrich(ValidatorModule, () => ValidatorEventHandler(env));
         }
     }
 }

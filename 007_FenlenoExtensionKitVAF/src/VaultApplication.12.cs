@@ -51,7 +51,7 @@ namespace Fenleno.ExtensionKit.VAF
             // as a null section rather than throwing.
             TryEnrich(
                 DataTransferModule,
-                () => DataTransferModule.UpdateConfiguration(PermanentVault, old?.DataTransfer, @new?.DataTransfer),
+                () => DataTransferModule.OnConfigUpdate(PermanentVault, old?.DataTransfer, @new?.DataTransfer, @new?.Environments),
                 "There was an error updating module configuration.");
         }
 

@@ -240,7 +240,7 @@ namespace Fenleno.ExtensionKit.VAF
                 }
                 
                 af.Trace("Configured settings for task queue {TaskQueueId} are different than current settings: {TaskQueueSettingChanges}", 
-                    taskQueueId, differences.Select(ch => ch.Name + " changed from " + ch.OldValue + " to " + ch.NewValue));
+                    taskQueueId, differences.Select(ch => ch.PropertyName + " changed from " + ch.ValueA + " to " + ch.ValueB));
 
                 // Seconds convert to a TimeSpan, so a configured 30 becomes a 30-second poll
                 // interval. Only the poll interval and concurrency are written. Other queue

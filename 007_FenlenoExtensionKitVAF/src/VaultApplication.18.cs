@@ -69,7 +69,7 @@ namespace Fenleno.ExtensionKit.VAF
                 {
                     // A null section may be passed here when the new configuration has no
                     // WordWriter settings.
-                    WordWriterModule.ApplyConfiguration(@new?.WordWriter);
+                    WordWriterModule.OnConfigUpdate(PermanentVault, old?.WordWriter, @new?.WordWriter, @new?.Environments);
                 }
             }, "There was an error updating module configuration.");
         }
@@ -78,7 +78,7 @@ namespace Fenleno.ExtensionKit.VAF
         {
             // The config argument is dereferenced directly, so validation expects a non-null
             // configuration.
-            return TryEnrich(WordWriterModule, () => WordWriterModule.ValidateConfiguration(config.WordWriter), "There was an error validating module configuration.");
+            return TryEnrich(WordWriterModule, () => WordWriterModule.Validate(config.WordWriter), "There was an error validating module configuration.");
         }
 
         #endregion

@@ -32,9 +32,9 @@ namespace Fenleno.ExtensionKit.VAF
             // directly, so it must not be null.
             TryEnrich(WordIntegrationModule, 
                 () => 
-                    WordIntegrationModule.UpdateModuleConfiguration(
-                        @new.WordIntegration,
-                        old?.WordIntegration) ,
+                    WordIntegrationModule.OnConfigUpdate(PermanentVault,
+                        old?.WordIntegration,
+                        @new.WordIntegration, @new.Environments) ,
                 "There was an error updating module configuration.");
         }
 
@@ -43,7 +43,7 @@ namespace Fenleno.ExtensionKit.VAF
             // Errors during validation are reported with this message instead of propagating.
             return TryEnrich(WordIntegrationModule, 
                 () => 
-                    WordIntegrationModule.ValidateConfiguration(config.WordIntegration),
+                    WordIntegrationModule.Validate(config.WordIntegration),
                 "There was an error validating module configuration.");
         }
 

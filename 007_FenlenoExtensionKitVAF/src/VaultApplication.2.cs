@@ -63,8 +63,8 @@ namespace Fenleno.ExtensionKit.VAF
         {
             // Reading old or new settings happens inside the lambda, so a null configuration
             // throws within TryEnrich and is only logged as a warning; the update is then skipped.
-            TryEnrich(ExtendedPermissionsModule, () => ExtendedPermissionsModule.Update(this, old.ExtendedPermissions, @new.ExtendedPermissions,
-                                                                                        PersistentConfigurationPath), "There was an error updating module configuration.");
+            TryEnrich(ExtendedPermissionsModule, () => ExtendedPermissionsModule.OnConfigUpdate(PermanentVault, old.ExtendedPermissions, @new.ExtendedPermissions,
+                                                                                        @new.Environments), "There was an error updating module configuration.");
         }
 
         public IEnumerable<ValidationFinding> ValidateExtendedPermissionsModule(Config.Configuration config)
@@ -127,7 +127,7 @@ namespace Fenleno.ExtensionKit.VAF
 
         public void UpdateExtendedReportingModule(Config.Configuration old, Config.Configuration @new)
         {
-            TryEnrich(ExtendedReportingModule, () => ExtendedReportingModule.Update(this, old.ExtendedReporting, @new.ExtendedReporting, PersistentConfigurationPath), "There was an error updating module configuration.");
+            TryEnrich(ExtendedReportingModule, () => ExtendedReportingModule.OnConfigUpdate(PermanentVault, old.ExtendedReporting, @new.ExtendedReporting, @new.Environments), "There was an error updating module configuration.");
         }
 
         public IEnumerable<ValidationFinding> ValidateExtendedReportingModule(Config.Configuration config)

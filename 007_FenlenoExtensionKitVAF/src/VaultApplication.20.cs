@@ -322,7 +322,7 @@ namespace Fenleno.ExtensionKit.VAF
             // Only event-driven calculation rules can be triggered by a property change. Rules in
             // any other execution mode return false here even when their calculated property
             // matches the trigger.
-            if (rule != null && rule.ExecutionMode == ExecutionMode.EventDriven)
+            if (rule != null && rule.ExecutionMode == ExecutionMode.EventHandler)
             {
                 var property = rule.CalculatedProp;
                 if (property != null && property.IsIDAvailable)
@@ -346,7 +346,7 @@ namespace Fenleno.ExtensionKit.VAF
         {
             // As with calculation rules, only event-driven extension-method rules are selected.
             // Other execution modes are left to whatever runs them outside property events.
-            if (rule != null && rule.ExecutionMode == ExecutionMode.EventDriven)
+            if (rule != null && rule.ExecutionMode == ExecutionMode.EventHandler)
             {
                 var property = rule.Property;
                 if (property != null && property.IsIDAvailable)

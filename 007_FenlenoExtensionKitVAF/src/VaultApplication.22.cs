@@ -83,6 +83,18 @@ namespace Fenleno.ExtensionKit.VAF
         // Vault extension methods the modules call by name (TriggerBasedModule/PropertyBasedModule dashboard
         // commands, BaseModule.ExecuteExtMethodInBackground). The input is the module name; the work is done by the
         // RunOnceRule (VaultApplication_2) and RecalculateRule (.16) task processors.
+        // The queue ids and task types the pieces read by short names (those of the [TaskProcessor] attributes).
+        private const string TaskQueueId = Fenleno.ExtensionKit.Common.Constants.TaskQueues.Rules.TaskQueueId;
+        private const string ExtendedObjectTemplateTaskType = Fenleno.ExtensionKit.Common.Constants.TaskQueues.Rules.ExtendedObjectTemplateTaskType;
+        private const string ScheduledTaskQueueId = Fenleno.ExtensionKit.Common.Constants.TaskQueues.Scheduled.TaskQueueId;
+        private const string RunOnceTaskQueueId = Fenleno.ExtensionKit.Common.Constants.TaskQueues.RunOnce.TaskQueueId;
+        private const string RecalculateTaskQueueId = Fenleno.ExtensionKit.Common.Constants.TaskQueues.Recalculate.TaskQueueId;
+        private const string DailyPropertyRecalculationTaskQueueId = Fenleno.ExtensionKit.Common.Constants.TaskQueues.DailyPropertyRecalculation.TaskQueueId;
+        private const string EmailDigestTaskQueueId = Fenleno.ExtensionKit.Common.Constants.TaskQueues.EmailNotifications.Digest.TaskQueueId;
+        private const string EmailMailboxListenerTaskQueueId = Fenleno.ExtensionKit.Common.Constants.TaskQueues.EmailNotifications.MailboxListener.TaskQueueId;
+        private static Logger Logger => af;
+        private static Logger log => af;
+
         private const string RunOnceQueueId = "Fenleno.ExtensionKit.VAF.VaultApplication.RunOnce";
         private const string RecalculateQueueId = "Fenleno.ExtensionKit.VAF.VaultApplication.Recalculate";
 
@@ -146,7 +158,6 @@ namespace Fenleno.ExtensionKit.VAF
 }
 
 // Namespaces that pieces .8 and .15 import but that hold no type in this first commit.
-namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common.Config { }
 namespace Fenleno.ExtensionKit.Modules.ObjectCreator.Common.Config { }
 namespace Fenleno.ExtensionKit.Common.Common { }
 namespace Fenleno.ExtensionKit.VAF.Constants { }

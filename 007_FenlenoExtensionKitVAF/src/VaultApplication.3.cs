@@ -101,14 +101,14 @@ namespace Fenleno.ExtensionKit.VAF
 
             // Config PropertyCalculationModule invocation in pre-calculate
             List<PropertyCalculationRule> propertyCalculationRules = config?.PropertyCalculations?.Rules?
-                .Where(r => r != null && r.ExecutionMode == ExecutionMode.PreUpdate
+                .Where(r => r != null && r.ExecutionMode == ExecutionMode.EventHandler
                     && r.CalculatedProp != null && r.CalculatedProp.IsIDAvailable && r.CalculatedProp.ID == currentProp)
                 .ToList();
             PropertyCalculationsModule?.EventHandler(vault, config?.PropertyCalculations, propertyCalculationRules, objVerEx, -1, null, MFilesAPI.MFEventHandlerType.MFEventHandlerBeforeCreateNewObjectFinalize);
 
             // Config ExtensionMethodsModule invocation in pre-calculate
             List<ExtensionMethodRule> extensionMethodRules = config?.ExtensionMethods?.Rules?
-                .Where(r => r != null && r.ExecutionMode == ExecutionMode.PreUpdate
+                .Where(r => r != null && r.ExecutionMode == ExecutionMode.EventHandler
                     && r.Property != null && r.Property.IsIDAvailable && r.Property.ID == currentProp)
                 .ToList();
             ExtensionMethodsModule?.EventHandler(vault, config?.ExtensionMethods, extensionMethodRules, objVerEx, -1, null, MFilesAPI.MFEventHandlerType.MFEventHandlerBeforeCreateNewObjectFinalize);

@@ -39,7 +39,7 @@ namespace Fenleno.ExtensionKit.VAF
             var rules = Configuration?.AutoProperties?.Rules?.Where(r => r.Property != null && r.Property.IsIDAvailable)?.Where(r => input.Properties.Contains(r.Property.ID))?.ToList();
             if (rules == null || !rules.Any())
                 return string.Empty;
-            var objver = input.TriggerObject.ToObjVerEx(env.Vault);
+            var objver = Fenleno.ExtensionKit.Common.ExtensionMethods.ObjectVersion.ToObjVerEx(input.TriggerObject, env.Vault);
             // Returns "False" when the module is not available.
             return (AutoPropertiesModule?.ExecuteRules(objver, rules: rules) ?? false).ToString();
         }

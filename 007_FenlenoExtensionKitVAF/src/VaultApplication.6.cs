@@ -103,7 +103,7 @@ namespace Fenleno.ExtensionKit.VAF
             if (autoPropsRules == null || !autoPropsRules.Any())
                 return "";
 
-            ObjVerEx objVer = input.TriggerObject.ToObjVerEx(env.Vault);
+            ObjVerEx objVer = Fenleno.ExtensionKit.Common.ExtensionMethods.ObjectVersion.ToObjVerEx(input.TriggerObject, env.Vault);
             bool result = PropertyBuilderModule?.ExecuteRules(objVer, -1, autoPropsRules) ?? false;
 
             return result.ToString();

@@ -57,7 +57,7 @@ namespace Fenleno.ExtensionKit.VAF
             // UpdateModules from being updated.
             TryEnrich(AssignmentsModule, () =>
             {
-                AssignmentsModule.UpdateAllAssignmentCompletions(old, @new);
+                AssignmentsModule.OnConfigUpdate(PermanentVault, old?.ExtendedAssignments, @new?.ExtendedAssignments, @new?.Environments);
             }, "There was an error updating module configuration.");
         }
 
@@ -76,7 +76,7 @@ namespace Fenleno.ExtensionKit.VAF
                 // ToArray forces the lazy sequence inside TryEnrich, so any exception raised while
                 // validating is caught and reported with the module's context instead of escaping
                 // later when the caller enumerates.
-                return AssignmentsModule.ValidateAllAssignmentCompletions(config).ToArray();
+                return AssignmentsModule.Validate(config?.ExtendedAssignments).ToArray();
             }, "There was an error validating module configuration.");
         }
 

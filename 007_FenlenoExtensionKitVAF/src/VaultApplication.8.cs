@@ -9,7 +9,6 @@ using Fenleno.ExtensionKit.Module.Config;
 using Fenleno.ExtensionKit.VAF.Config.Console;
 using Fenleno.ExtensionKit.Modules.AutoProperties;
 using Fenleno.ExtensionKit.Modules.DataTransfer;
-using Fenleno.ExtensionKit.Modules.DataTransfer.Common.Config;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing;
 using Fenleno.ExtensionKit.Modules.EmailNotifications;
 using Fenleno.ExtensionKit.Modules.EmailNotifications.Config;

@@ -58,62 +58,62 @@ namespace Fenleno.ExtensionKit.VAF
             // Key, equals the first branch whose module property or Key is also null, and gets
             // that branch's settings instead of reaching the throw. Keep this in mind before
             // reordering branches.
-            if (module?.Key == this.OrchestratorModule?.Key)
+            if (module?.Key == OrchestratorModule?.Key)
                 return this.Configuration?.Orchestrator?.AdvancedSettings;
-            if (module?.Key == this.ExtendedObjectTemplatesModule?.Key)
+            if (module?.Key == ExtendedObjectTemplatesModule?.Key)
                 return this.Configuration?.ExtendedObjectTemplates?.AdvancedSettings;
-            if (module?.Key == this.ExtendedPermissionsModule?.Key)
+            if (module?.Key == ExtendedPermissionsModule?.Key)
                 return this.Configuration?.ExtendedPermissions?.AdvancedSettings;
-            if (module?.Key == this.PropertyCalculationsModule?.Key)
+            if (module?.Key == PropertyCalculationsModule?.Key)
                 return this.Configuration?.PropertyCalculations?.AdvancedSettings;
-            if (module?.Key == this.PropertyOperationsModule?.Key)
+            if (module?.Key == PropertyOperationsModule?.Key)
                 return this.Configuration?.PropertyOperations?.AdvancedSettings;
-            if (module?.Key == this.DocumentProcessingModule?.Key)
+            if (module?.Key == DocumentProcessingModule?.Key)
                 return this.Configuration?.DocumentProcessing?.AdvancedSettings;
-            if (module?.Key == this.AutoStateTransitionModule?.Key)
+            if (module?.Key == AutoStateTransitionModule?.Key)
                 return this.Configuration?.AutoStateTransition?.AdvancedSettings;
-            if (module?.Key == this.EmailNotificationsModule?.Key)
+            if (module?.Key == EmailNotificationsModule?.Key)
                 return this.Configuration?.EmailNotifications?.AdvancedSettings;
             // The module property and the configuration section have different names here
             // (AssignmentsModule and ExtendedAssignments). When adding or renaming modules, pair
             // each property with its section explicitly rather than by name.
-            if (module?.Key == this.AssignmentsModule?.Key)
+            if (module?.Key == AssignmentsModule?.Key)
                 return this.Configuration?.ExtendedAssignments?.AdvancedSettings;
-            if (module?.Key == this.AutoPropertiesModule?.Key)
+            if (module?.Key == AutoPropertiesModule?.Key)
                 return this.Configuration?.AutoProperties?.AdvancedSettings;
-            if (module?.Key == this.AutoNumberingPropertiesModule?.Key)
+            if (module?.Key == AutoNumberingPropertiesModule?.Key)
                 return this.Configuration?.AutoNumberingProperties?.AdvancedSettings;
-            if (module?.Key == this.ObjectCreatorModule?.Key)
+            if (module?.Key == ObjectCreatorModule?.Key)
                 return this.Configuration?.ObjectCreator?.AdvancedSettings;
-            if (module?.Key == this.PropertyBuilderModule?.Key)
+            if (module?.Key == PropertyBuilderModule?.Key)
                 return this.Configuration?.PropertyBuilder?.AdvancedSettings;
-            if (module?.Key == this.ValidatorModule?.Key)
+            if (module?.Key == ValidatorModule?.Key)
                 return this.Configuration?.Validator?.AdvancedSettings;
-            if (module?.Key == this.SqlIntegrationModule?.Key)
+            if (module?.Key == SqlIntegrationModule?.Key)
                 return this.Configuration?.SqlIntegration?.AdvancedSettings;
-            if (module?.Key == this.HttpIntegrationModule?.Key)
+            if (module?.Key == HttpIntegrationModule?.Key)
                 return this.Configuration?.HttpIntegration?.AdvancedSettings;
-            if (module?.Key == this.ExcelIntegrationModule?.Key)
+            if (module?.Key == ExcelIntegrationModule?.Key)
                 return this.Configuration?.ExcelIntegration?.AdvancedSettings;
-            if (module?.Key == this.ExcelWriterModule?.Key)
+            if (module?.Key == ExcelWriterModule?.Key)
                 return this.Configuration?.ExcelWriter?.AdvancedSettings;
-            if (module?.Key == this.WordIntegrationModule?.Key)
+            if (module?.Key == WordIntegrationModule?.Key)
                 return this.Configuration?.WordIntegration?.AdvancedSettings;
-            if (module?.Key == this.WordWriterModule?.Key)
+            if (module?.Key == WordWriterModule?.Key)
                 return this.Configuration?.WordWriter?.AdvancedSettings;
-            if (module?.Key == this.ExtensionMethodsModule?.Key)
+            if (module?.Key == ExtensionMethodsModule?.Key)
                 return this.Configuration?.ExtensionMethods?.AdvancedSettings;
             // Same naming split as above: ExtendedReportingModule is paired with the
             // ExtendedReporting section.
-            if (module?.Key == this.ExtendedReportingModule?.Key)
+            if (module?.Key == ExtendedReportingModule?.Key)
                 return this.Configuration?.ExtendedReporting?.AdvancedSettings;
-            if (module?.Key == this.DataTransferModule?.Key)
+            if (module?.Key == DataTransferModule?.Key)
                 return this.Configuration?.DataTransfer?.AdvancedSettings;
-            if (module?.Key == this.VaultToVaultSyncModule?.Key)
+            if (module?.Key == VaultToVaultSyncModule?.Key)
                 return this.Configuration?.VaultToVaultSync?.AdvancedSettings;
             // A new module needs its own branch here. Without one, its lookups fall through to the
             // exception below, or match an earlier branch if its Key is null.
-            if (module?.Key == this.VersioningModule?.Key)
+            if (module?.Key == VersioningModule?.Key)
                 return this.Configuration?.Versioning?.AdvancedSettings;
 
             // Reached only when no held module's Key equals the given one, for example a module

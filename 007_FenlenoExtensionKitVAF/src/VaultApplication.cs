@@ -121,12 +121,12 @@ namespace Fenleno.ExtensionKit.VAF
         /// null-conditional. Errors are caught and reported with the given message.
         /// </summary>
         public void UpdateExcelIntegrationModule(Config.Configuration old, Config.Configuration @new) =>
-            TryEnrich(ExcelIntegrationModule, () => ExcelIntegrationModule.UpdateConfiguration(this, @new.ExcelIntegration, old?.ExcelIntegration),
+            TryEnrich(ExcelIntegrationModule, () => ExcelIntegrationModule.OnConfigUpdate(PermanentVault, old?.ExcelIntegration, @new.ExcelIntegration, @new.Environments),
                                                   "There was an error updating module configuration.");
 
         public IEnumerable<ValidationFinding> ValidateExcelIntegrationModule(Config.Configuration config)
             => TryEnrich(ExcelIntegrationModule,
-                         () => ExcelIntegrationModule.Validate<ExcelIntegrationModule, ValidationFinding>(config),
+                         () => ExcelIntegrationModule.Validate(config?.ExcelIntegration),
                          "There was an error validating module configuration.");
 
         private void ExcelIntegrationEventHandler(EventHandlerEnvironment env)
@@ -304,12 +304,12 @@ namespace Fenleno.ExtensionKit.VAF
         /// and errors are reported with the given message.
         /// </summary>
         public void UpdateExcelWriterModule(Config.Configuration old, Config.Configuration @new) =>
-            TryEnrich(ExcelWriterModule, () => ExcelWriterModule.UpdateConfiguration(this, @new.ExcelWriter, old?.ExcelWriter),
+            TryEnrich(ExcelWriterModule, () => ExcelWriterModule.OnConfigUpdate(PermanentVault, old?.ExcelWriter, @new.ExcelWriter, @new.Environments),
                                                   "There was an error updating module configuration.");
 
         public IEnumerable<ValidationFinding> ValidateExcelWriterModule(Config.Configuration config)
             => TryEnrich(ExcelWriterModule,
-                         () => ExcelWriterModule.Validate<ExcelWriterModule, ValidationFinding>(config),
+                         () => ExcelWriterModule.Validate(config?.ExcelWriter),
                          "There was an error validating module configuration.");
         #endregion
     }

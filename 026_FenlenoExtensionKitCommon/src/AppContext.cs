@@ -6,6 +6,7 @@ namespace Fenleno.ExtensionKit.Common
     public enum AppContext
     {
         VAF,
-        IML
+        IML,
+        DocumentActionHandler
     }
 }

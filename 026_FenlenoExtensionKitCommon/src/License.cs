@@ -8,7 +8,7 @@ namespace Fenleno.ExtensionKit.Common
     /// Licence content with issuer, recipient, identifier and user type on top of the base licence
     /// fields.
     /// </summary>
-    public class License : LicenseContentBase
+    public partial class License : LicenseContentBase
     {
         [DataMember]
         public string IssuedBy { get; set; }

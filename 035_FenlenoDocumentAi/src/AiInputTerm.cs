@@ -22,7 +22,7 @@ public class AiInputTerm
     }
 }
 
-public class AiInputTermSchemaBuilder
+public partial class AiInputTermSchemaBuilder
 {
     /// <summary>
     /// Builds a JSON schema string for classification based on the provided class examples.

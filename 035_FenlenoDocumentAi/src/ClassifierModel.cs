@@ -20,6 +20,6 @@ public abstract class ClassifierModel : IAiModel
 
     public string[] OutputTerms { get; } = new[] { Classification, ClassConfidence };
 
-    public AiModelTermSource[] SupportedPropertySources => new[] { AiModelTermSource.FILE };
+    public AiModelTermSource[] SupportedPropertySources => new[] { AiModelTermSource.FromOutputTerms };
     public abstract string[] DocumentTypes { get; set; }
 }

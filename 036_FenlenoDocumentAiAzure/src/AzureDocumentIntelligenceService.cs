@@ -58,8 +58,8 @@ namespace Fenleno.DocumentAi.Azure
 
             return new Dictionary<AiActionType, List<IAiModel>>
             {
-                { AiActionType.Extraction, extractionModels },
-                { AiActionType.Classification, classifierModels }
+                { AiActionType.Extract, extractionModels },
+                { AiActionType.Classify, classifierModels }
             };
         }
 

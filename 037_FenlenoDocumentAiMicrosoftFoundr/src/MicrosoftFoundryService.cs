@@ -13,7 +13,7 @@ namespace Fenleno.DocumentAi.MicrosoftFoundry
     /// Lists every deployment in the project and offers each one as both an extraction model and a
     /// classification model; no deployment is filtered by kind.
     /// </summary>
-    public class MicrosoftFoundryService : AiService
+    public partial class MicrosoftFoundryService : AiService
     {
         private static NLog.ILogger Logger { get; } = NLog.LogManager.GetCurrentClassLogger();
 
@@ -74,19 +74,19 @@ namespace Fenleno.DocumentAi.MicrosoftFoundry
 
             // A failed listing leaves that action's list empty instead of failing initialization,
             // so the dictionary always holds both keys.
-            if (TryGetDeployedModels(AiActionType.Extraction, out var deployedModelsExtraction))
+            if (TryGetDeployedModels(AiActionType.Extract, out var deployedModelsExtraction))
             {
                 extractionModels.AddRange(deployedModelsExtraction);
             }
-            if (TryGetDeployedModels(AiActionType.Classification, out var deployedModelsClassification))
+            if (TryGetDeployedModels(AiActionType.Classify, out var deployedModelsClassification))
             {
                 classifierModels.AddRange(deployedModelsClassification);
             }
 
             var modelDict = new Dictionary<AiActionType, List<IAiModel>>
             {
-                { AiActionType.Extraction, extractionModels },
-                { AiActionType.Classification, classifierModels }
+                { AiActionType.Extract, extractionModels },
+                { AiActionType.Classify, classifierModels }
             };
 
             return modelDict;

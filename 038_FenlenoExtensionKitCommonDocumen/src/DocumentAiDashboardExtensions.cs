@@ -6,9 +6,9 @@ using AiService = Fenleno.DocumentAi.AiService;
 
 namespace Fenleno.ExtensionKit.Common.DocumentAi
 {
-    public class DocumentAiDashboardExtensions
+    public static class DocumentAiDashboardExtensions
     {
-        public static string GenerateServicesEnabledParagraph(Dictionary<string, AiService> documentAiServices)
+        public static string GenerateServicesEnabledParagraph(this Dictionary<string, AiService> documentAiServices)
         {
             var sb = new StringBuilder();
             sb.Append("<p>");

@@ -20,6 +20,7 @@ using OpenTelemetry.Trace;
 using Fenleno.DocumentAi;
 using Fenleno.DocumentAi.Azure;
 using Fenleno.ExtensionKit.Common;
+using Constants = Fenleno.ExtensionKit.Common.Constants;
 using Fenleno.ExtensionKit.Common.Dashboard;
 using Fenleno.ExtensionKit.Common.DocumentAi;
 using Fenleno.ExtensionKit.DocumentAi.IML.Config;
@@ -31,7 +32,7 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML;
 /// <summary>
 /// Ai Service implementation.
 /// </summary>
-public class DocumentAiImlService :
+public partial class DocumentAiImlService :
     IntelligenceService<IntelligenceServiceConfiguration<DocumentAiImlConfiguration>>
 {
     /// <summary>

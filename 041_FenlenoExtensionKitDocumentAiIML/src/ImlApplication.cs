@@ -2,6 +2,7 @@ using NLog;
 using System;
 using System.Collections.Generic;
 using Fenleno.ExtensionKit.Common;
+using Constants = Fenleno.ExtensionKit.Common.Constants;
 using Fenleno.ExtensionKit.Common.Helpers;
 using MFiles.Extensibility.Applications;
 using MFiles.Extensibility.Framework.Applications;

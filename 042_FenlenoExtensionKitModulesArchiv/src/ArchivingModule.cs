@@ -541,7 +541,7 @@ namespace Fenleno.ExtensionKit.Modules.Archiving
 
             return new ObjectForCreation((int)newObjectSettings.ObjectType,
                 propertyValues,
-                fileList,
+                fileList.ToSourceObjectFiles(), null,
                 newObjectSettings.SingleFile && files.Count > 1);
         }
         private static ObjectForCreation GetObjectForCreation(
@@ -558,8 +558,8 @@ namespace Fenleno.ExtensionKit.Modules.Archiving
 
             return new ObjectForCreation((int)newObjectSettings.ObjectType,
                 propertyValues,
-                fileList,
-                SingleFile: singleFile);
+                fileList.ToSourceObjectFiles(), null,
+                sfd: singleFile);
         }
 
         /// <summary>
@@ -571,10 +571,10 @@ namespace Fenleno.ExtensionKit.Modules.Archiving
             ObjVerEx searchObject, string title)
         {
             var propertyValues =
-                MFilesHelpers.ToPropertyValues(
+                Fenleno.ExtensionKit.Common.Helpers.MFilesHelpers.ToPropertyValues(
                     new List<PropertyValue>(
                         PropertySetterWithValueFrom.CreatePropertyValues(newObjectSettings.Properties,
-                            triggerObject, searchObject)));
+                            triggerObject, searchObject, null, Fenleno.ExtensionKit.Common.Config.Common.Rules.ErrorHandlingBehaviour.Continue)));
             // Property definition 100 is the built-in class property and 0 is the built-in name or
             // title. Both are appended after the configured properties, since index -1 adds at the
             // end of the collection.

@@ -13,7 +13,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi.Config
     /// The editor names each entry after its example class.
     /// </summary>
     [DataContract]
-    [Configuration.JsonConfEditor(NameMember = "ExampleClass")]
+    [MFiles.VAF.Configuration.JsonConfEditor(NameMember = "ExampleClass")]
     public class AiClassifyExampleConfig : ResourceConfig
     {
         /// <summary>
@@ -21,15 +21,15 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi.Config
         /// renaming a class changes the classification result.
         /// </summary>
         [DataMember(Order = 0, Name = "ExampleClass")]
-        [Configuration.MFClass(AllowEmpty = false)]
-        [Configuration.MFSubstructureReference(Label = "Example class",
+        [MFiles.VAF.Configuration.MFClass(AllowEmpty = false)]
+        [MFiles.VAF.Configuration.MFSubstructureReference(Label = "Example class",
             HelpText = "The M-Files class this example document represents. The class name is used as the classification " +
                        "label — the model will assign this exact label to documents it considers similar to this example.",
             IsRequired = true)]
-        public Configuration.MFIdentifier ExampleClass { get; set; }
+        public MFiles.VAF.Configuration.MFIdentifier ExampleClass { get; set; }
 
         [DataMember(Order = 1, Name = "ResourceType", IsRequired = true)]
-        [Configuration.JsonConfEditor(Label = "Example document source",
+        [MFiles.VAF.Configuration.JsonConfEditor(Label = "Example document source",
                 HelpText = "How to locate the example document.\n" +
                            " 'From source object' uses a file from the object that triggered the rule.\n" +
                            " 'From search' finds an object in the vault matching search conditions.\n" +
@@ -41,7 +41,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi.Config
         /// because a path source has no object to navigate from.
         /// </summary>
         [DataMember(Order = 5, Name = "Property", IsRequired = false)]
-        [Configuration.JsonConfEditor(Label = "File object property path", IsRequired = false, ClearOnCopy = false,
+        [MFiles.VAF.Configuration.JsonConfEditor(Label = "File object property path", IsRequired = false, ClearOnCopy = false,
             Hidden = true,
             ShowWhen = ".parent._children{.key == 'ResourceType' && (.value == 'FromSourceObject' || .value == 'FromSearch' ) }",
             HelpText = "A lookup property expression that navigates from the source object (or search result) " +
@@ -50,7 +50,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi.Config
         public override EkPlaceholderText Property { get; set; }
 
         [DataMember(Order = 6, Name = "FilenameWildcards", IsRequired = false)]
-        [Configuration.JsonConfEditor(Label = "Filename wildcards", ClearOnCopy = false, IsRequired = false, Hidden = true,
+        [MFiles.VAF.Configuration.JsonConfEditor(Label = "Filename wildcards", ClearOnCopy = false, IsRequired = false, Hidden = true,
             ShowWhen = ".parent._children{.key == 'ResourceType' && (.value == 'FromSourceObject' || .value == 'FromSearch' ) }",
             HelpText = "Wildcard patterns used to select which file to use from the object (e.g. '*.pdf'). \n" +
                        "Leave empty to use the first file on the object.")]
@@ -58,7 +58,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi.Config
 
         //From search
         [DataMember(Order = 3, Name = "ExampleSearch", IsRequired = false)]
-        [Configuration.JsonConfEditor(Label = "Classify example search", Hidden = true, ChildName = "Search",
+        [MFiles.VAF.Configuration.JsonConfEditor(Label = "Classify example search", Hidden = true, ChildName = "Search",
             ShowWhen = ".parent._children{.key == 'ResourceType' && .value == 'FromSearch' }",
             HelpText = "Search conditions used to find the vault object that contains this example document.\n" +
                        "IMPORTANT: if the search matches more than one object, only the first result is used. \n" +
@@ -71,7 +71,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi.Config
         /// skipped rather than failing the whole rule.
         /// </summary>
         [DataMember(Order = 4, Name = "SearchTimeout")]
-        [Configuration.JsonConfIntegerEditor(Label = "Search timeout (sec)", DefaultValue = 60, Min = 1, Max = 90, IsRequired = false,
+        [MFiles.VAF.Configuration.JsonConfIntegerEditor(Label = "Search timeout (sec)", DefaultValue = 60, Min = 1, Max = 90, IsRequired = false,
             HelpText = "Search timeout in seconds (1–90). \n" +
                        "If the vault search used to find the example document takes longer than this, the example is skipped.",
             Hidden = true,
@@ -83,7 +83,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi.Config
         /// ranges such as "1,3-5", with no spaces and no open-ended ranges like "3-".
         /// </summary>
         [DataMember(Order = 7)]
-        [Configuration.JsonConfEditor(Label = "Pages to process", RegExMask = @"^$|^(\d+(-\d+)?)(,(\d+(-\d+)?))*$", DefaultValue = "",
+        [MFiles.VAF.Configuration.JsonConfEditor(Label = "Pages to process", RegExMask = @"^$|^(\d+(-\d+)?)(,(\d+(-\d+)?))*$", DefaultValue = "",
             HelpText = "Limits which pages of the example document are sent to the model. \n" +
                        "Use a comma-separated list of page numbers and/or ranges (e.g. '1', '1-2', '1,3-5'). \n" +
                        "Leave empty to include all pages. \n" +
@@ -95,7 +95,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi.Config
         /// This applies only to files that need OCR, and an empty list falls back to English.
         /// </summary>
         [DataMember(Order = 8, Name = "OcrLanguages")]
-        [Configuration.JsonConfEditor(IsRequired = false, Label = "OCR languages", ChildName = "Language",
+        [MFiles.VAF.Configuration.JsonConfEditor(IsRequired = false, Label = "OCR languages", ChildName = "Language",
             HelpText = "Languages used by OCR when this example document is a scanned image or a PDF without a text layer. \n" +
                        "Add multiple languages if the document contains text in more than one language. \n" +
                        "Leave empty to use the default (English). \n" +

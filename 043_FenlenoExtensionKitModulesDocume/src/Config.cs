@@ -101,8 +101,8 @@ Can be either static or dynamic, referencing properties from source.", ShowWhen 
     public virtual string? ResultFormat { get; set; }
 
     [DataMember(Order = 6, Name = nameof(ResultType))]
-    [JsonConfEditor(Label = "Result M-Files property type", HelpText = "Specify what the result represents: simple value, object lookup or value list lookup.", Hidden = false, HideWhen = ".parent._children{ .key == 'SetFromModel' && .value == false }", DefaultValue = MFilesPropertyType.SinglePropertyValue, IsRequired = false)]
-    public MFilesPropertyType ResultType { get; set; } = MFilesPropertyType.SinglePropertyValue;
+    [JsonConfEditor(Label = "Result M-Files property type", HelpText = "Specify what the result represents: simple value, object lookup or value list lookup.", Hidden = false, HideWhen = ".parent._children{ .key == 'SetFromModel' && .value == false }", DefaultValue = MFilesPropertyType.SimpleValue, IsRequired = false)]
+    public MFilesPropertyType ResultType { get; set; } = MFilesPropertyType.SimpleValue;
 
     /// <summary>
     /// Conditions compare ResultType with the enum name as text, so renaming ObjectLookup or
@@ -288,7 +288,7 @@ public class Configuration
 public class DocumentAiRule : IntegrationsRule
 {
     [DataMember(Order = 90, Name = nameof(SetPropertiesOn))]
-    [JsonConfEditor(IsRequired = false, DefaultValue = ValueFrom.Object, Label = "Set properties on", HelpText = "Object to set properties on.", ShowWhen = ".parent._children{.key == 'ConfigurationMode' && .value == 'Advanced' }", Hidden = true)]
+    [JsonConfEditor(IsRequired = false, DefaultValue = ValueFrom.Source, Label = "Set properties on", HelpText = "Object to set properties on.", ShowWhen = ".parent._children{.key == 'ConfigurationMode' && .value == 'Advanced' }", Hidden = true)]
     public ValueFrom SetPropertiesOn { get; set; }
 
     /// <summary>

@@ -14,7 +14,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi.Config
     /// </summary>
     public class DocumentAiServices : IStableValueOptionsProvider
     {
-        public IEnumerable<ValueOption> GetOptions(Configuration.AdminConfigurations.IConfigurationRequestContext context)
+        public IEnumerable<ValueOption> GetOptions(MFiles.VAF.Configuration.AdminConfigurations.IConfigurationRequestContext context)
         {
             var services = DocumentAiModule.Services;
             // When no services are registered yet, the list is empty rather than an error.
@@ -39,7 +39,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi.Config
 
         public DocumentAiServiceActionTypes(string serviceName) => _serviceName = serviceName;
 
-        public IEnumerable<ValueOption> GetOptions(Configuration.AdminConfigurations.IConfigurationRequestContext context)
+        public IEnumerable<ValueOption> GetOptions(MFiles.VAF.Configuration.AdminConfigurations.IConfigurationRequestContext context)
         {
             // Unlike DocumentAiServices, this does not check Services for null before the lookup.
             if (!DocumentAiModule.Services.TryGetValue(_serviceName, out var service))
@@ -65,14 +65,14 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi.Config
 
         public DocumentAiServiceExtractionModels(string serviceName) => _serviceName = serviceName;
 
-        public IEnumerable<ValueOption> GetOptions(Configuration.AdminConfigurations.IConfigurationRequestContext context)
+        public IEnumerable<ValueOption> GetOptions(MFiles.VAF.Configuration.AdminConfigurations.IConfigurationRequestContext context)
         {
             if (!DocumentAiModule.Services.TryGetValue(_serviceName, out var service))
                 yield break;
 
-            // The indexer throws if the service has no DataExtraction entry, and there are no null
+            // The indexer throws if the service has no Extract entry, and there are no null
             // checks on Models or on the list it returns.
-            var models = service.Models[AiActionType.DataExtraction];
+            var models = service.Models[AiActionType.Extract];
 
             foreach (var model in models.Where(model => model != null))
                 yield return new ValueOption

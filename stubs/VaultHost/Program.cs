@@ -2,6 +2,8 @@
 // creates the VaultApplication, installs and starts it, hands it a configuration JSON file, validates it and
 // runs a JSON script of operations, printing the objects, task queues and messages that result.
 //   mono VaultHost.exe vault.json config.json script.json
+// The application class is loaded by name from Fenleno.ExtensionKit.dll (beside VaultHost.exe); when it is
+// missing the host says so and exits with code 2.
 using System;
 using System.IO;
 using System.Linq;
@@ -25,6 +27,11 @@ namespace Fenleno.VaultHost
                 return new Host(Console.Out).Run(File.ReadAllText(args[0]), File.ReadAllText(args[1]),
                     args.Length > 2 ? File.ReadAllText(args[2]) : "[]");
             }
+            catch (ApplicationNotFoundException e)
+            {
+                Console.Error.WriteLine("VaultHost: no vault application to start: " + e.Message);
+                return 2;
+            }
             catch (Exception e)
             {
                 Console.Error.WriteLine("VaultHost failed: " + e);
@@ -47,6 +54,7 @@ namespace Fenleno.VaultHost
 
         public int Run(string vaultJson, string configJson, string scriptJson)
         {
+            var application = HostedApplication.Load();
             var vaultSpec = JObject.Parse(vaultJson);
             Vault = VaultLoader.Load(vaultSpec);
             MFilesServerApplication.RegisterVault(Vault, "localhost");
@@ -60,7 +68,7 @@ namespace Fenleno.VaultHost
             output.WriteLine($"Vault '{Vault.Name}' {Vault.GetGUID()} loaded.");
             PrintObjects();
 
-            Application = new HostedApplication();
+            Application = application;
             Application.InstallAndStart(Vault, output);
             output.WriteLine("Application installed and started.");
 

@@ -48,8 +48,8 @@ namespace Fenleno.ExtensionKit.VAF.Config
                 {
                     // One daily entry means exactly one run per day, at the configured time read
                     // as UTC; a value of 3:00:00 runs at 03:00 UTC, not local server time.
-                    Frequency = Calendar.Occurrence.Daily,
-                    TimeOfDayUtc = this.PropertyRecalculationTime
+                    Frequency = ScheduledTrigger.TimeInterval.Daily,
+                    TimeOfDay = this.PropertyRecalculationTime
                 }
             }
         };
@@ -68,8 +68,8 @@ namespace Fenleno.ExtensionKit.VAF.Config
             {
                 new ScheduledTrigger.Schedule
                 {
-                    Frequency = Calendar.Occurrence.Daily,
-                    TimeOfDayUtc = this.NamedValueStorageCleanupTime
+                    Frequency = ScheduledTrigger.TimeInterval.Daily,
+                    TimeOfDay = this.NamedValueStorageCleanupTime
                 }
             }
         };

@@ -53,7 +53,15 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
         ReadBarcode,
         AddOrReplaceFile,
         RemoveFile,
-        AddBlankPage
+        AddBlankPage,
+        // Actions whose settings and state actions stand in this part (Factories/StateActionFactory)
+        // but had no slot in DocumentProcessingStateActionConfig.
+        SplitDocument,
+        EncryptFile,
+        DecryptFile,
+        AddDigitalSignature,
+        ConvertToSearchablePdf,
+        OpticalTextExtraction
     }
 
     public enum DocumentInsertLocation

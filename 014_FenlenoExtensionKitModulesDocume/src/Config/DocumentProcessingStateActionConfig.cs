@@ -169,6 +169,30 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
         )]
         public AddBlankPageSettingsConfig AddBlankPage { get; set; } = new AddBlankPageSettingsConfig();
 
+        [DataMember(Order = 10, Name = "SplitDocument")]
+        [JsonConfEditor(Label = "Configuration", Hidden = true, ShowWhen = ".parent._children{.key == 'Action' && .value == 'SplitDocument' }")]
+        public SplitDocumentSettingsConfig SplitDocumentSettings { get; set; } = new SplitDocumentSettingsConfig();
+
+        [DataMember(Order = 10, Name = "EncryptFile")]
+        [JsonConfEditor(Label = "Configuration", Hidden = true, ShowWhen = ".parent._children{.key == 'Action' && .value == 'EncryptFile' }")]
+        public EncryptFileSettingsConfig EncryptFile { get; set; } = new EncryptFileSettingsConfig();
+
+        [DataMember(Order = 10, Name = "DecryptFile")]
+        [JsonConfEditor(Label = "Configuration", Hidden = true, ShowWhen = ".parent._children{.key == 'Action' && .value == 'DecryptFile' }")]
+        public DecryptFileSettingsConfig DecryptFile { get; set; } = new DecryptFileSettingsConfig();
+
+        [DataMember(Order = 10, Name = "AddDigitalSignature")]
+        [JsonConfEditor(Label = "Configuration", Hidden = true, ShowWhen = ".parent._children{.key == 'Action' && .value == 'AddDigitalSignature' }")]
+        public AddDigitalSignatureSettingsConfig AddDigitalSignature { get; set; } = new AddDigitalSignatureSettingsConfig();
+
+        [DataMember(Order = 10, Name = "ConvertToSearchablePdf")]
+        [JsonConfEditor(Label = "Configuration", Hidden = true, ShowWhen = ".parent._children{.key == 'Action' && .value == 'ConvertToSearchablePdf' }")]
+        public ConvertToSearchablePdfSettingsConfig ConvertToSearchablePdf { get; set; } = new ConvertToSearchablePdfSettingsConfig();
+
+        [DataMember(Order = 10, Name = "OpticalTextExtraction")]
+        [JsonConfEditor(Label = "Configuration", Hidden = true, ShowWhen = ".parent._children{.key == 'Action' && .value == 'OpticalTextExtraction' }")]
+        public OpticalTextExtractionSettingsConfig OpticalTextExtraction { get; set; } = new OpticalTextExtractionSettingsConfig();
+
         /// <summary>
         /// Maps the selected Action to its settings object. Adding an action type needs a new
         /// property here and a new case, or the action resolves to null.
@@ -213,6 +237,18 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
 
                 case StateActionType.AddBlankPage:
                     return this.AddBlankPage;
+                case StateActionType.SplitDocument:
+                    return this.SplitDocumentSettings;
+                case StateActionType.EncryptFile:
+                    return this.EncryptFile;
+                case StateActionType.DecryptFile:
+                    return this.DecryptFile;
+                case StateActionType.AddDigitalSignature:
+                    return this.AddDigitalSignature;
+                case StateActionType.ConvertToSearchablePdf:
+                    return this.ConvertToSearchablePdf;
+                case StateActionType.OpticalTextExtraction:
+                    return this.OpticalTextExtraction;
             }
 
             // Reached for a null Action or any action type without a case; callers must handle

@@ -14,7 +14,7 @@ namespace Fenleno.ExtensionKit.Common.Config
     {
         public string[] Args { get; set; }
 
-        public ValueOptionsAttributesExt( Type type, string[] args )
+        public ValueOptionsAttributesExt( Type type, params string[] args )
             : base( type )
         {
             this.Args = args;

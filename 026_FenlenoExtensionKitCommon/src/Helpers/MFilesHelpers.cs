@@ -13,7 +13,7 @@ using Fenleno.VAF.Helpers.Extensions.PropertyValue;
 namespace Fenleno.ExtensionKit.Common.Helpers;
 
 
-public static class MFilesHelpers
+public static partial class MFilesHelpers
 {
     private static readonly NLog.Logger Log = NLog.LogManager.GetCurrentClassLogger();
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using MFiles.VAF.Common;
 
-namespace Fenleno.ExtensionKit.Common.Helpers.Vault
+namespace Fenleno.ExtensionKit.Common.Helpers
 {
     /// <summary>
     /// Version look-ups that stand nowhere else in this first commit; written by helper "docproc" from

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using OpenMcdf;
+using Fenleno.ExtensionKit.Common.Email.EmailProcessing;
 using Fenleno.ExtensionKit.Common.Ocr;
 
 namespace Fenleno.DocumentAi.TextExtractor
@@ -22,7 +23,7 @@ namespace Fenleno.DocumentAi.TextExtractor
             try
             {
                 using var stream = new MemoryStream(fileContent);
-                using var cf = new OpenMcdf.CompoundFile(stream);
+                using var cf = new CompoundFile(stream);
                 var root = cf.RootStorage;
 
                 // Property IDs:

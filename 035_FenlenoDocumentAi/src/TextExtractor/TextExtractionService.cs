@@ -5,7 +5,7 @@ using Fenleno.ExtensionKit.Common.Ocr;
 
 namespace Fenleno.DocumentAi.TextExtractor;
 
-public class TextExtractionService
+public partial class TextExtractionService
 {
     private readonly IEnumerable<TextExtractor> _extractors;
 

@@ -9,7 +9,9 @@ namespace Fenleno.DocumentAi.TextExtractor
                 new PdfTextExtractor(),
                 new WordTextExtractor(),
                 new PlainTextExtractor(),
-                new ImageTextExtractor()
+                new ImageTextExtractor(),
+                new MsgTextExtractor(),
+                new EmlTextExtractor()
             });
         }
     }

@@ -7,13 +7,13 @@ using Fenleno.ExtensionKit.Common.Ocr;
 
 namespace Fenleno.DocumentAi.TextExtractor;
 
-public abstract class TextExtractor
+public abstract partial class TextExtractor
 {
     protected static readonly ILogger Logger = LogManager.GetCurrentClassLogger();
     public static readonly string PagesRegexPattern = @"^(\d+(-\d+)?)(,(\d+(-\d+)?))*$";
     public abstract string[] SupportedFileExtensions { get; }
 
-    public abstract bool TryExtract(byte[] fileContent, out string extractedText, string pages = "", IEnumerable<OcrLanguage>? ocrLanguages = null);
+    public virtual bool TryExtract(byte[] fileContent, out string extractedText, string pages = "", IEnumerable<OcrLanguage>? ocrLanguages = null) => TryExtract(fileContent, out extractedText, out _, pages, ocrLanguages);
 
     public bool CanHandle(string fileExtension)
     {

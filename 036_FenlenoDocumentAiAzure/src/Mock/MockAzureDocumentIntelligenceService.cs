@@ -8,7 +8,7 @@ namespace Fenleno.DocumentAi.Azure.Mock
 		public override string ServiceName => "Mock Azure Document Intelligence";
 
 		/// <summary>
-		/// Sealed so subclasses cannot swap the model set; the analyze list holds the five prebuilt
+		/// Sealed so subclasses cannot swap the model set; the extraction list holds the five prebuilt
 		/// ids and the classify list holds the two custom classifiers.
 		/// </summary>
 		protected sealed override Dictionary<AiActionType, List<IAiModel>> InitializeModels()
@@ -16,10 +16,10 @@ namespace Fenleno.DocumentAi.Azure.Mock
 			var prebuiltModels = new List<IAiModel>
 			{
 				new MockAzureModel("prebuilt-read", null, new[] { AnalyzeOutputOption.Pdf }),
-				new MockAzureModel("prebuilt-layout", new[] { AiModelTermSource.Values | AiModelTermSource.Text, AiModelTermSource.Types }),
-				new MockAzureModel("prebuilt-invoice", new[] { AiModelTermSource.Defaults, AiModelTermSource.Values | AiModelTermSource.Text}),
-				new MockAzureModel("prebuilt-receipt", new[] { AiModelTermSource.Defaults, AiModelTermSource.Values | AiModelTermSource.Text }),
-				new MockAzureModel("prebuilt-contract", new[] { AiModelTermSource.Defaults, AiModelTermSource.Values | AiModelTermSource.Text })
+				new MockAzureModel("prebuilt-layout", new[] { AiModelTermSource.FromOutputTerms, AiModelTermSource.FromInputTerms }),
+				new MockAzureModel("prebuilt-invoice", new[] { AiModelTermSource.FromPrebuiltTerms, AiModelTermSource.FromOutputTerms}),
+				new MockAzureModel("prebuilt-receipt", new[] { AiModelTermSource.FromPrebuiltTerms, AiModelTermSource.FromOutputTerms }),
+				new MockAzureModel("prebuilt-contract", new[] { AiModelTermSource.FromPrebuiltTerms, AiModelTermSource.FromOutputTerms })
 			};
 			var customClassifierModels = new List<IAiModel>()
 			{
@@ -29,7 +29,7 @@ namespace Fenleno.DocumentAi.Azure.Mock
 
 			return new Dictionary<AiActionType, List<IAiModel>>
 			{
-				{ AiActionType.Analyze, prebuiltModels },
+				{ AiActionType.Extract, prebuiltModels },
 				{ AiActionType.Classify, customClassifierModels }
 			};
 		}

@@ -29,7 +29,7 @@ namespace Fenleno.DocumentAi.Azure.Mock
 
 		public override List<DocumentAnalysisFeature> SupportedFeatures { get; } = new List<DocumentAnalysisFeature>() { DocumentAnalysisFeature.KeyValuePairs, DocumentAnalysisFeature.QueryFields };
 
-		public override AiModelTermSource[] SupportedPropertySources { get; } = { AiModelTermSource.Defaults, AiModelTermSource.Types, AiModelTermSource.Values | AiModelTermSource.Text };
+		public override AiModelTermSource[] SupportedPropertySources { get; } = { AiModelTermSource.FromPrebuiltTerms, AiModelTermSource.FromInputTerms, AiModelTermSource.FromOutputTerms };
 
 		public override string[] SupportedFileExtensions { get; } = { "pdf" };
 

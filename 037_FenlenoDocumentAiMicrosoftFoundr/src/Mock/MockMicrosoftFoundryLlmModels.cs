@@ -24,7 +24,7 @@ namespace Fenleno.DocumentAi.MicrosoftFoundry.Mock
             // Without examples a single fixed class is returned at full confidence.
             if (!examplesList.Any())
             {
-                suggestions.Add(AiSuggestion.Create(MockConstants.ClassName, 1.0, fieldName: "__CLASS__"));
+                suggestions.Add(AiSuggestion.Create(MockConstants.ClassName, 1.0, suggestionName: "__CLASS__"));
             }
             else
             {
@@ -35,7 +35,7 @@ namespace Fenleno.DocumentAi.MicrosoftFoundry.Mock
                 foreach (var example in examplesList)
                 {
 
-                    suggestions.Add(AiSuggestion.Create(example.ClassLabel, confidence, fieldName: "__CLASS__"));
+                    suggestions.Add(AiSuggestion.Create(example.ClassLabel, confidence, suggestionName: "__CLASS__"));
                     confidence -= confidenceDecrement;
                 }
             }

@@ -18,11 +18,11 @@ namespace Fenleno.DocumentAi.MicrosoftFoundry.Mock
             // Each action type maps to one mock model; both use the same model name.
             return new Dictionary<AiActionType, List<IAiModel>>
             {
-                [AiActionType.LlmForKeyInformationExtraction] = new List<IAiModel>()
+                [AiActionType.Extract] = new List<IAiModel>()
                 {
                     new MockMicrosoftFoundryExtractionLlmModel("mock-gpt")
                 },
-                [AiActionType.LlmForClassification] = new List<IAiModel>()
+                [AiActionType.Classify] = new List<IAiModel>()
                 {
                     new MockMicrosoftFoundryClassifierModel("mock-gpt")
                 }

@@ -24,7 +24,7 @@ namespace Fenleno.DocumentAi.MicrosoftFoundry.Models
         /// <summary>
         /// Only free-field terms are supported.
         /// </summary>
-        public override AiModelTermSource[] SupportedPropertySources => new[] { AiModelTermSource.FreeField };
+        public override AiModelTermSource[] SupportedPropertySources => new[] { AiModelTermSource.FromInputTerms };
 
         public override string[] DocumentTypes => System.Array.Empty<string>();
 

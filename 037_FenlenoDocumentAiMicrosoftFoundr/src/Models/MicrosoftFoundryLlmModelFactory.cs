@@ -10,8 +10,8 @@ namespace Fenleno.DocumentAi.MicrosoftFoundry.Models
         /// </summary>
         public static IAiModel CreateModel(AiActionType actionType, string modelId, MicrosoftFoundryService service) => actionType switch
         {
-            AiActionType.Extraction => new MicrosoftFoundryLlmExtractionModel(modelId, service),
-            AiActionType.Classification => new MicrosoftFoundryLlmClassifierModel(modelId, service),
+            AiActionType.Extract => new MicrosoftFoundryLlmExtractionModel(modelId, service),
+            AiActionType.Classify => new MicrosoftFoundryLlmClassifierModel(modelId, service),
             _ => throw new ArgumentException($"Unsupported action type: {actionType}")
         };
     }

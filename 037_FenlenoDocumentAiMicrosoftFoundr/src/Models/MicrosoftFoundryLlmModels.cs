@@ -155,7 +155,7 @@ namespace Fenleno.DocumentAi.MicrosoftFoundry.Models
         /// </summary>
         public override string ModelId { get; }
         public override string ServiceKey => "MicrosoftFoundryService";
-        public override AiModelTermSource[] SupportedPropertySources => [AiModelTermSource.ExtractionResult];
+        public override AiModelTermSource[] SupportedPropertySources => [AiModelTermSource.FromOutputTerms];
         public override string[] OutputTerms { get; } = [];
 
         public override string[] DocumentTypes => [];

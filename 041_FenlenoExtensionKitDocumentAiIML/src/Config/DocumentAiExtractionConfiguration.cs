@@ -48,7 +48,7 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML.Config
       // No models are returned when the service is unset, is not among the known services, or has
       // no extraction models.
       if (string.IsNullOrEmpty(Service) || !aiServices.TryGetValue(Service, out var service) 
-                               || ExtractionModelPipelines == null || !service.Models.TryGetValue(AiActionType.Extraction, out var models))
+                               || ExtractionModelPipelines == null || !service.Models.TryGetValue(AiActionType.Extract, out var models))
       {
         return extractionModels;
       }

@@ -49,7 +49,7 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML.Config
                 return null;
             }
             // Returns null also when the model is found but is not a ClassifierModel.
-            return selectedService.Models[AiActionType.Classification]
+            return selectedService.Models[AiActionType.Classify]
                 .Find(t => t.ModelId.Equals(ClassifierConfiguration.Model)) as ClassifierModel;
         }
 

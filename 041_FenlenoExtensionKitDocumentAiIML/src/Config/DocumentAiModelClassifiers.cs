@@ -26,7 +26,7 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML.Config {
 			if (string.IsNullOrEmpty(selectedModel)) {
 				yield break;
 			}
-			if (service.Models == null || !service.Models.TryGetValue(Fenleno.DocumentAi.AiActionType.Classification, out var classificationModels)) {
+			if (service.Models == null || !service.Models.TryGetValue(Fenleno.DocumentAi.AiActionType.Classify, out var classificationModels)) {
 				yield break;
 			}
 			var selected = classificationModels?.FirstOrDefault(m => m?.ModelId == selectedModel);

@@ -22,7 +22,7 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML.Config {
 			if (!DocumentAiImlService.DocAiServices.TryGetValue(_serviceName, out var service)) {
 				yield break;
 			}
-			var models = service.Models[Fenleno.DocumentAi.AiActionType.Extraction];
+			var models = service.Models[Fenleno.DocumentAi.AiActionType.Extract];
 			foreach (var model in models.Where(model => model != null)) {
 				yield return new ValueOption {
 					Label = model.ModelId,

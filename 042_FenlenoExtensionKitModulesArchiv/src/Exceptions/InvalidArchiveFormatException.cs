@@ -11,6 +11,9 @@ namespace Fenleno.ExtensionKit.Modules.Archiving.Exceptions
     [Serializable]
     public class InvalidArchiveFormatException : Exception
     {
+        public InvalidArchiveFormatException(Enum format, Enums.ArchivingActionType type)
+            : base($"Invalid archive format {format} for archiving action {type}.") { }
+
         protected InvalidArchiveFormatException(SerializationInfo info, StreamingContext context)
             : base(info, context) { }
 

@@ -67,7 +67,7 @@ namespace Fenleno.ExtensionKit.Modules.Archiving.Helpers
                 // Files are written flat under their file-system name; folder structure from the
                 // vault is not kept.
                 string targetFile = Path.Combine(downloadLocation.FullName, file.GetNameForFileSystem());
-                file.Download(sourceObjVerEx?.Vault, targetFile);
+                file.Download(sourceObjVerEx?.Vault, new FileInfo(targetFile));
             }
         }
 

@@ -60,13 +60,15 @@ namespace Fenleno.ExtensionKit.Modules.Insights.ConfigurationExporters
             try
             {
                 // Removes entries older than the retention, compared using their NvsValue
-                // timestamps. Each key returned is then used to remove its paired metadata entry.
-                foreach (string removed in NamedValueStorageOperations.RemoveExpiredValuesFromNVS<NvsValue>(
+                // timestamps. Each key removed is then used to remove its paired metadata entry.
+                var keysBefore = _vault.GetValuesFromNVS("Fenleno.ExtensionKit.VAF.VaultApplication.Insights", MFNamedValueType.MFSystemNamedValueStore).Select(kv => kv.Key).ToList();
+                NamedValueStorageOperations.RemoveExpiredValuesFromNVS<NvsValue>(
                     _vault,
                     "Fenleno.ExtensionKit.VAF.VaultApplication.Insights",
                     MFNamedValueType.MFSystemNamedValueStore,
                     _settings.BackupFileRetention,
-                    false))
+                    false);
+                foreach (string removed in keysBefore.Except(_vault.GetValuesFromNVS("Fenleno.ExtensionKit.VAF.VaultApplication.Insights", MFNamedValueType.MFSystemNamedValueStore).Select(kv => kv.Key)).ToList())
                 {
                     // Replaces every occurrence of "configuration" in the key, turning
                     // "configuration_<guid>" into "metadata_<guid>".

@@ -167,7 +167,7 @@ namespace Fenleno.ExtensionKit.Modules.Insights.ConfigurationExporters
             search.Deleted(false);
             search.Class(new MFIdentifier(_settings.Class.ID));
 
-            var objs = search.ExecuteSearch();
+            var objs = search.ExecuteSearch(LookIn.LatestObjVersion, 0);
             // Measured from midnight today. With 30 days and today being the 31st, objects created
             // before the 1st at 00:00 are deleted.
             var limit = DateTime.Today.AddDays(-_settings.BackupFileRetention);

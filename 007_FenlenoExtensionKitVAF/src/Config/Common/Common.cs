@@ -45,16 +45,6 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common
     }
 
     /// <summary>
-    /// Sets whose identity changes are made under, with None meaning no impersonation.
-    /// </summary>
-    public enum ImpersonationType
-    {
-        None = 0,
-        LastModified = 1,
-        LastActualUserModified = 2
-    }
-
-    /// <summary>
     /// Sets whether a search covers only the latest version or all versions of each object.
     /// </summary>
     public enum LookIn
@@ -116,13 +106,6 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common
             "{label:\"=\", value:\"MFConditionTypeEqual\"}," +
             "{label:\"!=\", value:\"MFConditionTypeNotEqual\"}," +
             "]}";
-    }
-
-    public enum StatusFieldType
-    {
-        ID = 0,
-        Type = 1,
-        Version = 2
     }
 
     /// <summary>

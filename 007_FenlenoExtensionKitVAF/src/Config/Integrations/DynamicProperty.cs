@@ -100,7 +100,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Integrations
                         var tv = obj.GetProperty(Property)?.TypedValue;
                         // An empty multi-select yields null through FirstOrDefault instead of
                         // throwing, so callers must accept a null result.
-                        return tv == null ? null : MFilesHelpers.GetLookupIds(tv)?.FirstOrDefault();
+                        return tv == null ? null : Fenleno.ExtensionKit.VAF.Common.MFilesHelpers.GetLookupIds(tv)?.FirstOrDefault();
 
                     case PropertyAttribute.ExternalID:
                         var lups = obj.GetProperty(Property)?.TypedValue?.GetValueAsLookups();

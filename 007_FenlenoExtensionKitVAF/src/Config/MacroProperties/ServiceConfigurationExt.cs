@@ -5,7 +5,7 @@ using Fenleno.VaultTranslate.Framework;
 namespace Fenleno.ExtensionKit.VAF.Config.MacroProperties
 {
     /// <summary>
-    /// Re-declares the translation service members only to attach editor labels, help and a Google
+    /// Re-declares the translation service members only to attach editor labels, help and a Microsoft Translator
     /// default.
     /// </summary>
     [DataContract]
@@ -16,7 +16,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.MacroProperties
         /// unchanged.
         /// </summary>
         [DataMember(Order = 1, Name = "Type")]
-        [JsonConfEditor(Label = "Type", HelpText = "Translation service type.", DefaultValue = ServiceType.Google)]
+        [JsonConfEditor(Label = "Type", HelpText = "Translation service type.", DefaultValue = ServiceType.MicrosoftTranslator)]
         public override ServiceType Type
         {
             get => base.Type;

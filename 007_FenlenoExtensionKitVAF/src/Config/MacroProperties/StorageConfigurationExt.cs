@@ -12,7 +12,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.MacroProperties
     public class StorageConfigurationExt : StorageConfiguration
     {
         [DataMember(Order = 2, Name = "Type")]
-        [JsonConfEditor(Label = "Type", HelpText = "Storage type.", DefaultValue = StorageType.SQL)]
+        [JsonConfEditor(Label = "Type", HelpText = "Storage type.", DefaultValue = StorageType.SqlServer)]
         public override StorageType Type
         {
             get => base.Type;

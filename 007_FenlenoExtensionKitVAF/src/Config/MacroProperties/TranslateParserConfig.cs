@@ -20,12 +20,12 @@ namespace Fenleno.ExtensionKit.VAF.Config.MacroProperties
 
         [DataMember(Order = 3, Name = "TranslationService")]
         [JsonConfEditor(Label = "Translation service", IsRequired = false, HelpText = "Translation service to use.")]
-        public Fenleno.VAF.Helpers.Core.VAFConfiguration.ServiceConfigurationExt Service { get; set; }
+        public ServiceConfigurationExt Service { get; set; }
         
         [DataMember(Order = 4, Name = "TranslationsStorage")]
         [JsonConfEditor(Label = "Translation storage",
             IsRequired = false, HelpText = "Enable storage for caching and modification of translations.")]
-        public Fenleno.VAF.Helpers.Core.VAFConfiguration.StorageConfigurationExt Storage { get; set; }
+        public StorageConfigurationExt Storage { get; set; }
 
         public override bool Equals(object obj)
         {
@@ -43,8 +43,8 @@ namespace Fenleno.ExtensionKit.VAF.Config.MacroProperties
             return other != null &&
                    base.Equals(other) &&
                    VaultLanguage == other.VaultLanguage &&
-                   EqualityComparer<Fenleno.VAF.Helpers.Core.VAFConfiguration.ServiceConfigurationExt>.Default.Equals(Service, other.Service) &&
-                   EqualityComparer<Fenleno.VAF.Helpers.Core.VAFConfiguration.StorageConfigurationExt>.Default.Equals(Storage, other.Storage);
+                   EqualityComparer<ServiceConfigurationExt>.Default.Equals(Service, other.Service) &&
+                   EqualityComparer<StorageConfigurationExt>.Default.Equals(Storage, other.Storage);
         }
 
         public override int GetHashCode()
@@ -52,8 +52,8 @@ namespace Fenleno.ExtensionKit.VAF.Config.MacroProperties
             var hashCode = -69497631;
             hashCode = hashCode * -1521134295 + base.GetHashCode();
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(VaultLanguage);
-            hashCode = hashCode * -1521134295 + EqualityComparer<Fenleno.VAF.Helpers.Core.VAFConfiguration.ServiceConfigurationExt>.Default.GetHashCode(Service);
-            hashCode = hashCode * -1521134295 + EqualityComparer<Fenleno.VAF.Helpers.Core.VAFConfiguration.StorageConfigurationExt>.Default.GetHashCode(Storage);
+            hashCode = hashCode * -1521134295 + EqualityComparer<ServiceConfigurationExt>.Default.GetHashCode(Service);
+            hashCode = hashCode * -1521134295 + EqualityComparer<StorageConfigurationExt>.Default.GetHashCode(Storage);
             return hashCode;
         }
 

@@ -5,6 +5,7 @@ using System;
 using System.Linq;
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.VAF.Common.Helpers;
+using Fenleno.ExtensionKit.VAF.Common;
 
 namespace Fenleno.ExtensionKit.VAF.Config.Sql
 {

@@ -28,7 +28,7 @@ namespace Fenleno.ExtensionKit.VAF.Dashboard.Modules
 		(
 			this Vault vault,
 			IEnumerable<IEKModule> modules,
-			License license,
+			Fenleno.ExtensionKit.Common.License license,
 			TaskManagerEx<Config.Configuration> taskManager,
 			bool dashboardLoggingEnabled,
 			params string[] queues
@@ -47,7 +47,7 @@ namespace Fenleno.ExtensionKit.VAF.Dashboard.Modules
 		(
 			Vault vault,
 			IEnumerable<IEKModule> modules,
-			License license,
+			Fenleno.ExtensionKit.Common.License license,
 			TaskManagerEx<Config.Configuration> taskManager,
 			bool dashboardLoggingEnabled,
 			params string[] queues
@@ -72,7 +72,7 @@ namespace Fenleno.ExtensionKit.VAF.Dashboard.Modules
 				// A module is hidden when disabled for the dashboard or when the licence user type
 				// ranks below the module's audience; with no licence, audience is not checked at
 				// all.
-				if (module == null || !module.ShowInVafDashboard || license != null && license.UserType < module.Audience)
+				if (module == null || !module.ShowInVafDashboard || license != null && (int)license.UserType < (int)module.Audience)
 				{
 					continue;
 				}

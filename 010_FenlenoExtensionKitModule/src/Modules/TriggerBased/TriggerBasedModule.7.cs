@@ -165,10 +165,10 @@ public abstract partial class TriggerBasedModule<C, G, R, A> : BaseModule<C, A>,
                 obj.Vault.ObjectPropertyOperations.SetLastModificationInfoAdmin(obj.ObjVer, true, user.Value, false, user.Value);
         }
 
-        // When the rule names an impersonation type other than Automatic, only the impersonated
-        // user is recorded. With no type, or with Automatic, the current user is also applied, but
-        // only when the ID is positive.
-        if (rule.ActAsUser?.Type == null || rule.ActAsUser.Type == ImpersonationType.Automatic)
+        // When the rule names an impersonation type other than None (standard impersonation), only
+        // the impersonated user is recorded. With no type, or with None, the current user is also
+        // applied, but only when the ID is positive.
+        if (rule.ActAsUser?.Type == null || rule.ActAsUser.Type == ImpersonationType.None)
         {
             if (currUser > 0)
                 obj.TrySetModifiedBy(currUser);

@@ -5,7 +5,6 @@ using System.Linq;
 using MFiles.VAF.Common;
 using MFilesAPI;
 using Fenleno.ExtensionKit.Common.Helpers;
-using Fenleno.ExtensionKit.Common.Helpers.Vault;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Exceptions;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.Common;

@@ -13,7 +13,7 @@ namespace Fenleno.DocumentAi.Azure.Models.PrebuiltContract
         public override string ModelId => "prebuilt-contract";
         public override string[] OutputTerms => CreateOutputTerms(AzurePrebuiltContractTerms.Terms, AzurePrebuiltContractTerms.SubtermsDict);
         public override string[] SupportedFileExtensions => new string[] { ".pdf", ".tiff", ".png", ".jpg", ".jpeg", ".bmp" };
-        public override AiModelTermSource[] SupportedPropertySources => new[] { AiModelTermSource.Standard, AiModelTermSource.Rule };
+        public override AiModelTermSource[] SupportedPropertySources => new[] { AiModelTermSource.FromPrebuiltTerms, AiModelTermSource.FromOutputTerms };
         /// <summary>
         /// Both lists are empty, so analysis sends only the model id, the file and an optional page
         /// selection.

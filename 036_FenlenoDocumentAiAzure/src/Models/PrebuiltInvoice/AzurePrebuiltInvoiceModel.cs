@@ -13,7 +13,7 @@ namespace Fenleno.DocumentAi.Azure.Models.PrebuiltInvoice
         public override string ModelId => "prebuilt-invoice";
         public override string[] OutputTerms => CreateOutputTerms(AzurePrebuiltInvoiceTerms.Terms, AzurePrebuiltInvoiceTerms.SubtermsDict);
         public override string[] SupportedFileExtensions => new string[] { ".pdf", ".tiff", ".png", ".jpg", ".jpeg", ".bmp" };
-        public override AiModelTermSource[] SupportedPropertySources => new[] { AiModelTermSource.Standard, AiModelTermSource.Rule };
+        public override AiModelTermSource[] SupportedPropertySources => new[] { AiModelTermSource.FromPrebuiltTerms, AiModelTermSource.FromOutputTerms };
         /// <summary>
         /// Both lists are empty, so no PDF is fetched and no extra features are requested.
         /// </summary>

@@ -13,7 +13,7 @@ namespace Fenleno.DocumentAi.Azure.Models.PrebuiltLayout
         public override string ModelId => "prebuilt-layout";
         public override string[] OutputTerms => Array.Empty<string>();
         public override string[] SupportedFileExtensions => new string[] { ".pdf", ".tiff", ".png", ".jpg", ".jpeg", ".bmp" };
-        public override AiModelTermSource[] SupportedPropertySources => new AiModelTermSource[] { AiModelTermSource.Rule, AiModelTermSource.Namespace };
+        public override AiModelTermSource[] SupportedPropertySources => new AiModelTermSource[] { AiModelTermSource.FromOutputTerms, AiModelTermSource.FromInputTerms };
 
         public override string[] DocumentTypes => Array.Empty<string>();
         public override List<AnalyzeOutputOption> SupportedOutputOptions { get; } = new List<AnalyzeOutputOption>

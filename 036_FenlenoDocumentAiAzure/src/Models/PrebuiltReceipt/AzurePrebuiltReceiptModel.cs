@@ -14,7 +14,7 @@ namespace Fenleno.DocumentAi.Azure.Models.PrebuiltReceipt
         public override string ModelId => "prebuilt-receipt";
         public override string[] OutputTerms => CreateOutputTerms(AzurePrebuiltReceiptTerms.Terms, AzurePrebuiltReceiptTerms.SubtermsDict);
         public override string[] SupportedFileExtensions => new string[] { ".pdf", ".tiff", ".png", ".jpg", ".jpeg", ".bmp" };
-        public override AiModelTermSource[] SupportedPropertySources => new[] { AiModelTermSource.Standard, AiModelTermSource.Rule };
+        public override AiModelTermSource[] SupportedPropertySources => new[] { AiModelTermSource.FromPrebuiltTerms, AiModelTermSource.FromOutputTerms };
         /// <summary>
         /// Both lists are empty, so no PDF is fetched and no extra analysis features are requested.
         /// </summary>

@@ -23,7 +23,7 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML.Config.Services
 			if (!DocumentAiImlService.DocAiServices.TryGetValue("AzureDocumentIntelligenceService", out var service))
 				yield break;
 
-			if (!service.Models.TryGetValue(AiActionType.DataExtraction, out var models))
+			if (!service.Models.TryGetValue(AiActionType.Extract, out var models))
 				yield break;
 
 			var seen = new HashSet<string>();

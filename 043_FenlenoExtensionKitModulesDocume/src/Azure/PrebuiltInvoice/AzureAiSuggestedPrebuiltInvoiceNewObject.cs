@@ -12,7 +12,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi.Config.Azure.PrebuiltInvoice
     /// for each element of the chosen list field.
     /// </summary>
     [DataContract]
-    [JsonConfEditor(NameMember = nameof(Label))]
+    [JsonConfEditor(NameMember = "Label")]
     public sealed class AzureAiSuggestedPrebuiltInvoiceNewObject
         : AiSuggestedNewObject
     {

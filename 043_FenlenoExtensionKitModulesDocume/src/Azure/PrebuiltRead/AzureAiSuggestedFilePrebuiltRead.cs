@@ -11,7 +11,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi.Config.Azure.PrebuiltRead
     /// </summary>
     [DataContract]
     [JsonConfEditor(
-        NameMember = nameof(Label)
+        NameMember = "Label"
     )]
     public class AzureAiSuggestedFilePrebuiltRead
         : AiSuggestedFile

@@ -117,7 +117,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
             DocumentAiRule rule, AiSuggestedProperty prop, ObjVerEx source, IEnumerable<ObjVerEx> sources)
             => source == null
                 ? prop.StaticProperty?.CreateStaticPropertyValue(vault)
-                : prop.StaticProperty?.CreatePropertyValue(sources, rule.SetPropertiesOn == ValueFrom.SourceObject ? source : vaultSearch);
+                : prop.StaticProperty?.CreatePropertyValue(sources, rule.SetPropertiesOn == ValueFrom.Source ? source : vaultSearch);
 
         private static void SetPropertiesFromResponse(Vault vault,
             DocumentAiRule rule, IEnumerable<AiSuggestion> aiSuggestions, DocumentAiAction action,

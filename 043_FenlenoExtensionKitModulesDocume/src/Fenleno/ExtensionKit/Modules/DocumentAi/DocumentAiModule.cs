@@ -1,7 +1,9 @@
 using MFiles.VAF.AppTasks;
 using MFiles.VAF.Common;
+using MFiles.VAF;
 using MFiles.VAF.Configuration;
 using MFilesAPI;
+using MFilesAPI.Extensions;
 using NLog;
 using System;
 using System.Collections.Generic;
@@ -28,6 +30,7 @@ using Fenleno.ExtensionKit.Common.DocumentAi;
 using Fenleno.VAF.Helpers.Core;
 using Fenleno.VAF.Logging;
 using Fenleno.VAF.Helpers.Extensions;
+using ExecutionContext = Fenleno.ExtensionKit.Common.ExecutionContext;
 
 namespace Fenleno.ExtensionKit.Modules.DocumentAi
 {
@@ -87,7 +90,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
             using var attachedRuleIsBusinessCritical =
                 NLog.ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
             using var operation = new Operation(Log, $"Executing rule {rule?.Name}",
-                activitySource: TraceActivity.ActivitySource, tags: TraceActivity.InternalOperations);
+                LogLevel.Info, TraceActivity.ActivitySource, TraceActivity.InternalOperations);
             var ret = new UncommittedRuleModifications(rule, triggerObj?.ObjID, vaultSearch?.ObjID);
             // A disabled or missing rule returns an empty result tied to the rule and object ids.
             if (triggerObj == null || rule == null || !rule.Enabled)
@@ -103,7 +106,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
 
             // Event runs are retried per trigger object. Other contexts run once and let
             // exceptions surface.
-            if (executionContext == ExecutionContext.Event)
+            if (executionContext == ExecutionContext.EventHandler)
                 Retry(triggerObj.ObjID, () =>
                 {
                     ret.Modifications?.AddRange(GetDocumentAiRuleModifications(triggerObj, target, vaultSearch, rule));
@@ -176,8 +179,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
             DocumentAiAction documentAiAction, AiActionType aiActionType)
         {
             using var operation = new Operation(Log, $"Executing AI action {aiActionType} using model {model?.ModelId}",
-                activitySource: TraceActivity.ActivitySource,
-                tags: TraceActivity.ExternalRequest);
+                LogLevel.Info, TraceActivity.ActivitySource,
+                TraceActivity.ExternalRequest);
             switch (aiActionType)
             {
                 // A model that isn't the matching model class yields no suggestions instead of
@@ -247,7 +250,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
                 // When the document can't be built, for example from an unreadable file or a
                 // failed OCR, the rule yields no changes at all.
                 if (!AiDocument.TryCreate(fileStream, objFile.Title, objFile.Extension, out document,
-                        languages: rule.OcrLanguages))
+                        ocrLanguages: rule.OcrLanguages))
                 {
                     Log.Warn(
                         "Failed to create AI document for file {FileTitle} with extension {FileExtension} for rule {RuleName}.",
@@ -260,7 +263,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
             {
                 using var actionOperation = new Operation(Log,
                     $"Executing AI action {action?.AiActionType} using service {aiService?.ServiceName} for rule {rule?.Name} on object {target.TryGetObjVerString()} (file: {objFile?.Title})",
-                    activitySource: TraceActivity.ActivitySource, tags: TraceActivity.InternalOperations);
+                    LogLevel.Info, TraceActivity.ActivitySource, TraceActivity.InternalOperations);
                 // The action type is stored as text in the configuration and must parse to the
                 // enum name. Unknown text skips only this action.
                 var aiActionType = action?.AiActionType ?? string.Empty;
@@ -325,7 +328,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
         {
             using var operation = new Operation(Log,
                 $"Getting classify action modifications for object {target?.TryGetObjVerString()} with action {action?.AiActionType} using model {action?.AiModel} and {aiSuggestions?.Count ?? 0} suggestions",
-                activitySource: TraceActivity.ActivitySource, tags: TraceActivity.InternalOperations);
+                LogLevel.Info, TraceActivity.ActivitySource, TraceActivity.InternalOperations);
             updateObjects = new List<ObjectForUpdate>();
             var updateablePropertyValues = new List<PropertyValue>();
             // Classification writes only the class property, taken from the suggestions.
@@ -349,7 +352,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
         {
             using var operation = new Operation(Log,
                 $"Getting extract action modifications for object {target?.TryGetObjVerString()} with action {action?.AiActionType} using model {action?.AiModel} and {aiSuggestions?.Count ?? 0} suggestions",
-                activitySource: TraceActivity.ActivitySource, tags: TraceActivity.InternalOperations);
+                LogLevel.Info, TraceActivity.ActivitySource, TraceActivity.InternalOperations);
             objectsForUpdate = new List<ObjectForUpdate>();
             objectsForCreation = new List<ObjectForCreation>();
             GetUpdateObjectModifications(source, target, vaultSearch, rule, action, aiSuggestions,
