@@ -1,2 +1,1 @@
 // Namespaces that files of this part import but that hold no type in this first commit.
-namespace Fenleno.ExtensionKit.Common.Helpers.Search { }

@@ -5,6 +5,7 @@ namespace Fenleno.ExtensionKit.VAF.Logging
     using System.Collections.Concurrent;
     using System.Collections.Generic;
     using Fenleno.ExtensionKit.VAF.Config.Logging;
+    using FileLogSink = Fenleno.ExtensionKit.Common.Config.Logging.FileLogSink;
 
     /// <summary>
     /// Forwards entries from selected Windows event logs into a logger that writes to named value

@@ -8,6 +8,8 @@ namespace Fenleno.ExtensionKit.VAF.Logging
     using System;
     using System.Diagnostics;
     using Fenleno.ExtensionKit.VAF.Config.Logging;
+    using FileLogSink = Fenleno.ExtensionKit.Common.Config.Logging.FileLogSink;
+    using RetentionPolicy = Fenleno.ExtensionKit.Common.Config.Logging.RetentionPolicy;
     using File = System.IO.File;
     using Path = System.IO.Path;
 

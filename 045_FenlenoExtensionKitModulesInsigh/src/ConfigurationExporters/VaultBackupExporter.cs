@@ -10,7 +10,6 @@ using System.Linq;
 using System.Text;
 using Fenleno.ExtensionKit.Common.Config.Common;
 using Fenleno.ExtensionKit.Common.Helpers;
-using Fenleno.ExtensionKit.Common.Helpers.Search;
 using Fenleno.ExtensionKit.Common.VaultModifications;
 using Fenleno.ExtensionKit.Modules.Insights.Config.ConfigurationBackup;
 
