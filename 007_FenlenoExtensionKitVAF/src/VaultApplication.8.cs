@@ -18,7 +18,6 @@ using Fenleno.ExtensionKit.Modules.ExtendedPermissions;
 using Fenleno.ExtensionKit.Modules.ExtensionMethods;
 using Fenleno.ExtensionKit.Modules.HttpIntegration;
 using Fenleno.ExtensionKit.Modules.ObjectCreator;
-using Fenleno.ExtensionKit.Modules.ObjectCreator.Common.Config;
 using Fenleno.ExtensionKit.Modules.AutoNumberingProperties;
 using Fenleno.ExtensionKit.Modules.PropertyBuilder;
 using Fenleno.ExtensionKit.Modules.PropertyCalculations;

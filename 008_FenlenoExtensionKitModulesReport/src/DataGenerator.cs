@@ -5,6 +5,7 @@ using System.Linq;
 using MFilesAPI;
 using MFiles.VAF.Common;
 using Fenleno.ExtensionKit.Modules.Reporting.Config;
+using Fenleno.ExtensionKit.Common.DataExport;
 
 namespace Fenleno.ExtensionKit.Modules.Reporting;
 

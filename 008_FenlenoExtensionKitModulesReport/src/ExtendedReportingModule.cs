@@ -87,11 +87,11 @@ namespace Fenleno.ExtensionKit.Modules.Reporting
 
                 // With any view trigger, no monitored property and the vault as destination,
                 // saving the report to the vault can raise the trigger again.
-                if (rule.Trigger == Trigger.AnyViewTrigger && rule.MonitoredProperties.Any() == false && rule.ExportDestinationSettings.Destination == ExportDestination.Vault)
+                if (rule.Trigger == Trigger.ObjectChanged && rule.MonitoredProperties.Any() == false && rule.ExportDestinationSettings.Destination == ExportDestination.Vault)
                 {
                     findings.Add(new ValidationFinding(ValidationFindingType.Error, rule.Name, "Rule configuration will produce an infinite loop and result in error."));
                 }
-                else if (rule.Trigger == Trigger.AnyPropertyChange && rule.MonitoredProperties.Any() == false)
+                else if (rule.Trigger == Trigger.ObjectMetadataChanged && rule.MonitoredProperties.Any() == false)
                 {
                     // An any-property-change rule loops only when it has neither monitored
                     // properties nor properties of its own to narrow it.
@@ -117,7 +117,7 @@ namespace Fenleno.ExtensionKit.Modules.Reporting
                 return modifications;
 
             byte[] data = null;
-            if (rule.ReportType == ReportTypes.Advanced)
+            if (rule.ReportType == ReportType.Advanced)
                 data = GenerateAdvancedReportFile(rule, triggerObj, vaultSearch);
             else
                 data = triggerObj == null
@@ -158,7 +158,7 @@ namespace Fenleno.ExtensionKit.Modules.Reporting
             // Without a configured paragraph search the converter gets an empty set, not null.
             var objectsToExport =
                 rule.AdvancedExportData.WordSettings.ParagraphContentSettings.ParagraphObjectsSearch?.Find(source,
-                    rule.ObjectsRetrievalTimeout) ?? new HashSet<ObjVerEx>();
+                    rule.ObjectsRetrievalTimeout, true) ?? new HashSet<ObjVerEx>();
             Log.Trace("Got {ExportedObjectsCnt} objects for export.", objectsToExport.Count);
             
             using var convertedData = dataConverter?.Convert(source, vaultSearch, objectsToExport, rule.ObjectsRetrievalTimeout);
@@ -192,17 +192,37 @@ namespace Fenleno.ExtensionKit.Modules.Reporting
             return data;
         }
 
+        // Runs without a source object (scheduled or run-once rules with no trigger source): the objects are found in
+        // the vault alone and no source file can be resolved, as in CommitRuleModifications.
+        private byte[] GenerateReportFile(ExtendedReportingRule rule, Vault vault)
+        {
+            using var ruleContext = ScopeContext.PushProperty("Rules", new[] { rule?.Name });
+            using var businessCriticalContext = ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
+            if (rule == null || vault == null)
+                return null;
+
+            var dataConverter = rule.FileFormatSettings?.DataConverterFactory(null);
+            Log.Trace("Initialized {DataConverterType} data converter.", dataConverter?.GetType().Name);
+
+            var dataTableForExport = TargetSearch.GetDataTable<PropertyForExportWithStyle>(rule.ExportData, vault, rule.ObjectsRetrievalTimeout);
+
+            using var convertedData = dataConverter?.Convert(dataTableForExport);
+            var data = convertedData.ToByteArray();
+            Log.Trace("Generated data for report.");
+            return data;
+        }
+
         public override CommittedRuleVaultModifications CommitRuleModifications(UncommittedRuleModifications modifications, Vault vault, Common.ExecutionContext executionContext, MFEventHandlerType eventType, int currentUserID = -1)
         {
             var rule = modifications.Rule as ExtendedReportingRule;
             // Repeats the Validate checks because a configuration with findings can still reach
             // execution; such rules are skipped without calling the base commit.
-            if (rule?.Trigger == Trigger.AnyViewTrigger && rule.MonitoredProperties.Any() == false && rule.ExportDestinationSettings.Destination == ExportDestination.Vault)
+            if (rule?.Trigger == Trigger.ObjectChanged && rule.MonitoredProperties.Any() == false && rule.ExportDestinationSettings.Destination == ExportDestination.Vault)
             {
                 Log.Warn("Rule {RuleName} will not be executed because its configuration produce an infinite loop and result in error. \nConsider adding a Monitored property or change the Trigger type in the configuration.", rule?.Name);
                 return new CommittedRuleVaultModifications(modifications.Rule, null);
             }
-            else if (rule?.Trigger == Trigger.AnyPropertyChange && rule.MonitoredProperties.Any() == false && rule.Properties.Any() == false)
+            else if (rule?.Trigger == Trigger.ObjectMetadataChanged && rule.MonitoredProperties.Any() == false && rule.Properties.Any() == false)
             {
                 Log.Warn("Rule {RuleName} will not be executed because its configuration produce an infinite loop and result in error. \nConsider adding a Monitored property or change the Trigger type in the configuration.", rule?.Name);
                 return new CommittedRuleVaultModifications(modifications.Rule, null); 

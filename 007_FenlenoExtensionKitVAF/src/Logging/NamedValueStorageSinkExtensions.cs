@@ -33,7 +33,7 @@ namespace Fenleno.ExtensionKit.VAF.Logging
         public static List<ModuleEvent> GetEventsFromNVS(this Vault vault, string rule)
         {
             // A missing value is treated the same as an empty one, so both give an empty list.
-            var json = NamedValueStorageOperations.GetValueFromNVS(vault, rule, null, (MFNamedValueType)7) ?? string.Empty;
+            var json = NamedValueStorageOperations.GetValueFromNVS(vault, rule, null, MFNamedValueType.MFConfigurationValue) ?? string.Empty;
 
             if (string.IsNullOrWhiteSpace(json))
             {

@@ -13,7 +13,7 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.Config;
 public class BasePropertyForExport
 {
 	[DataMember( Order = 0, Name = "Mode" )]
-	[JsonConfEditor( DefaultValue = ConfigurationMode.Basic, IsRequired = false )]
+	[JsonConfEditor( DefaultValue = ConfigurationMode.Simple, IsRequired = false )]
 
 	public ConfigurationMode Mode { get; set; }
 

@@ -195,9 +195,9 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.Config
 		/// properties throw.
 		/// </summary>
 		[IgnoreDataMember]
-		public override ErrorHandlingBehaviour ErrorHandlingBehaviour => ErrorHandlingBehaviour.ContinueWithoutException;
+		public override ErrorHandlingBehaviour ErrorHandlingBehaviour => ErrorHandlingBehaviour.Continue;
 
 		[IgnoreDataMember]
-		public override ErrorHandlingBehaviour PropertyErrorHandlingBehaviour => ErrorHandlingBehaviour.Throw;
+		public override ErrorHandlingBehaviour PropertyErrorHandlingBehaviour => ErrorHandlingBehaviour.Stop;
 	}
 }

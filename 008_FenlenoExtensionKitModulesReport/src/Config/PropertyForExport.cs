@@ -1,5 +1,6 @@
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.Common.Config.Common;
+using Fenleno.ExtensionKit.Common.DataExport;
 using JsonConfEditorAttribute = MFiles.VAF.Configuration.JsonConfEditorAttribute;
 
 namespace Fenleno.ExtensionKit.Modules.Reporting.Config;

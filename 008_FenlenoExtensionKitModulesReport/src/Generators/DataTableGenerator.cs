@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Fenleno.ExtensionKit.Modules.Reporting.Config;
+using Fenleno.ExtensionKit.Common.DataExport;
 
 namespace Fenleno.ExtensionKit.Modules.Reporting.Generators
 {
@@ -62,7 +63,7 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.Generators
                 prop = props[i];
                 if (prop != null)
                 {
-                    var name = prop.Name(vault);
+                    var name = prop.Name(vault, i + 1);
                     if (!string.IsNullOrEmpty(name))
                     {
                         DataColumn column = new DataColumn(name);
@@ -105,7 +106,7 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.Generators
                 {
                     // Names come from the object's own vault; they must match the names used for
                     // columns, or the cell assignment throws.
-                    var name = prop.Name(obj.Vault);
+                    var name = prop.Name(obj.Vault, i + 1);
                     if (!string.IsNullOrEmpty(name))
                         row[name] = prop.TryGetValue(obj);
                 }

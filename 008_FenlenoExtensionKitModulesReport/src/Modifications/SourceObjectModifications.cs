@@ -106,7 +106,7 @@ public static class SourceObjectModifications
 				if (destSettings.Type == FileExportType.AddAsAdditionalFile)
 				{
 					List<ObjectFileToAdd> objectFilesToAdd = new List<ObjectFileToAdd>();
-					ObjectFileToAdd objectFileToAdd = new ObjectFileToAdd(fileStream: null!, "", "");
+					ObjectFileToAdd objectFileToAdd = new ObjectFileToAdd(file: null!, "", "");
 					// Splits at the last dot, so "report.v2.xlsx" gives title "report.v2" and
 					// extension "xlsx"; a name with no dot makes LastIndexOf return -1 and
 					// Substring throw.

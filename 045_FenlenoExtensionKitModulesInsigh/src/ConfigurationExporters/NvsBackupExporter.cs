@@ -59,21 +59,18 @@ namespace Fenleno.ExtensionKit.Modules.Insights.ConfigurationExporters
 
             try
             {
-                // Removes entries older than the retention, compared using their NvsValue
-                // timestamps. Each key removed is then used to remove its paired metadata entry.
-                var keysBefore = _vault.GetValuesFromNVS("Fenleno.ExtensionKit.VAF.VaultApplication.Insights", MFNamedValueType.MFSystemNamedValueStore).Select(kv => kv.Key).ToList();
-                NamedValueStorageOperations.RemoveExpiredValuesFromNVS<NvsValue>(
-                    _vault,
-                    "Fenleno.ExtensionKit.VAF.VaultApplication.Insights",
-                    MFNamedValueType.MFSystemNamedValueStore,
-                    _settings.BackupFileRetention,
-                    false);
-                foreach (string removed in keysBefore.Except(_vault.GetValuesFromNVS("Fenleno.ExtensionKit.VAF.VaultApplication.Insights", MFNamedValueType.MFSystemNamedValueStore).Select(kv => kv.Key)).ToList())
+                // Removes backups older than the retention, compared using the NvsValue timestamp
+                // of their metadata entry (the configuration entry carries none). Each metadata key
+                // found is then used to remove its paired configuration entry as well.
+                var limit = DateTime.UtcNow.AddDays(-_settings.BackupFileRetention);
+                foreach (var expired in _vault.GetValuesFromNVS("Fenleno.ExtensionKit.VAF.VaultApplication.Insights", MFNamedValueType.MFSystemNamedValueStore)
+                    .Where(kv => kv.Key.StartsWith("metadata_") && (DateTime?)Newtonsoft.Json.Linq.JObject.Parse(kv.Value)["TimestampUtc"] < limit).ToList())
                 {
-                    // Replaces every occurrence of "configuration" in the key, turning
-                    // "configuration_<guid>" into "metadata_<guid>".
-                    string key = removed.Replace("configuration", "metadata");
+                    // Replaces every occurrence of "metadata" in the key, turning
+                    // "metadata_<guid>" into "configuration_<guid>".
+                    string key = expired.Key.Replace("metadata", "configuration");
                     NamedValueStorageOperations.RemoveValueFromNVS(_vault, key, "Fenleno.ExtensionKit.VAF.VaultApplication.Insights", MFNamedValueType.MFSystemNamedValueStore);
+                    NamedValueStorageOperations.RemoveValueFromNVS(_vault, expired.Key, "Fenleno.ExtensionKit.VAF.VaultApplication.Insights", MFNamedValueType.MFSystemNamedValueStore);
                 }
             }
             catch (Exception e)

@@ -70,7 +70,7 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.DataConverters.Word
         /// The target document comes from the first node; with no nodes the document is null and
         /// nothing is inserted.
         /// </summary>
-        public static void AddToBeginning<T>(params T[] nodes) where T : Node, IDataNode
+        public static void AddToBeginning<T>(this T[] nodes) where T : Node, IDataNode
         {
             var doc = ((nodes?.FirstOrDefault() is IDataNode dataNode) ? dataNode.GetDocument() : null);
             IDataNodeExtensions.AddToBeginning(doc, nodes);
@@ -127,7 +127,7 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.DataConverters.Word
             }
         }
 
-        public static void Replace<T>(Paragraph oldNode, T newNode) where T : Node, IDataNode
+        public static void Replace<T>(this Paragraph oldNode, T newNode) where T : Node, IDataNode
         {
             if (oldNode?.ParentNode == null)
                 return;

@@ -53,9 +53,9 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.Config.FileFormat.Csv
                 {
                     Delimiter = Delimiter,
                     HasHeaderRecord = false,
-                    ShouldQuote = (string s, CsvHelper.WritingContext context) => Quote,
+                    ShouldQuote = args => Quote,
                     IgnoreBlankLines = true,
-                    SanitizeForInjection = SanitizeForInjection
+                    InjectionOptions = SanitizeForInjection ? CsvHelper.Configuration.InjectionOptions.Escape : CsvHelper.Configuration.InjectionOptions.None
                 };
 
                 return config;

@@ -1,0 +1,36 @@
+// Gap filled by helper "misc": TargetSearch.GetTargets(TargetObject, ObjVerEx, timeout), which 042, 054, 010, 026 and 005 call
+// and no part defines. Other call forms of this class belong to their callers' owners (partial class).
+using System.Collections.Generic;
+using System.Linq;
+using MFiles.VAF.Common;
+using Fenleno.ExtensionKit.Common.Config.Common.Target;
+using Fenleno.ExtensionKit.Common.Helpers;
+using Fenleno.VAF.Helpers.Extensions;
+
+namespace Fenleno.ExtensionKit.Common.Integrations
+{
+    public static partial class TargetSearch
+    {
+        /// <summary>
+        /// Objects the target settings point at from the source: the objects referenced through (Direct) or referring
+        /// to the source by (Indirect) the Reference property, filtered by FilterConditions; or the results of the
+        /// target searches. Null settings or source give null.
+        /// </summary>
+        public static IEnumerable<ObjVerEx> GetTargets(TargetObject target, ObjVerEx source, int timeout = 0)
+        {
+            if (target == null || source == null)
+                return null;
+            if (target.FindTargets == FindTargetsType.ViaSearch)
+                return (target.Search ?? Enumerable.Empty<Config.Common.Search.Search>()).Find(source, timeout, false).ToList();
+            List<ObjVerEx> references;
+            if (target.Direction == CopyDirection.Indirect)
+                source.TryGetIndirectReferences(out references, target.Reference, null, null, timeout > 0 ? timeout : 60);
+            else
+                source.TryGetDirectReferences(out references, target.Reference, null, null, true);
+            return (references ?? new List<ObjVerEx>()).Where(target.MatchesFilterConditions).ToList();
+        }
+
+        /// <summary>The same, in the argument order 010 FileBasedModule, 026 ToMFilesActionRule and 005 use.</summary>
+        public static IEnumerable<ObjVerEx> GetTargets(ObjVerEx source, TargetObject target, int timeout = 0) => GetTargets(target, source, timeout);
+    }
+}

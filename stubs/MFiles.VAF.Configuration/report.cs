@@ -1,0 +1,10 @@
+// Stands in for MFiles.VAF.Configuration.ConfEditorTypes (names of the configuration editor's type editors),
+// written from its callers: part 008 sets JsonConfEditor(TypeEditor = ConfEditorTypes.PlaceholderText); the other
+// parts spell the same editor "placeholderText".
+namespace MFiles.VAF.Configuration
+{
+	public static partial class ConfEditorTypes
+	{
+		public const string PlaceholderText = "placeholderText";
+	}
+}

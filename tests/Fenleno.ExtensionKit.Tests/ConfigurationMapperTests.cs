@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using Fenleno.ExtensionKit.ConfigurationMapper;
+using Fenleno.ExtensionKit.ConfigurationMapper.Exceptions;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Schema;
+using Xunit;
+
+namespace Fenleno.ExtensionKit.Tests
+{
+    // Part 019: stored configuration migrated between versions (Mapper.Remap) and checked against a schema.
+    public class ConfigurationMapperTests
+    {
+        private const string Config = @"{""Rules"":[{""Name"":""R1"",""Trigger"":""Changed"",""Old"":5}],""Level"":""Info""}";
+
+        // Newest version first, as the application's difference file lists them.
+        private const string Differences = @"[
+            {""version"":""2.0.0.0"",""changes"":[{""action"":""removeKey"",""path"":""Rules"",""key"":""Trigger""}]},
+            {""version"":""1.1.0.0"",""changes"":[{""action"":""castValue"",""path"":""Rules"",""key"":""New"",""toType"":""string""}]},
+            {""version"":""1.0.0.0"",""changes"":[{""action"":""changeKey"",""path"":""Rules"",""key"":""Old"",""newKey"":""New""}]}]";
+
+        [Fact]
+        public void RemapAppliesTheChangeSetsAfterTheStoredVersionUpToTheTarget()
+        {
+            var rule = JObject.Parse(Mapper.Remap(Config, Differences, new Version(0, 9, 0, 0), new Version(1, 1, 0, 0)))["Rules"][0];
+            Assert.Null(rule["Old"]);
+            Assert.Equal(JTokenType.String, rule["New"].Type);
+            Assert.Equal("5", (string)rule["New"]);
+            Assert.Equal("Changed", (string)rule["Trigger"]);
+
+            // The change set of the version already in place is not applied again.
+            rule = JObject.Parse(Mapper.Remap(Config, Differences, new Version(1, 0, 0, 0), new Version(2, 0, 0, 0)))["Rules"][0];
+            Assert.Equal(5, (int)rule["Old"]);
+            Assert.Null(rule["Trigger"]);
+        }
+
+        [Fact]
+        public void BadDifferencesFailTheRemap()
+        {
+            Assert.Throws<MapperException>(() => Mapper.Remap(Config, "[{\"version\":"));
+            Assert.Throws<MapperException>(() => Mapper.Remap(Config, "[{\"version\":\"1.0\",\"changes\":[]}]"));
+            Assert.False(Mapper.TryRemap(Config, "[{\"version\":\"1.0\",\"changes\":[{\"action\":\"nope\",\"path\":\"Rules\",\"key\":\"x\"}]}]", out var mapped));
+            Assert.Null(mapped);
+        }
+
+        [Fact]
+        public void SchemaValidationReportsInvalidValues()
+        {
+            var schema = JSchema.Parse(@"{""type"":""object"",""properties"":{
+                ""Level"":{""type"":""string"",""enum"":[""Info"",""Warn""]},
+                ""Rules"":{""type"":""array"",""items"":{""type"":""object"",""required"":[""Name""],""properties"":{""Name"":{""type"":""string""}}}}}}");
+
+            Assert.True(Mapper.IsConfigurationValid(schema, Config, out IList<string> none));
+            Assert.Empty(none);
+            Assert.False(Mapper.IsConfigurationValid(schema, @"{""Level"":""Loud"",""Rules"":[{""Old"":1}]}", out IList<string> messages));
+            Assert.Equal(2, messages.Count);
+        }
+    }
+}
