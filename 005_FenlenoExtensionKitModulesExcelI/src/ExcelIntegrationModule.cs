@@ -1057,7 +1057,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
                 // Placeholders in the table name are filled from the source object.
                 string filledTableExpression = source.ExpandPlaceholderText(action.DatabaseTable, true, false);
                 var config = new Excel2SqlWriterConfiguration(
-                    action.ConnectionString.DatabaseType,
+                    (global::Fenleno.Common.Sql.Database)action.ConnectionString.DatabaseType,
                     action.ConnectionString?.GetValue(),
                     filledTableExpression,
                     action.Mappings?.ToList()

@@ -265,7 +265,6 @@ namespace Fenleno.ExtensionKit.VAF
         public void BeforeCheckInChangesFinalizeEventHandlerWithEnrichment(EventHandlerEnvironment env)
         {
             Enrich(OrchestratorModule, () => OrchestratorEventHandler(env));
-            Enrich(PropertyOperationsModule, () => PropertyOperationsModule.BeforeCheckInEventHandler(env));
             Enrich(PropertyCalculationsModule, () => CalculatePropertiesOnChangeCreateEventHandler(env));
             Enrich(AutoPropertiesModule, () => AutoPropertiesModule.BeforeCheckInEventHandler(env));
             Enrich(AutoNumberingPropertiesModule, () => AutoNumberingPropertiesModule.BeforeCheckInEventHandler(env));
@@ -291,9 +290,8 @@ namespace Fenleno.ExtensionKit.VAF
         [EventHandler(MFEventHandlerType.MFEventHandlerAfterCreateNewObjectFinalize)]
         public void AfterCreateNewObjectFinalize(EventHandlerEnvironment env)
         {
-            // Only the extended object templates module takes part after an object is first
-            // created. Changes made during creation pass through the check-in handlers above.
-            Enrich(ExtendedObjectTemplatesModule, () => ExtendedObjectTemplatesModule.AfterCreateEventHandler(env));
+            // Changes made during creation pass through the check-in handlers above; the extended
+            // object templates module has its own handler registered for this event.
         }
 
         /// <summary>

@@ -91,7 +91,7 @@ namespace Fenleno.ExtensionKit.VAF
             // empty source.
             IEnumerable<UncommittedRuleModifications> allChanges = hybridModule.Retry<IEnumerable<UncommittedRuleModifications>>((string.IsNullOrWhiteSpace(job.Directive?.SourceObjIDString) ? null : MFUtils.ParseObjIDString(job.Directive.SourceObjIDString)), () =>
             {
-                var retVal = hybridModule.ExecuteRulesUncommittedNonTransactional(MFUtils.ParseObjIDString(job.Directive?.SourceObjIDString), job.Vault, nonTransactionalRules);
+                var retVal = hybridModule.ExecuteRulesInMemory(MFUtils.ParseObjIDString(job.Directive?.SourceObjIDString), job.Vault, nonTransactionalRules);
 
                 return retVal;
             });
@@ -120,7 +120,7 @@ namespace Fenleno.ExtensionKit.VAF
                 {
                     hybridModule.Retry((string.IsNullOrWhiteSpace(job.Directive?.SourceObjIDString) ? null : MFUtils.ParseObjIDString(job.Directive.SourceObjIDString)), () =>
                     {
-                        hybridModule.CommitChanges(changes, job.Vault);
+                        hybridModule.CommitRuleModifications(changes, job.Vault, Fenleno.ExtensionKit.Common.ExecutionContext.Internal, default(MFEventHandlerType));
                     });
                 }
             }

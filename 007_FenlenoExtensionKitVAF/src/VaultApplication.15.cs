@@ -99,7 +99,7 @@ namespace Fenleno.ExtensionKit.VAF
             // parsed.
             helper.uncommittedRuleModifications = helper.hybridModule.Retry(String.IsNullOrWhiteSpace(helper.job.Directive?.SourceObjIDString) ? null : MFUtils.ParseObjIDString(helper.job.Directive.SourceObjIDString), () =>
             {
-                return (helper.hybridModule as TriggerBasedModuleHybrid).ProcessRuleForHybridModule(helper.job.TaskInfo?.TaskID, helper.job.Directive, helper.transactionalRules);
+                return helper.hybridModule.ExecuteRulesInMemory(MFUtils.ParseObjIDString(helper.job.Directive?.SourceObjIDString), helper.job.Vault, helper.transactionalRules);
             });
             // The commit step below always receives a non-null sequence. When processing returned
             // nothing, it commits an empty set of modifications.
@@ -110,7 +110,7 @@ namespace Fenleno.ExtensionKit.VAF
             // written. Nothing from the in-memory pass above touches the vault on its own.
             helper.job.Commit(vault =>
             {
-                (helper.hybridModule as TriggerBasedModuleHybrid).CommitChangesFromExecutingProcessRule(helper.uncommittedRuleModifications, vault);
+                foreach (var changes in helper.uncommittedRuleModifications) helper.hybridModule.CommitRuleModifications(changes, vault, Fenleno.ExtensionKit.Common.ExecutionContext.Internal, default(MFEventHandlerType));
             });
         }
 
@@ -128,7 +128,7 @@ namespace Fenleno.ExtensionKit.VAF
             "0x8004000B",//Cancel queue on duplicate names
             "0x800408A4" //Cancel queue on no items selected
         )]
-        public void ExtendedTemplatesBackground(ITaskProcessingJob<ExecuteRuleTaskDirective> job)
+        public void ExtendedTemplatesBackground(ITaskProcessingJob<ExtendedObjectTemplateTaskDirective> job)
 		{
 			if (job == null)
 				return;
@@ -150,7 +150,7 @@ namespace Fenleno.ExtensionKit.VAF
 				try
 				{
 					// -1 stands in for the user when the directive carries none.
-					module.ExecuteInBackground(PermanentVault, id, job.Directive?.UserId ?? -1);
+					module.ExecuteInBackground(PermanentVault, id, job.Directive?.UserID ?? -1);
 				}
 				catch (Exception ex)
 				{

@@ -48,7 +48,6 @@ namespace Fenleno.ExtensionKit.VAF
         public void UpdateObjectCreatorModule(Fenleno.ExtensionKit.VAF.Config.Configuration old, Fenleno.ExtensionKit.VAF.Config.Configuration @new) => this.TryEnrich(ObjectCreatorModule, () =>
         {
             ObjectCreatorModule_OnConfigUpdate(old, @new);
-            ObjectCreatorModule.SetEventEnabled(old?.ModuleSettings?.ReactivateOnAnyConfigurationChange ?? true);
         }, "There was an error updating module configuration.");
 
         public IEnumerable<ValidationFinding> ValidateObjectCreatorModule(Fenleno.ExtensionKit.VAF.Config.Configuration config) => this.TryEnrich(ObjectCreatorModule, () => ObjectCreatorModule.Validate(config.ObjectCreator), "There was an error validating module configuration.");
@@ -75,7 +74,6 @@ namespace Fenleno.ExtensionKit.VAF
         public void UpdatePropertyBuilderModule(Fenleno.ExtensionKit.VAF.Config.Configuration old, Fenleno.ExtensionKit.VAF.Config.Configuration @new) => this.TryEnrich(PropertyBuilderModule, () =>
         {
             PropertyBuilderModule_OnConfigUpdate(old, @new);
-            PropertyBuilderModule.SetEventEnabled(old?.ModuleSettings?.ReactivateOnAnyConfigurationChange ?? true);
         }, "There was an error updating module configuration.");
 
         public IEnumerable<ValidationFinding> ValidatePropertyBuilderModule(Fenleno.ExtensionKit.VAF.Config.Configuration config) => this.TryEnrich(PropertyBuilderModule, () => PropertyBuilderModule.Validate(config.PropertyBuilder), "There was an error validating module configuration.");
@@ -118,7 +116,6 @@ namespace Fenleno.ExtensionKit.VAF
         public void UpdateValidatorModule(Fenleno.ExtensionKit.VAF.Config.Configuration old, Fenleno.ExtensionKit.VAF.Config.Configuration @new) => this.TryEnrich(ValidatorModule, () =>
         {
             ValidatorModule_OnConfigUpdate(old, @new);
-            ValidatorModule.SetEventEnabled(old?.ModuleSettings?.ReactivateOnAnyConfigurationChange ?? true);
         }, "There was an error updating module configuration.");
 
         public IEnumerable<ValidationFinding> ValidateValidatorModule(Fenleno.ExtensionKit.VAF.Config.Configuration config) => this.TryEnrich(ValidatorModule, () => ValidatorModule.Validate(config.Validator), "There was an error validating module configuration.");

@@ -196,7 +196,7 @@ namespace Fenleno.ExtensionKit.Modules.SqlIntegration
             if (rule?.Properties != null && rule.Properties.Any()) 
                 properties = AddStaticProperties(rule, triggerObj, vaultSearch, target, properties);
 
-            if (!target.ObjVer.WasAnyPropertyModifiedOrDeleted(target.Properties, properties)) 
+            if (!target.ObjVer.WasAnyPropertyModifiedOrDeleted(target.Properties, properties, null)) 
                 return modifications;
 
             var objForUpdate = new ObjectForUpdate(target.TryGetObjIDString(), properties);
@@ -210,11 +210,11 @@ namespace Fenleno.ExtensionKit.Modules.SqlIntegration
 
             switch (ruleSqlSettings.ValueFrom)
             {
-                case ValueFromExt.SourceObject:
+                case ValueFromExt.Source:
                     return triggerObj.ObjVer;
                 case ValueFromExt.VaultSearch:
                     return vaultSearch.ObjVer;
-                case ValueFromExt.TargetObject:
+                case ValueFromExt.Specify:
                     return target.ObjVer;
                 default:
                     return triggerObj.ObjVer;
@@ -284,7 +284,7 @@ namespace Fenleno.ExtensionKit.Modules.SqlIntegration
             {
                 var m = new UncommittedModification(null, null, null);
                 var properties = AddStaticProperties(rule, triggerObj, vaultSearch, targetObj, new List<PropertyValue>());
-                if (!targetObj.ObjVer.WasAnyPropertyModifiedOrDeleted(targetObj.Properties, properties))
+                if (!targetObj.ObjVer.WasAnyPropertyModifiedOrDeleted(targetObj.Properties, properties, null))
                 {
                     continue;
                 }

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Fenleno.ExtensionKit.Common.Config;
 using Fenleno.VAF.Helpers.Extensions;
-using static Fenleno.ExtensionKit.Common.Config.EmailAddress;
+using Fenleno.ExtensionKit.Common.Config.EmailAddress;
 
 namespace Fenleno.ExtensionKit.Common
 {

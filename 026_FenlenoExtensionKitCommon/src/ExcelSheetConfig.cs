@@ -34,7 +34,7 @@ namespace Fenleno.ExtensionKit.Common
             Hidden = true,
             ShowWhen = ".parent._children{.key == 'ResourceType' && (.value == 'FromSourceObject' || .value == 'FromSearch' ) }",
             HelpText = "Property expression from source object to object that contains image. Leave empty if file is located directly on the source object.")]
-        public override EkPlaceholderText Property { get; set; }
+        public override string Property { get; set; }
 
         /// <summary>
         /// Serialized under the name FilenameWildcards, although the property is
@@ -48,7 +48,7 @@ namespace Fenleno.ExtensionKit.Common
             Hidden = true,
             ShowWhen = ".parent._children{.key == 'ResourceType' && (.value == 'FromSourceObject' || .value == 'FromSearch' ) }",
             HelpText = "Filename wildcards used to fetch the appropriate file from object. If none set, using first file from object.")]
-        public override IEnumerable<EkPlaceholderText> FilenameWildcardsConfig { get; set; }
+        public override IEnumerable<string> FilenameWildcardsConfig { get; set; }
 
         /// <summary>
         /// Serialized as "ExcelSearch" rather than the inherited name, so stored configurations use

@@ -121,5 +121,33 @@ namespace Fenleno.ExtensionKit.Common
                     throw new ArgumentException("Invalid resource config.");
             }
         }
+
+        /// <summary>
+        /// As GetFile, and also gives the chosen file's name (without extension) and extension (without the dot).
+        /// </summary>
+        public Stream GetFile(ObjVerEx obj, ref string fileName, ref string extension)
+        {
+            switch (ResourceType)
+            {
+                case ResourceSource.FromPath:
+                    var path = obj.ExpandPlaceholderText(Path, true, false);
+                    fileName = System.IO.Path.GetFileNameWithoutExtension(path);
+                    extension = System.IO.Path.GetExtension(path)?.TrimStart('.');
+                    return FileHelpers.GetFile(path);
+                case ResourceSource.FromSourceObject:
+                case ResourceSource.FromSearch:
+                    var source = ResourceType == ResourceSource.FromSearch
+                        ? SearchHelpers.Find(ResourceSearch, obj, SearchTimeout, true)?.FirstOrDefault()
+                        : obj;
+                    var file = ObjectHelpers.FetchObjectFile(source, Property, FilenameWildcards);
+                    if (file == null)
+                        throw new Exception("File was not found.");
+                    fileName = file.Title;
+                    extension = file.Extension;
+                    return ObjectHelpers.GetFile(source, Property, FilenameWildcards);
+                default:
+                    throw new ArgumentException("Invalid resource config.");
+            }
+        }
     }
 }

@@ -100,3 +100,4 @@ namespace Fenleno.ExtensionKit.Common.VaultExtensionMethodsExtensions { }
 namespace Fenleno.ExtensionKit.Common.VaultModifications.Common { }
 namespace Fenleno.ObjectModel { }
 namespace Fenleno.VAFCommon { }
+namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters.ValueSetter { }

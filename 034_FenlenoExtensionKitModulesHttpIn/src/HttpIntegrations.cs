@@ -44,19 +44,19 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
             // content type in its headers. GET and DELETE only need the headers and the timeout.
             switch (method)
             {
-                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.Get:
+                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.GET:
                     return Get(vault, client, credentials, executeUrl, headers, timeout, log);
 
-                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.Post:
+                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.POST:
                     return Post(vault, client, credentials, executeUrl, body, httpRollbackQuery, log);
 
-                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.Put:
+                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.PUT:
                     return Put(vault, client, credentials, executeUrl, body, httpRollbackQuery, log);
 
-                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.Patch:
+                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.PATCH:
                     return Patch(vault, client, credentials, executeUrl, body, httpRollbackQuery, log);
 
-                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.Delete:
+                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.DELETE:
                     return Delete(vault, client, credentials, executeUrl, headers, timeout, log);
 
                 default:
@@ -91,21 +91,21 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
             // Execute request
             switch (method)
             {
-                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.Get:
+                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.GET:
                     // RequestTimeout is in seconds and is always passed on, because it is not
                     // nullable in the settings.
                     return Get(vault, client, credentials, url, headers, new double?(settings.RequestTimeout), log);
                 
-                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.Post:
+                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.POST:
                     return Post(vault, client, credentials, url, settings, objVerEx, log);
                 
-                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.Put:
+                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.PUT:
                     return Put(vault, client, credentials, url, settings, objVerEx, log);
                 
-                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.Patch:
+                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.PATCH:
                     return Patch(vault, client, credentials, url, settings, objVerEx, log);
                 
-                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.Delete:
+                case Fenleno.ExtensionKit.Common.Config.Http.HttpMethod.DELETE:
                     return Delete(vault, client, credentials, url, headers, new double?(settings.RequestTimeout), log);
                 
                 default:
@@ -668,12 +668,12 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
                         // ignored, and empty content is sent.
                         return new StringContent(string.Empty);
 
-                    case BodyType.URLEncoded:
+                    case BodyType.FormUrlEncoded:
                         // The body must be JSON that deserializes into key/value pairs. The given
                         // Content-Type is ignored, because the form content sets its own.
                         return new FormUrlEncodedContent(JsonConvert.DeserializeObject<IEnumerable<KeyValuePair<string, string>>>(body));
 
-                    case BodyType.PlaintText:
+                    case BodyType.Raw:
                         _logger.Trace("Body: {HttpBody}", body);
 
                         content = new StringContent(body);
@@ -687,7 +687,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
 
                         return content;
 
-                    case BodyType.XML:
+                    case BodyType.Xml:
                         _logger.Trace("Body: {HttpBody}", body);
 
                         var xmlContent = new StringContent(body);

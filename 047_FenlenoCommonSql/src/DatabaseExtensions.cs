@@ -16,7 +16,7 @@ public static class DatabaseExtensions
         return MakeParameterName(column?.ColumnName);
     }
 
-    public static string EscapeName(string name)
+    public static string EscapeName(this string name)
     {
         // Wraps the name in double quotes and doubles any embedded quote, e.g. a"b becomes "a""b".
         // Blank input yields null, not an empty string.
@@ -69,7 +69,12 @@ public static class DatabaseExtensions
         // TableExists decides existence by whether the one-row query runs; any failure, including
         // a bad connection or timeout, reports false.
         var name = (!tableName.StartsWith("\"") || !tableName.EndsWith("\"")) && (!tableName.StartsWith("[") || !tableName.EndsWith("]")) && dbSchema == null ? EscapeName(tableName) : tableName;
-        return TryExecute(connection, connection.Top1Query(name), transaction, timeout);
+        // PostgreSQL aborts the whole transaction on a failed statement, so the probe runs behind a savepoint there.
+        var savepoint = transaction != null && connection is Npgsql.NpgsqlConnection;
+        if (savepoint) Execute(connection, "SAVEPOINT table_exists_probe", transaction, timeout);
+        var exists = TryExecute(connection, connection.Top1Query(name), transaction, timeout);
+        if (savepoint) Execute(connection, exists ? "RELEASE SAVEPOINT table_exists_probe" : "ROLLBACK TO SAVEPOINT table_exists_probe", transaction, timeout);
+        return exists;
 
     }
 

@@ -99,7 +99,7 @@ public sealed class TableColumnSchema
             // gives 2 and 3.5 gives 4.
             case float f: return (int)f;
             case double d: return (int)d;
-            case decimal d: return Convert.ToInt32(d);
+            case decimal d: return System.Convert.ToInt32(d);
             default:
                 if (int.TryParse(prop?.ToString(), out var result))
                 {

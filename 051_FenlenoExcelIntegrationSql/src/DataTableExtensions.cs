@@ -50,8 +50,9 @@ public static class DataTableExtensions
 
             for (var x = 0; x < row.ItemArray.Length; x++)
             {
-                if (!mappings.TryGetMappingForColumn(data.Columns[x], out var columnMapping) ||
-                    columnMapping?.DatabaseColumn is null) continue;
+                // FilterData renamed the columns to their database names, so the mapping is found by that name.
+                var columnMapping = mappings.FirstOrDefault(m => m?.DatabaseColumn?.Name == data.Columns[x].ColumnName);
+                if (columnMapping?.DatabaseColumn is null) continue;
 
                 var value = row[x];
 

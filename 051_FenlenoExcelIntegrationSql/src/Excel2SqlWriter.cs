@@ -371,10 +371,9 @@ namespace Fenleno.ExcelIntegration.Sql
                 new Common.Sql.TableColumnSchema(
                     this.Configuration.AnnotationColumnName,
                     typeof(string),
-                    allowDBNull: true,
+                    allowDbNull: true,
                     isIdentity: false,
-                    isUnique: false,
-                    isPrimaryKeyColumn: false));;
+                    isUnique: false));;
             }
 
             // Argument order matters here. GetChangedColumns returns entries of its second

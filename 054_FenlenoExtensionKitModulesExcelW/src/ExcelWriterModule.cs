@@ -152,7 +152,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
                                     // Each action appends to the shared filesForUpdate instead of
                                     // checking in by itself. An action may therefore see files
                                     // already changed by an earlier action on the same target.
-                                    ExcelFileActionFactory.CreateAction(rule, action, actionSettings, Config, sourceFilenameWildcards, targetFilenameWildcards).ExecuteSingleAction(rule, targetObjId, vault, rule?.ApplyChangesTo ?? CopyModeExt.ToSelf,
+                                    ExcelFileActionFactory.CreateAction(rule, action, actionSettings, Config, sourceFilenameWildcards, targetFilenameWildcards).ExecuteSingleAction(rule, targetObjId, vault, rule?.ApplyChangesTo ?? CopyModeExt.SourceObject,
                                         filesForUpdate, Name, objID);
                                 }
                             }
@@ -163,7 +163,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
                                 // skipped for this target, so none of its collected changes are
                                 // saved. With any other setting, later actions still run and
                                 // CheckIn still saves what succeeded.
-                                if (rule != null && rule.ErrorHandlingBehaviour == ErrorHandlingBehaviour.FailImmediately)
+                                if (rule != null && rule.ErrorHandlingBehaviour == ErrorHandlingBehaviour.Stop)
                                 {
                                     throw;
                                 }
@@ -262,7 +262,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
             {
                 return null;
             }
-            if (action.MapMode == CopyModeExt.ToSelf)
+            if (action.MapMode == CopyModeExt.SourceObject)
             {
                 return sourceObjID;
             }

@@ -4,7 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
+using System.Threading;
 using Fenleno.ExtensionKit.Common.Email;
 using Fenleno.ExtensionKit.Common.Email.EmailProcessing;
 using Fenleno.ExtensionKit.Common.Email.MailServers;
@@ -24,12 +24,12 @@ namespace Fenleno.ExtensionKit.Tests
             public readonly List<string> Commands = new List<string>();
             public string Data;
             public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
-            public Task Session;
+            private readonly Thread _session;
 
             public SmtpReceiver()
             {
                 _listener.Start();
-                Session = Task.Run(() =>
+                _session = new Thread(() =>
                 {
                     using (var client = _listener.AcceptTcpClient())
                     using (var stream = client.GetStream())
@@ -56,8 +56,11 @@ namespace Fenleno.ExtensionKit.Tests
                         }
                     }
                     _listener.Stop();
-                });
+                }) { IsBackground = true };
+                _session.Start();
             }
+
+            public bool Finished() => _session.Join(10000);
         }
 
         private static OutgoingMailServer Server(int port) => new OutgoingMailServer(new OutgoingMailServerConfig
@@ -78,7 +81,7 @@ namespace Fenleno.ExtensionKit.Tests
         {
             var receiver = new SmtpReceiver();
             Server(receiver.Port).Send(Message());
-            Assert.True(receiver.Session.Wait(10000));
+            Assert.True(receiver.Finished());
 
             var parsed = EmailFileParser.ParseEml(Encoding.UTF8.GetBytes(receiver.Data));
             Assert.Equal("Invoice 42", parsed.Subject);
@@ -95,13 +98,13 @@ namespace Fenleno.ExtensionKit.Tests
         {
             var receiver = new SmtpReceiver();
             var messageId = Server(receiver.Port).Send(Message(), deliveryNotification: true);
-            Assert.True(receiver.Session.Wait(10000));
+            Assert.True(receiver.Finished());
             Assert.Contains(receiver.Commands, c => c.StartsWith("MAIL FROM:<vault@example.test>") && c.Contains("ENVID=" + messageId));
             Assert.Contains(receiver.Commands, c => c.StartsWith("RCPT TO:<buyer@example.test>") && c.Contains("NOTIFY=SUCCESS,FAILURE"));
 
             receiver = new SmtpReceiver();
             Server(receiver.Port).Send(Message());
-            Assert.True(receiver.Session.Wait(10000));
+            Assert.True(receiver.Finished());
             Assert.Contains(receiver.Commands, c => c.StartsWith("RCPT TO:") && c.Contains("NOTIFY=NEVER"));
         }
 

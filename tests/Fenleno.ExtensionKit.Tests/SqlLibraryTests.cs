@@ -15,16 +15,16 @@ namespace Fenleno.ExtensionKit.Tests
         private const string Pg = "Host=127.0.0.1;Port=5432;Username=fenleno;Password=fenleno;Database=fenleno_test";
 
         [Fact]
-        public void QueryTakesItsParameterFromAnObjectProperty()
+        public void ParameterisedQueryRunsOnTheFactorysConnection()
         {
-            var order = new { CustomerId = 2 };
+            // The factory hands the connection over unopened; the caller opens it.
             using (var connection = KitSql.DatabaseConnectionFactory.CreateConnection(KitSql.Config.Database.PostgreSql, Pg))
             {
                 Assert.Equal(ConnectionState.Closed, connection.State);
                 connection.Open();
                 connection.Execute("DROP TABLE IF EXISTS sqllib_customers; CREATE TABLE sqllib_customers(id int, name text);" +
                                    "INSERT INTO sqllib_customers VALUES (1, 'Ann'), (2, 'Bob')");
-                Assert.Equal("Bob", connection.QueryFirstOrDefault<string>("SELECT name FROM sqllib_customers WHERE id = @id", new { id = order.CustomerId }));
+                Assert.Equal("Bob", connection.QueryFirstOrDefault<string>("SELECT name FROM sqllib_customers WHERE id = @id", new { id = 2 }));
             }
         }
 
@@ -49,6 +49,13 @@ namespace Fenleno.ExtensionKit.Tests
                 Assert.True(CommonSql.DatabaseExtensions.TableExists(connection, "SqlLib Orders", null, 30));
                 Assert.False(CommonSql.DatabaseExtensions.TableExists(connection, "sqllib orders", null, 30));
                 Assert.Throws<ArgumentNullException>(() => CommonSql.DatabaseExtensions.TableExists(connection, " ", null, 30));
+
+                // A failed probe inside a transaction leaves the transaction usable (PostgreSQL would abort it).
+                using (var transaction = connection.BeginTransaction())
+                {
+                    Assert.False(CommonSql.DatabaseExtensions.TableExists(connection, "sqllib missing", transaction, 30));
+                    Assert.Equal(0, connection.ExecuteScalar<int>("SELECT count(*) FROM \"SqlLib Orders\"", transaction: transaction));
+                }
 
                 var schema = CommonSql.DatabaseExtensions.GetTableSchema(connection, "SqlLib Orders", null, 30);
                 Assert.Equal(new[] { "id", "amount", "note" }, schema.Columns.Select(c => c.ColumnName));

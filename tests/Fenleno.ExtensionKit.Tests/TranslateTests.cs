@@ -23,7 +23,7 @@ namespace Fenleno.ExtensionKit.Tests
         private static readonly Dictionary<string, string> EnDe = new Dictionary<string, string> { ["hello"] = "hallo", ["world"] = "welt" };
         private readonly HttpListener _listener = new HttpListener();
         private readonly string _endpoint;
-        public readonly List<string> Requests = new List<string>();
+        private readonly List<string> Requests = new List<string>();
 
         public TranslateTests()
         {

@@ -49,10 +49,10 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config
         /// the serializer's own ordering.
         /// </summary>
         [DataMember(Order = 101, Name = "ErrorHandlingBehaviour")]
-        [JsonConfEditor(IsRequired = false, DefaultValue = ErrorHandlingBehaviour.SuspendTransaction, Label = "Error handling behaviour",
+        [JsonConfEditor(IsRequired = false, DefaultValue = ErrorHandlingBehaviour.Stop, Label = "Error handling behaviour",
           HelpText = "Defines how errors in event handlers are handled: \n- Continue: log errors and continue execution. \n- Suspend transaction: rollback transaction and show error message.",
           Hidden = true, ShowWhen = ".parent._children{.key == 'ConfigurationMode' && .value == 'Advanced' }")]
-        public ErrorHandlingBehaviour ErrorHandlingBehaviourConfig { get; set; } = ErrorHandlingBehaviour.SuspendTransaction;
+        public ErrorHandlingBehaviour ErrorHandlingBehaviourConfig { get; set; } = ErrorHandlingBehaviour.Stop;
 
         /// <summary>
         /// The base class reads the handling mode through this override, while only
@@ -82,7 +82,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config
         /// Callers read this rather than FilenameWildcardsConfig, so they never see null.
         /// </summary>
         [IgnoreDataMember]
-        public IEnumerable<string> FilenameWildcards {
+        public override IEnumerable<string> FilenameWildcards {
             get
             {
                 // Null means no wildcards were stored, so every attached file is selected. An

@@ -146,13 +146,13 @@ namespace Fenleno.ExtensionKit.Modules.SqlIntegration.Config
         /// transaction.
         /// </summary>
         [DataMember(Order = 10011, Name = "ErrorHandlingBehaviour"),
-         JsonConfEditor(IsRequired = false, DefaultValue = ErrorHandlingBehaviour.SuspendTransaction,
+         JsonConfEditor(IsRequired = false, DefaultValue = ErrorHandlingBehaviour.Stop,
              Label = "Rule error handling behaviour", HelpText =
                  "Defines how errors in event handlers are handled: \n- Continue: log errors and continue execution. \n- Suspend transaction: rollback transaction and show error message.",
              Hidden = true,
              ShowWhen = ".parent._children{.key == 'ConfigurationMode' && .value == 'Advanced' }")]
         public ErrorHandlingBehaviour ErrorHandlingBehaviourConfig { get; set; } =
-            ErrorHandlingBehaviour.SuspendTransaction;
+            ErrorHandlingBehaviour.Stop;
 
         [IgnoreDataMember]
         public override ErrorHandlingBehaviour ErrorHandlingBehaviour => ErrorHandlingBehaviourConfig;

@@ -164,8 +164,8 @@ namespace Fenleno.ExtensionKit.Common.Helpers
         {
             switch (conditionType)
             {
-                case MFConditionTypeExt.Contains:
-                case MFConditionTypeExt.DoesNotContain:
+                case MFConditionTypeExt.MFConditionTypeContains:
+                case MFConditionTypeExt.MFConditionTypeDoesNotContain:
                 case MFConditionTypeExt.OneOf:
                 case MFConditionTypeExt.IsNotContainedIn:
                 case MFConditionTypeExt.NotOneOf:

@@ -323,7 +323,7 @@ public static partial class MFilesHelpers
     {
         var pv = new MFilesAPI.PropertyValueClass()
         {
-            PropertyDef = (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFileDocument,
+            PropertyDef = (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFileObject,
             TypedValue = new MFilesAPI.TypedValueClass(),
         };
         var tv = pv.TypedValue;

@@ -594,6 +594,9 @@ namespace Fenleno.ExtensionKit.Common.Helpers
 		/// <param name="file">The file reference.</param>
 		/// <param name="wildcards">The wildcards to use.</param>
 		/// <returns>True if matched.</returns>
+		public static bool FilenameMatchesWildcard(this ObjVerEx obj, ObjectFile file, string wildcard)
+			=> FilenameMatchesWildcard(obj, file, new[] { wildcard });
+
 		public static bool FilenameMatchesWildcard(this ObjVerEx obj, ObjectFile file, IEnumerable<string> wildcards)
 		{
 			if (file == null)

@@ -57,6 +57,23 @@ namespace Fenleno.ExtensionKit.Common.Helpers
                 yield return e;
         }
 
+        /// <summary>
+        /// True for values of the numeric types and for text that reads as a number (invariant culture).
+        /// </summary>
+        public static bool IsNumber(object value)
+        {
+            switch (value)
+            {
+                case sbyte _: case byte _: case short _: case ushort _: case int _: case uint _:
+                case long _: case ulong _: case float _: case double _: case decimal _:
+                    return true;
+                case string s:
+                    return double.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _);
+                default:
+                    return false;
+            }
+        }
+
         //string modification
         public static string ToValidFileName(this string name)
             =>String.Join("_", name.Split(Path.GetInvalidFileNameChars(), StringSplitOptions.RemoveEmptyEntries)).TrimEnd('.');

@@ -172,7 +172,7 @@ namespace Fenleno.ExtensionKit.Common.Helpers
           , vaultSearch: vaultSearch
           , parent: parent
           , sort: null
-          , searchTimeout: searchTimeout
+          , searchTimeoutInSeconds: searchTimeout
           , excludeSource: excludeSource
         );
 

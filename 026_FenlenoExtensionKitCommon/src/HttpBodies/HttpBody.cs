@@ -137,7 +137,7 @@ namespace Fenleno.ExtensionKit.Common.HttpBodies
                 foreach (var param in simpleParams.OrderByDescending(v => v?.Name?.Length))
                     if (!string.IsNullOrWhiteSpace(param?.Name))
                     {
-                        var paramToString = param.ToString(vault, obj);
+                        var paramToString = param.ToString(obj);
                         body = body.Replace($"@{param.Name}", paramToString);
                     }
 
@@ -199,14 +199,14 @@ namespace Fenleno.ExtensionKit.Common.HttpBodies
             // dropped.
             Dictionary<string, Lookup> ret = new();
             var templateSettings = Defaults.DefaultPlaceholderTemplateSettings(true);
-            foreach (var expression in variableArrayValue?.LookupsExpressions ?? Enumerable.Empty<EkPlaceholderText>())
+            foreach (EkPlaceholderText expression in variableArrayValue?.LookupsExpressions ?? Enumerable.Empty<string>())
             {
                 var rawExpression = expression.ToRawText();
                 // An empty expression stands for the document itself, giving exactly one lookup.
                 if (string.IsNullOrWhiteSpace(rawExpression))
                 {
                     // Property is not used in template, use the object from document as is.
-                    var lookup = obj.ToLookup();
+                    var lookup = Helpers.ObjectHelpers.ToLookup(obj, false);
                     if (!string.IsNullOrWhiteSpace(lookup?.ItemGUID))
                         ret[lookup.ItemGUID] = lookup;
 
@@ -310,7 +310,7 @@ namespace Fenleno.ExtensionKit.Common.HttpBodies
             // Real objects are formatted through the parameter; value list items are not objects,
             // so only their title or ID is available.
             return ot.RealObjectType
-                    ? parameter.FormatStringValue(vault, new ObjVerEx(vault, lookup))
+                    ? parameter.FormatStringValue(new ObjVerEx(vault, lookup))
                     : ValueListItemLookupValue(lookup, parameter);
         }
 
@@ -332,7 +332,7 @@ namespace Fenleno.ExtensionKit.Common.HttpBodies
                 // file-based values refer to the file being processed in this element.
                 simpleValue.SetSelectedFile(objectFile);
                 object value = ot.RealObjectType
-                    ? simpleValue.FormatStringValue(vault, new ObjVerEx(vault, lookup))
+                    ? simpleValue.FormatStringValue(new ObjVerEx(vault, lookup))
                     : ValueListItemLookupValue(lookup, simpleValue);
 
                 // Every property of the clone whose value equals this parameter's item placeholder

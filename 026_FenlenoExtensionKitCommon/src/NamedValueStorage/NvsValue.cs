@@ -7,12 +7,12 @@ namespace Fenleno.ExtensionKit.Common.NamedValueStorage
     /// </summary>
     public class NvsValue
     {
-        private readonly DateTime? timestampUtc;
+        private DateTime? timestampUtc;
 
         /// <summary>
         /// UTC timestamp of the value if known, otherwise <c>null</c>.
         /// </summary>
-        public DateTime? TimestampUtc => this.timestampUtc;
+        public DateTime? TimestampUtc { get => this.timestampUtc; set => this.timestampUtc = value; }
 
         protected NvsValue()
         {

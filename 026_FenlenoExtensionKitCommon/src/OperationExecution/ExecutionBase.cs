@@ -129,7 +129,7 @@ namespace Fenleno.ExtensionKit.Common.OperationExecution
         /// </summary>
         /// <param name="obj">The specific object.</param>
         /// <param name="operationResult">The operation result.</param>
-        public void SetObjectOperationResult(T obj, OperationResult operationResult)
+        public virtual void SetObjectOperationResult(T obj, OperationResult operationResult, string reason = null)
         {
             // A blank key drops the result without any notice. A key not present in Items adds a
             // new entry rather than failing.
@@ -162,7 +162,7 @@ namespace Fenleno.ExtensionKit.Common.OperationExecution
         /// <summary>
         /// Logs the execution's statistics on how the execution went. 
         /// </summary>
-        public void LogObjectOperationResults()
+        public virtual void LogObjectOperationResults()
         {
             // The first count is taken from Items, while the other four come from Results. Because
             // of blank or duplicate keys, the five numbers need not add up.

@@ -251,7 +251,7 @@ namespace Fenleno.ExtensionKit.Common.OperationExecution
                 var id = foundObject.ObjVer.ID;
                 var version = foundObject.ObjVer.Version;
                 var title = EscapeCsv(foundObject.Title);
-                var @class = EscapeCsv(foundObject.GetPropertyText(MFBuiltInPropertyDef.ObjectClass));
+                var @class = EscapeCsv(foundObject.GetPropertyText(MFBuiltInPropertyDef.MFBuiltInPropertyDefClass));
                 var resultVal = EscapeCsv(kvp.Value.ToString());
 
                 // Find a reason from FailedObjects, SkippedObjects, etc.

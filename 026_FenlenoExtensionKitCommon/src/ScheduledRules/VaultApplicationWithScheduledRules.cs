@@ -113,6 +113,6 @@ namespace Fenleno.ExtensionKit.Common.ScheduledRules
         /// <summary>
         /// Configuration of the current application instance.
         /// </summary>
-        internal new TSecureConfiguration Configuration => base.Configuration;
+        internal new TSecureConfiguration Configuration { get => base.Configuration; set => base.Configuration = value; }
     }
 }

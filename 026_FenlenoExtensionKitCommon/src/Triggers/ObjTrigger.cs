@@ -427,7 +427,7 @@ namespace Fenleno.ExtensionKit.Common.Triggers
                 return false;
             }
 
-            if (rule.Trigger != Trigger.ObjectCreation)
+            if (rule.Trigger != Trigger.ObjectCreated)
             {
                 return false;
             }
@@ -704,7 +704,7 @@ namespace Fenleno.ExtensionKit.Common.Triggers
 
             // Only a comment with a value counts, judged by HasValue, so a comment without one
             // does not fire.
-            if (comment.HasValue())
+            if (!string.IsNullOrEmpty(comment))
             {
                 // We have a comment
                 return true;

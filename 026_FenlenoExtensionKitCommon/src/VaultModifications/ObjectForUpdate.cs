@@ -19,13 +19,13 @@ namespace Fenleno.ExtensionKit.Common.VaultModifications
         public AclForUpdate UpdatedAcl {get; set;}
         public bool SFD {get; set;}
 
-        public ObjectForUpdate(string objIdString, IEnumerable<PropertyValue> updatedProperties = null, IEnumerable<PropertyValue> removedProperties= null, IEnumerable<ObjectFileForUpdate> updatedFiles= null, IEnumerable<ObjectFileToAdd> addedFiles = null, AclForUpdate aclForUpdate = null, bool? sfd = null )
+        public ObjectForUpdate(string objIdString, IEnumerable<PropertyValue> updatedProperties = null, IEnumerable<PropertyValue> removedProperties= null, IEnumerable<ObjectFileForUpdate> filesForUpdate= null, IEnumerable<ObjectFileToAdd> filesToAdd = null, AclForUpdate aclForUpdate = null, bool? sfd = null )
         {
             ObjIdString = objIdString;
             UpdatedProperties = updatedProperties ?? new List<PropertyValue>();
             RemovedProperties = removedProperties ?? new List<PropertyValue>();
-            FilesForUpdate = updatedFiles ?? new List<ObjectFileForUpdate>();
-            FilesToAdd = addedFiles ?? new List<ObjectFileToAdd>();
+            FilesForUpdate = filesForUpdate ?? new List<ObjectFileForUpdate>();
+            FilesToAdd = filesToAdd ?? new List<ObjectFileToAdd>();
             // A missing ACL becomes an empty AclForUpdate with a null Acl, so check UpdatedAcl.Acl
             // rather than UpdatedAcl for null.
             UpdatedAcl = aclForUpdate ?? new AclForUpdate();

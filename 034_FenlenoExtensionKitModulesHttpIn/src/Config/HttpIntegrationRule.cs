@@ -72,7 +72,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Config
         /// </summary>
         [DataMember(Order = 10006, Name = "SetPropertiesOn")]
         [JsonConfEditor(Label = "Set properties and files on", IsRequired = false,
-            DefaultValue = ValueFrom.EventObject, HelpText = "Object to set properties and files on.")]
+            DefaultValue = ValueFrom.Source, HelpText = "Object to set properties and files on.")]
         public ValueFrom SetPropertiesOn
         {
             get => setPropertiesOn;
@@ -116,7 +116,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Config
         /// initializer keeps SuspendTransaction.
         /// </summary>
         [DataMember(Order = 10010, Name = "ErrorHandlingBehaviour")]
-        [JsonConfEditor(IsRequired = false, DefaultValue = ErrorHandlingBehaviour.SuspendTransaction,
+        [JsonConfEditor(IsRequired = false, DefaultValue = ErrorHandlingBehaviour.Stop,
                 Label = "Rule error handling behaviour",
                 HelpText = "Defines how errors in event handlers are handled: \n- Continue: log errors and continue execution. \n- Suspend transaction: rollback transaction and show error message.",
                 Hidden = true, ShowWhen = ".parent._children{.key == 'ConfigurationMode' && .value == 'Advanced' }")]
@@ -156,6 +156,6 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Config
 
         private bool updateMetadataInFile = false;
 
-        private ErrorHandlingBehaviour errorHandlingBehaviour = ErrorHandlingBehaviour.SuspendTransaction;
+        private ErrorHandlingBehaviour errorHandlingBehaviour = ErrorHandlingBehaviour.Stop;
     }
 }

@@ -145,7 +145,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Helpers
         {
             switch (transformation)
             {
-                case Transformation.JSONPath:
+                case Transformation.JsonPath:
                     return new JsonPathTransformation(obj?.ExpandPlaceholderText(path));
                 case Transformation.XPath:
                     return new XPathTransformation(obj?.ExpandPlaceholderText(path));
@@ -162,7 +162,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Helpers
             {
                 switch (propertyResponseTransformation.GetValueOrDefault())
                 {
-                    case Transformation.JSONPath:
+                    case Transformation.JsonPath:
                         return new JsonPathTransformation(obj?.ExpandPlaceholderText(property.JsonPath));
                     case Transformation.XPath:
                         return new XPathTransformation(obj?.ExpandPlaceholderText(property.XPath)); 
@@ -179,9 +179,9 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Helpers
             {
                 switch (fileResponseType.GetValueOrDefault())
                 {
-                    case FileResponseType.JSONPath:
+                    case FileResponseType.Json:
                         return new JsonPathTransformation(obj?.ExpandPlaceholderText(file.FileJsonPath));
-                    case FileResponseType.XPath:
+                    case FileResponseType.Xml:
                         return new XPathTransformation(obj?.ExpandPlaceholderText(file.FileXPath));
                     // Multipart responses pick their rule from MultipartResponseType, which only
                     // supports JSONPath; any other value passes the response through.
@@ -203,7 +203,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Helpers
             {
                 switch (multipartResponseType.GetValueOrDefault())
                 {
-                    case MultipartResponseType.JSONPath:
+                    case MultipartResponseType.Json:
                         return new JsonPathTransformation(obj?.ExpandPlaceholderText(file.FileJsonPath));
                 }
             }
@@ -221,9 +221,9 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Helpers
             {
                 switch (fileResponseType.GetValueOrDefault())
                 {
-                    case FileResponseType.JSONPath:
+                    case FileResponseType.Json:
                         return new JsonPathTransformation(obj?.ExpandPlaceholderText(file.FilenameJsonPath));
-                    case FileResponseType.XPath:
+                    case FileResponseType.Xml:
                         return new XPathTransformation(obj?.ExpandPlaceholderText(file.FilenameXPath));
                     case FileResponseType.Multipart:
                         return GetHttpMultiPartFileNameResponseTransformation(file, obj);
@@ -240,7 +240,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Helpers
             {
                 switch (multipartResponseType.GetValueOrDefault())
                 {
-                    case MultipartResponseType.JSONPath:
+                    case MultipartResponseType.Json:
                         return new JsonPathTransformation(obj?.ExpandPlaceholderText(file.FilenameJsonPath));
                 }
             }
@@ -265,7 +265,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Helpers
             {
                 switch (fileResponseType.GetValueOrDefault())
                 {
-                    case FilenameType.JSONPath:
+                    case FilenameType.JsonPath:
                         if (file == null || file.FilenameJsonPath == null)
                         {
                             _logger.Trace("Filename JsonPath expression not set for file from json http response on object {Obj}", source);
@@ -287,14 +287,14 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Helpers
                         return xmlTransformation.Transform(stringHttpResult).FirstOrDefault();
                     // Dynamic and static filenames are handled identically; both expand
                     // placeholders in Filename.
-                    case FilenameType.DynamicFilename:
+                    case FilenameType.Dynamic:
                         if (file == null || file.Filename == null)
                         {
                             _logger.Trace("Dynamic filename expression not set for file from json http response on object {Obj}", source);
                             return "";
                         }
                         return source.ExpandPlaceholderText(file?.Filename);
-                    case FilenameType.StaticFilename:
+                    case FilenameType.Static:
                         if (file == null || file.Filename == null)
                         {
                             _logger.Trace("Static filename expression not set for file from json http response on object {Obj}", source);

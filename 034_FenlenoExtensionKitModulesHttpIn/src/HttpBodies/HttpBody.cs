@@ -134,7 +134,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
             }
 
             var arrays = variables
-                         .Where(v => v?.Cardinality == VariableCardinality.Multi && v.ArrayValue != null)
+                         .Where(v => v?.Cardinality == VariableCardinality.Array && v.ArrayValue != null)
                          .ToList();
             // Parameters nested under array variables are not filled with object values here; they
             // are renamed to their array item placeholders, which the array expansion later
@@ -177,7 +177,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
             }
 
             var arrays = vars
-                         .Where(v => v?.Cardinality == VariableCardinality.Multi).Select(v => v.ArrayValue)
+                         .Where(v => v?.Cardinality == VariableCardinality.Array).Select(v => v.ArrayValue)
                          .ToList();
             foreach (var arrayValue in arrays)
                 if (arrayValue != null)
@@ -205,7 +205,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
             if (string.IsNullOrWhiteSpace(bodyStr))
                 return;
 
-            var arrayVars = variables?.Where(v => v?.Cardinality == VariableCardinality.Multi && v.ArrayValue != null)
+            var arrayVars = variables?.Where(v => v?.Cardinality == VariableCardinality.Array && v.ArrayValue != null)
                                       .ToList();
             if (arrayVars == null || !arrayVars.Any())
                 return;
@@ -229,7 +229,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
 
             foreach (var variable in arrayVars)
             {
-                if (variable?.Cardinality != VariableCardinality.Multi)
+                if (variable?.Cardinality != VariableCardinality.Array)
                     continue;
 
                 var lookups = GetLookups(obj, variable.ArrayValue);
@@ -350,8 +350,8 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
                     // three elements, and an object with no matching files yields none.
                     var objectFileSelectors = variable.ArrayValue?.Values?.Where(v => v?.Cardinality == VariableCardinality.Single
                                                                                      && v.SingleValue?.Mode == ParameterMode.Dynamic
-                                                                                     && (v.SingleValue?.DynamicType == DynamicParameterType.DynamicFileContent
-                                                                                         || v.SingleValue?.DynamicType == DynamicParameterType.DynamicFilePath))
+                                                                                     && (v.SingleValue?.DynamicType == DynamicParameterType.File
+                                                                                         || v.SingleValue?.DynamicType == DynamicParameterType.Filename))
                                                       .ToList()
                                                       .Any()
                                                    ?? false;
@@ -447,7 +447,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
             }
 
             var objVerEx = new ObjVerEx(vault, lookup);
-            var cparms = variable.ArrayValue?.Values?.Where(v => v?.Cardinality == VariableCardinality.Multi)?.ToList();
+            var cparms = variable.ArrayValue?.Values?.Where(v => v?.Cardinality == VariableCardinality.Array)?.ToList();
             var cavs = (cparms ?? new List<V>()).ToList();
             // Nested arrays are resolved against the referenced object rather than the source
             // object, so inner lookup expressions are evaluated relative to each item.
@@ -489,7 +489,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
             if (vars == null || !vars.Any())
                 return;
 
-            var arrayParams = vars.Where(v => v?.Cardinality == VariableCardinality.Multi)
+            var arrayParams = vars.Where(v => v?.Cardinality == VariableCardinality.Array)
                                   .Select(v => v.ArrayValue)
                                   .ToList();
             foreach (var arrayParam in arrayParams)
@@ -517,7 +517,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
                         unresolvedArrayItemVariable.SingleValue.DefaultValue.ToString());
                 }
 
-                var multiVariables = variableParameters.Where(v => v?.Cardinality == VariableCardinality.Multi);
+                var multiVariables = variableParameters.Where(v => v?.Cardinality == VariableCardinality.Array);
                 // Recursion covers arrays nested inside arrays, which use the same item
                 // placeholder mechanism.
                 ResolveUnresolvedVariables(multiVariables, ref body);

@@ -61,7 +61,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpProperties
                 var successValues = prop.StaticProperty?.ValueFrom.GetObjects(source, vaultSearch, prop.StaticProperty.ExcludeSourceFromVaultSearchResults, prop.StaticProperty.StaticVaultSearchFilters, prop.StaticProperty.DynamicSearchFilters, prop.StaticProperty.SpecifySearchSort);
                 // The value is built against the source object when the rule sets properties on
                 // the source, otherwise against the vault search result.
-                var successPropValue = prop.StaticProperty?.CreatePropertyValue(successValues, rule.SetPropertiesOn == ValueFrom.SourceObject ? source : vaultSearch);
+                var successPropValue = prop.StaticProperty?.CreatePropertyValue(successValues, rule.SetPropertiesOn == ValueFrom.Source ? source : vaultSearch);
                 // When StaticProperty is null the null-conditional yields null and a null entry is
                 // still added to the list.
                 propertiesToSet.Add(successPropValue);
@@ -70,7 +70,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpProperties
             if (!statusCode.IsSuccessStatusCode() && (prop.HttpResponseHandling == HttpResponseHandling.OnError || prop.HttpResponseHandling == HttpResponseHandling.Always))
             {
                 var errorValues = prop.StaticProperty?.ValueFrom.GetObjects(source, vaultSearch, prop.StaticProperty.ExcludeSourceFromVaultSearchResults, prop.StaticProperty.StaticVaultSearchFilters, prop.StaticProperty.DynamicSearchFilters, prop.StaticProperty.SpecifySearchSort);
-                var errorPropValue = prop.StaticProperty?.CreatePropertyValue(errorValues, rule.SetPropertiesOn == ValueFrom.SourceObject ? source : vaultSearch);
+                var errorPropValue = prop.StaticProperty?.CreatePropertyValue(errorValues, rule.SetPropertiesOn == ValueFrom.Source ? source : vaultSearch);
                 propertiesToSet.Add(errorPropValue);
             }
         }
@@ -132,7 +132,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpProperties
 
                 // For multiple results on a text-based property, all items are joined into one
                 // string, so the list holds a single item.
-                if (prop.ResultCardinality == ResultCardinality.Multiple)
+                if (prop.ResultCardinality == ResultCardinality.Array)
                 {
                     if (propDef.DataType.IsTextBased() == true)
                     {
@@ -159,7 +159,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpProperties
                     ResultObjClass = prop.ResultObjectClass ?? -1,
                     ResultObjProperty = prop.ResultObjectProperty ?? -1,
                     ItemsSeparator = prop.ItemsSeparator,
-                    IsArrayOfItems = prop.ResultCardinality == ResultCardinality.Multiple,
+                    IsArrayOfItems = prop.ResultCardinality == ResultCardinality.Array,
                     ParentItem = parentProperty,
                     ThrowIfAnyItemNotFound = prop.ThrowIfAnyItemNotFound,
                     OwnerItem = ownerProperty,

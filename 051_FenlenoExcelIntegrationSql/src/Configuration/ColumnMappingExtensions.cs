@@ -22,7 +22,7 @@ namespace Fenleno.ExcelIntegration.Sql.Configuration
       {
         if (mapping?.DataTableColumn == null || mapping.DatabaseColumn == null)
           continue;
-        result.Add(new TableColumnSchema(name: mapping.DatabaseColumn?.Name, type: Convert.ToNetType(mapping.DatabaseColumn.Type)));
+        result.Add(new TableColumnSchema(columnName: mapping.DatabaseColumn?.Name, dataType: Convert.ToNetType(mapping.DatabaseColumn.Type)));
       }
       return result;
     }

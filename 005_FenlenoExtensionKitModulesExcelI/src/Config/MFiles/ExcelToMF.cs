@@ -151,7 +151,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.MFiles
                     // cell like "007" does not match ID 7.
                     isMatch = id == idMatch;
                     break;
-                case StatusFieldTypeExt.DisplayID:
+                case StatusFieldTypeExt.ExternalID:
                     var displayId = target.Info.DisplayID;
                     var displayIDKeyValuePair = statusFieldValues.SingleOrDefault(s => s.Key == statusFieldProperty.Field.ToString());
                     var displayIdMatch = displayIDKeyValuePair.Value[index];
@@ -217,7 +217,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.MFiles
                     var idMatch = idKeyValuePair.Value[index];
                     isMatch = id == idMatch;
                     break;
-                case StatusFieldTypeExt.DisplayID:
+                case StatusFieldTypeExt.ExternalID:
                     var displayId = target.Info.DisplayID;
                     var displayIDKeyValuePair = statusFieldValues.SingleOrDefault(s => s.Key == statusFieldProperty.Field.ToString());
                     var displayIdMatch = displayIDKeyValuePair.Value[index];

@@ -45,6 +45,8 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.DataConverters.Csv
             string existing = null;
             if (Source != null)
             {
+                if (Source.CanSeek)
+                    Source.Position = 0; // SourceFile hands the downloaded file over positioned at its end
                 using (var reader = new StreamReader(Source, Encoding.UTF8, true, 1024, true))
                     existing = reader.ReadToEnd();
             }

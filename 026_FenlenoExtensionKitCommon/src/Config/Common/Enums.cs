@@ -318,7 +318,9 @@ namespace Fenleno.ExtensionKit.Common.Config.Common
     {
         ID = 0,
         ExternalID = 1,
-        Property = 2
+        Property = 2,
+        Version = 3,
+        None = 4
     }
 
     /// <summary>

@@ -57,6 +57,17 @@ namespace Fenleno.ExtensionKit.Common.Config.Environments
             });
         }
 
+        public static IEnumerable<ValueOption> GetHttpBaseUrlOptions()
+        {
+            if (Environments?.HttpBaseUrls == null) return Enumerable.Empty<ValueOption>();
+
+            return Environments.HttpBaseUrls.Select(v => new ValueOption
+            {
+                Label = v.Alias,
+                Value = v.Alias
+            });
+        }
+
         public static IEnumerable<ValueOption> GetSqlConnectionOptions()
         {
             if (Environments?.SqlConnections == null) return Enumerable.Empty<ValueOption>();

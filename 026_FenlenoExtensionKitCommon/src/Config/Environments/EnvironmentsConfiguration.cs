@@ -18,6 +18,21 @@ namespace Fenleno.ExtensionKit.Common.Config.Environments
             set => _calendar = value;
         }
 
+        [DataMember(Order = 1, Name = "MailServers")]
+        [JsonConfEditor(Label = "Mail servers", IsRequired = false, ChildName = "Mail server")]
+        public IEnumerable<MailServerEnvironment.MailServerConfig> MailServers { get; set; }
+
+        [DataMember(Order = 2, Name = "HttpCredentials")]
+        [JsonConfEditor(Label = "HTTP credentials", IsRequired = false, ChildName = "Credentials")]
+        public IEnumerable<HttpCredentialsEnvironment.CredentialsEnvironment> HttpCredentials { get; set; }
+
+        [DataMember(Order = 3, Name = "HttpBaseUrls")]
+        [JsonConfEditor(Label = "HTTP base URLs", IsRequired = false, ChildName = "Base URL")]
+        public IEnumerable<HttpBaseUrls.HttpBaseUrlEnvironment> HttpBaseUrls { get; set; }
+
+        [DataMember(Order = 4, Name = "SqlConnections")]
+        [JsonConfEditor(Label = "SQL connections", IsRequired = false, ChildName = "SQL connection")]
+        public IEnumerable<SqlSettingsEnvironment.SqlSettingsEnvironment> SqlConnections { get; set; }
 
         /// <summary>
         /// Only "CalendarAlias" is supported; any other type name throws.

@@ -127,7 +127,7 @@ namespace Fenleno.ExtensionKit.Common.Config.ExcelIntegration
 
 			switch (TargetObj.FindTargets)
 			{
-				case FindTargetsType.ViaReference:
+				case FindTargetsType.ViaProperty:
 					return GetTargetsByReference(host, searchTimeout);
 				case FindTargetsType.ViaSearch:
 					return GetTargetsBySearch(host, searchTimeout);

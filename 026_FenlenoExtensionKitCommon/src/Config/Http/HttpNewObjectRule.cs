@@ -90,15 +90,15 @@ namespace Fenleno.ExtensionKit.Common.Config.Http
         {
             switch (ResponseTransformation)
             {
-                case Common.Transformation.JsonPath:
+                case Transformation.JsonPath:
                     return JsonPath;
                 
-                case Common.Transformation.XPath:
+                case Transformation.XPath:
                     return XPath;
                 
                 // None yields an empty string rather than null. The JsonPath and XPath cases
                 // return the stored expression, which may be null if unset.
-                case Common.Transformation.None:
+                case Transformation.None:
                     return string.Empty;
                 
                 // Any other Transformation value, including an undefined numeric one, throws

@@ -15,7 +15,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Http
 			results ??= [];
 			// First on ["a","b"] gives ["a"]; on an empty list it gives an empty list.
 			return propResultCardinality is { } prc
-					? prc switch { ResultCardinality.First => results.Any() ? new List<string>() { results.FirstOrDefault() } : [], ResultCardinality.Array => results, _ => results, }
+					? prc switch { ResultCardinality.Single => results.Any() ? new List<string>() { results.FirstOrDefault() } : [], ResultCardinality.Array => results, _ => results, }
 					: results;
 		}
 	}

@@ -7,6 +7,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Integrations
     {
         Concatenate = 0,
         TakeFirst = 1,
-        TakeLast = 2
+        TakeLast = 2,
+        Json = 3
     }
 }

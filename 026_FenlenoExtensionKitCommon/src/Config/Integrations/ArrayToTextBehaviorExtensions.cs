@@ -21,9 +21,20 @@ namespace Fenleno.ExtensionKit.Common.Config.Integrations
                     return items?.FirstOrDefault();
                 case ArrayToTextBehavior.TakeLast:
                     return items?.LastOrDefault();
+                case ArrayToTextBehavior.Json:
+                    // One JSON array; items that are JSON themselves are embedded as they are, others as strings.
+                    return items == null ? null : new Newtonsoft.Json.Linq.JArray(items.Select(ToJsonToken)).ToString(Newtonsoft.Json.Formatting.None);
                 default:
                     return null;
             }
+        }
+
+        private static Newtonsoft.Json.Linq.JToken ToJsonToken(string item)
+        {
+            var text = item?.Trim();
+            if (text != null && (text.StartsWith("{") || text.StartsWith("[")))
+                try { return Newtonsoft.Json.Linq.JToken.Parse(text); } catch (Newtonsoft.Json.JsonException) { }
+            return new Newtonsoft.Json.Linq.JValue(item);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Integrations
         /// returned as is and selects no files.
         /// </summary>
         [IgnoreDataMember]
-        public IEnumerable<string> FilenameWildcards => FilenameWildcardsConfig ??
+        public override IEnumerable<string> FilenameWildcards => FilenameWildcardsConfig ??
                                                         new List<string>() { "*" };
 
         /// <summary>

@@ -169,7 +169,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Integrations
         /// it directly as their own fallback, and when DefaultValueMode is Specify it is also the
         /// final fallback here. EmailAddress, Filename and File sources ignore it until the end.
         /// </summary>
-        protected object GetDynamicValue(ObjVerEx obj, MFDataType dataType = MFDataType.MFDatatypeUnspecified, int valueListID = -1, Object defaultValue = null)
+        protected object GetDynamicValue(ObjVerEx obj, MFDataType dataType = MFDataType.MFDatatypeUninitialized, int valueListID = -1, Object defaultValue = null)
         {
             // Fail loudly rather than silently guessing a source, since an unset type means the
             // configuration is incomplete.
@@ -244,7 +244,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Integrations
         {
             // The configured FileRepresentation, Base64 by default, decides how the file content
             // is returned. The vault is null when obj is null.
-            return this.FileRepresentation.GetFileRepresentation(selectedFile, obj?.Vault);
+            return new ObjectFileRepresentation { FileRepresentation = this.FileRepresentation }.GetFileRepresentation(selectedFile, obj?.Vault);
         }
 
         /// <summary>
@@ -457,6 +457,31 @@ namespace Fenleno.ExtensionKit.Common.Config.Integrations
 
             return value.ToString();
         }
+
+        /// <summary>
+        /// Non-boolean values give null; "True"/"False" become "true"/"false".
+        /// </summary>
+        protected virtual string BooleanParameterToString(object value)
+            => value is bool b ? b.ToString().ToLower() : null;
+
+        /// <summary>
+        /// Non-DateTime values give null; dates are written as ISO dates ("2015-04-16").
+        /// </summary>
+        protected virtual string DateParameterToString(object value)
+            => value is DateTime d ? d.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) : null;
+
+        /// <summary>
+        /// TimeSpan or the time of day of a DateTime, as "HH:mm:ss"; other values give null.
+        /// </summary>
+        protected virtual string TimeParameterToString(object value)
+            => value is TimeSpan t ? t.ToString(@"hh\:mm\:ss", System.Globalization.CultureInfo.InvariantCulture)
+             : value is DateTime d ? d.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) : null;
+
+        /// <summary>
+        /// Non-DateTime values give null; timestamps are written as ISO 8601 ("2015-04-16T12:00:00").
+        /// </summary>
+        protected virtual string TimestampParameterToString(object value)
+            => value is DateTime d ? d.ToString("yyyy-MM-ddTHH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) : null;
         #endregion
 
         #endregion

@@ -33,10 +33,10 @@ namespace Fenleno.ExtensionKit.Common.Config.RequiredProperties
     public class RequiredIfParameterTypeIsNotFunction : IConditionalRequirement
     {
         /// <inheritdoc/>
-        public string Description => $"'{nameof(Parameter<HttpParameterType>.Type)}' is not set to '{nameof(HttpParameterType.Function)}'";
+        public string Description => $"'Type' is not set to '{nameof(HttpParameterType.Function)}'";
 
         /// <inheritdoc/>
-        public string JsPath => $@".parent._children{{.key == '{nameof(Parameter<HttpParameterType>.Type)}' && .value != '{nameof(HttpParameterType.Function)}' }}";
+        public string JsPath => $@".parent._children{{.key == 'Type' && .value != '{nameof(HttpParameterType.Function)}' }}";
 
         /// <inheritdoc/>
         public bool IsRequired(object conf)

@@ -46,7 +46,7 @@ namespace Fenleno.ExtensionKit.Common.Functions.Lookup
                         var id = firstItem.LastOrDefault()?.GetValueAsLookup()?.Item;
                         if (id is not null)
                         {
-                            result = VAF.Helpers.Extensions.TypedValue.ConvertFromNetType.ConvertTo(id.Value,
+                            result = global::Fenleno.VAF.Helpers.Extensions.TypedValue.ConvertFromNetType.ConvertTo(id.Value,
                                  toPropDefDataType,
                                  vault,
                                  toPropDefValueList);
@@ -61,7 +61,7 @@ namespace Fenleno.ExtensionKit.Common.Functions.Lookup
                         var id = firstItem.LastOrDefault()?.GetValueAsLookups()?.Cast<MFilesAPI.Lookup>()?.LastOrDefault()?.Item;
                         if (id is not null)
                         {
-                            result = VAF.Helpers.Extensions.TypedValue.ConvertFromNetType.ConvertTo(id.Value,
+                            result = global::Fenleno.VAF.Helpers.Extensions.TypedValue.ConvertFromNetType.ConvertTo(id.Value,
                                  toPropDefDataType,
                                  vault,
                                  toPropDefValueList);

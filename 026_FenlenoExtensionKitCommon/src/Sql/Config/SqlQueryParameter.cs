@@ -60,7 +60,7 @@ namespace Fenleno.ExtensionKit.Common.Sql.Config
         /// Resolves the value against the given object, grouping DbType members by value family;
         /// any type not listed, such as Object or Binary, falls through to GetObjectValue.
         /// </summary>
-        public override object GetValue(Vault vault, MFCommon.ObjVerEx obj)
+        public override object GetValue(MFCommon.ObjVerEx obj)
         {
             // Mode must be set before any value is resolved; an unset mode throws rather than
             // guessing.
@@ -117,7 +117,7 @@ namespace Fenleno.ExtensionKit.Common.Sql.Config
                     return GetFloatValue(obj);
 
                 default:
-                    return GetObjectValue(vault, obj);
+                    return GetObjectValue(obj);
             }
         }
 
@@ -181,14 +181,14 @@ namespace Fenleno.ExtensionKit.Common.Sql.Config
         /// <summary>
         /// Yields null when the resolved value is null, rather than an empty string.
         /// </summary>
-        public override object FormatStringValue(Vault vault, MFCommon.ObjVerEx obj)
+        public override object FormatStringValue(MFCommon.ObjVerEx obj)
         {
-            return GetValue(vault, obj)?.ToString();
+            return GetValue(obj)?.ToString();
         }
 
-        public override string ToString(Vault vault, MFCommon.ObjVerEx obj)
+        public override string ToString(MFCommon.ObjVerEx obj)
         {
-            return FormatStringValue(vault, obj)?.ToString();
+            return FormatStringValue(obj)?.ToString();
         }
     }
 }

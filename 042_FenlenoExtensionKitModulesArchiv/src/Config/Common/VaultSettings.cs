@@ -2,7 +2,6 @@ using MFiles.VAF.Configuration;
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.Common.Config.Common.Binding;
 using Fenleno.ExtensionKit.Common.Config.Common.Target;
-using Fenleno.ExtensionKit.Common.VAF.Configuration;
 
 namespace Fenleno.ExtensionKit.Modules.Archiving.Config.Common
 {

@@ -49,7 +49,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.MFiles.RowMapping
             // Unknown field kinds never match, so one such condition rejects the row.
             switch (statusFieldProperty.Field)
             {
-                case StatusFieldTypeExt.ObjId:
+                case StatusFieldTypeExt.ID:
                     string objid = target.ID.ToString();
                     // The status-field dictionary is keyed by the enum name as a string, and each
                     // list is indexed by the row position; the key must exist, since
@@ -57,7 +57,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.MFiles.RowMapping
                     string value = statusFieldValues.SingleOrDefault(s => s.Key == statusFieldProperty.Field.ToString()).Value[index];
 
                     return objid == value;
-                case StatusFieldTypeExt.ObjDisplayId:
+                case StatusFieldTypeExt.ExternalID:
                     string displayId = target.Info.DisplayID;
                     string value1 = statusFieldValues.SingleOrDefault(s => s.Key == statusFieldProperty.Field.ToString()).Value[index];
 

@@ -100,6 +100,16 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Rules
         /// How a failing property inside the rule is handled; by default as the rule.
         /// </summary>
         public virtual ErrorHandlingBehaviour PropertyErrorHandlingBehaviour => ErrorHandlingBehaviour;
+        /// <summary>
+        /// The user the rule's actions run as; none unless a derived rule configures it.
+        /// </summary>
+        [IgnoreDataMember]
+        public virtual Impersonation ActAsUser { get; set; }
+        /// <summary>
+        /// The filename wildcards the file triggers match; every file ("*") unless a derived rule configures them.
+        /// </summary>
+        [IgnoreDataMember]
+        public virtual IEnumerable<string> FilenameWildcards => new List<string> { "*" };
 
     }
 }

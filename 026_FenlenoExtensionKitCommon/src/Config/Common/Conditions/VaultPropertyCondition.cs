@@ -3,7 +3,7 @@ using MFiles.VAF.Configuration;
 using MFilesAPI;
 using System;
 using System.Runtime.Serialization;
-using Fenleno.VAF.Helpers.Extensions.MFUtilsExtensions;
+using static Fenleno.VAF.Helpers.Extensions.MFUtilsExtensions;
 using Fenleno.VAF.Helpers.Extensions.TypedValue;
 
 namespace Fenleno.ExtensionKit.Common.Config.Common.Conditions

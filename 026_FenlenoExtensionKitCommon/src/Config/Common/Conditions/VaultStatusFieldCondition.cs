@@ -4,7 +4,7 @@ using MFiles.VAF.Common;
 using MFiles.VAF.Configuration;
 using MFilesAPI;
 using Fenleno.VAF.Helpers;
-using Fenleno.VAF.Helpers.Extensions.MFUtilsExtensions;
+using static Fenleno.VAF.Helpers.Extensions.MFUtilsExtensions;
 
 namespace Fenleno.ExtensionKit.Common.Config.Common.Conditions
 {
@@ -149,11 +149,11 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Conditions
 				{
 					case MFStatusType.MFStatusTypeObjectTypeID:
 					{
-						return MFDataType.MFDataTypeLookup;
+						return MFDataType.MFDatatypeLookup;
 					}
 					default:
 					{
-						return MFDataType.MFDataTypeInteger;
+						return MFDataType.MFDatatypeInteger;
 					}
 				}
 			}

@@ -59,7 +59,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.FunctionParameters
 
             // A missing property yields a null string here, which is still converted to a text
             // typed value.
-            return objects.ToTypedValue(MFDataType.MFDatatypeText);
+            return global::Fenleno.VAF.Helpers.Extensions.NetTypeToTypedValue.ConvertTo(objects, MFDataType.MFDatatypeText);
         }
 
         protected override MFDataType DataType => MFDataType.MFDatatypeMultiSelectLookup;

@@ -78,19 +78,19 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Numbering
         {
             switch (this.GroupingType)
             {
-                case GroupingType.Property:
+                case Numbering.GroupingType.Property:
                     this.PropertyGrouping(sb, obj);
                     break;
 
-                case GroupingType.PropertyCondition:
+                case Numbering.GroupingType.PropertyCondition:
                     this.PropertyConditionGrouping(sb, obj);
                     break;
 
-                case GroupingType.StatusField:
+                case Numbering.GroupingType.StatusField:
                     this.StatusFieldGrouping(sb, obj);
                     break;
 
-                case GroupingType.StatusFieldCondition:
+                case Numbering.GroupingType.StatusFieldCondition:
                     this.StatusFieldConditionGrouping(sb, obj);
                     break;
             }

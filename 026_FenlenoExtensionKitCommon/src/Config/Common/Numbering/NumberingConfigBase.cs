@@ -52,13 +52,13 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Numbering
 			{
 				switch (NumberingType)
 				{
-					case NumberingType.Simple:
+					case ExtensionKit.Common.Numbering.NumberingType.Simple:
 						return SimpleNumberingProperty;
-					case NumberingType.TwoPart:
+					case ExtensionKit.Common.Numbering.NumberingType.TwoPart:
 						return TwoPartNumberingProperty;
-					case NumberingType.Semantic:
+					case ExtensionKit.Common.Numbering.NumberingType.Semantic:
 						return SemanticNumberingProperty;
-                    case NumberingType.Custom:
+                    case ExtensionKit.Common.Numbering.NumberingType.Custom:
                         return CustomNumberingProperty;
                     // Returns null when no kind is selected or the kind has no slot, which
                     // GroupingSearchConditions turns into a null search.

@@ -84,7 +84,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters
             // single source to the base setter.
             switch (this.Mode)
             {
-                case PropertySetterFromSourceMode.ReadFromSource:
+                case PropertySetterFromSourceMode.FromSource:
                     // With no source object there is nothing to copy, so no property value is
                     // produced and the caller gets null.
                     if (obj == null)

@@ -7,7 +7,6 @@ using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.Common.Config.Common.Search;
 using Fenleno.ExtensionKit.Common.Helpers;
 using Fenleno.VAF.Helpers.Extensions.PropertyValue;
-using Fenleno.VAF.Helpers.Vault;
 
 namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters
 {

@@ -1,3 +1,4 @@
+using MFiles.VAF.Common;
 using MFiles.VAF.Configuration;
 using MFiles.VAF.Configuration.JsonAdaptor;
 using MFiles.VAF.Extensions;

@@ -133,7 +133,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Rules
         public IEnumerable<string> FilenameWildcardsConfig { get => _filenameWildcards; set => _filenameWildcards = value; }
 
         [IgnoreDataMember]
-        public IEnumerable<string> FilenameWildcards
+        public override IEnumerable<string> FilenameWildcards
         {
             get
             {

@@ -15,10 +15,14 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Search
     [DataContract]
     public class Search : SearchExt
     {
-        public virtual IEnumerable<ObjVerEx> Find(ObjVerEx source, VaultSearchSort sort, int searchTimeout, bool excludeSource = true)
+        public virtual IEnumerable<ObjVerEx> Find(ObjVerEx source, VaultSearchSort sort = null, int searchTimeout = 60, bool excludeSource = true)
             => Find(source, null, null, sort, searchTimeout, excludeSource);
 
         public new virtual IEnumerable<ObjVerEx> Find(Vault vault, VaultSearchSort sort, int searchTimeout)
             => base.Find(vault, sort, searchTimeout);
+
+        /// <summary>The first object the search finds for the source (sorted when a sort is given), or null.</summary>
+        public virtual ObjVerEx FindFirst(ObjVerEx source, VaultSearchSort sort = null, int searchTimeout = 60, bool excludeSource = true)
+            => System.Linq.Enumerable.FirstOrDefault(Find(source, sort, searchTimeout, excludeSource) ?? new List<ObjVerEx>());
     }
 }

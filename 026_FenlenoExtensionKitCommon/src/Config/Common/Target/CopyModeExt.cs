@@ -13,6 +13,16 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Target
         /// <summary>
         /// Source object has specified properties.
         /// </summary>
-        SourceObject = 1
+        SourceObject = 1,
+
+        /// <summary>
+        /// Files on the object itself, chosen by the target wildcards, are changed in place.
+        /// </summary>
+        Overwrite = 2,
+
+        /// <summary>
+        /// Content is taken from the latest version of the source object.
+        /// </summary>
+        LatestVersion = 3
     }
 }

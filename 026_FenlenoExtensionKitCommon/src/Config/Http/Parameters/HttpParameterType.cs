@@ -11,6 +11,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Http.Parameters
         Decimal = 3,
         Date = 4,
         Time = 5,
-        Timestamp = 6
+        Timestamp = 6,
+        Function = 7
     }
 }

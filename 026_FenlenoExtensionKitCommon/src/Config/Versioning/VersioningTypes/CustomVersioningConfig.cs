@@ -75,7 +75,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Versioning.VersioningTypes
                         return n;
                     }
                 default:
-                    return new CustomNumbering(valueStr: DefaultCustomValue, numberFormat: NumberFormat, minIntValue: IntegerMin, maxIntValue: IntegerMax);
+                    return new CustomNumbering(valueStr: DefaultCustomValue, numberFormat: NumberFormat, integerMinValue: IntegerMin, integerMaxValue: IntegerMax);
             }
         }
         /// <summary>

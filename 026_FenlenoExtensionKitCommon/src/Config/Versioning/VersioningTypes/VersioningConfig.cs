@@ -25,7 +25,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Versioning.VersioningTypes
     /// value.
     /// </summary>
     [DataContract]
-    [JsonConfEditor(NameMember = nameof(ValueType))]
+    [JsonConfEditor(NameMember = "ValueType")]
     public abstract class VersioningConfig<T> : VersioningConfig
     {
         /// <summary>

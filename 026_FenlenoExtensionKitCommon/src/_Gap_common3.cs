@@ -1,0 +1,13 @@
+// Gap filled by helper "common3": which object a ValueFrom setting names, written from its callers in
+// Config/Common/Conditions (BasicCondition.GetConditionSource, PropertyConditions: `ConditionFor.GetObject(source, vaultSearchResult)`).
+using MFiles.VAF.Common;
+
+namespace Fenleno.ExtensionKit.Common.Config.Common
+{
+    public static class ValueFromObject
+    {
+        /// <summary>The vault search result for VaultSearch, otherwise the source object.</summary>
+        public static ObjVerEx GetObject(this ValueFrom from, ObjVerEx source, ObjVerEx vaultSearchResult)
+            => from == ValueFrom.VaultSearch ? vaultSearchResult : source;
+    }
+}
