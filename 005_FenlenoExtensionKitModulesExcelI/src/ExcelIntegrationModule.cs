@@ -377,7 +377,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
             {
                 return null;
             }
-            if (action.ActionType != ActionType.Search)
+            if (action.ActionType != ActionType.Range)
             {
                 // With SourceObject, the source itself is the only target. Otherwise the targets
                 // found are kept only if they meet the target filter conditions.
@@ -404,7 +404,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
             bool hasColNamesInFirstRow;
             // A search action read horizontally with several objects per column has no header row,
             // whatever the ColumnNamesInFirstRow setting says.
-            if (action.ActionType == ActionType.Search && !action.IsVertical && action.MultipleObjectsInColumn)
+            if (action.ActionType == ActionType.Range && !action.IsVertical && action.MultipleObjectsInColumn)
             {
                 hasColNamesInFirstRow = false;
             }
@@ -932,14 +932,14 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
                 new ColumnMapping(
                     new DataTableColumn(0, null),
                     action.Property,
-                    MFilesPropertyType.File,
+                    Fenleno.ExcelIntegration.Core.Common.MFilesPropertyType.Text,
                     action.ObjectClass?.ID ?? -1,
                     action.CreateIfNotExists.GetValueOrDefault(),
                     action.Delimiter ?? ";",
                     "",  // ResultFormat,
                     "", // ValueCulture,
-                    default(ValueListLookupResultType),
-                    default(ObjectLookupResultTypeExt),
+                    default(Fenleno.ExcelIntegration.Core.Common.ValueListLookupResultType),
+                    default(Fenleno.ExcelIntegration.Core.Common.ObjectLookupResultTypeExt),
                     null, //resultObjectType
                     null, //resultObjectClass
                     null, //resultObjectProperty

@@ -146,7 +146,7 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync
                 // For example, ObjectChanged with no monitored properties is skipped with a
                 // warning. The same trigger with one monitored property runs, as does any other
                 // trigger.
-                if ((rule.Trigger != Trigger.ObjectChanged && rule.Trigger != Trigger.PropertyValueChanged) || rule.MonitoredProperties.Any())
+                if ((rule.Trigger != Trigger.ObjectChanged && rule.Trigger != Trigger.ObjectMetadataChanged) || rule.MonitoredProperties.Any())
                 {
                     return true;
                 }
@@ -160,12 +160,12 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync
         {
             var trigger = rule.Trigger;
 
-            // Read rules on ObjectChanged or PropertyValueChanged need at least one monitored
+            // Read rules on ObjectChanged or ObjectMetadataChanged need at least one monitored
             // property. All other triggers run unconditionally.
             switch (trigger)
             {
                 case Trigger.ObjectChanged:
-                case Trigger.PropertyValueChanged:
+                case Trigger.ObjectMetadataChanged:
                 {
                     if (rule.MonitoredProperties.Any())
                     {

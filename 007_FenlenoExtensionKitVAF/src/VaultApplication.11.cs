@@ -270,7 +270,6 @@ namespace Fenleno.ExtensionKit.VAF
             Enrich(AutoNumberingPropertiesModule, () => AutoNumberingPropertiesModule.BeforeCheckInEventHandler(env));
             Enrich(VersioningModule, () => VersioningEventHandler(env));
             Enrich(ExtendedPermissionsModule, () => ExtendedPermissionsEventHandler(env));
-            Enrich(ExtensionMethodsModule, () => ExtensionMethodsModule.BeforeCheckInEventHandler(env));
             Enrich(DocumentProcessingModule, () => DocumentProcessingEventHandler(env));
             Enrich(ObjectCreatorModule, () => ObjectCreatorEventHandler(env));
             Enrich(ValidatorModule, () => ValidatorEventHandler(env));

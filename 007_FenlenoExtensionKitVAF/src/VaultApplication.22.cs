@@ -158,5 +158,3 @@ namespace Fenleno.ExtensionKit.VAF
 }
 
 // Namespaces that pieces .8 and .15 import but that hold no type in this first commit.
-namespace Fenleno.ExtensionKit.Common.Common { }
-namespace Fenleno.ExtensionKit.VAF.Constants { }

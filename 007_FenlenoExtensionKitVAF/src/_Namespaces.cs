@@ -24,3 +24,5 @@ namespace Fenleno.ExtensionKit.VAF.Email { }
 namespace Fenleno.ExtensionKit.VAF.ExternalConfiguration { }
 namespace Fenleno.ExtensionKit.VAF.Helpers { }
 namespace Fenleno.ExtensionKit.VAF.Logging.Extensions { }
+namespace Fenleno.ExtensionKit.Common.Common { }
+namespace Fenleno.ExtensionKit.VAF.Constants { }

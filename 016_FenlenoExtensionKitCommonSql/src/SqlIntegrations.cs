@@ -265,9 +265,9 @@ namespace Fenleno.ExtensionKit.Common.Sql
         {
             switch (settings.ResultType)
             {
-                case MFilesPropertyType.MFilesPropertyType_Lookup:
-                    if (settings.MapObjectLookupBy == ObjectLookupResultTypeExt.Name ||
-                        settings.MapObjectLookupBy == ObjectLookupResultTypeExt.Title)
+                case MFilesPropertyType.ObjectLookup:
+                    if (settings.MapObjectLookupBy == ObjectLookupResultTypeExt.ObjectName ||
+                        settings.MapObjectLookupBy == ObjectLookupResultTypeExt.ObjectName)
                     {
                         result =
                             connection.Query<string>(query, queryParameters, commandType: commandType)?
@@ -282,9 +282,9 @@ namespace Fenleno.ExtensionKit.Common.Sql
                             .Select(id => id.Value);
                     }
                     break;
-                case MFilesPropertyType.MFilesPropertyType_MultiSelectLookup:
-                    if (settings.MapValueListLookupBy == ValueListLookupResultType.Item ||
-                        settings.MapValueListLookupBy == ValueListLookupResultType.Display)
+                case MFilesPropertyType.ValueListLookup:
+                    if (settings.MapValueListLookupBy == ValueListLookupResultType.ValueListItemName ||
+                        settings.MapValueListLookupBy == ValueListLookupResultType.ValueListItemName)
                     {
                         result =
                             connection.Query<string>(query, queryParameters, commandType: commandType)?

@@ -82,7 +82,7 @@ namespace Fenleno.ExtensionKit.Modules.SqlIntegration
                 Log.Trace("Source object {Obj}, version {ObjVer}, matches rule conditions.", triggerObj.TryGetObjIDString(), triggerObj.TryGetObjVerString());
                 if (rule.ResultProperties != null && rule.ResultProperties.Any())
                 {
-                    if (executionContext == ExecutionContext.Core)
+                    if (executionContext == ExecutionContext.MFiles)
                     {
                         //In core execution context, retry time-consuming SQL queries before Requesting Vault Changes
                         Retry(triggerObj.ObjID, () => SetModifications(rule, triggerObj, vaultSearch, ret));

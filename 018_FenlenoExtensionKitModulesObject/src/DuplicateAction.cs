@@ -13,6 +13,7 @@ using Fenleno.ExtensionKit.Common.Helpers;
 using Fenleno.ExtensionKit.Common.VaultModifications;
 using Fenleno.ExtensionKit.Modules.ObjectCreator.Config.DuplicateAction;
 using Fenleno.VAF.Helpers.Extensions;
+using Fenleno.VAF.Helpers.Extensions.PropertyValue;
 
 namespace Fenleno.ExtensionKit.Modules.ObjectCreator
 {

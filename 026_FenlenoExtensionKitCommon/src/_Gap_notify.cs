@@ -13,6 +13,11 @@ namespace Fenleno.ExtensionKit.Common.Config.Common
 {
     public static class ValueFromExtObjects
     {
+        /// <summary>The first object that a specify search (static filters, dynamic condition groups resolved on source, sort) finds.</summary>
+        public static ObjVerEx GetObjectUsingSpecifySearch(this ObjVerEx source, bool excludeSource, IEnumerable<Filter> staticVaultSearchFilters,
+            IEnumerable<DynamicSearchConditions> dynamicSearchFilters, VaultSearchSort specifySearchSort)
+            => ValueFromExt.Specify.GetObjects(source, null, excludeSource, staticVaultSearchFilters, dynamicSearchFilters, specifySearchSort)?.FirstOrDefault();
+
         /// <summary>Specify search: static filter conditions and dynamic conditions (resolved on source) all AND-ed.</summary>
         public static IEnumerable<ObjVerEx> GetObjects(this ValueFromExt from, ObjVerEx triggerSource, ObjVerEx vaultSearchResult, bool excludeSourceFromVaultSearchResults,
             IEnumerable<Filter> staticVaultSearchFilters, IEnumerable<PropertyCondition> dynamicSearchFilters, VaultSearchSort specifySearchSort)

@@ -7,7 +7,7 @@ using MFilesAPI;
 using MFilesAPI.Extensions;
 using MimeKit;
 using NLog;
-using Fenleno.ExtensionKit.Common.Config.EmailAddress;
+using Fenleno.ExtensionKit.Common.Email.Config;
 using Fenleno.ExtensionKit.Common;
 using Fenleno.ExtensionKit.Common.Extensions;
 using Fenleno.ExtensionKit.Common.Helpers;

@@ -109,9 +109,9 @@ namespace Fenleno.ExtensionKit.Common.FileTransfer
             Host = _sftpConnection.GetClient().ConnectionInfo?.Host;
 
             // All three operation objects share one connection; disposing it leaves them unusable.
-            _directoryOperations = new DirectoryOperations(_sftpConnection);
-            _fileOperations = new FileOperations(_sftpConnection);
-            _pathOperations = new PathOperations(_sftpConnection);
+            _directoryOperations = new Sftp.DirectoryOperations(_sftpConnection);
+            _fileOperations = new Sftp.FileOperations(_sftpConnection);
+            _pathOperations = new Sftp.PathOperations(_sftpConnection);
         }
 
         /// <summary>

@@ -28,6 +28,9 @@ namespace Fenleno.ExtensionKit.Common.FileTransfer
         IEnumerable<string> GetFiles(string path);
         IEnumerable<string> GetFiles(string path, string searchPattern);
         string GetName(string path);
+        IEnumerable<string> GetSubdirectories(string path);
+        IEnumerable<string> GetSubdirectories(string path, string searchPattern);
+        IEnumerable<string> GetFilesAndSubdirectories(string path);
     }
 
     /// <summary>

@@ -56,7 +56,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
         /// Handles a single action: resolves the target object, then runs either a range copy or a
         /// cell write on it. Returns true only when the file action produced a result.
         /// </summary>
-        protected override bool RunAction(FileBasedRule rule, FileActionConfig? action, ObjID objID, Vault vault, List<ObjID> targetIDs, List<ObjVerEx> targetObjs, ObjVerEx vaultSearch)
+        protected override bool RunAction(FileBasedRule rule, FileActionConfig? action, ObjID objID, Vault vault)
         {
             var actionSettings = action?.GetActionSettings();
 
@@ -77,14 +77,14 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
                         var obj = new ObjVerEx(vault, targetObjVer);
 
                         //Get trigger source, source and target filenames when action is called for file based rule.
-                        var sourceFilenameWildcards = rule?.GetFilenameWildcards(obj) ?? ["*"];
+                        var sourceFilenameWildcards = (rule as ExcelWriterRule)?.GetFilenameWildcards(obj) ?? ["*"];
                         var targetFilenameWildcards = actionConfig.GetTargetFilenameWildcards(obj);
                         // The copy action passes objID as its last argument, so the triggering
                         // object is the copy source. The cell action passes null there.
                         return new FileActions.CopyContentFileAction(actionConfig.TargetObj!, actionConfig.MapMode,
                                 targetFilenameWildcards, settings.CopyContent!,
                                 sourceFilenameWildcards, Config).ExecuteAction(rule, target, vault,
-                                actionConfig.MapMode, Name, objID) != null;
+                                actionConfig.MapMode, objID) != null;
                     }
 
                 case CellSettingsConfig settings:
@@ -100,13 +100,13 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
                         var obj = new ObjVerEx(vault, targetObjVer);
 
                         //Get trigger source, source and target filenames when action is called for file based rule.
-                        var sourceFilenameWildcards = rule?.GetFilenameWildcards(obj) ?? ["*"];
+                        var sourceFilenameWildcards = (rule as ExcelWriterRule)?.GetFilenameWildcards(obj) ?? ["*"];
 
                         var targetFilenameWildcards = actionConfig.GetTargetFilenameWildcards(obj);
                         return new CellFileAction(actionConfig.TargetObj!, actionConfig.MapMode,
                                 targetFilenameWildcards, settings.Cell!,
                                 sourceFilenameWildcards, Config).ExecuteAction(rule, target, vault,
-                                actionConfig.MapMode, Name, null) != null;
+                                actionConfig.MapMode, null) != null;
                     }
 
                 default:
@@ -116,6 +116,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
             }
         }
         #endregion
+#if false // RunActions/CheckIn belong to a FileBasedModule generation (RunActions, AddStaticProperties, SetModifiedBy, ExecuteSingleAction) that 010 does not have; the module runs through RunAction like the Word writer
         /// <summary>
         /// Runs every enabled action against each target and collects their modified files in
         /// filesForUpdate. Each target then gets one check-in, so all of its file changes and
@@ -251,6 +252,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
             }
         }
 
+#endif
         /// <summary>
         /// Returns the object to write into. For ToSelf that is the trigger itself. Otherwise it is
         /// the first search result that also passes the target's filter conditions. Returns null
@@ -292,7 +294,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
             var files = obj.GetFilesFromObject("*");
             if (files.Any())
             {
-                files.FirstOrDefault(m => m?.Title == file.Title && m?.Extension == file.Extension) //can't use GetNameForFileSystem as we need the title
+                files.FirstOrDefault(m => m?.Title == file.CurrentFile?.Title && m?.Extension == file.CurrentFile?.Extension) //can't use GetNameForFileSystem as we need the title
                     .ReplaceFileContent(obj.Vault, file.UpdatedFile);
             }
         }

@@ -1,26 +1,39 @@
+using MFiles.VAF;
+using MFiles.VAF.AppTasks;
 using MFiles.VAF.Common;
 using MFiles.VAF.Configuration;
-using MFiles.VAF.Configuration.Domain;
 using MFilesAPI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using Fenleno.ExtensionKit.VAF.Common;
-using Fenleno.ExtensionKit.VAF.Common.Modules;
-using Fenleno.ExtensionKit.VAF.Integrations.Http;
+using Newtonsoft.Json;
+using NLog;
+using Fenleno.ExtensionKit.Common;
+using Fenleno.ExtensionKit.Common.Config.Common;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
+using Fenleno.ExtensionKit.Common.Config.Environments;
+using Fenleno.ExtensionKit.Common.Helpers;
+using Fenleno.ExtensionKit.Common.NamedValueStorage;
+using Fenleno.ExtensionKit.Common.VaultModifications;
+using Fenleno.ExtensionKit.Module.Modules.TriggerBased;
+using Fenleno.ExtensionKit.Modules.HttpIntegration;
+using Fenleno.ExtensionKit.Modules.HttpIntegration.Config;
+using Fenleno.ExtensionKit.Modules.HttpIntegration.Exceptions;
+using Fenleno.ExtensionKit.Modules.HttpIntegration.HttpProperties;
+using Fenleno.ExtensionKit.Modules.HttpIntegration.HttpFiles;
 using Fenleno.VAF.Helpers.Extensions;
 
 namespace Fenleno.ExtensionKit.VAF.HttpIntegration
 {
-    public class HttpIntegrationModule : RuleBasedModule<Config.Configuration, Config.HttpIntegrationPropertyRule>
+    public class HttpIntegrationModule : IntegrationWithRollbackModule<Modules.HttpIntegration.Config.Configuration, HttpIntegrationRuleGroup, HttpIntegrationRule, Modules.HttpIntegration.Config.AdvancedModuleSettings>
     {
+        static readonly Logger Log = LogManager.GetCurrentClassLogger();
+
         private System.Net.Http.HttpClient _httpClient;
 
-        public HttpIntegrationModule(ushort eventId, string name, string prettyName, string description,
-            MFiles.VAF.IApplicationLicense license, Config.Configuration config)
-            : base(eventId,
-                  name, prettyName, description, license, config)
+        public HttpIntegrationModule(IApplicationLicense license, Modules.HttpIntegration.Config.Configuration config, EnvironmentsConfiguration env, string vaultApplicationClassName, Vault permanentVault, TaskManager taskManager)
+            : base(license, config, env, vaultApplicationClassName, permanentVault, taskManager)
         {
             // Every HTTP call in this process is limited to TLS 1.2 from here on, because this
             // setting is process-wide and not only for this module.
@@ -30,207 +43,168 @@ namespace Fenleno.ExtensionKit.VAF.HttpIntegration
             _httpClient = new HttpClient();
         }
 
-        public override void ExecuteRuleOnDemand(Config.HttpIntegrationPropertyRule rule, Vault vault)
+        public override ushort EventId => 8140;
+
+        public override string Key => "HttpIntegration";
+
+        public override string Name => "HTTP Integration";
+
+        public override string Description => "Define rules for HTTP integration.";
+
+        /// <summary>
+        /// Called by the vault application with its whole old and new configuration.
+        /// </summary>
+        public void Update(VaultApplication app, VAF.Config.Configuration old, VAF.Config.Configuration @new)
         {
-            using (var timer = SerilogTimings.Operation.At(Serilog.Events.LogEventLevel.Information).Begin("Executing {Module} scheduled action", Name)
-                .EnrichWith("ModuleName", Name))
-            {
-                if (rule is null || !rule.Enabled)
-                {
-                    timer.Cancel();
-                    return;
-                }
-
-                //aggregate source objects, can be defined by rule object type filter, object property filter (active object property) and vault saved search
-                var searchResults = TryGetMatchingObjects(rule, vault) ?? new List<(ObjVerEx source, ObjVerEx vaultSearch)>();
-                if (!searchResults.Any())
-                {
-                    timer.Cancel();
-                    return;
-                }
-
-                foreach ((var source, var vaultSearch) in searchResults)
-                {
-                    ExecuteMatchedRule(source, vaultSearch, rule);
-                }
-
-                timer.Complete();
-            }
+            OnConfigUpdate(app?.PermanentVault, old?.HttpIntegration, @new?.HttpIntegration, @new?.Environments);
         }
 
-        public override void ExecuteInEventHandler(ObjVerEx obj, IEnumerable<Config.HttpIntegrationPropertyRule> rules, int currentUserID)
+        public IEnumerable<ValidationFinding> Validate(VAF.Config.Configuration config)
         {
-            using (var timer = SerilogTimings.Operation.At(Serilog.Events.LogEventLevel.Information).Begin("Executing {Module} event handler action for object {Obj}", Name, obj?.UniqueObjectID())
-                .EnrichWith("ModuleName", Name))
-            {
-                if (!Enabled)
-                {
-                    timer.Cancel();
-                    return;
-                }
-
-                try
-                {
-                    rules ??= new List<Config.HttpIntegrationPropertyRule>();
-                    foreach (var rule in rules)
-                    {
-                        ExecuteRule(obj, rule, Common.ExecutionContext.EventHandler, currentUserID: currentUserID);
-                    }
-                }
-                catch (Exception ex)
-                {
-                    Log.Warning(ex, "Error on source object {Obj}.", obj?.UniqueObjectID());
-                }
-
-                timer.Complete();
-            }
+            return Validate(config?.HttpIntegration);
         }
 
-        public override void ExecuteInBackground(ObjID objID, Vault vault, IEnumerable<Config.HttpIntegrationPropertyRule> rules)
+        public void BeforeRollbackTransaction(EventHandlerEnvironment env)
         {
-            using (var timer = SerilogTimings.Operation.At(Serilog.Events.LogEventLevel.Information).Begin("Executing {Module} background action for object {Obj}", Name, objID?.UniqueObjectID())
-                .EnrichWith("ModuleName", Name))
-            {
-                if (!Enabled)
-                {
-                    timer.Cancel();
-                    return;
-                }
-
-                try
-                {
-                    // The rules run against the latest version of the object, not the version that
-                    // was queued, so changes made after queuing are visible.
-                    var triggic = new ObjVerEx(vault, vault.ObjectOperations.GetLatestObjVer(objID));
-                    rules ??= new Config.HttpIntegrationPropertyRule[0];
-                    foreach (var rule in rules)
-                    {
-                        ExecuteRule(triggic, rule, Common.ExecutionContext.Background);
-                    }
-                }
-                catch (Exception ex)
-                {
-                    Log.Warning(ex, "Error in {Module} module on source object {Obj}.", Name, objID?.UniqueObjectID());
-                }
-
-                timer.Complete();
-            }
+            RollbackEventHandler(env?.CurrentTransactionID?.DisplayValue);
         }
 
-        public override void ExecuteRule(ObjVerEx trigger, Config.HttpIntegrationPropertyRule rule,
-            Common.ExecutionContext executionContext, int currentUserID = -1)
-        {
-            ObjVerEx vaultSearchResult = null;
+        private (bool, bool) LogFlags => (Config?.AdvancedSettings?.LogRequests ?? false, Config?.AdvancedSettings?.LogResponses ?? false);
 
+        private Credentials GetCredentials(HttpIntegrationRule rule, ObjVerEx obj)
+        {
+            var sc = (Config?.GetRuleGroup(rule) as HttpIntegrationRuleGroup)?.Credentials;
+            if (sc == null) return null;
+            return new Credentials(sc.BasicServiceCredentials.Convert(), sc.ApiKeyServiceCredentials.Convert(), sc.OAuth2ServiceCredentials.Convert(obj));
+        }
+
+        protected override bool RollbackConfigured(HttpIntegrationRule rule)
+        {
+            return rule?.RollbackHttpSettings != null;
+        }
+
+        protected override object GenerateRollbackQuery(ObjVerEx source, HttpIntegrationRule matchedRule)
+        {
+            var s = matchedRule?.RollbackHttpSettings;
+            if (s == null || source == null) return null;
+            return new HttpRollbackData
+            {
+                BaseUrl = source.ExpandPlaceholderText(s.URL ?? String.Empty, true, false)?.Trim(),
+                QueryParams = s.QueryParameters?.Where(p => p != null).Select(p => p.ToKeyValuePair(source)).ToList(),
+                Headers = s.Headers?.Where(p => p != null).Select(p => p.ToKeyValuePair(source)).ToList(),
+                Timeout = s.RequestTimeout,
+                Body = s.GetBody(source, s.RemoveEmptyBodyElements),
+                Type = source.ObjID.Type,
+                ID = source.ObjID.ID
+            };
+        }
+
+        protected override void ExecuteRuleRollback(RuleRollback rollback, HttpIntegrationRule rule)
+        {
+            var s = rule?.RollbackHttpSettings;
+            if (rollback == null || s == null) return;
+            var data = JsonConvert.DeserializeObject<HttpRollbackData>(rollback.Data);
+            if (data == null) return;
+            // The credentials (OAuth2 authorization URL) are resolved from the last committed version of the
+            // source object where it still exists; an object created in the rolled back transaction has none.
+            ObjVerEx source = null;
             try
             {
-                if (rule is null || !rule.Enabled) return; //no rule
-                if (ObjectMatchesRule(rule, trigger, out var vaultResult))
-                {
-                    vaultSearchResult = vaultResult;
-                }
-                else return;
+                var objID = new ObjID();
+                objID.SetIDs(data.Type, data.ID);
+                source = new ObjVerEx(PermanentVault, PermanentVault.ObjectOperations.GetLatestObjVer(objID, false, false));
             }
             catch (Exception ex)
             {
-                Log.Warning(ex, "Error checking rule {Rule} on source {Source}.", rule?.Name, trigger?.UniqueObjectID());
+                Log.Trace(ex, "Source object of rollback of rule {Rule} not found.", rule.Name);
             }
-
-            // If the match check threw, vaultSearchResult is still null here and the rule runs
-            // anyway; a VaultSearch target would then fail later in ExecuteMatchedRule and be
-            // logged there.
-            if (executionContext != Common.ExecutionContext.Background)
-            {
-                ExecuteMatchedRule(trigger, vaultSearchResult, rule, currentUserID); //synchronous execute
-                return;
-            }
-
-            //at this point execution method is background service
-            ExecuteExtMethod("HttpIntegrationRule", 
-                new HttpIntegrationModuleExtMethodInput(rule.Name, trigger, vaultSearchResult, currentUserID), trigger.ObjID, trigger.Vault);
+            using (var response = HttpIntegrations.Invoke(PermanentVault, _httpClient, GetCredentials(rule, source), s.Method, (s.BodyType, data.Body), data, LogFlags))
+                Log.Trace("Rollback request of rule {Rule} returned {StatusCode}.", rule.Name, response?.StatusCode);
         }
 
-        public void ExecuteMatchedRule(ObjVerEx host, ObjVerEx vaultSearchResult, Config.HttpIntegrationPropertyRule rule, int userID = -1)
+        protected override UncommittedRuleModifications ExecuteRuleInMemory(ObjVerEx triggerObj, ObjVerEx vaultSearch, HttpIntegrationRule rule, TriggerMatchType matchType, ExecutionContext executionContext, int currentUserID = -1)
         {
+            var ret = new UncommittedRuleModifications(rule, triggerObj?.ObjID, vaultSearch?.ObjID, null);
+            if (rule?.HttpSettings == null || !rule.Enabled || triggerObj == null) return ret;
             try
             {
-                Log.Verbose("Trigger source object {Obj} matches rule {Rule}.", host?.UniqueObjectID(), rule?.Name);
+                Log.Trace("Trigger source object {Obj} matches rule {Rule}.", triggerObj.TryGetObjIDString(), rule.Name);
 
-                if (rule.HttpSettings is null)
-                    return;
+                var traget = triggerObj;
+                // With ValueFrom set to VaultSearch, the request goes to the saved-search object
+                // rather than the host object.
+                if (rule.HttpSettings.ValueFrom == ValueFromExt.VaultSearch && vaultSearch != null)
+                    traget = vaultSearch;
 
-                var traget = host;
-                // With ValueFrom set to VaultSearch, both the request and the property update go
-                // to the saved-search object rather than the host object.
-                if (!(rule is null) && !(rule.HttpSettings is null) && rule.HttpSettings.ValueFrom == Common.Config.ValueFrom.VaultSearch)
-                    traget = vaultSearchResult;
+                Log.Trace("Invoking Http {HttpMethod} request to URL {HttpRequestURL}.", rule.HttpSettings.Method, rule.HttpSettings.URL);
 
-                Log.Verbose("Invoking Http {HttpMethod} request to URL {HttpRequestURL}.", rule.HttpSettings.Method, rule.HttpSettings.URL);
-
-                var result = HttpIntegrations.Invoke(_httpClient,
-                    rule.HttpSettings, traget.ObjVer, traget.Vault);
-                
-                List<PropertyValue> propertyValues = new List<PropertyValue>();
-                var resultProperties = rule.ResultProperties;
-                if (resultProperties is null)
-                    resultProperties = new Config.TargetProperty[0];
-                foreach (var p in resultProperties)
+                using (var response = HttpIntegrations.Invoke(_httpClient, GetCredentials(rule, traget),
+                    rule.HttpSettings, traget.ObjVer, traget.Vault, LogFlags))
                 {
-                    if (p is null) continue;
-                    if (!(p.Property?.IsIDAvailable ?? false)) continue;
+                    if (response == null) return ret;
+                    var result = response.Content?.ReadAsByteArrayAsync().GetAwaiter().GetResult() ?? new byte[0];
 
-                    string httpResult = result;
-                    // An empty or whitespace response skips the transformation and goes straight
-                    // to typed-value conversion, so JSON or XML parsing never sees empty input.
-                    if (!String.IsNullOrWhiteSpace(result))
-                        //property set transformation by typed data source
-                        httpResult = GetHttpResponseTransformation(p, traget).Transform(result);
-
-                    var typedValue = HttpIntegrations.HttpResultToTypedValue(httpResult, p.ResultType,
-                        p.ResultObjectType?.ID ?? -1, p.ResultObjectClass?.ID ?? -1, p.Property, host.Vault);
-
-                    propertyValues.Add(new PropertyValue
+                    var targets = new List<ObjVerEx> { rule.SetPropertiesOn == ValueFrom.VaultSearch ? vaultSearch : triggerObj }.Where(o => o != null);
+                    foreach (var target in targets ?? new List<ObjVerEx>())
                     {
-                        PropertyDef = p.Property.ID, TypedValue = typedValue, Value = typedValue
-                    });
-                }
+                        List<PropertyValue> propertyValues = new List<PropertyValue>();
+                        foreach (var p in rule.ResultProperties ?? new global::Fenleno.ExtensionKit.Common.Config.Http.TargetProperty[0])
+                        {
+                            if (p is null) continue;
+                            try
+                            {
+                                var pd = target.Vault.GetPropertyDef(p.Property);
+                                HttpResponseProperties.SetPropertyBasedOnResponse(triggerObj, vaultSearch, result, rule, response.StatusCode, propertyValues, p, pd);
+                            }
+                            catch (Exception ex)
+                            {
+                                Log.Warn(ex, "Error setting property {Property} from HTTP response.", p.Property);
+                                if (rule.PropertyErrorHandlingBehaviour != ErrorHandlingBehaviour.Continue)
+                                    throw;
+                            }
+                        }
 
-                // All properties are written in one update after the loop, so a failure while
-                // building any value means none of them are written.
-                UpdatePropertiesOnObjectIfChanged(rule, traget, propertyValues, userID);
+                        var filesForUpdate = new List<ObjectFileForUpdate>();
+                        var filesToAdd = new List<ObjectFileToAdd>();
+                        foreach (var f in rule.ResultFiles ?? new global::Fenleno.ExtensionKit.Common.Config.Http.File[0])
+                        {
+                            if (f != null)
+                                ResponseFiles.GetFileFromResponse(target, result, f, filesForUpdate, filesToAdd);
+                        }
+
+                        // All properties are written in one update after the loop, so a failure while
+                        // building any value means none of them are written.
+                        if (!filesForUpdate.Any() && !filesToAdd.Any()
+                            && !target.ObjVer.WasAnyPropertyModifiedOrDeleted(target.Properties, propertyValues, null))
+                            continue;
+                        var m = new UncommittedModification(null, null, null);
+                        m.ObjectsForUpdate?.Add(new ObjectForUpdate(target.TryGetObjIDString(), propertyValues, null, filesForUpdate, filesToAdd, null, rule.ConvertToSfd));
+                        ret.Modifications?.Add(m);
+                    }
+                }
             }
             catch (Exception ex)
             {
-                Log.Warning(ex, "Error in rule {Rule} triggered by {Obj}.", rule?.Name, host?.UniqueObjectID());
+                Log.Warn(ex, "Error in rule {Rule} triggered by {Obj}.", rule?.Name, triggerObj?.TryGetObjIDString());
+                if (rule.ErrorHandlingBehaviour != ErrorHandlingBehaviour.Continue)
+                    throw new HttpRuleException(rule, ex);
             }
+
+            return ret;
         }
 
         /// <summary>
-        /// An unknown enum value gives null here, and the caller would then throw on Transform.
+        /// The rollback request kept with the transaction: the resolved URL, headers and timeout plus the
+        /// body resolved from the source object while it still existed.
         /// </summary>
-        static Transformations.IHttpResponseTransformation GetHttpResponseTransformation(Config.TargetProperty prop,
-            ObjVerEx obj)
+        public class HttpRollbackData : HttpRollbackQuery
         {
-            Transformations.IHttpResponseTransformation res = null;
-            switch (prop.ResponseTransformation)
-            {
-                case Config.Transformation.None:
-                    res =
-                        new Fenleno.ExtensionKit.VAF.HttpIntegration.Transformations.PassThroughTransformation();
-                    break;
-                case Config.Transformation.JsonPath:
-                    res =
-                        new Fenleno.ExtensionKit.VAF.HttpIntegration.Transformations.JsonPathTransformation(
-                            obj.ExpandPlaceholderText(prop.JsonPath, true, false));
-                    break;
-                case Config.Transformation.XPath:
-                    res =
-                        new Fenleno.ExtensionKit.VAF.HttpIntegration.Transformations.XPathTransformation(
-                            obj.ExpandPlaceholderText(prop.XPath, true, false));
-                    break;
-            }
+            public string Body { get; set; }
 
-            return res;
+            /// <summary>Object type and ID of the source object.</summary>
+            public int Type { get; set; }
+
+            public int ID { get; set; }
         }
     }
 }

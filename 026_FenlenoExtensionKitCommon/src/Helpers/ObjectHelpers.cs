@@ -628,7 +628,7 @@ namespace Fenleno.ExtensionKit.Common.Helpers
 		/// Opens the specified file from the object.
 		/// </summary>
 		/// <exception cref="Exception">Thrown if file was not found.</exception>
-		public static Stream GetFile(ObjVerEx obj, string propertyExpression, IEnumerable<string> filenameWildcards)
+		public static Stream GetFile(this ObjVerEx obj, string propertyExpression, IEnumerable<string> filenameWildcards)
 		{
 			var targetFile = FetchObjectFile(obj, propertyExpression, filenameWildcards);
 			if (targetFile == null)

@@ -11,5 +11,9 @@ namespace Fenleno.ExtensionKit.Common.Triggers
         /// On a match, vaultSearchResult holds the object found by the vault search.
         /// </summary>
         bool MatchesVaultSearch(TriggerBasedRule rule, ObjVerEx source, out ObjVerEx vaultSearchResult);
+
+        (ObjVerEx obj, bool matches) GetObjVerFromIDOnVault(TriggerBasedRule rule, MFilesAPI.Vault vault, string objectType, int id);
+
+        System.Collections.Generic.IEnumerable<(ObjVerEx obj, bool matches)> GetSourceObjectsMatchingVaultSearch(TriggerBasedRule rule, MFilesAPI.Vault vault);
     }
 }

@@ -42,6 +42,17 @@ namespace Fenleno.ExtensionKit.Common.Triggers
         }
 
         /// <inheritdoc />
+        /// <summary>The latest version of the object "type:id" recorded for the rule, and whether it matches the rule's source.</summary>
+        public virtual (ObjVerEx obj, bool matches) GetObjVerFromIDOnVault(TriggerBasedRule rule, Vault vault, string objectType, int id)
+        {
+            var obj = new ObjVerEx(vault, Convert.ToInt32(objectType), id);
+            return (obj, MatchesSource(rule, obj));
+        }
+
+        /// <summary>The objects the rule's trigger object search finds (none when it is not set).</summary>
+        public virtual IEnumerable<(ObjVerEx obj, bool matches)> GetSourceObjectsMatchingVaultSearch(TriggerBasedRule rule, Vault vault)
+            => (rule?.TriggerObj?.Find(vault, 0) ?? new HashSet<ObjVerEx>()).Select(o => (o, true));
+
         public virtual bool MatchesVaultSearch(TriggerBasedRule rule, ObjVerEx source, out ObjVerEx vaultSearchResult)
         {
             // Preset the search result

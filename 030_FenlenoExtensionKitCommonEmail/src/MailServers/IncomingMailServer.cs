@@ -44,7 +44,7 @@ namespace Fenleno.ExtensionKit.Common.Email.MailServers
             _taskManager = taskManager;
             Host = config.DeliveryNotificationsListener.Host;
             Port = config.DeliveryNotificationsListener.Port;
-            Security = config.DeliveryNotificationsListener.Security;
+            Security = (Security)config.DeliveryNotificationsListener.Security;
 
             PastMessagedToCheckOnConnect = config.DeliveryNotificationsListener.PastMessagedToCheckOnConnect;
             EmailAddress = config.From;

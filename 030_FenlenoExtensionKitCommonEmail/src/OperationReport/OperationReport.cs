@@ -13,8 +13,8 @@ namespace Fenleno.ExtensionKit.Common.Email.OperationReport
             // A null body means nothing to report, so no message is built or sent.
             if (body == null) { return; }
             var emailMessage = CreateEmailMessage(vault, settings, body, source);
-            // The cast throws if the config is not an outgoing mail server config.
-            var outgoingMailServer = new OutgoingMailServer((OutgoingMailServerConfig)serverConfig);
+            // The environment's settings are copied into the e-mail library's config type by their stored names (the enums share their numbers).
+            var outgoingMailServer = new OutgoingMailServer(Newtonsoft.Json.JsonConvert.DeserializeObject<Email.Config.OutgoingMailServerConfig>(Newtonsoft.Json.JsonConvert.SerializeObject(serverConfig)));
             
             outgoingMailServer.Send(emailMessage, false);
         }

@@ -29,7 +29,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter.Config
         /// </summary>
         [DataMember(Order = 92, Name = "ActionExecutionMode")]
         [JsonConfEditor(IsRequired = false, DefaultValue = ActionExecutionMode.MultiVersion, Label = "Action execution mode", HelpText = "Determines how rule actions will be executed. \nMultiVersion - Each document change will create new version of a object.\nSingleVersion - All document changes will be committed in a single version.")]
-        public override ActionExecutionMode ActionExecutionMode { get; set; }
+        public ActionExecutionMode ActionExecutionMode { get; set; }
 
         /// <summary>
         /// Serialized as required yet optional in the editor, so a missing list may still reach
@@ -37,7 +37,13 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter.Config
         /// </summary>
         [DataMember(Order = 100, Name = "FilenameWildcards", IsRequired = true)]
         [JsonConfEditor(Label = "Source filename wildcards", ClearOnCopy = false, IsRequired = false, ChildName = "Filename wildcard", HelpText = "Filename wildcards used to select files from object on which action will be executed.")]
-        public override System.Collections.Generic.IEnumerable<EkPlaceholderText> FilenameWildcardsConfig { get; set; }
+        public new System.Collections.Generic.IEnumerable<EkPlaceholderText> FilenameWildcardsConfig { get; set; }
+
+        /// <summary>
+        /// Source wildcards with placeholders expanded against the object; "*" when none are configured.
+        /// </summary>
+        public System.Collections.Generic.IEnumerable<string> GetFilenameWildcards(global::MFiles.VAF.Common.ObjVerEx obj)
+            => FilenameWildcardsConfig != null ? System.Linq.Enumerable.ToList(System.Linq.Enumerable.DefaultIfEmpty(FilenameWildcardsConfig.ExpandTextsSafe(obj), "*")) : new System.Collections.Generic.List<string>() { "*" };
 
         /// <summary>
         /// Exposes the typed spreadsheet action list through the base rule's general action
@@ -60,7 +66,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter.Config
         /// Changes always apply to a single file for this module.
         /// </summary>
         [IgnoreDataMember]
-        public override CopyModeExt ApplyChangesTo { get { return CopyModeExt.SingleFile; } }
+        public CopyModeExt ApplyChangesTo { get { return CopyModeExt.SourceObject; } }
 
         /// <summary>
         /// Reads the configured value directly; the editor shows it only in Advanced mode,
@@ -81,7 +87,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter.Config
         /// <summary>
         /// A new empty list is returned on each read, so items added to it are lost.
         /// </summary>
-        public override System.Collections.Generic.List<StateActionConfig> StateActions
+        public System.Collections.Generic.List<StateActionConfig> StateActions
         {
             get
             {
@@ -94,11 +100,11 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter.Config
         /// </summary>
         [IgnoreDataMember]
         [JsonConfEditor(Hidden = true)]
-        public override System.Collections.Generic.IEnumerable<PropertySetterBasedOnErrorHandling> SetProperties { get; set; }
+        public System.Collections.Generic.IEnumerable<PropertySetterBasedOnErrorHandling> SetProperties { get; set; }
 
-        [IgnoreDataMember]
-        [JsonConfEditor(Hidden = true)]
-        public override DataExtractionConfig DataExtraction { get; set; }
+//        [IgnoreDataMember]
+//        [JsonConfEditor(Hidden = true)]
+//        public override DataExtractionConfig DataExtraction { get; set; }
 
         /// <summary>
         /// Defaults to BackgroundTransaction; shown only in Advanced mode for triggers other than
@@ -108,9 +114,9 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter.Config
         [JsonConfEditor(IsRequired = false, DefaultValue = ExecutionMode.BackgroundTransaction, Label = "Execution mode", HelpText = "Defines when rule is executed: \n- Background: in background, with no transaction. \n- BackgroundTransaction: in background transaction.", Hidden = true, ShowWhen = ".parent{._children{.key == 'ConfigurationMode' && .value == 'Advanced' } && ._children{.key == 'Trigger' && .value != 'ButtonClick' } }")]
         public override BackgroundExecutionMode ExecutionModeConfig { get; set; } = BackgroundExecutionMode.BackgroundTransaction;
 
-        [IgnoreDataMember]
-        [JsonConfEditor(Hidden = true)]
-        public override XmlOperationMode XmlOperationMode { get; set; } = XmlOperationMode.None;
+//        [IgnoreDataMember]
+//        [JsonConfEditor(Hidden = true)]
+//        public override XmlOperationMode XmlOperationMode { get; set; } = XmlOperationMode.None;
         #endregion
     }
 }

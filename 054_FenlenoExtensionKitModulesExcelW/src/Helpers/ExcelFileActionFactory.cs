@@ -11,7 +11,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter.Helpers
     {
         /// <summary>
         /// Chooses the file action class from the runtime type of the settings. The target object
-        /// comes from rule.TargetObjects, not from the action's own target.
+        /// comes from the action's own target.
         /// </summary>
         public static FileAction CreateAction(FileBasedRule rule, FileActionConfig action, ActionSettingsConfig settings, Config.Configuration config, 
             IEnumerable<string>? sourceFilenameWildcards = null, IEnumerable<string>? targetFilenameWildcards = null)
@@ -19,9 +19,9 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter.Helpers
             switch(settings)
             {
                 case CellSettingsConfig settingCell:
-                    return new CellFileAction(rule.TargetObjects, action.MapMode, targetFilenameWildcards, settingCell.Cell, sourceFilenameWildcards, config);
+                    return new CellFileAction((action as Config.ExcelWriterFileActionConfig)?.TargetObj, action.MapMode, targetFilenameWildcards, settingCell.Cell, sourceFilenameWildcards, config);
                 case CopyContentSettingsConfig settingCopy:
-                    return new CopyContentFileAction(rule.TargetObjects, action.MapMode, targetFilenameWildcards, settingCopy.CopyContent, sourceFilenameWildcards, config);
+                    return new CopyContentFileAction((action as Config.ExcelWriterFileActionConfig)?.TargetObj, action.MapMode, targetFilenameWildcards, settingCopy.CopyContent, sourceFilenameWildcards, config);
                 default:
                     // Any settings type other than cell or copy-content is rejected.
                     throw new ArgumentException("Unsupported action type", nameof(settings));

@@ -455,9 +455,11 @@ namespace MFiles.VAF.Common
         public override string ToString() => Title ?? ObjVer?.ToString();
         public static ObjVerEx Parse(Vault vault, string objVerString)
         {
-            var nums = Regex.Matches(objVerString ?? "", "-?[0-9]+").Cast<Match>().Select(x => int.Parse(x.Value, CultureInfo.InvariantCulture)).ToArray();
+            // "(type-id-version)" separates its numbers with '-': only a leading '-' is a minus sign.
+            var nums = Regex.Matches(objVerString ?? "", @"(?:^|[^0-9-]|(?<=[0-9])-)(-?[0-9]+)").Cast<Match>().Select(x => x.Groups[1].Value).ToArray();
             if (nums.Length < 2) throw new FormatException("Not an object version: " + objVerString);
-            return new ObjVerEx(vault, nums[0], nums[1], nums.Length > 2 ? nums[2] : -1);
+            var n = nums.Select(x => int.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+            return new ObjVerEx(vault, n[0], n[1], n.Length > 2 ? n[2] : -1);
         }
     }
 }

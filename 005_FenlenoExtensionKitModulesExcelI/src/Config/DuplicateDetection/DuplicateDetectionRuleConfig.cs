@@ -31,7 +31,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.DuplicateDetectio
         {
             switch (action.ActionType)
             {
-                case IntegrationActionType.CreateObject:
+                case IntegrationActionType.Range:
  
                     if ((bool)action.CreateIfNotExists && action.CheckForDuplicates && action.DuplicateDetectionRule.UniqueProperties.Any())
                     {

@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using MFiles.VAF.Configuration;
-using Fenleno.ExtensionKit.VAF.Config.Common.Modules;
+using Fenleno.ExtensionKit.Module.Config;
+using Fenleno.ExtensionKit.Common.Config.Common;
 
 namespace Fenleno.ExtensionKit.VAF.Config.ExtensionMethods
 {
@@ -10,7 +11,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.ExtensionMethods
     /// by triggers.
     /// </summary>
     [DataContract]
-    public class Configuration : TriggerBasedModuleConfig<ExtensionMethodRule, Common.AdvancedModuleSettings>
+    public class Configuration : TriggerBasedModuleConfig<RuleGroup<ExtensionMethodRule>, ExtensionMethodRule, Fenleno.ExtensionKit.Common.Config.Common.AdvancedModuleSettings>
     {
         /// <summary>
         /// Overridden only to attach the serialization name, order and editor labels; storage stays
@@ -18,6 +19,6 @@ namespace Fenleno.ExtensionKit.VAF.Config.ExtensionMethods
         /// </summary>
         [DataMember(Order = 2, Name = "RuleGroups")]
         [JsonConfEditor(IsRequired = false, Label = "Rule groups", ChildName = "Group")]
-        public override IEnumerable<RuleGroup<ExtensionMethodRule>> RuleGroups { get => base.RuleGroups; set => base.RuleGroups = value; }
+        public override List<RuleGroup<ExtensionMethodRule>> RuleGroups { get => base.RuleGroups; set => base.RuleGroups = value; }
     }
 }

@@ -223,7 +223,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                 {
                     // Outside finalize, only objects that also pass the per-object vault search
                     // are yielded; objects failing it are dropped silently.
-                    foreach (var item in trigger.GetSourceObjectsMatchingVaultSearch(rule))
+                    foreach (var item in trigger.GetSourceObjectsMatchingVaultSearch(rule, vault))
                     {
                         if (item.obj is ObjVerEx ov)
                         {

@@ -7,7 +7,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common
     /// It stands nowhere else in this first commit; written from its subclasses and callers.
     /// </summary>
     [DataContract]
-    public class IntegrationResultProperty
+    public partial class IntegrationResultProperty
     {
     }
 }

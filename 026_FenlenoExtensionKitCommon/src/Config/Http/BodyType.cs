@@ -9,6 +9,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Http
         FormUrlEncoded,
         Json,
         Xml,
-        Raw
+        Raw,
+        Binary
     }
 }

@@ -14,26 +14,26 @@ namespace MFiles.VAF.Configuration.Logging.Targets
 		/// <summary>Short name of the kind of target ("File", "EventLog", ...).</summary>
 		public abstract string TypeName { get; }
 
-		[DataMember(Order = -10, Name = "Enabled")]
+		[DataMember(Order = 0, Name = "Enabled")]
 		[JsonConfEditor(Label = "Enabled", DefaultValue = true)]
 		public bool Enabled { get; set; } = true;
 
-		[DataMember(Order = -9, Name = "Name")]
+		[DataMember(Order = 1, Name = "Name")]
 		[JsonConfEditor(Label = "Name")]
 		public string Name { get; set; }
 
 		/// <summary>Lowest level written: Trace, Debug, Info, Warn, Error or Fatal.</summary>
-		[DataMember(Order = -8, Name = "MinimumLogLevel")]
+		[DataMember(Order = 2, Name = "MinimumLogLevel")]
 		[JsonConfEditor(Label = "Minimum log level", DefaultValue = "Info")]
 		public string MinimumLogLevel { get; set; } = "Info";
 
 		/// <summary>Logger name patterns written to this target ("*" = all).</summary>
-		[DataMember(Order = -7, Name = "LoggerNamePatterns")]
+		[DataMember(Order = 3, Name = "LoggerNamePatterns")]
 		[JsonConfEditor(Label = "Loggers", Hidden = true)]
 		public List<string> LoggerNamePatterns { get; set; } = new List<string>();
 
 		/// <summary>Layout of a log line.</summary>
-		[DataMember(Order = -6, Name = "Layout")]
+		[DataMember(Order = 4, Name = "Layout")]
 		[JsonConfEditor(Label = "Layout", Hidden = true)]
 		public string Layout { get; set; } = "${longdate}|${level:uppercase=true}|${logger}|${message}${onexception:|${exception:format=tostring}}";
 

@@ -10,74 +10,74 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.MFiles.Helpers
     public static class TypeConverter
     {
         /// <summary>
-        /// Any value without its own case falls back to Object rather than throwing. A new
+        /// Any value without its own case falls back to ObjectLookup rather than throwing. A new
         /// configuration member therefore converts silently until it gets a case here.
         /// </summary>
         public static CoreTypes.MFilesPropertyType Convert(ConfigTypes.MFilesPropertyType type)
         {
             switch (type)
             {
-                case ConfigTypes.MFilesPropertyType.Object:
-                    return CoreTypes.MFilesPropertyType.Object;
-                case ConfigTypes.MFilesPropertyType.Text:
+                case ConfigTypes.MFilesPropertyType.ObjectLookup:
+                    return CoreTypes.MFilesPropertyType.ObjectLookup;
+                case ConfigTypes.MFilesPropertyType.SimpleValue:
                     return CoreTypes.MFilesPropertyType.Text;
                 
-                case ConfigTypes.MFilesPropertyType.ValueList:
+                case ConfigTypes.MFilesPropertyType.ValueListLookup:
                     return CoreTypes.MFilesPropertyType.ValueList;
                 
-                case ConfigTypes.MFilesPropertyType.Workflow:
-                    return CoreTypes.MFilesPropertyType.Workflow;
+                case ConfigTypes.MFilesPropertyType.None:
+                    return CoreTypes.MFilesPropertyType.None;
                 
                 default:
-                    return CoreTypes.MFilesPropertyType.Object;
+                    return CoreTypes.MFilesPropertyType.ObjectLookup;
             }
         }
         
         /// <summary>
-        /// Unlisted values fall back to Item.
+        /// Unlisted values fall back to ValueListItemGUID.
         /// </summary>
         public static CoreTypes.ValueListLookupResultType Convert(ConfigTypes.ValueListLookupResultType type)
         {
             switch (type)
             {
-                case ConfigTypes.ValueListLookupResultType.Item:
-                    return CoreTypes.ValueListLookupResultType.Item;
+                case ConfigTypes.ValueListLookupResultType.ValueListItemGUID:
+                    return CoreTypes.ValueListLookupResultType.ValueListItemGUID;
                 
-                case ConfigTypes.ValueListLookupResultType.ID:
-                    return CoreTypes.ValueListLookupResultType.ID;
+                case ConfigTypes.ValueListLookupResultType.ValueListItemID:
+                    return CoreTypes.ValueListLookupResultType.ValueListItemID;
                 
-                case ConfigTypes.ValueListLookupResultType.ExternalID:
-                    return CoreTypes.ValueListLookupResultType.ExternalID;
+                case ConfigTypes.ValueListLookupResultType.ExternalValueListItemID:
+                    return CoreTypes.ValueListLookupResultType.ExternalValueListItemID;
 
-                case ConfigTypes.ValueListLookupResultType.Name:
-                    return CoreTypes.ValueListLookupResultType.Name;
+                case ConfigTypes.ValueListLookupResultType.ValueListItemName:
+                    return CoreTypes.ValueListLookupResultType.ValueListItemName;
               
                 default:
-                    return CoreTypes.ValueListLookupResultType.Item;
+                    return CoreTypes.ValueListLookupResultType.ValueListItemGUID;
             }
         }
         
         /// <summary>
-        /// Unlisted values fall back to AliasOrName.
+        /// Unlisted values fall back to ObjectProperty.
         /// </summary>
         public static CoreTypes.ObjectLookupResultTypeExt Convert(ConfigTypes.ObjectLookupResultTypeExt type)
         {
             switch (type)
             {
-                case ConfigTypes.ObjectLookupResultTypeExt.AliasOrName:
-                    return CoreTypes.ObjectLookupResultTypeExt.AliasOrName;
+                case ConfigTypes.ObjectLookupResultTypeExt.ObjectProperty:
+                    return CoreTypes.ObjectLookupResultTypeExt.ObjectProperty;
                 
-                case ConfigTypes.ObjectLookupResultTypeExt.ID:
-                    return CoreTypes.ObjectLookupResultTypeExt.ID;
+                case ConfigTypes.ObjectLookupResultTypeExt.ObjectID:
+                    return CoreTypes.ObjectLookupResultTypeExt.ObjectID;
                 
-                case ConfigTypes.ObjectLookupResultTypeExt.ExternalID:
-                    return CoreTypes.ObjectLookupResultTypeExt.ExternalID;
+                case ConfigTypes.ObjectLookupResultTypeExt.ExternalObjectID:
+                    return CoreTypes.ObjectLookupResultTypeExt.ExternalObjectID;
 
-                case ConfigTypes.ObjectLookupResultTypeExt.Name:
-                    return CoreTypes.ObjectLookupResultTypeExt.Name;
+                case ConfigTypes.ObjectLookupResultTypeExt.ObjectName:
+                    return CoreTypes.ObjectLookupResultTypeExt.ObjectName;
               
                 default:
-                    return CoreTypes.ObjectLookupResultTypeExt.AliasOrName;
+                    return CoreTypes.ObjectLookupResultTypeExt.ObjectProperty;
             }
         }
     }

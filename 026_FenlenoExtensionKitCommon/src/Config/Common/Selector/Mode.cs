@@ -18,7 +18,12 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Selector
         /// <summary>
         /// Specify reference.
         /// </summary>
-        Reference = 2
+        Reference = 2,
+
+        /// <summary>
+        /// Every object in a view.
+        /// </summary>
+        AllObjectsInView = 3
     }
 
     /// <summary>

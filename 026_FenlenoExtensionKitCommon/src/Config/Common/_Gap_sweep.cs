@@ -1,0 +1,38 @@
+// Gap (helper "sweep"): the result-mapping settings that SqlIntegrations (016), SqlIntegrationModule (017)
+// and HttpSettings (034) read from an integration result property; written from those callers.
+using System.Runtime.Serialization;
+using MFiles.VAF.Configuration;
+using Fenleno.ExtensionKit.Common.Config.Integrations;
+
+namespace Fenleno.ExtensionKit.Common.Config.Common
+{
+    public partial class IntegrationResultProperty
+    {
+        [DataMember(Name = "ResultType")]
+        public virtual MFilesPropertyType ResultType { get; set; }
+
+        [DataMember(Name = "ResultObjectType")]
+        public virtual MFIdentifier ResultObjectType { get; set; }
+
+        [DataMember(Name = "ResultObjectClass")]
+        public virtual MFIdentifier ResultObjectClass { get; set; }
+
+        [DataMember(Name = "ResultObjectProperty")]
+        public MFIdentifier ResultObjectProperty { get; set; }
+
+        [DataMember(Name = "MapObjectLookupBy")]
+        public ObjectLookupResultTypeExt MapObjectLookupBy { get; set; }
+
+        [DataMember(Name = "MapValueListLookupBy")]
+        public ValueListLookupResultType MapValueListLookupBy { get; set; }
+
+        [DataMember(Name = "ThrowIfAnyItemNotFound")]
+        public bool ThrowIfAnyItemNotFound { get; set; }
+
+        [DataMember(Name = "SearchTimeout")]
+        public int SearchTimeout { get; set; }
+
+        [DataMember(Name = "CreateIfNotExists")]
+        public bool CreateIfNotExists { get; set; }
+    }
+}

@@ -1,0 +1,32 @@
+using System.IO;
+using Fenleno.VaultHost;
+using Xunit;
+
+namespace Fenleno.ExtensionKit.Tests
+{
+    // Part 007 through the host: install and start VaultApplication, apply the example configuration,
+    // raise an object-created event and render the dashboard; the licence stays refused.
+    public class VaultHostTests
+    {
+        private static string Example(string name) => File.ReadAllText(Path.Combine(FindRoot(), "examples", name));
+
+        // The examples lie at the repository root, two folders above this source file.
+        private static string FindRoot([System.Runtime.CompilerServices.CallerFilePath] string here = "")
+            => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", ".."));
+
+        [Fact]
+        public void StartsTheApplicationAndRaisesEventsToIt()
+        {
+            var output = new StringWriter();
+            var script = "[{\"op\":\"verbose\",\"on\":true},{\"op\":\"create\",\"objectType\":0,\"class\":\"CL.Invoice\",\"title\":\"T\",\"properties\":{\"PD.Amount\":5.0}},{\"op\":\"dashboard\"}]";
+            var rc = new Host(output).Run(Example("vault.json"), Example("config.json"), script);
+            var text = output.ToString();
+            Assert.Equal(0, rc);
+            Assert.Contains("Application installed and started.", text);
+            Assert.Contains("validation: 0 finding(s)", text);
+            Assert.Contains("[event] MFEventHandlerAfterCreateNewObjectFinalize", text);
+            Assert.Contains("<html>", text);
+            Assert.Contains("License is not installed", text);
+        }
+    }
+}
