@@ -15,6 +15,26 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
         public abstract string ParseExpression(AutoPropertyRule rule, string expression, Vault vault = null);
 
         /// <summary>
+        /// The three parameters of a &lt;&lt;NAME('a','b','c')&gt;&gt; expression (empty ones kept); throws
+        /// ArgumentException naming the parser when the expression is not one or has another count.
+        /// </summary>
+        protected string[] GetThreeFunctionParameters(string expression, string functionName, string parserName)
+        {
+            expression = expression?.Trim();
+            if (expression is null || !ContainsExpression(expression))
+                throw new System.ArgumentException($"String {expression} is not a valid {parserName} Parser expression.");
+
+            string prefix = Parser.OpeningToken + functionName + "(";
+            string postfix = Parser.OpeningToken + functionName + "()" + Parser.ClosingToken;
+            expression = expression.Substring(prefix.Length, expression.Length - postfix.Length).Trim();
+
+            string[] funcParams = GetFunctionParameters(expression, false)?.ToArray() ?? new string[0];
+            if (funcParams.Length != 3)
+                throw new System.ArgumentException($"String {expression} is not a valid {parserName} Parser expression.");
+            return funcParams;
+        }
+
+        /// <summary>
         /// Splits a function's parameter text. Unquoted text is split on commas, trimmed, and empty entries
         /// are dropped; text in single quotes is split on the quoted-comma separators ('a','b') and empty
         /// entries are kept only when removeEmpty is false.

@@ -29,17 +29,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
 
         public override string ParseExpression(AutoPropertyRule rule, string expression, Vault vault = null)
         {
-            expression = expression?.Trim();
-            if (expression is null || !ContainsExpression(expression))
-                throw new ArgumentException($"String {expression} is not a valid DateAdd Parser expression.");
-
-            string prefix = Parser.OpeningToken + FunctionName + "(";
-            string postfix = Parser.OpeningToken + FunctionName + "()" + Parser.ClosingToken;
-            expression = expression.Substring(prefix.Length, expression.Length - postfix.Length).Trim();
-
-            string[] funcParams = GetFunctionParameters(expression, false)?.ToArray() ?? new string[0];
-            if (funcParams.Length != 3)
-                throw new ArgumentException($"String {expression} is not a valid DateAdd Parser expression.");
+            string[] funcParams = GetThreeFunctionParameters(expression, FunctionName, "DateAdd");
 
             string dateString = funcParams[0], valueString = funcParams[1], unit = funcParams[2]?.Trim().ToUpperInvariant();
             if (string.IsNullOrWhiteSpace(dateString) || string.IsNullOrWhiteSpace(valueString))

@@ -29,17 +29,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
 
         public override string ParseExpression(AutoPropertyRule rule, string expression, Vault vault = null)
         {
-            expression = expression?.Trim();
-            if (expression is null || !ContainsExpression(expression))
-                throw new ArgumentException($"String {expression} is not a valid DateDiff Parser expression.");
-
-            string prefix = Parser.OpeningToken + FunctionName + "(";
-            string postfix = Parser.OpeningToken + FunctionName + "()" + Parser.ClosingToken;
-            expression = expression.Substring(prefix.Length, expression.Length - postfix.Length).Trim();
-
-            string[] funcParams = GetFunctionParameters(expression, false)?.ToArray() ?? new string[0];
-            if (funcParams.Length != 3)
-                throw new ArgumentException($"String {expression} is not a valid DateDiff Parser expression.");
+            string[] funcParams = GetThreeFunctionParameters(expression, FunctionName, "DateDiff");
 
             // An empty first or second date yields an empty result instead of an exception.
             if (string.IsNullOrWhiteSpace(funcParams[0]) || string.IsNullOrWhiteSpace(funcParams[1]))
