@@ -464,7 +464,7 @@ namespace Fenleno.ExtensionKit.Modules.EmailNotifications
           SaveDeliveryNotification = settings.SaveAsFileToObject
         };
 
-        NamedValueStorageOperations.TrySetValueToNVS(obj.Vault, messageId, JsonConvert.SerializeObject(emailNotificationInfo), ModuleGuid, MFNamedValueType.MFSystemAdminConfiguration);
+        NamedValueStorageOperations.TrySetValueToNVS(obj.Vault, messageId, JsonConvert.SerializeObject(emailNotificationInfo), ModuleGuid, MFNamedValueType.MFNotDefinedType);
 
         Logger.Trace("Set message {MessageId} NVS key to object {Obj}, version {ObjVer}.", messageId, obj?.TryGetObjIDString(), obj.TryGetObjVerString());
 

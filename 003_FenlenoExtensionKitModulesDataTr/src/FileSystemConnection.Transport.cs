@@ -1,3 +1,4 @@
+using Fenleno.ExtensionKit.Common.LocalFileTransfer;
 using Fenleno.ExtensionKit.Common.NetworkFileTransfer;
 using Fenleno.ExtensionKit.Common.Sftp;
 using Fenleno.ExtensionKit.Modules.DataTransfer.Common;
@@ -8,8 +9,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer
     /// <summary>
     /// The constructor the importers and exporters call (<c>new FileSystemConnection(folder, settings)</c>),
     /// which FileSystemConnection.cs lacks: it opens the transport the settings name and hands file,
-    /// directory and path work on to the file transfer libraries (SFTP: part 023; file share or local
-    /// folder: part 022).
+    /// directory and path work on to the file transfer libraries (SFTP: part 023; network share
+    /// (\\server\share): part 022; local folder: part 053).
     /// </summary>
     public partial class FileSystemConnection
     {
@@ -24,6 +25,18 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer
                     _fileOperations = new Fenleno.ExtensionKit.Common.Sftp.FileOperations(sftpConnection);
                     _directoryOperations = new Fenleno.ExtensionKit.Common.Sftp.DirectoryOperations(sftpConnection);
                     _pathOperations = new Fenleno.ExtensionKit.Common.Sftp.PathOperations(sftpConnection);
+                    break;
+                case TransportType.FileShare when !(folder ?? "").StartsWith(@"\\") && !(folder ?? "").StartsWith("//"):
+                    // A local disk folder (no UNC server to open a session with): part 053, under the configured
+                    // account when one is given, else the service's own.
+                    var local = settings.FileShareSettings;
+                    var localConnection = string.IsNullOrEmpty(local?.Username)
+                        ? new LocalFileSystemConnection()
+                        : new LocalFileSystemConnection(local.Domain, local.Username, local.Password);
+                    Host = System.Environment.MachineName;
+                    _fileOperations = new Fenleno.ExtensionKit.Common.LocalFileTransfer.FileOperations(localConnection);
+                    _directoryOperations = new Fenleno.ExtensionKit.Common.LocalFileTransfer.DirectoryOperations(localConnection);
+                    _pathOperations = new Fenleno.ExtensionKit.Common.LocalFileTransfer.PathOperations(localConnection);
                     break;
                 case TransportType.FileShare:
                     var share = settings.FileShareSettings;

@@ -87,11 +87,11 @@ namespace Fenleno.ExtensionKit.Modules.Reporting
 
                 // With any view trigger, no monitored property and the vault as destination,
                 // saving the report to the vault can raise the trigger again.
-                if (rule.Trigger == Trigger.ObjectChanged && rule.MonitoredProperties.Any() == false && rule.ExportDestinationSettings.Destination == ExportDestination.Vault)
+                if (rule.Trigger == Trigger.ObjectChanged && rule.MonitoredProperties?.Any() != true && rule.ExportDestinationSettings.Destination == ExportDestination.Vault)
                 {
                     findings.Add(new ValidationFinding(ValidationFindingType.Error, rule.Name, "Rule configuration will produce an infinite loop and result in error."));
                 }
-                else if (rule.Trigger == Trigger.ObjectMetadataChanged && rule.MonitoredProperties.Any() == false)
+                else if (rule.Trigger == Trigger.ObjectMetadataChanged && rule.MonitoredProperties?.Any() != true)
                 {
                     // An any-property-change rule loops only when it has neither monitored
                     // properties nor properties of its own to narrow it.
@@ -217,12 +217,12 @@ namespace Fenleno.ExtensionKit.Modules.Reporting
             var rule = modifications.Rule as ExtendedReportingRule;
             // Repeats the Validate checks because a configuration with findings can still reach
             // execution; such rules are skipped without calling the base commit.
-            if (rule?.Trigger == Trigger.ObjectChanged && rule.MonitoredProperties.Any() == false && rule.ExportDestinationSettings.Destination == ExportDestination.Vault)
+            if (rule?.Trigger == Trigger.ObjectChanged && rule.MonitoredProperties?.Any() != true && rule.ExportDestinationSettings.Destination == ExportDestination.Vault)
             {
                 Log.Warn("Rule {RuleName} will not be executed because its configuration produce an infinite loop and result in error. \nConsider adding a Monitored property or change the Trigger type in the configuration.", rule?.Name);
                 return new CommittedRuleVaultModifications(modifications.Rule, null);
             }
-            else if (rule?.Trigger == Trigger.ObjectMetadataChanged && rule.MonitoredProperties.Any() == false && rule.Properties.Any() == false)
+            else if (rule?.Trigger == Trigger.ObjectMetadataChanged && rule.MonitoredProperties?.Any() != true && rule.Properties.Any() == false)
             {
                 Log.Warn("Rule {RuleName} will not be executed because its configuration produce an infinite loop and result in error. \nConsider adding a Monitored property or change the Trigger type in the configuration.", rule?.Name);
                 return new CommittedRuleVaultModifications(modifications.Rule, null); 
@@ -255,14 +255,16 @@ namespace Fenleno.ExtensionKit.Modules.Reporting
             // already converted during in-memory execution.
             if (source != null)
             {
-                dataConverter =
-                    rule.FileFormatSettings?.DataConverterFactory(rule.SourceFile?.GetSourceFile(source));
+                // An advanced report has no file format settings of its own (hidden in the editor): its converter names the extension.
+                dataConverter = rule.ReportType == ReportType.Advanced
+                    ? rule.AdvancedExportData?.DataConverterFactory(rule.SourceFile?.GetSourceFile(source))
+                    : rule.FileFormatSettings?.DataConverterFactory(rule.SourceFile?.GetSourceFile(source));
             }
             else
             {
                 // With no source object there is no source file to resolve, so the converter is
                 // created from null.
-                dataConverter = rule.FileFormatSettings?.DataConverterFactory(null);
+                dataConverter = rule.ReportType == ReportType.Advanced ? rule.AdvancedExportData?.DataConverterFactory(null) : rule.FileFormatSettings?.DataConverterFactory(null);
             }
             Log.Trace("Initialized {DataConverterType} data converter.", dataConverter?.GetType().Name);
 

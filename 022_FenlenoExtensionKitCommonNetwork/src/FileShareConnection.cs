@@ -6,7 +6,7 @@ namespace Fenleno.ExtensionKit.Common.NetworkFileTransfer
     /// <summary>
     /// Connection to a network file system.
     /// </summary>
-    public class FileShareConnection
+    public class FileShareConnection : IDisposable
     {
         //------------------------------------------------------------------------------
         // Public members
@@ -84,6 +84,11 @@ namespace Fenleno.ExtensionKit.Common.NetworkFileTransfer
                 throw new Exception("Error connecting to network file system.", e);
             }
         }
+
+        /// <summary>
+        /// Nothing to release: every operation opens and closes its own share session.
+        /// </summary>
+        public void Dispose() { }
 
         //------------------------------------------------------------------------------
         // Private members

@@ -8,7 +8,7 @@ namespace Fenleno.ExtensionKit.Common.Sftp
     /// Opens the session in the constructor, so a constructed instance is already connected; any
     /// failure surfaces as one wrapped exception naming host and user.
     /// </summary>
-    public class SftpConnection
+    public class SftpConnection : IDisposable
     {
         private static Logger _logger = LogManager.GetCurrentClassLogger();
 
@@ -30,5 +30,9 @@ namespace Fenleno.ExtensionKit.Common.Sftp
                 throw new Exception($"Error connecting to SFTP server {host} as user {username}.", ex);
             }
         }
+
+        public SftpClient GetClient() => Client;
+
+        public void Dispose() => Client?.Dispose();
     }
 }

@@ -428,7 +428,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations
 				// Check here if this property was modified or deleted in the same
 				// transaction. If it was, then don't try to set it. MFiles doesn't allow
 				// this operation.
-				if (!ObjectHelpers.WasAnyPropertyModifiedOrDeleted(
+				if (ObjectHelpers.WasAnyPropertyModifiedOrDeleted(
 					matchedObj.ObjVer,
 					matchedObj.Properties,
 					new[] { result },

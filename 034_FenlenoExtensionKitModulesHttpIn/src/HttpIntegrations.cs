@@ -673,6 +673,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
                         // Content-Type is ignored, because the form content sets its own.
                         return new FormUrlEncodedContent(JsonConvert.DeserializeObject<IEnumerable<KeyValuePair<string, string>>>(body));
 
+                    case BodyType.Json:
                     case BodyType.Raw:
                         _logger.Trace("Body: {HttpBody}", body);
 

@@ -47,14 +47,14 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi.Config
             HelpText = "A lookup property expression that navigates from the source object (or search result) " +
                        "to the object that holds the example file. \n" +
                        "Leave empty if the file is attached directly to the source object or search result.")]
-        public override EkPlaceholderText Property { get; set; }
+        public override string Property { get; set; }
 
         [DataMember(Order = 6, Name = "FilenameWildcards", IsRequired = false)]
         [MFiles.VAF.Configuration.JsonConfEditor(Label = "Filename wildcards", ClearOnCopy = false, IsRequired = false, Hidden = true,
             ShowWhen = ".parent._children{.key == 'ResourceType' && (.value == 'FromSourceObject' || .value == 'FromSearch' ) }",
             HelpText = "Wildcard patterns used to select which file to use from the object (e.g. '*.pdf'). \n" +
                        "Leave empty to use the first file on the object.")]
-        public override IEnumerable<EkPlaceholderText> FilenameWildcardsConfig { get; set; }
+        public override IEnumerable<string> FilenameWildcardsConfig { get; set; }
 
         //From search
         [DataMember(Order = 3, Name = "ExampleSearch", IsRequired = false)]

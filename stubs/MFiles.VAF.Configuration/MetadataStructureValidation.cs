@@ -65,8 +65,6 @@ namespace MFiles.VAF.Configuration
 			var type = isType ? (Type)item : item.GetType();
 			if (!isType && (type.IsPrimitive || item is string || item is decimal || item is DateTime || type.IsEnum)) return true;
 			if (!isType && !visited.Add(item)) return true;
-			if (type.Assembly == typeof(object).Assembly || type.Namespace?.StartsWith("MFilesAPI") == true || type.Namespace?.StartsWith("System") == true) return true;
-
 			bool ok = true;
 			if (!isType && item is IEnumerable list && !(item is MFIdentifier))
 			{
@@ -75,6 +73,8 @@ namespace MFiles.VAF.Configuration
 					ok = Validate(vault, $"{path}[{i++}]", element, result, depth - 1, visited) && ok;
 				return ok;
 			}
+
+			if (type.Assembly == typeof(object).Assembly || type.Namespace?.StartsWith("MFilesAPI") == true || type.Namespace?.StartsWith("System") == true) return true;
 
 			var flags = BindingFlags.Public | BindingFlags.NonPublic | (isType ? BindingFlags.Static : BindingFlags.Instance);
 			foreach (var member in type.GetMembers(flags))

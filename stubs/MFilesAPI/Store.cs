@@ -195,6 +195,7 @@ namespace MFilesAPI
                         lk.DisplayValue = DisplayName(lk.ObjectType, lk.Item);
                         var target = GetObject(lk.ObjectType, lk.Item, false);
                         if (target != null) { lk.Deleted = target.Deleted; lk.ItemGUID = target.Guid; lk.DisplayID = target.ID.ToString(); }
+                        else if (lk.DisplayID == null) lk.DisplayID = lk.Item.ToString();   // built-in lists (classes, users, ...): the id as text
                     }
                 }
             }

@@ -2,6 +2,7 @@
 // users, object types, value lists (with items), property definitions, workflows (states, transitions),
 // classes and objects. Everything goes through the API's own add/create methods.
 using System;
+using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using MFilesAPI;
@@ -104,7 +105,10 @@ namespace Fenleno.VaultHost
                 props.Add(-1, Value(vault, (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefNameOrTitle, o["title"]));
             foreach (var p in Properties(vault, o["properties"] as JObject))
                 props.Add(-1, p);
-            return vault.ObjectOperations.CreateNewObjectEx((int?)o["objectType"] ?? 0, props, null, false, true);
+            var files = new SourceObjectFiles();
+            foreach (var f in (o["files"] as JArray) ?? new JArray())
+                files.AddFile(Path.GetFileNameWithoutExtension((string)f), Path.GetExtension((string)f).TrimStart('.'), Path.GetFullPath((string)f));
+            return vault.ObjectOperations.CreateNewObjectEx((int?)o["objectType"] ?? 0, props, files, files.Count == 1, true);
         }
 
         public static IEnumerable<PropertyValue> Properties(Vault vault, JObject properties)

@@ -4,6 +4,7 @@ using System.Linq;
 using MFiles.VAF.Common;
 using MFilesAPI;
 using Fenleno.VAF.Helpers.Extensions;
+using Fenleno.VAF.Helpers.Extensions.PropertyValue;
 
 namespace Fenleno.ExtensionKit.VAF.Common
 {

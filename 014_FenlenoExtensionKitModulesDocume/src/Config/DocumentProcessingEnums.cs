@@ -27,8 +27,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
     public enum SignaturePlacement
     {
         Location = 0,
-        Placeholder = 1,
-        Overlay = 2
+        Placeholder = 1
     }
 
     public enum SignatureType
@@ -75,13 +74,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
     {
         AddToSourceFile,
         CreateNewFileOnSource,
-        CreateNewObject,
-        Merge,
-        MergeOnSame,
-        MergeOnCopy,
-        MergeOnNew,
-        New,
-        NewWithOldVersion
+        CreateNewObject
     }
 
     public enum SplitMode

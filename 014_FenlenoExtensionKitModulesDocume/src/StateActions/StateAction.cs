@@ -36,8 +36,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         {
             // Actions written on streams: the file is read into a stream and the result is written beside it.
             var docInfo = new Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.ModifiedDocumentInfo(Path.GetFileNameWithoutExtension(file), Path.GetExtension(file).TrimStart('.'));
-            // The result may be the input stream itself (file left as it was), so the input is disposed only with it.
-            var input = new MemoryStream(File.ReadAllBytes(file));
+            // The result may be the input stream itself (file left as it was, or rewritten in place as encryption does),
+            // so the input is expandable and disposed only with it.
+            var input = new MemoryStream();
+            using (var fs = File.OpenRead(file)) fs.CopyTo(input);
+            input.Position = 0;
             Stream output = ExecuteModifications(vault, obj, objFile, input, out createdFiles, out newTitle, out propertyValues, docInfo);
             if (output == null) { input.Dispose(); return null; }
             var outFile = Path.Combine(Path.GetDirectoryName(file), docInfo.Filename + "." + (docInfo.NewExtension ?? docInfo.Extension));

@@ -69,7 +69,7 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.Config
     {
         [DataMember(Order = 3, Name = nameof(Action))]
         [JsonConfEditor(IsRequired = true, Label = "Action", HelpText = "Type of action.")]
-        public FileActionType? Action { get; set; }
+        public Enums.FileActionType? Action { get; set; }
 
         /// <summary>
         /// Each settings block is hidden by default and shown only when Action matches its key, so
@@ -94,6 +94,22 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.Config
         [JsonConfEditor(Label = "Configuration", Hidden = true,  HelpText = @"Define table which will be inserted in Word file.",
                         ShowWhen = @".parent._children{.key == 'Action' && .value == 'InsertTable' }")]
         public InsertTableSettingsConfig InsertTable { get; set; } = new InsertTableSettingsConfig();
+
+        [DataMember(Order = 131, Name = nameof(ReplaceHeaderFooter))]
+        [JsonConfEditor(Label = "Configuration", Hidden = true, ShowWhen = @".parent._children{.key == 'Action' && .value == 'ReplaceHeaderFooter' }")]
+        public ReplaceHeaderFooterSettingsConfig ReplaceHeaderFooter { get; set; } = new ReplaceHeaderFooterSettingsConfig();
+
+        [DataMember(Order = 132, Name = nameof(UpdateStyles))]
+        [JsonConfEditor(Label = "Configuration", Hidden = true, ShowWhen = @".parent._children{.key == 'Action' && .value == 'UpdateStyles' }")]
+        public UpdateStylesSettingsConfig UpdateStyles { get; set; } = new UpdateStylesSettingsConfig();
+
+        [DataMember(Order = 133, Name = nameof(CopyContentFromBookmark))]
+        [JsonConfEditor(Label = "Configuration", Hidden = true, ShowWhen = @".parent._children{.key == 'Action' && .value == 'CopyContentFromBookmark' }")]
+        public CopyContentFromBookmarkSettingsConfig CopyContentFromBookmark { get; set; } = new CopyContentFromBookmarkSettingsConfig();
+
+        [DataMember(Order = 134, Name = nameof(ApplyFullTemplate))]
+        [JsonConfEditor(Label = "Configuration", Hidden = true, ShowWhen = @".parent._children{.key == 'Action' && .value == 'ApplyFullTemplate' }")]
+        public ApplyFullTemplateSettingsConfig ApplyFullTemplate { get; set; } = new ApplyFullTemplateSettingsConfig();
         
         /// <summary>
         /// Not serialized, so copy mode is never set from stored configuration.
@@ -107,14 +123,22 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.Config
             if (Action == null) return null;
             switch (Action.Value)
             {
-                case FileActionType.InsertImage:
+                case Enums.FileActionType.InsertImage:
                     return InsertImage;
-                case FileActionType.InsertExcelObject:
+                case Enums.FileActionType.InsertExcelObject:
                     return InsertExcelObject;
-                case FileActionType.InsertMFilesValues:
+                case Enums.FileActionType.InsertMFilesValues:
                     return InsertMFilesValues;
-                case FileActionType.InsertTable:
+                case Enums.FileActionType.InsertTable:
                     return InsertTable;
+                case Enums.FileActionType.ReplaceHeaderFooter:
+                    return ReplaceHeaderFooter;
+                case Enums.FileActionType.UpdateStyles:
+                    return UpdateStyles;
+                case Enums.FileActionType.CopyContentFromBookmark:
+                    return CopyContentFromBookmark;
+                case Enums.FileActionType.ApplyFullTemplate:
+                    return ApplyFullTemplate;
                 default:
                     // Unknown action types also yield null rather than throwing.
                     return null;

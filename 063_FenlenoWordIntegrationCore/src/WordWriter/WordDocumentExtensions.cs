@@ -83,12 +83,15 @@ namespace Fenleno.WordIntegration.Core
         public static IEnumerable<Bookmark> TryGetDocumentBookmarks(this Document document, IEnumerable<string> bookmarkNameWildcards)
             => document?.Range.Bookmarks.Where(b => b.Name.MatchesAnyWildcard(bookmarkNameWildcards)).ToList();
 
-        /// <summary>Cell at 1-based row and column of the first table whose title matches; null when missing.</summary>
+        /// <summary>
+        /// Cell at the 0-based row and column index (MFiles2WordWriterConfiguration stores them 0-based) of the first
+        /// table whose title matches; null when missing.
+        /// </summary>
         public static Cell TryGetDocumentTableCell(this Document document, IEnumerable<string> tableTitleWildcards, int row, int column)
         {
             var table = document?.TryGetDocumentTables(tableTitleWildcards)?.FirstOrDefault();
-            var r = row >= 1 ? table?.Rows[row - 1] : null;
-            return column >= 1 ? r?.Cells[column - 1] : null;
+            var r = row >= 0 && row < (table?.Rows.Count ?? 0) ? table.Rows[row] : null;
+            return column >= 0 && column < (r?.Cells.Count ?? 0) ? r.Cells[column] : null;
         }
 
         public static int? GetMaxColumns(this Table table)

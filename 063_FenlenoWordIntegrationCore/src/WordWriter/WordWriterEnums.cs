@@ -8,7 +8,9 @@ namespace Fenleno.WordIntegration.Core.WordWriter
         Bookmark,
         Textbox,
         Cell,
-        Table
+        // The configuration (028 InsertMFilesValuesConfig) names a table cell target Cell, the writer
+        // (064 MFiles2WordWriter) Table: one target under two names.
+        Table = Cell
     }
 
     /// <summary>

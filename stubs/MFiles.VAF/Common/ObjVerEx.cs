@@ -402,7 +402,7 @@ namespace MFiles.VAF.Common
         // ----- placeholders -----
         private static readonly Regex Placeholder = new Regex(@"%([A-Za-z_]+(?:\{[^}]*\}|[0-9]+)?(?:\.[A-Za-z_]+(?:\{[^}]*\}|[0-9]+)?)*)%", RegexOptions.Compiled);
 
-        /// <summary>Replaces %OBJID%, %OBJVER%, %OBJTYPE%, %TITLE%, %DISPLAYID%, %VERSION%, %INTERNALID%, %EXTERNALID%,
+        /// <summary>Replaces %OBJID%, %OBJVER%, %OBJVERSTR%, %OBJTYPE%, %TITLE%, %DISPLAYID%, %VERSION%, %INTERNALID%, %EXTERNALID%,
         /// %CURRENT_DATE%, %PROPERTY_123% / %PROPERTY_{Alias}% (chains joined with '.') in the text
         /// (returnEmptyIfNotFound: an unresolved placeholder becomes empty, else it stays; removeBreaklines: line breaks in the
         /// result become spaces; getRawForLookups: lookup values give the item IDs instead of their names.)</summary>
@@ -425,6 +425,7 @@ namespace MFiles.VAF.Common
                 case "OBJID": case "INTERNALID": return ID.ToString(CultureInfo.InvariantCulture);
                 case "OBJTYPE": return Type.ToString(CultureInfo.InvariantCulture);
                 case "OBJVER": return ObjVer.Type + "-" + ObjVer.ID + "-" + Version;
+                case "OBJVERSTR": return "(" + ObjVer.Type + "-" + ObjVer.ID + "-" + Version + ")";   // 003's export id: "(type-id-version)"
                 case "VERSION": return Version.ToString(CultureInfo.InvariantCulture);
                 case "TITLE": case "OBJTITLE": return Title;
                 case "DISPLAYID": case "EXTERNALID": return string.IsNullOrEmpty(DisplayID) ? ID.ToString(CultureInfo.InvariantCulture) : DisplayID;

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Fenleno.VAF.Helpers.Helpers;
 
 namespace Fenleno.ExtensionKit.VAF.Common.Helpers
 {

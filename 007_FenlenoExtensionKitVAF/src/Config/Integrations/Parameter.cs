@@ -572,7 +572,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Integrations
         {
             // Values that OtherHelpers.IsNumber rejects give null. Accepted numbers use ToString
             // with the current culture, so the decimal separator depends on the thread's culture.
-            return value == null ? null : OtherHelpers.IsNumber(value) ? value.ToString() : null;
+            return value == null ? null : Fenleno.ExtensionKit.Common.Helpers.OtherHelpers.IsNumber(value) ? value.ToString() : null;
         }
 
         /// <summary>

@@ -107,8 +107,8 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.Config.Source
 						fileStream.CopyTo(stream);
 					}
 
-					// Returned after writing, so its position is at the end; readers may need to
-					// rewind it first.
+					// Rewound after writing, so the converters read the file from its start.
+					stream.Position = 0;
 					return stream;
 				}
 

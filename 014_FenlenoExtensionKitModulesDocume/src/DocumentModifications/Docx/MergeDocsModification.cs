@@ -47,13 +47,13 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
 
                 switch (MergeConfig.MergeMode)
                 {
-                    case MergeMode.MergeOnSame:
+                    case MergeMode.AddToSourceFile:
                         // The downloaded working file is overwritten in place; the caller uploads
                         // it.
                         Merge(file, objFile, objEx, MergeConfig);
                         break;
-                    case MergeMode.MergeOnCopy:
-                    case MergeMode.MergeOnNew:
+                    case MergeMode.CreateNewFileOnSource:
+                    case MergeMode.CreateNewObject:
                         // Copy and new modes both build a separate object file; the original
                         // working file is returned untouched.
                         var createdMergedFile = MergeOnNewFile(vault, objFile, objEx, MergeConfig);

@@ -48,14 +48,14 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
 
 				switch (MergeConfig.MergeMode)
 				{
-					case MergeMode.New:
-					case MergeMode.NewWithOldVersion:
+					case MergeMode.CreateNewFileOnSource:
+					case MergeMode.CreateNewObject:
 						// Both new-file modes return the created file so the caller can report it;
 						// the working file path itself is left as it was.
 						var mergedFileInNewFile = MergeOnNewFile(vault, objFile, committedObj, MergeConfig);
 						createdObjectFiles = new[] { mergedFileInNewFile };
 						break;
-					case MergeMode.Merge:
+					case MergeMode.AddToSourceFile:
 						Merge(file, objFile, committedObj, MergeConfig);
 
 						break;

@@ -69,7 +69,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Factories.Barcode
 
             switch(c.Placement)
             {
-                case SignaturePlacement.Overlay:
+                case SignaturePlacement.Location:
                     return CreateBarcodeImage(image, c.Width, c.Height, c.Location.Anchor, c.Location.Offset.X, c.Location.Offset.Y, c.OnPages);
                 case SignaturePlacement.Placeholder:
                     return CreateBarcodeImage(image, c.Width, c.Height, c.Placeholder);

@@ -236,11 +236,11 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.Config.InsertMFilesValues
             switch (this.WordLookupType)
             {
                 case WordLookupType.Bookmark:
-                    return this.WordTable;
+                    return this.WordBookmark;
                 case WordLookupType.Textbox:
                     return this.WordTextbox;
                 case WordLookupType.Cell:
-                    return this.WordBookmark;
+                    return this.WordTable;
                 default:
                     throw new WordWriterException($"Invalid word identifier type {WordLookupType}.");
             }

@@ -37,7 +37,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions.Numeric
                     // A null result, such as division by zero, becomes 0 here, not an empty
                     // property.
                     return intCalculation.GetValueOrDefault().ConvertTo(toDataType, vault, toValueList);
-                case MFDataType.MFDatatypeLargeInteger:
+                case MFDataType.MFDatatypeInteger64:
                     var longCalculation = this.Calculate(valuesList.Select(v => v.ToLong()));
                     return longCalculation.GetValueOrDefault().ConvertTo(toDataType, vault, toValueList);
                 case MFDataType.MFDatatypeFloating:

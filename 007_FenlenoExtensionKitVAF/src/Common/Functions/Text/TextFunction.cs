@@ -48,7 +48,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions.Text
             // Trim drops leading or trailing blanks, e.g. when the first value was null and became
             // empty. The same separator is passed on so multi-value targets can split the text
             // again.
-            return string.Join(separator, result).Trim().ConvertTo(toDataType, vault, valueList: toValueList, separator: separator);
+            return string.Join(separator, result).Trim().ConvertTo(toDataType, vault, valueListID: toValueList, itemsSeparator: separator);
         }
         private static IEnumerable<string> ToText(IEnumerable<TypedValue> values, MFDataType fromDataType)
         {

@@ -337,7 +337,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
             // An update is queued only when the class differs from the target's current values.
             if (target != null)
                 if (ObjectHelpers.WasAnyPropertyModifiedOrDeleted(target.ObjVer, target.Properties,
-                        updateablePropertyValues))
+                        updateablePropertyValues, null))
                     updateObjects.Add(new ObjectForUpdate(target.TryGetObjIDString(), updateablePropertyValues, null,
                         null, null, null, false));
         }
@@ -402,14 +402,14 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
                 // One update carries both the changed properties and the files. The else branch
                 // sends files alone, so a file answer is still written when no property changed.
                 if (ObjectHelpers.WasAnyPropertyModifiedOrDeleted(target.ObjVer, target.Properties,
-                        updateablePropertyValues))
+                        updateablePropertyValues, null))
                     updateObjects.Add(new ObjectForUpdate(target.TryGetObjIDString(), updateablePropertyValues, null,
                         toUpdate, toAdd, null, false));
                 else
                 {
                     // This repeats the outer check and is always true in the else branch.
                     if (!ObjectHelpers.WasAnyPropertyModifiedOrDeleted(target.ObjVer, target.Properties,
-                            updateablePropertyValues))
+                            updateablePropertyValues, null))
                         if (toUpdate.Any() || toAdd.Any())
                             updateObjects.Add(new ObjectForUpdate(target.TryGetObjIDString(), null, null, toUpdate,
                                 toAdd, null, false));
@@ -476,16 +476,15 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
                 // Files are attached only in the branch where the properties show no change, and
                 // there only when files exist. In the changed branch the object is created without
                 // files.
-                if (ObjectHelpers.WasAnyPropertyModifiedOrDeleted(target.ObjVer, target.Properties, propertyValues))
-                    objectsForCreation.Add(new ObjectForCreation(createNewObject.ObjectType.ID, propertyValues,
-                        null, false));
+                if (ObjectHelpers.WasAnyPropertyModifiedOrDeleted(target.ObjVer, target.Properties, propertyValues, null))
+                    objectsForCreation.Add(new ObjectForCreation(createNewObject.ObjectType.ID, propertyValues));
                 else
                 {
                     if (!ObjectHelpers.WasAnyPropertyModifiedOrDeleted(target.ObjVer, target.Properties,
-                            propertyValues))
+                            propertyValues, null))
                         if (toUpdate.Any() || toAdd.Any())
                             objectsForCreation.Add(new ObjectForCreation(createNewObject.ObjectType.ID, propertyValues,
-                                toAdd, false));
+                                toAdd.ToSourceObjectFiles()));
                 }
             }
         }
@@ -617,9 +616,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
                     // A new object is added only when its values differ from the target's current
                     // properties. The class value is always added, so this normally holds.
                     if (ObjectHelpers.WasAnyPropertyModifiedOrDeleted(target.ObjVer, target.Properties,
-                            propertyValues))
-                        objectsForCreation.Add(new ObjectForCreation(createNewObject.ObjectType.ID, propertyValues,
-                            null, false));
+                            propertyValues, null))
+                        objectsForCreation.Add(new ObjectForCreation(createNewObject.ObjectType.ID, propertyValues));
                 }
             }
         }
@@ -663,7 +661,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
                 // UpdateFile replaces the existing file's content with a new version. Otherwise
                 // the file is added as an extra file.
                 if (file.UpdateFile) // create new version of file
-                    filesToUpdate.Add(new ObjectFileForUpdate(filename, suggestion.FileExtension, fileStream));
+                    filesToUpdate.Add(new ObjectFileForUpdate(new ObjectFile { Title = filename, Extension = suggestion.FileExtension }, fileStream));
                 else
                     filesToAdd.Add(new ObjectFileToAdd(fileStream, filename, suggestion.FileExtension));
             }
