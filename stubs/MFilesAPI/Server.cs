@@ -61,7 +61,7 @@ namespace MFilesAPI
         public string Name { get; set; } = "";
         public string GUID { get; set; } = "";
         public string ServerAddress { get; set; } = "";
-        public Vault LogIn() => vault ?? throw Err.Fail("The vault " + Name + " is not available.");
+        public Vault LogIn() => LogInAsConnectedUser(vault ?? throw Err.Fail("The vault " + Name + " is not available."));
         public Vault LogInAsUser(MFAuthType authType, string userName = null, string password = null, string domain = null) => LogIn();
         public Vault LogInEx(bool allowUI = false, string reason = null) => LogIn();
     }
@@ -114,11 +114,12 @@ namespace MFilesAPI
             if (!servers.ContainsKey(networkAddress)) servers[networkAddress] = new ServerRegistryEntry { NetworkAddress = networkAddress };
         }
 
-        private MFServerConnection Connect(string networkAddress)
+        private MFServerConnection Connect(string networkAddress, MFAuthType authType, object userName, object password, object domain)
         {
             var address = string.IsNullOrWhiteSpace(networkAddress) ? "localhost" : networkAddress.Trim();
             if (!servers.TryGetValue(address, out var s))
                 throw Err.Fail("Cannot connect to the M-Files server \"" + address + "\": the server is unknown or not reachable.");
+            Authenticate(s, authType, userName, password, domain);
             connected = s;
             return MFServerConnection.MFServerConnectionAuthenticated;
         }
@@ -126,23 +127,23 @@ namespace MFilesAPI
         private ServerRegistryEntry Server => connected ?? throw Err.Fail("Not connected to an M-Files server.");
 
         public MFServerConnection Connect(MFAuthType authType = MFAuthType.MFAuthTypeLoggedOnWindowsUser, object userName = null, object password = null, object domain = null, object protocolSequence = null, object networkAddress = null, object endpoint = null, object localComputerName = null, bool allowAnonymousConnection = false)
-            => Connect(networkAddress as string);
+            => Connect(networkAddress as string, authType, userName, password, domain);
 
         public MFServerConnection ConnectEx(object timeZone, MFAuthType authType = MFAuthType.MFAuthTypeLoggedOnWindowsUser, object userName = null, object password = null, object domain = null, object spn = null, object protocolSequence = null, object networkAddress = null, object endpoint = null, object localComputerName = null, bool allowAnonymousConnection = false)
-            => Connect(networkAddress as string);
+            => Connect(networkAddress as string, authType, userName, password, domain);
 
         public MFServerConnection ConnectEx3(object timeZone, MFAuthType authType = MFAuthType.MFAuthTypeLoggedOnWindowsUser, object userName = null, object password = null, object domain = null, object spn = null, object protocolSequence = null, object networkAddress = null, object endpoint = null, bool encryptedConnection = false, object localComputerName = null, bool allowAnonymousConnection = false)
-            => Connect(networkAddress as string);
+            => Connect(networkAddress as string, authType, userName, password, domain);
 
         public MFServerConnection ConnectAdministrative(object timeZone = null, MFAuthType authType = MFAuthType.MFAuthTypeLoggedOnWindowsUser, object userName = null, object password = null, object domain = null, object protocolSequence = null, object networkAddress = null, object endpoint = null, object localComputerName = null)
-            => Connect(networkAddress as string);
+            => Connect(networkAddress as string, authType, userName, password, domain);
 
         public MFServerConnection ConnectAdministrativeEx(object timeZone = null, MFAuthType authType = MFAuthType.MFAuthTypeLoggedOnWindowsUser, object userName = null, object password = null, object domain = null, object spn = null, object protocolSequence = null, object networkAddress = null, object endpoint = null, bool encryptedConnection = false, object localComputerName = null)
-            => Connect(networkAddress as string);
+            => Connect(networkAddress as string, authType, userName, password, domain);
 
         public void Disconnect() => connected = null;
 
-        private VaultOnServer ToVaultOnServer(Vault v) => new VaultOnServer { vault = v, Name = v.Name, GUID = v.GetGUID(), ServerAddress = Server.NetworkAddress };
+        private VaultOnServer ToVaultOnServer(Vault v) => WithLogin(new VaultOnServer { vault = v, Name = v.Name, GUID = v.GetGUID(), ServerAddress = Server.NetworkAddress });
 
         public VaultsOnServer GetVaults() { var r = new VaultsOnServer(); foreach (var v in Server.Vaults) r.Add(-1, ToVaultOnServer(v)); return r; }
         public VaultsOnServer GetOnlineVaults() => GetVaults();

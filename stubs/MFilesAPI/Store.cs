@@ -81,7 +81,7 @@ namespace MFilesAPI
         private readonly Dictionary<int, int> nextObjectId = new Dictionary<int, int>();
         private int nextFileId = 1;
 
-        public const int ClassesList = 1, WorkflowsList = 7, StatesList = 8, TransitionsList = 17, GroupsList = 15, UsersList = 16;
+        public const int ClassesList = 1, VersionLabelsList = 3, WorkflowsList = 7, StatesList = 8, TransitionsList = 17, GroupsList = 15, UsersList = 16;
 
         public static string Key(int type, int id) => type + ":" + id;
 
@@ -109,6 +109,7 @@ namespace MFilesAPI
             Type(TransitionsList, "State transition", "State transitions", false);
             Type(GroupsList, "User group", "User groups", false);
             Type(UsersList, "User", "Users", false);
+            Type(VersionLabelsList, "Version label", "Version labels", false);
 
             void Prop(int id, string name, MFDataType dt, int valueList = 0) =>
                 PropertyDefs[id] = new PropertyDefAdmin { PropertyDef = new PropertyDef { ID = id, Name = name, DataType = dt, BasedOnValueList = valueList > 0 || dt == MFDataType.MFDatatypeLookup || dt == MFDataType.MFDatatypeMultiSelectLookup, ValueList = valueList, Predefined = true } };
@@ -118,7 +119,7 @@ namespace MFilesAPI
             Prop(22, "Single file", MFDataType.MFDatatypeBoolean);
             Prop(23, "Last modified by", MFDataType.MFDatatypeLookup, UsersList);
             Prop(25, "Created by", MFDataType.MFDatatypeLookup, UsersList);
-            Prop(29, "Version label", MFDataType.MFDatatypeText);
+            Prop(29, "Version label", MFDataType.MFDatatypeMultiSelectLookup, VersionLabelsList);
             Prop(33, "Comment", MFDataType.MFDatatypeMultiLineText);
             Prop(37, "Is template", MFDataType.MFDatatypeBoolean);
             Prop(38, "Workflow", MFDataType.MFDatatypeLookup, WorkflowsList);

@@ -248,10 +248,15 @@ namespace Fenleno.ExtensionKit.Tests
             {
                 ParagraphObjectsSearch = rule.ExportData.ObjectsForExport.Search, ParagraphTitle = "Item %TITLE%", BuiltInStyle = StyleIdentifier.Heading1,
                 ParagraphContentObjects = new[] { new ParagraphContentObjects { ParagraphContentType = ParagraphContentType.Paragraph,
-                    ParagraphFormatSettings = new ParagraphFormatSettings { ParagraphText = $"In stock: %PROPERTY_{_amount}%" } } }
+                    ParagraphFormatSettings = new ParagraphFormatSettings { ParagraphText = $"In stock: %PROPERTY_{_amount}%" } },
+                    // a table of the items with the paragraph item's amount or more
+                    new ParagraphContentObjects { ParagraphContentType = ParagraphContentType.Table, TableFormatSettings = new WordTableFormatExt { IncludeHeader = false, ExportTableData = new ExportDataExt {
+                        PropertiesForExport = rule.ExportData.PropertiesForExport, ObjectsForExport = new[] { new SearchExt { PropertyConditions = new[] { new ExtendedPropertyCondition {
+                            Property = new MFIdentifier(_amount), OperatorDropdown = "MFConditionTypeGreaterThanOrEqual", DynamicValuesFrom = ValueFromExtended.ParagraphObject,
+                            Value = new TypedValueSetter { Mode = TypedValueSettingMode.CalculatedValue, DynamicValue = $"%PROPERTY_{_amount}%" } } } } } } } } }
             } } };
             Run(Module(rule), source);
-            Assert.Equal("Item Bolt|In stock: 12|Item Nut|In stock: 30|Item Washer|In stock: 7", DocxText(File.ReadAllBytes(DiskFile(source, "docx"))));
+            Assert.Equal("Item Bolt|In stock: 12|Bolt|12|Nut|30|Item Nut|In stock: 30|Nut|30|Item Washer|In stock: 7|Bolt|12|Nut|30|Washer|7|", DocxText(File.ReadAllBytes(DiskFile(source, "docx"))));
         }
 
         [Fact]

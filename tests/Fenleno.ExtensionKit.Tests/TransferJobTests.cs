@@ -29,6 +29,7 @@ namespace Fenleno.ExtensionKit.Tests
 {
     // Part 003 on 022/023: data transfer rules run as the scheduler runs them (no trigger object) behind the closed
     // licence gate, entered at ExecuteAndCommit (the module's own execution path, which does not look at the status).
+    [Collection("VaultHost")]
     public class TransferJobTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "transfer-" + Guid.NewGuid().ToString("N"));
@@ -184,6 +185,31 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.Equal(new[] { "scan-1: one", "scan-2: two" }, OfClass(vault, archived).Select(o => FileText(vault, o)).OrderBy(t => t));
             Assert.Empty(Directory.GetFiles(folder));
         }
+
+        [Fact]
+        public void AScheduledRuleWithoutSourceObjectsRunsThroughTheApplication()
+        {
+            // The scheduler's path: no source objects found, so the rule goes once through the application's
+            // ExecuteAndCommit extension method, hosted by stubs/VaultHost.
+            var folder = Path.Combine(_dir, "scheduled");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "scan.txt"), "scheduled");
+            var import = new DataTransferRule { Name = "Scheduled files", Enabled = true, DataTransferMode = DataTransferMode.Import, Import = new Import {
+                TransportType = TransportType.FileShare, Folder = folder, ImportType = TransferType.Files, FolderStructure = DataTransferFolderStructure.Flat,
+                ImportFileAsObjType = new MFIdentifier(0), ImportFileAsObjClass = new MFIdentifier(1), DeleteAfterImport = true } };
+            var config = new Fenleno.ExtensionKit.VAF.Config.Configuration { DataTransfer = new TransferConfiguration { Enabled = true,
+                RuleGroups = new List<DataTransferRuleGroup> { new DataTransferRuleGroup { Name = "G", Enabled = true, Rules = new List<DataTransferRule> { import } } } } };
+            var host = new Fenleno.VaultHost.Host(new StringWriter());
+            Assert.Equal(0, host.Run(File.ReadAllText(Path.Combine(FindExamples(), "vault.json")), Newtonsoft.Json.JsonConvert.SerializeObject(config), "[]"));
+
+            Fenleno.ExtensionKit.VAF.VaultApplication.DataTransferModule.ExecuteRuleOnDemand(import, host.Vault);
+
+            Assert.Equal(new[] { "scan: scheduled" }, OfClass(host.Vault, 1).Where(o => o.Title == "scan").Select(o => FileText(host.Vault, o)));
+            Assert.Empty(Directory.GetFiles(folder));
+        }
+
+        private static string FindExamples([System.Runtime.CompilerServices.CallerFilePath] string here = "")
+            => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "examples"));
 
         [Fact]
         public void DuplicateDetectionSkipsTheSecondImportOfTheSameObjects()

@@ -6,6 +6,7 @@ namespace Fenleno.ExtensionKit.Tests
 {
     // Part 007 through the host: install and start VaultApplication, apply the example configuration,
     // raise an object-created event and render the dashboard; the licence stays refused.
+    [Collection("VaultHost")]
     public class VaultHostTests
     {
         private static string Example(string name) => File.ReadAllText(Path.Combine(FindRoot(), "examples", name));

@@ -292,22 +292,4 @@ public class WordJobTests : IDisposable
     }
 
     #endregion
-
-    [Fact]
-    public void ProbeOthers()
-    {
-        var cfg = new NLog.Config.LoggingConfiguration(); cfg.AddRule(NLog.LogLevel.Warn, NLog.LogLevel.Fatal, new NLog.Targets.ConsoleTarget("c") { Layout = "LOG ${level} ${logger} ${message} ${exception:format=tostring}" }); NLog.LogManager.Configuration = cfg;
-        var letter = Create("Letter", 0, new (int, string)[0], ("letter.docx", Docx("Old header", P("Body"), Bookmark("Terms", "old terms"))), ("template.docx", Docx("Company header", P("T"), Bookmark("Std", "Standard terms apply"))));
-        var co = _vault.ObjectOperations.CheckOut(letter.ObjID);
-        _vault.ObjectPropertyOperations.SetProperty(co.ObjVer, Value(0, MFDataType.MFDatatypeText, "Letter (rev 2)"));
-        _vault.ObjectOperations.CheckIn(co.ObjVer);
-        var tpl = new Template { TemplateType = TemplateType.Source, TemplateFilenameWildcard = "template.docx" };
-        Write(letter, new WordWriterFileActionConfig { Action = FileActionType.CopyContentFromBookmark,
-            CopyContentFromBookmark = new CopyContentFromBookmarkSettingsConfig { CopyContentFromBookmarks = new[] { new Modules.WordWriter.Config.CopyContentFromBookmarks.CopyContentFromBookmarkActionConfig { Template = tpl,
-                CopyContentFromBookmarkConfig = new List<Modules.WordWriter.Config.CopyContentFromBookmarks.CopyContentFromBookmarkConfig> { new Modules.WordWriter.Config.CopyContentFromBookmarks.CopyContentFromBookmarkConfig { WordBookmark = "Std", TargetWordBookmark = "Terms", BookmarkContentDestination = Modules.WordWriter.Enums.BookmarkContentDestination.ExistingBookmark } } } } } }, "letter.docx");
-        using (var doc = Read(letter, "letter")) System.Console.WriteLine("COPY: " + doc.MainDocumentPart.Document.Body.InnerText + " v" + Latest(letter).ObjVer.Version);
-        Write(letter, new WordWriterFileActionConfig { Action = FileActionType.ApplyFullTemplate,
-            ApplyFullTemplate = new ApplyFullTemplateSettingsConfig { ApplyFullTemplate = new[] { new Modules.WordWriter.Config.ApplyFullTemplate.ApplyFullTemplateActionConfig { Template = tpl } } } }, "letter.docx");
-        using (var doc = Read(letter, "letter")) System.Console.WriteLine("FULL: " + doc.MainDocumentPart.Document.Body.InnerText + " H:" + string.Concat(doc.MainDocumentPart.HeaderParts.Select(h => h.Header.InnerText)) + " v" + Latest(letter).ObjVer.Version);
-    }
 }

@@ -221,8 +221,9 @@ namespace MFiles.VAF.Common
         /// <summary>Writes all (working-copy) properties to the vault.</summary>
         public void SaveProperties(PropertyValues props = null)
         {
-            var toSave = props ?? Properties;
-            var r = Vault.ObjectPropertyOperations.SetAllProperties(ObjVer, true, toSave);
+            // Given values are set over the object's current ones (the rest stay); none given saves the working set.
+            if (props != null) foreach (PropertyValue pv in props) SetProperty(pv);
+            var r = Vault.ObjectPropertyOperations.SetAllProperties(ObjVer, true, Properties);
             Accept(r);
         }
         /// <summary>Sets one property in the vault at once.</summary>

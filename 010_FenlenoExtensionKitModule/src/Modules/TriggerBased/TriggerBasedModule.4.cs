@@ -83,7 +83,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 			{
 				using var voperation = new Operation(a, $"Rule execution", LogLevel.Debug, LogLevel.Trace);
 
-				var operationResult = RunExecuteAndCommitExtMethod(rule, permanentVault, ExecutionContext.FromEvent, out string? error);
+				var operationResult = RunExecuteAndCommitExtMethod(rule, permanentVault, ExecutionContext.MFiles, out string? error);
 				if (operationResult?.OperationResult == OperationResult.Failed)
 				{
 					a.Warn("Rule execution {RuleExecutionResult}. {RuleExecutionError}", operationResult, error);
