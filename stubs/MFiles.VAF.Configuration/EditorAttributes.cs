@@ -157,12 +157,14 @@ namespace MFiles.VAF.Configuration
 	/// <summary>Modes a TypedValueSetter may be set in.</summary>
 	public enum TypedValueSettingMode
 	{
-		Default = 0, Empty, Clear, Null, AlwaysToNull, Static, StaticValue, Constant, Literal, Fixed, Value, SelectValue,
-		TextInput, Guid, DateAndTime, Dynamic, DynamicValue, DynamicExpression, DynamicExpressionOrValue, DynamicProperty,
-		StaticExpression, Expression, Calculated, CalculatedValue, ValueFromProperty, PropertyValue, AssociatedProperty,
+		Default = 0, Empty, Clear, Null, AlwaysToNull, Static, StaticValue = Static, Constant, Literal, Fixed, Value, SelectValue,
+		TextInput, Guid, DateAndTime, Dynamic, DynamicValue = Dynamic, DynamicExpression, DynamicExpressionOrValue, DynamicProperty,
+		StaticExpression, Expression, Calculated, ValueFromProperty, PropertyValue, AssociatedProperty,
 		MetadataCardPropertyValue, DisplayValue, ConfigurationParameter, PreDefinedValue, SettingListSelection, SettingListValue,
 		SettingStaticValue, ValueList, Append, AlwaysOverwrite, Overridden, CreateEmptyTypedValue, CreateStaticTypedValue,
-		CreateDynamicTypedValue
+		CreateDynamicTypedValue,
+		// One mode under the names the two generations of the callers use.
+		CalculatedValue = Dynamic
 	}
 
 	/// <summary>Editor of a TypedValueSetter.</summary>

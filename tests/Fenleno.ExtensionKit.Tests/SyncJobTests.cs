@@ -47,17 +47,8 @@ namespace Fenleno.ExtensionKit.Tests
 
         private static int Prop(Vault vault, string name, MFDataType type = MFDataType.MFDatatypeText)
         {
-            var pd = new PropertyDefAdmin();
-            pd.PropertyDef.Name = name;
-            pd.PropertyDef.DataType = type;
+            var pd = new PropertyDefAdmin { PropertyDef = { Name = name, DataType = type } };
             return vault.PropertyDefOperations.AddPropertyDefAdmin(pd).PropertyDef.ID;
-        }
-
-        private static void Set(PropertyValues props, int pd, MFDataType type, object value)
-        {
-            var pv = new PropertyValue { PropertyDef = pd };
-            pv.TypedValue.SetValue(type, value);
-            props.Add(-1, pv);
         }
 
         private SourceObjectFiles Files(params (string name, string text)[] files)
@@ -75,9 +66,12 @@ namespace Fenleno.ExtensionKit.Tests
         private static ObjVerEx Create(Vault vault, int cls, string title, int textPd, string text, SourceObjectFiles files)
         {
             var props = new PropertyValues();
-            Set(props, 100, MFDataType.MFDatatypeLookup, cls);
-            Set(props, 0, MFDataType.MFDatatypeText, title);
-            Set(props, textPd, MFDataType.MFDatatypeText, text);
+            foreach (var (pd, type, value) in new (int, MFDataType, object)[] { (100, MFDataType.MFDatatypeLookup, cls), (0, MFDataType.MFDatatypeText, title), (textPd, MFDataType.MFDatatypeText, text) })
+            {
+                var pv = new PropertyValue { PropertyDef = pd };
+                pv.TypedValue.SetValue(type, value);
+                props.Add(-1, pv);
+            }
             return new ObjVerEx(vault, vault.ObjectOperations.CreateNewObjectEx(0, props, files, files.Count == 1, true));
         }
 
@@ -93,13 +87,12 @@ namespace Fenleno.ExtensionKit.Tests
 
         private static TargetVaultStructureItem Named(string name) => new TargetVaultStructureItem { Name = name };
 
-        // The remote object of the same code as the source object.
         private TargetVaultPropertyCondition[] SameCode() => new[] { new TargetVaultPropertyCondition { Property = Named("Contract code"), Value = $"%PROPERTY_{code}%" } };
 
-        private VaultToVaultSyncRule Rule(VaultToVaultAction action, string user = "sync", string password = "s3cret", string vaultName = null) => new VaultToVaultSyncRule
+        private VaultToVaultSyncRule Rule(VaultToVaultAction action) => new VaultToVaultSyncRule
         {
             Name = action + " rule", Enabled = true, Trigger = Trigger.ObjectCreated, Action = action,
-            VaultConnection = new VaultConnection { VaultName = vaultName ?? remote.Name, LoginType = LoginType.MFiles, Username = user, Password = password, NetworkAddress = "127.0.0.1", Port = 2266 }
+            VaultConnection = new VaultConnection { VaultName = remote.Name, LoginType = LoginType.MFiles, Username = "sync", Password = "s3cret", NetworkAddress = "127.0.0.1", Port = 2266 }
         };
 
         private VaultToVaultSyncModule Module(VaultToVaultSyncRule rule) => new VaultToVaultSyncModule(null, new SyncConfiguration
@@ -165,8 +158,7 @@ namespace Fenleno.ExtensionKit.Tests
             var updated = Latest(remote, target.ObjID);
             Assert.Equal("Signed Order 8", Text(updated, rStatus));
             Assert.Equal("annex=annex text,contract=v2 text,note=remote note", FileTexts(remote, updated));
-            Assert.Equal(2, Contracts().Count);
-            Assert.Equal("other", FileTexts(remote, Contracts().Single(c => c.ObjID.ID != target.ObjID.ID)).Split('=')[1]);
+            Assert.Equal("contract=other", FileTexts(remote, Contracts().Single(c => c.ObjID.ID != target.ObjID.ID)));
 
             // Replace: the target's files become the source's files.
             rule.UpdateObjectAction.FileUpdateBehavior = FileUpdateBehavior.Replace;
@@ -223,7 +215,7 @@ namespace Fenleno.ExtensionKit.Tests
             foreach (var (rule, message) in new[]
             {
                 (CreateRule().With(r => r.VaultConnection.Password = "wrong"), "wrong user name or password"),
-                (CreateRule().With(r => r.VaultConnection.Username = "stranger").With(r => r.VaultConnection.Password = "pw"), "is not a user of the vault"),
+                (CreateRule().With(r => { r.VaultConnection.Username = "stranger"; r.VaultConnection.Password = "pw"; }), "is not a user of the vault"),
                 (CreateRule().With(r => r.VaultConnection.VaultName = "No such vault"), "No such vault"),
                 (CreateRule().With(r => r.VaultConnection.NetworkAddress = "mfiles.example.invalid"), "mfiles.example.invalid")
             })

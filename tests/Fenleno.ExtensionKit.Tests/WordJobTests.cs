@@ -267,11 +267,6 @@ public class WordJobTests : IDisposable
     public void ReplaceHeaderFooterReachesRunActionAndAnActionWithoutTypeIsRejected()
     {
         var letter = Create("Letter", 0, new (int, string)[0], ("letter.docx", Docx("Old header", P("Body"))), ("template.docx", Docx("Company header", P("T"))));
-        // A second version (title changed): the stand-in's ObjVerEx.CanModify is true for a checked-in version, so the
-        // template lookup (ObjectHelpers.FetchObjectFile) reads the version before the latest one.
-        var checkedOut = _vault.ObjectOperations.CheckOut(letter.ObjID);
-        _vault.ObjectPropertyOperations.SetProperty(checkedOut.ObjVer, Value(0, MFDataType.MFDatatypeText, "Letter (rev 2)"));
-        _vault.ObjectOperations.CheckIn(checkedOut.ObjVer);
         Assert.True(Write(letter, new WordWriterFileActionConfig
         {
             Action = FileActionType.ReplaceHeaderFooter,

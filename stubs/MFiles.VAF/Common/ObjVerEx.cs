@@ -78,8 +78,8 @@ namespace MFiles.VAF.Common
         }
         public bool IsCheckedOut => Info?.ObjectCheckedOut ?? false;
         public bool IsFirstVersion => Version <= 1;
-        /// <summary>True when the current user could change the object (not deleted, not checked out to someone else).</summary>
-        public bool CanModify => !IsDeleted && (!(Info?.ObjectCheckedOut ?? false) || Info.CheckedOutTo == Vault.CurrentLoggedInUserID);
+        /// <summary>True when this is the version checked out to the current user (the one that can be changed).</summary>
+        public bool CanModify => !IsDeleted && IsCheckedOut && Info.CheckedOutTo == Vault.CurrentLoggedInUserID && ObjVer.Version > Info.LatestCheckedInVersionNumber;
         public ObjID OriginalObjID => ObjID;
         public bool IsInitialized() => Vault != null && ObjVer != null;
         public static ObjVerEx Latest(Vault vault, ObjID objID) => objID == null ? null : new ObjVerEx(vault, vault.ObjectOperations.GetLatestObjVer(objID, true));

@@ -96,12 +96,12 @@ namespace Fenleno.ExtensionKit.VAF.Config.ExtendedObjectTemplates
 				}
 				else
 				{
-					Log.Verbose("Object {Obj} matches rule type: {ObjMatchesRuleType}.", obj.UniqueObjectID(), false);
+					Log.Verbose("Object {Obj} matches rule type: {ObjMatchesRuleType}.", obj.TryGetObjIDString(), false);
 					return false;
 				}
 
 
-					Log.Verbose("Object {Obj} has reference to original template: {ObjHasTemplateRef}.", obj.UniqueObjectID(), hasOriginalTemplateReferenceProperty);
+					Log.Verbose("Object {Obj} has reference to original template: {ObjHasTemplateRef}.", obj.TryGetObjIDString(), hasOriginalTemplateReferenceProperty);
 				return hasOriginalTemplateReferenceProperty;
 			}
 		}

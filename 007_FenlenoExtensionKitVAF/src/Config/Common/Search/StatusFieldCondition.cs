@@ -136,7 +136,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Search
             {
                 // obj is only dereferenced here, so a null obj surfaces as a failure while
                 // building the error message.
-                throw new Exception($"Error creating search {Field} condition referencing object {obj.UniqueObjectID()}.", ex);
+                throw new Exception($"Error creating search {Field} condition referencing object {obj.TryGetObjIDString()}.", ex);
             }
         }
 

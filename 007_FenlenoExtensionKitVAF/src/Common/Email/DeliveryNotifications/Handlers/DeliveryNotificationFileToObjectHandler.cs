@@ -33,7 +33,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email.DeliveryNotifications.Handlers
             Log.Information(
                             "Delivery notification {DeliveryNotification} added to object {Obj}.",
                             message.Subject,
-                            obj.UniqueObjectID());
+                            obj.TryGetObjIDString());
         }
 
         private void AddDeliveryNotificationToObject(ObjVerEx obj, MimeMessage message, int? notificationForVersion = null)
@@ -65,7 +65,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email.DeliveryNotifications.Handlers
             }
             catch (Exception e)
             {
-                Log.Warning(e, "Error adding delivery notification {DeliveryNotification} to object {Obj}.", message.Subject, obj.UniqueObjectID());
+                Log.Warning(e, "Error adding delivery notification {DeliveryNotification} to object {Obj}.", message.Subject, obj.TryGetObjIDString());
             }
         }
 
