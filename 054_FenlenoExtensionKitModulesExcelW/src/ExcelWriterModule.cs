@@ -11,6 +11,7 @@ using System.Linq;
 using Fenleno.ExcelIntegration.Core;
 using Fenleno.ExcelIntegration.Excel;
 using Fenleno.ExtensionKit.Common.Config.Common;
+using Fenleno.ExtensionKit.Common.Config.Common.Enums;
 using Fenleno.ExtensionKit.Common.Config.Common.PropertySetters;
 using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 using Fenleno.ExtensionKit.Common.Constants;
@@ -116,7 +117,6 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
             }
         }
         #endregion
-#if false // RunActions/CheckIn belong to a FileBasedModule generation (RunActions, AddStaticProperties, SetModifiedBy, ExecuteSingleAction) that 010 does not have; the module runs through RunAction like the Word writer
         /// <summary>
         /// Runs every enabled action against each target and collects their modified files in
         /// filesForUpdate. Each target then gets one check-in, so all of its file changes and
@@ -124,6 +124,8 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
         /// </summary>
         protected override bool RunActions(FileBasedRule rule, List<FileActionConfig> actions, ObjID objID, Vault vault, List<ObjID> targetIDs, List<ObjVerEx> targetObjs, ObjVerEx vaultSearch)
         {
+            // MultiVersion (the default): each action through RunAction, one version each.
+            if ((rule as ExcelWriterRule)?.ActionExecutionMode != ActionExecutionMode.SingleVersion) return base.RunActions(rule, actions, objID, vault, targetIDs, targetObjs, vaultSearch);
             var anyActionFailed = false;
             using (var operation = new Operation(Log, $"Executing ExcelWriterModule.RunActions for rule {rule?.Name}", LogLevel.Info,
                 TraceActivity.ActivitySource, TraceActivity.InternalOperations))
@@ -148,12 +150,12 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
                             {
                                 if (actionSettings != null)
                                 {
-                                    var sourceFilenameWildcards = rule?.GetFilenameWildcards(targetObj) ?? ["*"];
+                                    var sourceFilenameWildcards = (rule as ExcelWriterRule)?.GetFilenameWildcards(targetObj) ?? ["*"];
                                     var targetFilenameWildcards = (action as ExcelWriterFileActionConfig)?.GetTargetFilenameWildcards(targetObj) ?? ["*"];
                                     // Each action appends to the shared filesForUpdate instead of
                                     // checking in by itself. An action may therefore see files
                                     // already changed by an earlier action on the same target.
-                                    ExcelFileActionFactory.CreateAction(rule, action, actionSettings, Config, sourceFilenameWildcards, targetFilenameWildcards).ExecuteSingleAction(rule, targetObjId, vault, rule?.ApplyChangesTo ?? CopyModeExt.SourceObject,
+                                    ExcelFileActionFactory.CreateAction(rule, action, actionSettings, Config, sourceFilenameWildcards, targetFilenameWildcards).ExecuteSingleAction(rule, targetObjId, vault, (rule as ExcelWriterRule)?.ApplyChangesTo ?? CopyModeExt.SourceObject,
                                         filesForUpdate, Name, objID);
                                 }
                             }
@@ -211,7 +213,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
                 }
 
                 //Then re-apply the property values (which will update the default values with any placeholders applied)
-                if (rule.SetProperties != null && rule.SetProperties.Any())
+                if ((rule as ExcelWriterRule)?.SetProperties != null && (rule as ExcelWriterRule).SetProperties.Any())
                 {
                     // The false argument is passed through to AddStaticProperties unchanged. The
                     // trigger object and search result let placeholders resolve against them.
@@ -252,7 +254,6 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
             }
         }
 
-#endif
         /// <summary>
         /// Returns the object to write into. For ToSelf that is the trigger itself. Otherwise it is
         /// the first search result that also passes the target's filter conditions. Returns null

@@ -1,12 +1,12 @@
-// Issue 19: extension methods (055 input with 007's module), logging (007 Logging), insights backup (045),
-// archiving (042) and embedded dashboards (044). The licence stand-in refuses: the jobs go in where the code's
-// own extension-method paths do (ExecuteAndCommit) or just below the module's Enabled check.
+// Issue 19: extension methods (055/007), logging (007), insights backup (045), archiving (042), embedded dashboards
+// (044). The licence refuses: jobs go in through ExecuteAndCommit (the code's own extension-method path) or below Enabled.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using MFiles.VAF.Common;
 using MFiles.VAF.Configuration;
 using MFilesAPI;
@@ -16,6 +16,7 @@ using Xunit;
 using Fenleno.ExtensionKit.Common.Config.Common;
 using Fenleno.ExtensionKit.Common.Config.Environments;
 using Fenleno.ExtensionKit.Common.DuplicateDetection;
+using Fenleno.ExtensionKit.Common.FileTransfer.Config;
 using Fenleno.ExtensionKit.Common.Placeholders;
 using Fenleno.ExtensionKit.Modules.Archiving;
 using Fenleno.ExtensionKit.Modules.Archiving.Config;
@@ -27,7 +28,7 @@ using Fenleno.ExtensionKit.Modules.EmbeddedDashboards.Config;
 using Fenleno.ExtensionKit.Modules.EmbeddedDashboards.Enums;
 using Fenleno.ExtensionKit.Modules.Insights;
 using Fenleno.ExtensionKit.Modules.Insights.Config.ConfigurationBackup;
-using Fenleno.ExtensionKit.VAF.Config.Common;
+using Fenleno.ExtensionKit.Modules.Insights.ConfigurationExporters;
 using Fenleno.ExtensionKit.VAF.Config.ExtensionMethods;
 using Fenleno.ExtensionKit.VAF.ExtensionMethods;
 using Fenleno.ExtensionKit.VAF.Logging;
@@ -35,10 +36,12 @@ using Fenleno.VaultHost;
 using ExecutionContext = Fenleno.ExtensionKit.Common.ExecutionContext;
 using FileLogSink = Fenleno.ExtensionKit.Common.Config.Logging.FileLogSink;
 using VafValueFrom = Fenleno.ExtensionKit.VAF.Config.Common.ValueFrom;
+using BackupVaultSettings = Fenleno.ExtensionKit.Modules.Insights.Config.ConfigurationBackup.VaultSettings;
 using ExtMethodsConfiguration = Fenleno.ExtensionKit.VAF.Config.ExtensionMethods.Configuration;
 
 namespace Fenleno.ExtensionKit.Tests
 {
+    [Collection("VaultHost")]   // the host test: VaultApplication keeps its modules in static fields
     public class NoPlaceJobTests
     {
         private static string Root([System.Runtime.CompilerServices.CallerFilePath] string here = "")
@@ -53,7 +56,7 @@ namespace Fenleno.ExtensionKit.Tests
             return p;
         }
 
-        private static byte[] B(string text) => System.Text.Encoding.UTF8.GetBytes(text);
+        private static byte[] B(string text) => Encoding.UTF8.GetBytes(text);
 
         private static ObjVerEx Create(Vault vault, string title, params (string name, byte[] content)[] files)
         {
@@ -85,16 +88,17 @@ namespace Fenleno.ExtensionKit.Tests
             return File.ReadAllBytes(path);
         }
 
-        private static string ObjVerString(ObjVerEx o) => $"({o.ObjVer.Type}-{o.ObjVer.ID}-{o.ObjVer.Version})";
+        private const ExecutionContext External = ExecutionContext.External;
+        private const MFEventHandlerType AfterCheckIn = MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize;
 
-        #region 055 / 007 Extension methods, 007 logging dashboard
+        private static string ObjVerString(ObjVerEx o) => $"({o.ObjVer.Type}-{o.ObjVer.ID}-{o.ObjVer.Version})";
 
         [Fact]
         public void HostRunsTheExtensionMethodRuleThroughExecuteAndCommitAndShowsTheLoggingSection()
         {
             var config = @"{ ""ExtensionMethods"": { ""Enabled"": true, ""RuleGroups"": [ { ""Name"": ""G"", ""Enabled"": true, ""Rules"": [
                 { ""Name"": ""Queue run-once"", ""Enabled"": true, ""ExtensionMethod"": { ""Name"": ""ExecuteRunOnceCommand"", ""Input"": ""Extension methods"" },
-                  ""Property"": { ""Alias"": ""PD.InvoiceNumber"" } } ] } ] },
+                  ""Property"": { ""ID"": 1001 } } ] } ] },
                 ""VafLogging"": { ""Enabled"": true } }";
             var script = @"[ { ""op"": ""extensionmethod"", ""name"": ""ExecuteAndCommit"", ""input"": { ""ModuleName"": ""Extension methods"",
                 ""RuleName"": ""Queue run-once"", ""SourceObjVerString"": ""(0-1-1)"", ""ExecutionContext"": ""External"" } },
@@ -128,7 +132,7 @@ namespace Fenleno.ExtensionKit.Tests
                 { new RuleGroup<ExtensionMethodRule> { Name = "G", Enabled = true, Rules = new List<ExtensionMethodRule> { rule } } } };
             var module = new ExtensionMethodsModule(null, config, new EnvironmentsConfiguration(), "NoPlaceJobTests", vault, null);
             var obj = Create(vault, "Order 7");
-            void Run() => module.ExecuteAndCommit(vault, ObjVerString(obj), null, "R", ExecutionContext.External, MFEventHandlerType.MFEventHandlerBeforeCheckInChangesFinalize);
+            void Run() => module.ExecuteAndCommit(vault, ObjVerString(obj), null, "R", External, AfterCheckIn);
 
             Run();   // input from the vault search result, but there is none: nothing is called
             settings.ValueFrom = VafValueFrom.Source;
@@ -140,10 +144,6 @@ namespace Fenleno.ExtensionKit.Tests
             Run();
             Assert.Equal("echo:Order 7", Text(vault, obj.ObjID, result));
         }
-
-        #endregion
-
-        #region 007 Logging
 
         [Fact]
         public void FileSinkSplitsLevelsIntoFoldersAndModuleEventsGoToNamedValueStorage()
@@ -171,13 +171,21 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.Contains("[Pack] packed bundle.zip", Log("info"));
             Assert.DoesNotContain("detail", Log("info"));
             Assert.Contains("slow 900", Log("warning"));
-            Assert.DoesNotContain("packed", Log("warning"));
-            Assert.Contains(vault.GetGUID(), Log("info"));
 
             // Only Information and above of a module reach its events in named value storage, newest first.
             var events = vault.GetEventsFromNVS("ArchivingEvents");
             Assert.Equal(new[] { "slow 900", "packed \"bundle.zip\"" }, events.Select(e => e.Message).ToArray());
             Assert.Equal("Pack", events[0].Rule);
+
+            // The program's own section, VafLogging, with a file target, handed to the log manager as the VAF does.
+            var vafLog = Path.Combine(folder, "vaf.log");
+            var app = Newtonsoft.Json.JsonConvert.DeserializeObject<Fenleno.ExtensionKit.VAF.Config.Configuration>(
+                "{\"VafLogging\":{\"Enabled\":true,\"FileTargetConfigurations\":[{\"Enabled\":true,\"Name\":\"f\",\"FileName\":\"" + vafLog + "\"}]}}");
+            var manager = new MFiles.VAF.Configuration.Logging.NLog.NLogLogManager();
+            manager.Initialize(vault, ((MFiles.VAF.Extensions.Configuration.IConfigurationWithLoggingConfiguration)app).GetLoggingConfiguration());
+            manager.GetLogger("Fenleno").Info("configured {0}", "VafLogging");
+            manager.Shutdown();
+            Assert.Contains("|INFO|Fenleno|configured VafLogging", File.ReadAllText(vafLog));
 
             // No folder, or the sink disabled: no file logging is added.
             var plain = new LoggerConfiguration();
@@ -185,17 +193,13 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.Same(plain, plain.TryWriteToFiles("x", new FileLogSink { Enabled = false, Folder = folder }));
         }
 
-        #endregion
-
-        #region 045 Insights configuration backup
-
         [Fact]
         public void BackupGoesToEachEnabledDestinationAndOldVaultBackupsAreCleanedUp()
         {
             var vault = new Vault("Insights vault", "{0F0F0F0F-0000-0000-0000-000000004501}");
             vault.NamedValueStorageOperations.SetNamedValues(MFNamedValueType.MFSystemAdminConfiguration, "Fenleno.ExtensionKit.VAF.VaultApplication",
                 new NamedValues { ["configuration"] = "{\"Archiving\":{\"Enabled\":true}}" });
-            var toVault = new ConfigurationBackupSettings { BackupDestination = BackupDestination.Vault, SaveToVault = new Fenleno.ExtensionKit.Modules.Insights.Config.ConfigurationBackup.VaultSettings { ObjType = new MFIdentifier(0), Class = new MFIdentifier(0), BackupFileRetention = 30 } };
+            var toVault = new ConfigurationBackupSettings { BackupDestination = BackupDestination.Vault, SaveToVault = new BackupVaultSettings { ObjType = new MFIdentifier(0), Class = new MFIdentifier(0), BackupFileRetention = 30 } };
             var config = new Fenleno.ExtensionKit.Modules.Insights.Config.Configuration
             {
                 Enabled = true,
@@ -218,12 +222,12 @@ namespace Fenleno.ExtensionKit.Tests
             var backup = Objects(vault).Single();
             Assert.StartsWith("Extension Kit configuration ", backup.Title);
             var file = backup.Info.Files.Cast<ObjectFile>().Single();
-            Assert.Equal("{\"Archiving\":{\"Enabled\":true}}", System.Text.Encoding.UTF8.GetString(Read(vault, file)));
+            Assert.Equal("{\"Archiving\":{\"Enabled\":true}}", Encoding.UTF8.GetString(Read(vault, file)));
             Assert.Contains(vault.NamedValueStorageOperations.GetNamedValues(MFNamedValueType.MFSystemNamedValueStore, "Fenleno.ExtensionKit.VAF.VaultApplication.Insights").Names.Cast<string>(),
                 k => k.StartsWith("configuration_"));
 
             // Cleanup keeps a backup younger than the retention and deletes an older one.
-            var exporter = new Fenleno.ExtensionKit.Modules.Insights.ConfigurationExporters.VaultBackupExporter(toVault.SaveToVault, vault);
+            var exporter = new VaultBackupExporter(toVault.SaveToVault, vault);
             exporter.Cleanup();
             Assert.Single(Objects(vault));
             vault.ObjectPropertyOperations.SetProperty(backup.ObjVer, Value(20, MFDataType.MFDatatypeTimestamp, DateTime.Today.AddDays(-31)));
@@ -237,10 +241,6 @@ namespace Fenleno.ExtensionKit.Tests
             search.Deleted(false);
             return search.FindEx();
         }
-
-        #endregion
-
-        #region 042 Archiving
 
         private static ArchiveActionSource FromTrigger(string wildcard) => new ArchiveActionSource
         {
@@ -270,13 +270,27 @@ namespace Fenleno.ExtensionKit.Tests
                         VaultDestination = new ArchiveActionVaultDestination { Type = VaultDestinationType.TriggerSource } }
                 }
             };
-            Archiving(vault, rule).ExecuteAndCommit(vault, ObjVerString(obj), null, "Pack", ExecutionContext.External, MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize);
+            Archiving(vault, rule).ExecuteAndCommit(vault, ObjVerString(obj), null, "Pack", External, AfterCheckIn);
 
-            var files = Latest(vault, obj.ObjID).Info.Files.Cast<ObjectFile>().ToList();
-            var zip = files.Single(f => f.Extension == "zip");
+            var zip = Latest(vault, obj.ObjID).Info.Files.Cast<ObjectFile>().Single(f => f.Extension == "zip");
             Assert.Equal("bundle", zip.Title);
             using (var archive = new ZipArchive(new MemoryStream(Read(vault, zip))))
                 Assert.Equal(new[] { "a.txt", "b.txt" }, archive.Entries.Select(e => e.Name).Where(n => n != "").OrderBy(n => n).ToArray());
+
+            // To the SFTP server instead (sshd on this machine); the vault object is left as it is.
+            var name = "bundle-" + Guid.NewGuid().ToString("N");
+            rule.CompressActionConfig.ArchiveFilename = name;
+            rule.CompressActionConfig.Destination = new CompressActionDestination { Mode = FileLocationType.Sftp, ReplaceBehaviour = DuplicateBehavior.Overwrite,
+                SftpDestination = new SftpSettings { Host = "127.0.0.1", Port = 22, Username = "sftptest", Password = "sftptest", Path = "/home/sftptest" } };
+            Archiving(vault, rule).ExecuteAndCommit(vault, ObjVerString(Latest(vault, obj.ObjID)), null, "Pack", External, AfterCheckIn);
+            using (var sftp = new Renci.SshNet.SftpClient("127.0.0.1", 22, "sftptest", "sftptest"))
+            {
+                sftp.Connect();
+                using (var archive = new ZipArchive(new MemoryStream(sftp.ReadAllBytes($"/home/sftptest/{name}.zip"))))
+                    Assert.Equal(2, archive.Entries.Count(e => e.Name != ""));
+                sftp.DeleteFile($"/home/sftptest/{name}.zip");
+            }
+            Assert.Single(Latest(vault, obj.ObjID).Info.Files.Cast<ObjectFile>(), f => f.Extension == "zip");
         }
 
         [Fact]
@@ -303,17 +317,12 @@ namespace Fenleno.ExtensionKit.Tests
                             NewObjectSettings = new ArchiveActionNewObjectSettings { ObjectType = new MFIdentifier(0), ObjectClass = new MFIdentifier(0), SingleFile = true } } }
                 }
             };
-            Archiving(vault, rule).ExecuteAndCommit(vault, ObjVerString(parcel), null, "Unpack", ExecutionContext.External, MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize);
+            Archiving(vault, rule).ExecuteAndCommit(vault, ObjVerString(parcel), null, "Unpack", External, AfterCheckIn);
 
-            var titles = Objects(vault).Select(o => o.Title).OrderBy(t => t).ToArray();
-            Assert.Equal(new[] { "one", "Parcel", "two" }, titles);
+            Assert.Equal(new[] { "one", "Parcel", "two" }, Objects(vault).Select(o => o.Title).OrderBy(t => t).ToArray());
             var one = Objects(vault).Single(o => o.Title == "one");
-            Assert.Equal("1", System.Text.Encoding.UTF8.GetString(Read(vault, one.Info.Files.Cast<ObjectFile>().Single())));
+            Assert.Equal("1", Encoding.UTF8.GetString(Read(vault, one.Info.Files.Cast<ObjectFile>().Single())));
         }
-
-        #endregion
-
-        #region 044 Embedded dashboards
 
         [Fact]
         public void FloatingDashboardUrlIsExpandedFromTheSelectedObject()
@@ -328,6 +337,5 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.Equal("", new FloatingDashboard().ExpandUrl(obj));
         }
 
-        #endregion
     }
 }

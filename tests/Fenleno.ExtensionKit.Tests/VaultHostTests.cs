@@ -19,13 +19,15 @@ namespace Fenleno.ExtensionKit.Tests
         public void StartsTheApplicationAndRaisesEventsToIt()
         {
             var output = new StringWriter();
-            var script = "[{\"op\":\"verbose\",\"on\":true},{\"op\":\"create\",\"objectType\":0,\"class\":\"CL.Invoice\",\"title\":\"T\",\"properties\":{\"PD.Amount\":5.0}},{\"op\":\"dashboard\"}]";
+            var script = "[{\"op\":\"verbose\",\"on\":true},{\"op\":\"create\",\"objectType\":0,\"class\":\"CL.Invoice\",\"title\":\"T\",\"properties\":{\"PD.Amount\":5.0}},{\"op\":\"extensionmethod\",\"name\":\"ExecuteAndCommit\",\"input\":{\"ModuleName\":\"Property Operations\",\"RuleName\":\"Invoice number from title\",\"SourceObjVerString\":\"(0-1-1)\"}},{\"op\":\"objects\"},{\"op\":\"dashboard\"}]";
             var rc = new Host(output).Run(Example("vault.json"), Example("config.json"), script);
             var text = output.ToString();
             Assert.Equal(0, rc);
             Assert.Contains("Application installed and started.", text);
             Assert.Contains("validation: 0 finding(s)", text);
             Assert.Contains("[event] MFEventHandlerAfterCreateNewObjectFinalize", text);
+            Assert.Contains("{\"Error\":null,\"Modifications\":true}", text);
+            Assert.Contains("1001 = INV Invoice from ACME", text);
             Assert.Contains("<html>", text);
             Assert.Contains("License is not installed", text);
         }

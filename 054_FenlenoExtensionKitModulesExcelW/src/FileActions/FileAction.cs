@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Fenleno.VAF.Helpers.Extensions;
+using MFilesAPI.Extensions;
 using Fenleno.ExtensionKit.Modules.ExcelWriter.Config;
 
 namespace Fenleno.ExtensionKit.Modules.ExcelWriter.FileActions
@@ -45,6 +48,45 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter.FileActions
             var result = ExecuteModifications(vault, obj, objFile, content, copyMode, ErrorHandlingBehaviour, sourceObj ?? obj, sourceFile);
             if (result != null)
                 updatedFile = new Common.VaultModifications.ObjectFileForUpdate(objFile, result);
+        }
+
+        /// <summary>
+        /// Runs the action on the object's matching files without checking in (ActionExecutionMode SingleVersion): each
+        /// changed file goes into filesForUpdate for the caller's one check-in. A file an earlier action already changed is
+        /// modified from that content and its entry replaced, so every action's change lands in the file.
+        /// </summary>
+        public void ExecuteSingleAction(Common.Config.Common.Rules.FileBasedRule rule, MFilesAPI.ObjID objId, MFilesAPI.Vault vault, Common.Config.Common.Target.CopyModeExt copyMode,
+            List<Common.VaultModifications.ObjectFileForUpdate> filesForUpdate, string moduleName, MFilesAPI.ObjID sourceObjId = null)
+        {
+            if (rule == null || objId == null || vault == null || filesForUpdate == null)
+                return;
+            Log.Trace("{Module} rule {Rule} executing {Action} on object {Obj}.", moduleName, rule.Name, GetType().Name, objId.TryGetObjIDString());
+            var objVer = vault.ObjectOperations?.GetLatestObjVerEx(objId, false, false, false);
+            var objVerEx = new MFiles.VAF.Common.ObjVerEx(vault, objVer);
+            var sourceObjVer = sourceObjId == null ? null : vault.ObjectOperations?.GetLatestObjVerEx(sourceObjId, false, false, false);
+            var sourceFile = sourceObjVer == null ? null : vault.ObjectFileOperations?.GetFiles(sourceObjVer)?.Cast<MFilesAPI.ObjectFile>()
+                .FirstOrDefault(f => Common.Helpers.ObjectHelpers.FilenameMatchesWildcard(objVerEx, f, SourceFilenameWildcards));
+            // As in ExecuteAction: with a source object (or in overwrite mode) the target wildcards pick the files.
+            var wildcards = copyMode == Common.Config.Common.Target.CopyModeExt.Overwrite || sourceObjVer != null ? TargetFilenameWildcards : SourceFilenameWildcards;
+            foreach (var objFile in vault.ObjectFileOperations?.GetFiles(objVer)?.Cast<MFilesAPI.ObjectFile>()
+                         .Where(f => Common.Helpers.ObjectHelpers.FilenameMatchesWildcard(objVerEx, f, wildcards)).ToList() ?? new List<MFilesAPI.ObjectFile>())
+            {
+                var earlier = filesForUpdate.FindIndex(f => f?.CurrentFile?.ID == objFile.ID);
+                if (earlier < 0)
+                {
+                    ExecuteActionOnFile(vault, objVer, objFile, copyMode, out var updatedFile, sourceObjVer, sourceFile);
+                    if (updatedFile != null)
+                        filesForUpdate.Add(updatedFile);
+                    continue;
+                }
+                var content = new System.IO.MemoryStream();
+                filesForUpdate[earlier].UpdatedFile.Position = 0;
+                filesForUpdate[earlier].UpdatedFile.CopyTo(content);
+                content.Position = 0;
+                var result = ExecuteModifications(vault, objVer, objFile, content, copyMode, ErrorHandlingBehaviour, sourceObjVer ?? objVer, sourceFile);
+                if (result != null)
+                    filesForUpdate[earlier] = new Common.VaultModifications.ObjectFileForUpdate(objFile, result);
+            }
         }
 
         /// <summary>

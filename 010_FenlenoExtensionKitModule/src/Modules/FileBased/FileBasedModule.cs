@@ -26,7 +26,7 @@ using MFiles.VAF.Core;
 
 namespace Fenleno.ExtensionKit.Module.Modules.FileBased
 {
-  public abstract class FileBasedModule<C, R, A> : BaseModule<C, A>, IFileBasedModule where C : FileBasedModuleConfig<R, A> where R : FileBasedRule
+  public abstract partial class FileBasedModule<C, R, A> : BaseModule<C, A>, IFileBasedModule where C : FileBasedModuleConfig<R, A> where R : FileBasedRule
     where A : AdvancedModuleSettings, new()
   {
     private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
@@ -259,17 +259,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.FileBased
       using var businessCriticalScope = ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
       using var operation = new Operation(_logger, $"Executing rule file actions for object {triggerSource.TryGetObjIDString()}.", LogLevel.Debug, LogLevel.Trace);
 
-      isSuccess = true;
-      // Every enabled action runs even after one fails. isSuccess ends true only when all of them
-      // returned true, and stays true when there are no actions.
-      foreach (var action in rule?.FileActions ?? new FileActionConfig[] {})
-      {
-        if (action is null || !action.Enabled) continue;
-        using var actionOperation = new Operation(_logger, $"Executing file based action", LogLevel.Debug, LogLevel.Trace);
-        var result = RunAction(rule, action, triggerSource, vault); 
-        isSuccess = isSuccess && result;
-        actionOperation?.Complete();
-      }
+      isSuccess = RunActions(rule, (rule?.FileActions ?? new FileActionConfig[] {}).ToList(), triggerSource, vault, new List<ObjID> { triggerSource }, null, null);
       operation?.Complete();
     }
     
