@@ -35,6 +35,7 @@ namespace Fenleno.ExtensionKit.Tests
     // Parts 002/011 on 030. The licence stand-in refuses, so Send, SendDigestInSingleMail and TestConnection stop at
     // their Enabled check; mail is sent through the private steps below that check (CreateEmailMessage + SendEmail,
     // CreateDigestEmailMessage + SendInSingleEmail) to an SMTP sink on 127.0.0.1.
+    [Collection("VaultHost")]
     public class MailJobTests
     {
         // Serves SMTP sessions one after another, keeping each message with its envelope lines.

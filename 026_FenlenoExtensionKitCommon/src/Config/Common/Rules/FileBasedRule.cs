@@ -14,7 +14,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Rules
     /// on them. The trigger choice also drives which editor fields are shown.
     /// </summary>
     [DataContract]
-    public abstract class FileBasedRule : TriggerBasedRule
+    public abstract partial class FileBasedRule : TriggerBasedRule
     {
         private string _name;
         /// <summary>
