@@ -22,7 +22,6 @@ using Fenleno.ExtensionKit.Common.Helpers;
 using Fenleno.ExtensionKit.Common.VaultModifications;
 using Fenleno.ExtensionKit.Common.VaultModifications.Common;
 using Fenleno.ExtensionKit.Module.Config;
-using Fenleno.ExtensionKit.Module.Modules.Common;
 using Fenleno.ExtensionKit.Module.Modules.FileBased;
 using Fenleno.ExtensionKit.Modules.XmlProcessing.Config;
 using Fenleno.ExtensionKit.Modules.XmlProcessing.Config.ActionSettings;
@@ -43,6 +42,9 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
         public XmlProcessingModule(IApplicationLicense license, Configuration config, EnvironmentsConfiguration env, string vaultApplicationClassName, Vault permanentVault, TaskManager taskManager) : base(license, config, env, vaultApplicationClassName, permanentVault, taskManager) 
         { }
 
+
+        protected override bool RunAction(FileBasedRule rule, FileActionConfig action, ObjID objID, Vault vault) =>
+            RunAction(rule, action, objID, vault, new List<ObjID> { objID }, null, null);
 
         protected override bool RunAction(FileBasedRule rule, FileActionConfig action, ObjID objID, Vault vault, List<ObjID> targetIDs, List<ObjVerEx> targetObjs, ObjVerEx vaultSearch)
         {
@@ -81,14 +83,14 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
 
                                 // When the rule is null or unset, changes go to the source object
                                 // by default.
-                                removeElementAction.ExecuteAction(rule, targetID, vault, rule?.ApplyChangesTo ?? CopyModeExt.Source, Name);
+                                removeElementAction.ExecuteAction(rule, targetID, vault, rule?.ApplyChangesTo ?? CopyModeExt.SourceObject, Name);
 
                                 break;
                             case AddElementSettingsConfig settings:
 
                                 AddElementAction addElementAction = new AddElementAction(settings.AddElement, filenameWildcards, Config);
 
-                                addElementAction.ExecuteAction(rule, targetID, vault, rule?.ApplyChangesTo ?? CopyModeExt.Source, Name);
+                                addElementAction.ExecuteAction(rule, targetID, vault, rule?.ApplyChangesTo ?? CopyModeExt.SourceObject, Name);
 
                                 break;
                             default:
@@ -104,7 +106,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
                         // When the error behaviour is to end the process, the exception is
                         // rethrown. In that case CheckIn below is skipped for this target and for
                         // any remaining targets.
-                        if (rule != null && rule.ErrorHandlingBehaviour == ErrorHandlingBehaviour.ReportErrorsToAdminAndEndProcess)
+                        if (rule != null && rule.ErrorHandlingBehaviour == ErrorHandlingBehaviour.Stop)
                             throw;
                         Log.Warn(e, "Error executing action {Action} on object {Obj}.", action?.Name, targetID.TryGetObjIDString());
                     }
@@ -121,12 +123,12 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
             return !error;
         }
 
-        protected override ObjVer RunAction(XmlProcessingRule rule, StateActionConfig action, ObjID objID, Vault vault)
+        protected ObjVer RunAction(XmlProcessingRule rule, StateActionConfig action, ObjID objID, Vault vault)
         {
             throw new NotImplementedException();
         }
 
-        protected override ObjVer RunActions(XmlProcessingRule rule, List<StateActionConfig> actions, ObjID objID, Vault vault)
+        protected ObjVer RunActions(XmlProcessingRule rule, List<StateActionConfig> actions, ObjID objID, Vault vault)
         {
             throw new NotImplementedException();
         }
@@ -176,13 +178,13 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
                                 var fileAction = FileActionFactory.CreateAction(rule, action, actionConfig, Config, filenameWildcards);
 
                                 // Execute the action
-                                fileAction.ExecuteSingleAction(rule, targetID, vault, rule?.ApplyChangesTo ?? CopyModeExt.Source, modifiedFilesOnTargetObj, Name, objID);
+                                fileAction.ExecuteSingleAction(rule, targetID, vault, rule?.ApplyChangesTo ?? CopyModeExt.SourceObject, modifiedFilesOnTargetObj, Name, objID);
                             }
                         }
                         catch (Exception e)
                         {
                             error = true;
-                            if (rule != null && rule.ErrorHandlingBehaviour == ErrorHandlingBehaviour.ReportErrorsToAdminAndEndProcess)
+                            if (rule != null && rule.ErrorHandlingBehaviour == ErrorHandlingBehaviour.Stop)
                                 throw;
                             Log.Warn(e, "Error executing action {Action} on object {Obj}.", action?.Name, targetID.TryGetObjIDString());
                         }
@@ -273,7 +275,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
                             catch (Exception e)
                             {
                                 error = true;
-                                if (rule != null && rule.ErrorHandlingBehaviour == ErrorHandlingBehaviour.ReportErrorsToAdminAndEndProcess)
+                                if (rule != null && rule.ErrorHandlingBehaviour == ErrorHandlingBehaviour.Stop)
                                     throw;
                                 Log.Warn(e, "Error executing Data Extraction on object {Obj}.", targetID.TryGetObjIDString());
                             }
@@ -673,7 +675,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
 
                 // With ReportErrorsToAdminAndEndProcess the failure is rethrown after the undo
                 // attempt. Under any other behaviour it is only logged and processing continues.
-                if (rule != null && rule.ErrorHandlingBehaviour == ErrorHandlingBehaviour.ReportErrorsToAdminAndEndProcess)
+                if (rule != null && rule.ErrorHandlingBehaviour == ErrorHandlingBehaviour.Stop)
                     throw;
             }
         }
@@ -695,7 +697,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
         private static IEnumerable<string> GetFilenameWildcardsForAction(FileBasedRule rule, ObjVerEx triggerObj, ObjVerEx targetObj)
         {
             // When there is no rule, the target object is used.
-            ObjVerEx toApplyTo = rule != null && rule.ApplyChangesTo == CopyModeExt.Source ? triggerObj : targetObj;
+            ObjVerEx toApplyTo = rule != null && rule.ApplyChangesTo == CopyModeExt.SourceObject ? triggerObj : targetObj;
 
             return rule?.GetFilenameWildcards(toApplyTo) ?? new[] { "*" };
         }

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Reflection;
-using System.Text;
 using MFiles.VAF.AppTasks;
 using MFiles.VAF.Configuration;
 using MFiles.VAF.Configuration.AdminConfigurations;
@@ -32,6 +31,7 @@ namespace MFiles.VAF.Extensions
 
         protected override void StartApplication()
         {
+            ApplyLoggingConfiguration(true);
             RecurringOperationConfigurationManager = new RecurringOperationConfigurationManager<TSecureConfiguration>(this);
             base.StartApplication();
         }
@@ -45,6 +45,7 @@ namespace MFiles.VAF.Extensions
         protected override void OnConfigurationUpdated(TSecureConfiguration oldConfiguration, bool isValid, bool updateExternals)
         {
             base.OnConfigurationUpdated(oldConfiguration, isValid, updateExternals);
+            ApplyLoggingConfiguration(false);
             RecurringOperationConfigurationManager?.PopulateFromConfiguration(false);
         }
 
@@ -109,15 +110,6 @@ namespace MFiles.VAF.Extensions
                 table.AddRow().AddCells(name, schedule, status);
             }
             return table;
-        }
-
-        /// <summary>Dashboard section about logging, read from the configuration when it carries one.</summary>
-        public virtual IDashboardContent GetLoggingDashboardContent(IConfigurationRequestContext context)
-        {
-            var html = new StringBuilder("<h2>Logging</h2>");
-            var logging = (Configuration as IConfigurationWithLoggingConfiguration)?.GetLoggingConfiguration();
-            html.Append(logging == null ? "<p>Logging is not configured.</p>" : "<p>" + WebUtility.HtmlEncode(logging.ToString()) + "</p>");
-            return new DashboardCustomContent(html.ToString());
         }
     }
 }

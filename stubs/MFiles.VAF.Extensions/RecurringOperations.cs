@@ -60,6 +60,9 @@ namespace MFiles.VAF.Extensions
             if (value == null || depth > 20) return;
             var type = value.GetType();
             if (type.IsPrimitive || type.IsEnum || value is string || value is DateTime || value is TimeSpan || value is Guid || value is decimal) return;
+            // Reflection objects hold no configuration: a resolved MFIdentifier's ResolvedType (a System.Type)
+            // would otherwise lead the walk through the whole reflection graph (~100,000 objects, ~25 s).
+            if (value is MemberInfo || value is Assembly || value is Module || value is ParameterInfo || value is Delegate) return;
             if (!seen.Add(value)) return;
 
             if (value is IEnumerable sequence && !(value is IRecurrenceConfiguration))

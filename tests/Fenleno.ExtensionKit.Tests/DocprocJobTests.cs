@@ -136,6 +136,19 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void RestoreOriginal_FindsTheLabelledVersionBeforeTheConversion()
+        {
+            var docx = Docx("Offer.docx", "Only page");
+            var id = Create("Offer", docx);
+            Run(id, StateActionType.ConvertToPdf);
+
+            Run(id, StateActionType.RestoreOriginal);
+            var files = Files(id);
+            Assert.Equal(new[] { "Offer.docx" }, files.Keys);
+            Assert.Equal(File.ReadAllBytes(docx), File.ReadAllBytes(files["Offer.docx"]));
+        }
+
+        [Fact]
         public void FilesOutsideTheWildcardsOrTheSupportedTypes_AreLeftAsTheyAre()
         {
             var letter = Create("Letter", Docx("Letter.docx", "Text"));

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Authentication;
 using Fenleno.ExtensionKit.VAF.EmailNotifications.Config;
+using Fenleno.ExtensionKit.Common.Email;
 
 namespace Fenleno.ExtensionKit.VAF.EmailNotifications
 {
@@ -63,7 +64,7 @@ namespace Fenleno.ExtensionKit.VAF.EmailNotifications
             }
 
             var email = new MimeMessage();
-            email.Sender = new MailboxAddress(this.From);
+            email.Sender = MailboxAddress.Parse(this.From);
             email.From.Add(email.Sender);
             // Null address lists are treated as empty, but every address that is present must pass
             // ToEmailAddress or the whole message fails.
@@ -130,7 +131,7 @@ namespace Fenleno.ExtensionKit.VAF.EmailNotifications
             {
                 throw new Exception("Invalid " + field + " e-mail address: '" + addr + "'.");
             }
-            return new MimeKit.MailboxAddress(addr);
+            return MimeKit.MailboxAddress.Parse(addr);
         }
     }
 }

@@ -74,7 +74,10 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Config
             ChildName = "Filename wildcard",
             HelpText = "Filename wildcards used to select files from object on which action will be executed."
         )]
-        public override IEnumerable<EkPlaceholderText> FilenameWildcardsConfig { get; set; }
+        public new IEnumerable<EkPlaceholderText> FilenameWildcardsConfig { get; set; }
+
+        public override IEnumerable<string> GetFilenameWildcards(MFiles.VAF.Common.ObjVerEx obj) =>
+            FilenameWildcardsConfig != null ? FilenameWildcardsConfig.ExpandTextsSafe(obj).DefaultIfEmpty("*").ToList() : new List<string> { "*" };
 
         /// <summary>
         /// Only XmlProcessingFileActionConfig items are accepted here, so each action carries an
@@ -116,7 +119,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Config
         /// XML edits are always applied to the source object, never to a copy.
         /// </summary>
         [IgnoreDataMember]
-        public override CopyModeExt ApplyChangesTo => CopyModeExt.OnSource;
+        public override CopyModeExt ApplyChangesTo => CopyModeExt.SourceObject;
         /// <summary>
         /// Both error behaviours read the same configured value, so property setting and action
         /// execution fail the same way.

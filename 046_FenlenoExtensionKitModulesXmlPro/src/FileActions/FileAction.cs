@@ -4,7 +4,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.FileActions
     using System.Collections.Generic;
     using Fenleno.ExtensionKit.Modules.XmlProcessing.Config;
 
-    public abstract class FileAction : Fenleno.ExtensionKit.Common.FileAction
+    public abstract partial class FileAction : Fenleno.ExtensionKit.Common.FileAction
     {
         public Configuration Config { get; }
 
@@ -12,7 +12,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.FileActions
         /// Every XML file action needs the module configuration; a null config fails at
         /// construction rather than at run time.
         /// </summary>
-        protected FileAction(IEnumerable<string> sourceFilenameWildcards, Configuration config) : base(sourceFilenameWildcards) =>
+        protected FileAction(IEnumerable<string> sourceFilenameWildcards, Configuration config) : base(sourceFilenameWildcards, sourceFilenameWildcards) =>
             Config = config ?? throw new ArgumentNullException(nameof(config));
     }
 }

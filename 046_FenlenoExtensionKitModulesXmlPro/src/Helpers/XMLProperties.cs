@@ -6,6 +6,9 @@ using Fenleno.ExtensionKit.Common.Config.Common.PropertySetters;
 using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 using Fenleno.ExtensionKit.Common.Config.Http;
 using Fenleno.ExtensionKit.Common.Config.Xml;
+using TargetProperty = Fenleno.ExtensionKit.Common.Config.Xml.TargetProperty;
+using StatusFieldProperty = Fenleno.ExtensionKit.Common.Config.Xml.StatusFieldProperty;
+using MFIdentifier = MFiles.VAF.Configuration.MFIdentifier;
 using Fenleno.ExtensionKit.Common.HttpTransformations;
 using MFilesAPI;
 

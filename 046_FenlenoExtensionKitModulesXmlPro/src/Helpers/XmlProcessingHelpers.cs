@@ -12,6 +12,8 @@ using Fenleno.ExtensionKit.Common.Config.Common.Search;
 using Fenleno.ExtensionKit.Common.Config.Http;
 using Fenleno.ExtensionKit.Common.Config.Http.Enums;
 using Fenleno.ExtensionKit.Common.Config.Xml;
+using TargetProperty = Fenleno.ExtensionKit.Common.Config.Xml.TargetProperty;
+using StatusFieldProperty = Fenleno.ExtensionKit.Common.Config.Xml.StatusFieldProperty;
 using Fenleno.ExtensionKit.Common.Constants;
 using Fenleno.ExtensionKit.Common.HttpTransformations;
 using Fenleno.ExtensionKit.Common.Placeholders;

@@ -1,5 +1,6 @@
 using MFiles.VAF.Configuration;
 using System.Runtime.Serialization;
+using Fenleno.ExtensionKit.Common.Config.Common.PropertySetters;
 
 namespace Fenleno.ExtensionKit.VAF.Common.Config
 {

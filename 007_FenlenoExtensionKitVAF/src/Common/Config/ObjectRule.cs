@@ -2,6 +2,9 @@ using MFiles.VAF.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
+using Fenleno.ExtensionKit.Common.Config.Common;
+using Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger;
+using Fenleno.ExtensionKit.Common.Config.Common.Search;
 
 namespace Fenleno.ExtensionKit.VAF.Common.Config
 {

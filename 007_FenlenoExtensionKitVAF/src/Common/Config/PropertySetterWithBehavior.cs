@@ -1,5 +1,6 @@
 using System.Runtime.Serialization;
 using MFiles.VAF.Configuration;
+using Fenleno.ExtensionKit.Common.Config.Common.PropertySetters;
 
 namespace Fenleno.ExtensionKit.VAF.Common.Config
 {

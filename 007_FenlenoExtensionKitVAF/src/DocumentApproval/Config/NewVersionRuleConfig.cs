@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.VAF.Common.Config;
 using Fenleno.ExtensionKit.VAF.DocumentApproval.Models;
+using Fenleno.ExtensionKit.Common.Config.Common.PropertySetters;
 
 namespace Fenleno.ExtensionKit.VAF.DocumentApproval.Config
 {

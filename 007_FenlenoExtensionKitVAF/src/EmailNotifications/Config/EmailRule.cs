@@ -2,6 +2,7 @@ using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.VAF.Common;
 using Fenleno.ExtensionKit.VAF.Common.Config;
 using Fenleno.ExtensionKit.VAF.Notifications.Config;
+using Fenleno.ExtensionKit.Modules.Notifications.Config;
 
 
 namespace Fenleno.ExtensionKit.VAF.EmailNotifications.Config

@@ -3,6 +3,7 @@ using System.Runtime.Serialization;
 using MFiles.VAF.Configuration;
 using Fenleno.ExtensionKit.VAF.Integrations.Sql.Config;
 using PropertyType = Fenleno.ExtensionKit.VAF.PropertyBuilder.Config.PropertyType;
+using Fenleno.ExtensionKit.Common.Sql.Config;
 
 namespace Fenleno.ExtensionKit.VAF.PropertyBuilder.Config
 {

@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.VAF.Common;
 using Fenleno.ExtensionKit.VAF.Common.Config;
 using Fenleno.ExtensionKit.VAF.Integrations.Sql.Config;
+using Fenleno.ExtensionKit.Common.Sql.Config;
 
 namespace Fenleno.ExtensionKit.VAF.SqlIntegration.Config
 {

@@ -1,5 +1,5 @@
 // Stand-in for MFiles.VAF.Configuration.Logging.NLog: the log manager that applies an
-// NLogLoggingConfiguration to NLog (targets and rules) and hands out NLog-backed loggers.
+// NLogLoggingConfiguration to NLog's global configuration (targets and rules) and hands out NLog-backed loggers.
 using System;
 using System.Linq;
 using MFilesAPI;
@@ -11,7 +11,9 @@ namespace MFiles.VAF.Configuration.Logging.NLog
 	/// <summary>Log manager backed by NLog.</summary>
 	public partial class NLogLogManager : ILogManager
 	{
-		private readonly NLogLib.LogFactory factory = new NLogLib.LogFactory();
+		/// <summary>NLog's own factory: the program's loggers (NLog.LogManager.GetCurrentClassLogger) write
+		/// through the targets configured here.</summary>
+		private NLogLib.LogFactory factory => NLogLib.LogManager.LogFactory;
 
 		public Vault Vault { get; private set; }
 

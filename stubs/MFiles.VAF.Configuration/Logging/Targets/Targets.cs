@@ -47,6 +47,9 @@ namespace MFiles.VAF.Configuration.Logging.Targets
 	{
 		public override string TypeName => "Default";
 
+		/// <summary>Off until configured (the editor shows it as "not configured, not enabled").</summary>
+		public DefaultTargetConfiguration() { Enabled = false; }
+
 		[DataMember(Order = 1, Name = "Folder")]
 		[JsonConfEditor(Label = "Folder")]
 		public string Folder { get; set; } = "Logs";

@@ -8,6 +8,7 @@ using MFiles.VAF.Common;
 using MFiles.VAF.Configuration;
 using MFiles.VAF.Configuration.AdminConfigurations;
 using Fenleno.ExtensionKit.VAF.Common.Numbering;
+using Fenleno.ExtensionKit.Common.Config.Common.Numbering;
 
 namespace Fenleno.ExtensionKit.VAF.Config.Common.Numbering
 {
@@ -82,7 +83,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Numbering
             // Property groupings are added first, sorted by property, so the same configuration
             // always yields conditions in the same order whatever order the admin listed them in.
             // A null GroupBy falls back to an empty array, so no grouping conditions are added.
-            foreach (var group in (GroupBy?.Where(g => g?.GroupingType == GroupingType.Property && g.Property != null).OrderBy(p => p.Property) ?? new Grouping[0]).ToArray())
+            foreach (var group in (GroupBy?.Where(g => g?.GroupingType == Fenleno.ExtensionKit.Common.Config.Common.Numbering.GroupingType.Property && g.Property != null).OrderBy(p => p.Property) ?? Enumerable.Empty<Grouping>()).ToArray())
             {
                 // Entries with no grouping type or an empty target are filtered out before this
                 // loop, so each entry here holds the member its type needs.
@@ -91,21 +92,21 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Numbering
 
             // Property conditions are sorted by property and then by operator, so two conditions
             // on the same property still keep a stable order.
-            foreach (var group in (GroupBy?.Where(g => g?.GroupingType == GroupingType.PropertyCondition && g.PropertyCondition != null).OrderBy(g => g.PropertyCondition.Property).ThenBy(g=>g.PropertyCondition.Operator) ?? new Grouping[0]).ToArray())
+            foreach (var group in (GroupBy?.Where(g => g?.GroupingType == Fenleno.ExtensionKit.Common.Config.Common.Numbering.GroupingType.PropertyCondition && g.PropertyCondition != null).OrderBy(g => g.PropertyCondition.Property).ThenBy(g=>g.PropertyCondition.Operator) ?? Enumerable.Empty<Grouping>()).ToArray())
             {
                 group?.AddGroupingCondition(search, obj);
             }
 
             // Status field groupings come after all property-based groupings and are sorted by
             // field.
-            foreach (var group in (GroupBy?.Where(g => g?.GroupingType == GroupingType.StatusField && g.StatusField != null).OrderBy(g=>g.StatusField.Field) ?? new Grouping[0]).ToArray())
+            foreach (var group in (GroupBy?.Where(g => g?.GroupingType == Fenleno.ExtensionKit.Common.Config.Common.Numbering.GroupingType.StatusField && g.StatusField != null).OrderBy(g=>g.StatusField.Field) ?? Enumerable.Empty<Grouping>()).ToArray())
             {
                 group?.AddGroupingCondition(search, obj);
             }
 
             // Status field conditions come last and are sorted by field and then by operator, like
             // property conditions.
-            foreach (var group in (GroupBy?.Where(g => g?.GroupingType == GroupingType.StatusFieldCondition && g.StatusFieldCondition != null).OrderBy(g => g.StatusFieldCondition.Field).ThenBy(g=>g.StatusFieldCondition.Operator) ?? new Grouping[0]).ToArray())
+            foreach (var group in (GroupBy?.Where(g => g?.GroupingType == Fenleno.ExtensionKit.Common.Config.Common.Numbering.GroupingType.StatusFieldCondition && g.StatusFieldCondition != null).OrderBy(g => g.StatusFieldCondition.Field).ThenBy(g=>g.StatusFieldCondition.Operator) ?? Enumerable.Empty<Grouping>()).ToArray())
             {
                 group?.AddGroupingCondition(search, obj);
             }

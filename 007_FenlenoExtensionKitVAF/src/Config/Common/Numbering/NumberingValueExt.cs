@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.VAF.Common.Numbering;
+using Fenleno.ExtensionKit.Common.Config.Common.Numbering;
+using Fenleno.ExtensionKit.VAF.Config.Versioning;
 
 namespace Fenleno.ExtensionKit.VAF.Config.Common.Numbering
 {

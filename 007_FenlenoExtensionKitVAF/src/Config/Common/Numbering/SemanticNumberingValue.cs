@@ -106,7 +106,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Numbering
             if (result is SemanticNumbering v)
                 v.Increment(Increment);
             else
-                result = new SemanticNumbering(DefaultSemanticValue);
+                result = new SemanticNumbering(DefaultSemanticValue, null);
 
             return result;
         }

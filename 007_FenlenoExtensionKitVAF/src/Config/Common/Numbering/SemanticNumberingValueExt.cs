@@ -153,7 +153,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Numbering
             // A null StaticValue yields a null result rather than a default version.
             if (StaticValue != null)
             {
-                value = new SemanticNumbering(StaticValue);
+                value = new SemanticNumbering(StaticValue, null);
             }
 
             return value;
@@ -182,7 +182,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Numbering
             // DefaultSemanticValue, with no increment applied.
             if (version == null)
             {
-                version = new SemanticNumbering(DefaultSemanticValue);
+                version = new SemanticNumbering(DefaultSemanticValue, null);
             }
 
             return version;

@@ -4,6 +4,8 @@ using System.Runtime.Serialization;
 using MFiles.VAF.Configuration;
 using MFilesAPI;
 using MFiles.VAF.Common;
+using Fenleno.ExtensionKit.Common.Config.Common.PropertySetters;
+using Fenleno.VAF.Helpers.Extensions.PropertyValue;
 
 namespace Fenleno.ExtensionKit.VAF.Config.Common.PropertySetters
 {

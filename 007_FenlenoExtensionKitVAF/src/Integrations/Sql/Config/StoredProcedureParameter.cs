@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Runtime.Serialization;
 using Fenleno.VAF.Helpers.Extensions;
+using Fenleno.VAF.Helpers.Extensions.TypedValue;
 
 
 namespace Fenleno.ExtensionKit.VAF.Integrations.Sql.Config
@@ -149,7 +150,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Sql.Config
 					}
 					if (DynamicType == DynamicParameterType.Expression)
 					{
-						return obj.CreateDynamicTypedValue( this.DynamicValue, MFilesAPI.MFDataType.MFDatatypeText, -1, obj.Vault ).Value;
+						return obj.CreateDynamicTypedValue( this.DynamicValue, MFilesAPI.MFDataType.MFDatatypeText, -1 ).Value;
 					}
 					else
 					{
@@ -278,7 +279,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Sql.Config
 			switch (DynamicType )
 			{
 				case DynamicParameterType.Expression:  
-						return obj.CreateDynamicTypedValue( DynamicValue, dataType, vlid, obj.Vault ).Value;
+						return obj.CreateDynamicTypedValue( DynamicValue, dataType, vlid ).Value;
         case DynamicParameterType.Property: 
 						return (DynamicPropertyValue != null) ? DynamicPropertyValue.GetValue( obj ): null;
         default:
