@@ -338,7 +338,7 @@ public class DocumentAiRule : IntegrationsRule
     /// </summary>
     [IgnoreDataMember]
     [JsonConfEditor(Hidden = true)]
-    public new MFIdentifier ErrorProperty { get; set; }
+    public override MFIdentifier ErrorProperty { get; set; }
     /// <summary>
     /// Picks the action list by the exact service key stored in AiService. Any other value,
     /// including null or a new service name not listed here, yields an empty list, so the rule runs

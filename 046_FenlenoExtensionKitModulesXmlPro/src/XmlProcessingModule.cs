@@ -329,13 +329,13 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
 
             // Properties, plus any files, are queued only if at least one property value differs
             // from the target's current values.
-            if (target != null && ObjectHelpers.WasAnyPropertyModifiedOrDeleted(target.ObjVer, target.Properties, propsForUpdate))
+            if (target != null && ObjectHelpers.WasAnyPropertyModifiedOrDeleted(target.ObjVer, target.Properties, propsForUpdate, null))
             {
-                updateObjects.Add(new ObjectForUpdate(target.TryGetObjIDString(), updatedProperties: propsForUpdate, filesForUpdate: fileForUpdate, filesToAdd: filesForAdd, convertToSfd: extract?.SetPropertiesAndFiles?.ConvertToSfd));
+                updateObjects.Add(new ObjectForUpdate(target.TryGetObjIDString(), updatedProperties: propsForUpdate, filesForUpdate: fileForUpdate, filesToAdd: filesForAdd, sfd: extract?.SetPropertiesAndFiles?.ConvertToSfd));
             }
-            else if (target != null && !ObjectHelpers.WasAnyPropertyModifiedOrDeleted(target.ObjVer, target.Properties, propsForUpdate) && (fileForUpdate.Any() || filesForAdd.Any()))
+            else if (target != null && !ObjectHelpers.WasAnyPropertyModifiedOrDeleted(target.ObjVer, target.Properties, propsForUpdate, null) && (fileForUpdate.Any() || filesForAdd.Any()))
             {
-                updateObjects.Add(new ObjectForUpdate(target.TryGetObjIDString(), filesForUpdate: fileForUpdate, filesToAdd: filesForAdd, convertToSfd: extract?.SetPropertiesAndFiles?.ConvertToSfd));
+                updateObjects.Add(new ObjectForUpdate(target.TryGetObjIDString(), filesForUpdate: fileForUpdate, filesToAdd: filesForAdd, sfd: extract?.SetPropertiesAndFiles?.ConvertToSfd));
             }
         }
 
@@ -597,7 +597,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
                 if (newFiles.Any() && obj.Type == (int)MFBuiltInObjectType.MFBuiltInObjectTypeDocument && obj.Info.SingleFile)
                 {
                     // AddFile can't add a 2nd file to a single-file doc, so set it as multi-file first.
-                    obj.SaveProperty(MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFileDocument, MFDataType.MFDatatypeBoolean, false);
+                    obj.SaveProperty(MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFileObject, MFDataType.MFDatatypeBoolean, false);
                 }
                 foreach (var p in newFiles)
                 {
@@ -620,7 +620,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
 
                 if (numFiles.Count == 1)
                 {
-                    obj.SaveProperty(MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFileDocument, MFDataType.MFDatatypeBoolean, true);
+                    obj.SaveProperty(MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFileObject, MFDataType.MFDatatypeBoolean, true);
                 }
             }
         }

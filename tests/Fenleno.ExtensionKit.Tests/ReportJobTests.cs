@@ -238,6 +238,17 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void AColumnWithoutANameIsLeftOutAndTheDynamicValueAfterItStillFills()
+        {
+            Setup();
+            var table = new Common.DataExport.DataGenerator().GetData(_vault, _items, new[] {
+                new Common.Config.DataExport.PropertyForExport { Type = Common.Config.DataExport.PropertyForExportType.Property, Property = new MFIdentifier(9999) },
+                new Common.Config.DataExport.PropertyForExport { Type = Common.Config.DataExport.PropertyForExportType.DynamicValue, DynamicValue = "%TITLE%" } });
+            Assert.Equal(new[] { "DynamicValue 1" }, table.Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(new[] { "Bolt", "Nut", "Washer" }, table.Rows.Cast<System.Data.DataRow>().Select(r => r[0]));
+        }
+
+        [Fact]
         public void AdvancedWordReportHasAParagraphPerObjectWithItsContent()
         {
             var source = Setup();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -6,8 +7,14 @@ using MFiles.VAF.Common;
 using MFilesAPI;
 using MFilesAPI.Extensions;
 using Xunit;
+using Fenleno.ExtensionKit.Common.Config.Common.Enums;
+using Fenleno.ExtensionKit.Common.Config.Common.Rules;
+using Fenleno.ExtensionKit.Common.Config.Common.Selector;
 using Fenleno.ExtensionKit.Common.Config.Common.Target;
+using Fenleno.ExtensionKit.Common.Config.Environments;
+using Fenleno.ExtensionKit.Common.Config.Integrations;
 using Fenleno.ExtensionKit.Common.Placeholders;
+using Fenleno.ExtensionKit.Modules.XmlProcessing;
 using Fenleno.ExtensionKit.Modules.XmlProcessing.Config;
 using Fenleno.ExtensionKit.Modules.XmlProcessing.Config.AddElement;
 using Fenleno.ExtensionKit.Modules.XmlProcessing.Config.RemoveElement;
@@ -16,11 +23,17 @@ using Fenleno.ExtensionKit.Modules.XmlProcessing.FileActions;
 
 namespace Fenleno.ExtensionKit.Tests;
 
-// Part 046's file actions (the module, XmlProcessingModule, stays out of the build with its data-extraction helpers):
-// each action runs on the rule's files of the object and checks in one new version, as the module's RunAction does
-// below the licence gate.
+// Part 046: the file actions run on the rule's files of the object and check in one new version, as the module's
+// RunAction does below the licence gate; a rule in Extract mode runs XmlProcessingModule.ExecuteDataExtraction, the
+// step 010's rule execution takes for it.
 public class XmlJobTests
 {
+    private class Xml : XmlProcessingModule
+    {
+        public Xml(Vault vault) : base(null, new Configuration { Enabled = true }, new EnvironmentsConfiguration(), "XmlJobTests", vault, null) { }
+        public bool Extract(XmlProcessingRule rule, ObjID obj, Vault vault) => ExecuteDataExtraction(rule, rule.DataExtraction, obj, vault, new List<ObjID> { obj }, null, null);
+    }
+
     [Fact]
     public void AddElementThenRemoveElementRewriteTheMatchingXmlFileInTwoVersions()
     {
@@ -63,5 +76,39 @@ public class XmlJobTests
         }
         Assert.Equal((2, "<order><id>7</id><status>new</status><note>old</note></order>"), (v2.Version, Read(v2, "order")));
         Assert.Equal((3, "<order><id>7</id><status>new</status></order>", "<other />"), (v3.Version, Read(v3, "order"), Read(v3, "other")));
+    }
+
+    [Fact]
+    public void DataExtractionSetsTheNameFromTheXmlAndAddsTheFileItCarries()
+    {
+        var vault = new Vault("Xml extraction vault", "{0F0F0F0F-0000-0000-0000-000000000947}");
+        var path = Path.Combine(Path.GetTempPath(), "in-" + Guid.NewGuid().ToString("N") + ".xml");
+        File.WriteAllText(path, "<order><customer>ACME Corp</customer><attachment><mime>text/plain</mime><content>"
+            + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("hello")) + "</content></attachment></order>");
+        var props = new PropertyValues();
+        foreach (var (pd, type, value) in new[] { (100, MFDataType.MFDatatypeLookup, (object)0), (0, MFDataType.MFDatatypeText, "order") })
+        {
+            var p = new PropertyValue { PropertyDef = pd };
+            p.TypedValue.SetValue(type, value);
+            props.Add(-1, p);
+        }
+        var files = new SourceObjectFiles();
+        files.AddFile("in", "xml", path);
+        var doc = new ObjVerEx(vault, vault.ObjectOperations.CreateNewObjectEx(0, props, files, false, true));
+        File.Delete(path);
+
+        var xml = new Xml(vault);
+        Assert.False(xml.Enabled);   // licence gate closed
+        var rule = new XmlProcessingRule { Name = "Order data", Enabled = true, XmlOperationMode = XmlOperationMode.Extract,
+            DataExtraction = new DataExtractionConfig { SetPropertiesAndFiles = new Common.Config.Xml.SetPropertiesAndFiles {
+                SetProperties = new[] { new Common.Config.Xml.TargetProperty { Property = 0, SetFromXml = true, XPath = "/order/customer", ResultType = MFilesPropertyType.SimpleValue } },
+                SaveFiles = new[] { new Common.Config.Xml.File { FileXPath = "/order/attachment/content", FileRepresentation = FileRepresentation.Base64,
+                    FilenameType = Common.Config.Http.XmlFilenameType.Static, Filename = "note", InferFileExtension = true, MimeTypeXPath = "/order/attachment/mime" } } } } };
+        Assert.True(xml.Extract(rule, doc.ObjID, vault));
+
+        var latest = vault.ObjectOperations.GetLatestObjVer(doc.ObjID, false, true);
+        var note = vault.ObjectFileOperations.GetFiles(latest).Cast<ObjectFile>().Single(f => f.Title == "note");
+        using var s = new StreamReader(vault.ObjectFileOperations.OpenFileForReading(note, vault));
+        Assert.Equal(("ACME Corp", "txt", "hello"), (new ObjVerEx(vault, latest).GetPropertyText(0), note.Extension, s.ReadToEnd()));
     }
 }

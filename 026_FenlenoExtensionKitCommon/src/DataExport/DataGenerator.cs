@@ -107,11 +107,12 @@ namespace Fenleno.ExtensionKit.Common.DataExport
             var cols = 1;
             foreach (var a in props)
             {
-                // Names are worked out again for each object, using that object's vault. A
-                // property whose name is empty leaves its cell unset.
+                // Names are worked out again for each object, using that object's vault, and
+                // counted as SetColumns counts them. A property whose name is empty has no column.
                 var name = (a as Config.DataExport.PropertyForExport)?.Name(obj.Vault, cols);
-                if (!string.IsNullOrEmpty(name))
-                    row[name] = a.TryGetValue(obj);
+                if (string.IsNullOrEmpty(name))
+                    continue;
+                row[name] = a.TryGetValue(obj);
                 cols++;
             }
 

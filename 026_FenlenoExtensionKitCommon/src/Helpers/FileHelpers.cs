@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 
 namespace Fenleno.ExtensionKit.Common.Helpers
 {
-    public static class FileHelpers
+    public static partial class FileHelpers
     {
 
         public static IEnumerable<string> GetFileAndFolderNames(this DirectoryInfo dir)

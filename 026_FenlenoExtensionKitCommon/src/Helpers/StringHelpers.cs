@@ -4,7 +4,7 @@ namespace Fenleno.ExtensionKit.Common.Helpers
   using System.Collections.Generic;
   using System.Linq;
 
-  public static class StringHelpers
+  public static partial class StringHelpers
   {
     /// <summary>
     /// Removes the suffix once only. Example: "file.txt.txt" with ".txt" gives "file.txt".

@@ -10,7 +10,7 @@ namespace Fenleno.ExtensionKit.Common.TypedValueIntegrations
 	/// Plain settings holder with no validation, so each property keeps its type default until set:
 	/// null for the references, zero for the numbers, false for the flags.
 	/// </summary>
-	public class TypedValueObjectSettings
+	public partial class TypedValueObjectSettings
 	{
 		public IEnumerable<string> Items {get; set;}
 		public string ItemFormat {get; set;}

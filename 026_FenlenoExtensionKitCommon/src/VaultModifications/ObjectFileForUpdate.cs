@@ -5,7 +5,7 @@ namespace Fenleno.ExtensionKit.Common.VaultModifications
     /// <summary>
     /// Pairs an existing object file with the stream holding its new content.
     /// </summary>
-    public class ObjectFileForUpdate
+    public partial class ObjectFileForUpdate
 
     {
         public MFilesAPI.ObjectFile CurrentFile {get; set;}

@@ -4,7 +4,7 @@ using MFilesAPI;
 
 namespace Fenleno.ExtensionKit.Common.VaultModifications
 {
-    public class ObjectForCreation
+    public partial class ObjectForCreation
     {
         public int Type {get; set;}
         public PropertyValues Properties {get; set;}

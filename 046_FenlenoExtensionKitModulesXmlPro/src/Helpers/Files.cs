@@ -9,7 +9,6 @@ using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 using Fenleno.ExtensionKit.Common.Helpers;
 using Fenleno.ExtensionKit.Common.Placeholders;
 using Fenleno.ExtensionKit.Common.VaultModifications;
-using Fenleno.VAF.Helpers.Helpers;
 using GenericFile = Fenleno.ExtensionKit.Common.Config.Xml.File;
 
 namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Helpers
@@ -97,7 +96,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Helpers
         }
 
         // Invalid base64 throws FormatException, aborting the remaining payloads for this file.
-        var fileByteArray = file.FileRepresentation == FileRepresentation.B64
+        var fileByteArray = file.FileRepresentation == FileRepresentation.Base64
           ? Convert.FromBase64String(b64)
           : System.Text.Encoding.UTF8.GetBytes(b64);
 
@@ -121,7 +120,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Helpers
       // extension "pdf"; index 0 keeps the plain name.
       if (filenames.Count() == 1 && index > 0)
       {
-        if (file.FilenameType == Common.Config.Http.XmlFilenameType.FromField ||
+        if (file.FilenameType == Common.Config.Http.XmlFilenameType.XPath ||
             file.FilenameType == Common.Config.Http.XmlFilenameType.Static)
         {
           var filename = filenameList[0];

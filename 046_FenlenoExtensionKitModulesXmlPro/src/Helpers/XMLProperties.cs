@@ -123,7 +123,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Helpers
 
                 // A text property cannot hold a list, so multiple results are folded into one
                 // string using the configured array-to-text behaviour and separator.
-                if (prop.ResultCardinality == ResultCardinality.Multiple && propDef.DataType.IsTextBased ())
+                if (prop.ResultCardinality == ResultCardinality.Array && propDef.DataType.IsTextBased ())
                     values = new List<string?> { ArrayToTextBehaviorExtensions.ApplyArrayToTextBehavior (values, prop.ArrayToTextBehavior, prop.ItemsSeparator) };
 
                 // Resolve special reference properties
@@ -151,7 +151,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Helpers
                     OwnerItem           = ownerItemID,
                     ParentItem          = parentItemID,
                     ThrowIfAnyItemNotFound = prop.ThrowIfAnyItemNotFound,
-                    IsArrayOfItems      = prop.ResultCardinality == ResultCardinality.Multiple
+                    IsArrayOfItems      = prop.ResultCardinality == ResultCardinality.Array
                 };
 
                 TypedValue? tvValue = Integrations.CreateTypedValue (vault, typedSettings, propDef);
@@ -164,7 +164,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Helpers
             {
                 // Only ThrowException stops the rule; every other behaviour logs and returns an
                 // empty value so the remaining properties still get set.
-                if (rule != null && rule.PropertyErrorHandlingBehaviour == ErrorHandlingBehaviour.ThrowException)
+                if (rule != null && rule.PropertyErrorHandlingBehaviour == ErrorHandlingBehaviour.Stop)
                     throw new System.Xml.XmlException ($"Error setting property {prop?.Property}. Stopping rule execution because property error handling behaviour set to Stop.", ex);
 
                 Log.Warn (ex, "Error setting property {Property}. Continuing rule execution because error handling behaviour set to Continue.", prop?.Property);

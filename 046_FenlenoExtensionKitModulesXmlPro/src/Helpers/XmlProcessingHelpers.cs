@@ -18,6 +18,7 @@ using Fenleno.ExtensionKit.Common.Constants;
 using Fenleno.ExtensionKit.Common.HttpTransformations;
 using Fenleno.ExtensionKit.Common.Placeholders;
 using Fenleno.ExtensionKit.Common.VaultModifications;
+using static Fenleno.ExtensionKit.Common.Helpers.StringHelpers;
 using Fenleno.VAF.Helpers.Config;
 using Fenleno.VAF.Helpers.Extensions;
 using Fenleno.VAF.Helpers.Helpers;
@@ -92,12 +93,12 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Helpers
                             case StatusFieldTypeExt.Property:
                                 GetPropertyFieldCondition(vault, vaultSearch, rule, extract, properties, prop, transformedBytes, source);
                                 break;
-                            case StatusFieldTypeExt.Id:
+                            case StatusFieldTypeExt.ID:
                                 // If several Id conditions are present, the last one that parses
                                 // as an int wins; unparsable values keep the previous ID.
                                 id = GetIdFieldCondition(prop, transformedBytes, source, id);
                                 break;
-                            case StatusFieldTypeExt.ExternalId:
+                            case StatusFieldTypeExt.ExternalID:
                                 // Blank or whitespace external IDs are skipped, so the last
                                 // non-blank value wins.
                                 extId = GetExternalIdFieldCondition(prop, transformedBytes, source, extId);
@@ -163,7 +164,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Helpers
 
             switch (newObjRule.DuplicateBehaviour)
             {
-                case HttpDuplicateBehavior.DeleteSearchResult:
+                case HttpDuplicateBehavior.Skip:
                     if (newObject != null)
                         break;
                     (var properties, fileForUpdate, filesForCreation) = GetPropertiesAndFiles(vault, vaultSearch, rule, extract, source, newObjRule, transformedBytes);
@@ -171,7 +172,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Helpers
                     // found object is left out of both lists here.
                     objectsFromResponse.Item2.Add(new ObjectForCreation(newObjRule.ObjectType.ID, properties, filesForCreation, newObjRule.SetPropertiesAndFiles.ConvertToSfd));
                     break;
-                case HttpDuplicateBehavior.UpdateSearchResult:
+                case HttpDuplicateBehavior.Overwrite:
                     // UpdateSearchResult never creates: with no match the record is dropped
                     // without reading its properties or files.
                     if (newObject == null)
@@ -179,11 +180,11 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Helpers
                     (properties, fileForUpdate, filesForCreation) = GetPropertiesAndFiles(vault, vaultSearch, rule, extract, source, newObjRule, transformedBytes);
                     objectsFromResponse.Item1.Add(new ObjectForUpdate(newObject.TryGetObjIDString(), properties, (ICollection<PropertyValue>)null, fileForUpdate, filesForCreation, null, newObjRule.SetPropertiesAndFiles.ConvertToSfd));
                     break;
-                case HttpDuplicateBehavior.DuplicateAnyway:
+                case HttpDuplicateBehavior.CreateNew:
                     (properties, fileForUpdate, filesForCreation) = GetPropertiesAndFiles(vault, vaultSearch, rule, extract, source, newObjRule, transformedBytes);
                     objectsFromResponse.Item2.Add(new ObjectForCreation(newObjRule.ObjectType.ID, properties, filesForCreation, newObjRule.SetPropertiesAndFiles.ConvertToSfd));
                     break;
-                case HttpDuplicateBehavior.CreateIfNotExistOrUpdate:
+                case HttpDuplicateBehavior.Upsert:
                     (properties, fileForUpdate, filesForCreation) = GetPropertiesAndFiles(vault, vaultSearch, rule, extract, source, newObjRule, transformedBytes);
                     if (newObject == null)
                         objectsFromResponse.Item2.Add(new ObjectForCreation(newObjRule.ObjectType.ID, properties, filesForCreation, newObjRule.SetPropertiesAndFiles.ConvertToSfd));
@@ -256,7 +257,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Helpers
                         return Enumerable.Empty<string>();
                     }
                     return new XPathTransformation(source != null ? file.FilenameXPath.ExpandTextSafe(source) : file.FilenameXPath.ToRawText()).Transform(stringXml);
-                case XmlFilenameType.DynamicProperty:
+                case XmlFilenameType.Dynamic:
                     if (file.Filename.ToRawText() == null)
                     {
                         Log.Trace($"Dynamic filename expression not set for file from Xml file on object {{Obj}}", source);
@@ -265,7 +266,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Helpers
                     // Dynamic and static filenames both expand placeholders against the source,
                     // yielding exactly one name.
                     return new List<string> { file.Filename.ExpandTextSafe(source) };
-                case XmlFilenameType.StaticProperty:
+                case XmlFilenameType.Static:
                     if (file.Filename.ToRawText() == null)
                     {
                         Log.Debug($"Static filename expression not set for file from Xml file on object {{Obj}}", source);

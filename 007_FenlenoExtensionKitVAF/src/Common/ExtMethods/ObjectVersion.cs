@@ -13,6 +13,17 @@ namespace Fenleno.ExtensionKit.VAF.Common.ExtMethods
         public int ID { get; set; }
         public int Version { get; set; }
 
+        public ObjectVersion() { }
+        public ObjectVersion(ObjVerEx obj)
+        {
+            if (obj != null)
+            {
+                ID = obj.ID;
+                Type = obj.Type;
+                Version = obj.Version;
+            }
+        }
+
         /// <summary>
         /// -1 in Type or ID marks an unset object; Version is not checked.
         /// </summary>

@@ -259,7 +259,9 @@ namespace Fenleno.ExtensionKit.Module.Modules.FileBased
       using var businessCriticalScope = ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
       using var operation = new Operation(_logger, $"Executing rule file actions for object {triggerSource.TryGetObjIDString()}.", LogLevel.Debug, LogLevel.Trace);
 
-      isSuccess = RunActions(rule, (rule?.FileActions ?? new FileActionConfig[] {}).ToList(), triggerSource, vault, new List<ObjID> { triggerSource }, null, null);
+      isSuccess = rule?.XmlOperationMode == Common.Config.Common.Enums.XmlOperationMode.Extract
+        ? ExecuteDataExtraction(rule, rule.DataExtraction, triggerSource, vault, new List<ObjID> { triggerSource }, null, null)
+        : RunActions(rule, (rule?.FileActions ?? new FileActionConfig[] {}).ToList(), triggerSource, vault, new List<ObjID> { triggerSource }, null, null);
       operation?.Complete();
     }
     

@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 namespace Fenleno.ExtensionKit.Common.Config.Common
 {
 	[DataContract]
-	public class AdvancedModuleSettings
+	public partial class AdvancedModuleSettings
 	{
 		/// <summary>
 		/// Zero means no retries after the first failure; the editor enforces Min = 0.

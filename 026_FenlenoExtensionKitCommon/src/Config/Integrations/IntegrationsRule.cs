@@ -117,7 +117,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Integrations
             Hidden = false,
             HideWhen = ".parent._children{.key == 'ErrorHandlingBehaviour' && .value == 'Stop' }"
         )]
-        public MFIdentifier ErrorProperty { get; set; }
+        public virtual MFIdentifier ErrorProperty { get; set; }
 
         /// <summary>
         /// Without a stored value this is the enum's zero value, which may differ from the editor

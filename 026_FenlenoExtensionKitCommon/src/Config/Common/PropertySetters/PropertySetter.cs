@@ -17,7 +17,7 @@ using Fenleno.ExtensionKit.Common.Config.Common.PropertySetters.Exceptions;
 namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters
 {
     [DataContract]
-    public class PropertySetter
+    public partial class PropertySetter
         : Fenleno.VAF.Helpers.Config.PropertySetter
     {
         #region Constructors

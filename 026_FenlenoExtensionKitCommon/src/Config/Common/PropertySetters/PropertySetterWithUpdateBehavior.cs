@@ -14,7 +14,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters
     /// Setter that adds a source choice and rules that decide whether an existing value on the
     /// target may be replaced.
     /// </summary>
-    public class PropertySetterWithUpdateBehavior : PropertySetter
+    public partial class PropertySetterWithUpdateBehavior : PropertySetter
     {
         private ValueFromExt valueFrom;
         private VaultSearchSort specifySearchSort;

@@ -102,7 +102,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
                 prop.StaticProperty.ExcludeSourceFromVaultSearchResults,
                 prop.StaticProperty.StaticVaultSearchFilters,
                 prop.StaticProperty.DynamicSearchFilters,
-                prop.StaticProperty.SpecifySearchSort);
+                prop.StaticProperty.SpecifySearchSort,
+                prop.StaticProperty.MultiLevelReferences);
             var sourcePropertyValue = GetStaticPropertyValue(vault, vaultSearch, rule, prop, source, sources);
             propertiesToSet.Add(sourcePropertyValue);
         }
@@ -115,7 +116,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
         private static PropertyValue GetStaticPropertyValue(Vault vault, ObjVerEx vaultSearch,
             DocumentAiRule rule, AiSuggestedProperty prop, ObjVerEx source, IEnumerable<ObjVerEx> sources)
             => source == null
-                ? prop.StaticProperty?.Value.CreateStaticPropertyValue(prop.StaticProperty.Property.ID, vault, true)
+                ? prop.StaticProperty?.CreateStaticPropertyValue(vault)
                 : prop.StaticProperty?.CreatePropertyValue(sources, rule.SetPropertiesOn == ValueFrom.Source ? source : vaultSearch);
 
         private static void SetPropertiesFromResponse(Vault vault,
@@ -175,6 +176,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
                     ResultObjectType = prop.ResultObjectType ?? -1,
                     ResultObjClass = prop.ResultObjectClass ?? -1,
                     ResultObjProperty = prop.ResultObjectProperty ?? -1,
+                    TryToMapEmptyValue = prop.TryToMapEmptyValue,
                     CreateIfNotExist = prop.CreateIfNotExists,
                     SearchTimeout = prop.SearchTimeout,
                     ItemsSeparator = prop.ItemsSeparator,

@@ -477,7 +477,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
                 // there only when files exist. In the changed branch the object is created without
                 // files.
                 if (ObjectHelpers.WasAnyPropertyModifiedOrDeleted(target.ObjVer, target.Properties, propertyValues, null))
-                    objectsForCreation.Add(new ObjectForCreation(createNewObject.ObjectType.ID, propertyValues));
+                    objectsForCreation.Add(new ObjectForCreation(createNewObject.ObjectType.ID, propertyValues,
+                        null, false));
                 else
                 {
                     if (!ObjectHelpers.WasAnyPropertyModifiedOrDeleted(target.ObjVer, target.Properties,
@@ -617,7 +618,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
                     // properties. The class value is always added, so this normally holds.
                     if (ObjectHelpers.WasAnyPropertyModifiedOrDeleted(target.ObjVer, target.Properties,
                             propertyValues, null))
-                        objectsForCreation.Add(new ObjectForCreation(createNewObject.ObjectType.ID, propertyValues));
+                        objectsForCreation.Add(new ObjectForCreation(createNewObject.ObjectType.ID, propertyValues,
+                            null, false));
                 }
             }
         }
@@ -661,7 +663,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
                 // UpdateFile replaces the existing file's content with a new version. Otherwise
                 // the file is added as an extra file.
                 if (file.UpdateFile) // create new version of file
-                    filesToUpdate.Add(new ObjectFileForUpdate(new ObjectFile { Title = filename, Extension = suggestion.FileExtension }, fileStream));
+                    filesToUpdate.Add(new ObjectFileForUpdate(filename, suggestion.FileExtension, fileStream));
                 else
                     filesToAdd.Add(new ObjectFileToAdd(fileStream, filename, suggestion.FileExtension));
             }

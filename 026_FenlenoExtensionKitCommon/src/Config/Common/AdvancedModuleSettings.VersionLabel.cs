@@ -1,0 +1,15 @@
+// Gap filled by helper "gen026": the module setting that 046 XmlProcessingModule reads before labelling a changed
+// object's version (ObjectHelpers.TrySetLabel); written from that caller.
+using MFiles.VAF.Configuration;
+using System.Runtime.Serialization;
+
+namespace Fenleno.ExtensionKit.Common.Config.Common
+{
+	public partial class AdvancedModuleSettings
+	{
+		[DataMember(Order = 4, Name = "DisableVersionLabel")]
+		[JsonConfEditor(Label = "Disable version label", IsRequired = false, DefaultValue = false,
+			HelpText = "Whether to leave the version label off the versions the module makes.")]
+		public bool DisableVersionLabel { get; set; }
+	}
+}

@@ -1,0 +1,13 @@
+// Gap filled by helper "gen026": the empty-value mapping flag that 043 (AiSuggestedProperties) and 046 (XMLProperties)
+// copy from their property mappings (TryToMapEmptyValue) into the settings; written from those callers.
+namespace Fenleno.ExtensionKit.Common.TypedValueIntegrations
+{
+	public partial class TypedValueObjectSettings
+	{
+		/// <summary>
+		/// Object lookup mapped by object property: whether an empty value is still searched for (objects whose
+		/// lookup property is empty).
+		/// </summary>
+		public bool TryToMapEmptyValue {get; set;}
+	}
+}

@@ -1,0 +1,21 @@
+// Gap filled by helper "gen026": a file update named by title and extension (043 DocumentAiModule builds it so) and the
+// title and extension 046 XmlProcessingModule reads to find the file to replace; written from those callers.
+using System.IO;
+
+namespace Fenleno.ExtensionKit.Common.VaultModifications
+{
+    public partial class ObjectFileForUpdate
+    {
+        /// <summary>
+        /// The file of the object with this title and extension gets the stream's content.
+        /// </summary>
+        public ObjectFileForUpdate(string title, string extension, Stream updatedFile)
+            : this(new MFilesAPI.ObjectFile { Title = title, Extension = extension }, updatedFile)
+        {
+        }
+
+        public string Title => CurrentFile?.Title;
+
+        public string Extension => CurrentFile?.Extension;
+    }
+}
