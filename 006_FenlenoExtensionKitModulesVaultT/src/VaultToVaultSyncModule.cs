@@ -146,7 +146,7 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync
                 // For example, ObjectChanged with no monitored properties is skipped with a
                 // warning. The same trigger with one monitored property runs, as does any other
                 // trigger.
-                if ((rule.Trigger != Trigger.ObjectChanged && rule.Trigger != Trigger.ObjectMetadataChanged) || rule.MonitoredProperties.Any())
+                if ((rule.Trigger != Trigger.ObjectChanged && rule.Trigger != Trigger.ObjectMetadataChanged) || rule.MonitoredProperties?.Any() == true)
                 {
                     return true;
                 }
@@ -167,7 +167,7 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync
                 case Trigger.ObjectChanged:
                 case Trigger.ObjectMetadataChanged:
                 {
-                    if (rule.MonitoredProperties.Any())
+                    if (rule.MonitoredProperties?.Any() == true)
                     {
                         return true;
                     }

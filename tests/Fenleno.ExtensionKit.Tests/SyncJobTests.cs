@@ -133,7 +133,7 @@ namespace Fenleno.ExtensionKit.Tests
 
             // The loop guard: a create rule writing back to the source on "ObjectChanged" with no monitored property is skipped.
             rule.Trigger = Trigger.ObjectChanged;
-            rule.MonitoredProperties = new List<MonitoredPropertyCondition>();
+            rule.MonitoredProperties = null;   // not configured (absent from the JSON)
             Assert.False(Run(module, Latest(local, order.ObjID), rule));
             Assert.Single(Contracts());
         }
