@@ -4,6 +4,7 @@ using Fenleno.ExtensionKit.Modules.AutoProperties.Config;
 using Fenleno.ExtensionKit.Modules.AutoProperties.Parsers;
 using Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion;
 using Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.BeforeExpansion;
+using Fenleno.VaultTranslate.Framework;
 
 namespace Fenleno.ExtensionKit.Modules.AutoProperties
 {
@@ -88,6 +89,28 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties
             // always follow them in AfterExpansionParsers.
             AddTextTransformAndRegexParsers(configuration, config);
             AddUserParsers(configuration, config);
+            AddTranslateParser(vault, configuration, config);
+        }
+
+        private void AddTranslateParser(Vault vault, Configuration configuration, ParsersConfig config)
+        {
+            if (!configuration.Enabled || config.Translate == null || !config.Translate.Enabled)
+            {
+                return;
+            }
+
+            // Bad service or storage settings leave the translation parser out; the others still run.
+            try
+            {
+                AfterExpansionParsers.Add(new TranslateParser(
+                    VaultTranslateFramework.CreateVautTranslator(new VaultTranslateConfiguration { Service = config.Translate.Service, Storage = config.Translate.Storage }),
+                    config.Translate.PrimaryVaultLanguage(vault),
+                    config.Translate.VaultLanguage));
+            }
+            catch (System.Exception e)
+            {
+                NLog.LogManager.GetCurrentClassLogger().Warn(e, "Translation expression parser has not been initialized and is disabled.");
+            }
         }
         #region Parser Helpers
 

@@ -132,6 +132,11 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations
 				// modifications.
 				var result = new UncommittedRuleModifications(rule, triggerObj?.ObjID, vaultSearch?.ObjID);
 
+				// The "ExecuteAndCommit" extension method (on-demand runs) and the orchestrator hand the object
+				// over as Source: work out from the object whether it is a parent/single object or a child.
+				if (matchType == TriggerMatchType.Source)
+					matchType = GetMatchType(rule, triggerObj);
+
 				if (null == triggerObj || null == rule || !rule.Enabled || matchType == TriggerMatchType.None)
 					return result;
 

@@ -244,6 +244,11 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.Equal(TriggerMatchType.Target, module.Run(rule, changed));
             Assert.Equal("52", Text(vault, project, total));
 
+            // Run on demand (the ExecuteAndCommit extension method hands the object over as its source).
+            var onDemand = SetText(vault, project, total, MFDatatypeInteger, 7);
+            module.ExecuteAndCommit(vault, $"(10-{onDemand.ID}-{onDemand.Version})", null, "Total", ExecutionContext.External, Event);
+            Assert.Equal("52", Text(vault, project, total));
+
             // Single object mode works on the object alone: Concatenate of two of its own properties.
             var single = new PropertyCalculationRule
             {

@@ -163,16 +163,28 @@ namespace Fenleno.ExtensionKit.Tests
             }) { IsBackground = true }.Start();
             try
             {
-                var (_, doc, _, _) = Invoice();
-                var parser = new TranslateParser(new VaultTranslator(new MSTranslator("key", endpoint)), "en", "de");
-                string Parse(string input) => doc.Parse(new AutoPropertyRule(), input, PropertyReferencingType.Complex, null, new IAfterExpansionParser[] { parser });
+                var (vault, doc, summary, _) = Invoice();
+                var module = AutoProperties(vault, Rule("Summary", summary, "<<TRANSLATE(Hello)>>: %PROPERTY_0%"));
+                module.Config.ExpressionParsers.Translate = new Fenleno.ExtensionKit.VAF.Config.MacroProperties.TranslateParserConfig
+                {
+                    VaultLanguage = "de",
+                    Service = new Fenleno.ExtensionKit.VAF.Config.MacroProperties.ServiceConfigurationExt { Type = Fenleno.VaultTranslate.Framework.ServiceType.MicrosoftTranslator, SecurityKey = "key", Endpoint = endpoint },
+                    Storage = new Fenleno.ExtensionKit.VAF.Config.MacroProperties.StorageConfigurationExt { Type = Fenleno.VaultTranslate.Framework.StorageType.None }
+                };
+                module.OnConfigUpdate(vault, null, module.Config, new EnvironmentsConfiguration());   // as a configuration save does
+                var parsers = new AutoPropertiesParsers(vault, module.Config).AfterExpansionParsers;
+                string Parse(string input) => doc.Parse(new AutoPropertyRule(), input, PropertyReferencingType.Complex, null, parsers);
 
-                Assert.Equal("Hallo: Invoice from ACME", Parse("<<TRANSLATE(Hello)>>: %PROPERTY_0%"));
+                Assert.True(module.ExecuteRules(doc, -1, module.Config.RuleGroups[0].Rules));
+                Assert.Equal("Hallo: Invoice from ACME", Text(vault, doc.ObjID, summary));
                 Assert.Contains("/translate?api-version=3.0&from=en&to=de Hello", seen);
                 // No translation: the argument itself; a blank argument: nothing, without asking the service.
                 Assert.Equal("fail", Parse("<<TRANSLATE(fail)>>"));
                 Assert.Equal("", Parse("<<TRANSLATE( )>>"));
                 Assert.Equal(2, seen.Count);
+                // Settings the translator cannot be built from leave the parser out.
+                module.Config.ExpressionParsers.Translate.Storage = null;
+                Assert.DoesNotContain(new AutoPropertiesParsers(vault, module.Config).AfterExpansionParsers, p => p is TranslateParser);
             }
             finally { listener.Close(); }
         }

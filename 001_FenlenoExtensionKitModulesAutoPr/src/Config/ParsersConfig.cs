@@ -160,6 +160,12 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Config
             HelpText = "Extracts value from login and user accounts. \r\nSyntax: \r\n\t<<EMAIL('user')>>\r\n\t<<ID('user')>>\r\n\t<<ISEXTERNAL('user')>>\r\n\t<<USERNAME('user')>>")]
         public ParserConfig User { get; set; } = new ParserConfig();
 
+        [DataMember(Order = 14, Name = "TranslationParser")]
+        [JsonConfEditor(
+            Label = "Translation Parser",
+            HelpText = "Translates the given input. \r\nSyntax: <<TRANSLATE(text)>>")]
+        public Fenleno.ExtensionKit.VAF.Config.MacroProperties.TranslateParserConfig Translate { get; set; }
+
         public override bool Equals(object obj)
         {
             // A non-ParsersConfig argument casts to null and compares unequal.
