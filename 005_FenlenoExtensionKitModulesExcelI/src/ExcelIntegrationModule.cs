@@ -924,7 +924,9 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
                     filenamesBuilder.Append(dataRow[0].ToString() + action.Delimiter);
                 }
 
-                data.Rows.Clear();
+                // An empty copy with a text first column takes the joined text (the read column may be numeric).
+                data = data.Clone();
+                data.Columns[0].DataType = typeof(string);
                 data.Rows.Add(filenamesBuilder);
             }
 

@@ -180,6 +180,11 @@ public class ExcelJobTests : IDisposable
         Run(order, rule);
         Assert.True(string.IsNullOrEmpty(Text(order, _code)));
         Assert.Contains("action [Qty]", Text(order, _error));
+
+        // A range is joined into one text value, numbers too.
+        (cell.Sheet, cell.LookupType, cell.StartColumn, cell.StartRow, cell.LastRow, cell.Delimiter) = ("Sheet1", ExcelLookupType.VerticalRange, "B", 1, 1, ";");
+        Run(order, rule);
+        Assert.Equal("12;", Text(order, _code));
     }
 
     [Fact]
