@@ -45,6 +45,9 @@ namespace Fenleno.VaultHost
     {
         private readonly TextWriter output;
         private readonly System.Collections.Generic.SortedSet<(int Type, int ID)> objects = new System.Collections.Generic.SortedSet<(int Type, int ID)>();
+        /// <summary>Other vaults on the server (vault.json "otherVaults"), each with the objects the host has seen in it.</summary>
+        private readonly System.Collections.Generic.Dictionary<Vault, System.Collections.Generic.SortedSet<(int Type, int ID)>> otherVaults =
+            new System.Collections.Generic.Dictionary<Vault, System.Collections.Generic.SortedSet<(int Type, int ID)>>();
         /// <summary>Print every vault event as it is raised (script step "verbose").</summary>
         public bool Verbose { get; set; }
         public Vault Vault { get; private set; }
@@ -56,16 +59,12 @@ namespace Fenleno.VaultHost
         {
             var application = HostedApplication.Load();
             var vaultSpec = JObject.Parse(vaultJson);
-            Vault = VaultLoader.Load(vaultSpec);
-            MFilesServerApplication.RegisterVault(Vault, "localhost");
-            Vault.VaultEvent += (s, e) =>
+            Vault = LoadAndRegister(vaultSpec, objects);
+            foreach (JObject other in VaultLoader.Items(vaultSpec, "otherVaults"))
             {
-                if (e.ObjVer != null && e.ObjVer.ID > 0) objects.Add((e.ObjVer.Type, e.ObjVer.ID));
-                if (Verbose) output.WriteLine($"  [event] {e.EventType} {Describe(e.ObjVer)}");
-            };
-            foreach (JObject o in VaultLoader.Items(vaultSpec, "objects"))
-                VaultLoader.CreateObject(Vault, o);
-            output.WriteLine($"Vault '{Vault.Name}' {Vault.GetGUID()} loaded.");
+                var seen = new System.Collections.Generic.SortedSet<(int Type, int ID)>();
+                otherVaults[LoadAndRegister(other, seen)] = seen;
+            }
             PrintObjects();
 
             Application = application;
@@ -77,6 +76,26 @@ namespace Fenleno.VaultHost
             foreach (JObject step in JArray.Parse(scriptJson))
                 RunStep(step);
             return 0;
+        }
+
+        /// <summary>Loads a vault on its server ("server", default localhost) with the users' login passwords ("password").</summary>
+        private Vault LoadAndRegister(JObject spec, System.Collections.Generic.SortedSet<(int Type, int ID)> seen)
+        {
+            var vault = VaultLoader.Load(spec);
+            var server = (string)spec["server"] ?? "localhost";
+            MFilesServerApplication.RegisterVault(vault, server);
+            foreach (JObject u in VaultLoader.Items(spec, "users"))
+                if (u["password"] != null)
+                    MFilesServerApplication.SetLoginAccountPassword((string)u["login"], (string)u["password"], server);
+            vault.VaultEvent += (s, e) =>
+            {
+                if (e.ObjVer != null && e.ObjVer.ID > 0) seen.Add((e.ObjVer.Type, e.ObjVer.ID));
+                if (Verbose) output.WriteLine($"  [event] {e.EventType} {Describe(e.ObjVer)}");
+            };
+            foreach (JObject o in VaultLoader.Items(spec, "objects"))
+                VaultLoader.CreateObject(vault, o);
+            output.WriteLine($"Vault '{vault.Name}' {vault.GetGUID()} loaded.");
+            return vault;
         }
 
         private void ApplyConfiguration(string configJson)
@@ -184,14 +203,24 @@ namespace Fenleno.VaultHost
         public void PrintObjects()
         {
             output.WriteLine("Objects:");
-            foreach (var (type, id) in objects)
+            PrintObjects(Vault, objects);
+            foreach (var other in otherVaults)
+            {
+                output.WriteLine($"Objects in '{other.Key.Name}':");
+                PrintObjects(other.Key, other.Value);
+            }
+        }
+
+        private void PrintObjects(Vault vault, System.Collections.Generic.SortedSet<(int Type, int ID)> seen)
+        {
+            foreach (var (type, id) in seen)
             {
                 try
                 {
                     var objId = new ObjID();
                     objId.SetIDs(type, id);
-                    var objVer = Vault.ObjectOperations.GetLatestObjVer(objId, true);
-                    var ovp = Vault.ObjectOperations.GetObjectVersionAndProperties(objVer);
+                    var objVer = vault.ObjectOperations.GetLatestObjVer(objId, true);
+                    var ovp = vault.ObjectOperations.GetObjectVersionAndProperties(objVer);
                     output.WriteLine($"  {Describe(objVer)} '{ovp.VersionData.Title}'{(ovp.VersionData.ObjectCheckedOut ? " (checked out)" : "")}{(ovp.VersionData.Deleted ? " (deleted)" : "")}");
                     foreach (PropertyValue p in ovp.Properties)
                         output.WriteLine($"      {p.PropertyDef,5} = {p.TypedValue.DisplayValue}");
