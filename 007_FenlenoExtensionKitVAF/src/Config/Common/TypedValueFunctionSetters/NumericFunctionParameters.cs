@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 
-namespace Fenleno.ExtensionKit.VAF.Config.Common.TypedValueFunctionSetters
+namespace Fenleno.ExtensionKit.Common.Config.Common.FunctionParameters
 {
     /// <summary>
     /// The inputs for numeric functions. The values are passed on in the same order the

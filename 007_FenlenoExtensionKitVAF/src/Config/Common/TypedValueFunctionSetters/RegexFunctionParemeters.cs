@@ -3,7 +3,7 @@ using MFiles.VAF.Configuration.AdminConfigurations;
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.VAF.Common.TypedValues;
 
-namespace Fenleno.ExtensionKit.VAF.Config.Common.TypedValueFunctionSetters
+namespace Fenleno.ExtensionKit.Common.Config.Common.FunctionParameters
 {
     /// <summary>
     /// Regex settings layered on top of the text parameters. The inherited Parameters and Separator

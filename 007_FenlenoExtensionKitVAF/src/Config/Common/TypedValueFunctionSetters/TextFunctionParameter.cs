@@ -5,7 +5,7 @@ using MFilesAPI;
 using System;
 using System.Runtime.Serialization;
 
-namespace Fenleno.ExtensionKit.VAF.Config.Common.TypedValueFunctionSetters
+namespace Fenleno.ExtensionKit.Common.Config.Common.FunctionParameters
 {
     /// <summary>
     /// One text input to a function. It is either a text property read from the object or a
