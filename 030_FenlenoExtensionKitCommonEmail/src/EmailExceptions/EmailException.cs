@@ -1,5 +1,4 @@
-// Gap filled by helper "notify": the e-mail error thrown by 002's EmailNotificationsModule ("Server is not configured"),
-// in the namespace its caller imports (Fenleno.ExtensionKit.Common.Email.EmailExceptions); written from that caller.
+// The e-mail error thrown by 002's EmailNotificationsModule ("Server is not configured").
 using System;
 
 namespace Fenleno.ExtensionKit.Common.Email.EmailExceptions

@@ -1,9 +1,6 @@
-// Gap filled by helper "word" (028 WordWriter needs it): ImageConfig and ImageHelpers, which 028 (InsertImageConfig,
-// InsertImageFileAction) and 014 (SignatureFactory) use from this namespace and which stand nowhere in the first
-// commit. Written from those callers: an image resource is a ResourceConfig with a maximum size.
-using System.IO;
+// The image settings of 028 (InsertImageConfig, InsertImageFileAction) and 014 (SignatureFactory): an image resource
+// is a ResourceConfig with a maximum size.
 using System.Runtime.Serialization;
-using MFiles.VAF.Common;
 using MFiles.VAF.Configuration;
 
 namespace Fenleno.ExtensionKit.Common.Image
@@ -23,13 +20,5 @@ namespace Fenleno.ExtensionKit.Common.Image
         [JsonConfIntegerEditor(Label = "Max height (in pixels)", Min = 1, DefaultValue = null, ClearOnCopy = false,
             HelpText = "Resize image so that its height is not greater than selected height. Image keeps its proportions.")]
         public int? MaxHeight { get; set; }
-    }
-
-    public static class ImageHelpers
-    {
-        /// <summary>
-        /// The image file the resource configuration points at for the source object.
-        /// </summary>
-        public static Stream GetImage(ObjVerEx source, ResourceConfig config) => config?.GetFile(source);
     }
 }

@@ -1,5 +1,5 @@
-// Gap filled by helper "misc": ArchivingModule calls SearchHelpers.TryGetObjectByClassAndTitle, which no part
-// defines, and hands its List<ObjectFileToAdd> to ObjectForCreation, which takes SourceObjectFiles.
+// ArchivingModule's look-ups: an object by class and title (SearchHelpers.TryGetObjectByClassAndTitle), and its
+// List<ObjectFileToAdd> as the SourceObjectFiles that ObjectForCreation takes.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

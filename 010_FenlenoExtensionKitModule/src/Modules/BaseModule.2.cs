@@ -1,6 +1,5 @@
-// Constructor of the newer module base (Modules/BaseModule), missing from the first commit; every base of the
-// Modules folder calls it with (license, config, env, vaultApplicationClassName, permanentVault, taskManager).
-// Written by helper "props" from those callers and the fields/handlers BaseModule declares.
+// Constructor of the newer module base (Modules/BaseModule); every base of the Modules folder calls it with
+// (license, config, env, vaultApplicationClassName, permanentVault, taskManager).
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using MFiles.VAF;

@@ -1,5 +1,5 @@
-// Gap (helper "sweep"): the result-mapping settings that SqlIntegrations (016), SqlIntegrationModule (017)
-// and HttpSettings (034) read from an integration result property; written from those callers.
+// The result-mapping settings that SqlIntegrations (016), SqlIntegrationModule (017)
+// and HttpSettings (034) read from an integration result property.
 using System.Runtime.Serialization;
 using MFiles.VAF.Configuration;
 using Fenleno.ExtensionKit.Common.Config.Integrations;

@@ -1,14 +1,9 @@
-// Gap filled by helper "common3": the function factory and the date-add function that 026 calls but no file holds
-// (Config/Common/PropertySetters/TypedValueFunctionSetter.GetFunction, Config/Common/Conditions/MathPropertyCondition:
-// `Factory.GetTextFunction/GetDateFunction/GetMathFunction/GetRegexFunction(...)`), and the numeric parameter that
-// MathPropertyCondition lists (`NumericFunctionParameterExt`: IsValid, GetParameterValues(source, searchResult)).
-// Written from those callers and the function classes of 026 (Functions/Text, Regex, Numeric, Calendar/IDate).
+// The function factory that the property setters and math conditions use: TypedValueFunctionSetter.GetFunction and
+// MathPropertyCondition call Factory.GetTextFunction/GetDateFunction/GetMathFunction/GetRegexFunction with the configured
+// function and its parameters.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Serialization;
-using MFiles.VAF.Common;
-using MFiles.VAF.Configuration;
 using MFilesAPI;
 using Fenleno.ExtensionKit.Common.Config.Common;
 using Fenleno.ExtensionKit.Common.Config.Common.Calendar;
@@ -16,7 +11,6 @@ using Fenleno.ExtensionKit.Common.Config.Common.FunctionParameters;
 using Fenleno.ExtensionKit.Common.Functions.Numeric;
 using Fenleno.ExtensionKit.Common.Functions.Regex;
 using Fenleno.ExtensionKit.Common.Functions.Text;
-using Fenleno.VAF.Helpers.Extensions.TypedValue;
 
 namespace Fenleno.ExtensionKit.Common.Functions
 {
@@ -93,42 +87,5 @@ namespace Fenleno.ExtensionKit.Common.Functions
             }
             return date;
         }
-    }
-
-    /// <summary>Shifts the first date or timestamp value by the first integer value; no date gives an empty value.</summary>
-    public class DateAdd : Function
-    {
-        private readonly Func<DateTime, int, DateTime> _add;
-
-        public DateAdd(Func<DateTime, int, DateTime> add) { _add = add; }
-
-        public override TypedValue Calculate(IEnumerable<TypedValue> values, MFDataType fromDataType, MFDataType toDataType, int toValueList, Vault vault)
-        {
-            var result = new TypedValue();
-            result.SetValueToNULL(toDataType);
-            var list = values?.Where(v => v != null).ToList() ?? new List<TypedValue>();
-            if (!list.Any())
-                return result;
-            if (fromDataType != MFDataType.MFDatatypeDate && fromDataType != MFDataType.MFDatatypeTimestamp)
-                throw new Exception($"DateAdd function is not supported for properties of type {fromDataType}.");
-            var date = list.FirstOrDefault(v => v.DataType == MFDataType.MFDatatypeDate || v.DataType == MFDataType.MFDatatypeTimestamp)?.ToDateTime();
-            var count = list.FirstOrDefault(v => v.DataType == MFDataType.MFDatatypeInteger || v.DataType == MFDataType.MFDatatypeInteger64)?.ToInt() ?? 0;
-            return date.HasValue ? _add(date.Value, count).ConvertTo(toDataType) : result;
-        }
-    }
-}
-
-namespace Fenleno.ExtensionKit.Common.Config.Common.FunctionParameters
-{
-    /// <summary>A numeric function parameter read from the source object or from the vault search result.</summary>
-    [DataContract]
-    public class NumericFunctionParameterExt : NumericFunctionParameter
-    {
-        [DataMember(Order = 10, Name = "ValueFrom")]
-        [JsonConfEditor(Label = "Value from", IsRequired = false, DefaultValue = ValueFrom.Source, HelpText = "Object the parameter value is read from: the source object or the vault search result.")]
-        public ValueFrom ValueFrom { get; set; }
-
-        public IEnumerable<TypedValue> GetParameterValues(ObjVerEx source, ObjVerEx searchResult)
-            => new[] { GetParameterValue(ValueFrom.GetObject(source, searchResult)) };
     }
 }

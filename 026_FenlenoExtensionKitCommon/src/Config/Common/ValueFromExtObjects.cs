@@ -1,6 +1,6 @@
-// Gap filled by helper "notify": the objects a ValueFromExt setting names (the trigger source, the rule's vault search
-// result, or a search specified by static filters and dynamic conditions), written from its callers in
-// 002/008/009/017/020/024/034 (`x.ValueFrom.GetObjects(source, vaultSearch, exclude, static, dynamic, sort)`).
+// The objects a ValueFromExt setting names (the trigger source, the rule's vault search result, or a search
+// specified by static filters and dynamic conditions), for its callers in 002/008/009/017/020/024/034
+// (`x.ValueFrom.GetObjects(source, vaultSearch, exclude, static, dynamic, sort)`).
 using System.Collections.Generic;
 using System.Linq;
 using MFiles.VAF.Common;

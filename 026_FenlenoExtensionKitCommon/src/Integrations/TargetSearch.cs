@@ -1,5 +1,5 @@
-// Gap filled by helper "misc": TargetSearch.GetTargets(TargetObject, ObjVerEx, timeout), which 042, 054, 010, 026 and 005 call
-// and no part defines. Other call forms of this class belong to their callers' owners (partial class).
+// TargetSearch.GetTargets(TargetObject, ObjVerEx, timeout): the objects a target setting points at from a source,
+// as 042, 054, 010, 026 and 005 look them up.
 using System.Collections.Generic;
 using System.Linq;
 using MFiles.VAF.Common;

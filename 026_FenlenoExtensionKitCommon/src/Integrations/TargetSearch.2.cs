@@ -1,5 +1,5 @@
-// Gap filled by helper "report": TargetSearch.GetDataTable(ExportData<T>, source or vault, timeout), which 008
-// ExtendedReportingModule and 028 FileAction call and no part defines: finds the export objects (TargetSearch.GetTargets
+// TargetSearch.GetDataTable(ExportData<T>, source or vault, timeout), the export table of 008
+// ExtendedReportingModule and 028 FileAction: finds the export objects (TargetSearch.GetTargets
 // from the source; with the vault alone only the target searches can run), sorts them by ExportData.Sort and builds the
 // table with DataGenerator (one column per property, one row per object).
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
-// Gap filled by helper "docai": DocumentAiModule asks the vault for a class name (Vault.TryGetObjectClassName,
-// which no part defines) and hands its List<ObjectFileToAdd> to ObjectForCreation, which takes SourceObjectFiles.
+// DocumentAiModule's vault look-ups: a class name by ID (Vault.TryGetObjectClassName), and its
+// List<ObjectFileToAdd> as the SourceObjectFiles that ObjectForCreation takes.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

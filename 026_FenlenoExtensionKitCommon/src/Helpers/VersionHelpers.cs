@@ -6,8 +6,7 @@ using MFiles.VAF.Common;
 namespace Fenleno.ExtensionKit.Common.Helpers
 {
     /// <summary>
-    /// Version look-ups that stand nowhere else in this first commit; written by helper "docproc" from
-    /// its caller (014 DocumentModifications/Pdf/UndoMergeModification.cs).
+    /// Look-ups in an object's version history, for 014 DocumentModifications/Pdf/UndoMergeModification.cs.
     /// </summary>
     public static class VersionHelpers
     {

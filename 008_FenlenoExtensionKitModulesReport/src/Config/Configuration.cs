@@ -1,7 +1,7 @@
-// Gap (helper start2): the module's configuration root, which ExtendedReportingModule (TriggerBasedModuleHybrid<Configuration, ...>)
-// and the application's configuration (Fenleno.ExtensionKit.VAF.Config.Configuration.ExtendedReporting) name but no file
-// of this part declares. Same shape as the other trigger-based modules' configurations, plus the mail server the
-// module reads (Config.MailServer) for rules that send reports by e-mail.
+// The module's configuration root, which ExtendedReportingModule (TriggerBasedModuleHybrid<Configuration, ...>)
+// and the application's configuration (Fenleno.ExtensionKit.VAF.Config.Configuration.ExtendedReporting) use.
+// Same shape as the other trigger-based modules' configurations, plus the mail server the module reads
+// (Config.MailServer) for rules that send reports by e-mail.
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.Common.Email.Config;

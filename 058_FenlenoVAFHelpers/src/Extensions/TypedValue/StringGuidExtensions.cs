@@ -1,5 +1,4 @@
-// Gap (h58): TypedValueCreate calls idOrGuid.IsValidGuid(), an extension that stands nowhere in this program
-// (its namespace Fenleno.VAF.Helpers.Extensions.String is imported by ConvertFromNetType but holds no type).
+// The GUID test that TypedValueCreate calls on an ID or GUID text (idOrGuid.IsValidGuid()).
 using System;
 
 namespace Fenleno.VAF.Helpers.Extensions.TypedValue

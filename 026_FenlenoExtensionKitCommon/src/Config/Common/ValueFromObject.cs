@@ -1,5 +1,5 @@
-// Gap filled by helper "common3": which object a ValueFrom setting names, written from its callers in
-// Config/Common/Conditions (BasicCondition.GetConditionSource, PropertyConditions: `ConditionFor.GetObject(source, vaultSearchResult)`).
+// Which object a ValueFrom setting names, for the conditions in Config/Common/Conditions
+// (BasicCondition.GetConditionSource, PropertyConditions: `ConditionFor.GetObject(source, vaultSearchResult)`).
 using MFiles.VAF.Common;
 
 namespace Fenleno.ExtensionKit.Common.Config.Common
