@@ -1,4 +1,4 @@
-// Namespaces that files of this program import but that hold no type in this first commit.
+// Namespaces that files of this program import but that hold no type.
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Attributes { }
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Constants { }
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.ImportResults { }

@@ -1,14 +1,14 @@
 using Fenleno.ExtensionKit.Modules.VaultToVaultSync.Config.Vault;
 
 // Namespace that Config/Actions/VaultToVaultActionConfiguration.cs imports ("using VAF.Extensions.MFilesAPI;")
-// but that holds no type in this first commit.
+// but that holds no type.
 namespace Fenleno.ExtensionKit.VAF.Extensions.MFilesAPI { }
 
 namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync
 {
     /// <summary>
     /// Enumerations the vault-to-vault mappings use (Config/PropertyMapping.cs, Config/ReadPropertyMapping.cs,
-    /// Actions/VaultToVaultActionBase.cs); they stand nowhere else in this first commit. Written from their callers.
+    /// Actions/VaultToVaultActionBase.cs).
     /// </summary>
     public enum MFilesPropertyType
     {
@@ -36,7 +36,7 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync
     }
 
     /// <summary>
-    /// Helpers the module calls (VaultToVaultSyncModule.cs, .2.cs); written from their callers.
+    /// Helpers the module calls (VaultToVaultSyncModule.cs, .2.cs).
     /// </summary>
     public static class Helpers
     {

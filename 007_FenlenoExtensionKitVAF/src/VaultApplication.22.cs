@@ -157,4 +157,4 @@ namespace Fenleno.ExtensionKit.VAF
     }
 }
 
-// Namespaces that pieces .8 and .15 import but that hold no type in this first commit.
+// Namespaces that pieces .8 and .15 import but that hold no type.

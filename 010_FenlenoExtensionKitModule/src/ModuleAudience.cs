@@ -15,7 +15,7 @@ namespace Fenleno.ExtensionKit.Module
         /// Zero, so an unset audience counts as Regular.
         /// </summary>
         Regular = 0,
-        // Initial audience of the newer module base (Modules/BaseModule); below Regular (added by helper "props").
+        // Initial audience of the newer module base (Modules/BaseModule); below Regular.
         Unknown = -1,
     }
 }

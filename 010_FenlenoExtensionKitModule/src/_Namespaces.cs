@@ -1,4 +1,4 @@
-// Namespaces that files of this program import but that hold no type in this first commit.
+// Namespaces that files of this program import but that hold no type.
 namespace Fenleno.ExtensionKit.Module.EventHandling { }
 namespace Fenleno.ExtensionKit.Module.Extensions { }
 namespace Fenleno.ExtensionKit.Module.FileTransfer.Gui.ConfEdit { }
@@ -11,6 +11,6 @@ namespace Fenleno.ExtensionKit.Module.PublicProcess.Context { }
 namespace Fenleno.ExtensionKit.Module.Utils { }
 namespace Fenleno.ExtensionKit.Module.Utils.Factory { }
 namespace Fenleno.ExtensionKit.Module.VAFLogic.VAFExtensions { }
-// Imported by 010's files; they hold no type in this first commit either (added by helper libs).
+// Imported by 010's files; they hold no type either.
 namespace Fenleno.ExtensionKit.Common.Schedule { }
 namespace Fenleno.ExtensionKit.Common.Helpers.Extensions { }

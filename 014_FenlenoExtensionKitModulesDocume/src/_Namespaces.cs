@@ -1,4 +1,4 @@
-// Namespaces that files of this program import but that hold no type in this first commit.
+// Namespaces that files of this program import but that hold no type.
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Caches { }
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.Common { }
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.ModuleSettings { }

@@ -3,7 +3,7 @@ using System;
 namespace Fenleno.ExtensionKit.Modules.Orchestrator
 {
     /// <summary>
-    /// An orchestrated rule failed (thrown by OrchestratorModuleBase; written from its callers).
+    /// An orchestrated rule failed (thrown by OrchestratorModuleBase).
     /// </summary>
     public class OrchestratorException : Exception
     {

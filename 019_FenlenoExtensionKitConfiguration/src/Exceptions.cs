@@ -2,7 +2,7 @@ using System;
 
 namespace Fenleno.ExtensionKit.ConfigurationMapper.Exceptions
 {
-    // Exceptions thrown by the configuration mapper; written from their callers (Mapper, MappingAction*, MappingCondition).
+    // Exceptions thrown by the configuration mapper (Mapper, MappingAction*, MappingCondition).
 
     /// <summary>Any failure while remapping a configuration.</summary>
     public class MapperException : Exception

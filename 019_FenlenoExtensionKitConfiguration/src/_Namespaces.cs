@@ -1,4 +1,4 @@
-// Namespaces that files of this program import but that hold no type in this first commit.
+// Namespaces that files of this program import but that hold no type.
 namespace Fenleno.ExtensionKit.ConfigurationMapper.Attributes { }
 namespace Fenleno.ExtensionKit.ConfigurationMapper.Attributes.Editors { }
 namespace Fenleno.ExtensionKit.ConfigurationMapper.Config { }

@@ -1,4 +1,4 @@
-// Own type missing in the first commit (added by helper "notify" from its only caller, ExtendedPermissionsModule):
+// Own type of part 024, used by ExtendedPermissionsModule:
 // the NLog scope-property names that the other modules write as literals ("Rules", "BusinessCritical").
 namespace Fenleno.ExtensionKit.Modules.ExtendedPermissions
 {

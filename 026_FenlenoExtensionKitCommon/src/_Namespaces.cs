@@ -1,4 +1,4 @@
-// Namespaces that files of this program import but that hold no type in this first commit.
+// Namespaces that files of this program import but that hold no type.
 namespace Fenleno.ExtensionKit.Common.AbstractModules { }
 namespace Fenleno.ExtensionKit.Common.Abstractions.Shared { }
 namespace Fenleno.ExtensionKit.Common.Actions.ModifyMetadata { }

@@ -4,8 +4,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
 {
     /// <summary>
     /// The rollback request of an HTTP rule, resolved when the rule runs and stored with the transaction, so
-    /// HttpIntegrations.Invoke can send it if the transaction rolls back. It stands nowhere else in this first
-    /// commit; written from its callers in HttpIntegrations.cs.
+    /// HttpIntegrations.Invoke can send it if the transaction rolls back.
     /// </summary>
     public class HttpRollbackQuery
     {

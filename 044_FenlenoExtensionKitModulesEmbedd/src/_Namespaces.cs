@@ -1,2 +1,2 @@
-// Namespaces that files of this program import but that hold no type in this first commit.
+// Namespaces that files of this program import but that hold no type.
 namespace Fenleno.ExtensionKit.Libs.Logging { }

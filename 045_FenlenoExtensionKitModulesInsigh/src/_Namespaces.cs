@@ -1,1 +1,1 @@
-// Namespaces that files of this part import but that hold no type in this first commit.
+// Namespaces that files of this part import but that hold no type.

@@ -1,3 +1,3 @@
-// Namespaces that files of this program import but that hold no type in this first commit.
+// Namespaces that files of this program import but that hold no type.
 namespace Fenleno.ExcelIntegration.Core.MFHelpers { }
 namespace Fenleno.ExcelIntegration.Core.MFilesStructure.FenleNo { }

@@ -1,4 +1,4 @@
-// Namespaces that files of this program import but that hold no type in this first commit.
+// Namespaces that files of this program import but that hold no type.
 namespace Fenleno.VAF.Function.Interfaces { }
 namespace Fenleno.VAF.Helpers.Common { }
 namespace Fenleno.VAF.Helpers.Common.Comparers { }

@@ -15,7 +15,7 @@ namespace Fenleno.VaultTranslate.Framework
 		[DataMember(Order = 2, Name = "SecurityKey")]
 		public virtual string SecurityKey { get; set; } = "";
 
-		// Service address; empty means the public Microsoft Translator endpoint (added by helper "props").
+		// Service address; empty means the public Microsoft Translator endpoint.
 		[DataMember(Order = 3, Name = "Endpoint")]
 		public virtual string Endpoint { get; set; } = "";
 

@@ -1,5 +1,5 @@
 // Stand-in for Aspose.Cells (Aspose's spreadsheet library): password encryption of workbooks
-// (WorkbookSettings.Password on save, LoadOptions.Password on load). Written from the published
+// (WorkbookSettings.Password on save, LoadOptions.Password on load). It follows the published
 // MS-OFFCRYPTO "Agile Encryption" format: AES-256-CBC, SHA-512, 100000 spins, the package in an OLE
 // compound file (served OpenMcdf) with the EncryptionInfo, EncryptedPackage and \x06DataSpaces entries.
 // Only agile encryption is read; older "standard" (AES-128/RC4) encrypted files throw NotSupportedException.

@@ -260,7 +260,7 @@ namespace Aspose.Pdf.Text
             var rect = TextSearchOptions?.Rectangle;
             bool Inside(Glyph g) => rect == null || rect.Contains(g.X + g.Width / 2, g.Y + g.Height * 0.3);
 
-            // Characters in content order; null glyph = assumed space at a gap or line change.
+            // Characters in content order; null glyph = assumed space between distant glyphs or at a line change.
             var chars = new List<(string ch, Glyph g)>();
             Glyph prev = null;
             foreach (var g in text.Runs.SelectMany(r => r.Glyphs))

@@ -1,5 +1,5 @@
 // Stand-in for the data of MFiles.VAF.Configuration.LicenseContentBase (licensee, serial number, expiry, modules,
-// evaluation results) and its condition check, written from the callers (026 licence dashboard, 041 ImlApplication,
+// evaluation results) and its condition check, for the callers (026 licence dashboard, 041 ImlApplication,
 // 056 logging, 007/010 module lists). The check ALWAYS refuses: IsConditionsOK adds an error and returns false,
 // IsValid is always false and LicenseStatus never reports a valid, trial or grace state. Nothing passes it.
 using System;

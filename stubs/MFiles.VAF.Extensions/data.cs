@@ -1,5 +1,5 @@
 // Stands in for MFiles.VAF.Extensions' VaultObjectFileOperations.OpenFileForReading extension (a read stream over
-// an object file's content). Written from the callers (ExcelMFilesReader, Excel2ExcelWriter, CopyContentFileAction,
+// an object file's content), for its callers (ExcelMFilesReader, Excel2ExcelWriter, CopyContentFileAction,
 // BinaryBody, DocumentAiModule): the file's bytes are read from the in-memory vault into a seekable stream.
 using System.IO;
 

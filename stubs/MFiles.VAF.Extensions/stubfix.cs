@@ -1,4 +1,4 @@
-// Stand-in for two MFiles.VAF.Extensions helpers in MFilesAPI.Extensions, written from their callers:
+// Stand-in for two MFiles.VAF.Extensions helpers in MFilesAPI.Extensions that the parts call:
 // VaultObjectFileOperations.AddFile(objVer, vault, title, extension, stream) (007/008 report exporters, 010, 045,
 // 046) adds a file with the stream's content to a checked-out object; ObjectFile.ReplaceFileContent(vault, stream
 // [, blockSize]) (010, 026, 046, 054) uploads the stream as the file's new content through FileUploadStream.

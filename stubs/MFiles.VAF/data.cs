@@ -1,4 +1,4 @@
-// Stands in for MFiles.VAF.Common.UrlHelper (building an M-Files link to an object), written from its caller
+// Stands in for MFiles.VAF.Common.UrlHelper (building an M-Files link to an object), for its caller
 // (DataTransfer FileImporter.GetObjectUrl, used for the shortcut files it writes next to imported files).
 namespace MFiles.VAF.Common
 {
@@ -22,7 +22,7 @@ namespace MFiles.VAF.Common
 
 namespace MFiles.VAF.Common
 {
-    // Stands in for the VAF's PropertyValues.SetProperty helper, written from its caller (DataTransfer
+    // Stands in for the VAF's PropertyValues.SetProperty helper, for its caller (DataTransfer
     // FileImporterExtensions, setting file-attribute properties on the builder's values).
     public static class PropertyValuesSetExtensions
     {

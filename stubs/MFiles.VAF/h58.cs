@@ -1,7 +1,7 @@
 // Stand-in for members of the M-Files Vault Application Framework (MFiles.VAF) that 058_FenlenoVAFHelpers
 // calls: ObjVerEx.LoadFullHistory/GetLookupsFromProperty, the ObjVerChanges comparison of two versions,
 // extensions ObjID.ObjIDString, Lookup.ToObjVerEx, List<ObjVerEx>.EnsureAllLoaded,
-// SearchConditions.NameOrTitle, and the placeholder DateContext. Written from the callers.
+// SearchConditions.NameOrTitle, and the placeholder DateContext.
 using System.Collections.Generic;
 using System.Linq;
 using MFilesAPI;

@@ -1,4 +1,4 @@
-// Stand-in for members of the M-Files Vault Application Framework (MFiles.VAF) written from their callers:
+// Stand-in for members of the M-Files Vault Application Framework (MFiles.VAF) that the parts call:
 // SearchConditions.AddStatusCondition (007/026 status-field conditions), ObjVerEx.ExpandReferenceTreesAsLookup
 // (object selectors) and ObjVerEx.ReplaceFiles (026 ObjectHelpers), the application's running status (026
 // ScheduledRulesTaskManagerEx), TaskInfo.LatestActivity / ApplicationTaskInfo.ActivationTime (007 dashboard),
@@ -101,7 +101,7 @@ namespace MFiles.VAF.AppTasks
 
 namespace MFiles.VAF.Placeholders
 {
-    // Placeholder members written from 026 SelfPlaceholder and 044 EmbeddedDashboardsRule.
+    // Placeholder members that 026 SelfPlaceholder and 044 EmbeddedDashboardsRule call.
     public partial class ClientPlaceholderCommand
     {
         /// <summary>Whether further levels may follow this command in a placeholder path.</summary>

@@ -1,7 +1,7 @@
 // Stand-in for members of the M-Files COM API (MFilesAPI) that 058_FenlenoVAFHelpers calls:
 // TypedValue.IsEmpty, PropertyValues.RemoveProperty/TryGetProperty, PropertyValue.GetValue<T>,
 // VaultValueListItemOperations.GetValueListItemIDByGUID with its refresh flag, and the interface
-// IVaultObjectOperations that VaultObjectOperations implements (CreateNewObjectExQuick). Written from the callers.
+// IVaultObjectOperations that VaultObjectOperations implements (CreateNewObjectExQuick).
 using System;
 using System.Globalization;
 

@@ -1,4 +1,4 @@
-// Stand-in for members of the M-Files COM API (MFilesAPI) written from their callers: Vault.TestConnectionToVault
+// Stand-in for members of the M-Files COM API (MFilesAPI) that the parts call: Vault.TestConnectionToVault
 // (007 AdminModule), the COM interfaces the parts cast to (IVault, IObjectVersionPermissions, ...), ClassGroup and
 // NamedACL (026 ConfigHelpers), VaultViewOperations.GetViews(category, recursive, parent) (026 VaultViewsProvider).
 using System.Linq;

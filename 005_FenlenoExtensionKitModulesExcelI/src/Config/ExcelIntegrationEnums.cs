@@ -1,7 +1,6 @@
 namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config
 {
-    // Enums that the rule and action configurations and ExcelIntegrationModule use but that stand nowhere
-    // in the first commit; written from those callers (helper "data").
+    // Enums that the rule and action configurations and ExcelIntegrationModule use.
 
     /// <summary>
     /// Where a rule writes the Excel data: into M-Files objects (Excel2MFilesActions) or into a database

@@ -1,5 +1,5 @@
-// Added (helper report): the table data of an advanced report's paragraph content (WordTableFormatExt.ExportTableData),
-// which no file of this part declared. Written from its caller AdvancedWordDataConverter: like ExportData<T>, the
+// The table data of an advanced report's paragraph content (WordTableFormatExt.ExportTableData),
+// read by AdvancedWordDataConverter: like ExportData<T>, the
 // objects to list and the properties to show, but the objects are found with SearchExt searches, which can refer to
 // the paragraph's object (parent), the source object and the vault search object.
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
-// Added (helper report): the rule's export destination settings, which ExtendedReportingRule, ExtendedReportingModule
-// and SourceObjectModifications use but no file of this part declared. Written from those callers, in the shape of
+// The rule's export destination settings, which ExtendedReportingRule, ExtendedReportingModule
+// and SourceObjectModifications use, in the shape of
 // ExportFileFormatSettings: one destination chosen, one settings block per destination, and a factory for the
 // matching DataExporter (with the source object, or with the vault alone for runs without a source).
 using System;

@@ -6,9 +6,8 @@ using Fenleno.ExtensionKit.Common.Image;
 
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
 {
-    // Configuration of the "add digital signature" action. These types stand nowhere else in this first commit;
-    // written from their callers (Factories/DigitalSignature/DigitalSignatureFactory.cs,
-    // DocumentOverlays/DigitalSignature/*.cs) with only the members they use.
+    // Configuration of the "add digital signature" action, with the members its readers use
+    // (Factories/DigitalSignature/DigitalSignatureFactory.cs, DocumentOverlays/DigitalSignature/*.cs).
 
     public enum DigitalSignatureType
     {

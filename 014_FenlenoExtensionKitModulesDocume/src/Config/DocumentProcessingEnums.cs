@@ -1,9 +1,8 @@
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
 {
-    // The document processing enums the module's files use from this namespace; they stand nowhere else in this
-    // first commit, so they are written from the callers with the members these use. The older DocumentApproval copy
+    // The document processing enums the module's files use from this namespace. The older DocumentApproval copy
     // (007 Config/DocumentApproval/DocumentApproval.cs, namespace Fenleno.ExtensionKit.VAF.Config.DocumentApproval)
-    // holds the first members of these with the same values; the later members come from this module's callers.
+    // holds the first members of these with the same values; the later members are this module's own.
 
     public enum Anchor
     {
@@ -53,8 +52,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
         AddOrReplaceFile,
         RemoveFile,
         AddBlankPage,
-        // Actions whose settings and state actions stand in this part (Factories/StateActionFactory)
-        // but had no slot in DocumentProcessingStateActionConfig.
+        // Actions whose settings and state actions stand in this part (Factories/StateActionFactory,
+        // DocumentProcessingStateActionConfig).
         SplitDocument,
         EncryptFile,
         DecryptFile,

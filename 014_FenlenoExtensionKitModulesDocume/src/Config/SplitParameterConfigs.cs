@@ -9,8 +9,8 @@ using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.RequiredProperties;
 
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
 {
-    // Split configuration entries that stand nowhere else in this first commit; written from their
-    // callers (Common/BuildPageGroups.cs, Config/SplitOptionsConfig.cs, Config/SaveOptionsConfig.cs).
+    // Split configuration entries, read by Common/BuildPageGroups.cs, Config/SplitOptionsConfig.cs and
+    // Config/SaveOptionsConfig.cs.
 
     /// <summary>
     /// One fixed split point: the last page of a part.

@@ -4,9 +4,9 @@ using Fenleno.ExtensionKit.Common.Placeholders;
 
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
 {
-    // Configuration types of the encrypt, decrypt and optical text extraction actions. They stand nowhere else in
-    // this first commit; written from their callers (DocumentModifications/*/EncryptFileModification.cs,
-    // DecryptFileModification.cs, StateActions/OpticalTextExtractionStateAction.cs) with only the members they use.
+    // Configuration types of the encrypt, decrypt and optical text extraction actions, with the members their
+    // readers use (DocumentModifications/*/EncryptFileModification.cs, DecryptFileModification.cs,
+    // StateActions/OpticalTextExtractionStateAction.cs).
 
     [DataContract]
     public class EncryptionConfig

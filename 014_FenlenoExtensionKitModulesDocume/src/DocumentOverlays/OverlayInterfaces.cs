@@ -1,5 +1,4 @@
-// Marker interfaces the overlays declare and that stand nowhere else in this first commit; written
-// from their implementers. Nothing calls through them, so they carry no members.
+// Marker interfaces the overlays declare. Nothing calls through them, so they carry no members.
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Barcode
 {
     /// <summary>A barcode overlay.</summary>

@@ -2,7 +2,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Enums
 {
     /// <summary>
     /// Whether a page split point is a fixed number or an expression resolved on the object.
-    /// Stands nowhere else in this first commit; written from its callers (Config/RequiredProperties, split helpers).
+    /// Used by Config/RequiredProperties and the split helpers.
     /// </summary>
     public enum PageSplitValueType
     {

@@ -1,7 +1,6 @@
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Enums
 {
-    // Split enums that stand nowhere else in this first commit; written from their callers
-    // (Common/BuildPageGroups.cs, Config/RequiredProperties, Config/SaveOptionsConfig.cs).
+    // Split enums, used by Common/BuildPageGroups.cs, Config/RequiredProperties and Config/SaveOptionsConfig.cs.
 
     /// <summary>
     /// How one fixed split point is given: a number, a number read from a property, or split

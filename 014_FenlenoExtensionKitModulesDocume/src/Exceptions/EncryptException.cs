@@ -4,8 +4,8 @@ using System.Runtime.Serialization;
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Exceptions
 {
     /// <summary>
-    /// Raised by the document processing step named in the type; written from its callers, which
-    /// pass a message and, where there is one, the cause.
+    /// Raised by the document processing step named in the type, with a message and, where there is
+    /// one, the cause.
     /// </summary>
     [Serializable]
     public class EncryptException : Exception

@@ -1,7 +1,6 @@
 using Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Base;
 
-// Interfaces the overlay factories declare and that stand nowhere else in this first commit; written
-// from their implementers. Nothing calls through them, so they carry no members.
+// Interfaces the overlay factories declare. Nothing calls through them, so they carry no members.
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Factories
 {
     /// <summary>A factory that builds overlays of type O.</summary>

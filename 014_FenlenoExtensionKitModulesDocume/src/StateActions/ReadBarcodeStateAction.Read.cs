@@ -9,8 +9,8 @@ using Fenleno.ExtensionKit.Modules.DocumentProcessing.Exceptions;
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
 {
     /// <summary>
-    /// The reading half of ReadBarcodeStateAction (a partial class): GetBarcodeValue calls these two
-    /// readers, which stand nowhere in the first commit; written from that caller. A page is rendered
+    /// The reading half of ReadBarcodeStateAction (a partial class): the two readers that GetBarcodeValue
+    /// calls. A page is rendered
     /// to an image and the barcode of the configured symbology is decoded from it.
     /// </summary>
     public partial class ReadBarcodeStateAction

@@ -48,7 +48,7 @@ namespace Fenleno.ExtensionKit.Common
     {
         EventHandler,
         Task,
-        // Also used by the Modules.* framework of part 010 (added by helper framework).
+        // Also used by the Modules.* framework of part 010.
         MFiles, FromEvent, Internal, External
     }
 

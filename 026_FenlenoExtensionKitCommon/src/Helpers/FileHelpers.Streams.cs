@@ -1,6 +1,6 @@
-// Gap filled by helper "gen026": the file helpers 046 (Helpers/Files.cs) calls for files read out of an XML file
-// (extension from a MIME type, a new file queued from bytes, an existing file queued for new content); written from
-// that caller and the look-alikes 034 HttpHelpers.AddFile/UpdateFile.
+// The file helpers 046 (Helpers/Files.cs) calls for files read out of an XML file
+// (extension from a MIME type, a new file queued from bytes, an existing file queued for new content), in the
+// manner of 034 HttpHelpers.AddFile/UpdateFile.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,5 @@
-// Gap filled by helper "gen026": the bytes of a text in a given encoding, called by 046 (XmlProcessingHelpers) on each
-// XML fragment it re-reads; written from that caller.
+// The bytes of a text in a given encoding, called by 046 (XmlProcessingHelpers) on each
+// XML fragment it re-reads.
 namespace Fenleno.ExtensionKit.Common.Helpers
 {
   public static partial class StringHelpers

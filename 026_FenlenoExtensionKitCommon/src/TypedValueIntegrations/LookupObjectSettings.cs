@@ -7,8 +7,8 @@ using MFilesAPI;
 
 namespace Fenleno.ExtensionKit.Common.TypedValueIntegrations
 {
-	// Settings holders and the mapping exception that Integrations.cs and SmartLookupHelper.cs use;
-	// written from those callers (050/064 hold same-named copies in their own namespaces).
+	// Settings holders and the mapping exception that Integrations.cs and SmartLookupHelper.cs use
+	// (050/064 hold same-named copies in their own namespaces).
 
 	/// <summary>
 	/// Inputs for a lookup by item name; ResultObjectTypeID is the object type or value list searched.

@@ -1,5 +1,5 @@
-// Gap filled by helper "gen026": the empty-value mapping flag that 043 (AiSuggestedProperties) and 046 (XMLProperties)
-// copy from their property mappings (TryToMapEmptyValue) into the settings; written from those callers.
+// The empty-value mapping flag that 043 (AiSuggestedProperties) and 046 (XMLProperties)
+// copy from their property mappings (TryToMapEmptyValue) into the settings.
 namespace Fenleno.ExtensionKit.Common.TypedValueIntegrations
 {
 	public partial class TypedValueObjectSettings

@@ -1,5 +1,5 @@
-// Gap filled by helper "gen026": a file update named by title and extension (043 DocumentAiModule builds it so) and the
-// title and extension 046 XmlProcessingModule reads to find the file to replace; written from those callers.
+// A file update named by title and extension (043 DocumentAiModule builds it so) and the
+// title and extension 046 XmlProcessingModule reads to find the file to replace.
 using System.IO;
 
 namespace Fenleno.ExtensionKit.Common.VaultModifications

@@ -1,6 +1,6 @@
-// Gap filled by helper "gen026": an object to create whose new files are given as streams (ObjectFileToAdd), as 043
+// An object to create whose new files are given as streams (ObjectFileToAdd), as 043
 // (DocumentAiModule) and 046 (XmlProcessingHelpers) build it; the streams become files on disk only at commit time
-// (046 XmlProcessingModule.CommitModifications: FilesToAdd, ConvertStreamsToObjectFiles). Written from those callers.
+// (046 XmlProcessingModule.CommitModifications: FilesToAdd, ConvertStreamsToObjectFiles).
 using System;
 using System.Collections.Generic;
 using System.IO;

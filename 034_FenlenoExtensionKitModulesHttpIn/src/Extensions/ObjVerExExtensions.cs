@@ -5,8 +5,7 @@ using Fenleno.ExtensionKit.Common.Helpers;
 namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Extensions
 {
     /// <summary>
-    /// Extensions the HTTP bodies use (HttpBodies/HttpBody.cs: obj.ToLookup()); they stand nowhere else in this
-    /// first commit. Written from their callers.
+    /// Extensions the HTTP bodies use (HttpBodies/HttpBody.cs: obj.ToLookup()).
     /// </summary>
     public static class ObjVerExExtensions
     {

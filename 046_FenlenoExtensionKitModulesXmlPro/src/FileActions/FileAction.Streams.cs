@@ -1,4 +1,4 @@
-// Gap filled by helper "xml046": joins the stream-based XML actions (AddElementAction, RemoveElementAction) and the
+// Joins the stream-based XML actions (AddElementAction, RemoveElementAction) and the
 // module's calls (ExecuteAction with the module name, ExecuteSingleAction) to the common file action, as the Word and
 // Excel writers' FileAction do.
 namespace Fenleno.ExtensionKit.Modules.XmlProcessing.FileActions

@@ -1,5 +1,5 @@
-// Models of part 060 that VaultTranslator and ExtTranslationsFile use but that stand nowhere in the first commit.
-// Written by helper "props" from those callers: ExtTranslations is the XLIFF 1.2 document around ExtTranslationsFile;
+// Models of part 060 that VaultTranslator and ExtTranslationsFile use.
+// ExtTranslations is the XLIFF 1.2 document around ExtTranslationsFile;
 // Translations/Translation are its simple (flat) form that TranslateVault returns.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
-// Microsoft Translator (Translator Text API v3.0) client of part 060, missing from the first commit. Written by
-// helper "props" from its callers (VaultTranslateFramework.CreateService, IService). Endpoint is a setting
+// Microsoft Translator (Translator Text API v3.0) client of part 060, created by
+// VaultTranslateFramework.CreateService as its IService. Endpoint is a setting
 // (ServiceConfiguration.Endpoint); runs point it at a local HTTP stand-in.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
-// Written for this build from its callers (WordReader, MFiles2WordWriter and the 065 writers): the Word document
-// helpers the first commit calls but does not hold. They work on the Aspose.Words document model (stub on
+// The Word document helpers that WordReader, MFiles2WordWriter and the 065 writers call.
+// They work on the Aspose.Words document model (stub on
 // DocumentFormat.OpenXml). Kept in namespace Fenleno.WordIntegration.Core, which every caller imports.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for two VAF helpers the parts call (added by helper "notify", written from the callers in 004/007/011/026/
+// Stand-in for two VAF helpers the parts call (callers in 004/007/011/026/
 // 012, 007 triggers): SearchConditions.AddPropertyCondition(propertyDef, conditionType, typedValue | dataType+value)
 // (also called as SearchConditionsExtender.AddPropertyCondition(conditions, ...)), and SearchConditionsJA.IsMatch(obj, returnIfNoConditions[,
 // timeout]) (026 names the bool): whether an object meets a configured condition list, checked by a real search in the vault.

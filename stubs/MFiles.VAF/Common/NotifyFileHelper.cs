@@ -1,4 +1,4 @@
-// Stand-in for MFiles.VAF.Common.MFFileHelper.ObjectFilesToSourceFiles (added by helper "notify", written from its
+// Stand-in for MFiles.VAF.Common.MFFileHelper.ObjectFilesToSourceFiles (its
 // callers in 007/018/033): downloads an object's files from the vault to a new temporary folder and lists them as
 // SourceObjectFiles, ready for CreateNewObject / file replacement.
 using System.IO;

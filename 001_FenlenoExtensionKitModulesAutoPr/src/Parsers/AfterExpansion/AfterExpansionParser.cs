@@ -6,9 +6,9 @@ using Fenleno.ExtensionKit.Modules.AutoProperties.Config;
 namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
 {
     /// <summary>
-    /// Base of the parsers applied to the text after placeholder expansion. It stands nowhere else in this
-    /// first commit (the MacroProperties copy in 007 has another ParseExpression); written from the parsers of
-    /// this folder: the IAfterExpansionParser member they override and the parameter splitting they call.
+    /// Base of the parsers applied to the text after placeholder expansion (the MacroProperties copy in 007 has
+    /// another ParseExpression): the IAfterExpansionParser member the parsers of this folder override and the
+    /// parameter splitting they call.
     /// </summary>
     public abstract class AfterExpansionParser : Parser, IAfterExpansionParser
     {

@@ -1,7 +1,6 @@
-// DATEADD parser of part 001, missing from the first commit (AutoPropertiesParsers creates it with the vault).
-// Written by helper "props" from the older copy in 007 MacroProperties/Parsers/AfterExpansion/DateAddParser.cs,
-// moved onto this folder's AfterExpansionParser; with the rule's ExcludeNonWorking, DAYS and WEEKS skip the
-// rule's non-working days (NonWorkingDay.DateMatches needs the vault).
+// DATEADD parser of part 001 (AutoPropertiesParsers creates it with the vault), on this folder's AfterExpansionParser
+// (007 MacroProperties/Parsers/AfterExpansion/DateAddParser.cs is the older copy); with the rule's ExcludeNonWorking,
+// DAYS and WEEKS skip the rule's non-working days (NonWorkingDay.DateMatches needs the vault).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
-// DATEDIFF parser of part 001, missing from the first commit (AutoPropertiesParsers creates it with the vault).
-// Written by helper "props" from the older copy in 007 MacroProperties/Parsers/DateDiffParser.cs, moved onto this
-// folder's AfterExpansionParser; with the rule's ExcludeNonWorking, DAYS counts only working days.
+// DATEDIFF parser of part 001 (AutoPropertiesParsers creates it with the vault), on this folder's AfterExpansionParser
+// (007 MacroProperties/Parsers/DateDiffParser.cs is the older copy); with the rule's ExcludeNonWorking, DAYS counts
+// only working days.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,8 +8,8 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.Database
 {
     /// <summary>
     /// One Excel-to-database action of a rule (ExcelIntegrationRule.Excel2DatabaseActions): which sheet, range
-    /// or cell block to read and which table to write it to. It stands nowhere in the first commit; written
-    /// from its caller ExcelIntegrationModule (TryUpdateDatabaseFromExcel/UpdateDatabaseFromExcel) by helper "data".
+    /// or cell block to read and which table to write it to, as ExcelIntegrationModule
+    /// (TryUpdateDatabaseFromExcel/UpdateDatabaseFromExcel) reads it.
     /// </summary>
     [DataContract]
     [JsonConfEditor(NameMember = nameof(Name))]

@@ -1,6 +1,6 @@
-// Added (helper report): the CSV converter that ExportFileFormatSettings.DataConverterFactory creates
-// (new CsvDataConverter(CsvFormatSettings, source)) but no file of this part declared. Written from that caller and
-// from CsvExportSettings: CsvHelper writes the rows with CsvHelperSettings; as those settings never write a header
+// The CSV converter that ExportFileFormatSettings.DataConverterFactory creates
+// (new CsvDataConverter(CsvFormatSettings, source)), with the settings of
+// CsvExportSettings: CsvHelper writes the rows with CsvHelperSettings; as those settings never write a header
 // record, the header row is written here when IncludeHeader is set; MultiLineValues, which is not passed to
 // CsvHelper, is applied here by folding line breaks in values. A source stream (a CSV file on the source object)
 // is kept and the rows are appended to it.

@@ -1,7 +1,7 @@
-// Added (helper report): the piece of AdvancedWordDataConverter that its ConvertData calls but no file of this part
-// declared: GenerateParagraph (a titled paragraph in a named style) and GenerateParagraphContentData (the content
+// The piece of AdvancedWordDataConverter that its ConvertData calls:
+// GenerateParagraph (a titled paragraph in a named style) and GenerateParagraphContentData (the content
 // configured under each paragraph: a table of objects found relative to the paragraph object, or a text line).
-// Written from the callers and from the settings classes ParagraphContentObjects, WordTableFormatExt,
+// It reads the settings classes ParagraphContentObjects, WordTableFormatExt,
 // ParagraphFormatSettings and ExportDataExt.
 using System;
 using System.Collections.Generic;

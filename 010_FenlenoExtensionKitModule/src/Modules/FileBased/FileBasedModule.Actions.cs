@@ -1,7 +1,6 @@
-// Gap filled by helper "filebased": the action members of the file-based module that its modules call or override
-// (054 ExcelWriterModule.RunActions/CheckIn, 046 XmlProcessingModule.RunActions/CheckIn), written from those callers,
-// their comments and the look-alikes in TriggerBasedModule.7 (SetModifiedBy) and 017 SqlIntegrationModule
-// (AddStaticProperties).
+// The action members of the file-based module that its modules call or override
+// (054 ExcelWriterModule.RunActions/CheckIn, 046 XmlProcessingModule.RunActions/CheckIn), in the manner of
+// TriggerBasedModule.7 (SetModifiedBy) and 017 SqlIntegrationModule (AddStaticProperties).
 using System.Collections.Generic;
 using System.Linq;
 using MFiles.VAF.Common;

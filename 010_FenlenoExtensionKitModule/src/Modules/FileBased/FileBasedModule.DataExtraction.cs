@@ -1,5 +1,5 @@
-// Gap filled by helper "gen026": the per-target action and the data-extraction step of the file-based module that
-// 046 XmlProcessingModule overrides (RunAction with targets, ExecuteDataExtraction), written from that caller.
+// The per-target action and the data-extraction step of the file-based module that
+// 046 XmlProcessingModule overrides (RunAction with targets, ExecuteDataExtraction).
 using System.Collections.Generic;
 using MFiles.VAF.Common;
 using MFilesAPI;

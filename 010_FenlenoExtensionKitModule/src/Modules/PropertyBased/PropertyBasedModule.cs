@@ -1,5 +1,5 @@
-// Newer property-based module base of part 010 (Modules/PropertyBased), missing from the first commit. Written by
-// helper "props" from its callers: AutomaticPropertyModule (same folder), the modules of parts 001/004/013,
+// Newer property-based module base of part 010 (Modules/PropertyBased), used by
+// AutomaticPropertyModule (same folder), the modules of parts 001/004/013,
 // IPropertyBasedModule, and VaultApplication (ExecuteInEventHandler, ExecuteRules, PopulateProperties,
 // RecalculateOnDemand/RecalculatePeriodic task processors, dashboard commands "ExecuteRecalculateCommand").
 using MFiles.VAF;

@@ -1,5 +1,5 @@
-// Added by helper "framework" (wave 2): the ITriggerBasedModule members that no piece of this
-// partial class wrote, built on the members the pieces do have (ExecuteRuleOnDemand(R...) of .3,
+// The ITriggerBasedModule members that the other pieces of this
+// partial class do not hold, built on the members they do have (ExecuteRuleOnDemand(R...) of .3,
 // ExecuteAndCommitLogic of TriggerBasedModule.cs, GetRule). Callers: VaultApplication_2.cs (run-once
 // and on-demand tasks), VaultApplication.3.cs (the "ExecuteAndCommit" vault extension method that
 // RunExecuteAndCommitExtMethod of .4 calls), 015 OrchestratorModuleBase.cs.

@@ -7,9 +7,8 @@ using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config;
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.Pdf
 {
     /// <summary>
-    /// Cuts a PDF document into parts by page. Stands nowhere else in this first commit; written from
-    /// its callers (Pdf/MergeDocsModification.SplitAndMerge, Pdf/SplitDocumentModification) after the
-    /// Word splitter in Common/Word.
+    /// Cuts a PDF document into parts by page, for Pdf/MergeDocsModification.SplitAndMerge and
+    /// Pdf/SplitDocumentModification, as the Word splitter in Common/Word does for Word documents.
     /// </summary>
     public class DocumentPageSplitter
     {

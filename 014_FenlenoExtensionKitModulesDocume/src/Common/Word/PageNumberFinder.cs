@@ -7,8 +7,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.Word
 {
     /// <summary>
     /// Finds the nodes of a Word document that lie on given pages, using the page numbers of the
-    /// document layout. Stands nowhere else in this first commit; written from its callers
-    /// (Common/Word/DocumentPageSplitter.cs).
+    /// document layout, for Common/Word/DocumentPageSplitter.cs.
     /// </summary>
     public class PageNumberFinder
     {
@@ -73,8 +72,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.Word
     }
 
     /// <summary>
-    /// Builds a PageNumberFinder for a document. Stands nowhere else in this first commit; written
-    /// from its callers.
+    /// Builds a PageNumberFinder for a document.
     /// </summary>
     public static class PageNumberFinderFactory
     {

@@ -6,11 +6,10 @@ using Fenleno.ExtensionKit.Common.Placeholders;
 
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.ActionSettings
 {
-    // Settings of the state actions that only select files by wildcard (plus the remove-file choice). They stand
-    // nowhere else in this module in this first commit (007's DocumentApproval holds thinner older copies of the
-    // first two under Fenleno.ExtensionKit.VAF.Config.DocumentApproval.ActionSettings); written from their callers
-    // (DocumentProcessingStateActionConfig, DocumentProcessingModule, Factories/StateActionFactory,
-    // StateActions/RemoveFileStateAction) in the pattern of RestoreFromPdfSettingsConfig.
+    // Settings of the state actions that only select files by wildcard (plus the remove-file choice), read by
+    // DocumentProcessingStateActionConfig, DocumentProcessingModule, Factories/StateActionFactory and
+    // StateActions/RemoveFileStateAction, in the pattern of RestoreFromPdfSettingsConfig (007's DocumentApproval holds
+    // thinner older copies of the first two under Fenleno.ExtensionKit.VAF.Config.DocumentApproval.ActionSettings).
 
     [DataContract]
     public abstract class WildcardActionSettingsConfig : ActionSettingsConfig

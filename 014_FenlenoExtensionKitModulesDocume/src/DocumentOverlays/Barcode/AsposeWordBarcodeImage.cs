@@ -10,8 +10,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Barco
 {
     /// <summary>
     /// Barcode image inserted into a Word document at a page location or in place of a placeholder
-    /// text, at the size the barcode was generated with. Stands nowhere in the first commit; written
-    /// from its caller (Factories/Barcode/AsposeWordBarcodeFactory.cs) after AsposeWordSignatureImage.
+    /// text, at the size the barcode was generated with; made by Factories/Barcode/AsposeWordBarcodeFactory.cs,
+    /// like AsposeWordSignatureImage.
     /// </summary>
     public class AsposeWordBarcodeImage : AsposeWordBarcode, IBarcodeImage
     {

@@ -6,9 +6,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Signa
 {
     /// <summary>
     /// Signature overlay drawn by Aspose.Pdf, either at an anchored location or over a placeholder
-    /// text. Missing from this part in the first commit; brought over from the older copy in 007
-    /// (DocumentApproval/DocumentOverlays/Signature/AsposePdfSignature.cs), on this part's base and
-    /// enums, for AsposePdfSignatureText and AsposePdfSignatureImage.
+    /// text, on this part's base and enums, for AsposePdfSignatureText and AsposePdfSignatureImage (007 holds
+    /// an older copy in DocumentApproval/DocumentOverlays/Signature/AsposePdfSignature.cs).
     /// </summary>
     public abstract class AsposePdfSignature : AsposePdfOverlay, ISignature
     {

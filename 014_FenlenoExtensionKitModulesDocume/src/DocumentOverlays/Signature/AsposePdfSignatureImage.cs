@@ -9,9 +9,8 @@ using Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers;
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Signature
 {
     /// <summary>
-    /// Signature image drawn by Aspose.Pdf. Missing from this part in the first commit; brought over
-    /// from the older copy in 007 (DocumentApproval/DocumentOverlays/Signature/AsposePdfSignatureImage.cs),
-    /// on this part's base, for Factories/Signature/AsposePdfSignatureFactory.cs.
+    /// Signature image drawn by Aspose.Pdf, on this part's base, for Factories/Signature/AsposePdfSignatureFactory.cs
+    /// (007 holds an older copy in DocumentApproval/DocumentOverlays/Signature/AsposePdfSignatureImage.cs).
     /// </summary>
     public sealed class AsposePdfSignatureImage : AsposePdfSignature, ISignatureImage
     {

@@ -5,7 +5,7 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.AddAction
 {
     /// <summary>
     /// Adds the key with a new GUID (text) as value to the objects on the path.
-    /// Written from its caller (Mapper, action "addObjKeyAndGuidValue"), after AddObjectKeyAndValue.
+    /// Mapper action "addObjKeyAndGuidValue", like AddObjectKeyAndValue.
     /// </summary>
     public class AddObjectKeyAndGuidValue : AddKey
     {

@@ -4,7 +4,7 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.Anywhere
 {
     /// <summary>
     /// Sets the value of the key in every object of the configuration that has it (any depth).
-    /// Written from its caller (Mapper, action "replaceByKey").
+    /// Mapper action "replaceByKey".
     /// </summary>
     public class ReplaceByKey : MappingActionAnywhere
     {
@@ -30,7 +30,7 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.Anywhere
 
     /// <summary>
     /// Like ReplaceByKey, but only where the key's current value equals oldValue.
-    /// Written from its caller (Mapper, action "replaceByKeyAndValue").
+    /// Mapper action "replaceByKeyAndValue".
     /// </summary>
     public class ReplaceByKeyAndValue : MappingActionAnywhere
     {

@@ -1,5 +1,5 @@
-// Gap filled by helper "gen026": the module setting that 046 XmlProcessingModule reads before labelling a changed
-// object's version (ObjectHelpers.TrySetLabel); written from that caller.
+// The module setting that 046 XmlProcessingModule reads before labelling a changed
+// object's version (ObjectHelpers.TrySetLabel).
 using MFiles.VAF.Configuration;
 using System.Runtime.Serialization;
 

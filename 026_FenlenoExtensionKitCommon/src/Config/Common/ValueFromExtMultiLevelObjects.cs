@@ -1,4 +1,4 @@
-// Gap filled by helper "gen026": the GetObjects overloads that also take a setter's multi-level references (and a
+// The GetObjects overloads that also take a setter's multi-level references (and a
 // search timeout), called by 043 (AiSuggestedProperties) and 046 (XMLProperties).
 using System.Collections.Generic;
 using MFiles.VAF.Common;

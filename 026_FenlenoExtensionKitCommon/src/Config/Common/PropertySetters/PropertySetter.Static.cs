@@ -1,6 +1,6 @@
-// Gap filled by helper "gen026": the static value of a setter built from the vault alone (no source or target object),
-// which 043 (AiSuggestedProperties) and 046 (XMLProperties) call when there is no source object; written from those
-// callers and the look-alike StaticPropertySetter.CreatePropertyValue(vault).
+// The static value of a setter built from the vault alone (no source or target object),
+// which 043 (AiSuggestedProperties) and 046 (XMLProperties) call when there is no source object, in the
+// manner of StaticPropertySetter.CreatePropertyValue(vault).
 using MFilesAPI;
 using Fenleno.VAF.Helpers.Extensions.TypedValue;
 

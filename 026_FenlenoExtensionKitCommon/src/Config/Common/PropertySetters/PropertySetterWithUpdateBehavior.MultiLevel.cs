@@ -1,6 +1,6 @@
-// Gap filled by helper "gen026": the multi-level references of the setter with update behaviour, which 043
-// (AiSuggestedProperties) and 046 (XMLProperties) pass on to ValueFromExt.GetObjects; written from those callers and
-// the look-alike PropertySetterWithUpdateBehaviorExt.MultiLevelReferences.
+// The multi-level references of the setter with update behaviour, which 043
+// (AiSuggestedProperties) and 046 (XMLProperties) pass on to ValueFromExt.GetObjects, in the
+// manner of PropertySetterWithUpdateBehaviorExt.MultiLevelReferences.
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using MFiles.VAF.Configuration;

@@ -1,5 +1,5 @@
-// Gap filled by helper "xml046": the data extraction settings of a file-based rule (046 XmlProcessingRule.DataExtraction),
-// written from its readers in 046 (XmlProcessingModule.ExecuteDataExtraction, Helpers/XMLProperties, XmlProcessingHelpers).
+// The data extraction settings of a file-based rule (046 XmlProcessingRule.DataExtraction),
+// read in 046 by XmlProcessingModule.ExecuteDataExtraction, Helpers/XMLProperties and XmlProcessingHelpers.
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using MFiles.VAF.Configuration;

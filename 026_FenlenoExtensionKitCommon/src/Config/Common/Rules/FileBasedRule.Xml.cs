@@ -1,5 +1,5 @@
-// Gap filled by helper "xml046": the members of the file-based rule that 046 XmlProcessingRule overrides and its
-// module reads (and 054 ExcelWriterRule declares for itself), written from those callers. Not serialized here: the
+// The members of the file-based rule that 046 XmlProcessingRule overrides and its
+// module reads (and 054 ExcelWriterRule declares for itself). Not serialized here: the
 // rules that use them declare them with their own data members.
 using System.Collections.Generic;
 using System.Linq;

@@ -6,10 +6,9 @@ using MFilesAPI;
 namespace Fenleno.ExtensionKit.Common.Config.Common.Search
 {
     /// <summary>
-    /// A vault search filter (status and property conditions) as the target and integration rules configure it.
-    /// This type stands nowhere else in this first commit (the older Fenleno.ExtensionKit.VAF.Common.Config.Search
-    /// has another API); written from its callers (Target/TargetObject*.cs, Http/HttpNewObjectRule.cs,
-    /// Integrations/ToMFilesActionRule.cs, Helpers/SearchHelpers.cs): the conditions and the search are SearchExt's,
+    /// A vault search filter (status and property conditions) as the target and integration rules configure it
+    /// (Target/TargetObject*.cs, Http/HttpNewObjectRule.cs, Integrations/ToMFilesActionRule.cs, Helpers/SearchHelpers.cs;
+    /// the older Fenleno.ExtensionKit.VAF.Common.Config.Search has another API): the conditions and the search are SearchExt's,
     /// with the source object as the only dynamic value source.
     /// </summary>
     [DataContract]
