@@ -1,12 +1,19 @@
-// Document AI (035/036/037): text extraction through 035's extractor factory, and classification and
-// extraction on the parts' own mock services, built directly (the licence never enables them).
+// Document AI (035/036/037): text extraction through 035's extractor factory; classification and extraction on
+// 036's Azure service at a local receiver and on 037's own mock service, built directly (the licence never enables them).
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Fenleno.DocumentAi;
 using Fenleno.DocumentAi.TextExtractor;
-using Fenleno.DocumentAi.Azure.Mock;
+using Fenleno.DocumentAi.Azure;
+using Newtonsoft.Json.Linq;
 using Fenleno.DocumentAi.MicrosoftFoundry.Mock;
 using Xunit;
 
@@ -61,20 +68,89 @@ public class DocumentAiTests
         Assert.Throws<ArgumentException>(() => service.TryExtractText(Txt, " ", out _));
     }
 
-    [Fact]
-    public void AzureMock_ClassifiesAndExtractsInvoice()
+    // A local Azure Document Intelligence (REST API 2024-11-30) on 127.0.0.1: it lists one classifier and answers each
+    // analysis from the text of the PDF it is sent: the first word is the document type, "INV-n" the invoice id and
+    // the number after "Total" the invoice total.
+    public sealed class AzureReceiver : IDisposable
     {
-        var azure = new MockAzureDocumentIntelligenceService();
-        var doc = new AiDocument(Pdf("INVOICE INV-1001"), "invoice.pdf", "pdf");
-        var classifier = (ClassifierModel)azure.Models[AiActionType.Classify].First();
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly Dictionary<string, JObject> _results = new Dictionary<string, JObject>();
+        public string Endpoint { get; }
+
+        public AzureReceiver()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Endpoint = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+            probe.Stop();
+            _listener.Prefixes.Add(Endpoint);
+            _listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        private void Serve()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext ctx;
+                try { ctx = _listener.GetContext(); } catch { return; }
+                var path = ctx.Request.Url.AbsolutePath;
+                JObject answer;
+                if (ctx.Request.HttpMethod == "POST")
+                {
+                    var id = Guid.NewGuid().ToString("N");
+                    var pdf = Convert.FromBase64String((string)JObject.Parse(new StreamReader(ctx.Request.InputStream).ReadToEnd())["base64Source"]);
+                    lock (_results) _results[id] = Analyze(path, pdf);
+                    ctx.Response.StatusCode = 202;
+                    ctx.Response.Headers["Operation-Location"] = $"{Endpoint.TrimEnd('/')}{path.Substring(0, path.LastIndexOf(':'))}/analyzeResults/{id}";
+                    answer = new JObject();
+                }
+                else if (path.EndsWith("/documentClassifiers"))
+                    answer = JObject.Parse(@"{ ""value"": [ { ""classifierId"": ""custom-classifier-1"", ""docTypes"": { ""Invoice"": {}, ""Order"": {} } } ] }");
+                else
+                    lock (_results) answer = new JObject { ["status"] = "succeeded", ["analyzeResult"] = _results[path.Substring(path.LastIndexOf('/') + 1)] };
+                var bytes = Encoding.UTF8.GetBytes(answer.ToString());
+                ctx.Response.ContentType = "application/json";
+                ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                ctx.Response.Close();
+            }
+        }
+
+        private static JObject Analyze(string path, byte[] pdf)
+        {
+            var absorber = new Aspose.Pdf.Text.TextAbsorber();
+            new Aspose.Pdf.Document(new MemoryStream(pdf)).Pages.Accept(absorber);
+            var text = absorber.Text;
+            var first = text.Split(new[] { ' ', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)[0];
+            var document = path.Contains("/documentClassifiers/")
+                ? new JObject { ["docType"] = first.Substring(0, 1) + first.Substring(1).ToLowerInvariant(), ["confidence"] = 0.9 }
+                : new JObject { ["docType"] = "invoice", ["fields"] = new JObject
+                {
+                    ["InvoiceId"] = new JObject { ["type"] = "string", ["valueString"] = Regex.Match(text, @"INV-\d+").Value, ["confidence"] = 0.95 },
+                    ["InvoiceTotal"] = new JObject { ["type"] = "currency", ["confidence"] = 0.9,
+                        ["valueCurrency"] = new JObject { ["amount"] = double.Parse(Regex.Match(text, @"Total\s+([\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture) } },
+                } };
+            return new JObject { ["content"] = text, ["documents"] = new JArray(document) };
+        }
+
+        public void Dispose() => _listener.Close();
+    }
+
+    [Fact]
+    public void Azure_ClassifiesAndExtractsTheInvoiceItIsSent()
+    {
+        using var receiver = new AzureReceiver();
+        var azure = new AzureDocumentIntelligenceService(new AzureDocumentIntelligenceServiceCredentials(receiver.Endpoint, "key"));
+        var doc = new AiDocument(Pdf("INVOICE INV-2002 Total 99.50"), "invoice.pdf", "pdf");
+        var classifier = (ClassifierModel)Assert.Single(azure.Models[AiActionType.Classify]);
+        Assert.Equal(new[] { "Invoice", "Order" }, classifier.DocumentTypes);
         var cls = Assert.Single(classifier.ClassifyDocument(doc));
-        Assert.Equal("__CLASS__", cls.SuggestionName);
-        Assert.False(string.IsNullOrEmpty(cls.StringValue));
+        Assert.Equal(("__CLASS__", "Invoice"), (cls.SuggestionName, cls.StringValue));
 
         var invoice = (ExtractionModel)azure.Models[AiActionType.Extract].First(m => m.ModelId == "prebuilt-invoice");
-        var fields = invoice.ExtractDocumentMetadata(doc, new[] { new AiInputTerm("VendorName") }).ToList();
-        Assert.NotEmpty(fields);
-        Assert.All(fields, f => Assert.InRange(f.Confidence, 0.0, 1.0));
+        var fields = invoice.ExtractDocumentMetadata(doc).ToDictionary(f => f.SuggestionName);
+        Assert.Equal("INV-2002", fields["InvoiceId"].StringValue);
+        Assert.Equal(99.5, fields["InvoiceTotal.Amount"].GetTypedValue<double>(), 3);
     }
 
     [Fact]
