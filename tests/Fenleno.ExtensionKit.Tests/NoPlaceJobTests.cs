@@ -1,4 +1,4 @@
-// Issue 19: extension methods (055/007), logging (007), insights backup (045), archiving (042), embedded dashboards
+// Extension methods (055/007), logging (007), insights backup (045), archiving (042), embedded dashboards
 // (044). The licence refuses: jobs go in through ExecuteAndCommit (the code's own extension-method path) or below Enabled.
 using System;
 using System.Collections.Generic;
