@@ -349,5 +349,17 @@ namespace Fenleno.ExtensionKit.Tests
             keep.ExportDestinationSettings.DiskDestinationSettings.Filename = "../outside.csv";
             Assert.Contains("outside the folder", Assert.ThrowsAny<Exception>(() => Run(Module(keep), source)).ToString());
         }
+
+        [Fact]
+        public void ADynamicValueNamesThePropertyByADottedAlias()
+        {
+            Setup();
+            var amount = _vault.PropertyDefOperations.GetPropertyDefAdmin(_amount);
+            amount.SemanticAliases.Value = "PD.Amount";
+            _vault.PropertyDefOperations.UpdatePropertyDefAdmin(amount);
+            var table = new Common.DataExport.DataGenerator().GetData(_vault, _items, new[] { new Common.Config.DataExport.PropertyForExport {
+                Type = Common.Config.DataExport.PropertyForExportType.DynamicValue, DynamicValue = "%TITLE% x%PROPERTY_{PD.Amount}%" } });
+            Assert.Equal(new[] { "Bolt x12", "Nut x30", "Washer x7" }, table.Rows.Cast<System.Data.DataRow>().Select(r => r[0]));
+        }
     }
 }

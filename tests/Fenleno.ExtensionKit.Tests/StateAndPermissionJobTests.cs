@@ -42,7 +42,7 @@ namespace Fenleno.ExtensionKit.Tests
             return (vault, workflow, alice, bob);
         }
 
-        private static ObjVerEx CreateInReview(Vault vault, int workflow, int creator)
+        private static ObjVerEx CreateInReview(Vault vault, int workflow, int creator, int inState = Review)
         {
             vault.CurrentLoggedInUserID = creator;
             var props = new PropertyValues();
@@ -53,7 +53,7 @@ namespace Fenleno.ExtensionKit.Tests
             var wf = new PropertyValue { PropertyDef = 38 };
             wf.TypedValue.SetValue(MFDataType.MFDatatypeLookup, workflow);
             var state = new PropertyValue { PropertyDef = 39 };
-            state.TypedValue.SetValue(MFDataType.MFDatatypeLookup, Review);
+            state.TypedValue.SetValue(MFDataType.MFDatatypeLookup, inState);
             props.Add(-1, cls);
             props.Add(-1, name);
             props.Add(-1, wf);
@@ -114,6 +114,23 @@ namespace Fenleno.ExtensionKit.Tests
             var same = new ObjVerEx(vault, vault.ObjectOperations.GetLatestObjVer(doc.ObjID, false, true));
             Assert.Equal(Review, same.State);
             Assert.Equal(1, same.ObjVer.Version);
+        }
+
+        [Fact]
+        public void StateChangedByAssignedUserAfterUnassignedCreatorMovesTheObjectOn()
+        {
+            var (vault, workflow, alice, bob) = StateVault("Auto state vault 3", "{0F0F0F0F-0000-0000-0000-000000000123}");
+            var doc = CreateInReview(vault, workflow, bob, Draft);
+            vault.CurrentLoggedInUserID = alice;
+            var state = new PropertyValue { PropertyDef = 39 };
+            state.TypedValue.SetValue(MFDataType.MFDatatypeLookup, Review);
+            var reviewed = new ObjVerEx(vault, vault.ObjectPropertyOperations.SetProperty(doc.ObjVer, state).VersionData);
+
+            var (byCreator, creatorRules) = StateModule(vault, workflow, AutoStateTransitionConditions.CreatedByAssignedUser);
+            Assert.False(byCreator.ExecuteRules(creatorRules, reviewed, vault));
+            var (module, rules) = StateModule(vault, workflow, AutoStateTransitionConditions.LastStateChangedByAssignedUser);
+            Assert.True(module.ExecuteRules(rules, reviewed, vault));
+            Assert.Equal(Approved, new ObjVerEx(vault, vault.ObjectOperations.GetLatestObjVer(doc.ObjID, false, true)).State);
         }
 
         #endregion

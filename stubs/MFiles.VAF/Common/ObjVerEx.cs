@@ -96,8 +96,8 @@ namespace MFiles.VAF.Common
         public ObjectVersionPermissions Permissions => Vault.ObjectOperations.GetObjectPermissions(ObjVer);
         public ObjectFiles Files => Info?.Files;
 
-        /// <summary>The versions of the object, oldest first.</summary>
-        public IEnumerable<ObjVerEx> History => Vault.ObjectOperations.GetHistory(ObjID).Select(v => new ObjVerEx(Vault, v)).OrderBy(v => v.ObjVer.Version).ToList();
+        /// <summary>The versions of the object, newest first.</summary>
+        public IEnumerable<ObjVerEx> History => Vault.ObjectOperations.GetHistory(ObjID).Select(v => new ObjVerEx(Vault, v)).OrderByDescending(v => v.ObjVer.Version).ToList();
 
         /// <summary>The previous version (from the event when there is one), or null for the first version.</summary>
         public ObjVerEx PreviousVersion
@@ -433,7 +433,7 @@ namespace MFiles.VAF.Common
                 case "CURRENT_DATE": return DateTime.Now.ToString("d", CultureInfo.CurrentCulture);
                 case "VAULTGUID": return Vault.GetGUID();
             }
-            var parts = expr.Split('.');
+            var parts = Regex.Split(expr, @"\.(?![^{]*\})");   // dots inside {alias} belong to the alias
             var objs = new List<ObjVerEx> { this };
             for (int i = 0; i < parts.Length; i++)
             {
