@@ -19,7 +19,7 @@ using Sql = Fenleno.ExtensionKit.Common.Sql;
 namespace Fenleno.ExtensionKit.Tests
 {
     // Part 010: a trigger-based rule through TriggerBasedModule on in-memory vault objects; part 016: a query whose
-    // parameter comes from an object's property, against the local PostgreSQL of ci-services.sh.
+    // parameter comes from an object's property, against the local PostgreSQL of .ci/services.sh.
     public class ModuleFrameworkTests
     {
         private const string Pg = "Host=127.0.0.1;Port=5432;Username=fenleno;Password=fenleno;Database=fenleno_test";

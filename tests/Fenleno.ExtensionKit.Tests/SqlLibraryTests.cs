@@ -9,7 +9,7 @@ using KitSql = Fenleno.ExtensionKit.Common.Sql;
 namespace Fenleno.ExtensionKit.Tests
 {
     // Parts 016 and 047: connection factory, parameterised query and table-schema helpers against the local
-    // PostgreSQL of ci-services.sh (each test makes its own table).
+    // PostgreSQL of .ci/services.sh (each test makes its own table).
     public class SqlLibraryTests
     {
         private const string Pg = "Host=127.0.0.1;Port=5432;Username=fenleno;Password=fenleno;Database=fenleno_test";

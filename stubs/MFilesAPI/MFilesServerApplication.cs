@@ -2,17 +2,8 @@
 // with a specific M-Files or Windows user, then VaultOnServer.LogIn): the server's login accounts with their passwords,
 // and the vault's users. A second in-memory vault registered on 127.0.0.1 (RegisterVault) is reached only with a user
 // name and password that the server knows and a user of that vault; the vault then acts for that user.
-using System;
-using System.Collections.Generic;
-
 namespace MFilesAPI
 {
-    public partial class ServerRegistryEntry
-    {
-        /// <summary>Login accounts of the server ("user" or "DOMAIN\user") with their passwords.</summary>
-        internal readonly Dictionary<string, string> Passwords = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-    }
-
     public partial class MFilesServerApplication
     {
         private MFAuthType loginAuthType = MFAuthType.MFAuthTypeLoggedOnWindowsUser;
@@ -49,25 +40,6 @@ namespace MFilesAPI
         {
             v.loginAuthType = loginAuthType;
             v.loginAccount = loginAccount;
-            return v;
-        }
-    }
-
-    public partial class VaultOnServer
-    {
-        internal MFAuthType loginAuthType = MFAuthType.MFAuthTypeLoggedOnWindowsUser;
-        internal string loginAccount;
-
-        /// <summary>A connection with a specific user logs in as that user of the vault; anyone else is refused.</summary>
-        private Vault LogInAsConnectedUser(Vault v)
-        {
-            if (loginAccount == null)
-                return v;
-            int userId;
-            try { userId = v.UserOperations.GetUserIDByLoginName(loginAccount); }
-            catch (Exception) { throw Err.Fail("Login to the vault " + Name + " failed: \"" + loginAccount + "\" is not a user of the vault."); }
-            v.CurrentLoggedInUserID = userId;
-            v.LoginType = loginAuthType;
             return v;
         }
     }

@@ -1,0 +1,6 @@
+// Stand-in for MFiles.VAF.Configuration's [MFClassGroup] reference attribute, which 026 ConfigHelpers tests configuration members for.
+namespace MFiles.VAF.Configuration
+{
+	/// <summary>Class group reference.</summary>
+	public partial class MFClassGroupAttribute : MFIdentifierAttributeBase { }
+}

@@ -1,0 +1,6 @@
+// Stand-in for MFiles.VAF.Configuration's [MFView] reference attribute, which 026 ConfigHelpers tests configuration members for.
+namespace MFiles.VAF.Configuration
+{
+	/// <summary>View reference.</summary>
+	public partial class MFViewAttribute : MFIdentifierAttributeBase { }
+}

@@ -1,0 +1,25 @@
+// Stand-in for the VAF's SearchConditions.AddPropertyCondition(propertyDef, conditionType, typedValue | dataType+value) (004/007/011/012/026).
+using MFilesAPI;
+
+namespace MFiles.VAF.Common
+{
+    public static class SearchConditionsExtender
+    {
+        public static SearchConditions AddPropertyCondition(this SearchConditions conditions, int propertyDef, MFConditionType conditionType, TypedValue value)
+        {
+            var c = new SearchCondition { ConditionType = conditionType };
+            c.Expression.SetPropertyValueExpression(propertyDef);
+            if (value != null) c.TypedValue = value.Clone();
+            conditions.Add(-1, c);
+            return conditions;
+        }
+
+        public static SearchConditions AddPropertyCondition(this SearchConditions conditions, int propertyDef, MFConditionType conditionType, MFDataType dataType, object value)
+        {
+            var tv = new TypedValue();
+            if (value == null) tv.SetValueToNULL(dataType);
+            else tv.SetValue(dataType, value);
+            return conditions.AddPropertyCondition(propertyDef, conditionType, tv);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for MFiles.VAF.Placeholders.ClientPlaceholderCommand (continued): Chainable (026 SelfPlaceholder, 044 EmbeddedDashboardsRule).
+namespace MFiles.VAF.Placeholders
+{
+    public partial class ClientPlaceholderCommand
+    {
+        /// <summary>Whether further levels may follow this command in a placeholder path.</summary>
+        public bool Chainable { get; set; } = true;
+    }
+}

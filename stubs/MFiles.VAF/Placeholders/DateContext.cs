@@ -1,0 +1,6 @@
+// Stand-in for MFiles.VAF.Placeholders.DateContext: a placeholder expansion context of date values (058_FenlenoVAFHelpers).
+namespace MFiles.VAF.Placeholders
+{
+    /// <summary>A placeholder expansion context holding date values.</summary>
+    public partial class DateContext : TypedValueContext { }
+}

@@ -1,0 +1,15 @@
+// Stand-in for MFiles.VAF.Placeholders.TimestampContext: timestamps produced by a placeholder level (026 CommonTimestampPlaceholderBase).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace MFiles.VAF.Placeholders
+{
+    /// <summary>Timestamps produced by a placeholder level (026 CommonTimestampPlaceholderBase).</summary>
+    public partial class TimestampContext : List<DateTime>, IExpansionContext
+    {
+        public TimestampContext() { }
+        public TimestampContext(IEnumerable<DateTime> items) : base(items ?? Enumerable.Empty<DateTime>()) { }
+        public MFiles.VAF.Configuration.Placeholders.ExpansionContextType ContextType => MFiles.VAF.Configuration.Placeholders.ExpansionContextType.Time;
+    }
+}

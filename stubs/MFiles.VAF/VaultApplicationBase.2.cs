@@ -1,0 +1,11 @@
+// Stand-in for MFiles.VAF.VaultApplicationBase (continued): the application's running status (026 ScheduledRulesTaskManagerEx).
+namespace MFiles.VAF
+{
+    /// <summary>Where the application is in its life cycle.</summary>
+    public enum ApplicationRunningStatus { notStarted, starting, started, stopping, stopped }
+
+    public abstract partial class VaultApplicationBase
+    {
+        public ApplicationRunningStatus ApplicationRunningStatus { get; protected set; } = ApplicationRunningStatus.notStarted;
+    }
+}

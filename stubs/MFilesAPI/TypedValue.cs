@@ -1,0 +1,9 @@
+// Stand-in for MFilesAPI.TypedValue (continued): IsEmpty (058_FenlenoVAFHelpers).
+namespace MFilesAPI
+{
+    public partial class TypedValue
+    {
+        /// <summary>True for an uninitialized value and for a NULL (no text, no lookup, no value).</summary>
+        public bool IsEmpty() => IsUninitialized() || IsNULL();
+    }
+}
