@@ -4,7 +4,7 @@ using MFilesAPI;
 
 namespace MFiles.VAF.Common
 {
-    public static class H58VafExtensions
+    public static class VafCommonExtensions
     {
         public static string ObjIDString(this ObjID objID) => MFUtils.ObjIDString(objID);
 
