@@ -7,6 +7,8 @@ using System.Linq;
 using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 using Fenleno.ExtensionKit.Common.Config.Integrations;
 using Fenleno.VAF.Helpers.Extensions.TypedValue;
+using NameBasedLookupObjectSettings = Fenleno.ExcelIntegration.MFiles.Helpers.NameBasedLookupObjectSettings;
+using PropertyBasedLookupObjectSettings = Fenleno.ExcelIntegration.MFiles.Helpers.PropertyBasedLookupObjectSettings;
 
 namespace Fenleno.ExtensionKit.Common.TypedValueIntegrations
 {

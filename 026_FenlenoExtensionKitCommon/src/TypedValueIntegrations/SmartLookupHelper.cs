@@ -12,6 +12,8 @@ using MFSearchFlags = MFilesAPI.MFSearchFlags;
 using TypedValue = MFilesAPI.TypedValue;
 using Vault = MFilesAPI.Vault;
 using ValueListItem = MFilesAPI.ValueListItem;
+using NameBasedLookupObjectSettings = Fenleno.ExcelIntegration.MFiles.Helpers.NameBasedLookupObjectSettings;
+using PropertyBasedLookupObjectSettings = Fenleno.ExcelIntegration.MFiles.Helpers.PropertyBasedLookupObjectSettings;
 
 namespace Fenleno.ExtensionKit.Common.TypedValueIntegrations
 {

@@ -12,6 +12,7 @@ namespace Fenleno.ExcelIntegration.MFiles.Helpers
     {
         public MFDataType DataType { get; set; }
         public IEnumerable<string> Values { get; set; }
+        public bool IsArrayOfItems { get; set; }
         public MFIdentifier ResultObjectType { get; set; }
         public MFIdentifier ResultObjClass { get; set; }
         public MFIdentifier ResultObjProperty { get; set; }

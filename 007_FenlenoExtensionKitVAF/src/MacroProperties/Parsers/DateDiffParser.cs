@@ -1,7 +1,10 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
+using MFilesAPI;
+using Fenleno.ExtensionKit.Modules.AutoProperties.Config;
 
-namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers
+namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
 {
     /// <summary>
     /// Evaluates DATEDIFF('first','second','unit') and returns the whole-unit distance between the
@@ -9,6 +12,13 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers
     /// </summary>
     public class DateDiffParser : AfterExpansionParser
     {
+        private readonly Vault _vault;
+
+        public DateDiffParser(Vault vault)
+        {
+            _vault = vault;
+        }
+
         /// <summary>
         /// One quoted argument with optional surrounding whitespace; the greedy '.*' can span
         /// commas, so the lookarounds below anchor each argument by position.
@@ -27,7 +37,7 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers
 
         protected string UnitRegex => PositiveLookBehind(Parser.OpeningToken + @"DATEDIFF\(" + ElementRegex + "," + ElementRegex + ",") + ElementRegex + PositiveLookAhead(@"\)" + Parser.ClosingToken);
 
-        public override string ParseExpression(string expression)
+        public override string ParseExpression(AutoPropertyRule rule, string expression, Vault vault = null)
         {
             if ((expression?.Trim()) is string expresion)
                 if (ContainsExpression(expresion))
@@ -75,6 +85,14 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers
                         throw new ArgumentException($"String '{secondDateMatch.Value}' is not a valid date.", ex);
                     }
 
+                    // With the rule's calendar, DAYS counts only the days that match no non-working day.
+                    if (rule?.ExcludeNonWorking == true && rule.NonWorkingDays?.Any(d => d != null) == true && unitMatch.Value.ToUpper().Trim(new[] { '\'', ' ' }) == "DAYS")
+                    {
+                        var start = (firstDate < secondDate ? firstDate : secondDate).Date;
+                        int days = Math.Abs((secondDate.Date - firstDate.Date).Days);
+                        return Enumerable.Range(1, days).Count(i => !rule.NonWorkingDays.Any(d => d != null && d.DateMatches(vault ?? _vault, start.AddDays(i)))).ToString();
+                    }
+
                     int diff = DateDiff(firstDate, secondDate, unitMatch.Value);
 
                     return diff.ToString();
@@ -90,16 +108,16 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers
                 // upper-casing.
                 switch (unitUp.Trim(new[] { '\'', ' ' }))
                 {
-                    case nameof(DateDiffUnit.YEARS):
+                    case "YEARS":
                         return YearsDiff(dt1, dt2);
-                    case nameof(DateDiffUnit.MONTHS):
+                    case "MONTHS":
                         return MonthsDiff(dt1, dt2);
-                    case nameof(DateDiffUnit.WEEKS):
+                    case "WEEKS":
                         // Truncates toward zero: 13 days apart gives 1 week, 6 days gives 0.
                         return (int)Math.Abs((dt1 - dt2).TotalDays / 7);
-                    case nameof(DateDiffUnit.DAYS):
+                    case "DAYS":
                         return (int)Math.Abs((dt1 - dt2).TotalDays);
-                    case nameof(DateDiffUnit.HOURS):
+                    case "HOURS":
                         return (int)Math.Abs((dt1 - dt2).TotalHours);
                     default:
                         break;

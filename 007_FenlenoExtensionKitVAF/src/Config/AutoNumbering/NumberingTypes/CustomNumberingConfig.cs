@@ -5,17 +5,17 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
-using Fenleno.ExtensionKit.VAF.Common.Numbering;
-using Fenleno.ExtensionKit.VAF.Config.Common.Numbering;
+using Fenleno.ExtensionKit.Common.Numbering;
+using Fenleno.ExtensionKit.Common.Config.Common.Numbering;
 
-namespace Fenleno.ExtensionKit.VAF.Config.AutoNumbering.NumberingTypes
+namespace Fenleno.ExtensionKit.Common.Config.AutoNumbering.NumberingTypes
 {
     /// <summary>
     /// Numbering over free-form text. IncrementPartRegex picks the part to change, which is
     /// incremented by ValueIncrement and wraps between IntegerMin and IntegerMax.
     /// </summary>
     [DataContract]
-    public class CustomNumberingConfig : AutoNumberingConfig
+    public class CustomNumberingConfig : AutoNumberingTypeConfig
     {
         /// <summary>
         /// ".*" matches the whole value, so by default the entire string is the part that gets
@@ -76,7 +76,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.AutoNumbering.NumberingTypes
                 return new CustomNumbering(DefaultCustomValue, NumberFormat, IntegerMin, IntegerMax);
             }
 
-            inc.Increment(ValueIncrement.ToString());
+            inc.Increment(ValueIncrement.ToString(), IncrementPartRegex);
             return inc as CustomNumbering;
         }
 

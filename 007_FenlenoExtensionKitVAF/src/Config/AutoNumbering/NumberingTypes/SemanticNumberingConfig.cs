@@ -5,13 +5,13 @@ using MFiles.VAF.Common;
 using MFiles.VAF.Configuration;
 using MFiles.VAF.Configuration.JsonEditor;
 using MFilesAPI;
-using Fenleno.ExtensionKit.VAF.Common.Numbering;
-using Fenleno.ExtensionKit.VAF.Config.Common.Numbering;
+using Fenleno.ExtensionKit.Common.Numbering;
+using Fenleno.ExtensionKit.Common.Config.Common.Numbering;
 
-namespace Fenleno.ExtensionKit.VAF.Config.AutoNumbering.NumberingTypes
+namespace Fenleno.ExtensionKit.Common.Config.AutoNumbering.NumberingTypes
 {
     [DataContract]
-    public class SemanticNumberingConfig : AutoNumberingConfig
+    public class SemanticNumberingConfig : AutoNumberingTypeConfig
     {
         public const string Default = "1.0.0";
 
@@ -76,7 +76,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.AutoNumbering.NumberingTypes
         {
             switch (StartNumberingFrom)
             {
-                case StartNumberingFrom.Default:
+                case StartNumberingFrom.DefaultValue:
                     return new SemanticNumbering(DefaultSemanticValue, NumberFormat);
                 default:
                     // The vault maximum is raised once before use. With a stored maximum of 1.4.2

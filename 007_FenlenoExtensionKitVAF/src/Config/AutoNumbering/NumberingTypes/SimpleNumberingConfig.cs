@@ -2,20 +2,20 @@ using System;
 using System.Linq;
 using System.Runtime.Serialization;
 using MFiles.VAF.Configuration;
-using Fenleno.ExtensionKit.VAF.Common.Numbering;
+using Fenleno.ExtensionKit.Common.Numbering;
 using MFiles.VAF.Common;
 using Fenleno.VAF.Helpers.Helpers;
 using MFilesAPI;
 
-namespace Fenleno.ExtensionKit.VAF.Config.AutoNumbering.NumberingTypes
+namespace Fenleno.ExtensionKit.Common.Config.AutoNumbering.NumberingTypes
 {
     [DataContract]
-    public class SimpleNumberingConfig : AutoNumberingConfig
+    public class SimpleNumberingConfig : AutoNumberingTypeConfig
     {
         public const int Default = 1;
 
         private int defaultValue = Default;
-        [DataMember(Order = 1, Name = nameof(AutoNumberingBase.DefaultValue))]
+        [DataMember(Order = 1, Name = nameof(DefaultValue))]
         [JsonConfIntegerEditor(Label = "Default value", HelpText = "Default value to use when version is not set.", IsRequired = false, DefaultValue = Default)]
         public int DefaultValue
         {
@@ -32,7 +32,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.AutoNumbering.NumberingTypes
 
 
         int increment = 1;
-        [DataMember(Order = 3, Name = nameof(AutoNumberingBase.ValueIncrement))]
+        [DataMember(Order = 3, Name = nameof(ValueIncrement))]
         [JsonConfIntegerEditor(Label = "Increment value", HelpText = "Increment that will be used when calculating next value.", IsRequired = false, DefaultValue = 1)]
         public override int ValueIncrement
         {
@@ -89,8 +89,8 @@ namespace Fenleno.ExtensionKit.VAF.Config.AutoNumbering.NumberingTypes
             // number in the vault.
             switch (StartNumberingFrom)
             {
-                case Common.Numbering.StartNumberingFrom.StartWithDefault:
-                    return new SimpleNumbering(DefaultValue);
+                case Common.Numbering.StartNumberingFrom.DefaultValue:
+                    return new SimpleNumbering(DefaultValue, NumberFormat);
 
                 default:
                     var maxNumbering = GetMaxFromVault(obj, prop);
@@ -99,7 +99,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.AutoNumbering.NumberingTypes
                     // back to DefaultValue.
                     if (maxNumbering is null)
                     {
-                        return new SimpleNumbering(DefaultValue);
+                        return new SimpleNumbering(DefaultValue, NumberFormat);
                     }
 
                     // Continuing from the vault gives highest plus step, e.g. highest 7 with
@@ -174,7 +174,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.AutoNumbering.NumberingTypes
 
             if (max.HasValue)
             {
-                return new SimpleNumbering(max.Value);
+                return new SimpleNumbering(max.Value, NumberFormat);
             }
 
             return null;

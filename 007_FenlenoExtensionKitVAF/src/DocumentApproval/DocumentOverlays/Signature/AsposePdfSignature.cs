@@ -1,8 +1,8 @@
 using Aspose.Pdf;
-using Fenleno.ExtensionKit.VAF.Config.DocumentApproval;
-using Fenleno.ExtensionKit.VAF.DocumentApproval.DocumentOverlays.Base;
+using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config;
+using Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Base;
 
-namespace Fenleno.ExtensionKit.VAF.DocumentApproval.DocumentOverlays.Signature
+namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Signature
 {
     /// <summary>
     /// Class representing signature overlay used for AsposePdf.

@@ -3,10 +3,10 @@ using Aspose.Pdf;
 using Aspose.Pdf.Operators;
 using Aspose.Pdf.Text;
 using Drawing = System.Drawing;
-using Fenleno.ExtensionKit.VAF.Config.DocumentApproval;
-using Fenleno.ExtensionKit.VAF.DocumentApproval.Helpers;
+using Fenleno.ExtensionKit.Modules.DocumentProcessing.Config;
+using Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers;
 
-namespace Fenleno.ExtensionKit.VAF.DocumentApproval.DocumentOverlays.Signature
+namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Signature
 {
     /// <summary>
     /// Draws an image signature at an anchor, or centred over each placeholder occurrence, scaled

@@ -1,16 +1,25 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
+using MFilesAPI;
+using Fenleno.ExtensionKit.Modules.AutoProperties.Config;
 using Fenleno.ExtensionKit.VAF.Common.Functions.Date;
 
-namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers.AfterExpansion
+namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
 {
     public class DateAddParser : AfterExpansionParser
     {
+        private readonly Vault _vault;
+
         protected string FunctionName => "DATEADD";
         protected override string Regex => Parser.OpeningToken + FunctionName + "\\(.*\\)" + Parser.ClosingToken;
 
-        public override string ParseExpression(string expression)
+        public DateAddParser(Vault vault)
+        {
+            _vault = vault;
+        }
+
+        public override string ParseExpression(AutoPropertyRule rule, string expression, Vault vault = null)
         {
             expression = expression?.Trim();
 
@@ -62,6 +71,18 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers.AfterExpansion
             // A date with a zero time of day still counts as timed when the text uses "T" or "@"
             // as a time marker, so "2024-01-01T00:00" keeps its time in the result.
             bool hasTimePart = dt.TimeOfDay != TimeSpan.Zero || dateString.Contains("T") || dateString.Contains("@");
+
+            // With the rule's calendar, DAYS and WEEKS count only days that match no non-working day.
+            if (rule?.ExcludeNonWorking == true && rule.NonWorkingDays?.Any(d => d != null) == true && (unit == "DAYS" || unit == "WEEKS"))
+            {
+                int days = unit == "WEEKS" ? value * 7 : value, step = days < 0 ? -1 : 1;
+                for (int i = 0; i < Math.Abs(days); i++)
+                {
+                    do { dt = dt.AddDays(step); }
+                    while (rule.NonWorkingDays.Any(d => d != null && d.DateMatches(vault ?? _vault, dt)));
+                }
+                return hasTimePart ? dt.ToString() : dt.ToShortDateString();
+            }
 
             return DateAdd(dt, value, unit, hasTimePart);
         }
