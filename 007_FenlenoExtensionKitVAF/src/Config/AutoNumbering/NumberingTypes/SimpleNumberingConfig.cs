@@ -85,7 +85,7 @@ namespace Fenleno.ExtensionKit.Common.Config.AutoNumbering.NumberingTypes
 
         private SimpleNumbering GetDefaultValue(ObjVerEx obj, MFIdentifier prop)
         {
-            // Any StartNumberingFrom value other than StartWithDefault continues from the highest
+            // Any StartNumberingFrom value other than DefaultValue continues from the highest
             // number in the vault.
             switch (StartNumberingFrom)
             {
