@@ -5,7 +5,7 @@ using MFilesAPI;
 
 namespace Fenleno.ExtensionKit.Common.TypedValueIntegrations
 {
-	// The settings holder that Integrations.CreateTypedValues takes; written from that caller.
+	// The settings holder that Integrations.CreateTypedValues takes.
 
 	/// <summary>
 	/// Inputs of Integrations.CreateTypedValues: flat IDs, and NameItems for the create-by-name fallback.

@@ -3,7 +3,7 @@ using MFilesAPI;
 
 namespace Fenleno.ExtensionKit.Common.TypedValueIntegrations
 {
-	// The mapping exception that Integrations.cs throws; written from that caller.
+	// The mapping exception that Integrations.cs throws.
 
 	/// <summary>
 	/// A value could not be mapped to a property value (search failure, unknown property or data type).
