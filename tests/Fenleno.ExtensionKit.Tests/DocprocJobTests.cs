@@ -286,5 +286,16 @@ namespace Fenleno.ExtensionKit.Tests
         {
             Assert.Contains("Delivery note 42", OcrEngine.ExtractTextFromImage(File.ReadAllBytes(Scan("Delivery note 42")), new[] { OcrLanguage.English }));
         }
+
+        [Fact]
+        public void OpticalTextExtraction_WithoutTheAnchorInTheFile_LeavesTheTitle()
+        {
+            var id = Create("Order", Pdf("pdf", "Delivery date"));
+            Run(id, StateActionType.OpticalTextExtraction, a => a.OpticalTextExtraction.OpticalTextExtraction = new[]
+            {
+                new OpticalTextExtractionConfig { Property = new MFiles.VAF.Configuration.MFIdentifier(0), ExtractionTextLocationType = ExtractionTextLocationType.AnchorText, AnchorText = "number" }
+            });
+            Assert.Equal("Order", Title(id));
+        }
     }
 }

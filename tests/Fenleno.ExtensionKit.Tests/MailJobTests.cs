@@ -298,5 +298,15 @@ namespace Fenleno.ExtensionKit.Tests
             gone.OutgoingMailServer.TryTestConnection();
             Assert.False(Send(gone, fresh, doc));
         }
+
+        [Fact]
+        public void TestConnectionStaysAmongTheCommandsWhenTheConfigurationIsUpdated()
+        {
+            var (vault, notified, _) = MailVault(6);
+            var module = Module(vault, Rule(notified), 25);
+            module.OnConfigUpdate(vault, module.Config, module.Config, new EnvironmentsConfiguration());
+            Assert.Contains(module.Commands, c => c.ID == "TestConnection");
+            Assert.Equal(3, module.Commands.Count);
+        }
     }
 }

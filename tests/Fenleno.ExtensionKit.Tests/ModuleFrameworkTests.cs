@@ -175,5 +175,16 @@ namespace Fenleno.ExtensionKit.Tests
                 }
             }
         }
+
+        [Fact]
+        public void RulesWithoutAnAliasPassTheAliasCheck()
+        {
+            var rules = new List<StampRule> { new StampRule { Name = "A" }, new StampRule { Name = "B" } };
+            var config = new StampConfig { Enabled = true, RuleGroups = new List<StampGroup> { new StampGroup { Name = "G", Rules = rules } } };
+            var module = new StampModule(config, new Vault());
+            Assert.DoesNotContain(module.Validate(config), f => f.Context == "Duplicate rule aliases detected.");
+            rules.ForEach(r => r.Alias = "Same");
+            Assert.Contains(module.Validate(config), f => f.Context == "Duplicate rule aliases detected.");
+        }
     }
 }

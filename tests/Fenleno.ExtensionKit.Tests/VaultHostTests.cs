@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using Fenleno.ExtensionKit.VAF;
 using Fenleno.VaultHost;
 using Xunit;
 
@@ -30,6 +32,34 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.Contains("1001 = INV Invoice from ACME", text);
             Assert.Contains("<html>", text);
             Assert.Contains("License is not installed", text);
+        }
+
+        [Fact]
+        public void AScheduledRuleGetsItsTaskAndTheTaskReachesTheModule()
+        {
+            var log = Path.Combine(Path.GetTempPath(), "sched-" + System.Guid.NewGuid().ToString("N"), "app.log");
+            var config = "{\"VafLogging\":{\"Enabled\":true,\"FileTargetConfigurations\":[{\"Name\":\"file\",\"MinimumLogLevel\":\"Trace\",\"FileName\":" + Newtonsoft.Json.JsonConvert.ToString(log) + "}]},"
+                + "\"CopyProperties\":{\"Enabled\":true,\"RuleGroups\":[{\"Name\":\"G\",\"Enabled\":true,\"Rules\":[{\"Name\":\"Hourly\",\"Enabled\":true,\"Trigger\":\"Scheduled\",\"Schedule\":[{\"Frequency\":\"Hourly\",\"Minutes\":5}]}]}]}}";
+            var output = new StringWriter();
+            var host = new Host(output);
+            host.Run(Example("vault.json"), config, "[{\"op\":\"queues\"}]");
+            Assert.Contains("Fenleno.ExtensionKit.VAF.VaultApplication.Scheduled/Scheduled", output.ToString());
+
+            var task = host.Application.App.TaskManager.GetAllTasks().Single(t => t.TaskType == "Scheduled");
+            host.Application.App.TaskManager.RunTask(task);
+            Assert.Contains("Executing rule on-demand.", File.ReadAllText(log));
+        }
+
+        [Fact]
+        public void APropertyAliasInTextExtractionIsResolved()
+        {
+            var config = "{\"DocumentApproval\":{\"Enabled\":true,\"RuleGroups\":[{\"Name\":\"S\",\"Enabled\":true,\"Rules\":[{\"Name\":\"Scan\",\"Enabled\":true,"
+                + "\"Workflow\":{\"Alias\":\"WF.InvoiceApproval\"},\"WorkflowState\":{\"Alias\":\"WFS.Approved\"},\"StateActions\":[{\"Action\":\"OpticalTextExtraction\","
+                + "\"OpticalTextExtraction\":{\"OpticalTextExtractions\":[{\"Property\":{\"Alias\":\"PD.InvoiceNumber\"},\"ExtractionTextLocationType\":\"AnchorText\",\"AnchorText\":\"number\"}]}}]}]}]}}";
+            var host = new Host(new StringWriter());
+            host.Run(Example("vault.json"), config, "[]");
+            var rule = ((VaultApplication)host.Application.App).Configuration.DocumentProcessing.RuleGroups[0].Rules[0];
+            Assert.Equal(1001, rule.DocumentStateActions.Single().OpticalTextExtraction.OpticalTextExtraction.Single().Property.ID);
         }
     }
 }

@@ -57,6 +57,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
     public class OpticalTextExtractionConfig
     {
         [DataMember(Order = 0, Name = "Property")]
+        [MFPropertyDef]
         public MFIdentifier Property { get; set; }
 
         [DataMember(Order = 1, Name = "ExtractionTextLocationType")]

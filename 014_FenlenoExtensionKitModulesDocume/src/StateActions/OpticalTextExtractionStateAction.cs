@@ -106,12 +106,10 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         /// <param name="pdfObj">Object for which the text extraction is performed.</param>
         /// <param name="config">Configuration that defines extraction behavior.</param>
         /// <param name="file">PDF file as a stream.</param>
-        /// <returns>PropertyValue containing extracted text or no-value on failure.</returns>
+        /// <returns>PropertyValue containing extracted text, or null when nothing is extracted.</returns>
         public PropertyValue TryExtractText(ObjVerEx obj, OpticalTextExtractionConfig config, Stream file)
         {
-            // For an unknown location type this empty PropertyValue is returned, and it is then
-            // added to the results because it is not null.
-            PropertyValue propertyValue = new PropertyValue();
+            PropertyValue propertyValue = null;
             Log.Debug("Extracting text from document..");
 
             // The same stream is opened again for each config. The Document is disposed at the
@@ -144,10 +142,10 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         /// <param name="pdfDoc">PDF document.</param>
         /// <param name="obj">Object related to the text extraction.</param>
         /// <param name="config">Configuration for text extraction.</param>
-        /// <returns>Property value with extracted text or no-value.</returns>
+        /// <returns>Property value with extracted text, or null.</returns>
         private PropertyValue TryExtractFromLocation(Aspose.Pdf.Document pdfDoc, ObjVerEx obj, OpticalTextExtractionConfig config)
         {
-            PropertyValue propertyValue = new PropertyValue();
+            PropertyValue propertyValue = null;
             int startPage = 0;
             switch (config.ExtractFromPages)
             {
@@ -187,7 +185,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         /// <param name="obj">Object related to the text extraction.</param>
         /// <param name="config">Configuration.</param>
         /// <param name="propertyValue">Output property value.</param>
-        /// <returns>Property value with extracted text or no-value.</returns>
+        /// <returns>Property value with extracted text, or null.</returns>
         private PropertyValue ExtractFromPages(Aspose.Pdf.Document pdfDoc, ObjVerEx obj, OpticalTextExtractionConfig config, ref PropertyValue propertyValue)
         {
             for (int i = 1; i <= pdfDoc.Pages.Count; i++)
@@ -265,10 +263,10 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         /// <param name="pdfDoc">PDF document.</param>
         /// <param name="obj">Target object.</param>
         /// <param name="config">Configuration.</param>
-        /// <returns>Property value containing the extracted text, if found.</returns>
+        /// <returns>Property value containing the extracted text, or null when it is not found.</returns>
         private PropertyValue TryExtractFromAnchorText(Aspose.Pdf.Document pdfDoc, ObjVerEx obj, OpticalTextExtractionConfig config)
         {
-            PropertyValue propertyValue = new PropertyValue();
+            PropertyValue propertyValue = null;
             // Placeholders in the anchor are filled from the object's metadata before the search
             // starts.
             string anchorText = config.AnchorText.ExpandTextSafe(obj);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 using Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger;
 
@@ -12,7 +13,7 @@ namespace Fenleno.ExtensionKit.Common.Triggers
 	{
 		public override bool MatchesSource(TriggerBasedRule rule, MFiles.VAF.Common.ObjVerEx source)
 		{
-			if (rule?.Schedule != null && ScheduleHelpers.IsScheduledToExecute(rule.Schedule, rule.Name, TimeSpan.FromMinutes(2), out _, out _))
+			if (rule?.Schedule != null && ScheduleHelpers.IsScheduledToExecute(rule.Schedule.ToList(), rule.Name, TimeSpan.FromMinutes(2), out _, out _))
 			{
 				return base.MatchesSource(rule, source);
 			}

@@ -75,7 +75,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                 base.OnConfigUpdate(vault, oldConfig, newConfig, env);
 
                 // ReSharper disable once InconsistentlySynchronizedField
-                Commands?.Clear();
+                Commands?.RemoveAll(c => c?.ID == ExecuteRunOnceCommand().ID || c?.ID == StopRunOnceCommand().ID);
 
                 // ReSharper disable once InconsistentlySynchronizedField
                 Commands?.Add(ExecuteRunOnceCommand());
@@ -146,9 +146,9 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                 yield break;
 
             // Check if all rules in Config have a unique Alias
-            var aliases = config.Rules.Select(p => p.Alias).ToList();
-            // Same grouping as for names: case-sensitive, and several rules without an Alias count
-            // as duplicates of each other.
+            var aliases = config.Rules.Select(p => p.Alias).Where(a => !string.IsNullOrEmpty(a)).ToList();
+            // Case-sensitive, as for names; rules without an Alias are left out, since the alias is
+            // optional.
             var duplicates = aliases.GroupBy(x => x)
                 .Where(x => x.Count() > 1)
                 .Select(x => x.Key)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.Common.Config.Common.Search;
 using Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger;
+using Fenleno.ExtensionKit.Common.Config.ScheduledRules;
 
 namespace Fenleno.ExtensionKit.Common.Config.Common.Rules
 {
@@ -33,8 +34,8 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Rules
         /// Shown only when Trigger is Scheduled; it is still serialized when hidden, so it may hold
         /// stale entries for other triggers.
         /// </summary>
-        [DataMember(Order = 11, Name = "Schedule"), JsonConfEditor(IsRequired = false, Hidden = true, ShowWhen = ".parent._children{(.key == 'Trigger' && .value == 'Scheduled' )}", Label = "Schedule", HelpText = "Rule schedule.")]
-        public List<ScheduledTrigger.Schedule> Schedule { get; set; }
+        [DataMember(Order = 11, Name = "Schedule"), ScheduledRuleConfiguration("Fenleno.ExtensionKit.VAF.VaultApplication.Scheduled", "Scheduled"), JsonConfEditor(IsRequired = false, Hidden = true, ShowWhen = ".parent._children{(.key == 'Trigger' && .value == 'Scheduled' )}", Label = "Schedule", HelpText = "Rule schedule.")]
+        public ScheduledTrigger.Schedules Schedule { get; set; }
         /// <summary>
         /// Shares Order 11 with Schedule; the data contract serializer then orders the two
         /// alphabetically by name. Hidden for any trigger other than ObjectChanged.
