@@ -40,7 +40,7 @@ using SqlMapping = Fenleno.ExcelIntegration.Sql.Configuration.ColumnMapping;
 namespace Fenleno.ExtensionKit.Tests;
 
 // Parts 005 (on 048-052) and 054: Excel jobs on xlsx files made here with ClosedXML, behind the closed licence gate:
-// the integration rule at ExecuteAndCommit (as the "ExecuteAndCommit" extension method), the writer at RunAction.
+// the integration rule at ExecuteAndCommitLogic (RuleStep), the writer at RunAction.
 public class ExcelJobTests : IDisposable
 {
     private const string Pg = "Host=127.0.0.1;Port=5432;Username=fenleno;Password=fenleno;Database=fenleno_test";
@@ -134,7 +134,7 @@ public class ExcelJobTests : IDisposable
         var module = new ExcelIntegrationModule(null, config, new EnvironmentsConfiguration(), "ExcelJobTests", _vault, null);
         Assert.False(module.Enabled);   // licence gate closed
         var t = Latest(trigger).ObjVer;
-        module.ExecuteAndCommit(_vault, $"({t.Type}-{t.ID}-{t.Version})", null, "Import", Common.ExecutionContext.External, MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize);
+        module.CommitRule(_vault, $"({t.Type}-{t.ID}-{t.Version})", null, "Import", Common.ExecutionContext.External, MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize);
     }
 
     private static ExcelColumn2MFMapping Column(string column, int pd) => new ExcelColumn2MFMapping { ExcelColumn = column, Property = new MFIdentifier(pd) };

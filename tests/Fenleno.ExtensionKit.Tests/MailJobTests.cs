@@ -255,16 +255,16 @@ namespace Fenleno.ExtensionKit.Tests
             var rule = Rule(notified);
             var module = Module(vault, rule, 1);
             const MFEventHandlerType checkIn = MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize;
-            Assert.NotNull(module.ExecuteAndCommit(vault, Ver(doc), null, "EventTriggered", ExecutionContext.External, checkIn));
+            Assert.NotNull(module.CommitRule(vault, Ver(doc), null, "EventTriggered", ExecutionContext.External, checkIn));
             Assert.Equal("mailed", Text(vault, doc.ObjID, notified));
 
             // A setter whose property does not resolve fails the rule unless property errors are set to Continue.
             rule.Mappings = rule.Mappings.Append(new PropertySetterWithUpdateBehavior { Property = new MFIdentifier("PD.Missing") }).ToList();
             rule.PropertyErrorHandlingBehaviourConfig = ErrorHandlingBehaviour.Stop;
-            Assert.ThrowsAny<Exception>(() => module.ExecuteAndCommit(vault, Ver(other), null, "EventTriggered", ExecutionContext.External, checkIn));
+            Assert.ThrowsAny<Exception>(() => module.CommitRule(vault, Ver(other), null, "EventTriggered", ExecutionContext.External, checkIn));
             Assert.Null(Text(vault, other.ObjID, notified));
             rule.PropertyErrorHandlingBehaviourConfig = ErrorHandlingBehaviour.Continue;
-            module.ExecuteAndCommit(vault, Ver(other), null, "EventTriggered", ExecutionContext.External, checkIn);
+            module.CommitRule(vault, Ver(other), null, "EventTriggered", ExecutionContext.External, checkIn);
             Assert.Equal("mailed", Text(vault, other.ObjID, notified));
         }
 

@@ -23,8 +23,8 @@ using AutoNumberingConfiguration = Fenleno.ExtensionKit.Modules.AutoNumberingPro
 namespace Fenleno.ExtensionKit.Tests
 {
     // Parts 009 and 004: module jobs run on in-memory vault objects. The licence stand-in refuses, so the modules
-    // stay Unavailable; the tests go in where the code's own extension-method paths do (ExecuteAndCommit for the
-    // validator, ExecuteRules for auto numbering), which do not look at the module status.
+    // stay Unavailable; the tests go in at the module's own step right after its Enabled check (RuleStep:
+    // ExecuteAndCommitLogic for the validator, CalculateAndSaveProperties for auto numbering).
     public class ModuleJobTests
     {
         private static int AddProperty(Vault vault, string name, MFDataType type)
@@ -106,7 +106,7 @@ namespace Fenleno.ExtensionKit.Tests
             vault.VaultEvent += (s, e) =>
             {
                 if (e.EventType == MFEventHandlerType.MFEventHandlerBeforeCheckInChangesFinalize)
-                    module.ExecuteAndCommit(e.Vault, $"({e.ObjVer.Type}-{e.ObjVer.ID}-{e.ObjVer.Version})", null, "MustBeApproved",
+                    module.CommitRule(e.Vault, $"({e.ObjVer.Type}-{e.ObjVer.ID}-{e.ObjVer.Version})", null, "MustBeApproved",
                         ExecutionContext.EventHandler, e.EventType, e.CurrentUserID);
             };
 
@@ -145,14 +145,14 @@ namespace Fenleno.ExtensionKit.Tests
             };
             var module = Validator(vault, rule);
 
-            var ex = Assert.Throws<ValidationRuleException>(() => module.ExecuteAndCommit(vault, ObjVerString(doc), null, "TwoChecks",
+            var ex = Assert.Throws<ValidationRuleException>(() => module.CommitRule(vault, ObjVerString(doc), null, "TwoChecks",
                 ExecutionContext.External, MFEventHandlerType.MFEventHandlerBeforeCheckInChangesFinalize));
             Assert.Contains("Condition 'Approved' is not satisfied.", ex.Message);
             Assert.DoesNotContain("'Titled'", ex.Message);
 
             // Under "Any" the passing condition lets the same object through.
             rule.MatchType = PropertyValidationRulesMatchType.Any;
-            module.ExecuteAndCommit(vault, ObjVerString(doc), null, "TwoChecks",
+            module.CommitRule(vault, ObjVerString(doc), null, "TwoChecks",
                 ExecutionContext.External, MFEventHandlerType.MFEventHandlerBeforeCheckInChangesFinalize);
         }
 
@@ -184,20 +184,20 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.False(module.Enabled);   // licence gate closed
             var rules = new[] { rule };
 
-            Assert.True(module.ExecuteRules(first, -1, rules));
+            Assert.True(module.CalculateAndSaveProperties(first, -1, rules));
             Assert.Equal("100", Text(vault, first.ObjID, number));
             var stored = NamedValueStorageOperations.GetValueFromNVS(vault, $"Property{number}", AutoNumber.NvsNamespace, MFNamedValueType.MFSystemIndependentData);
             Assert.Contains("100", stored);
 
-            Assert.True(module.ExecuteRules(second, -1, rules));
+            Assert.True(module.CalculateAndSaveProperties(second, -1, rules));
             Assert.Equal("101", Text(vault, second.ObjID, number));
             Assert.Contains("101", NamedValueStorageOperations.GetValueFromNVS(vault, $"Property{number}", AutoNumber.NvsNamespace, MFNamedValueType.MFSystemIndependentData));
 
             // A property that already has a number keeps it and uses up no number.
-            Assert.False(module.ExecuteRules(numbered, -1, rules));
+            Assert.False(module.CalculateAndSaveProperties(numbered, -1, rules));
             Assert.Equal("7", Text(vault, numbered.ObjID, number));
             var again = new ObjVerEx(vault, vault.ObjectOperations.GetLatestObjVer(first.ObjID, false, true));
-            Assert.False(module.ExecuteRules(again, -1, rules));
+            Assert.False(module.CalculateAndSaveProperties(again, -1, rules));
             Assert.Equal("100", Text(vault, first.ObjID, number));
             Assert.Contains("101", NamedValueStorageOperations.GetValueFromNVS(vault, $"Property{number}", AutoNumber.NvsNamespace, MFNamedValueType.MFSystemIndependentData));
         }

@@ -1,5 +1,5 @@
 // Issue 19: extension methods (055/007), logging (007), insights backup (045), archiving (042), embedded dashboards
-// (044). The licence refuses: jobs go in through ExecuteAndCommit (the code's own extension-method path) or below Enabled.
+// (044). The licence refuses: jobs go in at the module's own step right after Enabled (RuleStep).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -94,19 +94,19 @@ namespace Fenleno.ExtensionKit.Tests
         private static string ObjVerString(ObjVerEx o) => $"({o.ObjVer.Type}-{o.ObjVer.ID}-{o.ObjVer.Version})";
 
         [Fact]
-        public void HostRunsTheExtensionMethodRuleThroughExecuteAndCommitAndShowsTheLoggingSection()
+        public void HostedApplicationsExtensionMethodRuleQueuesARunOnceTaskAndTheDashboardShowsTheLoggingSection()
         {
             var config = @"{ ""ExtensionMethods"": { ""Enabled"": true, ""RuleGroups"": [ { ""Name"": ""G"", ""Enabled"": true, ""Rules"": [
                 { ""Name"": ""Queue run-once"", ""Enabled"": true, ""ExtensionMethod"": { ""Name"": ""ExecuteRunOnceCommand"", ""Input"": ""Extension methods"" },
                   ""Property"": { ""ID"": 1001 } } ] } ] },
                 ""VafLogging"": { ""Enabled"": true } }";
-            var script = @"[ { ""op"": ""extensionmethod"", ""name"": ""ExecuteAndCommit"", ""input"": { ""ModuleName"": ""Extension methods"",
-                ""RuleName"": ""Queue run-once"", ""SourceObjVerString"": ""(0-1-1)"", ""ExecutionContext"": ""External"" } },
-                { ""op"": ""objects"" }, { ""op"": ""queues"" }, { ""op"": ""dashboard"" } ]";
             var output = new StringWriter();
-            Assert.Equal(0, new Host(output).Run(File.ReadAllText(Path.Combine(Root(), "examples", "vault.json")), config, script));
+            var host = new Host(output);
+            Assert.Equal(0, host.Run(File.ReadAllText(Path.Combine(Root(), "examples", "vault.json")), config, "[]"));
+            Fenleno.ExtensionKit.VAF.VaultApplication.ExtensionMethodsModule.CommitRule(host.Vault, "(0-1-1)", null, "Queue run-once", External, MFEventHandlerType.MFEventHandlerVaultExtensionMethod);
+            foreach (var op in new[] { "objects", "queues", "dashboard" })
+                host.RunStep(new Newtonsoft.Json.Linq.JObject { ["op"] = op });
             var text = output.ToString();
-            Assert.Contains("output: {\"Error\":null", text);
             // The rule called ExecuteRunOnceCommand, which queued a run-once task; its id went into the invoice number.
             var task = System.Text.RegularExpressions.Regex.Match(text, @"RunOnce/RunOnce (\{[0-9A-F-]+\})").Groups[1].Value;
             Assert.NotEmpty(task);
@@ -132,7 +132,7 @@ namespace Fenleno.ExtensionKit.Tests
                 { new RuleGroup<ExtensionMethodRule> { Name = "G", Enabled = true, Rules = new List<ExtensionMethodRule> { rule } } } };
             var module = new ExtensionMethodsModule(null, config, new EnvironmentsConfiguration(), "NoPlaceJobTests", vault, null);
             var obj = Create(vault, "Order 7");
-            void Run() => module.ExecuteAndCommit(vault, ObjVerString(obj), null, "R", External, AfterCheckIn);
+            void Run() => module.CommitRule(vault, ObjVerString(obj), null, "R", External, AfterCheckIn);
 
             Run();   // input from the vault search result, but there is none: nothing is called
             settings.ValueFrom = VafValueFrom.Source;
@@ -270,7 +270,7 @@ namespace Fenleno.ExtensionKit.Tests
                         VaultDestination = new ArchiveActionVaultDestination { Type = VaultDestinationType.TriggerSource } }
                 }
             };
-            Archiving(vault, rule).ExecuteAndCommit(vault, ObjVerString(obj), null, "Pack", External, AfterCheckIn);
+            Archiving(vault, rule).CommitRule(vault, ObjVerString(obj), null, "Pack", External, AfterCheckIn);
 
             var zip = Latest(vault, obj.ObjID).Info.Files.Cast<ObjectFile>().Single(f => f.Extension == "zip");
             Assert.Equal("bundle", zip.Title);
@@ -282,7 +282,7 @@ namespace Fenleno.ExtensionKit.Tests
             rule.CompressActionConfig.ArchiveFilename = name;
             rule.CompressActionConfig.Destination = new CompressActionDestination { Mode = FileLocationType.Sftp, ReplaceBehaviour = DuplicateBehavior.Overwrite,
                 SftpDestination = new SftpSettings { Host = "127.0.0.1", Port = 22, Username = "sftptest", Password = "sftptest", Path = "/home/sftptest" } };
-            Archiving(vault, rule).ExecuteAndCommit(vault, ObjVerString(Latest(vault, obj.ObjID)), null, "Pack", External, AfterCheckIn);
+            Archiving(vault, rule).CommitRule(vault, ObjVerString(Latest(vault, obj.ObjID)), null, "Pack", External, AfterCheckIn);
             using (var sftp = new Renci.SshNet.SftpClient("127.0.0.1", 22, "sftptest", "sftptest"))
             {
                 sftp.Connect();
@@ -317,7 +317,7 @@ namespace Fenleno.ExtensionKit.Tests
                             NewObjectSettings = new ArchiveActionNewObjectSettings { ObjectType = new MFIdentifier(0), ObjectClass = new MFIdentifier(0), SingleFile = true } } }
                 }
             };
-            Archiving(vault, rule).ExecuteAndCommit(vault, ObjVerString(parcel), null, "Unpack", External, AfterCheckIn);
+            Archiving(vault, rule).CommitRule(vault, ObjVerString(parcel), null, "Unpack", External, AfterCheckIn);
 
             Assert.Equal(new[] { "one", "Parcel", "two" }, Objects(vault).Select(o => o.Title).OrderBy(t => t).ToArray());
             var one = Objects(vault).Single(o => o.Title == "one");

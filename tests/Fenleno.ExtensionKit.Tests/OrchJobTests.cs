@@ -40,8 +40,8 @@ namespace Fenleno.ExtensionKit.Tests
 {
     // Parts 015/007 (orchestrator), 018 (object creator), 020 (property operations), 031 (property calculations) and
     // 032 (versioning): module jobs on in-memory vault objects. The licence stand-in refuses, so each test goes in
-    // below the licence check: the module's own match (SourceMatches) and execution (ExecuteAndCommitLogic), or the
-    // public ExecuteAndCommit the "ExecuteAndCommit" extension method reaches.
+    // below the licence check: the module's own match (SourceMatches) and execution (ExecuteAndCommitLogic, also
+    // through RuleStep with the rule and objects the "ExecuteAndCommit" extension method hands over).
     public class OrchJobTests
     {
         private static readonly EnvironmentsConfiguration Env = new EnvironmentsConfiguration();
@@ -99,11 +99,11 @@ namespace Fenleno.ExtensionKit.Tests
             return new ObjVerEx(vault, vault.ObjectPropertyOperations.SetProperty(Latest(vault, obj).ObjVer, pv));
         }
 
-        // The "ExecuteAndCommit" extension method's path: the named rule on the latest version, in the caller's transaction.
+        // The named rule on the latest version, in the caller's transaction, as the "ExecuteAndCommit" extension method hands it over.
         private static CommittedRuleVaultModifications Commit(ITriggerBasedModule module, Vault vault, ObjVerEx obj, string rule)
         {
             var v = Latest(vault, obj).ObjVer;
-            return module.ExecuteAndCommit(vault, $"({v.Type}-{v.ID}-{v.Version})", null, rule, ExecutionContext.External, Event);
+            return module.CommitRule(vault, $"({v.Type}-{v.ID}-{v.Version})", null, rule, ExecutionContext.External, Event);
         }
 
         private static PropertySetterWithUpdateBehavior Copy(int to, string expression) => new PropertySetterWithUpdateBehavior
@@ -246,7 +246,7 @@ namespace Fenleno.ExtensionKit.Tests
 
             // Run on demand (the ExecuteAndCommit extension method hands the object over as its source).
             var onDemand = SetText(vault, project, total, MFDatatypeInteger, 7);
-            module.ExecuteAndCommit(vault, $"(10-{onDemand.ID}-{onDemand.Version})", null, "Total", ExecutionContext.External, Event);
+            module.CommitRule(vault, $"(10-{onDemand.ID}-{onDemand.Version})", null, "Total", ExecutionContext.External, Event);
             Assert.Equal("52", Text(vault, project, total));
 
             // Single object mode works on the object alone: Concatenate of two of its own properties.

@@ -31,7 +31,7 @@ using AssignmentsConfiguration = Fenleno.ExtensionKit.Modules.ExtendedAssignment
 namespace Fenleno.ExtensionKit.Tests
 {
     // Parts 001, 013, 021 and 060 (through 001's TRANSLATE parser): module jobs on in-memory vault objects behind the
-    // closed licence gate, entered below it where the vault extension methods go (ExecuteRules, PopulateProperties).
+    // closed licence gate, entered at the module's own step right after its Enabled check (CalculateAndSaveProperties, see RuleStep).
     public class PropsJobTests
     {
         private const MFDataType T = MFDataType.MFDatatypeText;
@@ -96,7 +96,7 @@ namespace Fenleno.ExtensionKit.Tests
             vault.VaultEvent += (s, e) =>
             {
                 if (e.EventType == MFEventHandlerType.MFEventHandlerBeforeCheckInChangesFinalize)
-                    module.ExecuteRules(new ObjVerEx(e.Vault, e.ObjVer), e.CurrentUserID, new[] { rule });
+                    module.CalculateAndSaveProperties(new ObjVerEx(e.Vault, e.ObjVer), e.CurrentUserID, new[] { rule });
             };
             var checkedOut = vault.ObjectOperations.CheckOut(doc.ObjID);
             vault.ObjectPropertyOperations.SetProperty(checkedOut.ObjVer, Pv(summary - 1, MFDataType.MFDatatypeFloating, 40.0));
@@ -117,24 +117,28 @@ namespace Fenleno.ExtensionKit.Tests
 
             var rules = module.GetRulesForPeriodicRecalculation().OfType<AutoPropertyRule>().ToList();
             Assert.Equal(new[] { "Due" }, rules.Select(r => r.Name));
-            Assert.True(module.ExecuteRules(doc, -1, rules));
+            Assert.True(module.CalculateAndSaveProperties(doc, -1, rules));
             Assert.Equal("Checked " + DateTime.Now.ToString("yyyy-MM-dd"), Text(vault, doc.ObjID, due));
-            Assert.False(module.ExecuteRules(new ObjVerEx(vault, doc.ObjID), -1, rules));   // same day: nothing to save
+            Assert.False(module.CalculateAndSaveProperties(new ObjVerEx(vault, doc.ObjID), -1, rules));   // same day: nothing to save
         }
 
         [Fact]
-        public void ExtensionMethodRunsTheRulesOfTheNamedPropertiesOnTheTriggerObject()
+        public void ExtensionMethodAnswersFalseWhileTheLicenceRefusesAndTheRulesRunBehindTheGate()
         {
             var (vault, doc, summary, due) = Invoice();
-            var module = AutoProperties(vault, Rule("Summary", summary, "<<SUBSTRING('%PROPERTY_0%', '0', '7')>>"), Rule("Broken", due, "x>> <<y"));
+            var (run, broken) = (Rule("Summary", summary, "<<SUBSTRING('%PROPERTY_0%', '0', '7')>>"), Rule("Broken", due, "x>> <<y"));
+            var module = AutoProperties(vault, run, broken);
             string Call(int property) => module.PopulateProperties(new EventHandlerEnvironment
             {
                 Vault = vault, Input = $"{{\"TriggerObject\":{{\"Type\":0,\"ID\":{doc.ID},\"Version\":-1}},\"Properties\":[{property}]}}"
             });
 
             Assert.Equal("", Call(9999));          // no rule for that property
-            Assert.Equal("False", Call(due));      // closing token before the opening one: the rule is skipped
-            Assert.Equal("True", Call(summary));
+            Assert.Equal("False", Call(summary));  // licence gate closed: the object stays as it was
+            Assert.Equal("", Text(vault, doc.ObjID, summary));
+
+            Assert.False(module.CalculateAndSaveProperties(doc, -1, new[] { broken }));   // closing token before the opening one: the rule is skipped
+            Assert.True(module.CalculateAndSaveProperties(doc, -1, new[] { run }));
             Assert.Equal("Invoice", Text(vault, doc.ObjID, summary));
         }
 
@@ -175,7 +179,7 @@ namespace Fenleno.ExtensionKit.Tests
                 var parsers = new AutoPropertiesParsers(vault, module.Config).AfterExpansionParsers;
                 string Parse(string input) => doc.Parse(new AutoPropertyRule(), input, PropertyReferencingType.Complex, null, parsers);
 
-                Assert.True(module.ExecuteRules(doc, -1, module.Config.RuleGroups[0].Rules));
+                Assert.True(module.CalculateAndSaveProperties(doc, -1, module.Config.RuleGroups[0].Rules));
                 Assert.Equal("Hallo: Invoice from ACME", Text(vault, doc.ObjID, summary));
                 Assert.Contains("/translate?api-version=3.0&from=en&to=de Hello", seen);
                 // No translation: the argument itself; a blank argument: nothing, without asking the service.
@@ -209,7 +213,7 @@ namespace Fenleno.ExtensionKit.Tests
             var module = new PropertyBuilderModule(null, new Modules.PropertyBuilder.Config.Configuration { Enabled = true }, new EnvironmentsConfiguration(), "PropsJobTests", vault, null);
 
             // A rule without a query fails alone; the others are still saved.
-            Assert.True(module.ExecuteRules(doc, -1, rules));
+            Assert.True(module.CalculateAndSaveProperties(doc, -1, rules));
             Assert.Equal("ACME Ltd", Text(vault, doc.ObjID, summary));
             Assert.Equal("", Text(vault, doc.ObjID, due));
         }

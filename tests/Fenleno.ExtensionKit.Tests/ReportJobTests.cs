@@ -47,8 +47,8 @@ using ReportingConfiguration = Fenleno.ExtensionKit.Modules.Reporting.Config.Con
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 008: report rules run behind the closed licence gate, entered at ExecuteAndCommit (the module's own path
-    // after the event handler's checks); items found by a vault search, the report delivered to a folder, over SFTP
+    // Part 008: report rules run behind the closed licence gate, entered at ExecuteAndCommitLogic (the module's own
+    // step after its Enabled check, RuleStep); items found by a vault search, the report delivered to a folder, over SFTP
     // (the local sshd), to the source object or by mail to a receiver the test starts on 127.0.0.1.
     public class ReportJobTests : IDisposable
     {
@@ -134,7 +134,7 @@ namespace Fenleno.ExtensionKit.Tests
             RuleGroups = new List<ExtendedReportingRuleGroup> { new ExtendedReportingRuleGroup { Name = "G", Rules = new List<ExtendedReportingRule> { rule } } }
         }, new EnvironmentsConfiguration(), "ReportJobTests", _vault, null);
 
-        private void Run(ExtendedReportingModule module, ObjVerEx source) => module.ExecuteAndCommit(_vault, $"({source.Type}-{source.ID}-{source.Version})", null,
+        private void Run(ExtendedReportingModule module, ObjVerEx source) => module.CommitRule(_vault, $"({source.Type}-{source.ID}-{source.Version})", null,
             "Report", ExecutionContext.External, MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize);
 
         private int Version(ObjVerEx obj) => _vault.ObjectOperations.GetLatestObjVer(obj.ObjID, false, true).Version;

@@ -34,8 +34,8 @@ using KeyValuePair = Fenleno.ExtensionKit.Common.Config.Common.KeyValuePair;
 namespace Fenleno.ExtensionKit.Tests
 {
     // Parts 017 (SQL integration on 016) and 034 (HTTP integration; module class in 007/src/HttpIntegration), built as
-    // VaultApplication's startups build them. The licence stand-in refuses, so the runs go in at ExecuteAndCommit (the
-    // rule), EventHandler with the rule list (keeps the rollback) and RollbackEventHandler (BeforeRollbackTransaction).
+    // VaultApplication's startups build them. The licence stand-in refuses, so the runs go in at ExecuteAndCommitLogic (the
+    // rule, RuleStep), EventHandler with the rule list (keeps the rollback) and RollbackEventHandler (BeforeRollbackTransaction).
     // SQL runs against the local PostgreSQL, HTTP against an HttpListener on 127.0.0.1.
     public class SqlHttpJobTests
     {
@@ -134,7 +134,7 @@ namespace Fenleno.ExtensionKit.Tests
                 var module = SqlModule(vault, rule);
                 Assert.False(module.Enabled);   // licence gate closed
 
-                module.ExecuteAndCommit(vault, Ver(order), null, rule.Name, ExecutionContext.External, CheckIn);
+                module.CommitRule(vault, Ver(order), null, rule.Name, ExecutionContext.External, CheckIn);
                 Assert.Equal("Bob", Text(vault, order.ObjID, name));
                 Assert.Equal("250", Text(vault, order.ObjID, credit));
 
@@ -147,13 +147,13 @@ namespace Fenleno.ExtensionKit.Tests
                     TypedValue = new TypedValueJA { DataType = MFDataType.MFDatatypeText, Value = "" }
                 } } } };
                 rule.ResultProperties = rule.ResultProperties.Take(1).ToList();
-                module.ExecuteAndCommit(vault, Ver(order), null, rule.Name, ExecutionContext.External, CheckIn);
+                module.CommitRule(vault, Ver(order), null, rule.Name, ExecutionContext.External, CheckIn);
                 Assert.Equal("Ann", Text(vault, other.ObjID, name));
                 Assert.Equal("Bob", Text(vault, order.ObjID, name));
 
                 // A mapping to no property stops the rule (error handling Stop), naming it.
                 rule.ResultProperties = new[] { new Sql.SqlQueryResultProperty { Property = null } };
-                var ex = Assert.Throws<SqlRuleException>(() => module.ExecuteAndCommit(vault, Ver(order), null, rule.Name, ExecutionContext.External, CheckIn));
+                var ex = Assert.Throws<SqlRuleException>(() => module.CommitRule(vault, Ver(order), null, rule.Name, ExecutionContext.External, CheckIn));
                 Assert.Contains("Customer lookup", ex.Message);
             }
             finally { Pgsql($"DROP TABLE IF EXISTS {table}"); }
@@ -178,7 +178,7 @@ namespace Fenleno.ExtensionKit.Tests
                 module.EventHandler(vault, module.Config, module.Config.Rules, order, 1, tx, CheckIn);
                 Assert.True(vault.TryGetValueFromNVS<TransactionRollbackNvsValue>(tx, out var kept, Nvs));
                 Assert.Equal("Export order", kept.Rules.Single().RuleName);
-                module.ExecuteAndCommit(vault, Ver(order), null, rule.Name, ExecutionContext.External, CheckIn);
+                module.CommitRule(vault, Ver(order), null, rule.Name, ExecutionContext.External, CheckIn);
                 Assert.Equal(1, Pgsql(count, new { c = "O-7" }));
 
                 // The transaction rolls back: the DELETE runs with the object's value and the record goes.
@@ -193,7 +193,7 @@ namespace Fenleno.ExtensionKit.Tests
                     QueryType = Sql.QueryType.StoredProcedure, StoredProcedureName = table + "_add",
                     StoredProcedureParameters = new[] { new Sql.SqlQueryParameter { Name = "c", ParameterType = DbType.String, Mode = ParameterMode.Static, StringValue = "M-1" } }
                 };
-                module.ExecuteAndCommit(vault, null, null, rule.Name, ExecutionContext.External, CheckIn);
+                module.CommitRule(vault, null, null, rule.Name, ExecutionContext.External, CheckIn);
                 Assert.Equal(1, Pgsql(count, new { c = "M-1" }));
             }
             finally { Pgsql($"DROP TABLE IF EXISTS {table}; DROP PROCEDURE IF EXISTS {table}_add(text)"); }
@@ -276,12 +276,12 @@ namespace Fenleno.ExtensionKit.Tests
                 var module = HttpModule(vault, oauth, json, xml);
                 Assert.False(module.Enabled);   // licence gate closed
 
-                module.ExecuteAndCommit(vault, Ver(order), null, json.Name, ExecutionContext.External, CheckIn);
+                module.CommitRule(vault, Ver(order), null, json.Name, ExecutionContext.External, CheckIn);
                 Assert.Equal("Bob", Text(vault, order.ObjID, name));
                 Assert.Equal("a;b", Text(vault, order.ObjID, tags));
                 Assert.Equal(new[] { "POST /token Basic aWQ6c2VjcmV0 grant_type=client_credentials", "GET /json?code=C-2 Bearer T1" }, server.Requests);
 
-                module.ExecuteAndCommit(vault, Ver(order), null, xml.Name, ExecutionContext.External, CheckIn);
+                module.CommitRule(vault, Ver(order), null, xml.Name, ExecutionContext.External, CheckIn);
                 Assert.Equal("Ann", Text(vault, order.ObjID, name));
                 Assert.Equal("<customer code=\"C-2\"><name>Ann</name></customer>", Text(vault, order.ObjID, raw));   // pass-through
                 Assert.Equal("GET /xml?code=C-2 Bearer T1", server.Requests.Last());   // the token kept in named value storage, no new /token call
@@ -315,7 +315,7 @@ namespace Fenleno.ExtensionKit.Tests
                 Assert.Empty(server.Requests);   // the rollback call is only kept, not sent
 
                 // The 500 answer is no JSON: the mapping fails and the rule stops the check-in.
-                var ex = Assert.Throws<HttpRuleException>(() => module.ExecuteAndCommit(vault, Ver(order), null, rule.Name, ExecutionContext.External, CheckIn));
+                var ex = Assert.Throws<HttpRuleException>(() => module.CommitRule(vault, Ver(order), null, rule.Name, ExecutionContext.External, CheckIn));
                 Assert.Contains("Register order", ex.Message);
                 Assert.True(string.IsNullOrEmpty(Text(vault, order.ObjID, name)));
 

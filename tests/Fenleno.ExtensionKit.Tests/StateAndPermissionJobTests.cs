@@ -168,11 +168,11 @@ namespace Fenleno.ExtensionKit.Tests
             var module = new ExtendedPermissionsModule(null, config, new EnvironmentsConfiguration(), "StateAndPermissionJobTests", vault, null);
             Assert.False(module.Enabled);   // licence gate closed
 
-            module.ExecuteAndCommit(vault, $"({doc.ObjVer.Type}-{doc.ObjVer.ID}-{doc.ObjVer.Version})", null, "GrantBob",
+            module.CommitRule(vault, $"({doc.ObjVer.Type}-{doc.ObjVer.ID}-{doc.ObjVer.Version})", null, "GrantBob",
                 ExecutionContext.External, MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize);
             Assert.Equal(MFPermission.MFPermissionAllow, ReadOf(vault, doc, bob));
             var latest = vault.ObjectOperations.GetLatestObjVer(doc.ObjID, false, true);
-            module.ExecuteAndCommit(vault, $"({latest.Type}-{latest.ID}-{latest.Version})", null, "GrantAlice",
+            module.CommitRule(vault, $"({latest.Type}-{latest.ID}-{latest.Version})", null, "GrantAlice",
                 ExecutionContext.External, MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize);
 
             // Append keeps the entries already there; Overwrite starts from a fresh list.

@@ -19,8 +19,8 @@ using SyncConfiguration = Fenleno.ExtensionKit.Modules.VaultToVaultSync.Config.C
 namespace Fenleno.ExtensionKit.Tests
 {
     // Part 006: vault-to-vault sync, built as VaultApplication.VaultToVaultSyncModule_Startup builds it. The licence
-    // stand-in refuses, so each job goes in at ExecuteAndCommit (the rule, as the check-in handler and the
-    // "ExecuteAndCommit" extension method reach it behind the gate). The other vault is a second in-memory vault on
+    // stand-in refuses, so each job goes in at ExecuteAndCommitLogic (the module's own step right after its Enabled
+    // check, RuleStep). The other vault is a second in-memory vault on
     // 127.0.0.1, reached through MFilesServerApplication with a login account and a user it knows.
     public class SyncJobTests
     {
@@ -101,7 +101,7 @@ namespace Fenleno.ExtensionKit.Tests
         }, new EnvironmentsConfiguration(), "SyncJobTests", local, null);
 
         private static bool Run(VaultToVaultSyncModule module, ObjVerEx source, VaultToVaultSyncRule rule) =>
-            module.ExecuteAndCommit(source.Vault, $"({source.ObjVer.Type}-{source.ObjVer.ID}-{source.ObjVer.Version})", null, rule.Name, ExecutionContext.EventHandler, CheckIn) != null;
+            module.CommitRule(source.Vault, $"({source.ObjVer.Type}-{source.ObjVer.ID}-{source.ObjVer.Version})", null, rule.Name, ExecutionContext.EventHandler, CheckIn) != null;
 
         private VaultToVaultSyncRule CreateRule() => Rule(VaultToVaultAction.CreateObject).With(r => r.CreateObjectAction = new CreateObjectActionConfiguration
         {

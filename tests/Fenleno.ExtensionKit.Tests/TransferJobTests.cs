@@ -28,8 +28,7 @@ using TransferConfiguration = Fenleno.ExtensionKit.Modules.DataTransfer.Config.C
 namespace Fenleno.ExtensionKit.Tests
 {
     // Part 003 on 022/023: data transfer rules run as the scheduler runs them (no trigger object) behind the closed
-    // licence gate, entered at ExecuteAndCommit (the module's own execution path, which does not look at the status).
-    [Collection("VaultHost")]
+    // licence gate, entered at ExecuteAndCommitLogic (the module's own step right after its Enabled check, RuleStep).
     public class TransferJobTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "transfer-" + Guid.NewGuid().ToString("N"));
@@ -109,7 +108,7 @@ namespace Fenleno.ExtensionKit.Tests
         private static readonly SftpServerSettings Sftp = new SftpServerSettings { Host = "127.0.0.1", Port = 22, Username = "sftptest", Password = "sftptest" };
 
         private static CommittedRuleVaultModifications Run(DataTransferModule module, Vault vault, string rule)
-            => module.ExecuteAndCommit(vault, null, null, rule, ExecutionContext.Internal, default);   // as a scheduled run: no trigger object
+            => module.CommitRule(vault, null, null, rule, ExecutionContext.Internal, default);   // as a scheduled run: no trigger object
 
         private static List<ObjVerEx> OfClass(Vault vault, int cls) => ClassIs(cls).Find(vault, null, 60).ToList();
 
@@ -187,31 +186,6 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
-        public void AScheduledRuleWithoutSourceObjectsRunsThroughTheApplication()
-        {
-            // The scheduler's path: no source objects found, so the rule goes once through the application's
-            // ExecuteAndCommit extension method, hosted by stubs/VaultHost.
-            var folder = Path.Combine(_dir, "scheduled");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "scan.txt"), "scheduled");
-            var import = new DataTransferRule { Name = "Scheduled files", Enabled = true, DataTransferMode = DataTransferMode.Import, Import = new Import {
-                TransportType = TransportType.FileShare, Folder = folder, ImportType = TransferType.Files, FolderStructure = DataTransferFolderStructure.Flat,
-                ImportFileAsObjType = new MFIdentifier(0), ImportFileAsObjClass = new MFIdentifier(1), DeleteAfterImport = true } };
-            var config = new Fenleno.ExtensionKit.VAF.Config.Configuration { DataTransfer = new TransferConfiguration { Enabled = true,
-                RuleGroups = new List<DataTransferRuleGroup> { new DataTransferRuleGroup { Name = "G", Enabled = true, Rules = new List<DataTransferRule> { import } } } } };
-            var host = new Fenleno.VaultHost.Host(new StringWriter());
-            Assert.Equal(0, host.Run(File.ReadAllText(Path.Combine(FindExamples(), "vault.json")), Newtonsoft.Json.JsonConvert.SerializeObject(config), "[]"));
-
-            Fenleno.ExtensionKit.VAF.VaultApplication.DataTransferModule.ExecuteRuleOnDemand(import, host.Vault);
-
-            Assert.Equal(new[] { "scan: scheduled" }, OfClass(host.Vault, 1).Where(o => o.Title == "scan").Select(o => FileText(host.Vault, o)));
-            Assert.Empty(Directory.GetFiles(folder));
-        }
-
-        private static string FindExamples([System.Runtime.CompilerServices.CallerFilePath] string here = "")
-            => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "examples"));
-
-        [Fact]
         public void DuplicateDetectionSkipsTheSecondImportOfTheSameObjects()
         {
             var (vault, invoice, archived) = TransferVault();
@@ -269,7 +243,7 @@ namespace Fenleno.ExtensionKit.Tests
             var module = Module(vault, export, noTransport, noImport);
 
             // Rules run only in the MFiles/Internal contexts; the event context is refused.
-            var ex = Assert.Throws<DataTransferException>(() => module.ExecuteAndCommit(vault, null, null, "Export", ExecutionContext.FromEvent, default));
+            var ex = Assert.Throws<DataTransferException>(() => module.CommitRule(vault, null, null, "Export", ExecutionContext.FromEvent, default));
             Assert.Equal("Data Transfer rules cannot be executed in event handler.", ex.Message);
             // A rule without transport or without import settings reports no output and writes nothing.
             Assert.Null(Run(module, vault, "NoTransport"));

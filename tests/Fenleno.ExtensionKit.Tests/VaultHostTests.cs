@@ -4,8 +4,9 @@ using Xunit;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 007 through the host: install and start VaultApplication, apply the example configuration,
-    // raise an object-created event and render the dashboard; the licence stays refused.
+    // Part 007 through the host with the example vault, configuration and script: install and start VaultApplication,
+    // raise events, call the "ExecuteAndCommit" extension method and the "Execute RunOnce rules" command, render the
+    // dashboard. The licence stays refused, so the rules stop at the modules' Enabled check and the objects stay as they were.
     [Collection("VaultHost")]
     public class VaultHostTests
     {
@@ -16,18 +17,18 @@ namespace Fenleno.ExtensionKit.Tests
             => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", ".."));
 
         [Fact]
-        public void StartsTheApplicationAndRaisesEventsToIt()
+        public void StartsTheApplicationAndRefusesTheRulesWhileTheLicenceRefuses()
         {
             var output = new StringWriter();
-            var script = "[{\"op\":\"verbose\",\"on\":true},{\"op\":\"create\",\"objectType\":0,\"class\":\"CL.Invoice\",\"title\":\"T\",\"properties\":{\"PD.Amount\":5.0}},{\"op\":\"extensionmethod\",\"name\":\"ExecuteAndCommit\",\"input\":{\"ModuleName\":\"Property Operations\",\"RuleName\":\"Invoice number from title\",\"SourceObjVerString\":\"(0-1-1)\"}},{\"op\":\"objects\"},{\"op\":\"dashboard\"}]";
-            var rc = new Host(output).Run(Example("vault.json"), Example("config.json"), script);
+            var rc = new Host(output).Run(Example("vault.json"), Example("config.json"), Example("script.json"));
             var text = output.ToString();
             Assert.Equal(0, rc);
             Assert.Contains("Application installed and started.", text);
             Assert.Contains("validation: 0 finding(s)", text);
             Assert.Contains("[event] MFEventHandlerAfterCreateNewObjectFinalize", text);
-            Assert.Contains("{\"Error\":null,\"Modifications\":true}", text);
-            Assert.Contains("1001 = INV Invoice from ACME", text);
+            Assert.Contains("{\"Error\":null,\"Modifications\":false}", text);
+            Assert.Contains("RunOnce/RunOnce", text);
+            Assert.DoesNotContain("1001 =", text);   // no invoice number on any object
             Assert.Contains("<html>", text);
             Assert.Contains("License is not installed", text);
         }

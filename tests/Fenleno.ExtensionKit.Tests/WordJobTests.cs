@@ -36,7 +36,7 @@ using FileActionType = Fenleno.ExtensionKit.Modules.WordWriter.Enums.FileActionT
 namespace Fenleno.ExtensionKit.Tests;
 
 // Parts 025 (on 063/064) and 028 (on 064/065): Word jobs on docx files made here with DocumentFormat.OpenXml, behind
-// the closed licence gate: the reader rule at ExecuteAndCommit (the "ExecuteAndCommit" extension method's path), the
+// the closed licence gate: the reader rule at ExecuteAndCommitLogic (RuleStep), the
 // writer at RunAction. Written files are read back with DocumentFormat.OpenXml.
 public class WordJobTests : IDisposable
 {
@@ -142,7 +142,7 @@ public class WordJobTests : IDisposable
         var module = new WordIntegrationModule(null, config, new EnvironmentsConfiguration(), "WordJobTests", _vault, null);
         Assert.False(module.Enabled);   // licence gate closed
         var t = Latest(trigger).ObjVer;
-        module.ExecuteAndCommit(_vault, $"({t.Type}-{t.ID}-{t.Version})", null, "Import", Common.ExecutionContext.External, MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize);
+        module.CommitRule(_vault, $"({t.Type}-{t.ID}-{t.Version})", null, "Import", Common.ExecutionContext.External, MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize);
     }
 
     [Fact]

@@ -148,9 +148,12 @@ namespace Fenleno.ExtensionKit.Module.Modules.PropertyBased
 
         /// <summary>
         /// Calculates the matching rules on the object and saves the changed properties. Returns true when a
-        /// property changed. Does not look at the module status: callers decide whether the module may run.
+        /// property changed, false when none did or the module is not enabled.
         /// </summary>
-        public bool ExecuteRules(ObjVerEx obj, int currentUserID = -1, IEnumerable<R> rules = null)
+        public bool ExecuteRules(ObjVerEx obj, int currentUserID = -1, IEnumerable<R> rules = null) =>
+            Enabled && CalculateAndSaveProperties(obj, currentUserID, rules);
+
+        protected bool CalculateAndSaveProperties(ObjVerEx obj, int currentUserID, IEnumerable<R> rules)
         {
             if (obj == null || rules == null) return false;
 

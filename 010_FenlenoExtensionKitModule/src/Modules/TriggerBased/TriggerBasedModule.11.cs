@@ -23,6 +23,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
         /// </summary>
         public void ExecuteRuleOnDemand(TriggerBasedRule rule, Vault permanentVault, Func<TriggerBasedRule, bool> cancelFunction = null)
         {
+            if (!Enabled) return;
             ExecuteRuleOnDemand(rule as R, permanentVault, (Func<R, bool>)cancelFunction);
         }
 
@@ -46,7 +47,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
         /// </summary>
         public CommittedRuleVaultModifications ExecuteAndCommit(Vault vault, string triggerObjVerString, string vaultSearchObjVerString, string ruleName, ExecutionContext executionContext, MFEventHandlerType eventType, int currentUserID = -1)
         {
-            if (vault is null || GetRule(ruleName) is not R rule)
+            if (!Enabled || vault is null || GetRule(ruleName) is not R rule)
                 return null;
 
             var triggerObj = string.IsNullOrWhiteSpace(triggerObjVerString) ? null : ObjVerEx.Parse(vault, triggerObjVerString);
