@@ -18,17 +18,20 @@ using Serilog.Events;
 using Fenleno.ExtensionKit.Common.Config.Common;
 using Fenleno.ExtensionKit.Common.OperationExecution;
 using Fenleno.ExtensionKit.Common.Helpers;
+using Fenleno.ExtensionKit.Common.ExtensionMethods;
 
-namespace Fenleno.ExtensionKit.Module
+namespace Fenleno.ExtensionKit.Module.Modules.PropertyBased
 {
-    public abstract class PropertyBasedModule<C, R, A> : BaseModule<C, A>, IPropertyBasedModule
+    using ExecutionContext = Fenleno.ExtensionKit.VAF.Common.ExecutionContext;
+
+    public abstract partial class PropertyBasedModule<C, R, A> : BaseModule<C, A>, IPropertyBasedModule
         where C : PropertyBasedModuleConfig<R, A> // Configuration object type.
         where R : PropertyBasedRule
         where A : AdvancedModuleSettings, new()
     {
-        protected abstract TypedValue CalculateProperty(ObjVerEx obj, R rule);
+        protected abstract TypedValue CalculateRule(ObjVerEx obj, R rule);
 
-        protected abstract IEnumerable<PropertyBasedRule> PropertiesForPeriodicRecalculation();
+        public abstract IEnumerable<PropertyBasedRule> GetRulesForPeriodicRecalculation();
 
         public override IEnumerable<ValidationFinding> Validate(C config)
         {
@@ -63,8 +66,8 @@ namespace Fenleno.ExtensionKit.Module
         }
 
         protected PropertyBasedModule(IApplicationLicense license, C config, EnvironmentsConfiguration env, string vaultApplicationClassName,
-         Vault permanentVault)
-            : base(license, config, env, vaultApplicationClassName, permanentVault)
+         Vault permanentVault, MFiles.VAF.AppTasks.TaskManager taskManager)
+            : base(license, config, env, vaultApplicationClassName, permanentVault, taskManager)
         {
             // Commands is null-checked because the base constructor may leave it unset.
             Commands?.Add(CreateRecalculateCommand(config));
@@ -76,10 +79,8 @@ namespace Fenleno.ExtensionKit.Module
             base.OnConfigUpdate(vault, oldConfig, newConfig, env);
 
             // The command list is rebuilt whenever the configuration changes, because the
-            // confirmation texts and IDs come from the new configuration. The domain refresh
-            // command is added back first because Clear also removed it.
+            // confirmation texts and IDs come from the new configuration.
             Commands?.Clear();
-            Commands?.Add(RefreshDomainCommand);
             Commands?.Add(CreateRecalculateCommand(newConfig));
             Commands?.Add(StopRecalculateCommand(newConfig));
         }
@@ -88,7 +89,7 @@ namespace Fenleno.ExtensionKit.Module
         {
             try
             {
-                value = CalculateProperty(obj, rule);
+                value = CalculateRule(obj, rule);
                 return true;
             }
             catch (Exception ex)
@@ -107,7 +108,7 @@ namespace Fenleno.ExtensionKit.Module
         {
             // The periodic rules are cast to R. A rule of another type becomes null and is later
             // skipped.
-            RecalculateProperties(permanentVault, PropertiesForPeriodicRecalculation()?.Select(r => r as R));
+            RecalculateProperties(permanentVault, GetRulesForPeriodicRecalculation()?.Select(r => r as R));
         }
 
         /// <summary>
@@ -115,7 +116,7 @@ namespace Fenleno.ExtensionKit.Module
         /// </summary>
         /// <param name="permanentVault">Vault</param>
         /// <param name="cancelFunction">Function to check if recalculation is to be canceled.</param>
-        public void RecalculateProperties(Vault permanentVault, Func<bool> cancelFunction = default)
+        public void RecalculateOnDemand(Vault permanentVault, Func<bool> cancelFunction = default)
         {
             // Only rules that are enabled and flagged for recalculation are used here. A missing
             // rule list results in nothing being done.
@@ -168,14 +169,14 @@ namespace Fenleno.ExtensionKit.Module
                     try
                     {
                         // Each object is retried on its own. When the retries still fail, the
-                        // object is recorded as Error and the loop goes on to the next object. A
-                        // Failed result means execution ran but returned false, for example when
+                        // object is recorded as Failed and the loop goes on to the next object. A
+                        // Skipped result means execution ran but returned false, for example when
                         // no rule matched or nothing changed.
                         Retry(obj.ObjID, () =>
                         {
                             var result = Execute(obj, rulesForRecalculation, ExecutionContext.NonTransactional, currentUserID: -1)
-                                ? OperationResult.Success
-                                : OperationResult.Failed;
+                                ? OperationResult.Succeeded
+                                : OperationResult.Skipped;
                             Log.Information("Rules recalculation for object {Obj}, version {ObjVer} {RecalculationResult}.", obj.TryGetObjIDString(), obj.TryGetObjVerString(), result);
                             operationExecution.SetObjectOperationResult(obj, result);
                         });
@@ -183,7 +184,7 @@ namespace Fenleno.ExtensionKit.Module
                     catch (Exception ex)
                     {
                         Log.Warning(ex, "Error recalculating rules for object {Obj}, version {ObjVer}.", obj.TryGetObjIDString(), obj.TryGetObjVerString());
-                        operationExecution.SetObjectOperationResult(obj, OperationResult.Error);
+                        operationExecution.SetObjectOperationResult(obj, OperationResult.Failed);
                     }
                 }
 
@@ -192,7 +193,7 @@ namespace Fenleno.ExtensionKit.Module
             operation?.Complete();
         }
 
-        public void Execute(ObjVerEx obj, IEnumerable<R> propertyRules, int currentUserID)
+        public void ExecuteInEventHandler(ObjVerEx obj, IEnumerable<R> propertyRules, int currentUserID)
         {
             // Errors are caught and logged here so that a failing rule does not escape into the
             // caller's event handling.
@@ -254,7 +255,7 @@ namespace Fenleno.ExtensionKit.Module
             }
         }
 
-        public bool ExecuteRules(ObjVerEx obj, int currentUserID, IEnumerable<R> propertyRules)
+        protected bool CalculateAndSaveProperties(ObjVerEx obj, int currentUserID, IEnumerable<R> propertyRules)
         {
             if (obj == null || propertyRules == null)
             {
