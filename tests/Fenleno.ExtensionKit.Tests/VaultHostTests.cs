@@ -48,7 +48,9 @@ namespace Fenleno.ExtensionKit.Tests
 
             var task = host.Application.App.TaskManager.GetAllTasks().Single(t => t.TaskType == "Scheduled");
             host.Application.App.TaskManager.RunTask(task);
-            Assert.Contains("Executing rule on-demand.", File.ReadAllText(log));
+            var text = File.ReadAllText(log);
+            Assert.Contains("rule \"Hourly\".", text);
+            Assert.DoesNotContain("Rule will not be executed", text);
         }
 
         [Fact]
