@@ -12,6 +12,7 @@ using MFilesAPI;
 using Xunit;
 using Fenleno.ExtensionKit.Common.Config.Common.Selector;
 using Fenleno.ExtensionKit.Common.Config.Environments;
+using Fenleno.ExtensionKit.Common.Image;
 using Fenleno.ExtensionKit.Common.Ocr;
 using Fenleno.ExtensionKit.Common.Placeholders;
 using Fenleno.ExtensionKit.Modules.DocumentProcessing;
@@ -285,6 +286,26 @@ namespace Fenleno.ExtensionKit.Tests
         public void OcrEngine_ReadsTextFromAnImage()
         {
             Assert.Contains("Delivery note 42", OcrEngine.ExtractTextFromImage(File.ReadAllBytes(Scan("Delivery note 42")), new[] { OcrLanguage.English }));
+        }
+
+        [Fact]
+        public void AddSignature_DrawsTheImageOnTheLastPage()
+        {
+            var id = Create("Agreement", Pdf("pdf", "Alpha", "Beta"));
+            var signature = Scan("Signed");
+
+            Run(id, StateActionType.AddSignature, a => a.AddSignatures.Signature = new[] { new SignatureConfig
+            {
+                SignatureType = SignatureType.Image,
+                Resource = new ImageConfig { ResourceType = ResourceSource.FromPath, Path = signature, MaxWidth = 100 }
+            } });
+
+            // pdfimages -list: two header lines, then one row per image: page first, x-ppi 13th. The 1240 pixels wide
+            // picture is drawn 100 points wide: 1240 * 72 / 100 = 893 ppi.
+            var pdf = Files(id).Values.Single();
+            var image = Assert.Single(Exec("pdfimages", $"-list \"{pdf}\"").Split('\n').Skip(2), l => l.Trim() != "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(("2", "1240", "893"), (image[0], image[3], image[12]));
+            Assert.Equal(new[] { "Alpha", "Beta" }, Pages(pdf));
         }
     }
 }

@@ -8,6 +8,7 @@ using Xunit;
 using Fenleno.ExtensionKit.Common.Config.AutoNumbering.NumberingTypes;
 using Fenleno.ExtensionKit.Common.Config.Common;
 using Fenleno.ExtensionKit.Common.Config.Common.Conditions;
+using Fenleno.ExtensionKit.Common.Config.Common.Numbering;
 using Fenleno.ExtensionKit.Common.Config.Environments;
 using Fenleno.ExtensionKit.Common.NamedValueStorage;
 using Fenleno.ExtensionKit.Common.Numbering;
@@ -200,6 +201,36 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.False(module.ExecuteRules(again, -1, rules));
             Assert.Equal("100", Text(vault, first.ObjID, number));
             Assert.Contains("101", NamedValueStorageOperations.GetValueFromNVS(vault, $"Property{number}", AutoNumber.NvsNamespace, MFNamedValueType.MFSystemIndependentData));
+        }
+
+        [Fact]
+        public void CustomNumberingFromTheVaultStepsTheMatchedPartOfTheHighestValue()
+        {
+            var vault = new Vault("Custom numbering test vault", "{0F0F0F0F-0000-0000-0000-000000000042}");
+            int code = AddProperty(vault, "Code", MFDataType.MFDatatypeText);
+            CreateDocument(vault, "Older", code, MFDataType.MFDatatypeText, "INV-0007");
+            CreateDocument(vault, "Latest", code, MFDataType.MFDatatypeText, "INV-0012");
+            var fresh = CreateDocument(vault, "Fresh", code, MFDataType.MFDatatypeText, null);
+
+            var rule = new AutoNumberingPropertyRule
+            {
+                Name = "Codes", Enabled = true,
+                Value = new AutoNumberingConfig
+                {
+                    NumberingType = NumberingType.Custom,
+                    CustomNumberingProperty = new MFIdentifier(code),
+                    CustomConfig = new CustomNumberingConfig
+                    {
+                        StartNumberingFrom = StartNumberingFrom.Vault,
+                        IncrementPartRegex = @"\d+", NumberFormat = "0000", DefaultCustomValue = "INV-0001"
+                    }
+                }
+            };
+            var module = new AutoNumberingPropertiesModule(null, new AutoNumberingConfiguration { Enabled = true }, new EnvironmentsConfiguration(), "ModuleJobTests", vault, null);
+
+            // No number stored yet: the highest code in the vault is stepped in its digit part.
+            Assert.True(module.ExecuteRules(fresh, -1, new[] { rule }));
+            Assert.Equal("INV-0013", Text(vault, fresh.ObjID, code));
         }
 
         #endregion

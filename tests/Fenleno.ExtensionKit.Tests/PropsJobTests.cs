@@ -14,6 +14,7 @@ using MFilesAPI;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using Fenleno.ExtensionKit.Common.Config.Common;
+using Fenleno.ExtensionKit.Common.Config.Common.Calendar;
 using Fenleno.ExtensionKit.Common.Config.Environments;
 using Fenleno.ExtensionKit.Common.Sql;
 using Fenleno.ExtensionKit.Common.Sql.Config;
@@ -287,6 +288,21 @@ namespace Fenleno.ExtensionKit.Tests
             Save();
             Assert.Equal(new[] { bob }, Users());
             Assert.True(vault.ObjectOperations.GetObjectInfo(vault.ObjectOperations.GetLatestObjVer(first.ObjID, true, true), true, false).Deleted);
+        }
+
+        [Fact]
+        public void DateFunctionsWithTheRulesCalendarCountWorkingDaysOnly()
+        {
+            var (vault, doc, summary, _) = Invoice();
+            // Friday 1 March 2024: three working days on is Wednesday 6 March; to Monday 11 March are six working days.
+            var rule = Rule("Due", summary, "<<DATEADD('2024-03-01', '3', 'DAYS')>> / <<DATEDIFF('2024-03-01', '2024-03-11', 'DAYS')>>");
+            rule.ExcludeNonWorking = true;
+            rule.NonWorkingDays = new[] { DayOfWeek.Saturday, DayOfWeek.Sunday }
+                .Select(d => new NonWorkingDay { Occurrence = NonWorkingDayType.Weekly, WeeklyDate = new WeeklyDate { Weekday = d } }).ToList();
+            var module = AutoProperties(vault, rule);
+
+            Assert.True(module.ExecuteRules(doc, -1, new[] { rule }));
+            Assert.Equal(new DateTime(2024, 3, 6).ToShortDateString() + " / 6", Text(vault, doc.ObjID, summary));
         }
     }
 }
