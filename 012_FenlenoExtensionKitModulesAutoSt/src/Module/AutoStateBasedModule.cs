@@ -189,7 +189,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoStateTransition.Module
                 WorkflowFilter? workflowFilter = rule.WorkflowFilter;
                 if (workflowFilter == WorkflowFilter.SelectedWorkflows)
                 {
-                    // Only SpecificWorkflows rules are evaluated; any other filter value makes the
+                    // Only SelectedWorkflows rules are evaluated; any other filter value makes the
                     // rule report no transition. A null WorkflowAutoStateTransitions list throws
                     // here, and ExecuteRules catches and logs the exception.
                     foreach (var autoStateObj in (rule as AutoStateTransitionRule)?.WorkflowAutoStateTransitions)
