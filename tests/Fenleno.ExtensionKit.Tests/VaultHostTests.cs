@@ -51,6 +51,7 @@ namespace Fenleno.ExtensionKit.Tests
             var text = File.ReadAllText(log);
             Assert.Contains("rule \"Hourly\".", text);
             Assert.DoesNotContain("Rule will not be executed", text);
+            Assert.Contains(host.Application.App.TaskManager.GetAllTasks(), t => t.TaskType == "Scheduled" && t.TaskID != task.TaskID && t.State == MFilesAPI.MFTaskState.MFTaskStateWaiting);
         }
 
         [Fact]

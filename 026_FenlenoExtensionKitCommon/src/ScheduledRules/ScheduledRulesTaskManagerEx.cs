@@ -41,7 +41,12 @@ namespace Fenleno.ExtensionKit.Common.ScheduledRules
             : base(vaultApplication, id, permanentVault, transactionRunner)
         {
             VaultApplication = vaultApplication;
-            _supportedTasks = new Dictionary<string, HashSet<string>>();
+            // Rule tasks are those of the registered processors that take a rule directive (rule
+            // name and rule type).
+            _supportedTasks = vaultApplication.TaskQueueResolver.GetQueues()
+                .SelectMany(q => vaultApplication.TaskQueueResolver.GetProcessors(q))
+                .Where(p => p.DirectiveType == typeof(GenericTaskDirective<string, string>))
+                .GroupBy(p => p.QueueId).ToDictionary(g => g.Key, g => new HashSet<string>(g.Select(p => p.Type)));
             this.TaskEvent += ScheduledRules_TaskEvent;
         }
         #endregion
