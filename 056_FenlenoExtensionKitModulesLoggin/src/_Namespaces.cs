@@ -1,2 +1,0 @@
-// Namespaces that files of this program import but that hold no type.
-namespace Fenleno.ExtensionKit.Modules.Logging.Helpers { }
