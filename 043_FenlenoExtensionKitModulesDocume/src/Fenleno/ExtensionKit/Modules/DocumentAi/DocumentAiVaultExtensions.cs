@@ -1,10 +1,5 @@
-// DocumentAiModule's vault look-ups: a class name by ID (Vault.TryGetObjectClassName), and its
-// List<ObjectFileToAdd> as the SourceObjectFiles that ObjectForCreation takes.
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
+// DocumentAiModule's vault look-up of a class name by ID (Vault.TryGetObjectClassName).
 using MFilesAPI;
-using Fenleno.ExtensionKit.Common.VaultModifications;
 
 namespace Fenleno.ExtensionKit.Modules.DocumentAi
 {
@@ -21,20 +16,6 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
             {
                 return null;
             }
-        }
-
-        /// <summary>Writes each stream to a temporary file, as the vault takes new files from paths.</summary>
-        public static SourceObjectFiles ToSourceObjectFiles(this IEnumerable<ObjectFileToAdd> files)
-        {
-            var result = new SourceObjectFiles();
-            foreach (var file in files ?? Enumerable.Empty<ObjectFileToAdd>())
-            {
-                var path = Path.GetTempFileName();
-                if (file.File.CanSeek) file.File.Position = 0;
-                using (var target = File.Create(path)) file.File.CopyTo(target);
-                result.Add(-1, new SourceObjectFile { SourceFilePath = path, Title = file.Title, Extension = (file.Extension ?? "").TrimStart('.') });
-            }
-            return result;
         }
     }
 }
