@@ -124,6 +124,22 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void RecalculationSavesAnObjectFoundByTwoRulesOnce()
+        {
+            var (vault, _, summary, due) = Invoice();
+            var doc = Create(vault, 0, 0, Pv(0, T, "Maintenance contract"), Pv(summary, T, "-"), Pv(due, T, "-"));
+            var rules = new[] { Rule("Summary", summary, "%PROPERTY_0%"), Rule("Due", due, "Soon") };   // both rules' searches find it
+            var module = AutoProperties(vault, rules);
+
+            // RecalculateProperties' steps after its Enabled check: gather the rules' objects, then save each.
+            var objs = (IEnumerable<ObjVerEx>)module.GetType().GetMethod("GetObjectsForRecalculation", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(module, new object[] { vault, rules });
+            foreach (var obj in objs.ToList()) module.CalculateAndSaveProperties(obj, -1, rules);
+
+            Assert.Equal("Maintenance contract", Text(vault, doc.ObjID, summary));
+            Assert.Equal(2, vault.ObjectOperations.GetLatestObjVer(doc.ObjID, false, true).Version);
+        }
+
+        [Fact]
         public void ExtensionMethodAnswersFalseWhileTheLicenceRefusesAndTheRulesRunBehindTheGate()
         {
             var (vault, doc, summary, due) = Invoice();

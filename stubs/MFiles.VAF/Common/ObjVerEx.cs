@@ -12,7 +12,7 @@ using MFilesAPI;
 
 namespace MFiles.VAF.Common
 {
-    public partial class ObjVerEx
+    public partial class ObjVerEx : IEquatable<ObjVerEx>
     {
         private ObjectVersion info;
         private PropertyValues properties;
@@ -455,6 +455,12 @@ namespace MFiles.VAF.Common
             => new MFiles.VAF.Placeholders.PlaceholderEnvironment().Expand(template, this, settings);
 
         public override string ToString() => Title ?? ObjVer?.ToString();
+        /// <summary>Equal when both name the same object type, ID and version (a latest -1 is compared as the version it resolves to);
+        /// the hash code uses the type and ID only, so it stays when -1 is resolved.</summary>
+        public bool Equals(ObjVerEx other) => ReferenceEquals(this, other) || other is not null && ObjVer is not null && other.ObjVer is not null
+            && Type == other.Type && ID == other.ID && (ObjVer.Version == other.ObjVer.Version || (ObjVer.Version < 0 || other.ObjVer.Version < 0) && Version == other.Version);
+        public override bool Equals(object obj) => Equals(obj as ObjVerEx);
+        public override int GetHashCode() => ObjVer?.ObjID.GetHashCode() ?? 0;
         public static ObjVerEx Parse(Vault vault, string objVerString)
         {
             // "(type-id-version)" separates its numbers with '-': only a leading '-' is a minus sign.
