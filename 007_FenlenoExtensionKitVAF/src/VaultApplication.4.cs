@@ -239,6 +239,7 @@ namespace Fenleno.ExtensionKit.VAF
         /// </summary>
         protected override void StartApplication()
         {
+            Serilog.Log.Logger = new Serilog.LoggerConfiguration().MinimumLevel.Verbose().WriteTo.Sink(new NLogSink()).CreateLogger();
             base.StartApplication();
             SetAsposeLicense("Aspose.Total.lic.zip");
             // The same licence is applied here again because installation and startup are separate

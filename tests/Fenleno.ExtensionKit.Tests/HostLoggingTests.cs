@@ -34,5 +34,21 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.Contains("<p>Logging is enabled.</p>", text);
             Assert.Contains("<td>File</td><td>file</td><td>Yes</td><td>Debug</td><td>File name: " + log, text);
         }
+
+        [Fact]
+        public void PropertyRuleWarningWrittenToSerilogLandsInTheVafLoggingFileTarget()
+        {
+            var log = Path.Combine(Path.GetTempPath(), "hostlog-" + Guid.NewGuid().ToString("N"), "app.log");
+            var config = "{ \"MacroProperties\": { \"Enabled\": true, \"RuleGroups\": [ { \"Rules\": [ { \"Name\": \"Broken\", \"Enabled\": true, "
+                + "\"Property\": { \"ID\": 0 }, \"Value\": \"oops>> <<TOUPPER('%PROPERTY_1002%')\" } ] } ] }, \"VafLogging\": { \"Enabled\": true, "
+                + "\"FileTargetConfigurations\": [ { \"Name\": \"file\", \"MinimumLogLevel\": \"Debug\", \"FileName\": " + Newtonsoft.Json.JsonConvert.ToString(log) + " } ] } }";
+            var host = new Host(new StringWriter());
+            Assert.Equal(0, host.Run(File.ReadAllText(Path.Combine(Root(), "examples", "vault.json")), config, "[]"));
+
+            // The licence refuses: the rule is run at the module's step just behind the check (RuleStep).
+            var module = Fenleno.ExtensionKit.VAF.VaultApplication.AutoPropertiesModule;
+            Assert.False(module.CalculateAndSaveProperties(new MFiles.VAF.Common.ObjVerEx(host.Vault, 0, 1, -1), -1, module.Config.RuleGroups[0].Rules));
+            Assert.Contains("|WARN|Serilog|Error calculating value for property", File.ReadAllText(log));
+        }
     }
 }
