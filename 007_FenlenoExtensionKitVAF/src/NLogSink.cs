@@ -12,9 +12,9 @@ namespace Fenleno.ExtensionKit.VAF
     {
         public void Emit(LogEvent logEvent)
         {
-            string name = logEvent.Properties.TryGetValue("SourceContext", out var context) && context is ScalarValue scalar ? scalar.Value as string : null;
+            string name = (logEvent.Properties.TryGetValue("SourceContext", out var context) && context is ScalarValue scalar ? scalar.Value as string : null) ?? "Serilog";
             // Serilog's levels Verbose..Fatal have the ordinals of NLog's Trace..Fatal.
-            LogManager.GetLogger(name ?? "Serilog").Log(LogEventInfo.Create(LogLevel.FromOrdinal((int)logEvent.Level), name ?? "Serilog", logEvent.Exception, null, logEvent.RenderMessage()));
+            LogManager.GetLogger(name).Log(LogEventInfo.Create(LogLevel.FromOrdinal((int)logEvent.Level), name, logEvent.Exception, null, logEvent.RenderMessage()));
         }
     }
 }
