@@ -241,6 +241,13 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties
             var parsedExpression = Parser.OpeningToken + innerExpression + Parser.ClosingToken;
 
             var outputParsedExpression = ParseExpression(obj, rule, parsedExpression, p, vault);
+            // An expression that no parser changes is kept, and parsing continues with the text
+            // that follows it.
+            if (outputParsedExpression == parsedExpression)
+            {
+                var end = closing + 1 + Parser.ClosingToken.Length;
+                return outputString.Substring(0, end) + ParseOnce(obj, rule, outputString.Substring(end), p, vault);
+            }
             // Every identical copy of the expression in the string is replaced by the same result
             // in one step.
             return outputString.Replace(parsedExpression, outputParsedExpression);
