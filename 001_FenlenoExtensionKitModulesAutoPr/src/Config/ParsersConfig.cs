@@ -186,7 +186,12 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Config
                    EqualityComparer<ParserConfig>.Default.Equals(this.FilterLookups, other.FilterLookups) &&
                    EqualityComparer<ParserConfig>.Default.Equals(this.FormatLookups, other.FormatLookups) &&
                    EqualityComparer<ParserConfig>.Default.Equals(this.IndexLookups, other.IndexLookups) &&
-                   EqualityComparer<ParserConfig>.Default.Equals(this.Math, other.Math);
+                   EqualityComparer<ParserConfig>.Default.Equals(this.Math, other.Math) &&
+                   EqualityComparer<ParserConfig>.Default.Equals(this.DateAdd, other.DateAdd) &&
+                   EqualityComparer<ParserConfig>.Default.Equals(this.FileMetadataParser, other.FileMetadataParser) &&
+                   EqualityComparer<ParserConfig>.Default.Equals(this.TextTransform, other.TextTransform) &&
+                   EqualityComparer<ParserConfig>.Default.Equals(this.Regex, other.Regex) &&
+                   EqualityComparer<ParserConfig>.Default.Equals(this.User, other.User);
         }
 
         /// <summary>
@@ -217,6 +222,16 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Config
                 + EqualityComparer<ParserConfig>.Default.GetHashCode(this.IndexLookups);
             hashCode = (hashCode * -1521134295)
                 + EqualityComparer<ParserConfig>.Default.GetHashCode(this.Math);
+            hashCode = (hashCode * -1521134295)
+                + EqualityComparer<ParserConfig>.Default.GetHashCode(this.DateAdd);
+            hashCode = (hashCode * -1521134295)
+                + EqualityComparer<ParserConfig>.Default.GetHashCode(this.FileMetadataParser);
+            hashCode = (hashCode * -1521134295)
+                + EqualityComparer<ParserConfig>.Default.GetHashCode(this.TextTransform);
+            hashCode = (hashCode * -1521134295)
+                + EqualityComparer<ParserConfig>.Default.GetHashCode(this.Regex);
+            hashCode = (hashCode * -1521134295)
+                + EqualityComparer<ParserConfig>.Default.GetHashCode(this.User);
 
             return hashCode;
         }
