@@ -43,7 +43,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
 			// the tokens must stay distinct.
 			get
 			{
-				return "(" + Parser.OpeningToken + @"DATE\(\s*'.*'\s*,\s*'.*'\s*\)" + Parser.ClosingToken + ")|(" +
+				return "(" + Parser.OpeningToken + @"DATE\(\s*'.*'\s*(?:,\s*'.*'\s*)?\)" + Parser.ClosingToken + ")|(" +
 					Parser.OpeningToken + "NOW" + Parser.ClosingToken + ")|(" + Parser.OpeningToken + "TODAY" + Parser.ClosingToken + ")|(" +
 					Parser.OpeningToken + @"NOW\(.*\)" + Parser.ClosingToken + ")|(" + Parser.OpeningToken + @"TODAY\(.*\)" +
 					Parser.ClosingToken + ")|(" + Parser.OpeningToken + @"NOWTZ\(\s*'.*'\s*,\s*'.*'\s*\)" + Parser.ClosingToken + ")|(" +
