@@ -146,8 +146,8 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
 
             // One argument means plain case conversion. Two arguments means the second is a flag,
             // where "1" also strips accents through Unidecode after the case change.
-            var tokens = quotedInput
-                .Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries)
+            var tokens = System.Text.RegularExpressions.Regex
+                .Split(quotedInput, ",(?=(?:[^']*'[^']*')*[^']*$)")
                 .Where(s => !string.IsNullOrEmpty(s))
                 .Select(s => s.Trim())
                 .ToList();
