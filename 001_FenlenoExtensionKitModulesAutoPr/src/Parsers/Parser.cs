@@ -52,7 +52,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers
 
         protected string[] ParseFunctionParams(string paramsString)
         {
-            var regex = new System.Text.RegularExpressions.Regex(this.ParamsSplitRegex);
+            var regex = new System.Text.RegularExpressions.Regex(this.ParamsSplitRegex, RegexOptions.ExplicitCapture);
 
             // Parameters are split on a closing quote, a comma, then an opening quote; for 'a' ,
             // 'b' this gives "'a" and "b'", and the Trim below removes the leftover quotes.
@@ -60,7 +60,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers
 
             return split?
                 .Select(p => p.Trim('\''))?
-                .Where(p => !string.IsNullOrWhiteSpace(p))?
+                .Where(p => split.Length > 1 || !string.IsNullOrWhiteSpace(p))?
                 .ToArray();
         }
 

@@ -65,7 +65,7 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers
 
         protected string[] ParseFunctionParams(string paramsString)
         {
-            var regex = new Regex(ParamsSplitRegex);
+            var regex = new Regex(ParamsSplitRegex, RegexOptions.ExplicitCapture);
             var split = regex.Split(paramsString);
 
             if (split == null)
@@ -75,9 +75,9 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers
 
             var trimmed = split.Select(p => p.Trim('\''));
 
-            // Parameters that are empty or whitespace after quote trimming are dropped, so "''"
+            // A lone parameter that is empty or whitespace after quote trimming is dropped, so "''"
             // yields an empty array.
-            return trimmed == null ? null : trimmed.Where(p => !string.IsNullOrWhiteSpace(p)).ToArray();
+            return trimmed == null ? null : trimmed.Where(p => split.Length > 1 || !string.IsNullOrWhiteSpace(p)).ToArray();
         }
 
         /// <summary>
