@@ -595,9 +595,9 @@ namespace Fenleno.ExtensionKit.Modules.EmailNotifications
 
     private void RestartIncomingEmailServer(MailServerConfig config)
     {
-      // The old listener is stopped first. The IncomingMailServer setter also stops whatever
-      // instance it replaces.
-      IncomingMailServer?.Stop();
+      // The old listener is cleared first, so a new one is built from the given settings. The
+      // IncomingMailServer setter stops whatever instance it replaces.
+      IncomingMailServer = null;
 
       StartIncomingEmailServer(config);
     }
