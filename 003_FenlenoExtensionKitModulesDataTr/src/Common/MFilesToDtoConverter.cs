@@ -102,9 +102,9 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
                 result.Properties = obj.GetDTProperties(downloadFiles, visited, parents)?.ToDictionary();
             }
 
-            // Only the first completed result for an id is stored; recursive calls beneath may
-            // already have added an entry for this id.
-            if (!visited.ContainsKey(id))
+            // A result with properties replaces any entry that recursive calls beneath may have
+            // already added for this id without properties.
+            if (!visited.ContainsKey(id) || result.Properties != null)
                 visited[id] = result;
 
             return result;
