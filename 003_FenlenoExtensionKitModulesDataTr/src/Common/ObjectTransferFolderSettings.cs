@@ -103,10 +103,10 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
                 case DataTransferFolderStructure.Flat:
                     var directory = new DirectoryInfo(folder);
 
-                    // The prefix match is plain StartsWith with no separator, so a version string
-                    // that is a prefix of another's also picks up that object's files.
+                    // The prefix match includes the double underscore separator, so only this
+                    // object's files are picked up.
                     var baseFiles = directory.GetFiles()
-                                             .Where(f => f != null && f.Name.StartsWith(objVerString));
+                                             .Where(f => f != null && f.Name.StartsWith(objVerString + "__"));
 
                     // The result is evaluated lazily, so the directory is read when it is
                     // enumerated.
