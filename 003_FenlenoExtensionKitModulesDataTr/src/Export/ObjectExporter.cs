@@ -258,7 +258,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Export
                 return contents;
 
             Connection.CreateDirectory(folder);
-            Save(Connection, contents, folder, metadataFileName);
+            if (Save(Connection, contents, folder, metadataFileName) == null)
+                throw new ExportException("Metadata file not saved.");
             return contents;
         }
 
@@ -273,7 +274,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Export
         }
 
         /// <summary>
-        /// Never throws: every error is logged and yields null, so the metadata path cannot report
+        /// Never throws: every error is logged and yields null, which the metadata path treats as
         /// a failed save.
         /// </summary>
         private string Save(FileSystemConnection fileSystemConnection, byte[] contents, string folder, string fileName)
