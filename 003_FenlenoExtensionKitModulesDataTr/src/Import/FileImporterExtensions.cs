@@ -116,14 +116,9 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import
             {
                 try
                 {
-                    MFilesAPI.PropertyValue propertyValue = null;
-                    // A null setter or a false result skips the property without invoking the
-                    // error handling.
-                    if (p?.TryCreatePropertyValue(vault, connection, remoteFilePath, identifier, out propertyValue) != true)
-                    {
-                        continue;
-                    }
-
+                    // A null setter is skipped; an error creating the value reaches the error
+                    // handling below.
+                    var propertyValue = p?.CreatePropertyValue(vault, connection, remoteFilePath, identifier);
                     if (propertyValue == null)
                     {
                         continue;

@@ -353,10 +353,10 @@ public abstract class ObjectImporter : ObjectTransferBase<ObjectImportSettings>,
         var fileProperties = FileAttributeProperties ?? new List<ImportedObjectFileAttributeProperty>(); 
         foreach (var fileAttrProp in fileProperties) {
             try {
-                PropertyValue? propVal = null;
                 // File-derived values are computed from the first file or folder found for the
-                // identifier. A false result or a null value adds nothing.
-                if (fileAttrProp?.TryCreatePropertyValue(vault, Connection, Settings?.GetObjectFilesAndFolders(Connection, identifier, Folder)?.FirstOrDefault(), identifier, out propVal) != true || propVal == null) {
+                // identifier. A null value adds nothing; an error reaches the handling below.
+                var propVal = fileAttrProp?.CreatePropertyValue(vault, Connection, Settings?.GetObjectFilesAndFolders(Connection, identifier, Folder)?.FirstOrDefault(), identifier);
+                if (propVal == null) {
                     continue;
                 }
 

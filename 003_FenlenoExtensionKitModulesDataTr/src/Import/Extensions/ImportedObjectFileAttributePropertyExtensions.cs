@@ -31,11 +31,9 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.Extensions
             {
                 try
                 {
-                    PropertyValue propVal = null;
-                    // Failures inside value creation are already caught and logged there, so they
-                    // return false and never reach the Stop handling below.
-                    if (property?.TryCreatePropertyValue(vault, connection, sfRemotePath, identifier, out propVal) == true &&
-                        propVal != null)
+                    PropertyValue propVal = property == null ? null : CreatePropertyValue(property, vault, connection, sfRemotePath, identifier);
+                    // Failures inside value creation reach the error handling below.
+                    if (propVal != null)
                     {
                         // SetProperty is used here, so a later file attribute for the same
                         // property replaces the earlier one.
