@@ -48,10 +48,13 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.Extensions
 				{
 					PropertyValue propValue = null;
 
-					// A property whose value cannot be built is logged inside
-					// TryCreatePropertyValue and skipped, so the Stop behaviour only applies to
-					// exceptions thrown by SetProperty itself.
-					if (property?.TryCreatePropertyValue(vault, connection, filePath, out propValue) == true && propValue != null && builder != null)
+					// With Stop, an error building the value reaches the catch below; otherwise
+					// it is logged inside TryCreatePropertyValue and the property is skipped.
+					if (property != null
+						&& (errorHandlingBehaviour == ErrorHandlingBehaviour.Stop
+							? (propValue = CreatePropertyValue(property, vault, connection, filePath)) != null
+							: property.TryCreatePropertyValue(vault, connection, filePath, out propValue))
+						&& propValue != null && builder != null)
 					{
 						builder.Values?.SetProperty(propValue.PropertyDef, propValue.Value);	
 					}
