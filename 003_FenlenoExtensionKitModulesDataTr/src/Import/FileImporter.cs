@@ -101,6 +101,10 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import
                         Settings.PrefixFileNameSeparator,
                         Settings.ImportAs);
 
+                    var filesToDelete = (Settings?.DeleteAfterImport ?? false)
+                        ? GetFiles(importPath, identifier, prefix, Settings?.PrefixFileNameSeparator)
+                        : null;
+
                     // The shortcut is written only after the object exists, because its URL points
                     // to the new or duplicate object.
                     if(Settings?.CreateShortcut ?? false)
@@ -109,11 +113,11 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import
                     }
 
                     // Deletion runs last, so a failure in object creation or in the shortcut
-                    // leaves the source files in place. The files are listed again here instead of
-                    // reusing the download list.
+                    // leaves the source files in place. The files are listed again before the
+                    // shortcut is written, instead of reusing the download list.
                     if(Settings?.DeleteAfterImport ?? false)
                     {
-                        DeleteAfterImport(importPath, identifier, prefix);
+                        DeleteAfterImport(filesToDelete);
                     }
 
                     // The return value is true if at least one identifier was imported, not only
@@ -132,10 +136,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import
             return success;
         }
 
-        private void DeleteAfterImport(string path, string identifier, string prefix)
+        private void DeleteAfterImport(IEnumerable<string> files)
         {
-            var files = GetFiles(path, identifier, prefix, Settings?.PrefixFileNameSeparator);
-
             foreach(var file in files ?? new List<string>())
             {
                 Delete(file);

@@ -94,6 +94,10 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.Importers
 					// post-import error, not a failed import.
 					importSucceeded = true;
 
+					var filesToDelete = (Settings?.DeleteAfterImport ?? false)
+						? GetFiles(importPath, identifier, importPrefix, Settings?.PrefixFileNameSeparator)
+						: null;
+
 					if (Settings?.CreateShortcut ?? false)
 					{
 						FileImporterExtensions.CreateShortcut(
@@ -107,10 +111,10 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.Importers
 					}
 
 					// Deletion runs after the object is created, so a failed create never removes
-					// source files.
+					// source files; the files are listed before the shortcut is written.
 					if (Settings?.DeleteAfterImport ?? false)
 					{
-						DeleteAfterImport(importPath, identifier, importPrefix);
+						DeleteAfterImport(filesToDelete);
 					}
 
 					// Not set if shortcut or delete throws, so such an identifier counts as
@@ -140,12 +144,11 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.Importers
 		}
 
 		/// <summary>
-		/// Re-lists the files with the same matching rules as the download, so only files that
-		/// could have been imported are deleted.
+		/// Deletes the files listed again with the same matching rules as the download, so only
+		/// files that could have been imported are deleted.
 		/// </summary>
-		private void DeleteAfterImport(string path, string identifier, string prefix)
+		private void DeleteAfterImport(IEnumerable<string> files)
 		{
-			var files = GetFiles(path, identifier, prefix, Settings?.PrefixFileNameSeparator);
 			foreach (var file in files ?? new List<string>())
 			{
 				Delete(file);
