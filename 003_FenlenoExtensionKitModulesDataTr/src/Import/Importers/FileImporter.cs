@@ -332,9 +332,20 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.Importers
 
 					var files = DownloadUnPrefixedFiles(fileOrSubdirectory, identifier, subDownloadLocation)
 						?? new List<SourceObjectFileClassExt>();
+					bool isSubdirectory = Connection.DirectoryExists(fileOrSubdirectory);
 					foreach (var file in files)
 					{
-						AddFile(sourceFiles, file);
+						if (isSubdirectory)
+						{
+							if (file != null)
+							{
+								sourceFiles.Add(file);
+							}
+						}
+						else
+						{
+							AddFile(sourceFiles, file);
+						}
 					}
 				}
 
@@ -488,7 +499,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.Importers
 		}
 
 		/// <summary>
-		/// Encryption is applied to files returned from each subfolder as they come back; the
+		/// Encryption is applied to files found directly in this folder as they come back, as
+		/// subfolder files are encrypted at their own level; the
 		/// encrypted list is cleared per subfolder and only serves as a buffer.
 		/// </summary>
 		private IEnumerable<SourceObjectFileClassExt> DownloadPrefixedFilesFromDirectory(string remotePath, string prefix, string fileNamePrefixSeparator, string downloadLocation)
@@ -503,7 +515,14 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.Importers
 
 				var subFiles = DownloadPrefixedFiles(fileOrSubdirectory, prefix, fileNamePrefixSeparator, subDownloadLocation) 
 					?? new List<SourceObjectFileClassExt>();
-				AddFiles(result, encryptedResult, subFiles);
+				if (Connection.DirectoryExists(fileOrSubdirectory))
+				{
+					result.AddRange(subFiles.Where(file => file != null));
+				}
+				else
+				{
+					AddFiles(result, encryptedResult, subFiles);
+				}
 			}
 
 			return result;
