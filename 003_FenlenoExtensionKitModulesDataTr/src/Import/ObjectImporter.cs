@@ -70,8 +70,7 @@ public abstract class ObjectImporter : ObjectTransferBase<ObjectImportSettings>,
         // others.
         foreach (var importObj in importObjects) {
             try {
-                Import(vault, importObj, ref created);
-                ok = true;
+                ok = Import(vault, importObj, ref created) != null || ok;
             }
             catch (Exception e) {
                 logger.Warn(e, "Error importing object {ImportObj} to M-Files.", importObj);
@@ -122,9 +121,9 @@ public abstract class ObjectImporter : ObjectTransferBase<ObjectImportSettings>,
         }
         var objVerEx  = Import(obj, vault, ref created, identifier);
 
-        // Source files are deleted only after Import returned without throwing, so a failed object
-        // keeps its files for a retry.
-        if (Settings != null && Settings.DeleteAfterImport)
+        // Source files are deleted only after Import returned an object without throwing, so a
+        // failed object keeps its files for a retry.
+        if (objVerEx != null && Settings != null && Settings.DeleteAfterImport)
         {
             var objectFiles = GetObjectFilesAndFolders(identifier);
 
@@ -140,7 +139,7 @@ public abstract class ObjectImporter : ObjectTransferBase<ObjectImportSettings>,
     
     private ObjVerEx? Import(DTObject? obj, Vault? vault, ref Dictionary<string, int> created, string? identifier)
     {
-        // A metadata file that loads to null is not imported and yields null, which still counts
+        // A metadata file that loads to null is not imported and yields null, which does not count
         // as success in the batch.
         if (obj == null) {
             return null;
@@ -552,7 +551,19 @@ public abstract class ObjectImporter : ObjectTransferBase<ObjectImportSettings>,
         var singleFileDocument = obj.Type?.Id == 0 && files?.Count == 1;
         created ??= new Dictionary<string, int>();
         
-        created[key] = vault.ObjectOperations.CreateNewObjectExQuick(obj.Type.Id!.Value, properties.Values, files, singleFileDocument, true, null);
+        try {
+            created[key] = vault.ObjectOperations.CreateNewObjectExQuick(obj.Type.Id!.Value, properties.Values, files, singleFileDocument, true, null);
+        } finally {
+            // The temporary copies are not needed once the object is created; a folder is
+            // removed only when it is left empty.
+            foreach (SourceObjectFile file in files ?? new SourceObjectFilesClass()) {
+                File.Delete(file.SourceFilePath);
+                var folder = Path.GetDirectoryName(file.SourceFilePath);
+                if (!Directory.EnumerateFileSystemEntries(folder).Any()) {
+                    Directory.Delete(folder);
+                }
+            }
+        }
         logger.Trace("Created object {Obj}.", $"({obj.Type.Id}-{created[key]})");
     }
 

@@ -80,10 +80,11 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.Importers
             ObjVerEx imported = null;
             foreach (var identifier in idors)
             {
+                imported = null;
                 try
                 {
                     imported = Import(vault, identifier, ref created);
-                    success = true;
+                    success = success || imported != null;
                 }
                 catch (Exception e)
                 {
@@ -153,7 +154,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.Importers
             // exported files stay in place and can be retried.
             var imported = Import(obj, vault, ref created, identifier);
 
-            if (Settings?.DeleteAfterImport == true)
+            if (imported != null && Settings?.DeleteAfterImport == true)
             {
                 var files = GetObjectFilesAndFolders(identifier)?.ToList();
                 if (files != null)
@@ -594,7 +595,14 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.Importers
             var single = obj.Type.Id == (int) MFBuiltInObjectType.MFBuiltInObjectTypeDocument &&
                          files?.Count == 1;
             created = created ?? new Dictionary<string, int>();
-            created[key] = vault.ObjectOperations.CreateNewObjectExQuick((int) obj.Type.Id, properties.Values, files, single, true, null);
+            try
+            {
+                created[key] = vault.ObjectOperations.CreateNewObjectExQuick((int) obj.Type.Id, properties.Values, files, single, true, null);
+            }
+            finally
+            {
+                DeleteTempFiles(files);
+            }
             Log.Trace("Created object {Obj}.", $"({obj.Type.Id}-{created[key]})");
         }
 
@@ -699,6 +707,34 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.Importers
                 }
             }
             return title;
+        }
+
+        private static void DeleteTempFiles(SourceObjectFiles files)
+        {
+            if (files == null)
+            {
+                return;
+            }
+            foreach (SourceObjectFile file in files)
+            {
+                try
+                {
+                    if (string.IsNullOrEmpty(file?.SourceFilePath) || !File.Exists(file.SourceFilePath))
+                    {
+                        continue;
+                    }
+                    File.Delete(file.SourceFilePath);
+                    var dir = Path.GetDirectoryName(file.SourceFilePath);
+                    if (!string.IsNullOrEmpty(dir) && dir != "." && Directory.Exists(dir) && !Directory.EnumerateFileSystemEntries(dir).Any())
+                    {
+                        Directory.Delete(dir);
+                    }
+                }
+                catch (Exception e)
+                {
+                    Log.Warn(e, "Could not delete temporary file {File}.", file?.SourceFilePath);
+                }
+            }
         }
 
         private static readonly Logger Log = LogManager.GetCurrentClassLogger();
