@@ -120,8 +120,15 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Object
         /// </summary>
         public void UnsetIDs()
         {
-            // The object marks itself first, so a reference cycle reaching it again stops at the
-            // early return in UnsetID.
+            UnsetIDs(new HashSet<DTObject>());
+        }
+
+        private void UnsetIDs(HashSet<DTObject> visited)
+        {
+            // Each object is visited once, so a reference cycle reaching it again stops here.
+            if (!visited.Add(this))
+                return;
+
             UnsetID();
 
             if (Properties == null)
@@ -132,7 +139,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Object
                 // Single and multi lookups both recurse; other property types are skipped.
                 if (property.Value is DTLookupProperty property_singleLookup)
                 {
-                    property_singleLookup.LookupValue?.UnsetIDs();
+                    property_singleLookup.LookupValue?.UnsetIDs(visited);
                     continue;
                 }
 
@@ -147,7 +154,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Object
 
                 // Null entries in a multi lookup are skipped.
                 foreach (var lookup in property_multiLookup.LookupsValue)
-                    lookup?.UnsetIDs();
+                    lookup?.UnsetIDs(visited);
             }
         }
     }
