@@ -33,8 +33,9 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties
             {
                 case DTDataType.Date:
                 case DTDataType.Timestamp:
+                case DTDataType.Time:
                     {
-                        // A Date or Timestamp source may arrive as either TimeSpan or DateTime;
+                        // A Date, Timestamp or Time source may arrive as either TimeSpan or DateTime;
                         // any other runtime type leaves TimeValue null.
                         if (value is TimeSpan timespan)
                             TimeValue = timespan;
@@ -48,7 +49,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties
                         TimeValue = TimeSpan.TryParse(_s, out TimeSpan _d) ? (TimeSpan?)_d : null;
                     break;
                 default:
-                    // Only date, timestamp and text sources are accepted; any other type fails
+                    // Only date, timestamp, time and text sources are accepted; any other type fails
                     // loudly.
                     throw new InvalidOperationException(String.Format("Mapping from {0} to Time values is not supported.", valueType));
             }
