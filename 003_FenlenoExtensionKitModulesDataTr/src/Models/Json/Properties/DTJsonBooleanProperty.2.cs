@@ -33,10 +33,10 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
         }
 
         /// <summary>
-        /// Required.Always makes deserialization fail when "value" is missing or null, even though
-        /// the property type is nullable.
+        /// Required.AllowNull makes deserialization fail when "value" is missing, while a null
+        /// value is accepted because the property type is nullable.
         /// </summary>
-        [JsonProperty(Required = Required.Always, PropertyName = "value")]
+        [JsonProperty(Required = Required.AllowNull, PropertyName = "value")]
         public bool? Value { get; set; }
         
         public override object GetValue()
