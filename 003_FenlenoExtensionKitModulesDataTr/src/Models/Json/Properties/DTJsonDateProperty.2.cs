@@ -33,10 +33,10 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
 
         
         /// <summary>
-        /// Required.Always rejects a missing or null "value", so an empty date cannot be read from
+        /// Required.AllowNull rejects a missing "value" but accepts null, so an empty date can be read from
         /// JSON.
         /// </summary>
-        [Newtonsoft.Json.JsonProperty(Required = Newtonsoft.Json.Required.Always, PropertyName = "value")]
+        [Newtonsoft.Json.JsonProperty(Required = Newtonsoft.Json.Required.AllowNull, PropertyName = "value")]
         public System.DateTime? Value { get; set; }
 
         public override object GetValue()
