@@ -62,9 +62,9 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
 
                 // An empty input list gives an empty result list, not null.
                 lookupValues = new List<IFileSystemObject>();
-                // A null Value throws here whenever VaultGuid is set, because "value" is optional
-                // in JSON.
-                foreach (IFileSystemObject item in this.Value)
+                // A null Value gives an empty result list whenever VaultGuid is set, because "value"
+                // is optional in JSON.
+                foreach (IFileSystemObject item in this.Value ?? new List<IFileSystemObject>())
                 {
                     IFileSystemObject lookupValue = lookupConnection.GetObject(item.GetLookup());
                     if (lookupValue == null)
