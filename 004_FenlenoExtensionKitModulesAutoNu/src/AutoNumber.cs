@@ -130,8 +130,8 @@ namespace Fenleno.ExtensionKit.Modules.AutoNumberingProperties
             if (obj == null || config == null)
                 return false;
 
-            // Errors while writing are logged and reported as false, so numbering goes on with the
-            // previous value and does not throw.
+            // Errors while writing are logged and thrown, so an already used number is never
+            // returned.
             return TrySetNumberToNVS(config, value, obj, Property);
         }
 
@@ -239,7 +239,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoNumberingProperties
             catch (Exception ex)
             {
                 _logger.Warn(ex, "Error updating value of auto number property {Property} in named value storage.", prop);
-                return false;
+                throw;
             }
         }
 

@@ -116,7 +116,7 @@ namespace Fenleno.ExtensionKit.VAF.AutoNumbering
         /// </summary>
         public bool Persist(ObjVerEx obj, AutoNumberingConfig config, INumbering value)
         {
-            // Returns false rather than throwing, so callers can fall back to the current number.
+            // Returns false when there is nothing to save against, so callers fall back to the current number.
             if (obj == null || config == null) { return false; }
             else { return TrySetNumberToNVS(config, value, obj, Property); }
         }
@@ -183,10 +183,10 @@ namespace Fenleno.ExtensionKit.VAF.AutoNumbering
             }
             catch (Exception ex)
             {
-                // Storage failures are logged and swallowed so that saving the object can
-                // continue.
+                // Storage failures are logged and thrown, so an already used number is never
+                // returned.
                 Log.Warning(ex, "Error updating value of auto number property {Property} in named value storage.", prop);
-                return false;
+                throw;
             }
         }
 
