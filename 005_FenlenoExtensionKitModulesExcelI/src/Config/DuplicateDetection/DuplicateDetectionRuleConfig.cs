@@ -33,7 +33,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.DuplicateDetectio
             {
                 case IntegrationActionType.Range:
  
-                    if ((bool)action.CreateIfNotExists && action.CheckForDuplicates && action.DuplicateDetectionRule.UniqueProperties.Any())
+                    if ((bool)action.CreateIfNotExists && action.CheckForDuplicates && action.DuplicateDetectionRule.UniqueProperties?.Any() == true)
                     {
                         // Starts true so the loop can stop on the first full match. With an empty
                         // list the loop never runs and this stays true, which is why line 193 also
