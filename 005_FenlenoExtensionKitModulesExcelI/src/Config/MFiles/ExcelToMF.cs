@@ -169,8 +169,8 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.MFiles
                     // and numbers has to agree on both sides.
                     string excelPropertyValueData = excelPropertyValue?.Value.DisplayValue;
                     var propertyValue = target.Properties.GetProperty(statusFieldProperty.Property.ID);
-                    var propertyValueData = propertyValue.Value.DisplayValue;
-                    isMatch = excelPropertyValueData == propertyValueData;
+                    var propertyValueData = propertyValue?.Value.DisplayValue;
+                    isMatch = propertyValue != null && excelPropertyValueData == propertyValueData;
                     break;
 
                 // Any other field kind never matches. Under All, this makes the whole condition
@@ -229,8 +229,8 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.MFiles
 
                     string excelPropertyValueData = excelPropertyValue?.Value.DisplayValue;
                     var propertyValue = target.Properties.GetProperty(statusFieldProperty.Property.ID);
-                    var propertyValueData = propertyValue.Value.DisplayValue;
-                    isMatch = excelPropertyValueData == propertyValueData;
+                    var propertyValueData = propertyValue?.Value.DisplayValue;
+                    isMatch = propertyValue != null && excelPropertyValueData == propertyValueData;
                     break;
 
                 default:
