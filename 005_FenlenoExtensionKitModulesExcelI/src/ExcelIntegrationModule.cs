@@ -203,6 +203,11 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
 
                     return;
                 }
+
+                if (errorProperty != null)
+                {
+                    updates[source] = new List<PropertyValue>() { errorProperty };
+                }
             }
         }
         #endregion
@@ -921,7 +926,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
                     // delimiter. For example, "a", "b" and ";" give "a;b;". The table is then
                     // reduced to that single row, so the writer produces one property value from
                     // the whole range.
-                    filenamesBuilder.Append(dataRow[0].ToString() + action.Delimiter);
+                    filenamesBuilder.Append(dataRow[0].ToString() + (action.Delimiter ?? ";"));
                 }
 
                 // An empty copy with a text first column takes the joined text (the read column may be numeric).
