@@ -44,9 +44,13 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
 
             //delete all objects
             var result = Delete(objects);
-            // Only the success count is logged; collected errors are not logged or rethrown, so
-            // failed deletions go unreported here.
+            // The success count is logged; collected errors are rethrown together so failed
+            // deletions are reported to the caller.
             _logger.Info("Deleted total {TargetObjectsCnt} objects in vault {TargetVault}.", result.deleted, Vault?.Name);
+            if (result.errors.Any())
+            {
+                throw new AggregateException("One or more objects could not be deleted.", result.errors);
+            }
         }
 
         /// <summary>
