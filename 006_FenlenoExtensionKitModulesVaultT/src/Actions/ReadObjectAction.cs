@@ -45,14 +45,13 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
             Configuration.ResolveReadActionConfiguration(source.Vault, Vault);
 
             ObjVerEx currentTarget =
-                Find(source).FirstOrDefault() ?? new ObjVerEx();
+                Find(source).FirstOrDefault();
 
             _logger.Trace(
                 "Found {TargetObject} object to read from in vault {TargetVault}.",
-                currentTarget.TryGetObjIDString(), Vault?.Name);
+                currentTarget?.TryGetObjIDString(), Vault?.Name);
 
-            // A missing match becomes an empty ObjVerEx rather than null, so ReadAndUpdate's null
-            // branch is not taken from here and the read is attempted against the empty object.
+            // A missing match stays null, so ReadAndUpdate's null branch skips the read.
             ReadUpdateResult result = ReadAndUpdate(source, currentTarget, rule);
             if (result.Updated > 0)
                 _logger.Info(
@@ -132,9 +131,8 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
                 return result;
             }
 
-            // A write happens when at least one property differs or a file set was built. Because
-            // updatedFiles is always non-null on success, this branch is entered whenever file
-            // reading succeeded, even with zero changed properties.
+            // A write happens when at least one property differs or the file update behaviour
+            // reported a change to the files.
             if (propertyValues != null && propertyValues.Count > 0
                 || updatedFiles != null)
             {
@@ -196,14 +194,14 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
                     ?? new SourceObjectFiles();
 
                 List<SourceObjectFile> updatedFiles;
-                files = new SourceObjectFiles();
                 // The configured FileUpdateBehavior decides which target files replace the source
-                // files. Only the files it reports back are passed on for the update.
-                source.TryUpdateObjectFiles(sourceObjectFiles, Configuration.FileUpdateBehavior.ToCommon(), out updatedFiles);
+                // files. The files it reports back are passed on only when it reports a change.
+                files = source.TryUpdateObjectFiles(sourceObjectFiles, Configuration.FileUpdateBehavior.ToCommon(), out updatedFiles)
+                    ? new SourceObjectFiles() : null;
                 foreach (SourceObjectFile updatedFile in updatedFiles)
                 {
                     // -1 appends at the end of the collection.
-                    files.Add(-1, updatedFile);
+                    files?.Add(-1, updatedFile);
                 }
 
                 error = null;
@@ -282,9 +280,11 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
                     if (resolvedTarget == null)
                         throw new ReadObjectActionException("Invalid mapping target.");
 
-                    // GetProperty on the target is expected to find the property; the unguarded
-                    // .Value means a missing property ends the read with an exception.
-                    var tvalue = target.GetProperty(resolvedTarget.ID).Value;
+                    // A property missing on the target skips this mapping only.
+                    var tproperty = target.GetProperty(resolvedTarget.ID);
+                    if (tproperty == null)
+                        continue;
+                    var tvalue = tproperty.Value;
 
                     // The source's current value, read before SetProperty below, so the comparison
                     // is made against what the object stored before this run.
@@ -326,9 +326,9 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
                         "Value of property {SourceProp} on source object {SourceObj} has changed from version {SourceObjVer}.",
                     mapping.ResolvedSource.ID, source.TryGetObjIDString(), source.TryGetObjVerString());
 
-                    // Keyed by property ID, so when two mappings resolve to the same property the
-                    // later mapping's value wins.
-                    properties[resolvedTarget.ID] = mappedValue;
+                    // Keyed by source property ID, so when two mappings write the same source
+                    // property the later mapping's value wins.
+                    properties[mapping.ResolvedSource.ID] = mappedValue;
                 }
             }
 
