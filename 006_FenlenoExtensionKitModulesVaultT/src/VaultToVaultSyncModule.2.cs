@@ -129,6 +129,8 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync
                 // A new target vault connection is opened on every call, so on-demand runs connect
                 // once per matching object.
                 var targetVault = new ServerVaultApplication(conn.LoginType, conn.VaultName, conn.Username, conn.Password, conn.Domain, conn.Protocol.ProtocolSequenceToString(), conn.NetworkAddress, conn.Port.ToString(), conn.EncryptedConnection, conn.LocalComputerName);
+                try
+                {
                 // Exactly one action runs per call; the null case is checked after the known
                 // actions so that it gets its own message.
                 if (rule.Action == VaultToVaultAction.CreateObject)
@@ -154,6 +156,11 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync
                 // True only after the action returned without throwing; action failures reach the
                 // caller as exceptions.
                 return true;
+                }
+                finally
+                {
+                    targetVault.Vault?.LogOutSilent();
+                }
             }
         }
 
