@@ -73,6 +73,8 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync
                     encryptedConnection: vaultConnection.EncryptedConnection,
                     localComputerName: vaultConnection.LocalComputerName
                 );
+                try
+                {
 
                 IVaultToVaultAction actionInstance;
                 
@@ -109,6 +111,11 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync
 
                 actionInstance.Execute(triggerObj, rule);
                 return true;
+                }
+                finally
+                {
+                    connection.Vault?.LogOutSilent();
+                }
 
             }              
         }
