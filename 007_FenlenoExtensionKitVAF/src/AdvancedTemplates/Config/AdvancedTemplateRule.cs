@@ -154,6 +154,11 @@ namespace Fenleno.ExtensionKit.VAF.AdvancedTemplates.Config
                 return false;
             }
 
+            if (OriginalTemplatePropertyDef == null)
+            {
+                return false;
+            }
+
             PropertyValue objRef = obj.Properties.SearchForPropertyEx(OriginalTemplatePropertyDef.ID, true);
             // A property missing from the object gives a null result, which is treated as no
             // match.
