@@ -226,9 +226,9 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedAssignments
         private MFIdentifier GetRefProperty(AssignmentFilter filter)
         {
             // The vault-structure setting takes precedence; the filter's source completion
-            // property is used only when the vault-structure one is null, and in All mode there is
-            // no filter, so the vault-structure setting is then required.
-            var refProperty = Config?.VaultStructure?.AssignmentCompletionPropDef ?? filter?.Source?.CompletionPropertyDef;
+            // property is used only when the vault-structure one is null or empty, and in All mode
+            // there is no filter, so the vault-structure setting is then required.
+            var refProperty = Config?.VaultStructure?.AssignmentCompletionPropDef?.IsEmpty == false ? Config.VaultStructure.AssignmentCompletionPropDef : filter?.Source?.CompletionPropertyDef;
 
             if (refProperty is null || refProperty.IsEmpty || !refProperty.IsResolved)
             {

@@ -47,7 +47,7 @@ namespace Fenleno.ExtensionKit.VAF.Assignments
 						// A reference property in the vault structure takes precedence over the
 						// one on the matched filter. In All mode there is no filter, so only the
 						// vault structure can supply it.
-						MFIdentifier refProp = Config?.VaultStructure?.AssignmentCompletionPropDef ?? filter?.Source?.CompletionPropertyDef;
+						MFIdentifier refProp = (Config?.VaultStructure?.AssignmentCompletionPropDef?.IsEmpty == false ? Config.VaultStructure.AssignmentCompletionPropDef : null) ?? filter?.Source?.CompletionPropertyDef;
 						if (refProp == null || (refProp.IsEmpty || !refProp.IsResolved))
 						{
 							throw new Exception("Invalid config. Reference property between assignment and completion must be set either in vault structure or filter!");
@@ -161,11 +161,10 @@ namespace Fenleno.ExtensionKit.VAF.Assignments
 				{
 					completions = new List<ObjVerEx>();
 				}
-				// Completions are keyed by the first user on their user property, or null if they
-				// have none. ToDictionary throws if two completions share a key, for example two
-				// for one user or two with no user. That exception surfaces as "Error syncing
-				// completions."
-				Dictionary<int?, ObjVerEx> completionUsers = completions.ToDictionary<ObjVerEx, int?>(o =>
+				// Completions are keyed by the first user on their user property. When several
+				// completions share a user only the first is kept, and those without a user are
+				// skipped.
+				Dictionary<int?, ObjVerEx> completionUsers = completions.GroupBy<ObjVerEx, int?>(o =>
 				{
 					Lookups lookups = o.GetLookups(userProp);
 					if (lookups is null)
@@ -173,7 +172,7 @@ namespace Fenleno.ExtensionKit.VAF.Assignments
 						return null;
 					}
 					return lookups.Cast<Lookup>().Select(l => l.Item).FirstOrDefault();
-				});
+				}).Where(g => g.Key != null).ToDictionary(g => g.Key, g => g.First());
 				string identifierTemplate = null;
 				// The identifier is written only when its property resolves and a filter matched.
 				// Otherwise CreateCompletion gets null and skips it.
