@@ -2,6 +2,8 @@ using Fenleno.ExtensionKit.VAF.Common.Triggers;
 
 namespace Fenleno.ExtensionKit.VAF.CalculatedProperties.Triggers
 {
+    using Config = global::Fenleno.ExtensionKit.VAF.Config;
+
     public class ObjChangedStateTrigger : ObjTrigger
     {
         public override bool MatchesSource(Config.Common.Rules.TriggerBasedRule rule, MFiles.VAF.Common.ObjVerEx source)

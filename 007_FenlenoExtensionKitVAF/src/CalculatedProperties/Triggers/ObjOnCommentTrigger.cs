@@ -3,6 +3,8 @@ using Fenleno.ExtensionKit.VAF.Helpers;
 
 namespace Fenleno.ExtensionKit.VAF.CalculatedProperties.Triggers
 {
+    using Config = global::Fenleno.ExtensionKit.VAF.Config;
+
     public class ObjOnCommentTrigger : ObjTrigger
     {
         public override bool MatchesSource(Config.Common.Rules.TriggerBasedRule rule, MFiles.VAF.Common.ObjVerEx source)

@@ -4,6 +4,8 @@ using System;
 
 namespace Fenleno.ExtensionKit.VAF.CalculatedProperties.Triggers
 {
+    using Config = global::Fenleno.ExtensionKit.VAF.Config;
+
     /// <summary>
     /// Base for calculated-property triggers. Subclasses add an event check, then defer to the
     /// mode-based match here.

@@ -6,6 +6,8 @@ using System;
 
 namespace Fenleno.ExtensionKit.VAF.CalculatedProperties.Triggers
 {
+    using Config = global::Fenleno.ExtensionKit.VAF.Config;
+
     public static class TriggersFactory
     {
         /// <summary>
