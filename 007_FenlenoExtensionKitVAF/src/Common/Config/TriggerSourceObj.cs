@@ -194,6 +194,8 @@ namespace Fenleno.ExtensionKit.VAF.Common.Config
 			// conditions, giving OR across filters and AND within one.
 			foreach (var filter in FilterConditions)
 			{
+				if (filter?.SearchConditions is null)
+					continue;
 				var filteredSearch = new MFSearchBuilder(vault);
 				foreach (SearchCondition c1 in search.Conditions)
 					filteredSearch.Conditions.Add(-1, c1);
