@@ -50,9 +50,9 @@ namespace Fenleno.ExtensionKit.VAF.Common.Config
 		/// <returns>Sorted search results.</returns>
 		public IEnumerable<ObjVerEx> SortSearchResults(IEnumerable<ObjVerEx> results, Vault vault)
 		{
-			// SortByProperty is dereferenced without a check, so a sort with no property set
-			// throws here. When this runs from Find, the catch there turns that into a null
-			// result.
+			// A sort with no property set leaves the results unsorted.
+			if (SortByProperty == null)
+				return results;
 			var searchPropertyDef = vault.PropertyDefOperations.GetPropertyDef(SortByProperty.ID);
 			// Any other SortType value leaves results unsorted and returns them unchanged.
 			switch (Sort)

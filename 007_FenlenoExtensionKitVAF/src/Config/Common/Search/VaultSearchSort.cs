@@ -35,12 +35,14 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Search
         }
 
         /// <summary>
-        /// Requires SortByProperty to be set, since its ID is read directly. A Sort value that is
-        /// neither Ascending nor Descending returns the results in their original order. Ordering
-        /// is done in memory and materialized into a list.
+        /// Without SortByProperty, or with a Sort value that is neither Ascending nor Descending,
+        /// the results are returned in their original order. Ordering is done in memory and
+        /// materialized into a list.
         /// </summary>
         public IEnumerable<ObjVerEx> SortSearchResults(IEnumerable<ObjVerEx> results, Vault vault)
         {
+            if (SortByProperty == null)
+                return results;
             PropertyDef pd = vault.PropertyDefOperations.GetPropertyDef(SortByProperty.ID);
 
             if (Sort == SortType.Ascending)
