@@ -42,6 +42,7 @@ namespace Fenleno.ExtensionKit.Common.Email.DeliveryNotifications
         private List<IMessageSummary> _messagesList;
         private CancellationTokenSource _ctsIdle;
         private bool _messagesArrived;
+        private bool _initialFetchDone;
         private ImapClient _client;
         private readonly string _emailNotificationsNvsNamespace;
 
@@ -269,9 +270,9 @@ namespace Fenleno.ExtensionKit.Common.Email.DeliveryNotifications
             if (messages != null && messages.Any())
             {
                 _messagesList ??= new List<IMessageSummary>();
-                // An empty list marks the first fetch after connecting: every message is recorded,
-                // but only the newest PastMessagedToCheckOnConnect are queued.
-                if (_messagesList.Any() == false)
+                // Until a fetch has completed, this is the first fetch after connecting: every
+                // message is recorded, but only the newest PastMessagedToCheckOnConnect are queued.
+                if (!_initialFetchDone)
                 {
                     foreach (var message in messages)
                     {
@@ -298,6 +299,9 @@ namespace Fenleno.ExtensionKit.Common.Email.DeliveryNotifications
                     Logger.Trace("All received messages in mailbox {EmailAddress} on server {MailServer} have been queued for processing.", EmailAddress, Host);
                 }
             }
+
+            if (messages != null)
+                _initialFetchDone = true;
         }
 
         /// <summary>

@@ -31,6 +31,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email.DeliveryNotifications
 		private List<IMessageSummary> _messages;
 		private CancellationTokenSource _done;
 		private bool _messageArrived;
+		private bool _initialFetchDone;
 		private ImapClient _imapClient;
 
 		public int PastMessagedToCheckOnConnect
@@ -239,9 +240,9 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email.DeliveryNotifications
 			{
 				_messages = _messages ?? new List<IMessageSummary>();
 
-				// An empty list means this is the first fetch, which takes the whole folder; later
-				// fetches hold only new arrivals and all of them are processed.
-				if (!_messages.Any())
+				// Until a first fetch has completed, this is the first fetch, which takes the whole
+				// folder; later fetches hold only new arrivals and all of them are processed.
+				if (!_initialFetchDone)
 				{
 					foreach (var message in items)
 					{
@@ -267,15 +268,18 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email.DeliveryNotifications
 					foreach (var message in items)
 					{
 						await ProcessDeliveryStatusNotification(message);
-						// A message is added only after it has been processed, and a failed
-						// download is swallowed in the async overload, so it is still counted and
-						// never fetched again.
+						// A message is added only after it has been processed; a dropped
+						// connection during download is reconnected and retried in the async
+						// overload.
 						_messages?.Add(message);
 					}
 
 					Log.Information("Processed received messages for mailbox {EmailAddress} on server {MailServer}.", EmailAddress, Host);
 				}
 			}
+
+			if (items != null)
+				_initialFetchDone = true;
 		}
 
 		private async Task IdleAsync()
@@ -431,14 +435,39 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email.DeliveryNotifications
 			if (_imapClient?.Inbox == null)
 				return;
 
+			MimeMessage message;
+
+			while (true)
+			{
+				try
+				{
+					message = await _imapClient.Inbox.GetMessageAsync(messageSummary.UniqueId);
+					break;
+				}
+				catch (ImapProtocolException)
+				{
+					// Protocol exceptions often result in the client getting disconnected.
+					await ReconnectAsync();
+				}
+				catch (IOException)
+				{
+					// A reconnect is necessary.
+					await ReconnectAsync();
+				}
+				catch (Exception e)
+				{
+					Log.Error(e, "Unable to download message {UniqueId} from mailbox {EmailAddress} on server {MailServer}.", messageSummary.UniqueId, EmailAddress, Host);
+					return;
+				}
+			}
+
 			try
 			{
-				MimeMessage message = await _imapClient.Inbox.GetMessageAsync(messageSummary.UniqueId);
-
 				ProcessDeliveryStatusNotification(message);
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				Log.Error(e, "Unable to handle message {UniqueId} from mailbox {EmailAddress} on server {MailServer}.", messageSummary.UniqueId, EmailAddress, Host);
 			}
 		}
 
