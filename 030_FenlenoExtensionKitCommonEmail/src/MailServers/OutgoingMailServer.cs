@@ -207,13 +207,12 @@ namespace Fenleno.ExtensionKit.Common.Email.MailServers
             DSNSmtpClient dSNSmtpClient = new DSNSmtpClient(deliveryNotification);
             try
             {
-                dSNSmtpClient.Connect(Host, Port, SecurityToSecureSocketOptions());
-                // LocalDomain is set only after Connect. An EHLO already sent during Connect will
-                // not use it.
+                // LocalDomain is set before Connect, which sends the EHLO.
                 if (!string.IsNullOrWhiteSpace(LocalDomain))
                 {
                     dSNSmtpClient.LocalDomain = LocalDomain;
                 }
+                dSNSmtpClient.Connect(Host, Port, SecurityToSecureSocketOptions());
 
                 // Authentication is skipped unless both UserName and Password are non-blank, so a
                 // partly filled configuration sends without authenticating instead of failing.
@@ -298,6 +297,11 @@ namespace Fenleno.ExtensionKit.Common.Email.MailServers
             // Under OAuth it checks only the connection, or user/password when both are set.
             using (var client = new SmtpClient())
             {
+                if (!string.IsNullOrWhiteSpace(LocalDomain))
+                {
+                    client.LocalDomain = LocalDomain;
+                }
+
                 // NOTE! TLS support is expensive but don't settle for just SSL on port 587 as it's
                 // a violation of the standard, using STARTTLS instead of TLS in that case.
                 switch (Security)
@@ -319,11 +323,6 @@ namespace Fenleno.ExtensionKit.Common.Email.MailServers
                     case Fenleno.ExtensionKit.Common.Email.MailServers.Security.None:
                         client.Connect(Host, Port, MailKit.Security.SecureSocketOptions.None);
                         break;
-                }
-
-                if (!string.IsNullOrWhiteSpace(LocalDomain))
-                {
-                    client.LocalDomain = LocalDomain;
                 }
 
                 if (!string.IsNullOrWhiteSpace(UserName) && !string.IsNullOrWhiteSpace(Password))

@@ -109,15 +109,18 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email
 			// Send the e-mail using the specified server.
 			using (var client = new MailKit.Net.Smtp.SmtpClient())
 			{
-				// Auto lets MailKit choose the socket options from the port; TLS upgrades with
-				// STARTTLS only if the server offers it.
+				if (!String.IsNullOrWhiteSpace(this.LocalDomain))
+					client.LocalDomain = this.LocalDomain;
+
+				// Auto lets MailKit choose the socket options from the port; TLS requires the
+				// server to offer STARTTLS.
 				switch (this.Security)
 				{
 					case Security.Auto:
 						client.Connect(this.Host, this.Port);
 						break;
 					case Security.TLS:
-						client.Connect(this.Host, this.Port, MailKit.Security.SecureSocketOptions.StartTlsWhenAvailable);
+						client.Connect(this.Host, this.Port, MailKit.Security.SecureSocketOptions.StartTls);
 						break;
 					case Security.SSL:
 						client.Connect(this.Host, this.Port, MailKit.Security.SecureSocketOptions.SslOnConnect);
@@ -126,9 +129,6 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email
 						client.Connect(this.Host, this.Port, MailKit.Security.SecureSocketOptions.None);
 						break;
 				}
-
-				if (!String.IsNullOrWhiteSpace(this.LocalDomain))
-					client.LocalDomain = this.LocalDomain;
 
 				// Authentication is skipped unless both user name and password are given, so an
 				// anonymous relay works with empty credentials.

@@ -129,13 +129,13 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email.MailServers
             // authenticates again.
             using( var sender = new DSNSmtpClient( deliveryNotification ) )
             {
-                sender.Connect( Host, Port, SecurityToSecureSocketOptions() );
-
                 // Blank values leave the client's default LocalDomain in place.
                 if( !string.IsNullOrWhiteSpace( LocalDomain ) )
                 {
                     sender.LocalDomain = LocalDomain;
                 }
+                sender.Connect( Host, Port, SecurityToSecureSocketOptions() );
+
                 // Authentication runs only when both a user name and a password are set. Otherwise
                 // the message is sent without logging in.
                 if( !string.IsNullOrWhiteSpace( UserName ) )
@@ -161,6 +161,11 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email.MailServers
         {
             using( var client = new SmtpClient() )
             {
+                if( !string.IsNullOrWhiteSpace( LocalDomain ) )
+                {
+                    client.LocalDomain = LocalDomain;
+                }
+
                 // This maps Security to socket options on its own, separate from
                 // SecurityToSecureSocketOptions. An unrecognized value connects nowhere, and the
                 // calls that follow then fail inside TryTestConnection.
@@ -182,10 +187,6 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email.MailServers
                         break;
                 }
 
-                if( !string.IsNullOrWhiteSpace( LocalDomain ) )
-                {
-                    client.LocalDomain = LocalDomain;
-                }
                 if( !string.IsNullOrWhiteSpace( UserName ) )
                 {
                     if( !string.IsNullOrWhiteSpace( Password ) )
