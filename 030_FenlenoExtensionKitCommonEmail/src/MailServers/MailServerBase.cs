@@ -25,9 +25,9 @@ namespace Fenleno.ExtensionKit.Common.Email.MailServers
                 case Security.Auto:
                     return SecureSocketOptions.Auto;
                 case Security.TLS:
-                    // TLS means STARTTLS when the server offers it, so the connection may stay
-                    // unencrypted if the server does not.
-                    return SecureSocketOptions.StartTlsWhenAvailable;
+                    // TLS requires STARTTLS, so the connection fails if the server does not offer
+                    // it.
+                    return SecureSocketOptions.StartTls;
                 case Security.SSL:
                     return SecureSocketOptions.SslOnConnect;
                 case Security.None:

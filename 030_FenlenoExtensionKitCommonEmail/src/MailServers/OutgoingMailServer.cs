@@ -311,9 +311,7 @@ namespace Fenleno.ExtensionKit.Common.Email.MailServers
                         break;
 
                     case Fenleno.ExtensionKit.Common.Email.MailServers.Security.TLS:
-                        // The TLS setting maps to opportunistic STARTTLS, so a server without
-                        // STARTTLS is reached unencrypted.
-                        client.Connect(Host, Port, MailKit.Security.SecureSocketOptions.StartTlsWhenAvailable);
+                        client.Connect(Host, Port, MailKit.Security.SecureSocketOptions.StartTls);
                         break;
 
                     case Fenleno.ExtensionKit.Common.Email.MailServers.Security.SSL:

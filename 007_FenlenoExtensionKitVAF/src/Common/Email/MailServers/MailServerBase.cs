@@ -55,8 +55,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email.MailServers
         #region Methods
 
         /// <summary>
-        /// TLS maps to StartTlsWhenAvailable rather than requiring STARTTLS, so a server that does
-        /// not offer it is used without encryption.
+        /// TLS maps to StartTls, so the connection fails if the server does not offer STARTTLS.
         /// </summary>
         public SecureSocketOptions SecurityToSecureSocketOptions()
         {
@@ -65,7 +64,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email.MailServers
                 case Security.Auto:
                     return SecureSocketOptions.Auto;
                 case Security.TLS:
-                    return SecureSocketOptions.StartTlsWhenAvailable;
+                    return SecureSocketOptions.StartTls;
                 case Security.SSL:
                     return SecureSocketOptions.SslOnConnect;
                 case Security.None:

@@ -175,7 +175,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email.MailServers
                         client.Connect( Host, Port, SecureSocketOptions.Auto );
                         break;
                     case Security.TLS:
-                        client.Connect( Host, Port, SecureSocketOptions.StartTlsWhenAvailable );
+                        client.Connect( Host, Port, SecureSocketOptions.StartTls );
                         break;
                     case Security.SSL:
                         client.Connect( Host, Port, SecureSocketOptions.SslOnConnect );
