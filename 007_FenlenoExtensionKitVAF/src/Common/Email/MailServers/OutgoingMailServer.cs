@@ -68,7 +68,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email.MailServers
                 // three attempts run over about 30 s of waiting. Any other exception fails on the
                 // first attempt.
                 return Policy
-                    .Handle<AuthenticationException>()
+                    .Handle<MailKit.Security.AuthenticationException>()
                     .WaitAndRetry( 2, retryAttempt => TimeSpan.FromSeconds( 10 * retryAttempt ) )
                     .Execute( () => SendRetry( message, deliveryNotification ) );
             }
