@@ -35,9 +35,9 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions
           double? nullable2 = ((IEnumerable<TypedValue>) values).Select<TypedValue, long?>((Func<TypedValue, long?>) (v => v.ToLong())).Average();
           return nullable2.GetValueOrDefault().ConvertTo(toDataType, vault, toValueList);
         case MFDataType.MFDatatypeFloating:
-          // For floats the mean is computed as float and only then widened to double.
-          float? nullable4 = ((IEnumerable<TypedValue>) values).Select<TypedValue, float?>((Func<TypedValue, float?>) (v => v.ToFloat())).Average();
-          return ((double) nullable4.GetValueOrDefault()).ConvertTo(toDataType, vault, toValueList);
+          // For floats the mean is computed in double precision.
+          double? nullable4 = ((IEnumerable<TypedValue>) values).Select<TypedValue, double?>((Func<TypedValue, double?>) (v => v.IsNULL() ? (double?) null : Convert.ToDouble(v.Value))).Average();
+          return nullable4.GetValueOrDefault().ConvertTo(toDataType, vault, toValueList);
         default:
           throw new Exception(string.Format("Average function is not supported for properties of type {0}.", (object) fromDataType));
       }
