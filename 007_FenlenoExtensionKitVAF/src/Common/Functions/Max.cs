@@ -69,7 +69,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions
         case MFDataType.MFDatatypeMultiSelectLookup:
           // For multi-select lookups only the first item of the top-ranked value is used.
           IEnumerable<Lookup> enumerable = ((IEnumerable) ((IEnumerable<TypedValue>) values).Last<TypedValue>().GetValueAsLookups())?.Cast<Lookup>();
-          if (enumerable != null)
+          if (enumerable != null && enumerable.Any<Lookup>())
             nullable = new int?(enumerable.Select<Lookup, int>((Func<Lookup, int>) (l => l.Item)).First<int>());
           else
             nullable = new int?();
