@@ -80,7 +80,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions
 					var lookupsAsArray = lookups?.Cast<Lookup>();
 					// Uses only the first lookup of the first value; with no lookups the result
 					// stays empty.
-					int? idValue = lookupsAsArray?.Select(l => l.Item).First() ?? null;
+					int? idValue = lookupsAsArray?.Select(l => (int?)l.Item).FirstOrDefault() ?? null;
 					if (idValue != null)
 						result = NetTypeToTypedValue.ConvertTo(idValue.Value, toDataType, vault, toValueList);
 					break;
