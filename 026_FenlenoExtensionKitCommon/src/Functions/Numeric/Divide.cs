@@ -12,7 +12,7 @@ namespace Fenleno.ExtensionKit.Common.Functions.Numeric {
             var valuesArr = values?.Where(i => i != null).Select(i => i.Value).ToArray();
 
             // A single value is returned as is; none gives the element default rather than null.
-            if (valuesArr == null || valuesArr.Count() == 1) {
+            if (valuesArr == null || valuesArr.Count() <= 1) {
                 return valuesArr?.FirstOrDefault();
             }
 
@@ -35,7 +35,7 @@ namespace Fenleno.ExtensionKit.Common.Functions.Numeric {
         public override long? Calculate(IEnumerable<long?> values) {
             var valuesArr = values?.Where(i => i != null).Select(i => i.Value).ToArray();
 
-            if (valuesArr == null || valuesArr.Count() == 1) {
+            if (valuesArr == null || valuesArr.Count() <= 1) {
                 return valuesArr?.FirstOrDefault();
             }
 
@@ -55,7 +55,7 @@ namespace Fenleno.ExtensionKit.Common.Functions.Numeric {
         protected override decimal? CalculateDecimal(IEnumerable<decimal?> values) {
             var valuesArr = values?.Where(i => i != null).Select(i => i.Value).ToArray();
 
-            if (valuesArr == null || valuesArr.Count() == 1) {
+            if (valuesArr == null || valuesArr.Count() <= 1) {
                 return valuesArr?.FirstOrDefault();
             }
 

@@ -18,10 +18,10 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions.Numeric
             var valuesArray = values?.Where(i => i.HasValue).Select(i => i.Value).ToArray();
 
             // A single value is returned unchanged, and a null sequence gives null; if every value
-            // is null the array is empty, which falls through to the loop.
-            if(valuesArray == null || valuesArray.Count() == 1)
+            // is null the array is empty, which also gives null.
+            if(valuesArray == null || valuesArray.Count() <= 1)
             {
-                return valuesArray?.FirstOrDefault();
+                return valuesArray?.Select(v => (int?)v).FirstOrDefault();
             }
 
             // Dividing in double keeps fractions between steps; only the final value is truncated
@@ -48,9 +48,9 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions.Numeric
             var zeroFound = false;
             var valuesArray = values?.Where(i => i.HasValue).Select(i => i.Value).ToArray();
 
-            if (valuesArray == null || valuesArray.Count() == 1)
+            if (valuesArray == null || valuesArray.Count() <= 1)
             {
-                return valuesArray?.FirstOrDefault();
+                return valuesArray?.Select(v => (long?)v).FirstOrDefault();
             }
 
             var result = (double)valuesArray[0];
@@ -73,9 +73,9 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions.Numeric
             var zeroFound = false;
             var valuesArray = values?.Where(i => i.HasValue).Select(i => i.Value).ToArray();
 
-            if (valuesArray == null || valuesArray.Count() == 1)
+            if (valuesArray == null || valuesArray.Count() <= 1)
             {
-                return valuesArray?.FirstOrDefault();
+                return valuesArray?.Select(v => (decimal?)v).FirstOrDefault();
             }
 
             // Decimal division here may throw on overflow when a divisor is very small.
