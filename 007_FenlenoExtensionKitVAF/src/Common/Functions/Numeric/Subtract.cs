@@ -12,8 +12,8 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions.Numeric
         public override int? Calculate(IEnumerable<int?> values)
         {
             var result = values?.Where(i => i.HasValue).Select(i => i.Value).ToArray();
-            if (result == null || result.Count() == 1)
-                return result?.FirstOrDefault();
+            if (result == null || result.Count() <= 1)
+                return result?.Select(v => (int?)v).FirstOrDefault();
 
             var val = result[0];
             for (var i = 1; i < result.Length; i++)
@@ -25,8 +25,8 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions.Numeric
         public override long? Calculate(IEnumerable<long?> values)
         {
             var result = values?.Where(i => i.HasValue).Select(i => i.Value).ToArray();
-            if (result == null || result.Count() == 1)
-                return result?.FirstOrDefault();
+            if (result == null || result.Count() <= 1)
+                return result?.Select(v => (long?)v).FirstOrDefault();
 
             var val = result[0];
             for (var i = 1; i < result.Length; i++)
@@ -38,8 +38,8 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions.Numeric
         protected override decimal? CalculateDecimal(IEnumerable<decimal?> values)
         {
             var result = values?.Where(i => i.HasValue).Select(i => i.Value).ToArray();
-            if (result == null || result.Count() == 1)
-                return result?.FirstOrDefault();
+            if (result == null || result.Count() <= 1)
+                return result?.Select(v => (decimal?)v).FirstOrDefault();
 
             decimal val = result[0];
             for (var i = 1; i < result.Length; i++)
