@@ -177,8 +177,8 @@ namespace Fenleno.ExtensionKit.Common.Functions
 					break;
 				default:
 					// Lookup and other data types get no typed key here, so the pairs are ordered
-					// by OrderBy's default comparer.
-					intValues = list?.OrderBy(i => i);
+					// by display value.
+					intValues = list?.OrderBy(i => i.Value.DisplayValue);
 					break;
 			}
 			#endregion

@@ -325,7 +325,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions
 					ordered = dictionary?.OrderBy(i => ConvertToNetType.ToBool(i.Value));
 					break;
 				default:
-					ordered = dictionary?.OrderBy(i => i);
+					ordered = dictionary?.OrderBy(i => i.Value.DisplayValue);
 					break;
 			}
 
