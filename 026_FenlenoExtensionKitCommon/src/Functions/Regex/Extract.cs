@@ -27,6 +27,12 @@ namespace Fenleno.ExtensionKit.Common.Functions.Regex
 		}
 		public override string Modify(string input)
 		{
+			if (input.Length < _start)
+			{
+				_logger.Trace("Regex {Regex} for input string {Input} was not matched.", _regex, input);
+				return string.Empty;
+			}
+
 			// The pattern is compiled again on every call.
 			var matches = new System.Text.RegularExpressions.Regex(_regex).Matches(input, _start);
 

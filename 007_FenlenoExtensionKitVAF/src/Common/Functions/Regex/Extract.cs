@@ -24,6 +24,12 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions.Regex
         public override string Modify(string input)
         {
             var r = new System.Text.RegularExpressions.Regex(this.regexString);
+            if (input.Length < this.startIndex)
+            {
+                Log.Verbose("Regex {Regex} for input string {Input} was not matched.", this.regexString, input);
+                return string.Empty;
+            }
+
             // Matching begins at startIndex, but anchors and lookbehinds still see the text before
             // it.
             var matches = r.Matches(input, this.startIndex);
