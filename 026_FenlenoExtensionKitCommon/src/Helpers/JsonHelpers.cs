@@ -51,9 +51,10 @@ namespace Fenleno.ExtensionKit.Common.Helpers
 				}
 
 
-				// Repeats until a pass finds no all-empty objects; replacing an object with null
-				// can leave its parent all-empty, so each pass collapses one more level.
-				if (!toReplace.Any()) return;
+				// Repeats until a pass finds no all-empty objects or empty array elements; replacing
+				// an object with null or emptying an array can leave its parent all-empty, so each
+				// pass collapses one more level.
+				if (!toReplace.Any() && !toRemove.Any()) return;
 			}
 		}
 

@@ -17,6 +17,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers {
                 return;
             }
             List<JToken> nullCollection;
+            List<JToken> removalCollection;
             // The top-level object itself is never replaced, only the values under its properties.
             do {
                 nullCollection = new List<JToken>();
@@ -38,7 +39,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers {
                     // contain them.
                     node.Replace(null);
                 }
-                var removalCollection = new List<JToken>();
+                removalCollection = new List<JToken>();
                 foreach(var child in o.Children().Cast<JProperty>()) {
                     if(child == null) {
                         continue;
@@ -57,7 +58,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers {
                     }
                     arrayNode.Remove(node);
                 }
-            } while(nullCollection.Any());
+            } while(nullCollection.Any() || removalCollection.Any());
         }
 
         public static bool InvokeOnNullObjectProperties(this JToken node, Action<JObject> objectAction = null) {
