@@ -635,11 +635,12 @@ namespace Fenleno.ExtensionKit.Common.Helpers
 				throw new Exception("File was not found.");
 
 			// The download is copied fully into memory so the download stream can be closed here;
-			// the returned stream is positioned at its end.
+			// the returned stream is positioned at its start.
 			var content = new MemoryStream();
 			using (FileDownloadStream targetStream = new FileDownloadStream(targetFile, obj.Vault,
 			                                                                MFFileFormat.MFFileFormatNone))
 				targetStream.CopyTo(content);
+			content.Position = 0;
 
 			return content;
 		}

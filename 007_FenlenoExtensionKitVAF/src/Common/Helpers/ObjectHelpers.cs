@@ -73,8 +73,8 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
             MemoryStream destination = new MemoryStream();
             using (Stream stream = (Stream)new FileDownloadStream(objectFile, obj.Vault, MFFileFormat.MFFileFormatNative))
                 stream.CopyTo((Stream)destination);
-            // The position is left at the end after copying, so callers must rewind before
-            // reading.
+            // The position is reset to the start after copying, so callers can read directly.
+            destination.Position = 0L;
             return (Stream)destination;
         }
 
