@@ -114,7 +114,7 @@ namespace Fenleno.ExtensionKit.VAF.Common
             {
                 case MFDataType.MFDatatypeLookup:
                     {
-                        var v = tv?.GetValueAsLookup().Item;
+                        var v = tv?.GetValueAsLookup()?.Item;
                         if (v != null)
                             values.Add(v.Value);
                         break;

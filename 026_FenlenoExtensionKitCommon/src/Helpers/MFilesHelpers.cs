@@ -248,7 +248,7 @@ public static partial class MFilesHelpers
             case not null when tv.DataType == MFDataType.MFDatatypeLookup:
                 // Only a lookup with a non-null item id is added, so the list holds zero or one
                 // id.
-                int? singleLookupId = tv?.GetValueAsLookup().Item;
+                int? singleLookupId = tv?.GetValueAsLookup()?.Item;
                 if (singleLookupId != null)
                 {
                     lookupIds.Add(singleLookupId.Value);

@@ -161,7 +161,7 @@ namespace Fenleno.VAF.Helpers.Helpers
             if (tv is null) return rez;
             if (tv.DataType == MFDataType.MFDatatypeLookup)
             {
-                var lid = tv?.GetValueAsLookup().Item;
+                var lid = tv?.GetValueAsLookup()?.Item;
                 if (lid != null)
                     rez.Add((int)lid);
             }
