@@ -185,14 +185,23 @@ namespace Fenleno.ExtensionKit.VAF.Common.Modules
                 // The returned flag records whether this call did the check-out;
                 // EndRequireCheckedOut gets it so only a check-out started here is ended here.
                 bool checkedOut = obj.StartRequireCheckedOut();
-                foreach (PropertyValue propertyValue in calculatedProperties)
-                    obj.SetProperty(propertyValue);
+                try
+                {
+                    foreach (PropertyValue propertyValue in calculatedProperties)
+                        obj.SetProperty(propertyValue);
 
-                obj.SaveProperties(null);
-                // Runs after SaveProperties so the last-modified-by value reflects the given user
-                // instead of the account that saved; -1 means no user is set.
-                obj.TrySetModifiedBy(currentUserID);
-                obj.EndRequireCheckedOut(checkedOut, currentUserID);
+                    obj.SaveProperties(null);
+                    // Runs after SaveProperties so the last-modified-by value reflects the given user
+                    // instead of the account that saved; -1 means no user is set.
+                    obj.TrySetModifiedBy(currentUserID);
+                    obj.EndRequireCheckedOut(checkedOut, currentUserID);
+                }
+                catch
+                {
+                    if (checkedOut)
+                        obj.Vault.ObjectOperations.UndoCheckout(obj.ObjVer);
+                    throw;
+                }
                 Log.Verbose("Property rules have changed object {Obj}.", obj?.UniqueObjectID());
             }
             else
