@@ -286,6 +286,8 @@ namespace Fenleno.ExtensionKit.Module.Modules.PropertyBased
             // is kept so the matching end call can put the object back in the state it was found
             // in.
             var checkedOut = obj.StartRequireCheckedOut();
+            try
+            {
             foreach (var prop in properties)
             {
                 obj.SetProperty(prop);
@@ -305,7 +307,11 @@ namespace Fenleno.ExtensionKit.Module.Modules.PropertyBased
             {
                 obj.TrySetModifiedBy(currentUserID);
             }
+            }
+            finally
+            {
             obj.EndRequireCheckedOut(checkedOut, currentUserID);
+            }
 
             Log.Information("Updated properties {Props} on object {Obj}, version {ObjVer}.", properties.Select(p => (int?)p?.PropertyDef), obj.TryGetObjIDString(), obj.TryGetObjVerString());
 

@@ -252,6 +252,8 @@ namespace Fenleno.ExtensionKit.VAF.Common.Modules
                     // EndRequireCheckedOut then gets that value, so an object already checked out
                     // before this call is left checked out.
                     bool checkedOutByUs = o.StartRequireCheckedOut();
+                    try
+                    {
                     foreach (PropertyValue p in properties)
                     {
                         o.SetProperty(p);
@@ -271,7 +273,11 @@ namespace Fenleno.ExtensionKit.VAF.Common.Modules
                     {
                         o.TrySetModifiedBy(currentUserID);
                     }
+                    }
+                    finally
+                    {
                     o.EndRequireCheckedOut(checkedOutByUs, currentUserID);
+                    }
                     Log.Information("Updated properties {Props} on object {Obj}.", properties.Select(p => p?.PropertyDef), o.UniqueObjectID());
 
                 }
