@@ -206,7 +206,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Modules
 
             // If the rule is not of type R, the cast gives null, and the typed overload returns
             // without doing anything. Both log lines are still written.
-            ExecuteRuleOnDemand(rule as R, vault, cancelFunction);
+            ExecuteRuleOnDemand(rule as R, vault, (Func<R, bool>)cancelFunction);
 
             Serilog.Log.Information("Executed rule.");
         }
