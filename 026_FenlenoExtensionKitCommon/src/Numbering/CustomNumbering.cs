@@ -238,7 +238,8 @@ namespace Fenleno.ExtensionKit.Common.Numbering
 
         /// <summary>
         /// Steps the digits after the leading letters. On overflow the digits reset to
-        /// IntegerMinValue and the letters advance by one. With max 99, min 0 and format "00",
+        /// IntegerMinValue and the letters advance by one; on underflow they reset to
+        /// IntegerMaxValue and the letters go back by one. With max 99, min 0 and format "00",
         /// "AB99" + 1 gives "AC00". Returns null when the input has no letters-then-digits pair.
         /// </summary>
         private string IncrementStringAndNumbers(string input, int step)
@@ -261,6 +262,11 @@ namespace Fenleno.ExtensionKit.Common.Numbering
                 {
                     tmpNumPart = IntegerMinValue;
                     charPart = IncrementString(charPart);
+                }
+                else if (tmpNumPart < IntegerMinValue)
+                {
+                    tmpNumPart = IntegerMaxValue;
+                    charPart = IncrementString(charPart, -1);
                 }
 
                 // Only the matched letters and digits are rebuilt; any text around them in the

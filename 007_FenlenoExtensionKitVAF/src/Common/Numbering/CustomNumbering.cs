@@ -205,8 +205,8 @@ namespace Fenleno.ExtensionKit.VAF.Common.Numbering
                 // alphanumeric part
                 else
                 {
-                    // With a negative step the digit part is never checked against
-                    // IntegerMinValue, so "B01" minus 2 gives "B-1" under a plain format.
+                    // With a negative step the digit part wraps below IntegerMinValue to
+                    // IntegerMaxValue and borrows one step from the letter part.
                     var replacement = IncrementStringAndNumbers(procesPart, -step);
                     ValueStr = reg.Replace(ValueStr, replacement, 1);
                 }
@@ -225,8 +225,9 @@ namespace Fenleno.ExtensionKit.VAF.Common.Numbering
         #region HELPERS
 
         /// <summary>
-        /// Steps the digit part of a code like "A99"; only an overflow past IntegerMaxValue carries
-        /// one letter step into the letter part, so with max 99 and min 0, "A99" plus 1 is "B00".
+        /// Steps the digit part of a code like "A99"; an overflow past IntegerMaxValue carries
+        /// one letter step into the letter part, so with max 99 and min 0, "A99" plus 1 is "B00",
+        /// and an underflow below IntegerMinValue borrows one letter step back.
         /// </summary>
         private string IncrementStringAndNumbers(string input, int step)
         {
@@ -249,6 +250,13 @@ namespace Fenleno.ExtensionKit.VAF.Common.Numbering
 
                     // increment alphabetical part
                     charPart = IncrementString(charPart, 1);
+                }
+                else if (numPart < this.IntegerMinValue)
+                {
+                    numPart = this.IntegerMaxValue;
+
+                    // decrement alphabetical part
+                    charPart = IncrementString(charPart, -1);
                 }
                 // Anything around the first letters-plus-digits run is dropped; only the letters
                 // and the re-formatted number are returned.
