@@ -35,7 +35,7 @@ namespace Fenleno.ExtensionKit.VAF.Common
                         continue;
                     // Recursion happens before the attribute check, so the children of marked
                     // properties are still validated.
-                    validationFindings.AddRange(Validate(p.GetValue(obj), depth = depth + 1));
+                    validationFindings.AddRange(Validate(p.GetValue(obj), depth + 1));
                     if (System.Attribute.GetCustomAttribute(p, typeof(OptionallyRequiredAttribute)) != null)
                         continue;
                     if (p.GetValue(obj) == null)
