@@ -294,7 +294,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.CalculatedProperties
             if (child == null)
                 return null;
 
-            if (ChildrenObjects == null || !ChildrenObjects.IsMatch(child))
+            if ((ChildrenObjects == null && this.Mode != Mode.SingleObject) || (ChildrenObjects != null && !ChildrenObjects.IsMatch(child)))
                 return null;
 
             // In SingleObject mode the changed object is its own parent, so the calculation is
