@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.VAF.Config.Common.Rules;
 
 namespace Fenleno.ExtensionKit.VAF.Config.Common.Modules
@@ -15,6 +16,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Modules
         /// <summary>
         /// Collection of rules to be used in module
         /// </summary>
+        [DataMember]
         public virtual IEnumerable<R> Rules { get; set; } = new List<R>();
     }
 }
