@@ -28,7 +28,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.PropertySetters
         /// CreatePropertyValue throw.
         /// </summary>
         [DataMember(Order = 1, Name = "Mode")]
-        [JsonConfEditor(DefaultValue = PropertySetterValueType.Value, Label = "Mode")]
+        [JsonConfEditor(DefaultValue = PropertySetterFromSourceMode.FromSource, Label = "Mode")]
         public virtual PropertySetterFromSourceMode Mode { get => _Mode; set => _Mode = value; }
 
         /// <summary>

@@ -24,11 +24,11 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters
         private MultiSelectLookupAndTextBehaviour multiSelectLookupBehaviour;
 
         /// <summary>
-        /// The editor default is a PropertySetterValueType member although the property is a
-        /// PropertySetterFromSourceMode.
+        /// The editor default is FromSource, the same mode that a configuration without a stored
+        /// Mode gets.
         /// </summary>
         [DataMember(Order = 1, Name = "Mode")]
-        [JsonConfEditor(Label = "Mode", DefaultValue = PropertySetterValueType.Value)]
+        [JsonConfEditor(Label = "Mode", DefaultValue = PropertySetterFromSourceMode.FromSource)]
         public virtual PropertySetterFromSourceMode Mode { get => this.mode; set => this.mode = value; }
 
         [DataMember(Order = 2, Name = "ValueType")]
