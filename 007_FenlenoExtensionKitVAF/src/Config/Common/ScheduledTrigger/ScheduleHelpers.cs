@@ -19,8 +19,8 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
 
 
         /// <summary>
-        /// Returns the earliest non-null last execution among the schedules, or null if there is
-        /// none. For example, 08:00 and 06:00 give 06:00.
+        /// Returns the most recent non-null last execution among the schedules, or null if there is
+        /// none. For example, 08:00 and 06:00 give 08:00.
         /// </summary>
         public static DateTime? LastExecution(this List<Schedule> schedule, DateTime now)
         {
@@ -37,7 +37,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
                     {
                         current = curr;
 
-                        if (current > last)
+                        if (current < last)
                             continue;
                     }
 
@@ -59,9 +59,9 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
         }
 
         /// <summary>
-        /// Only candidates not later than last are considered while last is non-null. Among those,
-        /// the latest is kept. For example, with last at 10:00 and candidates 09:00, 11:00 and
-        /// 09:30, the result is 09:30.
+        /// Only candidates not earlier than last are considered while last is non-null. Among those,
+        /// the earliest is kept. For example, with last at 10:00 and candidates 09:00, 11:00 and
+        /// 09:30, the result is 11:00.
         /// </summary>
         public static DateTime? NextExecution(this List<Schedule> schedule, DateTime now, DateTime? last)
         {
@@ -77,7 +77,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
                     {
                         current = curr;
 
-                        if (current > last)
+                        if (current < last)
                             continue;
                     }
 
@@ -85,7 +85,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
                     {
                         current = curr;
 
-                        if (current < next)
+                        if (current > next)
                             continue;
                     }
 
