@@ -210,6 +210,10 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common
 
                 foreach (var filter in FilterConditions)
                 {
+                    // A filter without search conditions never matches, as in IsVersionExactMatch.
+                    if (filter.SearchConditions == null)
+                        continue;
+
                     // A fresh builder per filter keeps one filter's conditions out of the next
                     // filter's search.
                     var extendedSearch = new MFSearchBuilder(vault);
