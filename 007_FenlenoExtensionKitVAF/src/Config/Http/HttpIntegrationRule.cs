@@ -14,7 +14,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Http
     /// </summary>
     public static class ResultCardinalityExtensions
     {
-        public static List<string> ApplyResultCardinality(this IEnumerable<string> its, ResultCardinality? propResultCardinality)
+        public static List<string> ApplyResultCardinality(this IEnumerable<string> its, global::Fenleno.ExtensionKit.VAF.Config.Common.ResultCardinality? propResultCardinality)
         {
             // A null sequence becomes an empty list, so callers always receive a list and never
             // null.
@@ -23,11 +23,11 @@ namespace Fenleno.ExtensionKit.VAF.Config.Http
             if (propResultCardinality.HasValue)
                 switch (propResultCardinality.Value)
                 {
-                    case ResultCardinality.Object:
+                    case global::Fenleno.ExtensionKit.VAF.Config.Common.ResultCardinality.Object:
                         // Object keeps only the first item, for example ["a","b"] becomes ["a"].
                         // An empty input stays empty instead of yielding [null].
                         return data.Any() ? new List<string> { data.FirstOrDefault() } : new List<string>();
-                    case ResultCardinality.Array:
+                    case global::Fenleno.ExtensionKit.VAF.Config.Common.ResultCardinality.Array:
                         return data;
                     // Unknown values and a null cardinality both return the whole list, the same
                     // as Array.
