@@ -167,7 +167,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Http.Parameters.Simple
             IsRequired = false, Hidden = true,
             ShowWhen = ".parent{ ._children{ .key == 'Type' && .value == 'Text' } && ._children{ .key == 'Mode' && .value == 'Dynamic' } && " +
             "._children{ .key == 'ValueType' && .value == 'Date' } }")]
-        public string DateValueFormat { get; set; } = "0";
+        public string DateValueFormat { get; set; }
 
         [DataMember(Order = 11, Name = "TimeValueFormat")]
         [JsonConfEditor(Label = "Time format", HelpText = "Time format",

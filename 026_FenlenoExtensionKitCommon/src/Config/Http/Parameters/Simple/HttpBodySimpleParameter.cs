@@ -43,7 +43,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Http.Parameters.Simple
         string _timestampFormat = "yyyy-MM-ddTHH:mm:sszzz";
         Common.ValueType _valueType;
         string _numericValueFormat;
-        string _dateValueFormat = "0";
+        string _dateValueFormat;
         string _timeValueFormat;
         string _timestampValueFormat;
 
