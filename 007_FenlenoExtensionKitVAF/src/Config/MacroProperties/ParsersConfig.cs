@@ -114,15 +114,18 @@ namespace Fenleno.ExtensionKit.VAF.Config.MacroProperties
                    EqualityComparer<ParserConfig>.Default.Equals(DatePart, other.DatePart) &&
                    EqualityComparer<ParserConfig>.Default.Equals(DateFormatParser, other.DateFormatParser) &&
                    EqualityComparer<ParserConfig>.Default.Equals(DateDiff, other.DateDiff) &&
+                   EqualityComparer<ParserConfig>.Default.Equals(DateAdd, other.DateAdd) &&
                    EqualityComparer<ParserConfig>.Default.Equals(TernaryOperator, other.TernaryOperator) &&
                    EqualityComparer<ParserConfig>.Default.Equals(FilterLookups, other.FilterLookups) &&
                    EqualityComparer<ParserConfig>.Default.Equals(FormatLookups, other.FormatLookups) &&
                    EqualityComparer<ParserConfig>.Default.Equals(Math, other.Math) &&
+                   EqualityComparer<ParserConfig>.Default.Equals(TextTransform, other.TextTransform) &&
+                   EqualityComparer<ParserConfig>.Default.Equals(Regex, other.Regex) &&
                    EqualityComparer<TranslateParserConfig>.Default.Equals(Translate, other.Translate);
         }
 
         /// <summary>
-        /// Hashes the same members that Equals compares, so equal configurations always get equal
+        /// Hashes a subset of the members that Equals compares, so equal configurations always get equal
         /// hashes. These properties are settable, so an instance changed after it was added to a
         /// hash set or used as a dictionary key can no longer be found.
         /// </summary>
