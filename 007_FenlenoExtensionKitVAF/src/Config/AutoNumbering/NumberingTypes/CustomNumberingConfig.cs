@@ -107,10 +107,10 @@ namespace Fenleno.ExtensionKit.Common.Config.AutoNumbering.NumberingTypes
 
             // The first matched part decides how all parts are sorted: numerically, as characters
             // of the charset, or by character part and then digit part. If it fits none of these,
-            // the search order is kept. int.Parse throws if any later part is not an integer.
+            // the search order is kept. Later parts that are not integers are left out.
             if (int.TryParse(val, out int n))
             {
-                digits = digits.Select(v => int.Parse(v))
+                digits = digits.Where(v => int.TryParse(v, out _)).Select(v => int.Parse(v))
                                .OrderByDescending(v => v)
                                .Select(v => v.ToString())
                                .ToList();
@@ -126,9 +126,9 @@ namespace Fenleno.ExtensionKit.Common.Config.AutoNumbering.NumberingTypes
                                .ThenByDescending(CustomNumbering.TryGetDigitPart).ToList();
             }
 
-            // The largest part replaces every match in the first found value, so the rest of that
-            // value serves as the template.
-            string newVal = digits.FirstOrDefault() != null ? regex.Replace(max.First(), digits.First()) : null;
+            // The largest part replaces the first match in the first found value, so the rest of
+            // that value serves as the template.
+            string newVal = digits.FirstOrDefault() != null ? regex.Replace(max.First(), digits.First(), 1) : null;
 
             if (string.IsNullOrWhiteSpace(newVal))
             {

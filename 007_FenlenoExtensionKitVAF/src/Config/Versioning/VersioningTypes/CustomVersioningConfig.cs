@@ -146,7 +146,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Versioning.VersioningTypes
                 // "10" sort as numbers so "10" wins, where plain string ordering would pick "9".
                 if (int.TryParse(first, out _))
                 {
-                    loc = loc.Select(v => int.Parse(v)).OrderByDescending(v => v).Select(v => v.ToString()).ToList();
+                    loc = loc.Where(v => int.TryParse(v, out _)).Select(v => int.Parse(v)).OrderByDescending(v => v).Select(v => v.ToString()).ToList();
                 }
                 else if (CustomNumbering.IsValidString(first, CustomNumbering.Charset, out _))
                 {
@@ -166,7 +166,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Versioning.VersioningTypes
             string match = loc.FirstOrDefault();
             // The largest part is substituted into the first search result, so text outside the
             // matched part comes from that object, not from the object holding the largest value.
-            string retVal = match == null ? null : regex.Replace(cond.First(), match);
+            string retVal = match == null ? null : regex.Replace(cond.First(), match, 1);
 
             if (!string.IsNullOrWhiteSpace(retVal))
             {

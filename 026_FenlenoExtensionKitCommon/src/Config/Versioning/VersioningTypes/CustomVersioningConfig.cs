@@ -115,8 +115,8 @@ namespace Fenleno.ExtensionKit.Common.Config.Versioning.VersioningTypes
             // digit part.
             if (int.TryParse(valStr, out var valInt)) // Numbers
             {
-                // int.Parse throws if any other extracted part is not an integer.
-                ret = ret.Select(v => int.Parse(v)).OrderByDescending(v => v).Select(v => v.ToString()).ToList();
+                // Other extracted parts that are not integers are left out.
+                ret = ret.Where(v => int.TryParse(v, out _)).Select(v => int.Parse(v)).OrderByDescending(v => v).Select(v => v.ToString()).ToList();
             }
             else if (CustomNumbering.IsValidString(valStr, CustomNumbering.Charset, out var valSet))
             {
@@ -133,7 +133,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Versioning.VersioningTypes
 
             // Puts the largest part into the first found value as a template, e.g. template "V-3"
             // with regex "\d+" and largest part "7" gives "V-7".
-            var val = valKey != null ? regex.Replace(vals.First(), valKey) : null;
+            var val = valKey != null ? regex.Replace(vals.First(), valKey, 1) : null;
 
             if (!string.IsNullOrWhiteSpace(val))
             {
