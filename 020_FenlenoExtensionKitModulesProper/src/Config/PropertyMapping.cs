@@ -24,7 +24,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyOperations.Config
         /// </summary>
         [DataMember(Order = 2, Name = "Value")]
         [JsonConfEditor(Label="Property Value", HelpText = "Property value to set on target. Placeholders in dynamic expression will be resolved against source object.")]
-        [ValueSetter(IsRequired = true, PropertyDefReferencePath = ".parent._children{.key == 'Property' }",
+        [ValueSetter(IsRequired = true, PropertyDefReferencePath = ".parent._children{.key == 'Target' }",
             Options = "{ \"childOptions\":{ \"environment\": \"objectCreator_DefaultAndRules\" } }",
             AllowedModes = new[]
             {

@@ -45,9 +45,8 @@ namespace Fenleno.ExtensionKit.VAF.Config.CopyProperties
         private TypedValueSetter PropertyValue_Value = default(TypedValueSetter);
 
         /// <summary>
-        /// PropertyDefReferencePath points at the sibling 'Property' key, while this class
-        /// serializes its target as 'Target'; the editor looks the property definition up through
-        /// that path.
+        /// PropertyDefReferencePath points at the sibling 'Target' key, under which this class
+        /// serializes its target; the editor looks the property definition up through that path.
         /// </summary>
         [DataMember(Order = 2, Name = "Value")]
         [JsonConfEditor(
@@ -57,7 +56,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.CopyProperties
         [ValueSetter(
             AllowedModes = new TypedValueSettingMode[] { TypedValueSettingMode.MetadataCardPropertyValue, TypedValueSettingMode.Overridden, TypedValueSettingMode.AssociatedProperty },
             IsRequired = true,
-            PropertyDefReferencePath = ".parent._children{.key == 'Property' }",
+            PropertyDefReferencePath = ".parent._children{.key == 'Target' }",
             Options = "{ \"childOptions\":{ \"environment\": \"objectCreator_DefaultAndRules\" } }"
         )]
         public override TypedValueSetter Value

@@ -46,7 +46,7 @@ namespace Fenleno.ExtensionKit.VAF.CopyProperties.Config
         /// </summary>
         [DataMember(Order = 2, Name = "Value")]
         [JsonConfEditor(Label = "Property Value", HelpText = "Property value to set on target. Placeholders in dynamic expression will be resolved against source object.")]
-        [ValueSetter(IsRequired = true, AllowedModes = new[] { TypedValueSettingMode.DynamicExpression, TypedValueSettingMode.StaticExpression, TypedValueSettingMode.StaticValue }, PropertyDefReferencePath = ".parent._children{.key == 'Property' }", Options = "{ \"childOptions\":{ \"environment\": \"objectCreator_DefaultAndRules\" } }")]
+        [ValueSetter(IsRequired = true, AllowedModes = new[] { TypedValueSettingMode.DynamicExpression, TypedValueSettingMode.StaticExpression, TypedValueSettingMode.StaticValue }, PropertyDefReferencePath = ".parent._children{.key == 'Target' }", Options = "{ \"childOptions\":{ \"environment\": \"objectCreator_DefaultAndRules\" } }")]
         public override TypedValueSetter Value
         {
             get { return setter; }
