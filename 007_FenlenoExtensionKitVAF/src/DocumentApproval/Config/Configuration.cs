@@ -53,9 +53,8 @@ namespace Fenleno.ExtensionKit.VAF.DocumentApproval.Config
             actions.AddRange(Actions?.AddWatermark ?? new StateActions.AddWatermarkStateActionConfig[0]);
             actions.AddRange(Actions?.AddSignature ?? new StateActions.AddSignatureStateActionConfig[0]);
             actions.AddRange(Actions?.RemoveWatermarkAndSignature ?? new StateActions.RemoveWatermarkAndSignatureStateActionConfig[0]);
-            // The null-conditional stops at CreateNewVersion, so a null CreateNewVersion throws
-            // here instead of falling back to the empty array.
-            actions.AddRange(Actions?.CreateNewVersion.States ?? new StateActions.NewVersionStateActionConfig[0]);
+            // A null CreateNewVersion also falls back to the empty array.
+            actions.AddRange(Actions?.CreateNewVersion?.States ?? new StateActions.NewVersionStateActionConfig[0]);
 
             return actions;
         }
