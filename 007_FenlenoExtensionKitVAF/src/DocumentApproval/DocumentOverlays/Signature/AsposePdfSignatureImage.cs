@@ -99,6 +99,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Signa
 
         private XImage AddImageToPageResources(Page page)
         {
+            if (Image.CanSeek)
+            {
+                Image.Position = 0;
+            }
+
             page.Resources.Images.Add(Image);
             // This GSave is paired with the GRestore in DrawImageToPage, so the matrix change
             // stays limited to this image.
