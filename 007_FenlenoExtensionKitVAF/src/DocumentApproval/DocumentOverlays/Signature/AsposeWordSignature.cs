@@ -114,12 +114,12 @@ namespace Fenleno.ExtensionKit.VAF.DocumentApproval.DocumentOverlays.Signature
                 InsertAtPageLocation(doc, doc.GetPageInfo(i), builder);
 
                 i++;
-                // After page 0 (first-page header), odd indexes use the primary header and even
-                // indexes the even header. For example, i=1 goes to HeaderPrimary and i=2 goes to
-                // HeaderEven, so each shape is placed in a header that Word repeats on pages of
-                // that kind.
-                builder.MoveToHeaderFooter(i % 2 == 0 ? HeaderFooterType.HeaderEven : HeaderFooterType.HeaderPrimary);
-            } while (builder.CurrentNode != null && i < doc.PageCount);
+                // After page 0 (first-page header), odd indexes (even page numbers) use the even
+                // header and even indexes the primary header. For example, i=1 goes to HeaderEven
+                // and i=2 goes to HeaderPrimary, so each shape is placed in a header that Word
+                // repeats on pages of that kind.
+                builder.MoveToHeaderFooter(i % 2 != 0 ? HeaderFooterType.HeaderEven : HeaderFooterType.HeaderPrimary);
+            } while (builder.CurrentNode != null && i < doc.PageCount && i < 3);
         }
 
         /// <summary>
