@@ -99,8 +99,9 @@ namespace Fenleno.ExtensionKit.VAF.DocumentApproval.DocumentOverlays.Signature
         protected override void InsertAtPageLocation(Document doc, PageInfo pageInfo, DocumentBuilder builder)
         {
             // The stream is read once here to measure the image and read again by InsertImage.
-            // Whether the second read sees the data depends on the stream's position after
-            // Image.FromStream. The same stream is also reused for every page in the loop.
+            // It is rewound before each read, so both reads see the whole image on every page
+            // of the loop that reuses the same stream.
+            Image.Position = 0;
             var (width, height) = DocumentHelpers.GetImageSize(System.Drawing.Image.FromStream(Image), MaxWidth, MaxHeight);
 
             // Width and height are already capped by MaxWidth and MaxHeight, so the anchor maths
@@ -111,6 +112,7 @@ namespace Fenleno.ExtensionKit.VAF.DocumentApproval.DocumentOverlays.Signature
 
             // X is measured from the left margin and Y from the page edge, so the horizontal
             // result includes the margin width on top of GetRectPosition's page-based value.
+            Image.Position = 0;
             builder.InsertImage(Image, RelativeHorizontalPosition.LeftMargin, x,
                 RelativeVerticalPosition.Page, y, width, height, WrapType.None);
         }
