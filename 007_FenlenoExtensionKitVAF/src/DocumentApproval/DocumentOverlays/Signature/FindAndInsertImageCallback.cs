@@ -91,6 +91,8 @@ namespace Fenleno.ExtensionKit.VAF.DocumentApproval.DocumentOverlays.Signature
             // Move cursor to the last node of the matched text
             builder.MoveTo(node);
             // Insert image
+            if (Image.CanSeek)
+                Image.Position = 0;
             builder.InsertImage(Image, RelativeHorizontalPosition.Column, 0, RelativeVerticalPosition.Paragraph, 0, Width, Height, WrapType.None);
 
             // The runs are removed after the image is placed, because the builder is positioned at
