@@ -65,8 +65,9 @@ namespace Fenleno.ExtensionKit.VAF.DocumentApproval.Factories.Signature
                     if (signature != null)
                         signatures.Add(signature);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Serilog.Log.Warning(ex, "Signature could not be created and was skipped.");
                 }
             }
 
