@@ -63,7 +63,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers
             // Four corners in order: lower-left, upper-left, upper-right, lower-right. For a
             // rectangle (10,20)-(50,30) that gives 10,20, 10,30, 50,30, 50,20.
             lineInfo.VerticeCoordinate = new float[] { (float)fragment.Rectangle.LLX, (float)fragment.Rectangle.LLY, (float)fragment.Rectangle.LLX, (float)fragment.Rectangle.URY, (float)fragment.Rectangle.URX, (float)fragment.Rectangle.URY, (float)fragment.Rectangle.URX, (float)fragment.Rectangle.LLY };
-            pdfContentEditor.CreatePolygon(lineInfo, 0, new System.Drawing.Rectangle(0, 0, 0, 0), null);
+            pdfContentEditor.CreatePolygon(lineInfo, fragment.Page.Number, new System.Drawing.Rectangle(0, 0, 0, 0), null);
             pdfContentEditor.Save(outputFile);
         }
 

@@ -55,7 +55,7 @@ namespace Fenleno.ExtensionKit.VAF.DocumentApproval.Helpers
             // the fragment rectangle in one direction.
             li.VerticeCoordinate = new float[] { (float)fragment.Rectangle.LLX, (float)fragment.Rectangle.LLY, (float)fragment.Rectangle.LLX, (float)fragment.Rectangle.URY, (float)fragment.Rectangle.URX, (float)fragment.Rectangle.URY, (float)fragment.Rectangle.URX, (float)fragment.Rectangle.LLY};
             li.Visibility = true;
-            pdfContentEditor.CreatePolygon(li,0,new System.Drawing.Rectangle(0,0,0,0), null);
+            pdfContentEditor.CreatePolygon(li,fragment.Page.Number,new System.Drawing.Rectangle(0,0,0,0), null);
             pdfContentEditor.Save(outputFile);
         }
 
