@@ -58,8 +58,10 @@ namespace Fenleno.ExtensionKit.VAF.DocumentApproval.Helpers
             double? maxHeight)
         {
             // The ratio is computed from pixel size but applied to point size, so the limits are
-            // measured against pixels.
-            var ratio = GetImageRatio(image.PixelWidth, image.PixelHeight, maxWidth, maxHeight);
+            // converted from points to pixels first.
+            var ratio = GetImageRatio(image.PixelWidth, image.PixelHeight,
+                maxWidth * image.PixelWidth / image.PointWidth,
+                maxHeight * image.PixelHeight / image.PointHeight);
 
             return ((float)(ratio * image.PointWidth), (float)(ratio * image.PointHeight));
         }

@@ -36,16 +36,16 @@ namespace Fenleno.ExtensionKit.VAF.DocumentApproval.Models
         }
 
         /// <summary>
-        /// Uses one scale factor for both axes so the aspect ratio is kept. With a 200-pixel-wide
+        /// Uses one scale factor for both axes so the aspect ratio is kept. With a 200-point-wide
         /// image and MaxWidth 100, the factor is 0.5 and the point size is halved. With neither
-        /// limit, the point size is unchanged, and a limit above the pixel size enlarges the image.
+        /// limit, the point size is unchanged, and a limit above the point size enlarges the image.
         /// </summary>
         private static XSize CalculateImageSize(XImage image, double? maxWidth = null, double? maxHeight = null)
         {
             var width = 1.0;
             var height = 1.0;
-            if (maxWidth.HasValue) width = (double)maxWidth.Value / image.PixelWidth;
-            if (maxHeight.HasValue) height = (double)maxHeight.Value / image.PixelHeight;
+            if (maxWidth.HasValue) width = (double)maxWidth.Value / image.PointWidth;
+            if (maxHeight.HasValue) height = (double)maxHeight.Value / image.PointHeight;
             var ratio = Math.Min(width, height); // max allowed ratio
             return new XSize(ratio * image.PointWidth, ratio * image.PointHeight);
         }
