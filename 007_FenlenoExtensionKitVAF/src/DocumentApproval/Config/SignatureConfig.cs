@@ -1,7 +1,7 @@
 using MFiles.VAF.Configuration;
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.VAF.DocumentApproval;
-using Fenleno.ExtensionKit.VAF.DocumentApproval.Helpers.PdfHelpers;
+using static Fenleno.ExtensionKit.VAF.DocumentApproval.Helpers.PdfHelpers;
 
 namespace Fenleno.ExtensionKit.VAF.DocumentApproval.Config
 {

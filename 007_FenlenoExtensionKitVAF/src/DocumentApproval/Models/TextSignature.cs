@@ -4,7 +4,7 @@ using PdfSharp.Pdf;
 using System.Drawing;
 using System.Security.Policy;
 using Fenleno.ExtensionKit.VAF.DocumentApproval.Helpers;
-using Fenleno.ExtensionKit.VAF.DocumentApproval.Helpers.PdfHelpers;
+using static Fenleno.ExtensionKit.VAF.DocumentApproval.Helpers.PdfHelpers;
 
 namespace Fenleno.ExtensionKit.VAF.DocumentApproval.Models
 {

@@ -2,7 +2,7 @@ using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using System;
 using System.Drawing;
-using Fenleno.ExtensionKit.VAF.DocumentApproval.Helpers.PdfHelpers;
+using static Fenleno.ExtensionKit.VAF.DocumentApproval.Helpers.PdfHelpers;
 using XSolidBrush = PdfSharp.Drawing.XSolidBrush;
 
 namespace Fenleno.ExtensionKit.VAF.DocumentApproval.Models
