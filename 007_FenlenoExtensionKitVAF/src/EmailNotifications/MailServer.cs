@@ -85,6 +85,11 @@ namespace Fenleno.ExtensionKit.VAF.EmailNotifications
 
             using (var smtp = new SmtpClient())
             {
+                if (!String.IsNullOrWhiteSpace(this.LocalDomain))
+                {
+                    smtp.LocalDomain = this.LocalDomain;
+                }
+
                 // Any Security value not listed here leaves the client unconnected, so the
                 // following Send fails.
                 switch (this.Security)
@@ -93,7 +98,7 @@ namespace Fenleno.ExtensionKit.VAF.EmailNotifications
                         smtp.Connect(this.Host, this.Port, MailKit.Security.SecureSocketOptions.Auto);
                         break;
                     case Security.TLS: // use StartTLS
-                        smtp.Connect(this.Host, this.Port, MailKit.Security.SecureSocketOptions.StartTlsWhenAvailable);
+                        smtp.Connect(this.Host, this.Port, MailKit.Security.SecureSocketOptions.StartTls);
                         break;
                     case Security.SSL: // use root SSL
                         smtp.Connect(this.Host, this.Port, MailKit.Security.SecureSocketOptions.SslOnConnect);
@@ -101,11 +106,6 @@ namespace Fenleno.ExtensionKit.VAF.EmailNotifications
                     case Security.None: 
                         smtp.Connect(this.Host, this.Port, MailKit.Security.SecureSocketOptions.None);
                         break;
-                }
-
-                if (!String.IsNullOrWhiteSpace(this.LocalDomain))
-                {
-                    smtp.LocalDomain = this.LocalDomain;
                 }
 
                 // Authentication runs only when both user name and password are set; otherwise the
