@@ -307,10 +307,10 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedAssignments
                     completionObjects = new List<ObjVerEx>();
                 }
 
-                // Keyed by the first non-null user lookup on each completion; ToDictionary throws
-                // if two completions share a user or if more than one completion has no user (both
-                // give a null key), and that exception is wrapped by the catch below.
-                var userSubStructure = completionObjects.ToDictionary(o =>
+                // Keyed by the first non-null user lookup on each completion. When several
+                // completions share a user only the first is kept, and those without a user are
+                // skipped.
+                var userSubStructure = completionObjects.GroupBy(o =>
                 {
                     if (o is null)
                         return (int?)null;
@@ -319,7 +319,7 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedAssignments
                         return (int?)null;
                     var ls = user.Cast<Lookup>();
                     return ls.Where(l => l != null).Select(l => l.Item).FirstOrDefault();
-                });
+                }).Where(g => g.Key != null).ToDictionary(g => g.Key, g => g.First());
 
                 // The identifier is written only when the Identifier property resolves and a
                 // filter matched, which means Selected mode.

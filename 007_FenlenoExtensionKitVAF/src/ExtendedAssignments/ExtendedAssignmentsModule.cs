@@ -62,7 +62,7 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedAssignments
                 // The vault-structure property takes precedence. The filter's source completion
                 // property is only a fallback when the structure leaves it unset.
                 var referenceProperty = Config?.VaultStructure?.AssignmentCompletionPropDef;
-                if (referenceProperty is null)
+                if (referenceProperty is null || referenceProperty.IsEmpty)
                     referenceProperty = filter?.Source?.CompletionPropertyDef;
 
                 if (referenceProperty is null || referenceProperty.IsEmpty || !referenceProperty.IsResolved)
@@ -180,10 +180,9 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedAssignments
             // resolve are still counted against their user.
             var objects = assignment?.GetDirectReferences(referenceProp, latestVersion: false, brokenReferences: true) ?? new List<MFiles.VAF.Common.ObjVerEx>();
 
-            // Each linked completion is keyed by the first user in its user property. ToDictionary
-            // throws if two completions share a user or one has no user, and that failure aborts
-            // the whole sync.
-            var objectsByUser = objects.ToDictionary(o => o?.GetLookups(userProp)?.Cast<Lookup>().Where(l => l != null).Select(l => l.Item).FirstOrDefault());
+            // Each linked completion is keyed by the first user in its user property. When several
+            // completions share a user only the first is kept, and those without a user are skipped.
+            var objectsByUser = objects.GroupBy(o => o?.GetLookups(userProp)?.Cast<Lookup>().Where(l => l != null).Select(l => l.Item).FirstOrDefault()).Where(g => g.Key != null).ToDictionary(g => g.Key, g => g.First());
 
                 string completionsIdentifier = null;
                 // An identifier is stamped only when the vault structure resolves an identifier
