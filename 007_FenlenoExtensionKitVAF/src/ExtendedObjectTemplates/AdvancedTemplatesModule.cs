@@ -90,7 +90,7 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedObjectTemplates
                     {
                         // Evaluated inside the retry so every attempt re-reads the template flag.
                         bool isTemplate = IsTemplateObject(source);
-                        if (isTemplate && rule != null && rule.ObjectMatches(source))
+                        if (!isTemplate && rule != null && rule.ObjectMatches(source))
                         {
                             // The clone work is queued through the extension method, passing rule
                             // name, object and -1, instead of calling ExecuteMatchedRule directly.
@@ -190,7 +190,7 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedObjectTemplates
             overrideProperties = overrideProperties?.ToList() ?? new List<int>();
             // Direct references come from the template's own properties. Indirect ones come from a
             // search limited by searchTimeoutInSeconds, and a null template gives an empty list.
-            List<ObjVerEx> linkedRefs = (direct ? template.GetDirectReferences() : template?.GetIndirectReferences(null, null, null, searchTimeoutInSeconds))?
+            List<ObjVerEx> linkedRefs = (direct ? template?.GetDirectReferences() : template?.GetIndirectReferences(null, null, null, searchTimeoutInSeconds))?
                 // Sort out the template itself and references not matching any class from the rule.
                 .Where(r => r.UniqueObjectID() != template.UniqueObjectID() && (classesFilter ?? new int[0]).Any(c => c == r?.Class))
                 .ToList() ?? new List<ObjVerEx>();
