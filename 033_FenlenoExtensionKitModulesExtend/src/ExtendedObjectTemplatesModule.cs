@@ -202,7 +202,7 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates
             var overrideProps = overrideProperties?.ToList() ?? new List<int>();
 
             // Get references.
-            var refs = (direct ? template.GetDirectReferences(null, null, null, true) : template?.GetIndirectReferences(null, null, null, searchTimeoutInSeconds))
+            var refs = (direct ? template?.GetDirectReferences(null, null, null, true) : template?.GetIndirectReferences(null, null, null, searchTimeoutInSeconds))
                 ?.Where(r => r.TryGetObjIDString() != template.TryGetObjIDString() && classesFilter.Any(c => c == r?.Class))
                 ?.ToList() ?? new List<ObjVerEx>();
 

@@ -227,7 +227,7 @@ public class ExtendedObjectTemplatesModule : BaseModule<Config.ExtendedObjectTem
             overrideProperties?.ToList() ?? new List<int>();
 
         var allRefs = (direct
-                ? template.GetDirectReferences(null, null, null, true)
+                ? template?.GetDirectReferences(null, null, null, true)
                 : template?.GetIndirectReferences(null, null, null, searchTimeoutInSeconds))
             ?.Where(r => r.UniqueObjectID() != template.UniqueObjectID() && intClassesFilter.Any(c => c == r?.Class))
             ?.ToList() ?? new List<ObjVerEx>();
