@@ -22,7 +22,7 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.DataConverters.Word
             if (defaultParagraphStyle != null && 
                 paragraph != null && 
                 paragraph.ParagraphFormat != null &&
-                paragraph.ParagraphFormat.Style == null)
+                (paragraph.ParagraphFormat.Style == null || paragraph.ParagraphFormat.StyleIdentifier == StyleIdentifier.Normal))
                 paragraph.ParagraphFormat.Style = defaultParagraphStyle;
         }
 

@@ -23,7 +23,7 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedReporting.DataConverters.Word
         {
             if (defaultParagraphStyle is not null && paragraph?.ParagraphFormat is not null)
             {
-                if (paragraph.ParagraphFormat?.Style is null)
+                if (paragraph.ParagraphFormat?.Style is null || paragraph.ParagraphFormat.StyleIdentifier == StyleIdentifier.Normal)
                 {
                     paragraph.ParagraphFormat.Style = defaultParagraphStyle;
                 }
