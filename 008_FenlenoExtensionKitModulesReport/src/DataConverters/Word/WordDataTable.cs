@@ -155,21 +155,14 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.DataConverters.Word
                     rowNumberCell.FirstParagraph?.AppendChild(new Aspose.Words.Run(doc, "#"));
                     tblRow?.AppendChild(rowNumberCell);
                 }
-                // A column with no name or no entry in ColumnSettings ends the header loop, so
-                // every later column gets no header cell and the header row can be shorter than
-                // the data rows.
+                // A column with no name or no entry in ColumnSettings gets an empty header cell,
+                // so the header row stays as long as the data rows.
                 foreach (DataColumn column in ((DataTable)data).Columns)
                 {
-                    if (column?.ColumnName == null)
+                    ColumnSettings colSettings = null;
+                    if (column?.ColumnName != null)
                     {
-                        break;
-                    }
-
-                    ColumnSettings colSettings = data?.ColumnSettings?[column.ColumnName];
-
-                    if (colSettings == null)
-                    {
-                        break;
+                        data?.ColumnSettings?.TryGetValue(column.ColumnName, out colSettings);
                     }
 
                     // Create a new empty cell
@@ -177,9 +170,9 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.DataConverters.Word
                     // Add a paragraph to put text in
                     tblCell.AppendChild(new Paragraph(doc));
 
-                    var cellText = colSettings.ShowName ? column.ColumnName : string.Empty;
+                    var cellText = colSettings?.ShowName == true ? column.ColumnName : string.Empty;
                     Run run = new Run(doc, cellText);
-                    if (!(run.Font is null))
+                    if (!(run.Font is null) && colSettings != null)
                     {
                         run.Font.Bold = colSettings.NameBold;
                     }

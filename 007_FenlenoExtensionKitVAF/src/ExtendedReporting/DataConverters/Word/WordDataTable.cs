@@ -137,20 +137,18 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedReporting.DataConverters.Word
             }
             foreach (DataColumn column in data.Columns)
             {
-                // Returning here stops the header at the first unnamed or unconfigured column, so
-                // later header cells are not built.
-                if (column?.ColumnName == null)
-                    return;
-                ColumnSettings columnSettings = data?.ColumnSettings?[column.ColumnName];
-                if (columnSettings == null)
-                    return;
+                // Unnamed or unconfigured columns get an empty header cell, so later header cells
+                // stay aligned with the data.
+                ColumnSettings columnSettings = null;
+                if (column?.ColumnName != null)
+                    data?.ColumnSettings?.TryGetValue(column.ColumnName, out columnSettings);
                 cell = new Cell(doc);
                 cell.AppendChild(new Paragraph(doc));
                 // ShowName false leaves the cell empty rather than skipping it, which keeps the
                 // columns aligned.
-                string str = (columnSettings.ShowName ? column.ColumnName : null) ?? string.Empty;
+                string str = (columnSettings?.ShowName == true ? column.ColumnName : null) ?? string.Empty;
                 Run run = new Run(doc, str);
-                if (run.Font != null)
+                if (run.Font != null && columnSettings != null)
                     run.Font.Bold = columnSettings.NameBold;
                 Paragraph firstParagraph = cell.FirstParagraph;
                 firstParagraph?.AppendChild(run);
