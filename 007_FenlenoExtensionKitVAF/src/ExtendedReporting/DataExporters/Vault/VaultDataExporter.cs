@@ -60,6 +60,8 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedReporting.DataExporters.Vault
             // checked-out version.
             var objForModification = vault.ObjectOperations.CheckOut(@object.ObjVer.ObjID);
             var objForModificationObj = new ObjVerEx(vault, objForModification);
+            try
+            {
             // A null file list becomes an empty list so the factory never receives null.
             var objectFiles = objForModificationObj.Vault?.ObjectFileOperations?.GetFilesForModificationInEventHandler(objForModificationObj.ObjVer)?.Cast<ObjectFile>().ToList();
 
@@ -76,8 +78,14 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedReporting.DataExporters.Vault
             if(fileModifier != null)
                 fileModifier.Modify();
 
-            // If Modify throws, this line is never reached and the object is left checked out.
+            // If Modify throws, the checkout is undone and the exception is passed on.
             vault.ObjectOperations.CheckIn(objForModificationObj.ObjVer);
+            }
+            catch
+            {
+                vault.ObjectOperations.UndoCheckout(objForModificationObj.ObjVer);
+                throw;
+            }
 
 
             Log.Verbose("Updated files on object {Obj}.", objForModificationObj.UniqueObjectID());
