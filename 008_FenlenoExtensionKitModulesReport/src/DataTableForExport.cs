@@ -11,7 +11,20 @@ public class DataTableForExport : DataTable
 	public DataTableForExport() : base() { }
 	public DataTableForExport(string tableName) : base(tableName) { }
 	public DataTableForExport(string tableName, string tableNamespace) : base(tableName, tableNamespace) { }
-	protected DataTableForExport(SerializationInfo serializationInfo, StreamingContext streamingContext) : base(serializationInfo, streamingContext) { }
+	protected DataTableForExport(SerializationInfo serializationInfo, StreamingContext streamingContext) : base(serializationInfo, streamingContext)
+	{
+		foreach (SerializationEntry entry in serializationInfo)
+		{
+			if (entry.Name == "ColumnSettings")
+				ColumnSettings = (Dictionary<string, ColumnSettings>)entry.Value;
+		}
+	}
+
+	public override void GetObjectData(SerializationInfo info, StreamingContext context)
+	{
+		base.GetObjectData(info, context);
+		info.AddValue("ColumnSettings", ColumnSettings, typeof(Dictionary<string, ColumnSettings>));
+	}
 
 
 	/// <summary>

@@ -4,6 +4,7 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedReporting
     /// Display options for one exported column: a style name, whether to show the column name, and
     /// whether to bold it.
     /// </summary>
+    [System.Serializable]
     public class ColumnSettings
     {
         private string _style;

@@ -29,6 +29,21 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedReporting
         /// <summary>
         /// Needed so the table can be rebuilt by binary deserialization.
         /// </summary>
-        protected DataTableForExport(SerializationInfo serializationInfo, StreamingContext streamingContext) : base(serializationInfo, streamingContext) { }
+        protected DataTableForExport(SerializationInfo serializationInfo, StreamingContext streamingContext) : base(serializationInfo, streamingContext)
+        {
+            foreach (SerializationEntry entry in serializationInfo)
+            {
+                if (entry.Name == "ColumnSettings")
+                {
+                    _columnSettings = (Dictionary<string, ColumnSettings>)entry.Value;
+                }
+            }
+        }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("ColumnSettings", _columnSettings, typeof(Dictionary<string, ColumnSettings>));
+        }
     }
 }

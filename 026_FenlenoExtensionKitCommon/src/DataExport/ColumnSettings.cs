@@ -3,6 +3,7 @@ namespace Fenleno.ExtensionKit.Common.DataExport
     /// <summary>
     /// Formatting for one export column, keyed by column name in DataTableForExport.ColumnSettings.
     /// </summary>
+    [System.Serializable]
     public class ColumnSettings
     {
         private string style;

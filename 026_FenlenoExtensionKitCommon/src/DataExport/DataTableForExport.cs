@@ -6,9 +6,8 @@ using System.Runtime.Serialization;
 namespace Fenleno.ExtensionKit.Common.DataExport
 {
     /// <summary>
-    /// Serializable plus the protected serialization constructor below let this table round-trip
-    /// through binary serialization like its DataTable base; the ColumnSettings dictionary is not
-    /// written by any shown serialization code.
+    /// Serializable plus the protected serialization constructor and GetObjectData below let this
+    /// table, with its ColumnSettings dictionary, round-trip through binary serialization.
     /// </summary>
     [Serializable]
     public class DataTableForExport : DataTable
@@ -70,6 +69,19 @@ namespace Fenleno.ExtensionKit.Common.DataExport
         //     The System.Runtime.Serialization.StreamingContext for the System.Data.DataTable.
         protected DataTableForExport(SerializationInfo serializationInfo, StreamingContext streamingContext) : base(serializationInfo, streamingContext)
         {
+            foreach (SerializationEntry entry in serializationInfo)
+            {
+                if (entry.Name == "ColumnSettings")
+                {
+                    _columnSettings = (Dictionary<string, ColumnSettings>)entry.Value;
+                }
+            }
+        }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("ColumnSettings", _columnSettings, typeof(Dictionary<string, ColumnSettings>));
         }
     }
 }
