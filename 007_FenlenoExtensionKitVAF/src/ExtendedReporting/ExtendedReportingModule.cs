@@ -39,7 +39,14 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedReporting
                 if (_server == null && Config?.MailServer != null)
                 {
                     Log.Verbose("Initializing e-mail server.");
-                    _server = new OutgoingMailServer(Config.MailServer);
+                    try
+                    {
+                        _server = new OutgoingMailServer(Config.MailServer);
+                    }
+                    catch (Exception e)
+                    {
+                        Log.Warning(e, "Invalid e-mail server configuration.");
+                    }
                 }
 
                 return _server;
