@@ -38,7 +38,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Transformations
             // Transform the collection into a list of strings.
 
             IEnumerable<string> tokens = root?.SelectNodes(XPathExpression, nsManager)?
-                .Cast<XmlNode>().Select(i => i?.InnerXml);
+                .Cast<XmlNode>().Select(i => i?.InnerText);
 
             // A missing root or a null selection becomes an empty list so callers never get null.
             if (tokens == null)

@@ -60,7 +60,7 @@ namespace Fenleno.ExtensionKit.VAF.HttpIntegration.Transformations
             XmlNodeList res = doc.DocumentElement.SelectNodes(XPathExpression);
             IEnumerable<string> resList;
             if (res != null)
-                resList = (res?.Cast<XmlNode>().Select(i => i.InnerXml));
+                resList = (res?.Cast<XmlNode>().Select(i => i.InnerText));
             else
                 resList = null;
 
