@@ -133,7 +133,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
         private static string ConstructUrl(string baseUrl, IEnumerable<KeyValuePair<string, string>> queryParams)
         {
             var queryParamsList = queryParams?.ToList() ?? new List<KeyValuePair<string, string>>();
-            var queryParamsStringParts = queryParamsList.Select(param => $"{Uri.EscapeUriString(param.Key ?? string.Empty)}={Uri.EscapeUriString(param.Value ?? string.Empty)}");
+            var queryParamsStringParts = queryParamsList.Select(param => $"{Uri.EscapeDataString(param.Key ?? string.Empty)}={Uri.EscapeDataString(param.Value ?? string.Empty)}");
             // With no parameters, no "?" is added at all.
             var queryParamsString = queryParamsList.Any() ? $"?{string.Join("&", queryParamsStringParts)}" : string.Empty;
 

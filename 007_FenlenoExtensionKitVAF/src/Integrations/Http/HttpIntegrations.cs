@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
+using System.Text;
 using MFilesAPI;
 using Fenleno.ExtensionKit.VAF.Integrations.Http.Config;
 using Fenleno.ExtensionKit.VAF.Integrations.Common.Config;
@@ -54,7 +56,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Http
             // The query string is only appended when at least one parameter exists, so an empty or
             // null list leaves the address unchanged. Each key and value is escaped separately, so
             // "a b" becomes "a%20b".
-            var querystring = parameters != null && parameters.Any() ? "?" + string.Join("&", parameters.Select(param => Uri.EscapeUriString(param.Key) + "=" + Uri.EscapeUriString(param.Value))) : string.Empty;
+            var querystring = parameters != null && parameters.Any() ? "?" + string.Join("&", parameters.Select(param => Uri.EscapeDataString(param.Key) + "=" + Uri.EscapeDataString(param.Value))) : string.Empty;
 
             return url.TrimEnd('/') + querystring;
         }
@@ -99,9 +101,9 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Http
                         resultValue = longValue;
                     break;
                 case MFDataType.MFDatatypeFloating:
-                    // Parsing uses the current culture, so a decimal such as "1.5" can fail or be
-                    // read differently on a server with another number format.
-                    if (float.TryParse(httpResult, out float floatValue))
+                    // Parsing uses the invariant culture, so a decimal such as "1.5" is read the
+                    // same on every server.
+                    if (double.TryParse(httpResult, NumberStyles.Float, CultureInfo.InvariantCulture, out double floatValue))
                         resultValue = floatValue;
                     break;
                 case MFDataType.MFDatatypeDate:
@@ -193,7 +195,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Http
                     response = client.PostAsync(url, new StringContent(obj.ExpandPlaceholderText(settings.RawBody))).ConfigureAwait(false).GetAwaiter().GetResult();
                     break;
                 case BodyType.Json:
-                    response =  client.PostAsync(url, new StringContent(obj.ExpandPlaceholderText(settings.JsonBody))).ConfigureAwait(false).GetAwaiter().GetResult();
+                    response =  client.PostAsync(url, new StringContent(obj.ExpandPlaceholderText(settings.JsonBody), Encoding.UTF8, "application/json")).ConfigureAwait(false).GetAwaiter().GetResult();
                     break;
             }
 
@@ -231,7 +233,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Http
                     response = client.PutAsync(url, new StringContent(obj.ExpandPlaceholderText(settings.RawBody, true))).ConfigureAwait(false).GetAwaiter().GetResult();
                     break;
                 case BodyType.Json:
-                    response = client.PutAsync(url, new StringContent(obj.ExpandPlaceholderText(settings.JsonBody))).ConfigureAwait(false).GetAwaiter().GetResult();
+                    response = client.PutAsync(url, new StringContent(obj.ExpandPlaceholderText(settings.JsonBody), Encoding.UTF8, "application/json")).ConfigureAwait(false).GetAwaiter().GetResult();
                     break;
             }
 
