@@ -98,7 +98,7 @@ namespace Fenleno.ExtensionKit.Common.HttpBodies
             var token = obj as JToken;
             if (token == null)
                 return null;
-            return token.GetAllTokenProperties()?.Where(prop => prop?.Value?.Type == JTokenType.Object);
+            return token.GetAllTokenProperties()?.Where(prop => prop?.Value?.Type == JTokenType.String);
         }
 
         protected override void SetPropValue(object property, object value)

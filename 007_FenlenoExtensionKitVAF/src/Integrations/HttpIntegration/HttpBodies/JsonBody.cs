@@ -95,15 +95,15 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.HttpIntegration.HttpBodies
         protected override object Clone(object obj) => (obj as JToken)?.DeepClone();
 
         /// <summary>
-        /// Only properties whose value is an object are returned, so substitution descends into
-        /// nested objects and skips plain values.
+        /// Only properties whose value is a string are returned, so substitution targets the
+        /// quoted placeholders and skips numbers, nested objects and arrays.
         /// </summary>
         protected override IEnumerable<object> GetAllObjectProperties(object obj) =>
             (obj as JToken)?.GetAllTokenProperties().Where(prop =>
             {
                 if (prop == null) return false;
 
-                return prop.Value?.Type == JTokenType.Object;
+                return prop.Value?.Type == JTokenType.String;
             });
 
         protected override void SetPropValue(object property, object value)
