@@ -75,7 +75,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Integrations
                 switch (Attribute)
                 {
                     case PropertyAttribute.ID:
-                        return obj.GetProperty(Property)?.TypedValue?.GetLookupID();
+                        return obj.GetProperty(Property)?.TypedValue is MFilesAPI.TypedValue tv && !tv.IsNULL() ? tv.GetLookupID() : (int?)null;
 
                     case PropertyAttribute.ExternalID:
                         var lu = obj.GetProperty(Property)?.TypedValue?.GetValueAsLookup();

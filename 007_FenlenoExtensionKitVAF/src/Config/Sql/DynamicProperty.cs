@@ -46,7 +46,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Sql
 						return propVal?.TypedValue?.GetLookupIds()?.FirstOrDefault();
 					}
 					else if(prop?.DataType == MFDataType.MFDatatypeLookup)
-						return obj.GetProperty(Property)?.TypedValue?.GetLookupID();
+						return obj.GetProperty(Property)?.TypedValue is TypedValue tv && !tv.IsNULL() ? tv.GetLookupID() : (int?)null;
 					// Falling out of the switch reaches the throw below, so a non-lookup property
 					// never returns silently.
 					break;

@@ -55,7 +55,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Integrations
                 switch (this.Attribute)
                 {
                     case PropertyAttribute.ID:
-                        return obj.GetProperty(this.Property)?.TypedValue?.GetLookupID();
+                        return obj.GetProperty(this.Property)?.TypedValue is TypedValue tv && !tv.IsNULL() ? tv.GetLookupID() : (int?)null;
                     case PropertyAttribute.ExternalID:
                         return obj.GetProperty(this.Property)?.TypedValue?.GetValueAsLookup()?.DisplayID;
                     case PropertyAttribute.Name:

@@ -33,7 +33,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Common.Config
 						return null;
 
 					var typedValue = value.TypedValue;
-					if (typedValue == null)
+					if (typedValue == null || typedValue.IsNULL())
 						return null;
 
 					return typedValue.GetLookupID();

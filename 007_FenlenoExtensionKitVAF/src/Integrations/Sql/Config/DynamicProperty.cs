@@ -65,7 +65,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Sql.Config
 		                return default(int?);
 		            }
 		            var typedValue = pv.TypedValue;
-		            if (typedValue == null)
+		            if (typedValue == null || typedValue.IsNULL())
 		            {
 		                return default(int?);
 		            }
