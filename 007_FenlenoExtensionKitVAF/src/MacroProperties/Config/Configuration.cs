@@ -82,7 +82,7 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Config
             int hashCode = 1622358611;
             hashCode = hashCode * -1521134295 + Enabled.GetHashCode();
             hashCode = hashCode * -1521134295 + EqualityComparer<ParsersConfig>.Default.GetHashCode(ExpressionParsers);
-            hashCode = hashCode * -1521134295 + EqualityComparer<IEnumerable<MacroPropertyRule>>.Default.GetHashCode(Properties);
+            hashCode = hashCode * -1521134295 + (Properties == null ? 0 : Properties.Aggregate(17, (h, r) => h * 31 + EqualityComparer<MacroPropertyRule>.Default.GetHashCode(r)));
             return hashCode;
         }
 
