@@ -17,9 +17,9 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties
         #region Constructors
         public AutoPropertiesParsers(Vault vault, Configuration configuration)
         {
-            // With a null vault or configuration both lists stay empty rather than throwing, so
-            // GetAll then returns an empty list.
-            if (vault is null || configuration is null) return;
+            // With a null vault, configuration or parser settings both lists stay empty rather
+            // than throwing, so GetAll then returns an empty list.
+            if (vault is null || configuration?.ExpressionParsers is null) return;
             var config = configuration.ExpressionParsers;
             // Date parsers are added first, so they come ahead of the math and ternary parsers in
             // AfterExpansionParsers; insertion order is the list order.

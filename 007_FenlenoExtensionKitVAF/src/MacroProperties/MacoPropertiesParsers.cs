@@ -24,10 +24,10 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties
             if (vault == null || configuration == null)
                 return;
 
-            // ExpressionParsers is dereferenced without a null check whenever the module is
-            // enabled.
+            // ExpressionParsers is read only when the module is enabled and the settings are
+            // present.
             var exprConfig = configuration.ExpressionParsers;
-            if (configuration.Enabled)
+            if (configuration.Enabled && exprConfig != null)
             {
                 // Parsers are added in this fixed order, and list order is the order they are
                 // handed to expansion, so moving a block can change results when expressions nest.
