@@ -235,7 +235,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
             // value survive.
             var tokens = innerInput
                 .Split(new[] { "','", "', '", "' , '", "' ,'" }, StringSplitOptions.None)
-                .Where(s => !string.IsNullOrEmpty(s))
+                .Where((s, i) => i == 0 || !string.IsNullOrEmpty(s))
                 .ToArray();
 
             switch (tokens.Length)

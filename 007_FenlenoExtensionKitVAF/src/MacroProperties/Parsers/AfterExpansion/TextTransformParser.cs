@@ -109,11 +109,11 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers.AfterExpansion
                 throw new Exception("Invalid input.");
             }
 
-            // Arguments are split on "','" with the spacing variants shown, and empty pieces are
-            // dropped. For example 'abcdef','2','3' gives tokens abcdef, 2 and 3.
+            // Arguments are split on "','" with the spacing variants shown, and empty pieces after
+            // the first are dropped. For example 'abcdef','2','3' gives tokens abcdef, 2 and 3.
             string[] tokens = quotedInput.Substring(1, quotedInput.Length - 2)
                 .Split(new[] {@"','", @"', '", @"' , '", @"' ,'"}, StringSplitOptions.None)
-                .Where(s => !string.IsNullOrEmpty(s)).ToArray();
+                .Where((s, i) => i == 0 || !string.IsNullOrEmpty(s)).ToArray();
 
             if (tokens.Length < 2)
             {
