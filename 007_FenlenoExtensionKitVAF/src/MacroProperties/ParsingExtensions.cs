@@ -110,7 +110,8 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties
         private static string ParseOnce(ObjVerEx obj, string input, IEnumerable<IParser> parsers)
         {
             // Each pass resolves only one expression, the first opening token and the first
-            // closing token after it; the remaining ones are left for the loop in ParseAll.
+            // closing token after it, skipping expressions that no parser matches; the remaining
+            // ones are left for the loop in ParseAll.
             while (input != null)
             {
                 int openIndex = input.IndexOf(Parser.OpeningToken);
@@ -170,6 +171,11 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties
                 // The first closing token is taken as the end, so a closing token inside the
                 // expression cuts it short.
                 var parsedExpression = ParseExpression(obj, fullExpression, parsersList);
+                if (parsedExpression == fullExpression)
+                {
+                    var restIndex = closingIndex + Parser.ClosingToken.Length;
+                    return input.Substring(0, restIndex) + ParseOnce(obj, input.Substring(restIndex), parsersList);
+                }
                 // Every identical copy of the expression in the input is replaced with the same
                 // result.
                 return input.Replace(fullExpression, parsedExpression);
