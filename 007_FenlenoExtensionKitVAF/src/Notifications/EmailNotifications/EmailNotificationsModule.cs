@@ -457,8 +457,8 @@ namespace Fenleno.ExtensionKit.VAF.Notifications.EmailNotifications
 
             if (config.DeliveryNotificationEnabled)
             {
-                // An existing instance is kept; a new one is built only when none exists.
-                IncomingMailServer = IncomingMailServer ?? new IncomingMailServer(config);
+                // A new instance is built from the given settings; the setter stops any previous one.
+                IncomingMailServer = new IncomingMailServer(config);
 
                 BgOpsManager?.RunOnce(IncomingMailServerListenerBgOp, () =>
                 {
@@ -477,7 +477,7 @@ namespace Fenleno.ExtensionKit.VAF.Notifications.EmailNotifications
         private bool Stop()
         {
             StopOutgoingEmailServer();
-            // Stopping the listener leaves the instance in place, so a later start can reuse it.
+            // Stopping the listener leaves the instance in place until a later start replaces it.
             StopIncomingEmailServer();
             return true;
         }
