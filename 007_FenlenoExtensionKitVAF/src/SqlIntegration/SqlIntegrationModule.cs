@@ -173,6 +173,7 @@ namespace Fenleno.ExtensionKit.VAF.SqlIntegration
             catch (Exception exception)
             {
                 Log.Warning(exception, "Error checking rule {Rule} on source {Source}.", rule?.Name, trigger?.UniqueObjectID());
+                return;
             }
 
             if (executionContext == Common.ExecutionContext.EventHandler)
