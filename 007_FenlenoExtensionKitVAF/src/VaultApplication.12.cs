@@ -124,10 +124,8 @@ namespace Fenleno.ExtensionKit.VAF
                 }
                 catch (Exception ex)
                 {
-                    // Exceptions from rule execution are logged as warnings and not rethrown, so
-                    // the retry-on-HRESULT behavior above never sees them. Only failures before
-                    // this try block, such as an unknown module or an error while waiting, reach
-                    // the task framework.
+                    // Exceptions from rule execution are logged as warnings and rethrown, so
+                    // the retry-on-HRESULT behavior above applies to them as well.
                     af.Warn(
                         ex,
                         "Error executing task {TaskID} in module {Module} on source {Obj} with the following directive {TaskDirective}",
@@ -135,6 +133,7 @@ namespace Fenleno.ExtensionKit.VAF
                         module.Name,
                         job?.Directive?.SourceObjIDString,
                         job?.Directive);
+                    throw;
                 }
             }
         }
@@ -168,8 +167,8 @@ namespace Fenleno.ExtensionKit.VAF
                 }
                 catch (Exception ex)
                 {
-                    // As in the transactional processor, rule failures are logged and swallowed
-                    // here rather than retried.
+                    // As in the transactional processor, rule failures are logged and rethrown
+                    // here so the configured retry behavior applies.
                     af.Warn(
                         ex,
                         "Error executing task {TaskID} in module {Module} on source {Obj} with the following directive {TaskDirective}",
@@ -177,6 +176,7 @@ namespace Fenleno.ExtensionKit.VAF
                         module.Name,
                         job?.Directive?.SourceObjIDString,
                         job?.Directive);
+                    throw;
                 }
             }
         }
