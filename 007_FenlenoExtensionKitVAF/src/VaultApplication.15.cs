@@ -219,6 +219,8 @@ namespace Fenleno.ExtensionKit.VAF
                 if (!(objVer.Workflow == job.Directive?.Workflow && objVer.State == job.Directive.State))
                 {
                     objVer.CheckOut();
+                    try
+                    {
                     // Workflow and state both set to -1 mean the object should have no workflow.
                     // Both properties are removed rather than set.
                     if (job.Directive?.Workflow == -1 && job.Directive.State == -1)
@@ -234,6 +236,12 @@ namespace Fenleno.ExtensionKit.VAF
                     // CheckIn creates the version.
                     objVer.SaveProperties();
                     objVer.CheckIn();
+                    }
+                    catch
+                    {
+                        job.Vault.ObjectOperations.UndoCheckout(objVer.ObjVer);
+                        throw;
+                    }
                 }
             }
         }

@@ -29,9 +29,11 @@ namespace Fenleno.ExtensionKit.VAF
 
                 MFiles.VAF.Common.ObjVerEx objverex = new MFiles.VAF.Common.ObjVerEx(job.Vault, o.Type, o.ID);
                 // The object must be checked out before its properties can change, and saving and
-                // checking in must follow in this order; an exception in between leaves the object
-                // checked out.
+                // checking in must follow in this order; an exception in between undoes the
+                // check-out.
                 objverex.CheckOut();
+                try
+                {
                 // Workflow and state are both removed so the object is left with no workflow and
                 // no state, rather than a state that belongs to no workflow.
                 objverex.RemoveProperty((MFiles.VAF.Configuration.MFIdentifier)MFBuiltInPropertyDef.MFBuiltInPropertyDefWorkflow);
@@ -39,6 +41,12 @@ namespace Fenleno.ExtensionKit.VAF
                 ObjectHelpers.TrySetLabel(objverex);
                 objverex.SaveProperties();
                 objverex.CheckIn();
+                }
+                catch
+                {
+                    job.Vault.ObjectOperations.UndoCheckout(objverex.ObjVer);
+                    throw;
+                }
             }
         }
         /// <summary>
