@@ -80,9 +80,10 @@ namespace Fenleno.ExtensionKit.Modules.Versioning.Actions
             }
 
 
-            // The reference is written only when the source lacks the property, so an existing
-            // reference is left unchanged.
-            if (obj.HasProperty(this.Config?.SourceObject?.CollectionRef) == false)
+            // The reference is written only when the source lacks a referenced collection, so an
+            // existing reference is left unchanged.
+            if (obj.HasProperty(this.Config?.SourceObject?.CollectionRef) == false
+                || obj.GetDirectReference(this.Config?.SourceObject?.CollectionRef) == null)
             {
                 r.PropertyModified(this.CreateCollectionRefProperty(c));
             }

@@ -77,8 +77,9 @@ namespace Fenleno.ExtensionKit.VAF.Versioning.Actions
             }
 
             // The reference back to the collection is only reported when the source does not
-            // already carry it, so an existing reference is never overwritten.
-            if (obj.HasProperty(Config?.SourceObject?.CollectionRef) == false)
+            // already carry a referenced collection, so an existing reference is never overwritten.
+            if (obj.HasProperty(Config?.SourceObject?.CollectionRef) == false
+                || obj.GetDirectReference(Config?.SourceObject?.CollectionRef) == null)
             {
                 vaResult.PropertyModified(CreateCollectionRefProperty(versions));
             }
