@@ -152,7 +152,7 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.DataConverters.Word
 		{
 			if (advanced)
 			{
-				GetDocument().AddToBeginningAdvanced(Nodes.ToArray() ?? new Node[] { });
+				GetDocument().AddToBeginningAdvanced((Nodes ?? new Node[] { }).ToArray());
 				return;
 			}
 
@@ -207,7 +207,7 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.DataConverters.Word
 
 			// Nodes are cloned deeply, so the same Nodes can be inserted again; the non-advanced
 			// paths move the original nodes instead.
-			foreach (var node in Nodes)
+			foreach (var node in Nodes ?? new Node[] { })
 				section.Body.ChildNodes.Insert(index++, node.Clone(true));
 		}
 
