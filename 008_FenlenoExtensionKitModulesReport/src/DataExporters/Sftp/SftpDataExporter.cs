@@ -84,9 +84,8 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.DataExporters.Sftp
         throw new ArgumentNullException("directory", "Folder not set.");
       if (string.IsNullOrWhiteSpace(filename))
         throw new ArgumentNullException("filename", "File not set.");
-      // Path.Combine uses the local separator, so on Windows "out" and "a.pdf" become "out\a.pdf"
-      // on the remote side.
-      string str = System.IO.Path.Combine(directory, filename);
+      // The remote path is always joined with a forward slash, whatever the local separator is.
+      string str = directory.TrimEnd('/', '\\') + "/" + filename;
       using (SftpClient sftpClient = new SftpClient(host, port, username, password))
       {
         log.Trace("Connecting to host: {Host}, port: {Port}", host, port);
@@ -100,9 +99,9 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.DataExporters.Sftp
         }
         catch (Exception ex)
         {
-          // Upload errors are only logged, so the remote path is still returned as if the file had
-          // been written.
+          // Upload errors are logged and passed on to the caller.
           log.Warn("Error connecting to {Host}. {Ex}", host, ex);
+          throw;
         }
       }
       log.Trace("Created file {File}.", filename);
