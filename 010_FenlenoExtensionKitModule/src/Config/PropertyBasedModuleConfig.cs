@@ -38,7 +38,7 @@ namespace Fenleno.ExtensionKit.Module.Config
         /// </summary>
         private List<P> GetRules()
         {
-            var rules = RuleGroups?.Where(g => g?.Enabled ?? false).SelectMany(rg => rg?.Rules).Where(rule => rule != null)?.ToList();
+            var rules = RuleGroups?.Where(g => g?.Enabled ?? false).SelectMany(rg => rg?.Rules ?? Enumerable.Empty<P>()).Where(rule => rule != null)?.ToList();
 
             // Null RuleGroups leaves rules null after the chain, so an empty list is returned and
             // callers never see null.

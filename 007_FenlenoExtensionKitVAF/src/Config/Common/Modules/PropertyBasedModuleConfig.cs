@@ -17,10 +17,10 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Modules
         [DataMember(Order = 1, Name = "RuleGroups"), JsonConfEditor(Label = "Rule groups", IsRequired = false, ChildName = "Group")]
         virtual public IEnumerable<PropertyGroup<P>> RuleGroups { get; set; } = new List<PropertyGroup<P>>();
         /// <summary>
-        /// Flattened, unserialized view of all rules. A null group or null Rules list throws during
-        /// enumeration.
+        /// Flattened, unserialized view of all rules. A null group or null Rules list adds no
+        /// rules.
         /// </summary>
         [IgnoreDataMember]
-        public IEnumerable<P> Rules => RuleGroups?.SelectMany(pg => pg?.Rules);
+        public IEnumerable<P> Rules => RuleGroups?.SelectMany(pg => pg?.Rules ?? Enumerable.Empty<P>());
     }
 }
