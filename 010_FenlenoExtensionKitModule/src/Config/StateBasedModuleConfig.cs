@@ -37,7 +37,7 @@ namespace Fenleno.ExtensionKit.Module.Config
         /// </summary>
         private List<R> GetRules()
         {
-            var rules = RuleGroups?.Where(g => g?.Enabled ?? false).SelectMany(rg => rg?.Rules).Where(rule => rule != null)?.ToList();
+            var rules = RuleGroups?.Where(g => g?.Enabled ?? false).SelectMany(rg => rg?.Rules ?? Enumerable.Empty<R>()).Where(rule => rule != null)?.ToList();
 
             // A null RuleGroups makes the chain null, so this guarantees a non-null list.
             if (rules == null) { rules = new List<R>(); }

@@ -19,9 +19,9 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Modules
         virtual public IEnumerable<StateRuleGroup<R>> RuleGroups { get; set; } = new List<StateRuleGroup<R>>();
         /// <summary>
         /// Flattens all groups into one sequence and is not serialized. Null when RuleGroups is
-        /// null; a null group makes SelectMany throw on enumeration.
+        /// null; a null group or null Rules list adds no rules.
         /// </summary>
         [IgnoreDataMember]
-        public IEnumerable<R> Rules => RuleGroups?.SelectMany(rg => rg?.Rules);
+        public IEnumerable<R> Rules => RuleGroups?.SelectMany(rg => rg?.Rules ?? Enumerable.Empty<R>());
     }
 }
