@@ -36,7 +36,7 @@ namespace Fenleno.ExtensionKit.Module.Config
         /// </summary>
         private List<R> GetRules()
         {
-            var rules = RuleGroups?.Where(g => g?.Enabled ?? false).SelectMany(rg => rg?.Rules).Where(rule => rule != null)?.ToList();
+            var rules = RuleGroups?.Where(g => g?.Enabled ?? false).SelectMany(rg => rg?.Rules ?? Enumerable.Empty<R>()).Where(rule => rule != null)?.ToList();
 
             // Returns an empty list rather than null when RuleGroups is null.
             if (rules == null) { rules = new List<R>(); }

@@ -17,6 +17,6 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Modules
         /// Unserialized union of all group rules; null if RuleGroups is null.
         /// </summary>
         [IgnoreDataMember]
-        public IEnumerable<R> Rules => RuleGroups?.SelectMany(rg => rg?.Rules);
+        public IEnumerable<R> Rules => RuleGroups?.SelectMany(rg => rg?.Rules ?? Enumerable.Empty<R>());
     }
 }
