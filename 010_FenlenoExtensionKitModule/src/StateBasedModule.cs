@@ -212,19 +212,22 @@ namespace Fenleno.ExtensionKit.Module
             {
                 try
                 {
-                    // Rules and their actions run in order; an exception from any action ends the
-                    // whole loop, so later actions and rules do not run.
+                    // Rules and their actions run in order; an exception from an action ends that
+                    // rule's actions, and later rules still run.
                     foreach (var rule in (rules ?? new List<R>()))
                     using (LogContext.PushProperty("Rules", new[] { rule?.Name }))
                     using (LogContext.PushProperty("BusinessCritical", (rule as StateBasedRule)?.BusinessCritical))
-                    foreach (var stateAction in (rule as StateBasedRule)?.StateActions ?? new StateActionConfig[0])
+                    try
                     {
-                        RunActionMeasurePerformance(rule, stateAction, triggerSource, vault);
+                        foreach (var stateAction in (rule as StateBasedRule)?.StateActions ?? new StateActionConfig[0])
+                        {
+                            RunActionMeasurePerformance(rule, stateAction, triggerSource, vault);
+                        }
                     }
-                }
-                catch (Exception e)
-                {
-                    Log.Warning(e, "Error running state actions in event handler on object {Obj}.", Name, triggerSource.TryGetObjIDString());
+                    catch (Exception e)
+                    {
+                        Log.Warning(e, "Error running state actions in event handler on object {Obj}.", Name, triggerSource.TryGetObjIDString());
+                    }
                 }
                 finally
                 {

@@ -120,11 +120,11 @@ namespace Fenleno.ExtensionKit.VAF.Common.Modules
 			using var op = Operation.At(LogEventLevel.Debug)
 				?.Begin("Executing state actions for object {Obj} in state {State}.", triggerSource.UniqueObjectID(), currentStateID)
 				?.EnrichWith("ModuleName", Name);
-			try
+			// One failing action stops the remaining actions of its rule; the catch sits inside
+			// the loop, so later rules for this trigger still run.
+			foreach (var rule in rules)
 			{
-				// One failing action stops all remaining actions and rules for this trigger,
-				// because the catch sits outside the loop.
-				foreach (var rule in rules)
+				try
 				{
 					// Rule name and criticality are pushed onto the log context so every entry
 					// written by its actions carries them.
@@ -139,10 +139,10 @@ namespace Fenleno.ExtensionKit.VAF.Common.Modules
 						}
 					}
 				}
-			}
-			catch (Exception ex)
-			{
-				Serilog.Log.Warning(ex, "Error running state actions in event handler on object {Obj}.", Name, triggerSource.UniqueObjectID());
+				catch (Exception ex)
+				{
+					Serilog.Log.Warning(ex, "Error running state actions in event handler on object {Obj}.", Name, triggerSource.UniqueObjectID());
+				}
 			}
 			op?.Complete();
 		}

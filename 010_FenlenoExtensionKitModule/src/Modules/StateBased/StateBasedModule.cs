@@ -431,18 +431,18 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
                 return;
             }
 
-            // The try wraps the whole loop, so the first failing rule stops every later rule for
-            // this object and the exception is logged as a warning, not rethrown.
-            try
+            // Each rule has its own try, so a failing rule does not stop later rules for this
+            // object; the exception is logged as a warning, not rethrown.
+            foreach (var rule in rulesList)
             {
-                foreach (var rule in rulesList)
+                try
                 {
                     ExecuteRule(rule, triggerSource, vault, currentStateID);
                 }
-            }
-            catch (Exception ex)
-            {
-                Log.Warn(ex, "Error executing rules on object {Obj}.", triggerSource.TryGetObjIDString());
+                catch (Exception ex)
+                {
+                    Log.Warn(ex, "Error executing rules on object {Obj}.", triggerSource.TryGetObjIDString());
+                }
             }
         }
 
