@@ -67,9 +67,17 @@ namespace Fenleno.ExtensionKit.Module
             }
 
             // When no rollback ran, the stored transaction entry is left in place rather than
-            // deleted.
+            // deleted. Entries of other modules are kept; the entry is deleted once none remain.
             if (!anyExecuted)
                 return;
+
+            var remaining = transactionData.Rules.Where(r => r != null && r.ModuleName != Name).ToList();
+            if (remaining.Any())
+            {
+                NamedValueStorageOperations.TrySetValueToNVS(PermanentVault, transactionID,
+                    JsonConvert.SerializeObject(new TransactionRollback(remaining)), vaultOperationNVSPath, vaultOperationNVSType);
+                return;
+            }
 
             if (!NamedValueStorageOperations.TryRemoveValueFromNVS(
                     PermanentVault,
@@ -188,6 +196,10 @@ namespace Fenleno.ExtensionKit.Module
                 // configured. Otherwise nothing is written, and a later rollback finds no entry
                 // and returns at once.
                 if (ruleData.Any())
+                {
+                    if (NamedValueStorageOperations.TryGetValueFromNVS<TransactionRollback>(PermanentVault, transactionID, out var existing,
+                            "Fenleno.ExtensionKit.VAF.VaultApplication.Transactions", MFNamedValueType.MFAdminConfiguration) && existing?.Rules != null)
+                        ruleData.InsertRange(0, existing.Rules.Where(r => r != null && r.ModuleName != Name));
                     NamedValueStorageOperations.TrySetValueToNVS(
                         PermanentVault,
                         transactionID,
@@ -195,6 +207,7 @@ namespace Fenleno.ExtensionKit.Module
                         "Fenleno.ExtensionKit.VAF.VaultApplication.Transactions",
                         MFNamedValueType.MFAdminConfiguration
                         );
+                }
             }
             catch (Exception ex)
             {

@@ -39,7 +39,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 
         /// <summary>
         /// Replays the undo data stored under the transaction ID for each rule of this module, then
-        /// removes the stored record.
+        /// removes this module's entries from the stored record.
         /// </summary>
         public void RollbackEventHandler(string transactionID)
         {
@@ -57,11 +57,20 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                     executedAtLeastOne |= TryExecuteRuleRollback(rollback);
             }
             
-            // The transaction record is deleted only after at least one rule rollback ran; if none
+            // The transaction record is changed only after at least one rule rollback ran; if none
             // ran (no matching rule, empty data, or every attempt threw), the record stays in the
-            // named value storage.
+            // named value storage. Entries of other modules are kept; the record is deleted once none remain.
             if (!executedAtLeastOne)
                 return;
+
+            var remaining = (data.Rules ?? new List<RuleRollback>()).Where(r => r is not null && r.ModuleName != Name).ToList();
+            if (remaining.Any())
+            {
+                PermanentVault.TrySetValueToNVS(transactionID,
+                    JsonConvert.SerializeObject(new TransactionRollbackNvsValue(remaining, DateTime.UtcNow)),
+                    "Fenleno.ExtensionKit.VAF.VaultApplication.Transactions");
+                return;
+            }
             
             if(!PermanentVault.TryRemoveValueFromNVS(transactionID, out var deleteErr, "Fenleno.ExtensionKit.VAF.VaultApplication.Transactions"))
                 Logger.Trace(deleteErr, "Error deleting transaction info from NVS after rollback.");
@@ -181,9 +190,14 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                 // Nothing is written when no matched rule has rollback configured, so those
                 // transactions leave no record.
                 if (ruleRollbacks.Any())
+                {
+                    if (PermanentVault.TryGetValueFromNVS<TransactionRollbackNvsValue>(transactionID, out var existing, "Fenleno.ExtensionKit.VAF.VaultApplication.Transactions")
+                        && existing?.Rules != null)
+                        ruleRollbacks.InsertRange(0, existing.Rules.Where(r => r is not null && r.ModuleName != Name));
                     PermanentVault.TrySetValueToNVS(transactionID,
                         JsonConvert.SerializeObject(new TransactionRollbackNvsValue(ruleRollbacks, DateTime.UtcNow)),
                         "Fenleno.ExtensionKit.VAF.VaultApplication.Transactions");
+                }
             }
             catch (Exception e)
             {
