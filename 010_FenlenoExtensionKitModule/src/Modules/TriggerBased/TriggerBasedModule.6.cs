@@ -81,10 +81,12 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 			update.UpdatedProperties = workflowPropertyChanges.Where(p => !MFilesHelpers.IsWorkflowBasedProperty(p)).ToList();
 			update.RemovedProperties = workflowPropertyRemovals.Where(p => !MFilesHelpers.IsWorkflowBasedProperty(p)).ToList();
 
-			// Removals alone do not trigger a direct commit in this path, so an update holding
-			// only non-workflow removals is not written.
+			// Any remaining property, removal, file or permission change triggers a direct commit
+			// in this path.
 			if (update.UpdatedProperties.Any() ||
+				update.RemovedProperties.Any() ||
 				update.FilesForUpdate.Any() ||
+				update.FilesToAdd.Any() ||
 				update.UpdatedAcl != null)
 				CommitPropertiesOnObjectDirectly(rule, obj, currUser, update);
 
