@@ -78,9 +78,9 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                 // and the module enabled.
                 foreach (Rule r in Config?.Rules.Where(t => t.RuleAutoStarter.IsAvailable))
                 {
-                    // Passes the rule's own Id, whereas the per-execution start in
-                    // ExecuteRuleAndCommitResult passes the module Id.
-                    r.RuleAutoStarter.StartModule(ExtensionKit.Common.Module.AutoStarterEnvironment.Create(Vault, r.Id));
+                    // Passes the module Id, as the per-execution start in
+                    // ExecuteRuleAndCommitResult does.
+                    r.RuleAutoStarter.StartModule(ExtensionKit.Common.Module.AutoStarterEnvironment.Create(Vault, this.Id));
                 }
             }
         }
