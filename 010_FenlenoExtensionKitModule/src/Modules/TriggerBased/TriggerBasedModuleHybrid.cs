@@ -55,9 +55,8 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             using (var loggingScopePropertiesRules = ScopeContext.PushProperty("Rules", new[] { rule?.Name }))
             using (var loggingScopePropertiesBusinessCritical = ScopeContext.PushProperty("BusinessCritical", (rule as TriggerBasedRule)?.BusinessCritical ?? false))
             {
-                // The in-memory step always gets ExecutionContext.External, whatever the caller
-                // passed. The caller's context is only used for the commit.
-                var result = ExecuteRuleInMemory(triggerObj, vaultSearch, rule, matchType, ExecutionContext.External, currentUserID);
+                // The in-memory step and the commit both use the caller's context.
+                var result = ExecuteRuleInMemory(triggerObj, vaultSearch, rule, matchType, executionContext, currentUserID);
 
                 // If triggerObj is null, the commit uses PermanentVault instead.
                 return CommitRuleModifications(result, triggerObj?.Vault ?? PermanentVault, executionContext, eventType, currentUserID);
