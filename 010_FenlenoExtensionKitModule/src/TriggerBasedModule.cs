@@ -802,9 +802,11 @@ namespace Fenleno.ExtensionKit.Module
             // method, so it happens outside this save.
             var markForSaving = modified.Where(p => !MFilesHelpers.IsWorkflowBasedProperty(p)).ToList();
 
+            var deletedForSaving = deleted.Where(p => !MFilesHelpers.IsWorkflowBasedProperty(p)).ToList();
+
             // markForSaving comes from ToList and is never null, so .Value cannot fail here.
-            if ((markForSaving?.Any()).Value)
-                UpdatePropertiesOnObjectDirectly(rule, obj, currUser, markForSaving, deleted.Where(p => !MFilesHelpers.IsWorkflowBasedProperty(p)).ToList());
+            if ((markForSaving?.Any()).Value || deletedForSaving.Any())
+                UpdatePropertiesOnObjectDirectly(rule, obj, currUser, markForSaving, deletedForSaving);
 
             // If the state was changed, change it in the background.
             var state = modified.FirstOrDefault(p => MFilesHelpers.IsStateProperty(p)) 
