@@ -156,7 +156,7 @@ namespace Fenleno.ExtensionKit.Modules.Notifications
                     NotificationRule<N> notificationRule = rule as NotificationRule<N>;
                     // Digest rules are never matched on object events. They are handled only by
                     // Digest, so a change does not trigger an immediate notification for them.
-                    if (notificationRule != null && notificationRule.NotificationType == NotificationType.Immediate)
+                    if (notificationRule != null && notificationRule.NotificationType == NotificationType.EventTriggered)
                         matches = base.SourceMatches(rule, source);
                 }
 
