@@ -131,12 +131,19 @@ namespace Fenleno.ExtensionKit.Modules.AutoStateTransition.Module
             }
 
             // Runs rules repeatedly while one of them reports a successful transition, so an
-            // object can move through several automatic states in one event. The loop ends only
-            // when a full pass performs no transition, which means rules whose transitions form a
-            // cycle would keep it running. The cast throws if the caller passes rules that are not
+            // object can move through several automatic states in one event. The loop ends when a
+            // full pass performs no transition, or when the object returns to a state it already
+            // reached in this event. The cast throws if the caller passes rules that are not
             // of type R.
+            HashSet<int> visitedStates = new HashSet<int> { obj.State };
             while (ExecuteRules((IEnumerable<R>)rules, obj, obj.Vault))
             {
+                obj.Refresh();
+                if (!visitedStates.Add(obj.State))
+                {
+                    log.Warn("Auto state transition stopped on object {Obj} because state {State} was already reached in this event.", obj.ObjVer.TryGetObjIDString(), obj.State);
+                    break;
+                }
             }
         }
 
