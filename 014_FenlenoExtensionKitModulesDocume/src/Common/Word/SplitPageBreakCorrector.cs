@@ -14,7 +14,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.Word
         /// </summary>
         public static void ProcessSection(Section section)
         {
-            // Repeats until no run in the last body ends with a page break. Each pass removes the
+            // Repeats until the last run in the last body no longer ends with a page break. Each pass removes the
             // run or trims its trailing breaks, so the text always shrinks and the loop ends.
             while (section.ChildNodes.Count > 0)
             {
@@ -25,9 +25,9 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.Word
                 var lastRun = body
                     .GetChildNodes(NodeType.Run, true)
                     .OfType<Run>()
-                    .FirstOrDefault(p => p.Text.EndsWith(PageBreakString));
+                    .LastOrDefault();
 
-                if (lastRun == null)
+                if (lastRun == null || !lastRun.Text.EndsWith(PageBreakString))
                     break;
 
                 RemovePageBreak(lastRun);
@@ -36,8 +36,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.Word
 
         public void RemovePageBreakFromParagraph(Paragraph paragraph)
         {
-            Run run = (Run)paragraph.FirstChild;
-            bool containsPageBreak = run.Text == PageBreakString;
+            Run run = paragraph.FirstChild as Run;
+            bool containsPageBreak = run != null && run.Text == PageBreakString;
             if (containsPageBreak)
                 paragraph.RemoveChild(run);
         }
