@@ -183,8 +183,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.ActionSettings
             }
 
 
-            // Merge has no default, so an unset MergeFiles setting makes this loop throw.
-            foreach (var item in Merge)
+            // Merge has no default, so an unset MergeFiles setting is treated as no rules.
+            foreach (var item in Merge ?? Enumerable.Empty<MergeConfig>())
             {
                 // Rules that delete the whole object are skipped here because their objects come
                 // from GetObjectsForDelete instead.
@@ -251,7 +251,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.ActionSettings
                     }
             }
 
-            foreach (var mergeRule in Merge)
+            foreach (var mergeRule in Merge ?? Enumerable.Empty<MergeConfig>())
             {
                 // Rules that select every object in a view only delete objects when a new object
                 // is created, so in other modes the merge inputs are not removed.
