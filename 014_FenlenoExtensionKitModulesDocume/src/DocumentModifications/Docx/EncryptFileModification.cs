@@ -24,16 +24,19 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
     {
         public EncryptFileSettingsConfig EncryptFileConfig { get; set; }
         /// <summary>
-        /// Static, so every instance shares the value most recently passed to any constructor, and
-        /// EncryptFile reads it from there.
+        /// Static, so every instance shares the value most recently passed to any constructor;
+        /// EncryptFile reads the extension kept by its own instance instead.
         /// </summary>
         public static string Extension { get; set; }
+
+        private readonly string _extension;
 
         public EncryptFileModification(EncryptFileSettingsConfig encryptFileConfig, Configuration config, string extension) 
             : base(config)
         {
             EncryptFileConfig = encryptFileConfig;
             Extension = extension;
+            _extension = extension;
         }
 
         protected override Stream Modify(
@@ -68,7 +71,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
             }
         }
 
-        private static void EncryptFile(Stream file, EncryptionConfig encryptionConfig)
+        private void EncryptFile(Stream file, EncryptionConfig encryptionConfig)
         {
             if(file == null) 
                 throw new EncryptException("File not set.");
@@ -76,10 +79,9 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
             var doc = new Document(file);
 
             // Only "docx" selects Docx. Any other value, including null, selects Doc.
-            var options = new OoxmlSaveOptions(Extension == "docx" ? SaveFormat.Docx : SaveFormat.Doc) 
-            {  
-                Password = encryptionConfig.Password 
-            };
+            SaveOptions options = _extension == "docx"
+                ? (SaveOptions)new OoxmlSaveOptions(SaveFormat.Docx) { Password = encryptionConfig.Password }
+                : new DocSaveOptions(SaveFormat.Doc) { Password = encryptionConfig.Password };
 
             
             using(var memStream = new MemoryStream())
