@@ -91,6 +91,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
 
                 objVersion = objVersion.PreviousVersion;
             }
+
+            objVersion = obj;
         }
 
         /// <summary>
