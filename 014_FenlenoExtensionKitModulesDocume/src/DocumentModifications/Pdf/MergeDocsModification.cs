@@ -133,7 +133,9 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
 			// After-page insertion must run first, while page numbers still refer to the original
 			// file; inserting at the start first would shift every page number in the
 			// configuration.
-			var mergedDoc = InsertAfterPage(new Document(f.FullName), config, committedObjEx, fileForModification);
+			Stream mergedDoc;
+			using (var sourceDocument = new Document(f.FullName))
+				mergedDoc = InsertAfterPage(sourceDocument, config, committedObjEx, fileForModification);
 
 			// When there is nothing to insert after a page, the helper returns null and the file
 			// is read back unchanged so the start and end steps still get a source.
