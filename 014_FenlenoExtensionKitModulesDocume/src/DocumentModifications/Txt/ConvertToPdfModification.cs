@@ -24,7 +24,12 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
 
             // The whole file is read as one text fragment. StreamReader uses UTF-8 unless a byte
             // order mark says otherwise.
-            TextFragment text = new TextFragment(new StreamReader(file).ReadToEnd());
+            string content;
+            using (var reader = new StreamReader(file))
+            {
+                content = reader.ReadToEnd();
+            }
+            TextFragment text = new TextFragment(content);
             var document = new Document();
 
             document.Pages.Add().Paragraphs.Add(text);

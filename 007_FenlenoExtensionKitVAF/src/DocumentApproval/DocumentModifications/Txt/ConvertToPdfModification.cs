@@ -39,7 +39,10 @@ namespace Fenleno.ExtensionKit.VAF.DocumentApproval.DocumentModifications.Txt
 
             // The whole file is read into one text fragment using the reader's default encoding
             // detection.
-            var text = new TextFragment(new StreamReader(file).ReadToEnd());
+            string content;
+            using (var reader = new StreamReader(file))
+                content = reader.ReadToEnd();
+            var text = new TextFragment(content);
 
             var pdf = new Document();
             // A single page is added, and Aspose lays the paragraph out across further pages when
