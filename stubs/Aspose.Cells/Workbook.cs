@@ -22,6 +22,13 @@ namespace Aspose.Cells
         Pdf = 13,
     }
 
+    /// <summary>The format a workbook was loaded from.</summary>
+    public enum FileFormatType
+    {
+        Excel97To2003 = 5,
+        Xlsx = 6,
+    }
+
     /// <summary>Options for opening a workbook.</summary>
     public partial class LoadOptions
     {
@@ -88,6 +95,9 @@ namespace Aspose.Cells
         public WorksheetCollection Worksheets { get; }
 
         public WorkbookSettings Settings { get; } = new WorkbookSettings();
+
+        /// <summary>Only xlsx workbooks load in this build (an old .xls throws while loading).</summary>
+        public FileFormatType FileFormat => FileFormatType.Xlsx;
 
         internal Worksheet Wrap(IXLWorksheet sheet)
         {

@@ -77,7 +77,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
 
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
-                    workbook.Save(memoryStream, SaveFormat.Xlsx);
+                    workbook.Save(memoryStream, workbook.FileFormat == FileFormatType.Excel97To2003 ? SaveFormat.Excel97To2003 : SaveFormat.Xlsx);
                     memoryStream.Position = 0;
 
                     // The source stream is cut to zero length and overwritten in place, so it has

@@ -71,7 +71,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
 
                 using (MemoryStream memoryStream = new MemoryStream())
                 {
-                    workbook.Save(memoryStream, SaveFormat.Xlsx);
+                    workbook.Save(memoryStream, workbook.FileFormat == FileFormatType.Excel97To2003 ? SaveFormat.Excel97To2003 : SaveFormat.Xlsx);
                     memoryStream.Position = 0;
 
                     // Output is buffered in memory before the in-place overwrite, so a save error
