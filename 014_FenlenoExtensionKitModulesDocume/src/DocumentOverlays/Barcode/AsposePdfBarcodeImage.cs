@@ -113,6 +113,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Barco
         private XImage AddImageToPageResources(Page page)
         {
             // Add image to page's resources
+            if (Image.CanSeek) Image.Position = 0;
             page.Resources.Images.Add(Image);
 
             // Save the current state
