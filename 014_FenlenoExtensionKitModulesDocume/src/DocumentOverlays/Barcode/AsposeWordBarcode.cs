@@ -87,9 +87,9 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Barco
                 i++;
 
                 // Move the cursor to the header of the next page
-                builder.MoveToHeaderFooter(i % 2 != 0 ? HeaderFooterType.HeaderPrimary : HeaderFooterType.HeaderEven);
+                builder.MoveToHeaderFooter(i % 2 != 0 ? HeaderFooterType.HeaderEven : HeaderFooterType.HeaderPrimary);
             }
-            while (builder.CurrentNode != null && i < doc.PageCount);
+            while (builder.CurrentNode != null && i < doc.PageCount && i < 3);
         }
 
         /// <inheritdoc/>
