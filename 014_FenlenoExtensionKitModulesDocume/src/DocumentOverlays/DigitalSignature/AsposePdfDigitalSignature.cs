@@ -206,10 +206,10 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Digit
             // Let's clear this field
             textField.Text = "";
 
-            // The rectangle is shifted by its own size from the placeholder. For example, a
-            // placeholder at (100,200) with a 150x50 size gives (250,250).
-            var x = textField.Position.XIndent + width;
-            var y = textField.Position.YIndent + height;
+            // The rectangle starts at the placeholder position. For example, a
+            // placeholder at (100,200) with a 150x50 size gives (100,200).
+            var x = textField.Position.XIndent;
+            var y = textField.Position.YIndent;
 
             document.Save(documentStream);
 
