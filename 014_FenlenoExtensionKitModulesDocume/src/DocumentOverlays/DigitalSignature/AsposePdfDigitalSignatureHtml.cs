@@ -82,9 +82,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Digit
         /// <inheritdoc />
         protected override void DrawAtLocation(Stream documentStream)
         {
-            // The HTML appearance always gets a signature object from the base class; unlike the
-            // text variant, a null result is not checked here.
+            // The base class returns null when no signature object can be built; nothing is
+            // drawn then.
             var digitalSignature = TryGetDigitalSignature(ObjVerEx);
+            if (digitalSignature == null)
+                return;
 
             using (MemoryStreamProvider memoryProvider = new MemoryStreamProvider())
             {
@@ -113,6 +115,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Digit
         {
             // Same flow as DrawAtLocation; only the way the target rectangle is found differs.
             var digitalSignature = TryGetDigitalSignature(ObjVerEx);
+            if (digitalSignature == null)
+                return;
 
             using (MemoryStreamProvider memoryProvider = new MemoryStreamProvider())
             {
@@ -165,8 +169,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Digit
             // Turns the subject into a key/value map. For example "CN=Jo; O=Acme" gives {CN: Jo,
             // O: Acme}, which later fills @CertificateCN@ and @CertificateO@. Each part is split
             // on '=', so a value with its own '=' keeps only the text before it, and a repeated
-            // key makes ToDictionary throw.
-            var dictionaryCert = cert.SubjectName.Decode(X500DistinguishedNameFlags.UseSemicolons)?.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)?.Select(certAttr => certAttr.Split('=')).ToDictionary(s => s[0].Trim(), s => s[1].Trim())
+            // key keeps only its first value.
+            var dictionaryCert = cert.SubjectName.Decode(X500DistinguishedNameFlags.UseSemicolons)?.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)?.Select(certAttr => certAttr.Split('=')).GroupBy(s => s[0].Trim()).ToDictionary(g => g.Key, g => g.First()[1].Trim())
                 ?? new Dictionary<string, string>();
 
             // Vault placeholders are expanded first; the signature and certificate tokens are
