@@ -154,7 +154,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Signa
                 {
                     // This avoids starting a new line directly after a line break that is already
                     // there.
-                    if (sb.ToString().TrimEnd().Substring(sb.Length - 4) != "\r\n" && tempWord.Trim() != "\r\n")
+                    if (sb.Length > 0 && !sb.ToString().TrimEnd(' ').EndsWith("\r\n") && tempWord.Trim() != "\r\n")
                     {
                         sb.AppendLine();
                         width = 0;
