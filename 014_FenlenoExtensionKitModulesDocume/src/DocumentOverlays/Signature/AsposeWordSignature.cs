@@ -62,11 +62,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Signa
                 InsertAtPageLocation(doc, doc.GetPageInfo(p), builder);
 
                 p++;
-                // Odd page indices go to the primary header and even ones to the even-page header.
+                // Odd page indices (even page numbers) go to the even-page header and the rest to the primary header.
                 // A missing header leaves CurrentNode null, which ends the loop.
-                builder.MoveToHeaderFooter(p % 2 != 0 ? HeaderFooterType.HeaderPrimary : HeaderFooterType.HeaderEven);
+                builder.MoveToHeaderFooter(p % 2 != 0 ? HeaderFooterType.HeaderEven : HeaderFooterType.HeaderPrimary);
             }
-            while (builder.CurrentNode != null && p < doc.PageCount);
+            while (builder.CurrentNode != null && p < doc.PageCount && p < 3);
         }
         
         /// <summary>
