@@ -55,8 +55,10 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Signa
         protected override void InsertAtPageLocation(Document doc, PageInfo pageInfo, DocumentBuilder builder)
         {
             // This reads the shared stream once to measure the image, and InsertImage reads the
-            // same stream again, so the stream position matters between the two reads.
+            // same stream again; it is rewound before each read, as every page reuses it.
+            Image.Position = 0;
             var image = System.Drawing.Image.FromStream(Image);
+            Image.Position = 0;
             var (width, height) = DocumentHelpers.GetImageSize(image, MaxWidth, MaxHeight);
 
             var (x, y) = GetRectPosition(width, height, Anchor, OffsetX, OffsetY, pageInfo.WidthInPoints, pageInfo.HeightInPoints);
