@@ -69,6 +69,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Signa
 
             // The image is inserted inline at the last matched run before the runs are removed, so
             // it takes the placeholder's place.
+            Image.Position = 0;
             builder.InsertImage(Image, RelativeHorizontalPosition.Column, 0, RelativeVerticalPosition.Paragraph, 0, Width, Height, WrapType.Inline);
 
             foreach (Node replacedNode in replacedNodes)
