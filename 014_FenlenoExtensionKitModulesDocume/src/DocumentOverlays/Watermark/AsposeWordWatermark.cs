@@ -118,9 +118,9 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Water
                     // All fills the primary, first-page and even headers. Pages still get the
                     // watermark when a different first page or odd/even headers are in use.
                     case PageFilter.All:
+                        InsertWatermarkIntoHeader(wmPara, sect, HeaderFooterType.HeaderEven);
                         InsertWatermarkIntoHeader(wmPara, sect, HeaderFooterType.HeaderPrimary);
                         InsertWatermarkIntoHeader(wmPara, sect, HeaderFooterType.HeaderFirst);
-                        InsertWatermarkIntoHeader(wmPara, sect, HeaderFooterType.HeaderEven);
                         break;
                     case PageFilter.Odd:
                         InsertWatermarkIntoHeader(wmPara, sect, HeaderFooterType.HeaderPrimary);
@@ -218,9 +218,9 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Water
                 switch (PageFilter)
                 {
                     case PageFilter.All:
+                        InsertWatermarkIntoHeader(wmPara, sect, HeaderFooterType.HeaderEven);
                         InsertWatermarkIntoHeader(wmPara, sect, HeaderFooterType.HeaderPrimary);
                         InsertWatermarkIntoHeader(wmPara, sect, HeaderFooterType.HeaderFirst);
-                        InsertWatermarkIntoHeader(wmPara, sect, HeaderFooterType.HeaderEven);
                         break;
                     case PageFilter.Odd:
                         InsertWatermarkIntoHeader(wmPara, sect, HeaderFooterType.HeaderPrimary);
@@ -249,8 +249,17 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Water
             var header = (HeaderFooter)sect.HeadersFooters[headerType];
             if (header == null)
             {
+                // A later section without its own header inherits the previous section's header,
+                // which already carries the watermark.
+                if (sect.PreviousSibling is Section) return;
                 header = new HeaderFooter(sect.Document, headerType);
                 sect.HeadersFooters.Add(header);
+                // A new even header starts with the primary header's content, which even pages
+                // showed before.
+                var primary = sect.HeadersFooters[HeaderFooterType.HeaderPrimary];
+                if (headerType == HeaderFooterType.HeaderEven && primary != null)
+                    foreach (Node node in primary.ChildNodes)
+                        header.AppendChild(node.Clone(true));
             }
             // The watermark is appended after any existing header content, so that content is
             // kept.
