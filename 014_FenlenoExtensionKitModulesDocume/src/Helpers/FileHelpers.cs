@@ -192,13 +192,23 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers
                 if (newFiles.Count == 1)
                     vault.ObjectOperations.SetSingleFileObject(objEx.ObjVer, true);
 
-                // Not reached when an earlier step throws, so a checkout started here then stays
-                // open.
-                objEx.EndRequireCheckedOut(checkOutStatus);
             }
             catch (Exception e)
             {
                 log.Warn(e, "Couldn't delete file {File} on object {ObjectString} which deletion is requested.", currentlyDeleting?.Title, objString);
+            }
+            finally
+            {
+                // Runs on every path, including the early return and failures, so a checkout
+                // started here is always ended.
+                try
+                {
+                    objEx?.EndRequireCheckedOut(checkOutStatus);
+                }
+                catch (Exception e)
+                {
+                    log.Warn(e, "Couldn't end checkout on object {ObjectString}.", objString);
+                }
             }
         }
     }
