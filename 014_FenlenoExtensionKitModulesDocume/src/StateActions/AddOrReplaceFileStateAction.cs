@@ -29,12 +29,14 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         /// dictionary, and ExecuteAction reads it after the handler returns. Keys are object ID
         /// strings from TryGetObjIDString, and values are the file IDs to remove from that object.
         /// </summary>
+        [ThreadStatic]
         private static Dictionary<string, List<int>> FilesToDelete = new Dictionary<string, List<int>>();
         
         /// <summary>
         /// Objects queued for deletion. Like FilesToDelete, each mode handler resets this list, and
         /// ExecuteAction consumes it only after check-in.
         /// </summary>
+        [ThreadStatic]
         private static List<ObjVerEx> SourceObjectsToDelete = new List<ObjVerEx>();
 
         /// <summary>
@@ -42,6 +44,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         /// AddFilesToSourceObject. Only AddFileOnSource (reset to empty) and ReplaceFileOnSource
         /// (set to the source file title) write it.
         /// </summary>
+        [ThreadStatic]
         private static string VersionComment = string.Empty;
 
         private readonly AddOrReplaceFileSettingsConfig _addOrReplaceFileConfig;
@@ -287,7 +290,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                         // Unlike AddFilesToSourceObject, a download failure here ends the whole
                         // method. No later files are added, and nothing is queued for deletion.
                         if (!DownloadCommittedFile(vault, orphanFile, sourceTempDir, out string newSourceFilename))
-                            return;
+                            throw new AddOrReplaceFileException($"Unable to download file, unable to add file.");
 
                         // For each file, specify the name and extension, then upload back to the Vault
                         FileInfo newSourceFileInfo = new FileInfo(newSourceFilename);
@@ -531,9 +534,9 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                 using (var sourceTempDir = new UniqueTmpFileDownloadLocation())
                 {
                     sourceTempDir.CleanDirectoryOnDisposal = true;
-                    // This early return skips EndRequireCheckedOut and the deletion queueing.
+                    // A download failure ends the method here, before the deletion queueing.
                     if (!DownloadCommittedFile(vault, fileToAdd, sourceTempDir, out string newSourceFilename))
-                        return;
+                        throw new AddOrReplaceFileException($"Unable to download file, unable to replace file.");
 
                     var newSourceFileInfo = new FileInfo(newSourceFilename);
                     string extensionWithNoDot = newSourceFileInfo.Extension.TrimStart(new char[] { '.' }).ToLower();
