@@ -175,7 +175,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                 return propertyValue;
 
             Log.Warn("No text found using location extraction.");
-            return propertyValue;
+            return null;
         }
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             }
 
             Log.Warn("No text found using location extraction.");
-            return propertyValue;
+            return null;
         }
 
         /// <summary>
@@ -278,7 +278,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             }
 
             Log.Warn("Anchor text {Anchor} not found on any page.", anchorText);
-            return propertyValue;
+            return null;
         }
 
         /// <summary>
