@@ -31,16 +31,19 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         /// <summary>
         /// Stores removed file IDs by object ID.
         /// </summary>
+        [ThreadStatic]
         private static Dictionary<string, List<int>> _removedDocumentIds = new Dictionary<string, List<int>>();
 
         /// <summary>
         /// Stores objects to delete.
         /// </summary>
+        [ThreadStatic]
         private static List<ObjVerEx> _removedObjects = new List<ObjVerEx>();
 
         /// <summary>
         /// Indicates whether the object should be converted back to a single file.
         /// </summary>
+        [ThreadStatic]
         private static bool _isSingleFile;
 
         /// <summary>
@@ -215,10 +218,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         public static void RemoveFileFromSource(Vault vault, ObjVer obj, RemoveFileConfig config)
         {
             // The static collections are reset on every call, so only the IDs and objects of the
-            // most recent invocation are acted on later in ExecuteAction; concurrent executions
-            // share these fields.
+            // most recent invocation are acted on later in ExecuteAction; each thread has its
+            // own copy of these fields.
             _removedDocumentIds = new Dictionary<string, List<int>>();
             _removedObjects = new List<ObjVerEx>();
+            _isSingleFile = false;
 
             var objVer = vault.ObjectOperations?.GetLatestObjVerEx(obj.ObjID, false);
             var source = new ObjVerEx(vault, objVer);
@@ -232,8 +236,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             if (objectFiles == null) objectFiles = new List<ObjectFile>();
             if (!objectFiles.Any()) return;
 
-            // This is set only when at least one file matched; with no match the value from an
-            // earlier run stays in place.
+            // This is set only when at least one file matched; with no match it stays false.
             _isSingleFile = config.ConvertToSingleFile;
 
             var sourceIdString = source.TryGetObjIDString();
@@ -264,6 +267,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             // _removedDocumentIds stays empty here.
             _removedDocumentIds = new Dictionary<string, List<int>>();
             _removedObjects = new List<ObjVerEx>();
+            _isSingleFile = false;
 
             var objVer = vault.ObjectOperations?.GetLatestObjVerEx(obj.ObjID, false);
             var source = new ObjVerEx(vault, objVer);
@@ -309,10 +313,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                     _removedObjects.Add(target);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 // Errors are not rethrown, so a failed target update leaves ExecuteAction unaware
                 // of it, and only a check-out made by this call is undone.
+                Logger.Warn(ex, "Error removing files from the target of object {Obj}.", source.TryGetObjIDString());
                 if (checkedOut)
                 {
                     try
