@@ -137,10 +137,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                     var committedFile = files
                         .FirstOrDefault(f => f?.FileGUID == fileForModification.FileGUID);
 
-                    // propertyValues is overwritten on every pass, so only the values from the
-                    // last processed file reach the object. A file with no committed counterpart
-                    // gets a null committedFile, and ExecuteActionOnFile skips it.
-                    ExecuteActionOnFile(vault, checkedOutDocumentObjectVersion.ObjVer, committedFile, fileForModification, out var createdFiles, out propertyValues);
+                    // Values from every processed file are collected in propertyValues. A file with
+                    // no committed counterpart gets a null committedFile, and ExecuteActionOnFile
+                    // skips it.
+                    ExecuteActionOnFile(vault, checkedOutDocumentObjectVersion.ObjVer, committedFile, fileForModification, out var createdFiles, out var filePropertyValues);
+                    if (filePropertyValues != null) propertyValues.AddRange(filePropertyValues);
                 }
 
                 // An empty list is skipped here; values are applied to the checked-out version
