@@ -33,8 +33,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                 return file;
             }
 
-            // only if the file hasn't already had the title in it's history
-            if(!TitleChanged(objVerEx, fileTitle))
+            // only if the file name has matched a title in the object's history
+            if(TitleChanged(objVerEx, fileTitle))
             {
                 newTitle = objTitle;
             }
