@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 using Fenleno.ExtensionKit.Common.Config.Common;
 using Fenleno.ExtensionKit.Common.Config.Integrations;
@@ -117,7 +118,7 @@ namespace Fenleno.ExtensionKit.Common.Sql
 
             var parameters = query.Parameters?.ToDynamicParameters(objVer, vault);
             var connectionStringValue = connectionString.GetValue() ?? string.Empty;
-            var expandedQuery = new ObjVerEx(vault, objVer).ExpandPlaceholderText(query.Query ?? string.Empty)?.Trim();
+            var expandedQuery = ExpandQueryPlaceholders(new ObjVerEx(vault, objVer), query.Query)?.Trim();
 
             _logger.Trace("Executing {QueryType} {Query} on object {Obj}, version {ObjVer}, with parameters: {QueryParameters}.", query.QueryType, expandedQuery, objVer.TryGetObjIDString(), objVer.TryGetObjVerString(), parameters?.ParameterNames?.Select(p => new KeyValuePair<string, dynamic>(p, parameters.Get<dynamic>(p))));
 
@@ -178,7 +179,7 @@ namespace Fenleno.ExtensionKit.Common.Sql
                 {
                     connection.Open();
                 }
-                var expandedQuery = new ObjVerEx(vault, objVer).ExpandPlaceholderText(settings.ExecuteQuery.Query ?? string.Empty)?.Trim();
+                var expandedQuery = ExpandQueryPlaceholders(new ObjVerEx(vault, objVer), settings.ExecuteQuery.Query)?.Trim();
                 var propertyDef = ((IVault)vault).PropertyDefOperations?.GetPropertyDef((int)propertyDefID);
 
                 _logger.Trace("Executing {QueryType} {Query} on object {Obj}, version {ObjVer}, with parameters: {QueryParameters}.", settings.ExecuteQuery.QueryType, expandedQuery, objVer.TryGetObjIDString(), objVer.TryGetObjVerString(), parameters?.ParameterNames?.Select(p => new KeyValuePair<string, dynamic>(p, parameters.Get<dynamic>(p))));
@@ -403,7 +404,7 @@ namespace Fenleno.ExtensionKit.Common.Sql
                 {
                     connection.Open();
                 }
-                var expandedQuery = new ObjVerEx(vault, objVer).ExpandPlaceholderText(settings.ExecuteQuery.Query ?? string.Empty)?.Trim();
+                var expandedQuery = ExpandQueryPlaceholders(new ObjVerEx(vault, objVer), settings.ExecuteQuery.Query)?.Trim();
 
                 _logger.Trace("Executing {QueryType} {Query} on object {Obj}, version {ObjVer}, with parameters: {QueryParameters}.", settings.ExecuteQuery.QueryType, expandedQuery, objVer.TryGetObjIDString(), objVer.TryGetObjVerString(), parameters?.ParameterNames?.Select(p => new KeyValuePair<string, dynamic>(p, parameters.Get<dynamic>(p))));
 
@@ -431,6 +432,15 @@ namespace Fenleno.ExtensionKit.Common.Sql
         private static DynamicParameters ToStaticParameters(this IEnumerable<Fenleno.ExtensionKit.Common.Sql.Config.SqlQueryParameter> parameters)
         {
             return ResolveStaticParameters(parameters)?.ToList().ToDynamicParameters();
+        }
+
+        internal static string ExpandQueryPlaceholders(ObjVerEx objVerEx, string query)
+        {
+            return Regex.Replace(query ?? string.Empty, @"%[A-Za-z_](?:[^%\s{]|\{[^}]*\})*%", m =>
+            {
+                var expanded = objVerEx.ExpandPlaceholderText(m.Value);
+                return expanded == m.Value ? expanded : (expanded ?? string.Empty).Replace("'", "''");
+            });
         }
     }
 }

@@ -45,7 +45,7 @@ namespace Fenleno.ExtensionKit.Modules.SqlIntegration
         protected override object GenerateRollbackQuery(ObjVerEx source, SqlIntegrationRule matchedRule)
         {
             var parameters = matchedRule?.SqlSettings?.RollbackSqlQuery?.Parameters;
-            return new SqlRollbackQuery(source?.ExpandPlaceholderText(matchedRule?.SqlSettings?.RollbackSqlQuery?.Query ?? String.Empty, true, false), parameters == null ? null : SqlIntegrations.ResolveParameters(parameters, source?.ObjVer, source?.Vault));
+            return new SqlRollbackQuery(source == null ? null : SqlIntegrations.ExpandQueryPlaceholders(source, matchedRule?.SqlSettings?.RollbackSqlQuery?.Query), parameters == null ? null : SqlIntegrations.ResolveParameters(parameters, source?.ObjVer, source?.Vault));
         }
 
         protected override bool RollbackConfigured(SqlIntegrationRule rule)

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Fenleno.ExtensionKit.VAF.Config.Integrations;
 using Fenleno.ExtensionKit.VAF.Config.Sql;
 
@@ -49,7 +50,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations
 
             using(var conn = new SqlConnection(connectionString))
             {
-                string query = new ObjVerEx(vault, objVer).ExpandPlaceholderText(settings.Query ?? string.Empty)?.Trim();
+                string query = ExpandQueryPlaceholders(new ObjVerEx(vault, objVer), settings.Query)?.Trim();
                 conn.Query(query, values, commandType: commandType);
             }
         }
@@ -87,7 +88,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations
 
             using (var conn = new SqlConnection(connectionString))
             {
-                string query = new ObjVerEx(vault, objVer).ExpandPlaceholderText(settings.Query ?? string.Empty)?.Trim();
+                string query = ExpandQueryPlaceholders(new ObjVerEx(vault, objVer), settings.Query)?.Trim();
 
                 PropertyDef propertyDef = vault.PropertyDefOperations.GetPropertyDef(propertyDefID);
                 var result = GetQueryResult(conn, commandType, query, values, settings.ResultType, propertyDef);
@@ -213,6 +214,15 @@ namespace Fenleno.ExtensionKit.VAF.Integrations
             }
 
             return result;
+        }
+
+        private static string ExpandQueryPlaceholders(ObjVerEx objVerEx, string query)
+        {
+            return Regex.Replace(query ?? string.Empty, @"%[A-Za-z_](?:[^%\s{]|\{[^}]*\})*%", m =>
+            {
+                var expanded = objVerEx.ExpandPlaceholderText(m.Value);
+                return expanded == m.Value ? expanded : (expanded ?? string.Empty).Replace("'", "''");
+            });
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Text.RegularExpressions;
 using MFiles.VAF.Common;
 using MFilesAPI;
 using Dapper;
@@ -33,8 +34,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Sql
 
             using(var connection = new SqlConnection(connectionString))
             {
-                var query = new ObjVerEx(vault, objVer)
-                    .ExpandPlaceholderText(settings.Query ?? string.Empty, true, false)?
+                var query = ExpandQueryPlaceholders(new ObjVerEx(vault, objVer), settings.Query)?
                     .Trim();
 
                 connection.Query(query, queryParameters, commandType: commandType);
@@ -59,8 +59,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Sql
 
             using(var connection = new SqlConnection(connectionString))
             {
-                var query = new ObjVerEx(vault, objVer)
-                    .ExpandPlaceholderText(settings.Query ?? string.Empty, true, false)?
+                var query = ExpandQueryPlaceholders(new ObjVerEx(vault, objVer), settings.Query)?
                     .Trim();
 
                 var propertyDef = vault.PropertyDefOperations.GetPropertyDef(propertyDefID);
@@ -75,6 +74,15 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Sql
             }
 
             return null;
+        }
+
+        private static string ExpandQueryPlaceholders(ObjVerEx objVerEx, string query)
+        {
+            return Regex.Replace(query ?? string.Empty, @"%[A-Za-z_](?:[^%\s{]|\{[^}]*\})*%", m =>
+            {
+                var expanded = objVerEx.ExpandPlaceholderText(m.Value);
+                return expanded == m.Value ? expanded : (expanded ?? string.Empty).Replace("'", "''");
+            });
         }
 
         private static DynamicParameters ToDynamicParameters(this IEnumerable<StoredProcedureParameter> parameters, ObjVer host, Vault vault)
