@@ -163,7 +163,7 @@ namespace Fenleno.ExtensionKit.Modules.SqlIntegration
                         "Error in rule on source {Obj}, version {ObjVer}. Error setting property {Property} value from SQL result set.",
                         triggerObj.TryGetObjIDString(), triggerObj.TryGetObjVerString(), resultProperty?.Property);
 
-                    if (rule != null && rule.ErrorHandlingBehaviour != ErrorHandlingBehaviour.Continue)
+                    if (rule != null && rule.ErrorHandlingBehaviour != ErrorHandlingBehaviour.Continue && rule.PropertyErrorHandlingBehaviour != ErrorHandlingBehaviour.Continue)
                         throw new SqlRuleException(rule, new Exception($"Error setting property {resultProperty?.Property}. Stopping rule execution because property error handling behaviour set to Stop.", ex));
 
                     if (rule != null && rule.PropertyErrorHandlingBehaviour == ErrorHandlingBehaviour.Continue)
