@@ -61,9 +61,12 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator.Exceptions
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
-            // Stores the type and class as ints under "ObjType" and "ObjClass".
-            info.AddValue("ObjType", (int)_newObject?.ObjType);
-            info.AddValue("ObjClass", (int)_newObject?.Class);
+            // When a rule is present, stores the type and class as ints under "ObjType" and "ObjClass".
+            if (_newObject != null)
+            {
+                info.AddValue("ObjType", (int)_newObject?.ObjType);
+                info.AddValue("ObjClass", (int)_newObject?.Class);
+            }
         }
     }
 }
