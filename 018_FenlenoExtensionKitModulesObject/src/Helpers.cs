@@ -621,7 +621,8 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
         {
             // The name-or-title property is replaced with the file's title, without its extension.
             // The same collection is changed in place and also returned.
-            propsCollection.RemoveProperty((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefNameOrTitle);
+            if (propsCollection.Exists((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefNameOrTitle))
+                propsCollection.RemoveProperty((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefNameOrTitle);
             //add name or title from filename
             var propVal = new PropertyValueClass
             {
