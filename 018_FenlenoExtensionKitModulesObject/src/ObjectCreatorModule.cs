@@ -167,23 +167,29 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
             foreach (var obj in createdObject)
             {
                 var duplicateDetectionSettings = new DuplicateDetectionSettings(newObjects[idx]);
-                // Each duplicate rule is checked on its own for every object, so an object with no
-                // original under two rules is added to created twice, and an object found under
-                // one rule and not another is both handled as a duplicate and added.
+                // The duplicate rules are checked in order and the first rule that finds an
+                // original decides; an object with no original under any rule is added once.
+                ObjVerEx duplicateOriginalObject = null;
+                DuplicateDetectionRule matchedRule = null;
                 foreach(var duplicateRule in newObjects[idx].DuplicateDetectionRules)
                 {
-                    var duplicateOriginalObject = duplicateDetectionSettings?.GetOriginalOfDuplicate(triggerObj.Vault, duplicateRule.ObjType, obj.Properties);
+                    duplicateOriginalObject = duplicateDetectionSettings?.GetOriginalOfDuplicate(triggerObj.Vault, duplicateRule.ObjType, obj.Properties);
                     if(duplicateOriginalObject != null)
-                        ProcessDuplicateDetection(
-                            duplicateOriginalObject,
-                            duplicateRule, 
-                            duplicateDetectionSettings, 
-                            obj, 
-                            created, 
-                            updated);
-                    else
-                        created.Add(obj);
-                }                
+                    {
+                        matchedRule = duplicateRule;
+                        break;
+                    }
+                }
+                if(duplicateOriginalObject != null)
+                    ProcessDuplicateDetection(
+                        duplicateOriginalObject,
+                        matchedRule, 
+                        duplicateDetectionSettings, 
+                        obj, 
+                        created, 
+                        updated);
+                else
+                    created.Add(obj);
             }
         }
 
@@ -430,7 +436,7 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
             }
             try
             {
-                MFilesAPI.PropertyValues props = template.Properties;
+                MFilesAPI.PropertyValues props = template.Properties.Clone();
                 // Only a document template with exactly one file becomes a single-file object, and
                 // only when the rule asks for it; manual creation never carries files, so it
                 // decides on object type alone.

@@ -264,7 +264,7 @@ namespace Fenleno.ExtensionKit.VAF.ObjectCreator
 
 			try
 			{
-				PropertyValues newProps = template.Properties;
+				PropertyValues newProps = template.Properties.Clone();
 
 				bool singleFile = files?.Count == 1;
 				// The template's single-file flag is dropped and rebuilt because the new object's
