@@ -101,7 +101,8 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper
 
                 if (diffVersion == toVersion)
                 {
-                    diffsFoundBetweenVersions.Add(differenceChunk);
+                    if (diffVersion > fromVersion)
+                        diffsFoundBetweenVersions.Add(differenceChunk);
 
                     break;
                 }
