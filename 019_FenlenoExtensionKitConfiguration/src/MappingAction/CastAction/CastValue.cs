@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json.Linq;
 using Serilog;
 
@@ -34,7 +35,7 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.CastAction
                 {
                     case JTokenType.Object:
                         // Wraps the current value in a new container rather than parsing it.
-                        batchItem[_key] = new JObject(tokenValue);
+                        batchItem[_key] = new JObject(new JProperty(_key, tokenValue));
                         break;
                     case JTokenType.Array:
                         batchItem[_key] = new JArray(tokenValue);
@@ -60,7 +61,8 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.CastAction
                         
                         // decimal is used so the parsed number keeps its decimal digits, e.g.
                         // "1.10" stays 1.10.
-                        fte = decimal.TryParse(tokenValue.ToString(), out ft);
+                        fte = decimal.TryParse(Convert.ToString((tokenValue as JValue)?.Value ?? tokenValue, CultureInfo.InvariantCulture),
+                            NumberStyles.Number, CultureInfo.InvariantCulture, out ft);
                         if (fte)
                         {
                             batchItem[_key] = (JToken)ft;
