@@ -24,7 +24,15 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.ChangeAction
         {
             while (_queue.Count != 0)
             {
-                var batchItem = (JObject) _queue.Dequeue();
+                var token = _queue.Dequeue();
+                if (token is JArray array)
+                {
+                    foreach (var child in array)
+                        _queue.Enqueue(child);
+                    continue;
+                }
+
+                var batchItem = (JObject) token;
                 var valueToken = batchItem?[_oldKey];
 
                 // Removal comes first so the new key can be added even when it equals the old one.

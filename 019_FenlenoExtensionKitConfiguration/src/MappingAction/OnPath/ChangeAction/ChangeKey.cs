@@ -24,7 +24,15 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.OnPath.ChangeAc
             var modified = false;
             while (_queue.Count != 0)
             {
-                var value = (JObject) _queue.Dequeue();
+                var token = _queue.Dequeue();
+                if (token is JArray array)
+                {
+                    foreach (var child in array)
+                        _queue.Enqueue(child);
+                    continue;
+                }
+
+                var value = (JObject) token;
                 var val = value?[_oldKey];
                 // The old key is always removed. A null value, or an existing newKey, means the
                 // old value is dropped instead of moved.
