@@ -237,11 +237,11 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction
                 var value = pair.Value;
 
                 properties.Add(key);
-                // Returns rather than continues, so keys listed after a condition or typed value
-                // key in the same object are not collected.
-                if (key == "SearchConditions" || key == "FilterConditions") return;
+                // Condition and typed value keys are not searched further; the keys listed after
+                // them in the same object are still collected.
+                if (key == "SearchConditions" || key == "FilterConditions") continue;
 
-                if (key.ToLower() == "typedvalue") return;
+                if (key.ToLower() == "typedvalue") continue;
 
                 // Strings cannot hold nested properties, so recursion is skipped.
                 if (value?.GetType() == typeof(string)) continue;

@@ -254,7 +254,7 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction
                 if (prop.Key == "SearchConditions"
                     || prop.Key == "FilterConditions"
                     || prop.Key.ToLower() == "typedvalue")
-                    return;
+                    continue;
 
                 // Strings cannot hold properties, so only other values are searched further.
                 if (prop.Value?.GetType() != typeof(string))
@@ -297,7 +297,7 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction
 
             // First element is the file name, we always want this to match and never want to compare it 
             if (longerParts.First() != shorterParts.First())
-                return true;
+                return false;
 
             // Use Zip to iterate over the zipped elements
             foreach (var pair in shorterParts.Zip(longerParts, (first, second) => new {Item1 = first, Item2 = second}))
