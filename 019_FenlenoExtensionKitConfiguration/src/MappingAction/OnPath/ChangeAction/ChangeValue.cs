@@ -4,7 +4,8 @@ using Newtonsoft.Json.Linq;
 namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.OnPath.ChangeAction
 {
     /// <summary>
-    /// Replaces the key's value on each queued node. It reports a modification whenever the queue
+    /// Replaces the key's value on each queued node where it equals the old value, or wherever the
+    /// key is present when no old value is given. It reports a modification whenever the queue
     /// was not empty.
     /// </summary>
     public class ChangeValue : MappingActionOnPath
@@ -29,7 +30,7 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.OnPath.ChangeAc
                 var value = _queue.Dequeue();
                 var val = value?[_key];
                 if (val != null)
-                    if (_oldValue.HasValues)
+                    if (_oldValue != null)
                     {
                         if (_oldValue.Equals(val)) value[_key] = _newValue;
                     }
