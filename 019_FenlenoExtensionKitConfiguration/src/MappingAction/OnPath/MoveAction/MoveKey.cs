@@ -47,7 +47,12 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.OnPath.MoveActi
 
                 // If this was the last item on the old path then remove the object
                 if (old != null && !old.HasValues)
-                    old.Remove();
+                {
+                    if (old.Parent is JProperty)
+                        old.Parent.Remove();
+                    else
+                        old.Remove();
+                }
 
                 modified = true;
             }

@@ -74,7 +74,12 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.OnPath.MoveActi
         {
             (old as JObject)?.Remove(_key);
             if (!(old as JObject).HasValues)
-                old.Remove();
+            {
+                if (old.Parent is JProperty)
+                    old.Parent.Remove();
+                else
+                    old.Remove();
+            }
         }
     }
 }
