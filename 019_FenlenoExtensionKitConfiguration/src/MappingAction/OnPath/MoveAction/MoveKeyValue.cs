@@ -60,7 +60,14 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.OnPath.MoveActi
                 oldObject.Remove(_key);
                 if (!oldObject.HasValues)
                 {
-                    oldToken.Remove();
+                    if (oldToken.Parent is JProperty parentProperty)
+                    {
+                        parentProperty.Remove();
+                    }
+                    else
+                    {
+                        oldToken.Remove();
+                    }
                 }
             }
 
