@@ -34,7 +34,7 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.MoveAction
                 var keyBackup = new List<JToken>();
 
                 if (token[_key] == null) continue;
-                if (token[_key].Type.Equals(JTokenType.Null)) continue;
+                if (!token[_key].Type.Equals(JTokenType.Array)) continue;
 
                 // Elements are copied into a list first so the source array is not read while it
                 // changes.

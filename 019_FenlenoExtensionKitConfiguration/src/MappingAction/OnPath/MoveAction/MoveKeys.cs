@@ -29,21 +29,28 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.OnPath.MoveActi
             var arrs = TraverseToArray(_json, _newPath);
 
             foreach (var old in olds)
-            foreach (var arrList in arrs)
             {
-                // This checks the type of the parent object, not the key's value, so a key whose
-                // value is null still reaches the JArray cast.
-                if (old[_key] == null || old.Type.Equals(JTokenType.Null))
+                // This checks the type of the key's value, so only a key that holds an array
+                // reaches the JArray cast.
+                if (old[_key] == null || !old[_key].Type.Equals(JTokenType.Array))
                     continue;
                 var values = AddValues(old);
+                var copied = false;
                 
                 // Copy happens before removal because removing first would detach the values being
                 // read.
-                CopyValues(arrList, values);
+                foreach (var arrList in arrs)
+                {
+                    CopyValues(arrList, values);
+                    copied = true;
+                }
                 
-                RemoveValues(old);
+                if (copied)
+                {
+                    RemoveValues(old);
            
-                modified = true;
+                    modified = true;
+                }
             }
 
             return modified;
