@@ -28,7 +28,9 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.RemoveAction
                 // root has no parent and stays.
                 if (batchItem == null || batchItem.HasValues) continue;
                 
-                if (batchItem?.Parent != null)
+                if (batchItem.Parent is JProperty property)
+                    property.Remove();
+                else if (batchItem.Parent != null)
                     batchItem.Remove();
             }
         }
