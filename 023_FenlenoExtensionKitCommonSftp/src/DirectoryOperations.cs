@@ -176,7 +176,7 @@ namespace Fenleno.ExtensionKit.Common.Sftp
             try
             {
                 var result = this.Exists(path)
-                    ? this._client.ListDirectory(path)?.Where(f => f.IsDirectory)?.Select(f => f.FullName)?.ToList() ??
+                    ? this._client.ListDirectory(path)?.Where(f => f.IsDirectory && f.Name != "." && f.Name != "..")?.Select(f => f.FullName)?.ToList() ??
                       new List<string>()
                     : new List<string>();
 
@@ -206,7 +206,7 @@ namespace Fenleno.ExtensionKit.Common.Sftp
                 }
 
                 var result = this.Exists(path)
-                    ? this._client.ListDirectory(path)?.Where(f => f.IsDirectory)
+                    ? this._client.ListDirectory(path)?.Where(f => f.IsDirectory && f.Name != "." && f.Name != "..")
                         ?.Where(f => Regex.IsMatch(f.Name, regexSearchPattern, RegexOptions.None,
                             TimeSpan.FromMinutes(1)))?.Select(f => f.FullName)?.ToList() ?? new List<string>()
                     : new List<string>();
@@ -228,10 +228,9 @@ namespace Fenleno.ExtensionKit.Common.Sftp
         {
             try
             {
-                // The listing is not filtered, so entries such as "." and ".." that the server
-                // returns are counted and returned as well.
+                // The "." and ".." entries that the server returns are left out of the listing.
                 var result = this.Exists(path)
-                    ? this._client.ListDirectory(path)?.Select(f => f.FullName)?.ToList() ?? new List<string>()
+                    ? this._client.ListDirectory(path)?.Where(f => f.Name != "." && f.Name != "..")?.Select(f => f.FullName)?.ToList() ?? new List<string>()
                     : new List<string>();
 
                 Logger.Trace("Found {FilesAndSubdirectoriesCnt} files and subdirectories in directory {DirectoryPath} on SFTP server {SftpServer}.", result.Count, path, this._client.ConnectionInfo.Host);
