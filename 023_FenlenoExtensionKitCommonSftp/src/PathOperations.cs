@@ -189,11 +189,11 @@ namespace Fenleno.ExtensionKit.Common.Sftp
 
             CheckInvalidPathChars(path);
 
-            // A leading '/' or a letter followed by '/' counts as rooted, so "c/x" is treated as
-            // rooted. Throws for invalid characters even though null returns false.
+            // A leading '/' or a drive letter followed by ':' counts as rooted, so "c/x" is
+            // relative. Throws for invalid characters even though null returns false.
             return ((length >= 1) && IsDirectorySeparator(path[0]))
                     || ((length >= 2) && IsValidDriveChar(path[0])
-                        && (path[1] == DirectorySeparatorChar));
+                        && (path[1] == ':'));
         }
 
         internal static void CheckInvalidPathChars(string path)
