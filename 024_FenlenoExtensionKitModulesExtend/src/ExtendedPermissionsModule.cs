@@ -261,11 +261,9 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedPermissions
 			}
 
 			currentModification.LatestVersion = currentModification.LatestVersion ?? ((IObjectVersionPermissions)objVerEx.Permissions).AccessControlList.Clone();
-			// The latest version is reset to the object's current ACL, discarding earlier pending
-			// changes. The removal then applies only through the all-versions ACL.
-			if (permissionSet.SetPermissionVersion == PermissionSetVersion.AllPreviousObjVersion)
-				currentModification.LatestVersion = ((IObjectVersionPermissions)objVerEx.Permissions).AccessControlList.Clone();
-			else
+			// The latest version keeps its pending ACL, or the object's current ACL if none. For
+			// AllPreviousObjVersion the removal applies only through the all-versions ACL.
+			if (permissionSet.SetPermissionVersion != PermissionSetVersion.AllPreviousObjVersion)
 				AclHelpers.Delete(currentModification.LatestVersion, userOrGroupId, isGroup);
 
 			currentAcls[objVerEx.TryGetObjIDString()] = currentModification;
