@@ -324,10 +324,10 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Actions
 
             List<string> rowData = new List<string>();
 
-            // Steps through the rows in strides of RowsForOneObject, but the loop bound is
-            // data.Columns, not a row count. Each entry is the cell in WordColumn of the first row
+            // Steps through the rows in strides of RowsForOneObject, up to the row count.
+            // Each entry is the cell in WordColumn of the first row
             // of one object's block.
-            for (int r = 0; r < data.Columns; r += action.RowsForOneObject)
+            for (int r = 0; r < data.Rows; r += action.RowsForOneObject)
             {
                 rowData.Add(data[r, condition.WordColumn].ToString());
             }
