@@ -95,6 +95,10 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles.ColumnMappi
                     // value is also null.
                     var propValue = columnPropertyValue?.Value.DisplayValue;
                     var propertyValueFromTarget = target.Properties.GetProperty(statusFieldProperty.Property.ID);
+                    if (propertyValueFromTarget is null)
+                    {
+                        return false;
+                    }
                     var propertyValueFromTargetDisplay = propertyValueFromTarget.Value.DisplayValue;
                     return propValue == propertyValueFromTargetDisplay;
             }

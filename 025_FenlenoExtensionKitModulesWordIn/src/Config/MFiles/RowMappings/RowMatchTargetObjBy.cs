@@ -82,7 +82,8 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles.RowMappings
                 case StatusFieldTypeExt.Property:
                     var propertyValue = wordRow.SingleOrDefault(p => p.PropertyDef == statusFieldProperty.Property.ID);
                     string value = propertyValue != null ? propertyValue.Value.DisplayValue : null;
-                    return target.Properties.GetProperty(statusFieldProperty.Property.ID).Value.DisplayValue == value;                    
+                    var targetPropertyValue = target.Properties.GetProperty(statusFieldProperty.Property.ID);
+                    return targetPropertyValue != null && targetPropertyValue.Value.DisplayValue == value;
                 // Any other field kind never matches, so the whole condition set fails.
                 default:
                     return false;
