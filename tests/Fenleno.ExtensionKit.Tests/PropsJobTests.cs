@@ -324,5 +324,36 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.True(module.CalculateAndSaveProperties(doc, -1, new[] { rule }));
             Assert.Equal(new DateTime(2024, 3, 6).ToShortDateString() + " / 6", Text(vault, doc.ObjID, summary));
         }
+
+        // The invoice with a multi-select Colors property (Red, Blue) that FORMATLOOKUPS lists.
+        private static (Vault vault, ObjVerEx doc, int summary, int colors) PaintedInvoice()
+        {
+            var (vault, _, summary, _) = Invoice();
+            int list = vault.ValueListOperations.AddValueListAdmin(new ObjTypeAdmin { ObjectType = new ObjType { NameSingular = "Color", NamePlural = "Colors" } }).ObjectType.ID;
+            int red = vault.ValueListItemOperations.AddValueListItem(list, new ValueListItem { Name = "Red" }).ID;
+            int blue = vault.ValueListItemOperations.AddValueListItem(list, new ValueListItem { Name = "Blue" }).ID;
+            int colors = AddProperty(vault, "Colors", MFDataType.MFDatatypeMultiSelectLookup, list);
+            return (vault, Create(vault, 0, 0, Pv(0, T, "Invoice from ACME"), Pv(summary, T, null), Ml(colors, red, blue)), summary, colors);
+        }
+
+        [Fact]
+        public void LookupsAfterAnExpressionOfTheLaterPassAreStillFormatted()
+        {
+            var (vault, doc, summary, colors) = PaintedInvoice();
+            var rule = Rule("Summary", summary, $"<<TOUPPER('%PROPERTY_0%')>>: <<FORMATLOOKUPS('; ', '%PROPERTY_{colors}%')>>");
+
+            Assert.True(AutoProperties(vault, rule).CalculateAndSaveProperties(doc, -1, new[] { rule }));
+            Assert.Equal("INVOICE FROM ACME: Red; Blue", Text(vault, doc.ObjID, summary));
+        }
+
+        [Fact]
+        public void LookupsAreJoinedWithASpaceGivenAsSeparator()
+        {
+            var (vault, doc, summary, colors) = PaintedInvoice();
+            var rule = Rule("Summary", summary, $"<<FORMATLOOKUPS(' ', '%PROPERTY_{colors}%')>>");
+
+            Assert.True(AutoProperties(vault, rule).CalculateAndSaveProperties(doc, -1, new[] { rule }));
+            Assert.Equal("Red Blue", Text(vault, doc.ObjID, summary));
+        }
     }
 }

@@ -214,6 +214,15 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void SftpReportIntoAMissingFolderFailsTheRule()
+        {
+            var source = Setup();
+            var rule = Rule(ExportFileFormat.Csv, ExportDestination.Sftp);
+            rule.ExportDestinationSettings.SftpDestinationSettings = new SftpExportDestination { Host = "127.0.0.1", Username = "sftptest", Password = "sftptest", Path = "/home/sftptest/no-such-folder", Filename = "stock.csv" };
+            Assert.ThrowsAny<Exception>(() => Run(Module(rule), source));
+        }
+
+        [Fact]
         public void ExcelAndHtmlReportsAreAddedToTheSourceObject()
         {
             var source = Setup();

@@ -209,6 +209,29 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void ReadRuleWritesNoNewVersionWhenNothingDiffersAndSkipsASourceWithNoMatch()
+        {
+            var order = Create(local, 0, "Order 15", code, "C-15", Files(("contract", "x")));
+            var lone = Create(local, 0, "Order 16", code, "C-16", Files(("contract", "y")));
+            Create(remote, contract, "Order 15", rCode, "C-15", Files(("contract", "x")))
+                .With(t => t.SaveProperty(rStatus, MFDataType.MFDatatypeText, "Archived"));
+            var rule = Rule(VaultToVaultAction.ReadObject).With(r => r.ReadObjectAction = new ReadObjectActionConfiguration
+            {
+                ObjType = new TargetVaultStructureItem { Id = 0 }, PropertyConditions = SameCode(),
+                ReadPropertyMappings = new[] { new ReadPropertyMapping { SourceProperty = new MFIdentifier(status), Target = Named("Status") } }
+            });
+            var module = Module(rule);
+
+            Assert.True(Run(module, order, rule));
+            var read = Latest(local, order.ObjID);
+            Assert.True(Run(module, read, rule));   // the same values again
+            Assert.Equal(read.Version, Latest(local, order.ObjID).Version);
+
+            Assert.True(Run(module, lone, rule));   // no object with code C-16 in the other vault
+            Assert.Equal(lone.Version, Latest(local, lone.ObjID).Version);
+        }
+
+        [Fact]
         public void LoginWithWrongCredentialsOrAsNoUserOfTheVaultFailsBeforeAnythingIsWritten()
         {
             var order = Create(local, 0, "Order 14", code, "C-14", Files(("contract", "x")));
