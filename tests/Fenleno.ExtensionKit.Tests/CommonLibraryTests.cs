@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
 using Fenleno.ExtensionKit.Common;
 using Fenleno.ExtensionKit.Common.Config.Common;
 using Fenleno.ExtensionKit.Common.Config.Common.Rules;
+using Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger;
+using Fenleno.ExtensionKit.Common.Config.Http.Parameters;
+using Fenleno.ExtensionKit.Common.Config.Http.Parameters.Simple;
+using Fenleno.ExtensionKit.Common.Config.Integrations;
 using Fenleno.ExtensionKit.Common.Exceptions;
 using Fenleno.ExtensionKit.Common.Functions.Numeric;
 using Fenleno.ExtensionKit.Common.Numbering;
@@ -17,7 +22,7 @@ using Xunit;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 026 (common library): trigger matching, a numeric function, an operator, custom numbering, placeholders.
+    // Part 026 (common library): trigger matching, a numeric function, an operator, custom numbering, schedules, an HTTP body parameter, placeholders.
     public class CommonLibraryTests
     {
         public CommonLibraryTests() => Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
@@ -127,6 +132,47 @@ namespace Fenleno.ExtensionKit.Tests
         {
             Assert.Throws<Exception>(() => new CustomNumbering("ZZ", "", 0, 9).Increment("1", "[A-Z]+"));
             Assert.Throws<Exception>(() => new CustomNumbering("ABC", "", 0, 9).Increment("1", "\\d+"));
+        }
+
+        [Fact]
+        public void CustomNumberingBorrowsFromTheLettersBelowTheMinimum()
+        {
+            var number = new CustomNumbering("INV-B00", "00", 0, 99);
+            number.Decrement("1", "[A-Z]+\\d+$");
+            Assert.Equal("INV-A99", number.Value);
+        }
+
+        [Fact]
+        public void SchedulesGiveTheLatestPastRunAndTheSoonestNextRun()
+        {
+            var schedules = new List<Schedule>
+            {
+                new Schedule { Frequency = TimeInterval.Daily, TimeOfDay = TimeSpan.FromHours(8) },
+                new Schedule { Frequency = TimeInterval.Daily, TimeOfDay = TimeSpan.FromHours(6) },
+            };
+            var now = new DateTime(2024, 5, 2, 7, 0, 0);
+
+            Assert.Equal(new DateTime(2024, 5, 2, 6, 0, 0), schedules.LastExecution(now));
+            Assert.Equal(new DateTime(2024, 5, 2, 8, 0, 0), schedules.NextExecution(now));
+        }
+
+        [Fact]
+        public void DynamicDateTextParameterWithoutAFormatGivesTheDate()
+        {
+            var doc = NewDocument("Offer");
+            var pd = new PropertyDefAdmin();
+            pd.PropertyDef.Name = "Due";
+            pd.PropertyDef.DataType = MFDataType.MFDatatypeDate;
+            int due = doc.Vault.PropertyDefOperations.AddPropertyDefAdmin(pd).PropertyDef.ID;
+            doc.Vault.ObjectPropertyOperations.SetProperty(doc.ObjVer, new PropertyValue { PropertyDef = due, TypedValue = Tv(MFDataType.MFDatatypeDate, new DateTime(2024, 5, 2)) });
+            var latest = new ObjVerEx(doc.Vault, doc.Vault.ObjectOperations.GetLatestObjVer(doc.ObjID, false, false));
+            var parameter = new HttpBodySimpleParameter
+            {
+                Name = "due", ParameterType = HttpParameterType.Text, Mode = ParameterMode.Dynamic, ValueType = Fenleno.ExtensionKit.Common.Config.Common.ValueType.Date,
+                DynamicType = DynamicParameterType.Property, DynamicPropertyValue = new DynamicProperty { Property = new MFIdentifier(due) }
+            };
+
+            Assert.Contains("2024", parameter.ToString(latest));
         }
 
         [Fact]
