@@ -54,6 +54,26 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void SubdirectoriesAreListedWithoutTheCurrentAndParentEntries()
+        {
+            var dirs = new DirectoryOperations(_connection);
+            dirs.Create(_dir + "/sub/inner");
+            try
+            {
+                Assert.Equal(new[] { _dir + "/sub/inner" }, dirs.GetSubdirectories(_dir + "/sub"));
+                Assert.Equal(new[] { _dir + "/sub/inner" }, dirs.GetSubdirectories(_dir + "/sub", "*"));
+                Assert.Equal(new[] { _dir + "/sub/inner" }, dirs.GetFilesAndSubdirectories(_dir + "/sub"));
+            }
+            finally { _connection.Client.DeleteDirectory(_dir + "/sub/inner"); }
+        }
+
+        [Fact]
+        public void CombineKeepsTheBaseBeforeAPartStartingWithAOneLetterFolder()
+        {
+            Assert.Equal(_dir + "/c/report.txt", new PathOperations(_connection).Combine(_dir, "c/report.txt"));
+        }
+
+        [Fact]
         public void WrongPasswordFailsToConnect()
         {
             var e = Assert.Throws<Exception>(() => new SftpConnection("127.0.0.1", 22, "sftptest", "wrong"));

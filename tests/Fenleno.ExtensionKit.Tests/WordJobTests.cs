@@ -24,6 +24,7 @@ using Fenleno.ExtensionKit.Modules.WordIntegration;
 using Fenleno.ExtensionKit.Modules.WordIntegration.Config;
 using Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles;
 using Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles.ColumnMappings;
+using Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles.RowMappings;
 using Fenleno.ExtensionKit.Modules.WordWriter;
 using Fenleno.ExtensionKit.Modules.WordWriter.Config;
 using Fenleno.ExtensionKit.Modules.WordWriter.Config.ActionSettings;
@@ -168,6 +169,52 @@ public class WordJobTests : IDisposable
         Assert.Equal("5", Text(alpha, _qty));
         var created = Items.Find(order).Single(o => o.ID != alpha.ID);
         Assert.Equal(("B2", "7"), (Text(created, _code), Text(created, _qty)));
+    }
+
+    [Fact]
+    public void AnItemWithoutTheMatchPropertyIsNotMatchedAndTheOtherIsUpdated()
+    {
+        var alpha = Create("Alpha", _item, new[] { (_code, "A1"), (_qty, "1") });
+        var bare = Create("Bare", _item, new (int, string)[0]);
+        var order = Create("Order", 0, new (int, string)[0], ("order.docx", Docx("H",
+            Table("Items", new[] { "Code", "Qty" }, new[] { "A1", "5" }, new[] { "B2", "7" }))));
+
+        var byCode = new ColumnStatusFieldProperty { Field = StatusFieldTypeExt.Property, Property = new MFIdentifier(_code) };
+        Read(order, new WordIntegrationsRule { Word2MFilesAction = new[] { new Word2MFilesAction
+        {
+            Name = "Rows", ActionType = ActionType.Range, TablesWildcards = new[] { "Item*" }, ColumnNamesInFirstRow = true,
+            TargetSearch = new[] { Items }, ColumnMatchTargetConfig = new[] { new ColumnMatchTargetObjBy { ColumnStatusFieldPropertyCondition = new[] { byCode } } },
+            WordMappingsConfig = new[]
+            {
+                new Word2MFMapping { WordRow = 1, WordColumn = 1, Property = new MFIdentifier(_code) },
+                new Word2MFMapping { WordRow = 1, WordColumn = 2, Property = new MFIdentifier(_qty) }
+            }
+        } } });
+
+        Assert.Equal("5", Text(alpha, _qty));
+        Assert.Null(Text(bare, _qty));
+    }
+
+    [Fact]
+    public void HorizontalTableWithMoreItemsThanRowsUpdatesTheMatchedItem()
+    {
+        var alpha = Create("Alpha", _item, new[] { (_code, "A1"), (_qty, "1") });
+        var order = Create("Order", 0, new (int, string)[0], ("order.docx", Docx("H",
+            Table("Items", new[] { "First", "Second", "Third" }, new[] { "A1", "B2", "C3" }, new[] { "5", "7", "9" }))));
+
+        var byCode = new RowStatusFieldProperty { Field = StatusFieldTypeExt.Property, Property = new MFIdentifier(_code) };
+        Read(order, new WordIntegrationsRule { Word2MFilesAction = new[] { new Word2MFilesAction
+        {
+            Name = "Rows", ActionType = ActionType.Range, TablesWildcards = new[] { "Item*" }, ColumnNamesInFirstRow = true, IsVertical = false,
+            TargetSearch = new[] { Items }, RowMatchTargetConfig = new[] { new RowMatchTargetObjBy { RowStatusFieldPropertyCondition = new[] { byCode } } },
+            WordMappingsConfig = new[]
+            {
+                new Word2MFMapping { WordRow = 1, WordColumn = 1, Property = new MFIdentifier(_code) },
+                new Word2MFMapping { WordRow = 2, WordColumn = 1, Property = new MFIdentifier(_qty) }
+            }
+        } } });
+
+        Assert.Equal("5", Text(alpha, _qty));
     }
 
     [Fact]
