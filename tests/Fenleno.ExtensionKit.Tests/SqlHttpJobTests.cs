@@ -199,6 +199,25 @@ namespace Fenleno.ExtensionKit.Tests
             finally { Pgsql($"DROP TABLE IF EXISTS {table}; DROP PROCEDURE IF EXISTS {table}_add(text)"); }
         }
 
+        [Fact]
+        public void PlaceholderValueWithAnApostropheIsReadAsOneTextLiteral()
+        {
+            var table = Table("name text, credit int");
+            try
+            {
+                Pgsql($"INSERT INTO {table} VALUES (@n, 300)", new { n = "O'Brien" });
+                var vault = new Vault("SQL placeholder vault", "{0F0F0F0F-0000-0000-0000-000000000172}");
+                int name = Prop(vault, "Customer name"), credit = Prop(vault, "Credit", MFDataType.MFDatatypeInteger);
+                var order = Doc(vault, "Order 3", name, "O'Brien");
+                var rule = SqlRule("Credit by name", new Sql.SqlQueryConfiguration { QueryType = Sql.QueryType.Query, SqlQuery = $"SELECT credit FROM {table} WHERE name = '%PROPERTY_{name}%'" });
+                rule.ResultProperties = new[] { new Sql.SqlQueryResultProperty { Property = new MFIdentifier(credit), ColumnIndex = 0 } };
+
+                SqlModule(vault, rule).CommitRule(vault, Ver(order), null, rule.Name, ExecutionContext.External, CheckIn);
+                Assert.Equal("300", Text(vault, order.ObjID, credit));
+            }
+            finally { Pgsql($"DROP TABLE IF EXISTS {table}"); }
+        }
+
         #endregion
 
         #region 034 HTTP integration

@@ -186,6 +186,54 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void ShortcutWrittenBesideAnImportedFileStaysWhenTheFileIsRemoved()
+        {
+            var (vault, _, archived) = TransferVault();
+            var folder = Path.Combine(_dir, "inbox");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "scan-1.txt"), "one");
+            var import = new DataTransferRule { Name = "Files", DataTransferMode = DataTransferMode.Import, Import = new Import {
+                TransportType = TransportType.FileShare, Folder = folder, ImportType = TransferType.Files, FolderStructure = DataTransferFolderStructure.Flat,
+                ImportFileAsObjType = new MFIdentifier(0), ImportFileAsObjClass = new MFIdentifier(archived), DeleteAfterImport = true,
+                CreateShortcut = true, Shortcut = new Shortcut { ShortcutType = Fenleno.ExtensionKit.Common.Shortcuts.ShortcutType.Url } } };
+
+            Assert.NotNull(Run(Module(vault, import), vault, "Files"));
+            Assert.Equal(new[] { "scan-1: one" }, OfClass(vault, archived).Select(o => FileText(vault, o)));
+            Assert.Equal(new[] { "scan-1.url" }, Directory.GetFiles(folder).Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void ExportWhoseMetadataCannotBeWrittenKeepsTheObject()
+        {
+            var (vault, invoice, _) = TransferVault();
+            CreateDocument(vault, invoice, "INV-1", "first invoice");
+            var folder = Path.Combine(_dir, "export");
+            Directory.CreateDirectory(Path.Combine(folder, "(0-1-1)", "__metadata.json"));   // the metadata path is taken by a folder
+            var export = ExportRule(invoice, folder, TransportType.FileShare, DataTransferFolderStructure.Hierarchy);
+            export.Export.DeleteObjectAfterExport = DeleteMode.Delete;
+
+            Run(Module(vault, export), vault, "Export");
+            Assert.Single(OfClass(vault, invoice));
+        }
+
+        [Fact]
+        public void ImportOfAnEmptyMetadataFileKeepsTheExportedFiles()
+        {
+            var (vault, invoice, archived) = TransferVault();
+            CreateDocument(vault, invoice, "INV-1", "first invoice");
+            var folder = Path.Combine(_dir, "export");
+            var import = ImportRule(archived, folder, TransportType.FileShare, DataTransferFolderStructure.Flat);
+            import.Import.DeleteAfterImport = true;
+            var module = Module(vault, ExportRule(invoice, folder, TransportType.FileShare, DataTransferFolderStructure.Flat), import);
+            Run(module, vault, "Export");
+            File.WriteAllText(Path.Combine(folder, "(0-1-1)__metadata.json"), "");
+
+            Run(module, vault, "Import");
+            Assert.Empty(OfClass(vault, archived));
+            Assert.Equal(new[] { "(0-1-1)__INV-1.txt", "(0-1-1)__metadata.json" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
+        }
+
+        [Fact]
         public void DuplicateDetectionSkipsTheSecondImportOfTheSameObjects()
         {
             var (vault, invoice, archived) = TransferVault();
