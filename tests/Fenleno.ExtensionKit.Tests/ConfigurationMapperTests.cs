@@ -35,6 +35,32 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void MovingTheLastKeyOutOfANestedObjectDropsThatObject()
+        {
+            const string config = @"{""Mail"":{""Old"":{""Server"":""smtp.example""},""Port"":25}}";
+            const string differences = @"[{""version"":""1.0.0.0"",""changes"":[{""action"":""moveKey"",""path"":""Mail.Old"",""key"":""Server"",""newPath"":""Mail""}]}]";
+
+            var mail = JObject.Parse(Mapper.Remap(config, differences, new Version(0, 9, 0, 0), new Version(1, 0, 0, 0)))["Mail"];
+            Assert.Equal("smtp.example", (string)mail["Server"]);
+            Assert.Equal(25, (int)mail["Port"]);
+            Assert.Null(mail["Old"]);
+        }
+
+        [Fact]
+        public void FloatCastReadsADotDecimalOnAServerWithACommaCulture()
+        {
+            const string differences = @"[{""version"":""1.0.0.0"",""changes"":[{""action"":""castValue"",""path"":""Rules"",""key"":""Rate"",""toType"":""float""}]}]";
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var rule = JObject.Parse(Mapper.Remap(@"{""Rules"":[{""Name"":""R1"",""Rate"":""1.5""}]}", differences, new Version(0, 9, 0, 0), new Version(1, 0, 0, 0)))["Rules"][0];
+                Assert.Equal(1.5m, (decimal)rule["Rate"]);
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
+        [Fact]
         public void BadDifferencesFailTheRemap()
         {
             Assert.Throws<MapperException>(() => Mapper.Remap(Config, "[{\"version\":"));

@@ -197,6 +197,32 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.Equal(MFPermission.MFPermissionAllow, ReadOf(vault, doc, alice));
         }
 
+        [Fact]
+        public void RemovalFromPreviousVersionsKeepsAnEarlierSetsGrantOnTheLatestVersion()
+        {
+            var (vault, workflow, alice, bob) = StateVault("Permissions vault 2", "{0F0F0F0F-0000-0000-0000-000000000242}");
+            var doc = CreateInReview(vault, workflow, 1);
+
+            // One rule: grant alice on the latest version, then take bob off the previous versions.
+            var rule = Grant("GrantAliceRemoveBob", PermissionSetMode.Append, alice);
+            var removeBob = new PermissionSet
+            {
+                SetPermissionsOn = ValueFromExt.Source, SetPermissionMode = PermissionSetMode.Delete, SetPermissionVersion = PermissionSetVersion.AllPreviousObjVersion,
+                UserSource = Fenleno.ExtensionKit.Common.Config.UserSource.User, User = new MFIdentifier(bob)
+            };
+            rule.PermissionsSet = new List<PermissionSet>(rule.PermissionsSet) { removeBob };
+            var config = new PermissionsConfiguration
+            {
+                Enabled = true,
+                RuleGroups = new List<ExtendedPermissionsRuleGroup> { new ExtendedPermissionsRuleGroup { Name = "G", Rules = new List<ExtendedPermissionsRule> { rule } } }
+            };
+            var module = new ExtendedPermissionsModule(null, config, new EnvironmentsConfiguration(), "StateAndPermissionJobTests", vault, null);
+
+            module.CommitRule(vault, $"({doc.ObjVer.Type}-{doc.ObjVer.ID}-{doc.ObjVer.Version})", null, "GrantAliceRemoveBob",
+                ExecutionContext.External, MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize);
+            Assert.Equal(MFPermission.MFPermissionAllow, ReadOf(vault, doc, alice));
+        }
+
         #endregion
 }
 }
