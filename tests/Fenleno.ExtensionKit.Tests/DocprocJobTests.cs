@@ -204,6 +204,16 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void MergeDocuments_WithoutMergeFiles_LeavesTheFileAndChecksTheObjectIn()
+        {
+            var id = Create("Single", Pdf("main.pdf", "Main one"));
+
+            Assert.Equal(2, Run(id, StateActionType.MergeDocuments).Version);
+            Assert.False(vault.ObjectOperations.IsObjectCheckedOut(id));
+            Assert.Equal(new[] { "Mainone" }, Pages(Files(id)["main.pdf"]));
+        }
+
+        [Fact]
         public void SplitDocument_AddsOneFilePerPageGroup()
         {
             var id = Create("Scan", Pdf("pdf", "P1", "P2", "P3"));
@@ -317,6 +327,31 @@ namespace Fenleno.ExtensionKit.Tests
             var image = Assert.Single(Exec("pdfimages", $"-list \"{pdf}\"").Split('\n').Skip(2), l => l.Trim() != "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal(("2", "1240", "893"), (image[0], image[3], image[12]));
             Assert.Equal(new[] { "Alpha", "Beta" }, Pages(pdf));
+        }
+
+        [Fact]
+        public void OpticalTextExtraction_KeepsTheValueOfAnEarlierFile_WhenTheLastFileHasNone()
+        {
+            var id = Create("Order", Pdf("a.pdf", "Invoice number 4711"), Pdf("b.pdf", "Delivery date"));
+            Run(id, StateActionType.OpticalTextExtraction, a => a.OpticalTextExtraction.OpticalTextExtraction = new[]
+            {
+                new OpticalTextExtractionConfig { Property = new MFiles.VAF.Configuration.MFIdentifier(0), ExtractionTextLocationType = ExtractionTextLocationType.AnchorText, AnchorText = "number" }
+            });
+            Assert.Equal("4711", Title(id));
+        }
+
+        [Fact]
+        public void SyncFileNamesWithObjectTitle_RenamesAFileThatCarriesAnEarlierTitle()
+        {
+            var id = Create("Contract", Pdf("Contract.pdf", "Text"));
+            var checkedOut = vault.ObjectOperations.CheckOut(id).ObjVer;
+            var name = new PropertyValue { PropertyDef = 0 };
+            name.TypedValue.SetValue(MFDataType.MFDatatypeText, "Contract signed");
+            vault.ObjectPropertyOperations.SetProperty(checkedOut, name);
+            vault.ObjectOperations.CheckIn(checkedOut);
+
+            Run(id, StateActionType.SyncFileNamesWithObjectTitle);
+            Assert.Equal(new[] { "Contract signed.pdf" }, Files(id).Keys);
         }
     }
 }
