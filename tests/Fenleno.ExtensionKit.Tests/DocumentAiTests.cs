@@ -19,6 +19,8 @@ using Xunit;
 
 namespace Fenleno.ExtensionKit.Tests;
 
+// The Foundry mock adds requested terms to its shared canned answer, so these and DocAiJobTests run one after the other.
+[Collection("VaultHost")]
 public class DocumentAiTests
 {
     static byte[] Pdf(params string[] pages)
