@@ -1,12 +1,16 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using MFiles.VAF.Common;
 using MFiles.VAF.Configuration;
 using MFilesAPI;
 using Xunit;
 using Fenleno.ExtensionKit.Common.Config.Environments;
+using Fenleno.ExtensionKit.Modules.ExtendedAssignments;
 using Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates;
 using Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates.Config;
 using TemplatesConfiguration = Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates.Config.Configuration;
+using AssignmentsConfiguration = Fenleno.ExtensionKit.Modules.ExtendedAssignments.Config.Configuration;
 
 namespace Fenleno.ExtensionKit.Tests
 {
@@ -94,6 +98,61 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.Equal(leaf.ID, LookupID(vault, child.ObjID, sub));
             Assert.Equal(child.ID, LookupID(vault, template.ObjID, part));
             Assert.Equal(template.ID, LookupID(vault, instance.ObjID, original));
+        }
+
+        [Fact]
+        public void ObjectWithAnEmptyOriginalTemplateIsCheckedInAgainWithoutClones()
+        {
+            var vault = new Vault("Templates test vault", "{0F0F0F0F-0000-0000-0000-000000000332}");
+            int original = AddProperty(vault, "Original template", MFDataType.MFDatatypeLookup, 0);
+            var instance = CreateDocument(vault, "Instance");
+            var empty = new PropertyValue { PropertyDef = original };
+            empty.TypedValue.SetValueToNULL(MFDataType.MFDatatypeLookup);
+            var checkedOut = vault.ObjectOperations.CheckOut(instance.ObjID);
+            vault.ObjectPropertyOperations.SetProperty(checkedOut.ObjVer, empty);
+            vault.ObjectOperations.CheckIn(checkedOut.ObjVer);
+
+            var rule = new ExtendedObjectTemplatesRule
+            {
+                Name = "EOT", Enabled = true, ObjType = new MFIdentifier(0),
+                OriginalTemplatePropertyDef = new MFIdentifier(original),
+                ClassesToClone = new List<MFIdentifier> { new MFIdentifier(0) }
+            };
+            var module = new ExtendedObjectTemplatesModule(null, new TemplatesConfiguration { Enabled = true }, new EnvironmentsConfiguration(), "AssignmentTemplateJobTests", vault, null);
+
+            // Nothing to clone from: both passes find no references and the object is checked in again.
+            module.ExecuteMatchedRule(rule, new ObjVerEx(vault, vault.ObjectOperations.GetLatestObjVer(instance.ObjID, false, true)), 1);
+            Assert.False(vault.ObjectOperations.IsObjectCheckedOut(instance.ObjID));
+            Assert.Equal("Instance", Latest(vault, instance.ObjID).SearchForProperty(0).TypedValue.DisplayValue);
+        }
+
+        #endregion
+
+        #region 021 Extended assignments
+
+        [Fact]
+        public void TwoLinkedCompletionsOfOneUserDoNotStopTheCompletionSync()
+        {
+            var vault = new Vault("Assignments test vault", "{0F0F0F0F-0000-0000-0000-000000000211}");
+            int alice = vault.UserOperations.AddUserAccount(new UserAccount { LoginName = "alice" }).ID;
+            int user = AddProperty(vault, "User", MFDataType.MFDatatypeLookup, 16);
+            int completions = AddProperty(vault, "Completions", MFDataType.MFDatatypeMultiSelectLookup, 0);
+            var first = CreateDocument(vault, "Completion 1", (user, alice));
+            var second = CreateDocument(vault, "Completion 2", (user, alice));
+            var assignment = CreateDocument(vault, "Review contract", (45, alice));
+            var links = new PropertyValue { PropertyDef = completions };
+            links.TypedValue.SetValue(MFDataType.MFDatatypeMultiSelectLookup, new[] { first.ID, second.ID });
+            var checkedOut = vault.ObjectOperations.CheckOut(assignment.ObjID);
+            vault.ObjectPropertyOperations.SetProperty(checkedOut.ObjVer, links);
+            vault.ObjectOperations.CheckIn(checkedOut.ObjVer);
+
+            var module = new ExtendedAssignmentsModule(null, new AssignmentsConfiguration { Enabled = true }, new EnvironmentsConfiguration(), "AssignmentTemplateJobTests", vault, null);
+            Assert.False(module.Enabled);   // licence gate closed
+
+            // The check-out step's sync, below the gate: Alice already has a completion, so none is added.
+            var synced = (List<ObjVerEx>)typeof(ExtendedAssignmentsModule).GetMethod("SyncCompletions", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(module, new object[] { new ObjVerEx(vault, vault.ObjectOperations.GetLatestObjVer(assignment.ObjID, false, true)), new MFIdentifier(user), null, new MFIdentifier(completions) });
+            Assert.Equal(new[] { first.ID, second.ID }, synced.Select(o => o.ID).OrderBy(i => i));
         }
 
         #endregion
