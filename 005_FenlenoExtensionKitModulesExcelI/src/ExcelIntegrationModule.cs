@@ -523,8 +523,8 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
             if (action.IsVertical)
             {
                 // A row or column may match several targets, but each target keeps only the first
-                // matching entry, because of GroupBy then First. The inner dictionary is keyed by
-                // that single target, so the outer ToDictionary never sees a key twice.
+                // matching entry, because of GroupBy then First. A target found by more than one
+                // search keeps its first pairing.
                 return targets
                     .SelectMany(target => rowOrColumnProperties
                         .Select((obj, index) => (obj: obj, index: index, target: target))
@@ -532,7 +532,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
                         .GroupBy(x => x.target)
                         .Select(g => g.First())
                         .ToDictionary(x => x.target, x => x.obj))
-                    .ToDictionary(x => x.Key, x => x.Value);
+                    .GroupBy(x => x.Key).ToDictionary(g => g.Key, g => g.First().Value);
             }
 
             // Same matching as the vertical case, but with the row match conditions. Each target
@@ -544,7 +544,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
                     .GroupBy(x => x.target)
                     .Select(g => g.First())
                     .ToDictionary(x => x.target, x => x.obj))
-                .ToDictionary(x => x.Key, x => x.Value);
+                .GroupBy(x => x.Key).ToDictionary(g => g.Key, g => g.First().Value);
         }
 
         private static List<ObjectForCreation> GetObjectsForCreation(Excel2MFilesAction? action, Dictionary<ObjVerEx, List<PropertyValue>>? updates, List<List<PropertyValue>>? rowOrColumnProperties)

@@ -75,7 +75,7 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Helpers
         }
 
         /// <summary>
-        /// Pairs each target with the single row or column of table values that matched it, and
+        /// Pairs each target with the first row or column of table values that matched it, and
         /// leaves unmatched targets out.
         /// </summary>
         public static Dictionary<ObjVerEx, List<PropertyValue>> GetObjectsForUpdate(
@@ -98,10 +98,8 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Helpers
                     conditions = Enumerable.Empty<ColumnMatchTargetObjBy>();
                 }
 
-                // Each target may match at most one column, because the inner ToDictionary keys
-                // every match by the same target and throws ArgumentException on a second match.
-                // The outer ToDictionary likewise needs each target to appear only once in
-                // targets.
+                // Each target is paired with its first matching column only; later matches are
+                // ignored. A target listed more than once keeps its first pairing.
                 return targets
                     .SelectMany(target =>
                         rowOrColumnProperties
@@ -116,14 +114,14 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Helpers
                                         statusFieldValues
                                         )
                                     )
-                                ).ToDictionary(
+                                ).Take(1).ToDictionary(
                                     x => target,
                                     x => x.obj
                                     )
                                     
-                    ).ToDictionary(
-                        x => x.Key,
-                        x => x.Value
+                    ).GroupBy(x => x.Key).ToDictionary(
+                        g => g.Key,
+                        g => g.First().Value
                     );
             }
 
@@ -134,9 +132,8 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Helpers
                 rConditions = Enumerable.Empty<RowMatchTargetObjBy>();
             }
 
-            // Each target may match at most one row, because the inner ToDictionary keys every
-            // match by the same target and throws ArgumentException on a second match. Targets
-            // must also be distinct for the outer ToDictionary.
+            // Each target is paired with its first matching row only; later matches are ignored.
+            // A target listed more than once keeps its first pairing.
             return targets
                 .SelectMany(target =>
                     rowOrColumnProperties
@@ -151,14 +148,14 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Helpers
                                     statusFieldValues
                                     )
                                 )
-                            ).ToDictionary(
+                            ).Take(1).ToDictionary(
                                 x => target,
                                 x => x.obj
                                 )
                                 
-                          ).ToDictionary(
-                              x => x.Key,
-                              x => x.Value
+                          ).GroupBy(x => x.Key).ToDictionary(
+                              g => g.Key,
+                              g => g.First().Value
                           );
         }   
     }
