@@ -128,8 +128,8 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Calendar
 			{
 				case DateType.Static:
 					List<DateTime> dates = new List<DateTime>();
-					DateTime minDate = DateTime.MinValue;
-					// Built in year 1, a leap year is not used, so 29 February throws here.
+					DateTime minDate = new DateTime(4, 1, 1);
+					// Built in year 4, a leap year, so 29 February can be represented here.
 					dates.Add(new DateTime(minDate.Year, (int)Month, Day));
 					return dates;
 				case DateType.FromVault:
