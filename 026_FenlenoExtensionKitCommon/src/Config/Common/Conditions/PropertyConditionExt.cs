@@ -78,7 +78,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Conditions
         public override MFilesAPI.TypedValue CreateTypedValue(MFiles.VAF.Common.ObjVerEx obj)
         {
             if(Operator == MFConditionTypeExt.MatchesRegex)
-                return base.CreateTypedValue(obj, MFilesAPI.MFDataType.MFDatatypeText, -1);
+                return CreateTypedValue(obj, MFilesAPI.MFDataType.MFDatatypeText, -1);
 
             return base.CreateTypedValue(obj);
         }
