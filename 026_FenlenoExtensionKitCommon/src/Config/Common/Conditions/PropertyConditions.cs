@@ -83,11 +83,13 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Conditions
                         $"Property condition at index {conditionCounter} will not be used. Invalid property: {condition.Property}.");
                 }
 
-                //Skip params we don't need
+                //Null checks need no configured value
                 switch (condition.Operator)
                 {
                     case MFConditionType.MFConditionTypeIsNull:
                     case MFConditionType.MFConditionTypeIsNotNull:
+                        sb.Conditions.AddPropertyCondition(condition.Property.ID, condition.Operator,
+                            source.Vault.PropertyDefOperations.GetPropertyDef(condition.Property.ID).DataType, null);
                         continue;
                 }
 
