@@ -34,7 +34,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common
         /// JSON uses "VaultSearchFilters".
         /// </summary>
         [DataMember(Order = 11, Name = "VaultSearchFilters")]
-        [JsonConfEditor(IsRequired = false, ChildName = "Static search filter", Label = "Static search filters for Value from", HelpText = "Static vault search filters. \nMultiple search filters are combined with OR operator (at least one must be satisfied). \nMultiple search conditions inside a single search filter are combined with AND operator (all must be satisfied).", Hidden = true, ShowWhen = ".parent{ ._children{ .key == 'ValueFrom' && .value == 'Specify' } && ._children{ .key == 'ConfigurationMode' && .value == 'Advanced' }}")]
+        [JsonConfEditor(IsRequired = false, ChildName = "Static search filter", Label = "Static search filters for Value from", HelpText = "Static vault search filters. \nMultiple search filters are combined with OR operator (at least one must be satisfied). \nMultiple search conditions inside a single search filter are combined with AND operator (all must be satisfied).", Hidden = true, ShowWhen = ".parent{ ._children{ .key == 'ValueFrom' && .value == 'Specify' } && ._children{ .key == 'Mode' && .value == 'Advanced' }}")]
         public IEnumerable<Filter> StaticVaultSearchFilters { get; set; }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common
         /// consumers should still allow for null.
         /// </summary>
         [DataMember(Order = 12, Name = "DynamicVaultSearchFilters")]
-        [JsonConfEditor(IsRequired = false, DefaultValue = null, ChildName = "Dynamic search filter", Label = "Dynamic search filters for Value from", HelpText = "Dynamic vault search filters. Dynamic expressions in these filters will be resolved from trigger source. \nMultiple search filters are combined with OR operator (at least one must be satisfied). \nMultiple search conditions inside a single search filter are combined with AND operator (all must be satisfied).", Hidden = true, ShowWhen = ".parent{ ._children{ .key == 'ValueFrom' && .value == 'Specify' } && ._children{ .key == 'ConfigurationMode' && .value == 'Advanced' }}")]
+        [JsonConfEditor(IsRequired = false, DefaultValue = null, ChildName = "Dynamic search filter", Label = "Dynamic search filters for Value from", HelpText = "Dynamic vault search filters. Dynamic expressions in these filters will be resolved from trigger source. \nMultiple search filters are combined with OR operator (at least one must be satisfied). \nMultiple search conditions inside a single search filter are combined with AND operator (all must be satisfied).", Hidden = true, ShowWhen = ".parent{ ._children{ .key == 'ValueFrom' && .value == 'Specify' } && ._children{ .key == 'Mode' && .value == 'Advanced' }}")]
         public IEnumerable<PropertyCondition> DynamicVaultSearchFilters { get; set; } = new List<PropertyCondition>();
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common
         /// turned on.
         /// </summary>
         [DataMember(Order = 14, Name = "ExcludeSourceFromVaultSearchResults")]
-        [JsonConfEditor(IsRequired = false, DefaultValue = false, Label = "Exclude source from search results", HelpText = "Whether to exclude source object from vault search results.", Hidden = true, ShowWhen = ".parent{ ._children{ .key == 'ValueFrom' && .value == 'Specify' } && ._children{ .key == 'ConfigurationMode' && .value == 'Advanced' }}")]
+        [JsonConfEditor(IsRequired = false, DefaultValue = false, Label = "Exclude source from search results", HelpText = "Whether to exclude source object from vault search results.", Hidden = true, ShowWhen = ".parent{ ._children{ .key == 'ValueFrom' && .value == 'Specify' } && ._children{ .key == 'Mode' && .value == 'Advanced' }}")]
         public bool ExcludeSourceFromVaultSearchResults { get; set; }
     }
 }
