@@ -212,7 +212,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters
             // text below has a value to hold it.
             PropertyValue currValue = target?.Properties?.GetProperty(Property) ?? CreateEmptyPropertyValue(MFDataType.MFDatatypeMultiLineText);
 
-            string valueAStr = target.GetPropertyText(Property) ?? "";
+            string valueAStr = target?.GetPropertyText(Property) ?? "";
 
             // The target text is split on the environment newline, so a line is removed only if it
             // matches the source display value exactly.
