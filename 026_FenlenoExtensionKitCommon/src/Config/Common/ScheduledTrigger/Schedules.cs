@@ -117,10 +117,10 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
         {
             DateTimeOffset? nextExecution = null;
 
-            // A null argument takes the current local time, keeping its offset; a non-zero offset
+            // A null argument takes the current UTC time; a non-zero offset
             // is shifted to UTC, so the DateTime passed to each schedule is UTC wall time.
             afterUtc = afterUtc == null
-                ? DateTimeOffset.Now
+                ? DateTimeOffset.UtcNow
                 : afterUtc.Value.Offset != TimeSpan.Zero
                     ? afterUtc.Value.ToUniversalTime()
                     : afterUtc;
