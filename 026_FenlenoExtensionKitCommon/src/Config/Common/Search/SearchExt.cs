@@ -96,7 +96,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Search
             }
             catch (Exception)
             {
-                return new List<ObjVerEx>();
+                throw;
             }
 		}
 
@@ -145,7 +145,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Search
 			}
 			catch (Exception)
 			{
-				return new List<ObjVerEx>();
+				throw;
 			}
 		}
 
