@@ -27,7 +27,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Environments.HttpBaseUrls
         /// Only system administrators can change BaseUrl. Everyone can view it.
         /// </summary>
         [Security(
-            ChangeBy = SecurityAttribute.UserLevel.SysAdmins,
+            ChangeBy = SecurityAttribute.UserLevel.SystemAdmin,
             ViewBy = SecurityAttribute.UserLevel.Everyone
         )]
         [DataMember(Order = 1, Name = "BaseUrl")]
