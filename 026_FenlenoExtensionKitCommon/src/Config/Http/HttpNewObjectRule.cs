@@ -184,14 +184,14 @@ namespace Fenleno.ExtensionKit.Common.Config.Http
                     // throws InvalidOperationException if two response values share that
                     // definition. A missing value gives null, which never equals the ID string;
                     // for example, object 42 matches only the response text "42".
-                    string httpResponseValue = filterProperties.SingleOrDefault(s => s.PropertyDef == (int)statusFieldProperty.Property)?.Value?.ToString();
+                    string httpResponseValue = filterProperties.SingleOrDefault(s => s.PropertyDef == (int)statusFieldProperty.Property)?.Value?.DisplayValue;
                     return objectValue == httpResponseValue;
 
                 case StatusFieldTypeExt.ExternalID:
                     // Compared with ordinal, case-sensitive string equality against the display
                     // ID.
                     string extId = target.Info.DisplayID;
-                    string responseValue = filterProperties.SingleOrDefault(s => s.PropertyDef == (int)statusFieldProperty.Property)?.Value?.ToString();
+                    string responseValue = filterProperties.SingleOrDefault(s => s.PropertyDef == (int)statusFieldProperty.Property)?.Value?.DisplayValue;
                     return extId == responseValue;
 
                 case StatusFieldTypeExt.Property:
@@ -200,7 +200,8 @@ namespace Fenleno.ExtensionKit.Common.Config.Http
                     // target's display value is null too.
                     var filter = filterProperties.SingleOrDefault(p => p.PropertyDef == statusFieldProperty.Property.ID);
                     string val = filter == null ? null : filter.Value.DisplayValue;
-                    return target.Properties.GetProperty(statusFieldProperty.Property.ID).Value.DisplayValue == val;
+                    var targetProperty = target.Properties.GetProperty(statusFieldProperty.Property.ID);
+                    return targetProperty != null && targetProperty.Value.DisplayValue == val;
 
                 // Any other field kind never matches, which makes Matches return false for the
                 // whole rule.
