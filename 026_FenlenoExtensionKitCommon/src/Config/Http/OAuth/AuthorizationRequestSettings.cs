@@ -31,6 +31,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Http.OAuth
 
 
         [DataMember(Order = 3, Name = "ClientSecret")]
+        [Security(IsPassword = true)]
         [JsonConfEditor(IsRequired = false, Label = "Client secret", DefaultValue = "")]
         public string ClientSecret { get; set; } = "";
 
@@ -42,6 +43,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Http.OAuth
         public string Username { get; set; } = "";
 
         [DataMember(Order = 12, Name = "Password")]
+        [Security(IsPassword = true)]
         [JsonConfEditor(IsRequired = false, Label = "Password", DefaultValue = "", Hidden = true, ShowWhen = ".parent._children{ .key == 'GrantType' && .value == 'Password' }")]
         public string Password { get; set; } = "";
 
