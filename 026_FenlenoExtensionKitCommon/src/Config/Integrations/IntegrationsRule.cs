@@ -36,7 +36,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Integrations
         /// The serialized name is "FilenameWildcards", which the getter-only property below also
         /// uses in code, so the stored key must stay as it is when renaming either member.
         /// </summary>
-        [DataMember(Order = 100, Name = "FilenameWildcards", IsRequired = true)]
+        [DataMember(Order = 100, Name = "FilenameWildcards")]
         [JsonConfEditor(
             Label = "Source filename wildcards",
             ClearOnCopy = false,
