@@ -50,7 +50,6 @@ namespace Fenleno.ExtensionKit.Common.Config.Integrations
         /// <summary>
         /// Target object to map properties to.
         /// </summary>
-        [IgnoreDataMember]
         [DataMember(Order = 5, Name = "Target")]
         [JsonConfEditor(Hidden = false, Label = "Target object",
             HideWhen = ".parent{._children{.key == 'ActionType' && .value == 'Range' } || (._children{.key == 'CopyMode' && .value == 'OnSourceObject' } || ._children{.key == 'MapMode' && .value == 'SourceObject' }) }",
