@@ -27,9 +27,10 @@ namespace Fenleno.ExtensionKit.Common.DuplicateDetection
             ObjVerEx destinationObject)
         {
             var existingFiles = destinationObject.GetFilesFromObject("*").ToList();
-            // Matching is by title only, so "report.pdf" matches an existing "report.docx"; the
-            // first file with that title wins.
-            var existingFile = existingFiles.Find(f => f.Title == Path.GetFileNameWithoutExtension(fileName));
+            // Matching is by title and extension, so "report.pdf" does not match an existing
+            // "report.docx"; the first file with that title and extension wins.
+            var existingFile = existingFiles.Find(f => f.Title == Path.GetFileNameWithoutExtension(fileName)
+                && string.Equals(f.Extension, Path.GetExtension(fileName).TrimStart('.'), StringComparison.OrdinalIgnoreCase));
             
             // Both helpers run for every file because, depending on the policy, either one of
             // them, or neither, returns a value.
@@ -68,9 +69,9 @@ namespace Fenleno.ExtensionKit.Common.DuplicateDetection
 
             foreach (var kvp in files)
             {
-                // Two incoming names with the same title both match the same existing file; under
-                // CreateNew they get the same suffix.
-                var existingFile = existingFiles.Find(f => f.Title == Path.GetFileNameWithoutExtension(kvp.Key));
+                // Matching is by title and extension, as in the single-file form.
+                var existingFile = existingFiles.Find(f => f.Title == Path.GetFileNameWithoutExtension(kvp.Key)
+                    && string.Equals(f.Extension, Path.GetExtension(kvp.Key).TrimStart('.'), StringComparison.OrdinalIgnoreCase));
 
                 var objectFileForUpdate = GetObjectFileForUpdate(replaceBehaviour, kvp.Value, existingFiles, existingFile);
                 var objectFileToAdd = GetObjectFileToAdd(replaceBehaviour, kvp.Value, kvp.Key, existingFiles, existingFile);
@@ -89,8 +90,8 @@ namespace Fenleno.ExtensionKit.Common.DuplicateDetection
         }
 
         /// <summary>
-        /// Returns an update only when a file with the same title exists and the policy is
-        /// Overwrite.
+        /// Returns an update only when a file with the same title and extension exists and the
+        /// policy is Overwrite.
         /// </summary>
         private static ObjectFileForUpdate GetObjectFileForUpdate(
             DuplicateBehavior replaceBehaviour,
@@ -118,8 +119,8 @@ namespace Fenleno.ExtensionKit.Common.DuplicateDetection
         }
         
         /// <summary>
-        /// Returns a new file when no file with the same title exists, whatever the policy; Skip
-        /// and Overwrite add nothing for a matching title.
+        /// Returns a new file when no file with the same title and extension exists, whatever the
+        /// policy; Skip and Overwrite add nothing for a matching file.
         /// </summary>
         private static ObjectFileToAdd GetObjectFileToAdd(
             DuplicateBehavior replaceBehaviour,
