@@ -43,9 +43,11 @@ namespace Fenleno.ExtensionKit.Common
                     emailAddresses = GetEmailAddressesFromStaticText(dynamicEmailAddress.Value);
                     break;
                 case UserSource.User:
+                    if (dynamicEmailAddress.User == null) break;
                     emailAddresses.Add(GetUserEmailAddress(vault, new MFilesAPI.Lookup {  Item = dynamicEmailAddress.User.ID, ObjectType = (int)MFBuiltInValueList.MFBuiltInValueListUsers }));
                     break;
                 case UserSource.Group:
+                    if (dynamicEmailAddress.Group == null) break;
                     emailAddresses = GetGroupEmailAddresses(vault, new MFilesAPI.Lookup { Item = dynamicEmailAddress.Group.ID, ObjectType = (int)MFBuiltInValueList.MFBuiltInValueListUserGroups });
                     break;
             }
@@ -76,9 +78,11 @@ namespace Fenleno.ExtensionKit.Common
                     emailAddresses = GetEmailAddressesFromDynamicText(obj, dynamicEmailAddress.Value);
                     break;
                 case UserSource.User:
+                    if (dynamicEmailAddress.User == null) break;
                     emailAddresses.Add(GetUserEmailAddress(obj.Vault, new MFilesAPI.Lookup { Item = dynamicEmailAddress.User.ID, ObjectType = (int)MFBuiltInValueList.MFBuiltInValueListUsers }));
                     break;
                 case UserSource.Group:
+                    if (dynamicEmailAddress.Group == null) break;
                     emailAddresses = GetGroupEmailAddresses(obj.Vault, new MFilesAPI.Lookup { Item = dynamicEmailAddress.Group.ID, ObjectType = (int)MFBuiltInValueList.MFBuiltInValueListUserGroups });
                     break;
             }

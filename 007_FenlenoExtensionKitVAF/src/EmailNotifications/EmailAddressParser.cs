@@ -39,6 +39,7 @@ public static class EmailAddressParser
             case RecipientType.User:
                 // A user with no login account or no address yields null here; the final filter
                 // drops it.
+                if (recipient.User == null) break;
                 var userAddress = GetUserEmailAddress(obj.Vault, new Lookup()
                 {
                     Item = recipient.User.ID,
@@ -51,6 +52,7 @@ public static class EmailAddressParser
             // handles it.
             case RecipientType.Group:
                 // Get e-mail address of group members
+                if (recipient.Group == null) break;
                 recipients = GetGroupEmailAddresses(obj.Vault, new Lookup()
                 {
                     Item = recipient.Group.ID,

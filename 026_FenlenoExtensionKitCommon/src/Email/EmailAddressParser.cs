@@ -39,7 +39,8 @@ namespace Fenleno.ExtensionKit.Common.Email
 
                 case DynamicEmailAddressType.User:
 
-                    // Throws when User is null; AllowEmpty on the config lets that be saved.
+                    // User may be null; AllowEmpty on the config lets that be saved.
+                    if (dynamicEmailAddress.User == null) break;
                     username = GetUserEmailAddress(vault, new LookupClass
                     {
                         Item = dynamicEmailAddress.User.ID,
@@ -51,6 +52,7 @@ namespace Fenleno.ExtensionKit.Common.Email
 
                 case DynamicEmailAddressType.Group:
 
+                    if (dynamicEmailAddress.Group == null) break;
                     addresses = GetGroupEmailAddresses(vault, new LookupClass
                     {
                         Item = dynamicEmailAddress.Group.ID,
@@ -87,6 +89,7 @@ namespace Fenleno.ExtensionKit.Common.Email
 
                 case DynamicEmailAddressType.User:
 
+                    if (dynamicEmailAddress.User == null) break;
                     username = GetUserEmailAddress(obj.Vault, new LookupClass
                     {
                         Item = dynamicEmailAddress.User.ID,
@@ -98,6 +101,7 @@ namespace Fenleno.ExtensionKit.Common.Email
 
                 case DynamicEmailAddressType.Group:
 
+                    if (dynamicEmailAddress.Group == null) break;
                     addresses = GetGroupEmailAddresses(obj.Vault, new LookupClass
                     {
                         Item = dynamicEmailAddress.Group.ID,

@@ -29,6 +29,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email
                         addresses = GetEmailAddressesFromStaticText(recipient.Value);
                         break;
                     case RecipientType.User:
+                        if (recipient.User == null) break;
                         string emailAddress = null;
 
                         var lookup = new Lookup()
@@ -42,6 +43,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email
                         addresses.Add(emailAddress);
                         break;
                     case RecipientType.Group:
+                        if (recipient.Group == null) break;
                         addresses = GetGroupEmailAddresses(vault, new Lookup()
                         {
                             Item = recipient.Group.ID,
@@ -72,6 +74,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email
                         addresses = GetEmailAddressesFromDynamicText(obj, recipient.Value);
                         break;
                     case RecipientType.User:
+                        if (recipient.User == null) break;
                         string emailAddress = null;
 
                         var lookup = new Lookup()
@@ -85,6 +88,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email
                         addresses.Add(emailAddress);
                         break;
                     case RecipientType.Group:
+                        if (recipient.Group == null) break;
                         addresses = GetGroupEmailAddresses(obj.Vault, new Lookup()
                         {
                             Item = recipient.Group.ID,

@@ -42,8 +42,7 @@ namespace Fenleno.ExtensionKit.Common.Email.Config
 		}
 
         /// <summary>
-        /// Shown only for the User type; it may be left empty, and resolving it then fails because
-        /// its ID is read.
+        /// Shown only for the User type; it may be left empty, and then it gives no address.
         /// </summary>
         [DataMember(Order = 2, Name = "User")]
         [MFValueListItem(ValueList = (int)MFBuiltInObjectType.MFBuiltInObjectTypeUser, AllowEmpty = true)]
