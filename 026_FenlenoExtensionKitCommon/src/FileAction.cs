@@ -179,10 +179,12 @@ namespace Fenleno.ExtensionKit.Common
                     Log.Trace($"Rule executed {GetType().Name} on object {targetObj.TryGetObjIDString()}, version {targetObj?.TryGetObjVerString()}.");
                 return targetObj.ObjVer;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // The exception is swallowed and the caller gets the object version as it stands,
-                // so a failed save is not distinguishable from success by the return value.
+                // The exception is logged and the caller gets null, so a failed save is
+                // distinguishable from success by the return value.
+                Log.Error(ex,
+                    $"Error saving files of object {targetObj.TryGetObjIDString()}, version {targetObj.TryGetObjVerString()}.");
                 if (needsUndoCheckout)
                     try
                     {
@@ -196,7 +198,7 @@ namespace Fenleno.ExtensionKit.Common
             }
 
             // Reached only after an exception; on success the try block already returned.
-            return targetObj.ObjVer;
+            return null;
         }
 
         private static void ReplaceFileContent(ObjVerEx obj, ObjectFileForUpdate file)
