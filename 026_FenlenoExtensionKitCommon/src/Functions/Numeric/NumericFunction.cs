@@ -31,17 +31,20 @@ namespace Fenleno.ExtensionKit.Common.Functions.Numeric
                 case MFDataType.MFDatatypeInteger:
                     var intResult = this.Calculate(tvsList.Select(v => ConvertToNetType.ToInt(v)));
 
-                    // A null result becomes 0 before conversion to the target type.
+                    // A null result yields a NULL value of the target type.
+                    if (!intResult.HasValue) return NullValue(toDataType);
                     return ConvertFromNetType.ConvertTo(intResult.GetValueOrDefault(), toDataType, vault, toValueList);
 
                 case MFDataType.MFDatatypeInteger64:
                     var longResult = this.Calculate(tvsList.Select(v => ConvertToNetType.ToLong(v)));
 
+                    if (!longResult.HasValue) return NullValue(toDataType);
                     return ConvertFromNetType.ConvertTo(longResult.GetValueOrDefault(), toDataType, vault, toValueList);
 
                 case MFDataType.MFDatatypeFloating:
                     var decimalResult = this.Calculate(tvsList.Select(v => ConvertToNetType.ToDecimal(v)).ToList());
 
+                    if (!decimalResult.HasValue) return NullValue(toDataType);
                     return ConvertFromNetType.ConvertTo(decimalResult.GetValueOrDefault(), toDataType, vault, toValueList);
 
                 case MFDataType.MFDatatypeLookup:
@@ -104,6 +107,13 @@ namespace Fenleno.ExtensionKit.Common.Functions.Numeric
             }
 
             return d;
+        }
+
+        private static TypedValue NullValue(MFDataType dataType)
+        {
+            var tv = new TypedValueClass();
+            tv.SetValueToNULL(dataType);
+            return tv;
         }
 
         public abstract IEnumerable<Lookup> CalculateLookups(IEnumerable<TypedValue> typedValues);

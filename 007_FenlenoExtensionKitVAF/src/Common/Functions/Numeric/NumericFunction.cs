@@ -34,16 +34,18 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions.Numeric
             {
                 case MFDataType.MFDatatypeInteger:
                     var intCalculation = this.Calculate(valuesList.Select(v => v.ToInt()));
-                    // A null result, such as division by zero, becomes 0 here, not an empty
-                    // property.
+                    // A null result, such as division by zero, gives an empty property.
+                    if (!intCalculation.HasValue) return NullValue(toDataType);
                     return intCalculation.GetValueOrDefault().ConvertTo(toDataType, vault, toValueList);
                 case MFDataType.MFDatatypeInteger64:
                     var longCalculation = this.Calculate(valuesList.Select(v => v.ToLong()));
+                    if (!longCalculation.HasValue) return NullValue(toDataType);
                     return longCalculation.GetValueOrDefault().ConvertTo(toDataType, vault, toValueList);
                 case MFDataType.MFDatatypeFloating:
                     // The cast selects the public decimal overload so its rounding applies instead
                     // of CalculateDecimal directly.
                     var decimalCalculation = this.Calculate((IEnumerable<decimal?>)valuesList.Select(v => v.ToDecimal())?.ToList());
+                    if (!decimalCalculation.HasValue) return NullValue(toDataType);
                     return decimalCalculation.GetValueOrDefault().ConvertTo(toDataType, vault, toValueList);
                 case MFDataType.MFDatatypeLookup:
                     // Lookup results are turned into a set, so duplicate item IDs collapse to one.
@@ -61,6 +63,13 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions.Numeric
                 default:
                     throw new Exception(string.Format("Sum function is not supported for properties of type {0}.", values.FirstOrDefault()?.DataType));
             }
+        }
+
+        private static TypedValue NullValue(MFDataType dataType)
+        {
+            var valueClass = new TypedValueClass();
+            valueClass.SetValueToNULL(dataType);
+            return valueClass;
         }
 
         public abstract int? Calculate(IEnumerable<int?> values);
