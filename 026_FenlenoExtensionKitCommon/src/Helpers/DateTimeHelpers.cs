@@ -209,7 +209,7 @@ namespace Fenleno.ExtensionKit.Common.Helpers
                 // build dates from year, month and day.
                 yield return currentDate.Date;
                 // The same day from the previous month
-                yield return new DateTime(currentDate.Year, currentDate.Month, 1).AddMonths(-1).AddDays(dayOfMonth - 1);
+                yield return currentDate.Date.AddMonths(-1);
                 yield break;
             }
 
@@ -234,10 +234,11 @@ namespace Fenleno.ExtensionKit.Common.Helpers
                 try
                 {
                     // A Day from the previous month
-                    DateTime dt = new DateTime(currentDate.Year, currentDate.Month, dayOfMonth);
-                    // AddMonths clamps to the previous month's length, so 30 March becomes 28 or
-                    // 29 February.
-                    result = dt.AddMonths(-1);
+                    // January is used because it has 31 days, so any valid day can be built.
+                    DateTime dt = new DateTime(currentDate.Year, 1, dayOfMonth);
+                    // AddMonths clamps to the previous month's length, so day 30 in March becomes
+                    // 28 or 29 February.
+                    result = dt.AddMonths(currentDate.Month - 2);
                 }
                 catch { yield break; }
 
