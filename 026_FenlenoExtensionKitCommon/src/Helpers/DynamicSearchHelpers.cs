@@ -52,9 +52,8 @@ namespace Fenleno.ExtensionKit.Common.Helpers
 
             foreach (ObjVerEx obj in results)
             {
-                // The previous object's result is passed in and becomes the starting value for
-                // this object.
-                matchesConditions = ObjMatchesPropertyConditions(propConditions, source, vaultSearch, parent, matchesConditions, obj);
+                // Each object starts as matching, and any failing condition rejects it.
+                matchesConditions = ObjMatchesPropertyConditions(propConditions, source, vaultSearch, parent, true, obj);
                 if (matchesConditions)
                 {
                     filteredResults.Add(obj);
@@ -64,8 +63,8 @@ namespace Fenleno.ExtensionKit.Common.Helpers
         }
 
         /// <summary>
-        /// The value returned is set by the last condition whose DynamicValuesFrom is Source,
-        /// VaultSearch or ParagraphObject. Conditions with any other value leave it as it was.
+        /// The value returned is false as soon as a condition whose DynamicValuesFrom is Source,
+        /// VaultSearch or ParagraphObject fails. Conditions with any other value leave it as it was.
         /// </summary>
         private static bool ObjMatchesPropertyConditions(IEnumerable<ExtendedPropertyCondition> propConditions, ObjVerEx source, ObjVerEx vaultSearch, ObjVerEx parent, bool matchesConditions, ObjVerEx obj)
         {
@@ -106,6 +105,10 @@ namespace Fenleno.ExtensionKit.Common.Helpers
                             matchesConditions = cond.Matches(obj);
                         }
                         break;
+                }
+                if (!matchesConditions)
+                {
+                    return false;
                 }
             }
             return matchesConditions;
