@@ -132,7 +132,7 @@ namespace Fenleno.ExtensionKit.Common.HttpBodies
 
         protected override string RemoveEmptyElements(string bodyStr)
         {
-            var jsonObj = JObject.Parse(bodyStr);
+            var jsonObj = JObject.Load(new JsonTextReader(new StringReader(bodyStr)) { DateParseHandling = DateParseHandling.None });
             jsonObj.RemoveEmptyOrNullParams();
             return jsonObj.ToString();
         }
