@@ -42,9 +42,11 @@ namespace Fenleno.ExtensionKit.Common.Integrations
             }
             else if (source != null && rule?.ErrorProperty != null && !rule.ErrorProperty.IsEmpty)
             {
+                var cleared = ClearErrorProperty(source, rule.ErrorProperty);
+                if (cleared == null) return;
                 // A list is created first so that the Add below always has a target.
                 if (!updates.TryGetValue(source, out _)) updates[source] = new List<PropertyValue>();
-                updates[source].Add(ClearErrorProperty(source, rule.ErrorProperty));
+                updates[source].Add(cleared);
             }
         }
 
