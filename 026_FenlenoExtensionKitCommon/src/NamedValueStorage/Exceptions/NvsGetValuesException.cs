@@ -10,10 +10,9 @@ namespace Fenleno.ExtensionKit.Common.NamedValueStorage.Exceptions
         #region Ctors
 
         /// <summary>
-        /// Type and Namespace are never set by this class's constructors, so the message shows
-        /// their defaults instead of the values passed in.
+        /// Returns the message built from the namespace and type passed to the constructor.
         /// </summary>
-        public override string Message => GetMessage(Type, Namespace);
+        public override string Message => base.Message;
 
         private static string GetMessage(MFNamedValueType type, string @namespace)
         {
