@@ -13,7 +13,7 @@ public class NvsSetValueAtKeyException : NvsOperationException
 {
     public string Key { get; }
 
-    public override string Message => GetMessage(Type, Namespace, Key);
+    public override string Message => base.Message;
 
     /// <summary>
     /// The namespace is passed in explicitly, so the text matches what the caller named.
