@@ -50,16 +50,15 @@ namespace Fenleno.ExtensionKit.Common.OperationExecution
             switch (operationResult)
             {
                 case OperationResult.PartiallySucceeded:
-                    // Dictionary.Add throws on a duplicate key, so reporting the same ObjVerEx
-                    // twice with a non-success result throws after the base class has already
-                    // recorded it. Succeeded and NotRun results are stored only by the base class.
-                    PartiallySucceededObjects.Add(obj, reason);
+                    // Reporting the same ObjVerEx twice with a non-success result keeps the latest
+                    // reason. Succeeded and NotRun results are stored only by the base class.
+                    PartiallySucceededObjects[obj] = reason;
                     break;
                 case OperationResult.Failed:
-                    FailedObjects.Add(obj, reason);
+                    FailedObjects[obj] = reason;
                     break;
                 case OperationResult.Skipped:
-                    SkippedObjects.Add(obj, reason);
+                    SkippedObjects[obj] = reason;
                     break;
             }
         }
