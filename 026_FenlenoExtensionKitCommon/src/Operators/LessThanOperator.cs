@@ -46,7 +46,7 @@ namespace Fenleno.ExtensionKit.Common.Operators
         }
 
         /// <summary>
-        /// Two missing lookups return true even though neither is less, and one missing returns
+        /// Two missing lookups return false since neither is less, and one missing returns
         /// false.
         /// </summary>
         protected override bool CompareLookups(TypedValue tv1, TypedValue tv2)
@@ -55,7 +55,7 @@ namespace Fenleno.ExtensionKit.Common.Operators
             var lookupId2 = tv2?.GetLookupId();
 
             if (lookupId1 is null && lookupId2 is null)
-                return true;
+                return false;
 
             if (lookupId1 is null || lookupId2 is null)
                 return false;
@@ -66,7 +66,7 @@ namespace Fenleno.ExtensionKit.Common.Operators
 
         /// <summary>
         /// Compares only the number of selected items, not which ones: {4} is less than {1,2}. Both
-        /// missing gives true.
+        /// missing gives false.
         /// </summary>
         protected override bool CompareMultiselectLookups(TypedValue tv1, TypedValue tv2)
         {
@@ -74,7 +74,7 @@ namespace Fenleno.ExtensionKit.Common.Operators
             var list2 = tv2?.GetLookupIds();
 
             if (list1 is null && list2 is null)
-                return true;
+                return false;
 
             if (list1 is null || list2 is null)
                 return false;

@@ -87,8 +87,7 @@ namespace Fenleno.VAF.Helpers.Operators
         /// <inheritdoc />
         protected override bool CompareLookups(TypedValue tv1, TypedValue tv2)
         {
-            // When both IDs are missing the result is true, so the rule for two missing values
-            // differs from a strict greater-than.
+            // When both IDs are missing the result is false, since neither is greater.
             var id1 = tv1?.GetLookupId();
             // The lookup IDs are compared as numbers, which says nothing about the display names.
             var id2 = tv2?.GetLookupId();
@@ -96,8 +95,8 @@ namespace Fenleno.VAF.Helpers.Operators
             // Ignore warning for count
             // ReSharper disable AssignNullToNotNullAttribute
 
-            // If both values are null they are equal
-            if (id1 == null && id2 == null) return true;
+            // If both values are null they are equal, so neither is greater
+            if (id1 == null && id2 == null) return false;
 
             // If only one value is null they cannot be compared
             if (id1 == null || id2 == null) return false;
@@ -115,7 +114,7 @@ namespace Fenleno.VAF.Helpers.Operators
 
             // Ignore warning for count
             // ReSharper disable AssignNullToNotNullAttribute
-            if (ids1 == null && ids2 == null) return true;
+            if (ids1 == null && ids2 == null) return false;
             // When only one list is missing the result is false, even if the other list has items.
             if (ids1 == null || ids2 == null) return false;
 

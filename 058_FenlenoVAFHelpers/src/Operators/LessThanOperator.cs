@@ -104,8 +104,8 @@ namespace Fenleno.VAF.Helpers.Operators
         /// <param name="tv2">The right-hand side typed value.</param>
         /// <returns>
         /// Returns <c>true</c> if the lookup ID of <paramref name="tv1"/>
-        /// is less than the lookup ID of <paramref name="tv2"/>, or when neither lookup ID is present;
-        /// <c>false</c> when only one lookup ID is present or otherwise.
+        /// is less than the lookup ID of <paramref name="tv2"/>;
+        /// <c>false</c> when either lookup ID is missing or otherwise.
         /// </returns>
         protected override bool CompareLookups(TypedValue tv1, TypedValue tv2)
         {
@@ -113,11 +113,9 @@ namespace Fenleno.VAF.Helpers.Operators
             // so a null operand and an empty lookup are treated the same way.
             var v1Id = tv1?.GetLookupId();
             var v2Id = tv2?.GetLookupId();
-            // Two missing IDs count as satisfying "less than". This makes an empty-versus-empty
-            // rule pass instead of fail, which differs from the strict ordering used for present
-            // IDs.
+            // Two missing IDs do not satisfy "less than", since neither is less.
             if (!v1Id.HasValue && !v2Id.HasValue)
-                return true;
+                return false;
             // If exactly one side has an ID, the result is always false, whichever side is empty.
             // An empty lookup is therefore neither below nor above a filled one.
             if (!v1Id.HasValue || !v2Id.HasValue)
@@ -136,8 +134,8 @@ namespace Fenleno.VAF.Helpers.Operators
         /// <param name="tv2">The right-hand side typed value.</param>
         /// <returns>
         /// Returns <c>true</c> if the number of lookup ID values in <paramref name="tv1"/>
-        /// is less than the number of lookup ID values in <paramref name="tv2"/>, or when neither has lookup IDs;
-        /// <c>false</c> when only one has lookup IDs or otherwise.
+        /// is less than the number of lookup ID values in <paramref name="tv2"/>;
+        /// <c>false</c> when either has no lookup ID list or otherwise.
         /// </returns>
         protected override bool CompareMultiselectLookups(TypedValue tv1, TypedValue tv2)
         {
@@ -145,10 +143,10 @@ namespace Fenleno.VAF.Helpers.Operators
             // empty sequence depends on GetLookupIds, and the next two checks only catch null.
             var v1Ids = tv1?.GetLookupIds();
             var v2Ids = tv2?.GetLookupIds();
-            // Two null ID lists count as satisfying "less than", matching the rule used for single
+            // Two null ID lists do not satisfy "less than", matching the rule used for single
             // lookups.
             if (v1Ids == null && v2Ids == null)
-                return true;
+                return false;
             // If exactly one side has a null list, the result is false, so a null list never
             // orders against a non-null one.
             if (v1Ids == null || v2Ids == null)
