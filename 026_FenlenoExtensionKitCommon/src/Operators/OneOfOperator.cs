@@ -36,7 +36,7 @@ namespace Fenleno.ExtensionKit.Common.Operators
             // One list empty and the other filled never matches, while two empty lists do.
             if ((tv1LookupIds.Any() || tv2LookupIds.Any()) && (!tv1LookupIds.Any() || !tv2LookupIds.Any())) return false;
 
-            return tv1LookupIds.Intersect(tv2LookupIds).Any();
+            return !tv1LookupIds.Any() || tv1LookupIds.Intersect(tv2LookupIds).Any();
         }
     }
 }
