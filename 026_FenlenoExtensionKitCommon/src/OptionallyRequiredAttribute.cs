@@ -30,13 +30,17 @@ namespace Fenleno.ExtensionKit.Common
 
             try
             {
-                foreach (var prop in type?.GetProperties()?
+                foreach (var prop in type?.GetProperties(BindingFlags.Public | BindingFlags.Instance)?
                     .Where(p => p.GetIndexParameters().Length == 0) ?? new PropertyInfo[] { })
                 {
                     if (prop != null)
                     {
                         // Check children
-                        findings.AddRange(Validate(prop.GetValue(obj), depth + 1));
+                        var value = prop.GetValue(obj);
+                        if (!(value is ValueType && value.GetType() == type))
+                        {
+                            findings.AddRange(Validate(value, depth + 1));
+                        }
                         // Check current property
                         if (Attribute.GetCustomAttribute(prop, typeof(OptionallyRequiredAttribute)) is OptionallyRequiredAttribute)
                         {

@@ -29,13 +29,15 @@ namespace Fenleno.ExtensionKit.VAF.Common
             // Any reflection exception ends the walk and returns the findings gathered so far.
             try
             {
-                foreach (var p in type?.GetProperties()?.Where(x => x.GetIndexParameters().Length == 0) ?? new PropertyInfo[] { })
+                foreach (var p in type?.GetProperties(BindingFlags.Public | BindingFlags.Instance)?.Where(x => x.GetIndexParameters().Length == 0) ?? new PropertyInfo[] { })
                 {
                     if (p == null)
                         continue;
                     // Recursion happens before the attribute check, so the children of marked
                     // properties are still validated.
-                    validationFindings.AddRange(Validate(p.GetValue(obj), depth + 1));
+                    var value = p.GetValue(obj);
+                    if (!(value is ValueType && value.GetType() == type))
+                        validationFindings.AddRange(Validate(value, depth + 1));
                     if (System.Attribute.GetCustomAttribute(p, typeof(OptionallyRequiredAttribute)) != null)
                         continue;
                     if (p.GetValue(obj) == null)
