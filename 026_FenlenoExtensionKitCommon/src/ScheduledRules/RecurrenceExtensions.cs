@@ -109,7 +109,7 @@ namespace Fenleno.ExtensionKit.Common.ScheduledRules
             // Each trigger gives its own latest run. Null triggers and triggers with no result are
             // dropped, and the latest remaining time wins, so a schedule runs as often as all its
             // triggers together.
-            var lastExecutions = schedule.Triggers.Select((t) => t?.GetLastExecution(after))
+            var lastExecutions = schedule.Triggers.Select((t) => t?.GetLastExecution(after)?.ToUniversalTime())
                                 .Where(d => d.HasValue)
                                 .OrderByDescending(d => d)
                                 .FirstOrDefault();
