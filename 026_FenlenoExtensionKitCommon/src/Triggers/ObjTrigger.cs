@@ -602,7 +602,7 @@ namespace Fenleno.ExtensionKit.Common.Triggers
             // The workflow is compared with the current version but the state with the previous
             // version, so this matches an object that stayed in the monitored workflow and was in
             // the monitored state just before this transition.
-            if (conditions.Workflow.ID == source.Workflow)
+            if (conditions.Workflow?.ID == source.Workflow)
             {
                 matchesWorkflowCondition = true;
 
