@@ -227,10 +227,12 @@ namespace Fenleno.ExtensionKit.Common.TypedValueIntegrations
                     // match is not a failure and gives an empty list.
                     findObjResults = vault?.TryFindObjectsByProperty(propBasedLookupObj, propertyTypedValue);
 
-                    // Only the first hit per value is kept. A value with no match is skipped
-                    // silently here, and only the ID step below can report missing items.
+                    // Only the first hit per value is kept. A value with no match is skipped,
+                    // unless throwIfNotExists is set, in which case it fails the whole value.
                     if (findObjResults?.Any() ?? false)
                         objVerExs.Add(findObjResults.FirstOrDefault());
+                    else if (throwIfNotExists)
+                        throw new PropertyValueMappingException("Lookup item not found by property.");
                 }
             }
             else
