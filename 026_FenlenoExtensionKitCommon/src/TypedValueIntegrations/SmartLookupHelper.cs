@@ -187,12 +187,17 @@ namespace Fenleno.ExtensionKit.Common.TypedValueIntegrations
                 return -1;
             }
 
-            // A lone broad candidate is returned without checking it against the threshold.
+            // A lone broad candidate is still checked against the threshold.
             if (broad.Count == 1)
             {
                 Log.Debug("Smart OT name lookup: single candidate for '{Input}' → '{Match}'.",
                     inputValue, GetObjectTitle(broad[0]));
-                return broad[0].ID;
+                return FuzzyMatchObjects(
+                    inputValue,
+                    broad,
+                    obj => GetObjectTitle(obj),
+                    smartLookup.Threshold,
+                    smartLookup.FuzzyTimeoutSeconds);
             }
 
             Log.Debug("Smart OT name lookup: fuzzy matching {Count} candidates for '{Input}'.",
@@ -257,7 +262,12 @@ namespace Fenleno.ExtensionKit.Common.TypedValueIntegrations
             if (broad.Count == 1)
             {
                 Log.Debug("Smart OT property lookup: single candidate for '{Input}'.", inputValue);
-                return broad[0].ID;
+                return FuzzyMatchObjects(
+                    inputValue,
+                    broad,
+                    obj => GetObjectPropertyDisplayValue(obj, settings.ResultObjProperty.ID),
+                    smartLookup.Threshold,
+                    smartLookup.FuzzyTimeoutSeconds);
             }
 
             Log.Debug("Smart OT property lookup: fuzzy matching {Count} candidates for '{Input}'.",
@@ -458,7 +468,12 @@ namespace Fenleno.ExtensionKit.Common.TypedValueIntegrations
             {
                 Log.Debug("Smart OT name lookup: single candidate for '{Input}' → '{Match}'.",
                     inputValue, GetObjectTitle(broad[0]));
-                return GetObjectTitle(broad[0]);
+                return GetObjectTitle(FuzzyMatchBestObject(
+                    inputValue,
+                    broad,
+                    obj => GetObjectTitle(obj),
+                    smartLookup.Threshold,
+                    smartLookup.FuzzyTimeoutSeconds));
             }
 
             Log.Debug("Smart OT name lookup: fuzzy matching {Count} candidates for '{Input}'.",
