@@ -291,8 +291,8 @@ namespace Fenleno.ExtensionKit.Common
                 {                    
                     // Source item
                     // Get all owners
-                    foreach (Lookup lookup in item.GetProperty(pid.ID)
-                        .Value.GetValueAsLookups().Cast<Lookup>())
+                    foreach (Lookup lookup in item.GetProperty(pid.ID)?
+                        .Value.GetValueAsLookups().Cast<Lookup>() ?? Enumerable.Empty<Lookup>())
                     {
                         // Builds a version-specific reference from the lookup's type, item and
                         // version.
@@ -324,8 +324,8 @@ namespace Fenleno.ExtensionKit.Common
 
             foreach (var source in sources)
             {
-                foreach (Lookup lookup in source.GetProperty(vlProp)
-                    .Value.GetValueAsLookups().Cast<Lookup>())
+                foreach (Lookup lookup in source.GetProperty(vlProp)?
+                    .Value.GetValueAsLookups().Cast<Lookup>() ?? Enumerable.Empty<Lookup>())
                 {                    
                     // Object type 16 is treated as a user group here and in UserParser.
                     if (lookup.ObjectType == 16)
