@@ -191,7 +191,7 @@ namespace Fenleno.Common
         {
             // The range check happens in System.Convert.ToInt32, which throws OverflowException
             // above Int32.MaxValue; TryConvertToInt turns that into null.
-            if (obj == null)
+            if (obj == null || obj is DBNull)
                 return null;
 
             // Both numeric values and text go through double, so any value that double.TryParse
