@@ -56,9 +56,8 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.FileActions
                 // instead of being skipped.
                 if (action.InsertAs != InsertExcelSheetBehaviour.SheetPicture)
                     throw new ArgumentOutOfRangeException($"Word file config action {action.InsertAs} is not recognized");
-                // Each config starts again from the stored file, so only the last config's result
-                // is kept.
-                docStream = InsertWorksheetImageToWord(action, vault, objVer, objFile);
+                // Each config continues from the result of the previous config.
+                docStream = InsertWorksheetImageToWord(action, vault, objVer, objFile, docStream);
             }
             if (docStream == null)
             {
@@ -73,9 +72,10 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.FileActions
 
         /// <summary>
         /// Returns the Word stream after inserting every rendered sheet picture, or null when the
-        /// last write yields nothing.
+        /// last write yields nothing. It starts from the current stream, or from the stored file
+        /// when that is null.
         /// </summary>
-        private static Stream InsertWorksheetImageToWord(InsertExcelSheetConfig config, Vault vault, ObjVerEx source, ObjectFile objFile)
+        private static Stream InsertWorksheetImageToWord(InsertExcelSheetConfig config, Vault vault, ObjVerEx source, ObjectFile objFile, Stream current)
         {
             // Temporary download folder is removed when the method returns, together with the file
             // behind the opened stream.
@@ -84,7 +84,7 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.FileActions
             // Same object serves as both source and target of the sheet conversion.
             var excel2Excel = new Excel2ExcelWriter(source, source);
             var wbs = excel2Excel.ConvertWorksheetToImage(sourceFile, config?.ExcelSheet?.ExcelSheetName);
-            Stream docStream = tmpDest.DownloadFile(objFile, vault).TargetFile
+            Stream docStream = current ?? tmpDest.DownloadFile(objFile, vault).TargetFile
                                       ?.Open(FileMode.Open, FileAccess.ReadWrite);
 
             foreach (var image in wbs)
