@@ -69,6 +69,7 @@ namespace Fenleno.ExtensionKit.Common.Email.Config
             ShowWhen = ".parent{ ._children{ .key == 'AuthType' && .value == 'Office365OAuth' }}")]
         public string ClientId { get; set; }
 
+        [Security(IsPassword = true)]
         [DataMember(Order = 10, Name = "ClientSecret")]
         [JsonConfEditor(IsRequired = false, Label = "Client Secret", Hidden = true,
             ShowWhen = ".parent{ ._children{ .key == 'AuthType' && .value == 'Office365OAuth' }}")]
