@@ -53,8 +53,8 @@ namespace Fenleno.ExtensionKit.Common.Email
                     builder.TextBody = Body;
                 }
 
-                // Attachment names are dictionary keys, so two files with the same file-system
-                // name cannot both be attached; the second Add throws.
+                // Attachment names are dictionary keys, so each attachment is held under a
+                // distinct name.
                 foreach (var kvp in Attachments ?? new Dictionary<string, byte[]>())
                 {
                     builder.Attachments?.Add(kvp.Key, kvp.Value);
@@ -252,9 +252,25 @@ namespace Fenleno.ExtensionKit.Common.Email
                 // Files are downloaded in their native format, with no conversion.
                 using (var fileStream = new FileDownloadStream(file, fromObj.Vault, MFFileFormat.MFFileFormatNative))
                 {
-                    Attachments?.Add(fileName, StreamHelpers.ToByteArray(fileStream));
+                    Attachments?.Add(GetUniqueAttachmentName(fileName), StreamHelpers.ToByteArray(fileStream));
                 }
             }
+        }
+
+        private string GetUniqueAttachmentName(string fileName)
+        {
+            if (Attachments == null || !Attachments.ContainsKey(fileName)) return fileName;
+
+            var name = System.IO.Path.GetFileNameWithoutExtension(fileName);
+            var extension = System.IO.Path.GetExtension(fileName);
+            var n = 2;
+            string candidate;
+            do
+            {
+                candidate = $"{name} ({n++}){extension}";
+            } while (Attachments.ContainsKey(candidate));
+
+            return candidate;
         }
 
         private void AddAttachment(Vault vault, Config.Attachment attachment)
