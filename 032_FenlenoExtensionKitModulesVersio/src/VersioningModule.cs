@@ -84,17 +84,17 @@ namespace Fenleno.ExtensionKit.Modules.Versioning
                 var modifyProperties = new List<PropertyValue>();
                 var deletedProperties = new List<PropertyValue>();
                 // Actions run in configured order against the same host, and each later action
-                // sees the in-memory edits of the earlier ones only after UpdateHostObject, which
-                // runs once after the loop.
+                // sees the in-memory edits of the earlier ones through UpdateHostObject, which
+                // runs after each action.
                 foreach (var action in rule.Actions ?? new List<Config.VersioningActionConfig>())
                 {
                     ExecuteVersioningAction(action, hostObject, out var modified, out var deleted);
                     modifyProperties.AddRange(modified ?? new List<PropertyValue>());
                     deletedProperties.AddRange(deleted ?? new List<PropertyValue>());
+                    // The host is changed in memory so the caller's object matches the pending update;
+                    // nothing is saved to the vault here.
+                    UpdateHostObject(hostObject, modified, deleted);
                 }
-                // The host is changed in memory so the caller's object matches the pending update;
-                // nothing is saved to the vault here.
-                UpdateHostObject(hostObject, modifyProperties, deletedProperties);
                 // An update entry is only queued when at least one property actually differs or is
                 // removed.
                 if (modifyProperties.Any() || deletedProperties.Any())

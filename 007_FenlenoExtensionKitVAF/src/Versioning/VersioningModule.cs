@@ -92,14 +92,18 @@ namespace Fenleno.ExtensionKit.VAF.Versioning
 
             List<PropertyValue> deletedProperties = [];
 
-            // Actions run in order on the same unsaved host, so each one reads the stored value,
-            // not earlier actions' results.
+            // Actions run in order on a working copy of the host that takes each action's values, so
+            // each one reads the earlier actions' results; the host keeps the stored values for the
+            // update below.
+            ObjVerEx working = new ObjVerEx(host.Vault, host.Info, host.Properties.Clone());
             foreach (VersioningActionConfig? actionConfig in rule.Actions ?? [])
             {
-                ExecuteVersioningAction(actionConfig, host, out List<PropertyValue> modified, out List<PropertyValue> deleted);
+                ExecuteVersioningAction(actionConfig, working, out List<PropertyValue> modified, out List<PropertyValue> deleted);
 
                 modifiedProperties.AddRange(modified ?? []);
                 deletedProperties.AddRange(deleted ?? []);
+                foreach (PropertyValue propertyValue in modified ?? [])
+                    working.SetProperty(propertyValue);
             }
 
             // Skipping the update when nothing changed avoids creating an empty object version.
