@@ -53,15 +53,15 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
                 // The key is the URI plus the enum name as the auth type. An existing entry is
                 // kept and not replaced, so a different credential for the same key is dropped
                 // while the method still returns true.
-                if (credentialCache.GetCredential(uri, authType.ToString()) == null)
+                try
                 {
-                    // Add throws if the key already exists, and the lookup before it avoids that
-                    // exception.
+                    // Add throws if the exact key already exists; that exception marks an existing
+                    // entry.
                     credentialCache.Add(uri, authType.ToString(), credential);
                     Logger.Trace("Added {CredentialsType} credentials for {Url} to network credentials cache.",
                         authType, url);
                 }
-                else
+                catch (ArgumentException)
                 {
                     Logger.Trace("Credentials {CredentialsType} for {Url} already exist in network credentials cache.",
                         authType, url);
