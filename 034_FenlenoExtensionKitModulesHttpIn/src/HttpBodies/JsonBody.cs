@@ -160,9 +160,14 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
       
         protected override string RemoveEmptyElements(string bodyStr)
         {
-            // Unlike LoadBodyToObject, this parse uses the default date handling, so ISO-like date
-            // strings can be reformatted when empty elements are removed.
-            var temp = JObject.Parse(bodyStr);
+            // As in LoadBodyToObject, date parsing is off so date-like strings keep their exact
+            // text when empty elements are removed.
+            JObject temp;
+            using (var reader = new JsonTextReader(new StringReader(bodyStr)))
+            {
+                reader.DateParseHandling = DateParseHandling.None;
+                temp = JObject.Load(reader);
+            }
             temp.RemoveEmptyOrNullParams();
             return temp.ToString();
         }
