@@ -39,9 +39,10 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpFiles
             bool createNew = true;
 
             // Splits on the last dot, e.g. "report.v2.pdf" gives "report.v2" and "pdf". A name
-            // with no dot makes LastIndexOf return -1, so Substring throws for the name part.
-            string nameWithoutExtension = !string.IsNullOrEmpty(filename) ? filename.Substring(0, filename.LastIndexOf('.')) : "";
-            string extension = !string.IsNullOrEmpty(filename) ? filename.Substring(filename.LastIndexOf('.') + 1) : "";
+            // with no dot is kept whole as the name part, with an empty extension.
+            int dotIndex = !string.IsNullOrEmpty(filename) ? filename.LastIndexOf('.') : -1;
+            string nameWithoutExtension = !string.IsNullOrEmpty(filename) ? (dotIndex >= 0 ? filename.Substring(0, dotIndex) : filename) : "";
+            string extension = dotIndex >= 0 ? filename.Substring(dotIndex + 1) : "";
 
             // createNew and foundFile are set by reference; foundFile is only used when createNew
             // becomes false.
