@@ -51,11 +51,11 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpFiles
                 bool isNewFile = true;
                 ObjectFile existingFile = null;
 
-                // The file name must contain a dot: with none, LastIndexOf returns -1 and
-                // Substring throws. For "report.v2.pdf" the base is "report.v2" and the extension
+                // A file name without a dot is used whole as the base, with an empty extension.
+                // For "report.v2.pdf" the base is "report.v2" and the extension
                 // "pdf".
-                var filenameWithoutExt = filename != null ? filename.Substring(0, filename.LastIndexOf('.')) : null;
-                var extension = filename != null ? filename.Substring(filename.LastIndexOf('.') + 1) : null;
+                var filenameWithoutExt = filename != null ? (filename.LastIndexOf('.') >= 0 ? filename.Substring(0, filename.LastIndexOf('.')) : filename) : null;
+                var extension = filename != null ? (filename.LastIndexOf('.') >= 0 ? filename.Substring(filename.LastIndexOf('.') + 1) : "") : null;
 
                 if (file != null)
                 {
@@ -93,8 +93,8 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpFiles
             // for adding under the same split name.
             if (isNewFile)
             {
-                var filenameWithoutExt = filename != null ? filename.Substring(0, filename.LastIndexOf('.')) : null;
-                var extension = filename != null ? filename.Substring(filename.LastIndexOf('.') + 1) : null;
+                var filenameWithoutExt = filename != null ? (filename.LastIndexOf('.') >= 0 ? filename.Substring(0, filename.LastIndexOf('.')) : filename) : null;
+                var extension = filename != null ? (filename.LastIndexOf('.') >= 0 ? filename.Substring(filename.LastIndexOf('.') + 1) : "") : null;
 
                 HttpHelpers.AddFile(filesToAdd, filenameWithoutExt, extension, fileByteArray);
             }
