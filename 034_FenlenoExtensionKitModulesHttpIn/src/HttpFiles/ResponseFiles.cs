@@ -54,8 +54,8 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpFiles
 
                 // Title is the text before the last dot and extension the text after it, so
                 // "report.v2.pdf" gives "report.v2" and "pdf". An empty name gives empty parts.
-                var title = filename != null && filename != "" ? filename.Substring(0, filename.LastIndexOf('.')) : "";
-                var extension = filename != null && filename != "" ? filename.Substring(filename.LastIndexOf('.') + 1) : "";
+                var title = filename != null && filename != "" ? (filename.LastIndexOf('.') >= 0 ? filename.Substring(0, filename.LastIndexOf('.')) : filename) : "";
+                var extension = filename != null && filename != "" ? (filename.LastIndexOf('.') >= 0 ? filename.Substring(filename.LastIndexOf('.') + 1) : "") : "";
 
                 ObjectFile existingFile = null;
                 CheckIfFileExists(source, file, ref isNewFile, title, extension, ref existingFile);
@@ -83,8 +83,8 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpFiles
             // to the vault here.
             if (isNewFile)
             {
-                var title = filename != null ? filename.Substring(0, filename.LastIndexOf('.')) : null;
-                var extension = filename != null ? filename.Substring(filename.LastIndexOf('.') + 1) : null;
+                var title = filename != null ? (filename.LastIndexOf('.') >= 0 ? filename.Substring(0, filename.LastIndexOf('.')) : filename) : null;
+                var extension = filename != null ? (filename.LastIndexOf('.') >= 0 ? filename.Substring(filename.LastIndexOf('.') + 1) : "") : null;
 
                 AddFile(filesToAdd, title, extension, fileByteArray);
             }
