@@ -45,8 +45,8 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpFiles
 
             // The name is split at its last dot, so "a.b.txt" gives title "a.b" and extension
             // "txt".
-            var title = filename != null && filename != "" ? filename.Substring(0, filename.LastIndexOf('.')) : "";
-            var extension = filename != null && filename != "" ? filename.Substring(filename.LastIndexOf('.') + 1) : "";
+            var title = filename != null && filename != "" ? (filename.LastIndexOf('.') >= 0 ? filename.Substring(0, filename.LastIndexOf('.')) : filename) : "";
+            var extension = filename != null && filename != "" && filename.LastIndexOf('.') >= 0 ? filename.Substring(filename.LastIndexOf('.') + 1) : "";
 
             ObjectFile existingFile = null;
 
