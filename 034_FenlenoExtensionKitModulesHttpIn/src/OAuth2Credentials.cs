@@ -268,13 +268,12 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
         /// <param name="json">OAuth token. This can be null if no tokens were to be found in storage.</param>
         public void SetTokensFromStorage(OAuthTokens json)
         {
-            // A null argument clears all token values and turns refresh tokens off.
+            // A null argument clears all token values.
             this.AccessToken = json?.AccessToken;
             this.AccessTokenExpiration = json?.Expiration;
-            // Refresh-token use follows what was stored, overriding the configured setting, so a
-            // cached entry without a refresh token disables refreshing for this instance.
-            this.UseRefreshTokens = !string.IsNullOrWhiteSpace(json?.RefreshToken);
-            this.RefreshToken = json?.RefreshToken;
+            // Refresh-token use follows the configured setting; a stored refresh token is only
+            // taken when refresh tokens are enabled.
+            this.RefreshToken = this.UseRefreshTokens ? json?.RefreshToken : null;
         }
 
         /// <summary>
