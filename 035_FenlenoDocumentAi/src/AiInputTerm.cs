@@ -211,6 +211,15 @@ public partial class AiInputTermSchemaBuilder
 
         var node = nodeObj as Dictionary<string, object>;
 
+        if (node != null && !isArray && node.TryGetValue("type", out var nodeType) && nodeType as string == "string")
+        {
+            node["type"] = "object";
+            node["properties"] = new Dictionary<string, object>();
+            node["required"] = new List<string>();
+            node["additionalProperties"] = false;
+            node.Remove("description");
+        }
+
         var converted = ConvertPrimitiveArrayToObject(node, isArray);
         if (converted != null)
             return converted.Value;
