@@ -93,11 +93,12 @@ public partial class AiSuggestion
 
         if (Value is IConvertible convertible)
         {
+            object? converted = Value;
             if (IsNumericType(targetType))
             {
-                Value = Regex.Replace(Value.ToString(), @"[^0-9,.\-]", "");
+                converted = Regex.Replace(Value.ToString(), @"[^0-9,.\-]", "");
             }
-            return (T)Convert.ChangeType(Value, typeof(T));
+            return (T)Convert.ChangeType(converted, typeof(T));
         }
         
         // Fall back to string value for non-IConvertible types like SignDate
