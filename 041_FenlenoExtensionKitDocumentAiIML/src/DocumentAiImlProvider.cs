@@ -105,9 +105,8 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML
 					Log.Info("No existing class found. Running classification.");
 
                     // The first file whose extension, with any leading dot removed, is in the
-                    // classifier's list is used. The comparison is case-sensitive, so "PDF" does
-                    // not match "pdf".
-                    var fileContentSource = request?.FileContents?.FirstOrDefault(f => classifier.SupportedFileExtensions.Select(e => e.TrimStart('.')).Contains(f.Extension.TrimStart('.')));
+                    // classifier's list is used. Case is ignored, so "PDF" matches "pdf".
+                    var fileContentSource = request?.FileContents?.FirstOrDefault(f => classifier.SupportedFileExtensions.Select(e => e.TrimStart('.')).Contains(f.Extension.TrimStart('.'), StringComparer.OrdinalIgnoreCase));
                     if (fileContentSource == null)
                     {
                         Log.Warn("Cannot classify document. No file found with file format that supports classification.");
@@ -145,7 +144,7 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML
 
                 // The file is chosen only by the first model's supported extensions, and that one
                 // document is reused for every model in the list.
-                var supportedExtractionFile = request?.FileContents?.FirstOrDefault(f => extractionModels[0].SupportedFileExtensions.Select(e => e.TrimStart('.')).Contains(f.Extension.TrimStart('.')));
+                var supportedExtractionFile = request?.FileContents?.FirstOrDefault(f => extractionModels[0].SupportedFileExtensions.Select(e => e.TrimStart('.')).Contains(f.Extension.TrimStart('.'), StringComparer.OrdinalIgnoreCase));
 
                 if (supportedExtractionFile == null)
                 {

@@ -20,7 +20,7 @@ public abstract partial class TextExtractor
         if (string.IsNullOrEmpty(fileExtension))
             return false;
         var normalized = fileExtension.TrimStart('.');
-        return SupportedFileExtensions.Contains(normalized);
+        return SupportedFileExtensions.Contains(normalized, StringComparer.OrdinalIgnoreCase);
     }
 
     public static HashSet<int> ParsePageSpecification(string pages)
