@@ -26,17 +26,22 @@ namespace Fenleno.DocumentAi.TextExtractor
         public Document GetDocumentOfPage(int pageNumber)
         {
             var tempDoc = _document.Clone();
+            var sourceSections = _document.Sections.ToArray();
+            int sectionIndex = -1;
 
             // The snapshot lets sections be removed while looping.
             foreach (var section in tempDoc.Sections.ToArray())
             {
+                sectionIndex++;
                 if (section == null)
                     continue;
-                var childNodes = section?.Body?.GetChildNodes(NodeType.Paragraph, true);
-                foreach (var node in childNodes ?? Enumerable.Empty<Node>())
+                var childNodes = section?.Body?.GetChildNodes(NodeType.Paragraph, true)?.ToArray();
+                var sourceNodes = sourceSections[sectionIndex]?.Body?.GetChildNodes(NodeType.Paragraph, true)?.ToArray();
+                for (int i = 0; i < (childNodes?.Length ?? 0); i++)
                 {
-                    int startPage = _layoutCollector.GetStartPageIndex(node);
-                    int endPage = _layoutCollector.GetEndPageIndex(node);
+                    var node = childNodes[i];
+                    int startPage = _layoutCollector.GetStartPageIndex(sourceNodes[i]);
+                    int endPage = _layoutCollector.GetEndPageIndex(sourceNodes[i]);
 
                     // A paragraph spanning pages 2 to 3 is kept for both page 2 and page 3, so its
                     // text can appear under each page.
