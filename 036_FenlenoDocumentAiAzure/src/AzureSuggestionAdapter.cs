@@ -201,6 +201,11 @@ namespace Fenleno.DocumentAi.Azure
                 suggestions.Add(AiSuggestion.Create(addressValue.PoBox, confidence, $"{azureTerm}.PoBox"));
             }
 
+            if (!string.IsNullOrEmpty(addressValue.PostalCode))
+            {
+                suggestions.Add(AiSuggestion.Create(addressValue.PostalCode, confidence, $"{azureTerm}.PostalCode"));
+            }
+
             if (!string.IsNullOrEmpty(addressValue.Road))
             {
                 suggestions.Add(AiSuggestion.Create(addressValue.Road, confidence, $"{azureTerm}.Road"));

@@ -40,7 +40,7 @@ namespace Fenleno.DocumentAi.Azure.Models
         /// Expands in two passes. The first uses the model's own subterm map; the second always
         /// uses AzureTermsConstants.SubtermsDict. For example, "__ADDRESS__MerchantAddress" has no
         /// receipt key, so the first pass keeps it. The second pass turns it into "MerchantAddress"
-        /// plus 12 "MerchantAddress.City"-style entries.
+        /// plus 13 "MerchantAddress.City"-style entries.
         /// </summary>
         public virtual string[] CreateOutputTerms(string[] termsTemplate, Dictionary<string, string[]> subtermsDict = null)
         {

@@ -13,7 +13,7 @@ namespace Fenleno.DocumentAi.Azure.Models
 
         private static readonly string[] AddressSubterms = new string[]
         {
-            "City", "CityDistrict", "CountryRegion", "House", "HouseNumber", "Level", "PoBox", "Road", "State", "StateDistrict", "StreetAddress", "Suburb"};
+            "City", "CityDistrict", "CountryRegion", "House", "HouseNumber", "Level", "PoBox", "PostalCode", "Road", "State", "StateDistrict", "StreetAddress", "Suburb"};
 
         private static readonly string[] CurrencySubterms = new string[]
         {
