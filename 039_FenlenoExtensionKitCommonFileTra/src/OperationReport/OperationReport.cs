@@ -103,7 +103,7 @@ namespace Fenleno.ExtensionKit.Common.FileTransfer.OperationReport
             {
                 // Network access stays open only for this block, so the file must be written
                 // inside it.
-                using (NetworkShareAccesser.Access("localhost", authentication!.Domain, authentication.Username, authentication.Password))
+                using (NetworkShareAccesser.Access(directory, authentication!.Domain, authentication.Username, authentication.Password))
                 {
                     var path = Path.Combine(directory, filename);
                     // FileMode.Create replaces any existing file with the same name.

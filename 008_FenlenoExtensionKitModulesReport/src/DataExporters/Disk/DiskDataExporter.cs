@@ -56,7 +56,7 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.DataExporters.Disk
       {
         // The path is combined and written inside the using block so the share sign-in is held for
         // the whole write.
-        using (NetworkShareAccesser.Access("localhost", authentication.Domain, authentication.Username, authentication.Password))
+        using (NetworkShareAccesser.Access(directory, authentication.Domain, authentication.Username, authentication.Password))
         {
           filepath = CombineInFolder(directory, filename);
           Save(data, filepath, fileMode);
