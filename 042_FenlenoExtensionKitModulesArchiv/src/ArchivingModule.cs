@@ -366,18 +366,18 @@ namespace Fenleno.ExtensionKit.Modules.Archiving
 
                 case FileLocationType.Sftp:
                     var filesForUpload = new Dictionary<string, byte[]>();
+                    var connection = new FileSystemConnection(actionDestination.SftpDestination);
                     // Only top-level files of the result directory are uploaded, each under its
                     // file name in the configured path.
                     foreach (var fileInfo in resultLocation.EnumerateFiles()
                                  .Select(fileInfo => fileInfo.FullName))
                     {
-                        var fileDestination = Path.Combine(
+                        var fileDestination = connection.CombinePaths(
                             actionDestination.SftpDestination.Path.ToRawText(),
                             Path.GetFileName(fileInfo));
                         filesForUpload[fileDestination] = File.ReadAllBytes(fileInfo);
                     }
 
-                    var connection = new FileSystemConnection(actionDestination.SftpDestination);
                     connection.CreateFiles(filesForUpload,
                         actionDestination.ReplaceBehaviour);
                     // Unlike the vault branch, SFTP files are written here while the rule
@@ -462,8 +462,17 @@ namespace Fenleno.ExtensionKit.Modules.Archiving
                     (int)decompressDestinationConfig.NewObjectSettings.ObjectClass,
                     decompressDestinationConfig.ObjectTitle, out var existingObject) && existingObject != null)
             {
-                uncommittedModification.ObjectsForUpdate
-                    .Add(replaceBehaviour.GetObjectForUpdate(files, existingObject));
+                switch (decompressDestinationConfig.DuplicateObjectBehavior)
+                {
+                    case DuplicateBehavior.Overwrite:
+                        uncommittedModification.ObjectsForUpdate
+                            .Add(replaceBehaviour.GetObjectForUpdate(files, existingObject));
+                        return uncommittedModification;
+                    case DuplicateBehavior.CreateNew:
+                        break;
+                    default:
+                        return uncommittedModification;
+                }
             }
 
             var newObjectCreation = GetObjectForCreation(triggerObj, vaultSearch,
@@ -542,7 +551,7 @@ namespace Fenleno.ExtensionKit.Modules.Archiving
             return new ObjectForCreation((int)newObjectSettings.ObjectType,
                 propertyValues,
                 fileList.ToSourceObjectFiles(), null,
-                newObjectSettings.SingleFile && files.Count > 1);
+                newObjectSettings.SingleFile && fileList.Count == 1);
         }
         private static ObjectForCreation GetObjectForCreation(
             ObjVerEx triggerObject, ObjVerEx searchObject,
