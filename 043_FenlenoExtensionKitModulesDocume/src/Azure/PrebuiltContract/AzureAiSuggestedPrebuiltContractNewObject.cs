@@ -47,8 +47,12 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi.Config.Azure.PrebuiltContract
         {
             get
             {
-                // The match is exact and case-sensitive, so "parties" falls to the default case.
-                switch (SetArrayPropertyKey)
+                // A leading "__LIST__" is removed first; the match is then exact and
+                // case-sensitive, so "parties" falls to the default case.
+                var key = SetArrayPropertyKey != null && SetArrayPropertyKey.StartsWith("__LIST__")
+                    ? SetArrayPropertyKey.Substring("__LIST__".Length)
+                    : SetArrayPropertyKey;
+                switch (key)
                 {
                     case "Parties":
                         // Can return null when the key is set but the collection was never
