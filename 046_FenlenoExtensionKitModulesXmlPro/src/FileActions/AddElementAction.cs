@@ -87,8 +87,9 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.FileActions
                         XmlDocument? bodyDocument = CreateXmlFragmentWithNamespaces(body, xmlDocument);
 
                         // Throws if SelectNodes returned null.
-                        foreach (XmlNode? node in selectedNodes)
+                        foreach (XmlNode? node in selectedNodes.Cast<XmlNode?>().ToList())
                         {
+                            XmlNode? insertAfterNode = node;
                             // Every child of the wrapper is inserted, including whitespace and
                             // text nodes, because the fragment keeps whitespace.
                             foreach (XmlNode child in bodyDocument.DocumentElement!.ChildNodes)
@@ -108,10 +109,10 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.FileActions
                                     case XmlElementPlacement.AddAfterElement:
                                         if (node.ParentNode is null)
                                             throw new InvalidOperationException("Target node has no parent.");
-                                        // Children are inserted after the same target node one by
-                                        // one, so several fragment children end up in reverse
-                                        // order.
-                                        node.ParentNode.InsertAfter(importedNode, node);
+                                        // Each child is inserted after the previously inserted one,
+                                        // so several fragment children keep their order.
+                                        node.ParentNode.InsertAfter(importedNode, insertAfterNode);
+                                        insertAfterNode = importedNode;
                                         break;
                                     case XmlElementPlacement.AddAsChildElement:
                                         node.AppendChild(importedNode);
