@@ -44,7 +44,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Helpers
       List<ObjectFileToAdd> filesToAdd
     )
     {
-      var xmlString = System.Text.Encoding.UTF8.GetString(transformedBytes);
+      var xmlString = XmlProperties.DecodeXml(transformedBytes);
 
       // Placeholders are expanded only when a source object exists; otherwise the raw configured
       // XPath is used.

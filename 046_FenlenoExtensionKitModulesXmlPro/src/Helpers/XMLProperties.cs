@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.IO;
 using Fenleno.ExtensionKit.Common.Config.Common.PropertySetters;
 using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 using Fenleno.ExtensionKit.Common.Config.Http;
@@ -80,8 +81,8 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Helpers
         private static void SetPropertiesFromXml (Vault vault, byte[] fileBytesArray, FileBasedRule rule, DataExtractionConfig extract, List<PropertyValue> propertiesToSet, TargetProperty prop, 
                                                   PropertyDef pd, ObjVerEx? source = null)
         {
-            // The file is decoded as UTF-8 whatever encoding its XML declaration names.
-            string strMetadata = Encoding.UTF8.GetString (fileBytesArray);
+            // The file is decoded by its byte order mark, else as UTF-8, whatever encoding its XML declaration names.
+            string strMetadata = DecodeXml (fileBytesArray);
 
             // An empty or whitespace-only file yields an empty value of the property's data type
             // rather than an XPath failure.
@@ -224,7 +225,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Helpers
         /// </summary>
         public static string? ExtractSpecialFieldValue (byte[] fileBytesArray, StatusFieldProperty prop, ObjVerEx source = null)
         {
-            string strMetadata = Encoding.UTF8.GetString (fileBytesArray);
+            string strMetadata = DecodeXml (fileBytesArray);
 
             // Create a HTTP transformation
             IEnumerable<string?> results = new XPathTransformation (source != null ? prop.XPath.ExpandTextSafe (source) : prop.XPath.ToRawText()).Transform (strMetadata);
@@ -237,6 +238,12 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Helpers
             return values?.FirstOrDefault ();
         }
 
+
+        internal static string DecodeXml (byte[] fileBytesArray)
+        {
+            using StreamReader reader = new StreamReader (new MemoryStream (fileBytesArray), Encoding.UTF8, true);
+            return reader.ReadToEnd ();
+        }
 
         private static string Unescape (string input)
         {

@@ -48,7 +48,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing.Helpers
             // through Item1 and Item2 below reaches the caller.
             var objectsFromResponse = (updateObjects, createObjects);
 
-            var originalString = Encoding.UTF8.GetString(fileBytesArray);
+            var originalString = XmlProperties.DecodeXml(fileBytesArray);
 
             foreach(var ruleNewObject in extract?.SaveObjects ?? Array.Empty<XmlNewObjectRule>())
             {
