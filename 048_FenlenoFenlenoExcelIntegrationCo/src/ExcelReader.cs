@@ -81,7 +81,7 @@ namespace Fenleno.ExcelIntegration.Core
                         {
                             return null;
                         }
-                        read_A1 = $"{firstColumn}{firstRow}";
+                        read_A1 = $"{firstColumn}{firstRow ?? 1}";
                         // Default end row is MaxDataRow + 1, converting the zero-based index to a
                         // one-based row number; e.g. MaxDataRow 9 gives row 10.
                         var lastRowIndex = lastRow ?? sheet.Cells.MaxDataRow + 1; // lastRow from 1 -> Index from 0
