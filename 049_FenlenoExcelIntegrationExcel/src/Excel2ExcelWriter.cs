@@ -304,7 +304,7 @@ namespace Fenleno.ExcelIntegration.Excel
             int rowCount = range.RowCount;
             int columnCount = range.ColumnCount;
 
-            CellArea cellArea = CellArea.CreateCellArea(firstRow, firstColumn, rowCount, columnCount);
+            CellArea cellArea = CellArea.CreateCellArea(firstRow, firstColumn, firstRow + rowCount - 1, firstColumn + columnCount - 1);
 
             // Clears contents, but keeps styles
             worksheet?.Cells?.ClearContents(cellArea);
