@@ -169,6 +169,7 @@ namespace Fenleno.ExcelIntegration.Excel
                 // The copy starts from the current position of the source, which is not rewound,
                 // so a stream that has already been read loses its leading bytes.
                 file.CopyTo(seekableStream);
+                seekableStream.Position = 0;
 
                 // Use the seekable MemoryStream with the Workbook
                 var sourceWorkbook = new Workbook(seekableStream);
