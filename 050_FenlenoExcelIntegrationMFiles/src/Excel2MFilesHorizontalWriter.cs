@@ -217,10 +217,9 @@ namespace Fenleno.ExcelIntegration.MFiles
 
                 foreach (var column in rowColumns)
                 {
-                    // This path never receives ItemFormat or Culture, and it sends lookup result
-                    // types to the plain writer as well, so dates, numbers and lookups can come
-                    // out differently here than in WriteData.
-                    if (TryWriteSingleValue(column, mapping.TargetProperty, mapping.ClassID, mapping.CreateIfDoesNotExist, mapping.ItemsSeparator, out var property, out var error))
+                    // Values are resolved the same way as in WriteData, with ItemFormat, Culture
+                    // and the lookup builder for object and value-list result types.
+                    if (TryWriteSingleValue(column, mapping, out var property, out var error))
                     {
                         propertyValues.Add(property);
                     }
@@ -241,21 +240,23 @@ namespace Fenleno.ExcelIntegration.MFiles
         /// <summary>
         /// Attempts to write a single value to the specified MFiles object.
         /// </summary>
-        private bool TryWriteSingleValue(object value, MFIdentifier targetProperty, int classID, bool createIfNotExists, string itemsSeparator, out PropertyValue property, out Exception error)
+        private bool TryWriteSingleValue(object value, RowMapping mapping, out PropertyValue property, out Exception error)
         {
             try
             {
-                property = WriteSingleValue(value, targetProperty, classID, createIfNotExists, itemsSeparator);
+                property = mapping.ResultType == MFilesPropertyType.MFilesPropertyTypeValue || mapping.ResultType == MFilesPropertyType.MFilesPropertyTypeNone
+                    ? WriteSingleValue(value, mapping.TargetProperty, mapping.ClassID, mapping.CreateIfDoesNotExist, mapping.ItemsSeparator, mapping.ItemFormat, mapping.Culture)
+                    : WriteLookupSingleValue(value, mapping);
                 error = null;
                 return true;
             }
             catch (Exception ex)
             {
-                Logger.Warn(ex, "Error writing property {Property}.", targetProperty);
+                Logger.Warn(ex, "Error writing property {Property}.", mapping.TargetProperty);
                 property = null;
                 // The wrapper holds the property identifier and keeps the original exception as
                 // its inner exception, so callers can report which target failed.
-                error = new Exception($"Error writing property {targetProperty}.", ex);
+                error = new Exception($"Error writing property {mapping.TargetProperty}.", ex);
                 return false;
             }
         }
@@ -365,12 +366,11 @@ namespace Fenleno.ExcelIntegration.MFiles
         /// </summary>
         private string CheckValue(string value)
         {
-            switch (value)
+            switch (string.IsNullOrEmpty(value) ? value : char.ToUpperInvariant(value[0]) + value.Substring(1).ToLowerInvariant())
             {
                 case "true":
-                // Matching is exact and case-sensitive: "TRUE", "yes", "Y" or padded text fall
-                // through to the default and become False, so any unrecognised cell silently
-                // writes False instead of failing.
+                // Matching ignores case, but "Y" or padded text fall through to the default and
+                // become False, so any unrecognised cell silently writes False instead of failing.
                 case "True":
                     {
                         return "True";

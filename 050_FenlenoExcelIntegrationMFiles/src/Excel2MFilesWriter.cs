@@ -229,11 +229,9 @@ public class Excel2MFilesWriter : IExcelWriter<PropertyValue>
             // index.
             foreach (var row in columnRows)
             {
-                // This tolerant path passes neither ItemFormat nor Culture, so dates and numbers
-                // are parsed with the helpers' defaults. Lookup result types also go through the
-                // data-type switch here, not the object or value-list lookup path.
-                if (TryWriteSingleValue(row, mapping.TargetProperty, mapping.ClassID, mapping.CreateIfDoesNotExist,
-                        mapping.ItemsSeparator, out var property, out var error))
+                // Values are resolved the same way as in WriteData, with ItemFormat, Culture and
+                // the lookup path for object and value-list result types.
+                if (TryWriteSingleValue(row, mapping, out var property, out var error))
                 {
                     propertyList.Add(property);
                 }
@@ -253,21 +251,27 @@ public class Excel2MFilesWriter : IExcelWriter<PropertyValue>
     /// Returns false with a wrapped exception instead of throwing. The warning is logged here, so
     /// the caller only collects the error.
     /// </summary>
-    private bool TryWriteSingleValue(object value, MFIdentifier targetProperty, int classID, bool createIfNotExists,
-                                   string itemsSeparator, out PropertyValue property, out Exception error)
+    private bool TryWriteSingleValue(object value, ColumnMapping mapping, out PropertyValue property, out Exception error)
     {
         try
         {
-            property = WriteSingleValue(value, targetProperty, classID, createIfNotExists, itemsSeparator);
+            property = mapping.ResultType switch
+            {
+                MFilesPropertyType.Text or MFilesPropertyType.MultiSelect => WriteSingleValue(value,
+                    mapping.TargetProperty, mapping.ClassID,
+                    mapping.CreateIfDoesNotExist,
+                    mapping.ItemsSeparator, mapping.ItemFormat, mapping.Culture),
+                _ => WriteLookupSingleValue(value, mapping)
+            };
             error = null;
             return true;
         }
         catch (Exception exception)
         {
-            Logger.Warn(exception, "Error writing property {Property}.", targetProperty);
+            Logger.Warn(exception, "Error writing property {Property}.", mapping.TargetProperty);
 
             property = null;
-            error = new Exception($"Error writing property {targetProperty}.", exception);
+            error = new Exception($"Error writing property {mapping.TargetProperty}.", exception);
             return false;
         }
     }
@@ -371,13 +375,13 @@ public class Excel2MFilesWriter : IExcelWriter<PropertyValue>
     }
 
     /// <summary>
-    /// Maps spreadsheet yes/no spellings onto "True" or "False". Matching is case-sensitive, and
-    /// anything unrecognised, including null, "YES" and "y", becomes "False" instead of raising an
+    /// Maps spreadsheet yes/no spellings onto "True" or "False". Matching ignores case, and
+    /// anything unrecognised, including null and "y", becomes "False" instead of raising an
     /// error.
     /// </summary>
     private string CheckValue(string value)
     {
-        return value switch
+        return (string.IsNullOrEmpty(value) ? value : char.ToUpperInvariant(value[0]) + value.Substring(1).ToLowerInvariant()) switch
         {
             "True" or "true" => "True",
             "False" or "false" => "False",
