@@ -321,9 +321,9 @@ namespace Fenleno.ExcelIntegration.Sql
             if (connection.TableExists(tableName, transaction, timeout, dbSchema))
             {
                 this.UpdateTableStructure(connection, transaction, timeout, useAnnotationColumn: addAnnotationColumn, dbSchema: dbSchema);
-                // The structure is synchronised before deleting because the DELETE filters on the
-                // annotation column, which the update may have just added. Only rows carrying the
-                // current annotation are removed; rows with other annotations stay.
+                // The structure is synchronised before deleting because the DELETE may filter on the
+                // annotation column, which the update may have just added. With an annotation, only
+                // rows carrying it are removed; rows with other annotations stay.
                 this.DeleteFromTable(connection, transaction, timeout, tableName);
             }
             else
@@ -335,6 +335,12 @@ namespace Fenleno.ExcelIntegration.Sql
 
         private void DeleteFromTable(IDbConnection connection, IDbTransaction transaction, int? timeout, string tableName)
         {
+            if (!this.Configuration.AnnotationConfigured)
+            {
+                // Without an annotation every existing row is removed.
+                connection.ExecuteSql($"DELETE FROM {tableName}", transaction, timeout);
+                return;
+            }
             string deleteStatement = $"DELETE FROM {tableName} WHERE {this.Configuration.AnnotationColumnName.EscapeName()} = @Annotation";
             Dictionary<string, object> parameters = new Dictionary<string, object>
             {
