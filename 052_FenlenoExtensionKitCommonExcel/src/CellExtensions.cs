@@ -67,6 +67,22 @@ namespace Fenleno.ExtensionKit.Common.Excel
             return null;
         }
 
+        public static double? TryGetDoubleValue(this Cell cell)
+        {
+            try
+            {
+                if (cell == null)
+                    return null;
+                return cell.DoubleValue;
+            }
+            catch (Exception e)
+            {
+                Log.Warning(e, "Error getting double value from cell {Cell}", cell?.Name);
+            }
+
+            return null;
+        }
+
         public static bool? TryGetBoolValue(this Cell cell)
         {
             try

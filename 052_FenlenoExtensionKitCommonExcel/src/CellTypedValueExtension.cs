@@ -34,9 +34,9 @@ namespace Fenleno.ExtensionKit.Common.Excel
                     return TypedValueCreate.CreateIntegerTypedValue(prop.DataType, intval);
 
                 case MFDataType.MFDatatypeInteger64:
-                    var intval2 = cell.TryGetIntValue();
-                    // 64-bit properties are still read through the 32-bit int reader, so cell
-                    // values outside the int range fail and become null.
+                    var intval2 = cell.TryGetDoubleValue();
+                    // 64-bit properties are read through the double reader so cell values
+                    // outside the int range are kept.
                     return TypedValueCreate.CreateInteger64TypedValue(prop.DataType, (long?)intval2);
 
                 case MFDataType.MFDatatypeFloating:
@@ -120,7 +120,7 @@ namespace Fenleno.ExtensionKit.Common.Excel
                         default:
 
                             // Pass a string value in and have the conversion method parse across accordingly.
-                            return ConvertFromNetType.ConvertTo(cell.StringValue, targetType, vault);
+                            return ConvertFromNetType.ConvertTo(cell.StringValue, targetType, vault, true, valueListId);
                     }
 
                 case Aspose.Cells.CellValueType.IsString:
