@@ -1,7 +1,7 @@
 using MFiles.VAF.Configuration;
 using MFilesAPI;
 using System.Runtime.Serialization;
-using static Fenleno.ExtensionKit.Modules.ExcelWriter.Config.CopyContent;
+using Fenleno.ExtensionKit.Modules.ExcelWriter.Config.CopyContent;
 
 namespace Fenleno.ExtensionKit.Modules.ExcelWriter.Config
 {
