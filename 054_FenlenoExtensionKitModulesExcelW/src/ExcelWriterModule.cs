@@ -71,8 +71,9 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
                         if (actionConfig == null) return false;
 
                         // The search timeout falls back to 60 when there is no rule. A null target
-                        // flows on into GetLatestObjVerEx unchecked.
+                        // ends the action with false.
                         var target = GetTargetObject(objID, actionConfig, vault, rule?.SearchTimeout ?? 60);
+                        if (target == null) return false;
 
                         var targetObjVer = vault.ObjectOperations?.GetLatestObjVerEx(target, false, false, false);
                         var obj = new ObjVerEx(vault, targetObjVer);
@@ -96,6 +97,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
                         if (actionConfig == null) return false;
 
                         var target = GetTargetObject(objID, actionConfig, vault, rule?.SearchTimeout ?? 60);
+                        if (target == null) return false;
 
                         var targetObjVer = vault.ObjectOperations?.GetLatestObjVerEx(target, false, false, false);
                         var obj = new ObjVerEx(vault, targetObjVer);
@@ -178,7 +180,14 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
 
                     // CheckIn runs even when some actions failed. The failure shows only in the
                     // return value and in the operation being marked failed.
-                    CheckIn(targetObj, rule, triggerObj, vaultSearch, filesForUpdate);
+                    try
+                    {
+                        CheckIn(targetObj, rule, triggerObj, vaultSearch, filesForUpdate);
+                    }
+                    catch (Exception)
+                    {
+                        anyActionFailed = true;
+                    }
                 }
                 if (anyActionFailed)
                 {
@@ -191,7 +200,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
 
         /// <summary>
         /// Writes the collected files, re-applies the rule's properties and checks the object in.
-        /// Errors are logged and swallowed, so callers never see a check-in failure.
+        /// Errors are logged and rethrown, so callers see a check-in failure.
         /// </summary>
         protected void CheckIn(ObjVerEx targetObj, FileBasedRule rule, ObjVerEx triggerObj, ObjVerEx vaultSearch, List<ObjectFileForUpdate>? filesForUpdate = null)
         {
@@ -236,6 +245,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
             }
             catch (Exception ex)
             {
+                Log.Error(ex, "Error saving changes to object " + targetObj.TryGetObjVerString() + ".");
                 // A checkout started here is undone on failure, so no half-written version is
                 // left. An object that was already checked out is left as it was.
                 if (checkedOutAlready)
@@ -250,7 +260,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter
                     }
                 }
 
-                //Don't bother rethrowing the exception - we're not in a transaction.
+                throw;
             }
         }
 
