@@ -78,7 +78,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter.FileActions
 
         /// <summary>
         /// All updated files go into one checkout so they land in a single new version. On error
-        /// the exception is swallowed and the pre-checkout version is returned.
+        /// the exception is logged and null is returned.
         /// </summary>
         private ObjVer CheckIn(ObjVerEx targetObj, List<ObjectFileForUpdate> filesForUpdate)
         {
@@ -102,8 +102,9 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter.FileActions
                     }
                     return targetObj.ObjVer;
                 }
-                catch (Exception)
+                catch (Exception exc)
                 {
+                    Log.Error(exc, "Error updating files of object {Obj}, version {ObjVer}.", targetObj.TryGetObjIDString(), targetObj.TryGetObjVerString());
                     if (needCheckin)
                     {
                         try
@@ -115,6 +116,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter.FileActions
                             Log.Warning(undoExc, "Error undoing checkout of object {Obj}, version {ObjVer}.", targetObj.TryGetObjIDString(), targetObj.TryGetObjVerString());
                         }
                     }
+                    return null;
                 }
             }
             return targetObj.ObjVer;
