@@ -244,6 +244,7 @@ namespace Fenleno.ExtensionKit.VAF.Installer
             this.PasswordTextBox.Name = "PasswordTextBox";
             this.PasswordTextBox.Size = new System.Drawing.Size(440, 38);
             this.PasswordTextBox.TabIndex = 6;
+            this.PasswordTextBox.UseSystemPasswordChar = true;
             // 
             // ConnectToServerBtn
             // 
