@@ -38,6 +38,8 @@ namespace Fenleno.ExtensionKit.VAF.Installer
         public MFAuthType SelectedAuthType { get; set; } = MFAuthType.MFAuthTypeLoggedOnWindowsUser;
         public string SelectedVault { get; set; } = "";
 
+        private bool vaultLookupPending;
+
         #region Events
 
         private void ProtocolComboBox_SelectedValueChanged(object sender, EventArgs e)
@@ -109,8 +111,14 @@ namespace Fenleno.ExtensionKit.VAF.Installer
 
             this.SelectedVault = cb.SelectedItem?.ToString();
 
-            // RunWorkerAsync throws if this worker is still busy, so choosing another vault while
-            // a lookup runs throws.
+            // RunWorkerAsync throws if this worker is still busy, so a vault chosen while a lookup
+            // runs is looked up once that lookup completes.
+            if (this.GetApplicationVersionBackgroundWorker.IsBusy)
+            {
+                this.vaultLookupPending = true;
+                return;
+            }
+
             this.GetApplicationVersionBackgroundWorker
                 .RunWorkerAsync(new VaultConnInfo(
                     this.SelectedAuthType, this.UserTextBox.Text, this.PasswordTextBox.Text, this.DomainTextBox.Text,
@@ -212,6 +220,13 @@ namespace Fenleno.ExtensionKit.VAF.Installer
         private void GetApplicationFromVaultWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             this.HideProgressBar();
+
+            if (this.vaultLookupPending)
+            {
+                this.vaultLookupPending = false;
+                this.VaultsComboBox_SelectedValueChanged(this.VaultsComboBox, EventArgs.Empty);
+                return;
+            }
 
             // Only an error disables Install; a canceled or empty lookup leaves it enabled.
             if (e.Error != null)
