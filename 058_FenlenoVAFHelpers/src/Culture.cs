@@ -24,7 +24,7 @@ namespace Fenleno.VAF.Helpers
         /// The format pattern for decimalnumbers of the currently loaded user.
         /// </summary>
         public static string DecimalFormat =
-            "0" + DecimalSeparator + "00";
+            "0.00";
 
         /// <summary>
         /// The format pattern for date of the currently loaded user.
