@@ -120,6 +120,7 @@ namespace Fenleno.VAF.Helpers.Extensions
             {
                 // A Guid has been given, no worries about classes to look it up
                 lookup.ItemGUID = itemIdOrGuidOrName;
+                return vault.CreateLookupToObject(objectTypeId, vault.ObjectOperations.GetObjIDByGUID(itemIdOrGuidOrName).ID);
             }
             else if (Int32.TryParse(itemIdOrGuidOrName, out int itemId))
             {
@@ -137,7 +138,7 @@ namespace Fenleno.VAF.Helpers.Extensions
                 }
             }
 
-            // Reached for GUID and name input; a lookup with no item ID above zero counts as
+            // Reached for name input; a lookup with no item ID above zero counts as
             // failed.
             if (lookup.Item < 1)
                 throw new Exception("PropertySetError");
@@ -209,8 +210,13 @@ namespace Fenleno.VAF.Helpers.Extensions
             if (MFUtils.IsValidGuid(itemIdOrGuidOrName))
             {
                 lookup.ItemGUID = itemIdOrGuidOrName;
-                // The display name is read with the item ID, not with the GUID just set.
-                lookup.DisplayValue = vault?.ValueListItemOperations?.GetValueListItemByID(valueListId, lookup.Item)?.Name;
+                // The item and its display name are read with the GUID just set.
+                MFilesAPI.ValueListItem guidItem = vault?.ValueListItemOperations?.GetValueListItemByID(valueListId, vault.ValueListItemOperations.GetValueListItemIDByGUID(valueListId, itemIdOrGuidOrName));
+                if (guidItem != null)
+                {
+                    lookup.Item = guidItem.ID;
+                    lookup.DisplayValue = guidItem.Name;
+                }
             }
             else if (Int32.TryParse(itemIdOrGuidOrName, out int itemId))
             {
