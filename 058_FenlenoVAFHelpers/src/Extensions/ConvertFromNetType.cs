@@ -208,11 +208,11 @@ namespace Fenleno.VAF.Helpers.Extensions
                 case MFDataType.MFDatatypeInteger:
                     // Parsed as a double so input like "3.6" still becomes an integer, here 4.
                     // Math.Round uses banker's rounding, so "2.5" gives 2. A value outside Int32
-                    // range makes Convert.ToInt32 throw; this branch does not catch that.
+                    // range gives an empty value.
                     var integerParseSuccess = double.TryParse(value, out double parsedIntegerValue);
                     if (integerParseSuccess)
                     {
-                        result.SetValue(targetType, Convert.ToInt32(Math.Round(parsedIntegerValue)));
+                        TrySetValueAsInt(parsedIntegerValue, result);
                     }
                     break;
                 case MFDataType.MFDatatypeFloating:

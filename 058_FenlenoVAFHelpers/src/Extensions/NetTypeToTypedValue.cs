@@ -150,11 +150,10 @@ namespace Fenleno.VAF.Helpers.Extensions
 				case MFDataType.MFDatatypeInteger:
 
 					// Integer text is parsed as a double and rounded, so "2.6" gives 3; a value
-					// outside the int range makes Convert.ToInt32 throw here, since no catch
-					// surrounds it.
+					// outside the int range leaves NULL.
 					if (double.TryParse(value, out var doubleValue))
 					{
-						valueToSet.SetValue(targetType, Convert.ToInt32(Math.Round(doubleValue)));
+						TrySetValueAsInt(doubleValue, valueToSet);
 					}
 					break;
 				case MFDataType.MFDatatypeFloating:

@@ -427,10 +427,10 @@ namespace Fenleno.VAF.Helpers.Extensions.TypedValue
                 case MFDataType.MFDatatypeInteger:
                     // The number is parsed as a double with the current culture, then rounded, so
                     // "2.5" becomes 2 through banker's rounding and "3.5" becomes 4. Values
-                    // outside the Int32 range make Convert.ToInt32 throw.
+                    // outside the Int32 range leave an empty value.
                     if (double.TryParse(value, out var doubleValue))
                     {
-                        result.SetValue(targetType, Convert.ToInt32(Math.Round(doubleValue)));
+                        TrySetValueAsInt(doubleValue, result);
                     }
 
                     break;
