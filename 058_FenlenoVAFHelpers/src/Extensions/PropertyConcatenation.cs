@@ -99,6 +99,7 @@ namespace Fenleno.VAF.Helpers.Extensions
             if (prop == null)
                 return "";
 
+            prop.Resolve(obj.Vault, typeof(PropertyDef));
             var propDef = obj.Vault.PropertyDefOperations.GetPropertyDef((int)prop);
             if (propDef == null)
                 return "";
