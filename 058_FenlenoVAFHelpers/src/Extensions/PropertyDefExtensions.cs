@@ -137,6 +137,7 @@ namespace Fenleno.VAF.Helpers.Extensions
                 // causes no new version.
                 if (!Equals(calcVal, origVal))
                 {
+                    obj.SetProperty(prop.ID, prop.DataType, calcVal);
                     obj.SaveProperties();
                 }
             }
