@@ -125,9 +125,12 @@ namespace Fenleno.VAF.Helpers.Extensions
             }
 
             // Nine is the length of "PROPERTY_"; the text after the last marker, without percent
-            // signs or braces, is taken as the ID or alias.
+            // signs or braces, is taken as the ID or alias. Of several dotted IDs, as in
+            // "124.56.89", the last one is taken; an alias keeps its dots.
             var idAsString = propsExpression.Substring(propsExpression.LastIndexOf("PROPERTY_") + 9)
                 .Trim(new char[] { '%', '{', '}' });
+            if (idAsString.Split('.').All(part => int.TryParse(part, out _)))
+                idAsString = idAsString.Split('.').Last();
 
             var propDef = obj.Vault.GetPropDefByIdOrAlias(idAsString);
             if (propDef == null)
