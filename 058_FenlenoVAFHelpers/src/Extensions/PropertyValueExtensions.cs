@@ -186,7 +186,20 @@ namespace Fenleno.VAF.Helpers.Extensions
                 string.Join("\n", propValue) :
                 propValue.FirstOrDefault();
 
-            // Append never replaces, so an existing value for propID stays unchanged.
+            // When propID already exists in props, the text is added to the end of its value.
+            int index = props?.IndexOf(propID) ?? -1;
+            if (index != -1)
+            {
+                PropertyValue existing = props[index];
+                string current = existing.IsEmpty() ? null : existing.TypedValue.DisplayValue;
+                if (!string.IsNullOrEmpty(current))
+                    propValueStr = propValueStr == null
+                        ? current
+                        : current + (propertyDef.DataType == MFDataType.MFDatatypeMultiLineText ? "\n" : string.Empty) + propValueStr;
+                existing.TypedValue.SetValue(propertyDef.DataType, propValueStr);
+                return;
+            }
+
             Append(props, propertyDef.CreateProperty(propValueStr));
         }
 

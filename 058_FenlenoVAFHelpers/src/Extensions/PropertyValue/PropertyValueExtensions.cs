@@ -194,7 +194,20 @@ namespace Fenleno.VAF.Helpers.Extensions.PropertyValue
                 ? string.Join("\n", propValue)
                 : propValue.FirstOrDefault();
 
-            // Goes through Append, so nothing changes when the property already exists in props.
+            // When the property already exists in props, the text is added to the end of its value.
+            int index = props?.IndexOf(propID) ?? -1;
+            if (index != -1)
+            {
+                PropertyValue existing = props[index];
+                string current = existing.IsEmpty() ? null : existing.TypedValue.DisplayValue;
+                if (!string.IsNullOrEmpty(current))
+                    value = value is null
+                        ? current
+                        : current + (propertyDef.DataType is MFDataType.MFDatatypeMultiLineText ? "\n" : string.Empty) + value;
+                existing.TypedValue.SetValue(propertyDef.DataType, value);
+                return;
+            }
+
             props.Append(PropertyValueCreation.CreateProperty(propertyDef, value));
         }
 
