@@ -62,7 +62,8 @@ namespace Fenleno.VAF.Helpers.Extensions.TypedValue
             {
                 // The pattern is chosen from the data type; with an unknown type the empty pattern
                 // gives the general format of the culture.
-                return tv.Value.ToString(tv.GetDateTimeCulturePattern(), Constants.Culture.Current);
+                DateTime value = tv.DataType == MFDataType.MFDatatypeTimestamp ? ((DateTime)tv.Value).ToLocalTime() : (DateTime)tv.Value;
+                return value.ToString(tv.GetDateTimeCulturePattern(), Constants.Culture.Current);
             }
 
             if (tv.Value is Timestamp)
