@@ -260,15 +260,15 @@ namespace Fenleno.VAF.Helpers.Extensions.TypedValue
             Culture.SetThreadCultureToUserCulture();
 
             int iint = 0;
-            // A value parsed with the given culture is written here, but control still reaches the
-            // thread-culture parse below, and only that parse decides whether the method returns
-            // or throws.
+            // A value parsed with the given culture is returned here; otherwise the
+            // thread-culture parse below decides whether the method returns or throws.
             if (!string.IsNullOrWhiteSpace(culture) && TryParseInt(value, culture, out iint))
+            {
                 typedValue.SetValue(dataType, iint);
+                return typedValue;
+            }
 
-            // Integers are returned only when they parse under the thread culture; for example,
-            // "1.000" read with a culture whose group separator is "." parses above, but fails
-            // here and reaches the throw.
+            // Otherwise integers are returned only when they parse under the thread culture.
             if (int.TryParse(value, out var vint))
             {
                 typedValue.SetValue(dataType, vint);
@@ -332,11 +332,12 @@ namespace Fenleno.VAF.Helpers.Extensions.TypedValue
 
             Culture.SetThreadCultureToUserCulture();
             long llong = 0;
-            // Same order as the integer case: a culture parse may set the value, but the
-            // thread-culture parse below decides the result.
+            // Same order as the integer case: a successful culture parse is returned, otherwise
+            // the thread-culture parse below decides the result.
             if (!string.IsNullOrWhiteSpace(culture) && TryParseLong(value, culture, out llong))
             {
                 typedValue.SetValue(dataType, llong);
+                return typedValue;
             }
 
             if (long.TryParse(value, out var vlong))
@@ -704,13 +705,13 @@ namespace Fenleno.VAF.Helpers.Extensions.TypedValue
         {
             Culture.SetThreadCultureToUserCulture();
             var lookup = new Lookup();
+            lookup.ObjectType = valueListId;
             // A GUID is resolved to the item ID through the vault; otherwise the string is taken
             // as a display ID or as a numeric ID.
             if (idOrGuid.IsValidGuid())
                 lookup.SetLookupValue(vault?.ValueListItemOperations?.GetValueListItemIDByGUID(valueListId, idOrGuid, false));
             else
             {
-                lookup.ObjectType = valueListId;
                 if (isDisplayId)
                 {
                     // An unresolved display ID gives null, and SetLookupValue then throws
