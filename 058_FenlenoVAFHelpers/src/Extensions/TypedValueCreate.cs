@@ -450,6 +450,7 @@ namespace Fenleno.VAF.Helpers.Extensions
                     throw new Exception("PropertySetError");
                 }
 
+                lookup.ObjectType = valueListId;
                 lookup.Item = id.Value;
             }
             else
@@ -459,8 +460,7 @@ namespace Fenleno.VAF.Helpers.Extensions
                     throw new Exception("PropertySetError");
                 }
 
-                // The object type is set only on the numeric path; the GUID path leaves the
-                // lookup's default object type.
+                // The object type is set to the value list on both the GUID and numeric paths.
                 lookup.ObjectType = valueListId;
                 lookup.Item = id;
             }
