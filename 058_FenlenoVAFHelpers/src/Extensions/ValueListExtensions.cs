@@ -34,7 +34,7 @@ namespace Fenleno.VAF.Helpers.Extensions
         }
 
         //EXTENDED: Tries get with the normal method, but returns null if not found
-        public static ValueListItem TryGetValueListItem(this Vault vault, int valueListID, int item)
+        public static global::MFilesAPI.ValueListItem TryGetValueListItem(this Vault vault, int valueListID, int item)
         {
             try
             {
@@ -50,14 +50,14 @@ namespace Fenleno.VAF.Helpers.Extensions
         /// Reads all items of the list and returns the first with a matching ID, or null when none
         /// matches.
         /// </summary>
-        public static ValueListItem GetValueListItem(this Vault vault, int valueListID, int item)
+        public static global::MFilesAPI.ValueListItem GetValueListItem(this Vault vault, int valueListID, int item)
         {
             var list = vault.ValueListItemOperations.GetValueListItems(valueListID);
-            var items = list?.Cast<ValueListItem>();
+            var items = list?.Cast<global::MFilesAPI.ValueListItem>();
             return items.FirstOrDefault(vli => vli.ID == item);
         }
 
-        public static ValueListItem TryGetValueListItem(this Vault vault, int valueListID, string itemValue)
+        public static global::MFilesAPI.ValueListItem TryGetValueListItem(this Vault vault, int valueListID, string itemValue)
         {
             try
             {
@@ -73,10 +73,10 @@ namespace Fenleno.VAF.Helpers.Extensions
         /// Matches the name by exact, case-sensitive comparison; with duplicate names the first
         /// item in list order is returned.
         /// </summary>
-        public static ValueListItem GetValueListItem(this Vault vault, int valueListID, string itemValue)
+        public static global::MFilesAPI.ValueListItem GetValueListItem(this Vault vault, int valueListID, string itemValue)
         {
             var list = vault.ValueListItemOperations.GetValueListItems(valueListID);
-            var items = list?.Cast<ValueListItem>();
+            var items = list?.Cast<global::MFilesAPI.ValueListItem>();
             return items.FirstOrDefault(vli => vli.Name == itemValue);
         }
     }

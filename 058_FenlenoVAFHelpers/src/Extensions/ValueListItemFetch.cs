@@ -11,13 +11,13 @@ namespace Fenleno.VAF.Helpers.Extensions
         /// Unlike the creating variant, this always splits on ";", keeps empty parts and does not
         /// trim, so " a" does not match "a".
         /// </summary>
-        public static IEnumerable<ValueListItem> GetValueListItems(this Vault vault, string titles, int valueListId)
+        public static IEnumerable<global::MFilesAPI.ValueListItem> GetValueListItems(this Vault vault, string titles, int valueListId)
         {
-            List<ValueListItem> items = new List<ValueListItem>();
+            List<global::MFilesAPI.ValueListItem> items = new List<global::MFilesAPI.ValueListItem>();
 
             foreach (var item in titles?.Split(';') ?? new string[] { })
             {
-                ValueListItem vli = vault.GetValueListItem(valueListId, item);
+                global::MFilesAPI.ValueListItem vli = vault.GetValueListItem(valueListId, item);
                 if (vli != null)
                 {
                     items.Add(vli);
@@ -27,7 +27,7 @@ namespace Fenleno.VAF.Helpers.Extensions
             return items;
         }
 
-        public static ValueListItem TryGetValueListItem(this Vault vault, int valueListID, int itemID)
+        public static global::MFilesAPI.ValueListItem TryGetValueListItem(this Vault vault, int valueListID, int itemID)
         {
             // Any exception from the lookup is turned into null, so callers cannot tell a failure
             // from a missing item.
@@ -41,15 +41,15 @@ namespace Fenleno.VAF.Helpers.Extensions
             }
         }
 
-        public static ValueListItem GetValueListItem(this Vault vault, int valueListID, int itemID)
+        public static global::MFilesAPI.ValueListItem GetValueListItem(this Vault vault, int valueListID, int itemID)
         {
             // Loads the whole list on every call and filters in memory; the true argument is
             // passed on to the list query unchanged.
-            var items = vault?.ValueListItemOperations?.GetValueListItems(valueListID, true)?.Cast<ValueListItem>();
+            var items = vault?.ValueListItemOperations?.GetValueListItems(valueListID, true)?.Cast<global::MFilesAPI.ValueListItem>();
             return items?.FirstOrDefault(vli => vli?.ID == itemID);
         }
 
-        public static ValueListItem TryGetValueListItem(this Vault vault, int valueListID, string itemValue)
+        public static global::MFilesAPI.ValueListItem TryGetValueListItem(this Vault vault, int valueListID, string itemValue)
         {
             try
             {
@@ -61,9 +61,9 @@ namespace Fenleno.VAF.Helpers.Extensions
             }
         }
 
-        public static ValueListItem GetValueListItem(this Vault vault, int valueListID, string itemValue)
+        public static global::MFilesAPI.ValueListItem GetValueListItem(this Vault vault, int valueListID, string itemValue)
         {
-            var items = vault?.ValueListItemOperations?.GetValueListItems(valueListID, true)?.Cast<ValueListItem>();
+            var items = vault?.ValueListItemOperations?.GetValueListItems(valueListID, true)?.Cast<global::MFilesAPI.ValueListItem>();
             // Name comparison is exact and case-sensitive, and the first match wins when names
             // repeat.
             return items?.FirstOrDefault(vli => vli?.Name == itemValue);
