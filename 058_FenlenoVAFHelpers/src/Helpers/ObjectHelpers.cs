@@ -160,7 +160,10 @@ namespace Fenleno.VAF.Helpers.Helpers
 
                 // Added and removed properties are reported without comparing values.
                 if (propertyChange.ChangeType != PropertyValueChangeType.Modified)
+                {
                     yield return propertyChange;
+                    continue;
+                }
 
                 /*
 				 * The above checks does-not-exist validation, but not property value validation.
