@@ -37,6 +37,15 @@ namespace Fenleno.VaultTranslate.Storage.SqlServer
         {
             var parameters = new DynamicParameters();
             parameters.Add("@original", text, System.Data.DbType.String);
+            parameters.Add("@table", _table, System.Data.DbType.String);
+            parameters.Add("@originalColumn", originalLang, System.Data.DbType.String);
+            parameters.Add("@translationColumn", translationLang, System.Data.DbType.String);
+
+            // A language column that has not been added yet cannot hold a translation
+            if (Connection.ExecuteScalar<int>("SELECT CASE WHEN COL_LENGTH(@table, @originalColumn) IS NULL OR COL_LENGTH(@table, @translationColumn) IS NULL THEN 0 ELSE 1 END", parameters) == 0)
+            {
+                return null;
+            }
 
             // Return translation of text if exists
             return Connection.QuerySingleOrDefault<string>($"SELECT TOP 1 {QuoteIdentifier(translationLang)} FROM {_table} WHERE {QuoteIdentifier(originalLang)} = @original", parameters);
