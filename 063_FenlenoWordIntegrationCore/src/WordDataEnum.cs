@@ -43,8 +43,8 @@ namespace Fenleno.WordIntegration.Core
             {
                 try
                 {
-                    // The number of values in each array depends on the orientation.
-                    var indexToUse = _wordData.IsVertical ? 0 : 1;
+                    // Each array holds every value along the second dimension.
+                    var indexToUse = 1;
                     var values = Enumerable.Range(0, _wordData.Data.GetLength(indexToUse))
                         .Select(x => _wordData.Data[_position, x])
                         .ToArray();
