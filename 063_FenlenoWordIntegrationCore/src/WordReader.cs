@@ -82,11 +82,12 @@ namespace Fenleno.WordIntegration.Core
             var dataTablesList = new List<WordData>();
             foreach (var data in dataTables)
             {
-                // Takes the top-left value of each extracted grid and always appends a null after
-                // it, so a table can contribute two entries to the result.
-                if (data.Rows != 0 && data.Columns != 0)
+                // Takes the extracted grid of each table, or appends a null when nothing was
+                // extracted, so every table contributes one entry to the result.
+                if (data != null && data.Rows != 0 && data.Columns != 0)
                 {
-                    dataTablesList.Add((dynamic)data.Data[0, 0]);
+                    dataTablesList.Add(data);
+                    continue;
                 }
 
                 // The cell label is the column number followed by the row number, e.g. column 3,
