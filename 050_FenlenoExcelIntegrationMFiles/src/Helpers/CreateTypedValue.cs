@@ -149,8 +149,8 @@ namespace Fenleno.ExcelIntegration.MFiles.Helpers
 
         #region Lookup Value based on Property
         /// <summary>
-        /// Values are searched one at a time; values that find nothing are dropped silently before
-        /// the ID lookup, so throwIfNotExists applies only to found IDs.
+        /// Values are searched one at a time; a value that finds nothing is dropped before the ID
+        /// lookup, unless throwIfNotExists is set, in which case it fails the lookup.
         /// </summary>
         private static TypedValue CreateLookupBasedValueByProperty(Vault vault, PropertyBasedLookupObjectSettings propBasedLookupObj,
             string itemFormat, string culture, string separator, bool throwIfNotExists)
@@ -177,6 +177,8 @@ namespace Fenleno.ExcelIntegration.MFiles.Helpers
 
                 // When several objects match, only the first search result is kept.
                 if (foundObjects.Any()) ownerObjVerEx.Add(foundObjects.FirstOrDefault());
+                else if (throwIfNotExists)
+                    throw new PropertyCreationException(String.Format("No object found for value '{0}' by property {1}.", value, propBasedLookupObj.ResultObjProperty.ID), null);
             }
 
             List<string> valueIns = new List<string>();

@@ -272,9 +272,13 @@ namespace Fenleno.WordIntegration.MFiles.Helpers
                     separator);
 
                 var resultObjs = vault.TryFindObjectsByProperty(propBasedLookupObj, tvSearch);
-                // Only the first hit per value is kept. Values with no match are dropped without a
-                // trace, so the result can hold fewer items than the input.
+                // Only the first hit per value is kept. Values with no match raise an error when
+                // every item must be found; otherwise they are dropped, so the result can hold
+                // fewer items than the input.
                 if (resultObjs.Any()) foundObjectList.Add(resultObjs.FirstOrDefault());
+                else if (throwIfNotExists)
+                    throw new PropertyCreationException(
+                        $"No object found for value '{value}' by property {propBasedLookupObj.ResultObjProperty.ID}.", null);
             }
 
             System.Collections.Generic.List<string> values = new System.Collections.Generic.List<string>();
