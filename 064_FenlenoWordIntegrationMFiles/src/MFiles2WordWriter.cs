@@ -42,6 +42,7 @@ namespace Fenleno.WordIntegration.MFiles
                     // it must be positioned at its start; a second call on the same configuration
                     // would read from its end.
                     Configuration.WordFileStream.CopyTo(wordStream);
+                    wordStream.Seek(0, SeekOrigin.Begin);
 
                     var document = new Document(wordStream);
                     var targetWord = new DocumentBuilder(document);
