@@ -225,7 +225,7 @@ namespace Fenleno.WordIntegration.MFiles
                 // conversion, for instance a lookup item that was not found and not created. A
                 // null input passes this check because it was deliberately mapped to an empty
                 // value.
-                if (!string.IsNullOrEmpty(value) && typedValue.IsNULL())
+                if (!string.IsNullOrEmpty(Convert.ToString((object)value)) && typedValue.IsNULL())
                 {
                     throw new PropertyCreationException(targetProperty, value);
                 }                
