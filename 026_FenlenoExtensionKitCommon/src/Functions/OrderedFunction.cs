@@ -93,7 +93,7 @@ namespace Fenleno.ExtensionKit.Common.Functions
 				case MFDataType.MFDatatypeMultiSelectLookup:
 					return OrderLookups(itemList, dataType, valueList);
 				default:
-					return itemList?.OrderBy(i => i);
+					return itemList?.OrderBy(i => i.DisplayValue);
 			}
 		}
 

@@ -152,7 +152,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions
 					// holds new typed values rather than the input ones.
 					return OrderLookups(collection, dataType, valueList);
 				default:
-					return collection?.OrderBy(i => i);
+					return collection?.OrderBy(i => i.DisplayValue);
 			}
 		}
 
