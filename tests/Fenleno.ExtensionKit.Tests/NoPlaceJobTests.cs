@@ -325,6 +325,28 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void OverwritingArchiveIsAddedBesideAFileOfTheSameTitleWithAnotherExtension()
+        {
+            var vault = new Vault("Archiving beside vault", "{0F0F0F0F-0000-0000-0000-000000004211}");
+            var obj = Create(vault, "Report", ("a.txt", B("alpha")), ("bundle.pdf", B("%PDF-1.4")));
+            var rule = new ArchivingRule
+            {
+                Name = "Pack", Enabled = true, Type = ArchivingActionType.Compress,
+                CompressActionConfig = new CompressActionConfig
+                {
+                    Format = CompressFormat.Zip, ArchiveFilename = "bundle", Source = FromTrigger("*.txt"),
+                    Destination = new CompressActionDestination { Mode = FileLocationType.Vault, ReplaceBehaviour = DuplicateBehavior.Overwrite,
+                        VaultDestination = new ArchiveActionVaultDestination { Type = VaultDestinationType.TriggerSource } }
+                }
+            };
+            Archiving(vault, rule).CommitRule(vault, ObjVerString(obj), null, "Pack", External, AfterCheckIn);
+
+            var files = Latest(vault, obj.ObjID).Info.Files.Cast<ObjectFile>().ToList();
+            Assert.Equal("%PDF-1.4", Encoding.UTF8.GetString(Read(vault, files.Single(f => f.Extension == "pdf"))));
+            Assert.Single(files, f => f.Title == "bundle" && f.Extension == "zip");
+        }
+
+        [Fact]
         public void FloatingDashboardUrlIsExpandedFromTheSelectedObject()
         {
             var vault = new Vault("Dashboards vault", "{0F0F0F0F-0000-0000-0000-000000004401}");

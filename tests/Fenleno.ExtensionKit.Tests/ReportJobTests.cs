@@ -370,5 +370,34 @@ namespace Fenleno.ExtensionKit.Tests
                 Type = Common.Config.DataExport.PropertyForExportType.DynamicValue, DynamicValue = "%TITLE% x%PROPERTY_{PD.Amount}%" } });
             Assert.Equal(new[] { "Bolt x12", "Nut x30", "Washer x7" }, table.Rows.Cast<System.Data.DataRow>().Select(r => r[0]));
         }
+
+        [Fact]
+        public void AnItemMustMeetEveryContainsConditionOfTheSearchToBeReported()
+        {
+            var source = Setup();
+            var rule = Rule(ExportFileFormat.Csv, ExportDestination.Disk);
+            var search = rule.ExportData.ObjectsForExport.Search.Single();
+            // Bolt has an "o" and a "t", Nut only a "t", Washer neither.
+            search.PropertyConditions = search.PropertyConditions.Concat(new[] { "o", "t" }.Select(text => new ExtendedPropertyCondition
+            {
+                Property = new MFIdentifier(0), OperatorDropdown = "MFConditionTypeContains",
+                Value = new TypedValueSetter { Mode = TypedValueSettingMode.StaticValue, TypedValue = new TypedValueJA { DataType = MFDataType.MFDatatypeText, Value = text } }
+            })).ToList();
+            Run(Module(rule), source);
+            Assert.Equal("Name or title;Amount\r\nBolt;12\r\n", File.ReadAllText(DiskFile(source, "csv")));
+        }
+
+        [Fact]
+        public void AUserRecipientLeftEmptyIsPassedOverAndTheReportIsMailedToTheOthers()
+        {
+            var source = Setup();
+            using var sink = new SmtpSink();
+            var rule = Rule(ExportFileFormat.Csv, ExportDestination.Email);
+            rule.ExportDestinationSettings.EmailDestinationSettings = new EmailExportDestination { To = new[] {
+                    new DynamicEmailAddress { RecipientType = DynamicEmailAddressType.User }, new DynamicEmailAddress { Value = "buyer@example.test" } },
+                Subject = "Stock", EmailBody = new List<EmailBody> { new EmailBody { Body = "See the report." } } };
+            Run(Module(rule, sink.Port), source);
+            Assert.Equal("buyer@example.test", sink.Mails.Single().To.Mailboxes.Single().Address);
+        }
     }
 }
