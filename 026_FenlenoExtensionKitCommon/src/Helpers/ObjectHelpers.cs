@@ -133,10 +133,12 @@ namespace Fenleno.ExtensionKit.Common.Helpers
 		/// <returns>The created object version.</returns>
 		public static ObjVerEx CreateObject(this Vault vault, int objectTypeId, PropertyValues properties, SourceObjectFiles sourceFiles = null)
 		{
-			// The two true flags and the null access control list are passed straight to
-			// CreateNewObjectEx; the returned version is wrapped without a refresh.
+			// The single-file flag is set only for a document with exactly one file; check-in and
+			// the null access control list are passed straight to CreateNewObjectEx; the returned
+			// version is wrapped without a refresh.
+			var isSingleFile = objectTypeId == 0 && sourceFiles is { Count: 1 };
 			var objVer = vault.ObjectOperations
-				.CreateNewObjectEx(objectTypeId, properties, sourceFiles, true, true, null)
+				.CreateNewObjectEx(objectTypeId, properties, sourceFiles, isSingleFile, true, null)
 				.ObjVer;
 
 			return new ObjVerEx(vault, objVer);
