@@ -176,8 +176,9 @@ namespace Fenleno.ExtensionKit.Common.Email.MailServers
             {
                 // The async OAuth path is blocked on synchronously so that Send keeps one
                 // signature for both sign-in modes. The Polly policy can then treat both paths
-                // alike, and exceptions surface unwrapped through GetAwaiter().GetResult().
-                return this.SendRetryOauth(email, deliveryNotification).GetAwaiter().GetResult();
+                // alike, and exceptions surface unwrapped through GetAwaiter().GetResult(). It runs
+                // on the thread pool, so a caller's synchronization context cannot deadlock it.
+                return Task.Run(() => this.SendRetryOauth(email, deliveryNotification)).GetAwaiter().GetResult();
             }
             else // U/P or no authentication
             {
