@@ -17,6 +17,13 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void DatabaseNullConvertsToNullLikeTheOtherNumbers()
+        {
+            Assert.Null(DBNull.Value.ConvertToInt());
+            Assert.Null(DBNull.Value.ConvertToLong());
+        }
+
+        [Fact]
         public void TryConvertTurnsFailuresIntoNull()
         {
             Assert.Throws<ConversionException>(() => "abc".ConvertToInt());

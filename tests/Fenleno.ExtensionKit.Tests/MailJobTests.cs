@@ -247,6 +247,42 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void DigestAttachesTheSameNamedFileOfEachObject()
+        {
+            var (vault, notified, _) = MailVault(7);
+            var objs = new List<ObjVerEx>();
+            foreach (var title in new[] { "Order E", "Order F" })
+            {
+                var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
+                File.WriteAllText(path, "Terms of " + title);
+                var files = new SourceObjectFiles();
+                files.AddFile("terms", "txt", path);
+                var props = new PropertyValues();
+                foreach (var (id, type, value) in new (int, MFDataType, object)[] { (100, MFDataType.MFDatatypeLookup, 0), (0, MFDataType.MFDatatypeText, title) })
+                {
+                    var pv = new PropertyValue { PropertyDef = id };
+                    pv.TypedValue.SetValue(type, value);
+                    props.Add(-1, pv);
+                }
+                objs.Add(new ObjVerEx(vault, vault.ObjectOperations.CreateNewObjectEx(0, props, files, true, true)));
+                File.Delete(path);
+            }
+            var rule = Rule(notified, NotificationType.Digest);
+            rule.Notification.Attachments = new List<Attachment> { new Attachment { Mode = Fenleno.ExtensionKit.Common.Config.Common.Selector.Mode.SourceObject } };
+            using (var sink = new SmtpSink())
+            {
+                var module = Module(vault, rule, sink.Port);
+                Assert.True((bool)Below(module, "SendInSingleEmail", Below(module, "CreateDigestEmailMessage", objs, rule), rule, objs));
+                var parts = Assert.Single(sink.Mails).Message.Attachments.Cast<MimePart>().ToList();
+                Assert.Equal(new[] { "terms.txt", "terms (2).txt" }, parts.Select(p => p.FileName));
+                Assert.Equal(new[] { "Terms of Order E", "Terms of Order F" }, parts.Select(p =>
+                {
+                    using (var content = new MemoryStream()) { p.Content.DecodeTo(content); return Encoding.UTF8.GetString(content.ToArray()); }
+                }));
+            }
+        }
+
+        [Fact]
         public void PropertiesAreSetOnTheSourceAfterTheSendThroughExecuteAndCommit()
         {
             var (vault, notified, _) = MailVault(4);

@@ -186,5 +186,32 @@ namespace Fenleno.ExtensionKit.Tests
             rules.ForEach(r => r.Alias = "Same");
             Assert.Contains(module.Validate(config), f => f.Context == "Duplicate rule aliases detected.");
         }
+
+        public class DatedSettings
+        {
+            public DateTime Since { get; set; } = new DateTime(2024, 1, 1);
+            [Fenleno.ExtensionKit.Common.OptionallyRequired]
+            public string Approver { get; set; }
+        }
+
+        [Fact]
+        public void RequiredCheckOfASettingWithADateEndsAndReportsTheMissingValue()
+        {
+            var run = System.Threading.Tasks.Task.Run(() => Fenleno.ExtensionKit.Common.OptionallyRequiredAttribute.Validate(new DatedSettings()));
+            Assert.True(run.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal("Approver", Assert.Single(run.Result).Context);
+        }
+
+        [Fact]
+        public void TwoEmptyLookupsAreNeitherGreaterNorLess()
+        {
+            TypedValue Empty() { var tv = new TypedValue(); tv.SetValue(MFDataType.MFDatatypeLookup, null); return tv; }
+            foreach (var type in new[] { MFConditionType.MFConditionTypeGreaterThan, MFConditionType.MFConditionTypeLessThan })
+            {
+                Assert.False(Fenleno.ExtensionKit.Common.Operators.OperatorsFactory.GetOperator(type).Compare(Empty(), Empty()));
+                Assert.False(Fenleno.VAF.Helpers.Operators.OperatorsFactory.GetOperator(type).Compare(Empty(), Empty()));
+            }
+            Assert.True(Fenleno.ExtensionKit.Common.Operators.OperatorsFactory.GetOperator(MFConditionType.MFConditionTypeGreaterThanOrEqual).Compare(Empty(), Empty()));
+        }
     }
 }
