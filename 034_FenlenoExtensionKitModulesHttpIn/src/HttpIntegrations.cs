@@ -683,7 +683,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
                         {
                             // Plain text defaults to application/json when no Content-Type is
                             // given.
-                            content.Headers.ContentType = new MediaTypeHeaderValue(inputContentType ?? "application/json");
+                            content.Headers.ContentType = MediaTypeHeaderValue.Parse(inputContentType ?? "application/json");
                         }
 
                         return content;
@@ -695,7 +695,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
                         if (xmlContent.Headers != null)
                         {
                             // XML defaults to application/xml when no Content-Type is given.
-                            xmlContent.Headers.ContentType = new MediaTypeHeaderValue(inputContentType ?? "application/xml");
+                            xmlContent.Headers.ContentType = MediaTypeHeaderValue.Parse(inputContentType ?? "application/xml");
                         }
 
                         return xmlContent;
@@ -716,7 +716,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
                 {
                     if (binaryContent.Headers != null)
                     {
-                        binaryContent.Headers.ContentType = new MediaTypeHeaderValue(inputContentType);
+                        binaryContent.Headers.ContentType = MediaTypeHeaderValue.Parse(inputContentType);
                     }
                 }
 

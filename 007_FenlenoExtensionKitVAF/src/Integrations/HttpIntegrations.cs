@@ -277,14 +277,14 @@ namespace Fenleno.ExtensionKit.VAF.Integrations
                         text = new JsonBody(obj, settings.JsonBody, settings.JsonBodyVariables)?.Text;
                         Serilog.Log.Verbose("Body: {HttpBody}", text);
                         var jsonBody = new StringContent(text);
-                        jsonBody.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(contentType ?? "application/json");
+                        jsonBody.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse(contentType ?? "application/json");
                         return jsonBody;
 
                     case BodyType.Xml:
                         xmlBody = new XmlBody(obj, settings.XmlBody, settings.XmlBodyVariables)?.Text;
                         Serilog.Log.Verbose("Body: {HttpBody}", xmlBody);
                         var xmlBodyContent = new StringContent(xmlBody);
-                        xmlBodyContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(contentType ?? "application/xml");
+                        xmlBodyContent.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse(contentType ?? "application/xml");
                         return xmlBodyContent;
 
                     case BodyType.Raw:
@@ -294,7 +294,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations
 
                         if (!string.IsNullOrWhiteSpace(contentType))
                         {
-                            rawBodyContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(contentType);
+                            rawBodyContent.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse(contentType);
                         }
 
                         return rawBodyContent;
