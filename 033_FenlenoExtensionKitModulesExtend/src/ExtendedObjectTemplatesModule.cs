@@ -93,14 +93,12 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates
                     // Check match.
                     try
                     {
-                        // Matching and execution share one retry, so a failure partway through
-                        // reruns the whole rule. One rule failing is logged and does not stop the
-                        // other rules.
-                        Retry(check?.ObjID, () =>
-                        {
-                            if (rule.ObjectMatches(check))
-                                ExecuteMatchedRule(rule, check, currentUserID);
-                        });
+                        // Only matching is retried; execution runs once after a match. One rule
+                        // failing is logged and does not stop the other rules.
+                        var matches = false;
+                        Retry(check?.ObjID, () => matches = rule.ObjectMatches(check));
+                        if (matches)
+                            ExecuteMatchedRule(rule, check, currentUserID);
                     }
                     catch (Exception ex)
                     {
@@ -139,24 +137,28 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates
                 // The returned status must be handed back to EndRequireCheckedOut, so the object
                 // ends in the check-out state it started in.
                 var checkedOutStatus = obj.StartRequireCheckedOut();
+                try
+                {
+                    // Clean all specified props.
+                    foreach (var p in rule.PropsToRemove ?? new List<MFIdentifier>())
+                        obj.RemoveProperty(p);
 
-                // Clean all specified props.
-                foreach (var p in rule.PropsToRemove ?? new List<MFIdentifier>())
-                    obj.RemoveProperty(p);
+                    // Save properties (otherwise the CloneTemplateReferences will not be able to replace the correct references).
+                    obj.SaveProperties();
 
-                // Save properties (otherwise the CloneTemplateReferences will not be able to replace the correct references).
-                obj.SaveProperties();
+                    // Clone templates.
+                    CloneTemplateReferences(obj, originalTemplate, true, rule.SearchTimeout, rule.ClassesToClone?.Where(c => c != null)?.Select(c => c.ID), rule.PropsToRemove?.Where(p => p != null)?.Select(p => p.ID), rule.PropsToOverride?.Where(p => p != null)?.Select(p => p.ID));
+                    _logger.Trace("Cloned direct references of object {Obj}, version {ObjVer}.", obj.TryGetObjIDString(), obj.TryGetObjVerString());
 
-                // Clone templates.
-                CloneTemplateReferences(obj, originalTemplate, true, rule.SearchTimeout, rule.ClassesToClone?.Where(c => c != null)?.Select(c => c.ID), rule.PropsToRemove?.Where(p => p != null)?.Select(p => p.ID), rule.PropsToOverride?.Where(p => p != null)?.Select(p => p.ID));
-                _logger.Trace("Cloned direct references of object {Obj}, version {ObjVer}.", obj.TryGetObjIDString(), obj.TryGetObjVerString());
-
-                // Clone other references.
-                CloneTemplateReferences(obj, originalTemplate, false, rule.SearchTimeout, rule.ClassesToClone?.Where(c => c != null)?.Select(c => c.ID), rule.PropsToRemove?.Where(p => p != null)?.Select(p => p.ID), rule.PropsToOverride?.Where(p => p != null)?.Select(p => p.ID));
-                _logger.Trace("Cloned indirect references of object {Obj}, version {ObjVer}.", obj.TryGetObjIDString(), obj.TryGetObjVerString());
-
-                // Cleanup.
-                obj.EndRequireCheckedOut(checkedOutStatus, currentUserID);
+                    // Clone other references.
+                    CloneTemplateReferences(obj, originalTemplate, false, rule.SearchTimeout, rule.ClassesToClone?.Where(c => c != null)?.Select(c => c.ID), rule.PropsToRemove?.Where(p => p != null)?.Select(p => p.ID), rule.PropsToOverride?.Where(p => p != null)?.Select(p => p.ID));
+                    _logger.Trace("Cloned indirect references of object {Obj}, version {ObjVer}.", obj.TryGetObjIDString(), obj.TryGetObjVerString());
+                }
+                finally
+                {
+                    // Cleanup.
+                    obj.EndRequireCheckedOut(checkedOutStatus, currentUserID);
+                }
                 _logger.Info("Created object {Obj}, version {ObjVer}, and references from template using rule.", obj.TryGetObjIDString(), obj.TryGetObjVerString());
             }
         }

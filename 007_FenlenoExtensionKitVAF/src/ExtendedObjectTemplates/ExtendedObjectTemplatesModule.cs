@@ -80,22 +80,21 @@ public class ExtendedObjectTemplatesModule : BaseModule<Config.ExtendedObjectTem
 
                 try
                 {
+                    // Only the checks are retried; the clone runs once after a match.
+                    var matches = false;
                     Retry(checkedObj?.ObjID, () =>
                     {
                         // Templates themselves must not trigger cloning, otherwise creating or
                         // editing a template would copy its references.
-                        if (IsTemplateObject(checkedObj))
-                            return;
+                        matches = !IsTemplateObject(checkedObj) && rule.ObjectMatches(checkedObj);
+                    });
 
-                        if (!rule.ObjectMatches(checkedObj))
-                            return;
-
+                    if (matches)
                         ExecuteExtMethod(
                             "AdvancedTemplatesRule",
                             new AdvancedTemplatesModuleExtMethodInput(rule.Name, checkedObj),
                             objId: checkedObj?.ObjID,
                             vault: checkedObj?.Vault);
-                    });
                 }
                 catch (Exception ex)
                 {
@@ -134,37 +133,41 @@ public class ExtendedObjectTemplatesModule : BaseModule<Config.ExtendedObjectTem
         // The object stays checked out across both clone passes and is checked in for the given
         // user at the end.
         var checkedOut = obj.StartRequireCheckedOut();
+        try
+        {
+            // Properties listed for removal are dropped from the new object as well as from every
+            // clone.
+            foreach (var prop in rule.PropsToRemove ?? new List<MFIdentifier>())
+                obj.RemoveProperty(prop);
 
-        // Properties listed for removal are dropped from the new object as well as from every
-        // clone.
-        foreach (var prop in rule.PropsToRemove ?? new List<MFIdentifier>())
-            obj.RemoveProperty(prop);
+            obj.SaveProperties();
 
-        obj.SaveProperties();
+            // Direct references are cloned first so that indirect clones, created in the second call,
+            // can be relinked to them; both calls use their own clone map.
+            CloneTemplateReferences(obj,
+                template,
+                direct: true,
+                searchTimeoutInSeconds: rule.SearchTimeout,
+                classesFilter: rule.ClassesToClone?.Where(c => c != null).Select(c => c.ID),
+                removeProperties: rule.PropsToRemove?.Where(p => p != null).Select(p => p.ID),
+                overrideProperties: rule.PropsToOverride?.Where(p => p != null).Select(p => p.ID));
 
-        // Direct references are cloned first so that indirect clones, created in the second call,
-        // can be relinked to them; both calls use their own clone map.
-        CloneTemplateReferences(obj,
-            template,
-            direct: true,
-            searchTimeoutInSeconds: rule.SearchTimeout,
-            classesFilter: rule.ClassesToClone?.Where(c => c != null).Select(c => c.ID),
-            removeProperties: rule.PropsToRemove?.Where(p => p != null).Select(p => p.ID),
-            overrideProperties: rule.PropsToOverride?.Where(p => p != null).Select(p => p.ID));
+            Log?.Verbose("Cloned direct references of object {Obj}.", obj.UniqueObjectID());
 
-        Log?.Verbose("Cloned direct references of object {Obj}.", obj.UniqueObjectID());
+            CloneTemplateReferences(obj,
+                template,
+                direct: false,
+                searchTimeoutInSeconds: rule.SearchTimeout,
+                classesFilter: rule.ClassesToClone?.Where(c => c != null).Select(c => c.ID),
+                removeProperties: rule.PropsToRemove?.Where(p => p != null).Select(p => p.ID),
+                overrideProperties: rule.PropsToOverride?.Where(p => p != null).Select(p => p.ID));
 
-        CloneTemplateReferences(obj,
-            template,
-            direct: false,
-            searchTimeoutInSeconds: rule.SearchTimeout,
-            classesFilter: rule.ClassesToClone?.Where(c => c != null).Select(c => c.ID),
-            removeProperties: rule.PropsToRemove?.Where(p => p != null).Select(p => p.ID),
-            overrideProperties: rule.PropsToOverride?.Where(p => p != null).Select(p => p.ID));
-
-        Log?.Verbose("Cloned indirect references of object {Obj}.", obj.UniqueObjectID());
-
-        obj.EndRequireCheckedOut(checkedOut, currentUserID);
+            Log?.Verbose("Cloned indirect references of object {Obj}.", obj.UniqueObjectID());
+        }
+        finally
+        {
+            obj.EndRequireCheckedOut(checkedOut, currentUserID);
+        }
 
         Log?.Information("Created object {Obj} and references from template using rule {Rule}.",
             obj.UniqueObjectID(),
