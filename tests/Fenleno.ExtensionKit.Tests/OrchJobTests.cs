@@ -423,6 +423,30 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void VersioningSecondActionOnTheSameVersionTakesTheFirstActionsResult()
+        {
+            var vault = new Vault("Versioning vault", "{0F0F0F0F-0000-0000-0000-000000000323}");
+            int revision = AddProperty(vault, "Revision", MFDatatypeInteger);
+            var doc = Create(vault, 0, "Spec", (revision, MFDatatypeInteger, 1));
+
+            IncrementVersionActionConfig Increment() => new IncrementVersionActionConfig { VersionType = NumberingType.Simple, SimpleVersionProperty = Id(revision) };
+            var rule = new VersioningRule
+            {
+                Name = "Twice", Enabled = true,
+                Actions = new List<VersioningActionConfig>
+                {
+                    new VersioningActionConfig { Type = VersioningActionType.IncrementVersion, IncrementVersionAction = Increment() },
+                    new VersioningActionConfig { Type = VersioningActionType.IncrementVersion, IncrementVersionAction = Increment() }
+                }
+            };
+            var module = new VersioningModule(null, new Modules.Versioning.Config.Configuration { Enabled = true, RuleGroups = G<VersioningRuleGroup, VersioningRule>(rule) }, Env, "OrchJobTests", vault, null);
+
+            // The second increment starts from the first one's 2, not from the stored 1.
+            Commit(module, vault, doc, "Twice");
+            Assert.Equal("3", Text(vault, doc, revision));
+        }
+
+        [Fact]
         public void VersioningSnapshotCopiesTheObjectIntoItsLinkedCollectionAndClearsTheListedProperties()
         {
             var vault = new Vault("Snapshot vault", "{0F0F0F0F-0000-0000-0000-000000000322}");
