@@ -16,6 +16,8 @@ using Fenleno.DocumentAi.Azure;
 using Newtonsoft.Json.Linq;
 using Fenleno.DocumentAi.MicrosoftFoundry.Mock;
 using Xunit;
+using DiFactory = Azure.AI.DocumentIntelligence.DocumentIntelligenceModelFactory;
+using DocumentFieldType = Azure.AI.DocumentIntelligence.DocumentFieldType;
 
 namespace Fenleno.ExtensionKit.Tests;
 
@@ -178,5 +180,47 @@ public class DocumentAiTests
         Assert.Contains(result, s => s.SuggestionName == "__ExtractedText" && s.StringValue.Contains("INV-1001"));
         Assert.Contains(result, s => s.SuggestionName == "__SystemInstructions" && s.StringValue == "Extract.");
         Assert.Contains(result, s => s.SuggestionName == "Supplier");
+    }
+
+    [Fact]
+    public void Extract_UpperCaseExtensionFindsItsExtractor()
+    {
+        var service = TextExtractionServiceFactory.CreateDefault();
+        Assert.True(service.TryExtractText(Txt, "TXT", out string txtText));
+        Assert.Contains("Supplier: Fabrikam", txtText);
+        Assert.True(service.TryExtractText(Pdf("INVOICE INV-1001"), ".PDF", out string pdfText));
+        Assert.Contains("INV-1001", pdfText);
+    }
+
+    [Fact]
+    public void ExtractSchema_PlainLabelThenDottedLabel_NestsTheFieldUnderIt()
+    {
+        var schema = JObject.Parse(AiInputTermSchemaBuilder.BuildJsonSchemaExtract(new[] { new AiInputTerm("Vendor"), new AiInputTerm("Vendor.Name", "Legal name") }));
+        var vendor = schema["properties"]["Vendor"];
+        Assert.Equal("object", (string)vendor["type"]);
+        Assert.Equal("Legal name", (string)vendor["properties"]["Name"]["description"]);
+        Assert.Equal(new[] { "Name" }, vendor["required"].Values<string>());
+    }
+
+    [Fact]
+    public void Suggestion_NumberReadFromTextWithUnits_LeavesTheValueAsItWas()
+    {
+        var suggestion = AiSuggestion.Create("12 kg", 0.9, "Weight");
+        Assert.Equal(12, suggestion.GetTypedValue<int>());
+        Assert.Equal("12 kg", suggestion.Value);
+        Assert.Equal("12 kg", suggestion.GetTypedValue<string>());
+    }
+
+    [Fact]
+    public void Azure_AddressTerm_ListsAndSuggestsThePostalCode()
+    {
+        using var receiver = new AzureReceiver();
+        var azure = new AzureDocumentIntelligenceService(new AzureDocumentIntelligenceServiceCredentials(receiver.Endpoint, "key"));
+        var invoice = (ExtractionModel)azure.Models[AiActionType.Extract].First(m => m.ModelId == "prebuilt-invoice");
+        Assert.Contains("VendorAddress.PostalCode", invoice.OutputTerms);
+        var address = DiFactory.DocumentField(DocumentFieldType.Address, confidence: 0.9f,
+            valueAddress: DiFactory.AddressValue(streetAddress: "1 Main St", city: "Springfield", postalCode: "12345"));
+        var suggestions = new AzureSuggestionAdapter(invoice).ParseSuggestion(address, "VendorAddress").ToList();
+        Assert.Equal("12345", Assert.Single(suggestions, s => s.SuggestionName == "VendorAddress.PostalCode").StringValue);
     }
 }

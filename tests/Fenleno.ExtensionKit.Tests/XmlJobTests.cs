@@ -111,4 +111,62 @@ public class XmlJobTests
         using var s = new StreamReader(vault.ObjectFileOperations.OpenFileForReading(note, vault));
         Assert.Equal(("ACME Corp", "txt", "hello"), (new ObjVerEx(vault, latest).GetPropertyText(0), note.Extension, s.ReadToEnd()));
     }
+
+    static ObjVerEx XmlObject(Vault vault, byte[] content)
+    {
+        var path = Path.Combine(Path.GetTempPath(), "in-" + Guid.NewGuid().ToString("N") + ".xml");
+        File.WriteAllBytes(path, content);
+        var props = new PropertyValues();
+        foreach (var (pd, type, value) in new[] { (100, MFDataType.MFDatatypeLookup, (object)0), (0, MFDataType.MFDatatypeText, "order") })
+        {
+            var p = new PropertyValue { PropertyDef = pd };
+            p.TypedValue.SetValue(type, value);
+            props.Add(-1, p);
+        }
+        var files = new SourceObjectFiles();
+        files.AddFile("order", "xml", path);
+        var doc = new ObjVerEx(vault, vault.ObjectOperations.CreateNewObjectEx(0, props, files, false, true));
+        File.Delete(path);
+        return doc;
+    }
+
+    [Fact]
+    public void AddElementAfterTheTargetKeepsTheOrderOfABodyWithSeveralElements()
+    {
+        var vault = new Vault("Xml order vault", "{0F0F0F0F-0000-0000-0000-000000000948}");
+        var doc = XmlObject(vault, System.Text.Encoding.UTF8.GetBytes("<order><id>7</id><note>old</note></order>"));
+        var rule = new XmlProcessingRule { Name = "Order xml", Enabled = true, FilenameWildcardsConfig = new EkPlaceholderText[] { "order.xml" } };
+        var add = new AddElementAction(new[] { new AddElementActionConfig { Placement = XmlElementPlacement.AddAfterElement, XPath = "/order/id",
+            XmlBody = "<status>new</status><by>desk</by>" } }, rule.GetFilenameWildcards(doc), new Configuration());
+        var v2 = add.ExecuteAction(rule, doc.ObjID, vault, rule.ApplyChangesTo, "Xml Processing");
+
+        var file = vault.ObjectFileOperations.GetFiles(v2).Cast<ObjectFile>().Single();
+        using var s = new StreamReader(vault.ObjectFileOperations.OpenFileForReading(file, vault));
+        var xml = new XmlDocument();
+        xml.LoadXml(s.ReadToEnd());
+        Assert.Equal("<order><id>7</id><status>new</status><by>desk</by><note>old</note></order>", xml.DocumentElement.OuterXml);
+    }
+
+    [Fact]
+    public void DataExtractionReadsXmlFilesSavedWithAByteOrderMark()
+    {
+        var text = "<order><customer>ACME Corp</customer><attachment><mime>text/plain</mime><content>"
+            + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("hello")) + "</content></attachment></order>";
+        foreach (var encoding in new System.Text.Encoding[] { new System.Text.UTF8Encoding(true), System.Text.Encoding.Unicode })
+        {
+            var vault = new Vault("Xml BOM vault", "{0F0F0F0F-0000-0000-0000-000000000949}");
+            var doc = XmlObject(vault, encoding.GetPreamble().Concat(encoding.GetBytes(text)).ToArray());
+            var rule = new XmlProcessingRule { Name = "Order data", Enabled = true, XmlOperationMode = XmlOperationMode.Extract,
+                DataExtraction = new DataExtractionConfig { SetPropertiesAndFiles = new Common.Config.Xml.SetPropertiesAndFiles {
+                    SetProperties = new[] { new Common.Config.Xml.TargetProperty { Property = 0, SetFromXml = true, XPath = "/order/customer", ResultType = MFilesPropertyType.SimpleValue } },
+                    SaveFiles = new[] { new Common.Config.Xml.File { FileXPath = "/order/attachment/content", FileRepresentation = FileRepresentation.Base64,
+                        FilenameType = Common.Config.Http.XmlFilenameType.Static, Filename = "note", InferFileExtension = true, MimeTypeXPath = "/order/attachment/mime" } } } } };
+            Assert.True(new Xml(vault).Extract(rule, doc.ObjID, vault));
+
+            var latest = vault.ObjectOperations.GetLatestObjVer(doc.ObjID, false, true);
+            var note = vault.ObjectFileOperations.GetFiles(latest).Cast<ObjectFile>().Single(f => f.Title == "note");
+            using var s = new StreamReader(vault.ObjectFileOperations.OpenFileForReading(note, vault));
+            Assert.Equal(("ACME Corp", "hello"), (new ObjVerEx(vault, latest).GetPropertyText(0), s.ReadToEnd()));
+        }
+    }
 }
