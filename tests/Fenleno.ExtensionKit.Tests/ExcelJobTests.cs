@@ -36,6 +36,8 @@ using Fenleno.ExtensionKit.Modules.ExcelWriter.Config.ActionSettings;
 using Fenleno.ExtensionKit.Modules.ExcelWriter.Config.Cells;
 using Fenleno.ExtensionKit.Modules.ExcelWriter.Config.CopyContent;
 using SqlMapping = Fenleno.ExcelIntegration.Sql.Configuration.ColumnMapping;
+using MFilesMapping = Fenleno.ExcelIntegration.MFiles.Configuration;
+using ResultType = Fenleno.ExcelIntegration.Core.Common.MFilesPropertyType;
 
 namespace Fenleno.ExtensionKit.Tests;
 
@@ -217,6 +219,63 @@ public class ExcelJobTests : IDisposable
         Assert.Contains("Database connection not configured", Text(report, _error));
     }
 
+    [Fact]
+    public void RangeWithoutAFirstRowIsReadFromRowOne()
+    {
+        var report = Create("Report", 0, new (int, string)[0], ("report.xlsx", Xlsx(null, new[] { "Code", "Qty" }, new[] { "A1", "5" })));
+        var data = new ExcelMFilesReader(report).ReadCellsRange("*.xlsx", "Sheet1", null, "A", 2, "B");
+        Assert.Equal(new[] { "Code", "Qty" }, data.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+        Assert.Equal("A1", data.Rows.Cast<DataRow>().Single()[0]);
+    }
+
+    [Fact]
+    public void BooleanCellsAreWrittenWhateverTheirCase()
+    {
+        var pd = new PropertyDefAdmin();
+        pd.PropertyDef.Name = "Approved";
+        pd.PropertyDef.DataType = MFDataType.MFDatatypeBoolean;
+        var approved = _vault.PropertyDefOperations.AddPropertyDefAdmin(pd).PropertyDef.ID;
+        var data = new DataTable();
+        data.Columns.Add("Approved");
+        foreach (var cell in new[] { "TRUE", "yes", "FALSE", "true" })
+            data.Rows.Add(cell);
+
+        // The horizontal writer reads a table row (a column of the transposed table), the vertical one a column.
+        var horizontal = new Excel2MFilesHorizontalWriter(_vault, new MFilesMapping.Excel2MFilesHorizontalWriterConfiguration(new[]
+            { new MFilesMapping.RowMapping(new DataTableRow(0), new MFIdentifier(approved), ResultType.SimpleValue) }));
+        var vertical = new Excel2MFilesWriter(_vault, new MFilesMapping.Excel2MFilesWriterConfiguration(new[]
+            { new MFilesMapping.ColumnMapping(new DataTableColumn(0), new MFIdentifier(approved), ResultType.Text) }));
+        var expected = new object[] { true, true, false, true };
+        Assert.Equal(expected, horizontal.WriteData(data).Select(p => p.TypedValue.Value));
+        Assert.Equal(expected, vertical.WriteData(data).Select(p => p.TypedValue.Value));
+    }
+
+    [Fact]
+    public void DeleteAndInsertWithoutAnAnnotationReplacesTheRowsOfTheTable()
+    {
+        long Write(params string[] codes)
+        {
+            var data = new DataTable();
+            data.Columns.Add("Code");
+            foreach (var code in codes)
+                data.Rows.Add(code);
+            var config = new Excel2SqlWriterConfiguration(Database.PostgreSql, Pg, "excel_job_codes", new List<SqlMapping>
+            {
+                new SqlMapping(new DataTableColumn("Code"), new DatabaseColumn("code", DbType.String))
+            }) { WriteMode = WriteMode.DeleteAndInsert, ErrorHandlingBehavior = ErrorHandlingBehavior.Rollback };
+            return new Excel2SqlWriter(config).WriteData(data).Sum();
+        }
+        Assert.Equal(2, Write("A1", "B2"));
+        Assert.Equal(1, Write("C3"));
+        using (var connection = DatabaseConnectionFactory.CreateConnection(Database.PostgreSql, Pg))
+        using (var cmd = connection.CreateCommand())
+        {
+            connection.Open();
+            cmd.CommandText = "SELECT string_agg(code, ',' ORDER BY code) FROM excel_job_codes";
+            Assert.Equal("C3", cmd.ExecuteScalar());
+        }
+    }
+
     private class Writer : ExcelWriterModule
     {
         public Writer(Vault vault) : base(null, new Modules.ExcelWriter.Config.Configuration { Enabled = true }, new EnvironmentsConfiguration(), "ExcelJobTests", vault, null) { }
@@ -249,6 +308,21 @@ public class ExcelJobTests : IDisposable
         var sheet = Sheet(doc, "quote");
         Assert.Equal("Q-7", sheet.Cell("B1").GetString());
         Assert.Contains("Quote 7", sheet.PageSetup.Header.Center.GetText(XLHFOccurrence.OddPages));
+    }
+
+    [Fact]
+    public void WriterActionWhoseTargetSearchFindsNothingFails()
+    {
+        var doc = Create("Quote 8", 0, new (int, string)[0], ("quote.xlsx", Xlsx(null, new[] { "Number", "" })));
+        var action = new ExcelWriterFileActionConfig
+        {
+            Enabled = true, MapMode = CopyModeExt.SpecifyTargetObject, Action = FileActionType.Cell,
+            TargetObj = new TargetObject { FindTargets = FindTargetsType.ViaSearch, Search = new[] { Items } },
+            Cell = new CellSettingsConfig { Cell = new[] { new CellConfig { CellActionType = CellActionType.Cell, Sheet = "Sheet1", Column = "B", Row = 1, CellValue = "Q-8" } } }
+        };
+        var rule = new ExcelWriterRule { Name = "Write", Enabled = true, FilenameWildcardsConfig = new EkPlaceholderText[] { "*.xlsx" }, ExcelFileActions = new[] { action } };
+        Assert.False(new Writer(_vault).Run(rule, action, doc.ObjID, _vault));
+        Assert.Equal(1, Latest(doc).ObjVer.Version);
     }
 
     [Fact]
