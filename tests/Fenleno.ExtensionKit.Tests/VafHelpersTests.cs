@@ -6,6 +6,7 @@ using Fenleno.VAF.Helpers;
 using Fenleno.VAF.Helpers.Extensions.TypedValue;
 using Fenleno.VAF.Helpers.Helpers;
 using Fenleno.VAF.Helpers.Operators;
+using MFiles.VAF.Common;
 using MFilesAPI;
 using Xunit;
 
@@ -100,6 +101,105 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.True(lessThan.Compare(null, null));
             Assert.False(notEqual.Compare(Tv(MFDataType.MFDatatypeText, "a"), null));
             Assert.False(notEqual.Compare(Tv(MFDataType.MFDatatypeInteger, 1), Tv(MFDataType.MFDatatypeText, "1")));
+        }
+
+        private static int AddProperty(Vault vault, string name, MFDataType type, string alias = null)
+        {
+            var pd = new PropertyDefAdmin();
+            pd.PropertyDef.Name = name;
+            pd.PropertyDef.DataType = type;
+            if (alias != null)
+                pd.SemanticAliases.Value = alias;
+            return vault.PropertyDefOperations.AddPropertyDefAdmin(pd).PropertyDef.ID;
+        }
+
+        private static ObjVerEx NewDocument(Vault vault, string title, params PropertyValue[] values)
+        {
+            var props = new PropertyValues();
+            props.Add(-1, new PropertyValue { PropertyDef = 100, TypedValue = Tv(MFDataType.MFDatatypeLookup, 0) });
+            props.Add(-1, new PropertyValue { PropertyDef = 0, TypedValue = Tv(MFDataType.MFDatatypeText, title) });
+            foreach (var value in values)
+                props.Add(-1, value);
+            return new ObjVerEx(vault, vault.ObjectOperations.CreateNewObjectEx(0, props, null, false, true));
+        }
+
+        [Fact]
+        public void LookupsAreCreatedFromAGuid()
+        {
+            var vault = new Vault("helpers", Guid.NewGuid().ToString("B"));
+            var colors = vault.ValueListOperations.AddValueListAdmin(
+                new ObjTypeAdmin { ObjectType = new ObjType { NameSingular = "Color", NamePlural = "Colors" } }).ObjectType.ID;
+            vault.ValueListItemOperations.AddValueListItem(colors, new ValueListItem { Name = "Blue" });
+            var red = vault.ValueListItemOperations.AddValueListItem(colors, new ValueListItem { Name = "Red" });
+            var offer = NewDocument(vault, "Offer");
+
+            var item = Fenleno.VAF.Helpers.Extensions.LookupExtensions.CreateLookupToValueList(vault, colors, red.ItemGUID);
+            Assert.Equal(red.ID, item.Item);
+            Assert.Equal("Red", item.DisplayValue);
+            var document = Fenleno.VAF.Helpers.Extensions.LookupExtensions.CreateLookupToObject(
+                vault, 0, 0, vault.ObjectOperations.GetObjectGUID(offer.ObjID));
+            Assert.Equal(offer.ID, document.Item);
+            Assert.Equal("Offer", document.DisplayValue);
+            // A lookup value made from an item's GUID points at the item's value list.
+            Assert.Equal(colors, vault.CreateLookupTypedValue(red.ItemGUID, colors).GetValueAsLookup().ObjectType);
+        }
+
+        [Fact]
+        public void IntegerTextOutsideTheIntRangeGivesAnEmptyValue()
+        {
+            var tv = Fenleno.VAF.Helpers.Extensions.NetTypeToTypedValue.ConvertTo("3000000000", MFDataType.MFDatatypeInteger);
+            Assert.Equal(MFDataType.MFDatatypeInteger, tv.DataType);
+            Assert.True(tv.IsNULL());
+            Assert.True("3000000000".ConvertTo(MFDataType.MFDatatypeInteger, null).IsNULL());
+        }
+
+        [Fact]
+        public void RecalculationSavesTheCalculatedValue()
+        {
+            var vault = new Vault("helpers", Guid.NewGuid().ToString("B"));
+            int amount = AddProperty(vault, "Amount", MFDataType.MFDatatypeInteger);
+            var offer = NewDocument(vault, "Offer", new PropertyValue { PropertyDef = amount, TypedValue = Tv(MFDataType.MFDatatypeInteger, 1) });
+
+            Fenleno.VAF.Helpers.Extensions.PropertyDefExtensions.RecalculatePropertyInObjects(
+                vault.PropertyDefOperations.GetPropertyDef(amount), o => 5, new[] { offer });
+
+            var latest = vault.ObjectOperations.GetLatestObjVer(offer.ObjID, false, true);
+            Assert.Equal(5, vault.ObjectPropertyOperations.GetProperties(latest).SearchForProperty(amount).TypedValue.Value);
+        }
+
+        [Fact]
+        public void AnAddedPropertyIsReportedAsOneChange()
+        {
+            var vault = new Vault("helpers", Guid.NewGuid().ToString("B"));
+            int amount = AddProperty(vault, "Amount", MFDataType.MFDatatypeInteger);
+            var offer = NewDocument(vault, "Offer");
+            vault.ObjectPropertyOperations.SetProperty(offer.ObjVer, new PropertyValue { PropertyDef = amount, TypedValue = Tv(MFDataType.MFDatatypeInteger, 7) });
+            var latest = new ObjVerEx(vault, vault.ObjectOperations.GetLatestObjVer(offer.ObjID, false, true));
+
+            Assert.Equal(new[] { amount }, latest.GetChangedProperties(offer).Where(p => p == amount).ToArray());
+        }
+
+        [Fact]
+        public void AppendedTextGoesToTheEndOfAnExistingValue()
+        {
+            var vault = new Vault("helpers", Guid.NewGuid().ToString("B"));
+            var props = new PropertyValues();
+            props.Add(-1, new PropertyValue { PropertyDef = 0, TypedValue = Tv(MFDataType.MFDatatypeText, "Offer") });
+
+            Fenleno.VAF.Helpers.Extensions.PropertyValue.PropertyValueExtensions.AppendTextValue(props, 0, new[] { " 2" }, vault);
+
+            Assert.Equal(1, props.Count);
+            Assert.Equal("Offer 2", props.SearchForProperty(0).TypedValue.DisplayValue);
+        }
+
+        [Fact]
+        public void ConcatenationReadsAPropertyNamedByItsAlias()
+        {
+            var vault = new Vault("helpers", Guid.NewGuid().ToString("B"));
+            int amount = AddProperty(vault, "Amount", MFDataType.MFDatatypeInteger, "PD.Amount");
+            var offer = NewDocument(vault, "Offer", new PropertyValue { PropertyDef = amount, TypedValue = Tv(MFDataType.MFDatatypeInteger, 7) });
+
+            Assert.Equal("Offer: 7", Fenleno.VAF.Helpers.Extensions.PropertyConcatenation.ExpandPropertyConcatenation(offer, "%PROPERTY_0%: %PROPERTY_{PD.Amount}%"));
         }
     }
 }
