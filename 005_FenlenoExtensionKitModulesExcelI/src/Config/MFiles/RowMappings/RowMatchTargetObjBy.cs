@@ -66,9 +66,10 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.MFiles.RowMapping
                     // A row with no value for the property gives null here, so it only matches a
                     // target whose display value is also null.
                     string excelPropValue = excelRow.SingleOrDefault(p => p.PropertyDef == statusFieldProperty.Property.ID)?.Value.DisplayValue;
-                    string targetPropValue = target.Properties.GetProperty(statusFieldProperty.Property.ID).Value.DisplayValue;
+                    var targetProperty = target.Properties.GetProperty(statusFieldProperty.Property.ID);
+                    string targetPropValue = targetProperty?.Value.DisplayValue;
 
-                    return targetPropValue == excelPropValue;
+                    return targetProperty != null && targetPropValue == excelPropValue;
                 default:
                     return false;
             }
