@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using Fenleno.ExtensionKit.Common;
 using Fenleno.ExtensionKit.Common.Config.Common;
+using Fenleno.ExtensionKit.Common.Config.Common.Calendar;
 using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 using Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger;
+using Fenleno.ExtensionKit.Common.Config.Http;
 using Fenleno.ExtensionKit.Common.Config.Http.Parameters;
 using Fenleno.ExtensionKit.Common.Config.Http.Parameters.Simple;
 using Fenleno.ExtensionKit.Common.Config.Integrations;
@@ -154,6 +157,38 @@ namespace Fenleno.ExtensionKit.Tests
 
             Assert.Equal(new DateTime(2024, 5, 2, 6, 0, 0), schedules.LastExecution(now));
             Assert.Equal(new DateTime(2024, 5, 2, 8, 0, 0), schedules.NextExecution(now));
+        }
+
+        [Fact]
+        public void AYearlyDateOnTheTwentyNinthOfFebruaryMatchesThatDay()
+        {
+            var leapDay = new YearlyDate { DateType = DateType.Static, Month = Fenleno.ExtensionKit.Common.Config.Common.Calendar.Month.February, Day = 29 };
+
+            Assert.True(leapDay.DateMatches(null, new DateTime(2024, 2, 29)));
+            Assert.False(leapDay.DateMatches(null, new DateTime(2024, 3, 1)));
+        }
+
+        [Fact]
+        public void AnHttpResultMatchesOnlyTargetsThatHaveTheProperty()
+        {
+            var doc = NewDocument("Offer");
+            var pd = new PropertyDefAdmin();
+            pd.PropertyDef.Name = "Code";
+            pd.PropertyDef.DataType = MFDataType.MFDatatypeText;
+            int code = doc.Vault.PropertyDefOperations.AddPropertyDefAdmin(pd).PropertyDef.ID;
+            var response = new List<PropertyValue>
+            {
+                new PropertyValue { PropertyDef = 0, TypedValue = Tv(MFDataType.MFDatatypeText, "Offer") },
+                new PropertyValue { PropertyDef = code, TypedValue = Tv(MFDataType.MFDatatypeText, "A1") }
+            };
+            HttpNewObjectRule Rule(int property) => new HttpNewObjectRule
+            {
+                FilterConditions = new[] { new StatusFieldProperty { Field = StatusFieldTypeExt.Property, Property = new MFIdentifier(property) } }
+            };
+
+            Assert.True(Rule(0).Matches(doc, response));
+            Assert.False(Rule(code).Matches(doc, response));
+            Assert.False(Rule(code).Matches(doc, response.Take(1).ToList()));
         }
 
         [Fact]

@@ -218,6 +218,74 @@ public class WordJobTests : IDisposable
     }
 
     [Fact]
+    public void AnItemMatchedByTwoRowsTakesTheFirstRow()
+    {
+        var alpha = Create("Alpha", _item, new[] { (_code, "A1"), (_qty, "1") });
+        var order = Create("Order", 0, new (int, string)[0], ("order.docx", Docx("H",
+            Table("Items", new[] { "Code", "Qty" }, new[] { "A1", "5" }, new[] { "A1", "7" }))));
+
+        var byCode = new ColumnStatusFieldProperty { Field = StatusFieldTypeExt.Property, Property = new MFIdentifier(_code) };
+        Read(order, new WordIntegrationsRule { Word2MFilesAction = new[] { new Word2MFilesAction
+        {
+            Name = "Rows", ActionType = ActionType.Range, TablesWildcards = new[] { "Item*" }, ColumnNamesInFirstRow = true,
+            TargetSearch = new[] { Items }, ColumnMatchTargetConfig = new[] { new ColumnMatchTargetObjBy { ColumnStatusFieldPropertyCondition = new[] { byCode } } },
+            WordMappingsConfig = new[]
+            {
+                new Word2MFMapping { WordRow = 1, WordColumn = 1, Property = new MFIdentifier(_code) },
+                new Word2MFMapping { WordRow = 1, WordColumn = 2, Property = new MFIdentifier(_qty) }
+            }
+        } } });
+
+        Assert.Equal("5", Text(alpha, _qty));
+    }
+
+    [Fact]
+    public void AnItemFoundByTwoTargetSearchesIsUpdatedInBothTableDirections()
+    {
+        var alpha = Create("Alpha", _item, new[] { (_code, "A1"), (_qty, "1") });
+        var beta = Create("Beta", _item, new[] { (_code, "B2"), (_qty, "2") });
+        var rows = Create("Rows", 0, new (int, string)[0], ("rows.docx", Docx("H",
+            Table("Items", new[] { "Code", "Qty" }, new[] { "A1", "5" }, new[] { "C3", "9" }))));
+        var columns = Create("Columns", 0, new (int, string)[0], ("columns.docx", Docx("H",
+            Table("Items", new[] { "First", "Second" }, new[] { "B2", "C3" }, new[] { "7", "9" }))));
+
+        var byCode = new ColumnStatusFieldProperty { Field = StatusFieldTypeExt.Property, Property = new MFIdentifier(_code) };
+        Read(rows, new WordIntegrationsRule { Word2MFilesAction = new[] { new Word2MFilesAction
+        {
+            Name = "Rows", ActionType = ActionType.Range, TablesWildcards = new[] { "Item*" }, ColumnNamesInFirstRow = true,
+            TargetSearch = new[] { Items, Items }, ColumnMatchTargetConfig = new[] { new ColumnMatchTargetObjBy { ColumnStatusFieldPropertyCondition = new[] { byCode } } },
+            WordMappingsConfig = new[]
+            {
+                new Word2MFMapping { WordRow = 1, WordColumn = 1, Property = new MFIdentifier(_code) },
+                new Word2MFMapping { WordRow = 1, WordColumn = 2, Property = new MFIdentifier(_qty) }
+            }
+        } } });
+        var byRowCode = new RowStatusFieldProperty { Field = StatusFieldTypeExt.Property, Property = new MFIdentifier(_code) };
+        Read(columns, new WordIntegrationsRule { Word2MFilesAction = new[] { new Word2MFilesAction
+        {
+            Name = "Columns", ActionType = ActionType.Range, TablesWildcards = new[] { "Item*" }, ColumnNamesInFirstRow = true, IsVertical = false,
+            TargetSearch = new[] { Items, Items }, RowMatchTargetConfig = new[] { new RowMatchTargetObjBy { RowStatusFieldPropertyCondition = new[] { byRowCode } } },
+            WordMappingsConfig = new[]
+            {
+                new Word2MFMapping { WordRow = 1, WordColumn = 1, Property = new MFIdentifier(_code) },
+                new Word2MFMapping { WordRow = 2, WordColumn = 1, Property = new MFIdentifier(_qty) }
+            }
+        } } });
+
+        Assert.Equal("5", Text(alpha, _qty));
+        Assert.Equal("7", Text(beta, _qty));
+    }
+
+    [Fact]
+    public void ARuleSavedWithoutFilenameWildcardsLoadsAndTakesEveryFile()
+    {
+        var config = MFiles.VAF.SecureConfigurationManager<Modules.WordIntegration.Config.Configuration>.Deserialize(
+            "{ \"RuleGroups\": [ { \"Name\": \"G\", \"Rules\": [ { \"Name\": \"Import\" } ] } ] }");
+
+        Assert.Equal(new[] { "*" }, config.RuleGroups.Single().Rules.Single().FilenameWildcards);
+    }
+
+    [Fact]
     public void BookmarkGoesIntoTheSourceAndAFailingReadIsWrittenToTheErrorProperty()
     {
         var order = Create("Order", 0, new (int, string)[0], ("order.docx", Docx("H", Bookmark("Customer", "ACME Ltd"))));
