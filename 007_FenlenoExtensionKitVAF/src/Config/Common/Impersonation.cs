@@ -51,14 +51,14 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common
                     // A null object gives null here, while the history case treats null as an
                     // empty history.
                     if (obj is null) return null;
-                    return obj.GetProperty((MFilesAPI.MFBuiltInPropertyDef)MFilesAPI.MFBuiltInPropertyDef.MFBuiltInPropertyDefLastModifiedBy);
+                    return obj.GetProperty(MFilesAPI.MFBuiltInPropertyDef.MFBuiltInPropertyDefLastModifiedBy);
                 case ImpersonationType.LastActualUserModified:
                     // History is walked in the order the object returns it, and the first entry
                     // whose modifier lookup has a positive item ID wins; entries with no modifier
                     // property are skipped.
                     foreach (var historyItem in obj?.History ?? new ObjVerEx[0])
                     {
-                        var actualUser = historyItem?.GetProperty((MFilesAPI.MFBuiltInPropertyDef)MFilesAPI.MFBuiltInPropertyDef.MFBuiltInPropertyDefLastModifiedBy);
+                        var actualUser = historyItem?.GetProperty(MFilesAPI.MFBuiltInPropertyDef.MFBuiltInPropertyDefLastModifiedBy);
                         if (actualUser is null) continue;
 
                         // Only a positive user ID counts as an actual user, so zero or negative

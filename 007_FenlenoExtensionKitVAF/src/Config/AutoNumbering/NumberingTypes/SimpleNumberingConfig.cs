@@ -144,10 +144,10 @@ namespace Fenleno.ExtensionKit.Common.Config.AutoNumbering.NumberingTypes
                 .Where(p =>
                 {
                     if (p is not null
-						&& ((p as IPropertyValue)?.TypedValue is not null)
-						&& !((p as IPropertyValue)?.TypedValue).IsEmpty()
-						&& !((p as IPropertyValue)?.TypedValue).IsNULL()
-						&& !((p as IPropertyValue)?.TypedValue).IsUninitialized())
+						&& (p.TypedValue is not null)
+						&& !p.TypedValue.IsEmpty()
+						&& !p.TypedValue.IsNULL()
+						&& !p.TypedValue.IsUninitialized())
                     {
                         return true;
                     }
