@@ -167,15 +167,13 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Numbering
         /// <returns>Returns next version.</returns>
         protected override INumbering CalculateNextVersion(INumbering curr, MFIdentifier prop)
         {
-            // version and version2 refer to the same object when curr is a SemanticNumbering, so
-            // incrementing version2 also changes the returned version, and the caller's curr is
-            // changed in place.
+            // version refers to the same object as curr when curr is a SemanticNumbering, so the
+            // caller's curr is changed in place.
             var version = curr as SemanticNumbering;
-            var version2 = curr as SemanticNumbering;
 
             if (curr is SemanticNumbering)
             {
-                version2.Increment(Increment);
+                version.Increment(Increment);
             }
 
             // A null curr or another numbering kind falls back to a new value built from

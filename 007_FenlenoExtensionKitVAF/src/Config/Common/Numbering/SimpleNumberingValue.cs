@@ -63,14 +63,13 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Numbering
         // Calculates next version simple: when exists, increment old version else use default value
         protected override INumbering CalculateNextVersion(INumbering curr, MFIdentifier prop)
         {
-            // Both casts yield the same object, so the increment through version2 also changes the
-            // returned version and curr itself.
+            // The cast yields the same object, so the increment changes the returned version and
+            // curr itself.
             var version = curr as SimpleNumbering;
-            var version2 = curr as SimpleNumbering;
 
             if (curr is SimpleNumbering)
             {
-                version2.Increment(Increment.ToString());
+                version.Increment(Increment.ToString());
             }
 
             // With no current SimpleNumbering, DefaultValue is returned as is, without adding the

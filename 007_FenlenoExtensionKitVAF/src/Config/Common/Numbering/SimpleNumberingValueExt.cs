@@ -107,14 +107,12 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Numbering
         /// <returns>Returns next version.</returns>
         protected override INumbering CalculateNextVersion(INumbering curr, MFIdentifier prop)
         {
-            // curr is changed in place. Increment goes through version2, which is the same
-            // reference as version.
+            // curr is changed in place, since version is the same reference.
             var version = curr as SimpleNumbering;
-            var version2 = curr as SimpleNumbering;
 
             if (curr is SimpleNumbering)
             {
-                version2.Increment(Increment.ToString());
+                version.Increment(Increment.ToString());
             }
 
             // A missing or non-simple curr gives DefaultValue without incrementing it.
