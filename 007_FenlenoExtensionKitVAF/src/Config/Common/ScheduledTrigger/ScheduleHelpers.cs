@@ -25,7 +25,6 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
         public static DateTime? LastExecution(this List<Schedule> schedule, DateTime now)
         {
             DateTime? last = null;
-            DateTime? current = null;
 
             // A null list is treated as empty, so the result is null.
             foreach (var s in schedule ?? new List<Schedule>())
@@ -35,9 +34,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
                 {
                     if (last != null)
                     {
-                        current = curr;
-
-                        if (current < last)
+                        if (curr < last)
                             continue;
                     }
 
@@ -65,7 +62,6 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
         /// </summary>
         public static DateTime? NextExecution(this List<Schedule> schedule, DateTime now, DateTime? last)
         {
-            DateTime? current = null;
             DateTime? next = null;
 
             foreach (var s in schedule ?? new List<Schedule>())
@@ -75,17 +71,13 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
                 {
                     if (last != null)
                     {
-                        current = curr;
-
-                        if (current < last)
+                        if (curr < last)
                             continue;
                     }
 
                     if (next != null)
                     {
-                        current = curr;
-
-                        if (current > next)
+                        if (curr > next)
                             continue;
                     }
 
@@ -128,12 +120,9 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
         {
             if (next != null)
             {
-                DateTime? curr = next;
-                DateTime? prev = last;
-
                 // When next equals last, the run is treated as already done, so it is not
                 // repeated.
-                if (curr != prev)
+                if (next != last)
                 {
                     var span = next.Value - now;
                     return span.TotalSeconds < interval.TotalSeconds;
