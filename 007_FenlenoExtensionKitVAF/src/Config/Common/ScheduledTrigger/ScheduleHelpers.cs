@@ -92,7 +92,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
         /// Uses one UTC "now" for both calculations so that last and next are consistent. A null
         /// settings list gives null for both, and the result is false.
         /// </summary>
-        public static bool IsScheduledToExecute(this List<Schedule> settings, string ruleName, TimeSpan reccurrenceInterval, out DateTime? last, out DateTime? next)
+        public static bool IsScheduledToExecute(this List<Schedule> settings, string ruleName, TimeSpan recurrenceInterval, out DateTime? last, out DateTime? next)
         {
             // Every log event written inside this block carries the rule name as its Rule
             // property.
@@ -104,11 +104,11 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
 
                 next = settings?.NextExecution(now, last);
 
-                bool s = IsScheduledToExecute(now, next, last, reccurrenceInterval);
+                bool isScheduled = IsScheduledToExecute(now, next, last, recurrenceInterval);
 
-                Log.Verbose("Rule was last executed at {LastExecTime}, next execution is at {NextExecTime}. Rule is now scheduled to execute: {IsExec}.", last, next, s);
+                Log.Verbose("Rule was last executed at {LastExecTime}, next execution is at {NextExecTime}. Rule is now scheduled to execute: {IsExec}.", last, next, isScheduled);
 
-                return s;
+                return isScheduled;
             }
         }
 
