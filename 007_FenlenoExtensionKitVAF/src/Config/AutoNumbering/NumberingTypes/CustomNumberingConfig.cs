@@ -68,16 +68,16 @@ namespace Fenleno.ExtensionKit.Common.Config.AutoNumbering.NumberingTypes
                 return new CustomNumbering(DefaultCustomValue, NumberFormat, IntegerMin, IntegerMax);
             }
 
-            var inc = GetMaxFromVault(obj, prop);
+            var maxNumbering = GetMaxFromVault(obj, prop);
             // When the vault holds no matching value, numbering falls back to the configured
             // default.
-            if (inc == null)
+            if (maxNumbering == null)
             {
                 return new CustomNumbering(DefaultCustomValue, NumberFormat, IntegerMin, IntegerMax);
             }
 
-            inc.Increment(ValueIncrement.ToString(), IncrementPartRegex);
-            return inc as CustomNumbering;
+            maxNumbering.Increment(ValueIncrement.ToString(), IncrementPartRegex);
+            return maxNumbering as CustomNumbering;
         }
 
         /// <summary>
@@ -90,45 +90,45 @@ namespace Fenleno.ExtensionKit.Common.Config.AutoNumbering.NumberingTypes
             var search = GroupingSearchConditions(obj, prop);
             var items = search?.FindEx(MFilesAPI.MFSearchFlags.MFSearchFlagDisableRelevancyRanking, false, 0, SearchTimeout);
             // Blank values and values the regex does not match are dropped before comparing.
-            var max = items?.Select(o => o?.GetPropertyText(prop))
+            var values = items?.Select(o => o?.GetPropertyText(prop))
                            .Where(v => !string.IsNullOrWhiteSpace(v) && regex.IsMatch(v))
                            .ToList() ?? new List<string>();
 
-            if (!max.Any())
+            if (!values.Any())
             {
                 return null;
             }
 
             // Only the matched part of each value is compared.
-            var digits = max.Select(v => regex.Match(v).Value)
+            var parts = values.Select(v => regex.Match(v).Value)
                             .ToList();
 
-            var val = digits.FirstOrDefault();
+            var val = parts.FirstOrDefault();
 
             // The first matched part decides how all parts are sorted: numerically, as characters
             // of the charset, or by character part and then digit part. If it fits none of these,
             // the search order is kept. Later parts that are not integers are left out.
             if (int.TryParse(val, out int n))
             {
-                digits = digits.Where(v => int.TryParse(v, out _)).Select(v => int.Parse(v))
+                parts = parts.Where(v => int.TryParse(v, out _)).Select(v => int.Parse(v))
                                .OrderByDescending(v => v)
                                .Select(v => v.ToString())
                                .ToList();
             }
             else if (CustomNumbering.IsValidString(val, CustomNumbering.Charset, out IEnumerable<int> chars))
             { // string
-                digits = digits.OrderByDescending(v => v).ToList();
+                parts = parts.OrderByDescending(v => v).ToList();
             }
             else if (CustomNumbering.TryGetCharAndNumPart(val, out string charPart, out int? numPart))
             {
-                digits = digits.Where(v => v != null)
+                parts = parts.Where(v => v != null)
                                .OrderByDescending(CustomNumbering.TryGetCharPart)
                                .ThenByDescending(CustomNumbering.TryGetDigitPart).ToList();
             }
 
             // The largest part replaces the first match in the first found value, so the rest of
             // that value serves as the template.
-            string newVal = digits.FirstOrDefault() != null ? regex.Replace(max.First(), digits.First(), 1) : null;
+            string newVal = parts.FirstOrDefault() != null ? regex.Replace(values.First(), parts.First(), 1) : null;
 
             if (string.IsNullOrWhiteSpace(newVal))
             {
