@@ -30,10 +30,10 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Numbering
         /// On configuration level, main functionality remains for all values,
         /// type of value stored depends on Value Types declarations.
         /// </summary>
-        /// <param name="obj"></param>
+        /// <param name="curr"></param>
         /// <param name="prop"></param>
         /// <returns>Calculated version value for specific implementation</returns>
-        protected abstract INumbering CalculateNextVersion(INumbering obj, MFIdentifier prop);
+        protected abstract INumbering CalculateNextVersion(INumbering curr, MFIdentifier prop);
 
         /// <summary>
         /// Group by properties for value calculations. Final value calculation is done per group according to specified type.
