@@ -19,7 +19,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Search
         // For simple value comparison
         private string _simpleValueOperator = "MFConditionTypeEqual";
         // For object type comparison
-        private string _objValueOperator = "MFConditionTypeEqual";
+        private string _objTypeOperator = "MFConditionTypeEqual";
 
         [DataMember(Order = 2, IsRequired = false, Name = "SimpleValueOperator")]
         [JsonConfEditor(TypeEditor = "options",
@@ -45,12 +45,12 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Search
         HelpText = "Operator to apply in comparison of actual and expected property value")]
         public string ObjTypeOperator
         {
-            get { return _objValueOperator; }
-            set { _objValueOperator = value; }
+            get { return _objTypeOperator; }
+            set { _objTypeOperator = value; }
         }
 
-        private MFIdentifier _value;
-        private int _valueI;
+        private MFIdentifier _objTypeValue;
+        private int _simpleValue;
 
         [DataMember(Order = 3, Name = "ObjectTypeValue")]
         [MFObjType(AllowEmpty = true, Required = false)]
@@ -59,8 +59,8 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Search
         ShowWhen = ".parent._children{.key == 'Field' && .value == 'Type' }")]
         public MFIdentifier ObjTypeValue
         {
-            get { return _value; }
-            set { _value = value; }
+            get { return _objTypeValue; }
+            set { _objTypeValue = value; }
         }
 
         [DataMember(Order = 3, Name = "SimpleValue")]
@@ -69,8 +69,8 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Search
         HideWhen = ".parent._children{.key == 'Field' && .value == 'Type' }")]
         public int SimpleValue
         {
-            get { return _valueI; }
-            set { _valueI = value; }
+            get { return _simpleValue; }
+            set { _simpleValue = value; }
         }
 
         /// <summary>
