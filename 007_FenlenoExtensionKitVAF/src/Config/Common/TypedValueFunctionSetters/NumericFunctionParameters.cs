@@ -37,11 +37,9 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.FunctionParameters
         public override IEnumerable<TypedValue> GetParameterValues(ObjVerEx obj)
         {
 
-            var parameters = this.Parameters;
-
             // Returns null when no list is configured. The Select is lazy, so the object is read
             // only when the caller enumerates the result. Calculate does that once through ToList.
-            return parameters?.Select(p => p.GetParameterValue(obj));
+            return this.Parameters?.Select(p => p.GetParameterValue(obj));
 
         }
     }
