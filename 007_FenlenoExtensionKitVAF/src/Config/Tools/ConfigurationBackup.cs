@@ -68,11 +68,11 @@ namespace Fenleno.ExtensionKit.VAF.Config.Tools
         {
             try
             {
-                var newSchemaString = Storage?.GetValue("version");
-                if (newSchemaString == null)
+                var versionString = Storage?.GetValue("version");
+                if (versionString == null)
                     return null;
 
-                return Version.Parse(newSchemaString);
+                return Version.Parse(versionString);
             }
             catch (Exception _)
             {
@@ -87,11 +87,11 @@ namespace Fenleno.ExtensionKit.VAF.Config.Tools
         {
             try
             {
-                var newSchemaString = Storage?.GetValue("schema");
-                if (newSchemaString == null)
+                var schemaString = Storage?.GetValue("schema");
+                if (schemaString == null)
                     return null;
 
-                return JSchema.Parse(newSchemaString);
+                return JSchema.Parse(schemaString);
             }
             catch
             {
