@@ -31,7 +31,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.ExtendedReporting
         private ExportDestinationSettings _exportDestinationSettings = new ExportDestinationSettings();
         private bool _updateMetadataInFiles;
 
-        #region Configurtaion properties
+        #region Configuration properties
 
         /// <summary>
         /// Hidden in Simple mode for RunOnce and Scheduled triggers. For those triggers the filters

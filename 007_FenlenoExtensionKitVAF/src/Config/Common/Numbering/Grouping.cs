@@ -15,7 +15,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Numbering
     [DataContract]
     public class Grouping
     {
-      #region grouping_type
+      #region GroupingType
     [DataMember(Order = 0, Name = "GroupingType")]
     [JsonConfEditor(
         IsRequired = true,
@@ -23,7 +23,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Numbering
         public GroupingType? GroupingType { get; set; }
         #endregion
 
-        #region property
+        #region Property
        
        
         /// <summary>
@@ -42,7 +42,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Numbering
         public MFIdentifier Property { get; set; }
         #endregion
 
-        #region Pro
+        #region PropertyCondition
         [DataMember(Order = 1, Name = "PropertyCondition")]
         [JsonConfEditor(
             IsRequired = false,
@@ -54,7 +54,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Numbering
         public PropertyCondition PropertyCondition { get; set; }
         #endregion
 
-        #region sfie
+        #region StatusField
         [DataMember(Order = 1, Name = "StatusField")]
         [JsonConfEditor(
             IsRequired = false,
@@ -65,7 +65,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Numbering
         public StatusField StatusField { get; set; }
         #endregion
 
-        #region s
+        #region StatusFieldCondition
         [DataMember(Order = 1, Name = "StatusFieldCondition")]
         [JsonConfEditor(
             IsRequired = false,
