@@ -126,52 +126,52 @@ namespace Fenleno.ExtensionKit.VAF.Config.Versioning.VersioningTypes
             var searchBuilder = GroupingSearchConditions(obj, prop);
             // Relevancy ranking is disabled and the search is bounded by SearchTimeout seconds; a
             // null search builder gives an empty list.
-            var cond = searchBuilder
+            var values = searchBuilder
                 ?.FindEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking, false, 0, SearchTimeout)
                 ?.Select(o => o?.GetPropertyText(prop))
                 .Where(v => string.IsNullOrWhiteSpace(v) == false && regex.IsMatch(v))
                 .ToList();
-            if (cond == null) cond = new List<string>();
+            if (values == null) values = new List<string>();
 
-            List<string> loc = cond;
-            if (loc.Any() == false) return null;
+            List<string> parts = values;
+            if (parts.Any() == false) return null;
 
             {
                 // From here on only the regex-matched part of each value is compared, not the
                 // whole property text.
-                loc = loc.Select(v => regex.Match(v).Value).ToList();
-                var first = loc.FirstOrDefault();
+                parts = parts.Select(v => regex.Match(v).Value).ToList();
+                var first = parts.FirstOrDefault();
 
                 // The kind of the first match decides the ordering for all matches, e.g. "9" and
                 // "10" sort as numbers so "10" wins, where plain string ordering would pick "9".
                 if (int.TryParse(first, out _))
                 {
-                    loc = loc.Where(v => int.TryParse(v, out _)).Select(v => int.Parse(v)).OrderByDescending(v => v).Select(v => v.ToString()).ToList();
+                    parts = parts.Where(v => int.TryParse(v, out _)).Select(v => int.Parse(v)).OrderByDescending(v => v).Select(v => v.ToString()).ToList();
                 }
                 else if (CustomNumbering.IsValidString(first, CustomNumbering.Charset, out _))
                 {
-                    loc = loc.OrderByDescending(v => v).ToList();
+                    parts = parts.OrderByDescending(v => v).ToList();
                 }
                 else if (CustomNumbering.TryGetCharAndNumPart(first, out _, out _))
                 {
                     // Mixed values are ordered by their letter part first and then by their digit
                     // part.
-                    loc = loc.Where(v => v != null)
+                    parts = parts.Where(v => v != null)
                              .OrderByDescending(CustomNumbering.TryGetCharPart)
                              .ThenByDescending(CustomNumbering.TryGetDigitPart)
                              .ToList();
                 }
             }
 
-            string match = loc.FirstOrDefault();
+            string match = parts.FirstOrDefault();
             // The largest part is substituted into the first search result, so text outside the
             // matched part comes from that object, not from the object holding the largest value.
-            string retVal = match == null ? null : regex.Replace(cond.First(), match, 1);
+            string newValue = match == null ? null : regex.Replace(values.First(), match, 1);
 
-            if (!string.IsNullOrWhiteSpace(retVal))
+            if (!string.IsNullOrWhiteSpace(newValue))
             {
                 return new CustomNumbering(
-                    str: retVal,
+                    str: newValue,
                     format: NumberFormat,
                     minValue: IntegerMin,
                     maxValue: IntegerMax);
