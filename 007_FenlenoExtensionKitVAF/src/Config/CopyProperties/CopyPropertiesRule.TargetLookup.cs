@@ -100,25 +100,25 @@ namespace Fenleno.ExtensionKit.VAF.Config.CopyProperties
             if (TargetObj?.FindTargets == null)
                 return null;
 
-            List<ObjVerEx> l = new List<ObjVerEx>();
+            List<ObjVerEx> references = new List<ObjVerEx>();
 
             // Only reference-based targeting can be reversed; for ViaSearch the list stays empty
             // and the result is null.
             if (TargetObj.FindTargets == FindTargetsType.ViaPropertyValue)
             {
                 if (TargetObj.Direction == CopyDirection.Direct)
-                    target.TryGetDirectReferences(out l, TargetObj.PropertyDef, null, null, true);
+                    target.TryGetDirectReferences(out references, TargetObj.PropertyDef, null, null, true);
                 else if (TargetObj.Direction == CopyDirection.Indirect)
-                    target.TryGetIndirectReferences(out l, TargetObj.PropertyDef, null, null, SearchTimeout);
+                    target.TryGetIndirectReferences(out references, TargetObj.PropertyDef, null, null, SearchTimeout);
             }
 
             // The out parameter may be set to null by the reference helpers, so the list is
             // checked again.
-            if (l == null)
+            if (references == null)
                 return null;
 
             // The first referenced object matching the trigger conditions is the source
-            return l.FirstOrDefault(t => TriggerObj != null && TriggerObj.IsMatch(t));
+            return references.FirstOrDefault(t => TriggerObj != null && TriggerObj.IsMatch(t));
         }
 
         /// <summary>
@@ -147,13 +147,13 @@ namespace Fenleno.ExtensionKit.VAF.Config.CopyProperties
             // Null searches and null results are skipped, so results from several searches are
             // concatenated and duplicates are kept.
             var searches = TargetObj?.Search ?? new List<VaultSearch>();
-            foreach (var s in searches)
-                if (s != null)
+            foreach (var search in searches)
+                if (search != null)
                 {
-                    IEnumerable<ObjVerEx> l = null;
-                    l = s.Find(host, SearchSort, SearchTimeout, true);
-                    if (l != null)
-                        targets.AddRange(l);
+                    IEnumerable<ObjVerEx> found = null;
+                    found = search.Find(host, SearchSort, SearchTimeout, true);
+                    if (found != null)
+                        targets.AddRange(found);
                 }
 
             return targets;
@@ -161,22 +161,22 @@ namespace Fenleno.ExtensionKit.VAF.Config.CopyProperties
 
         private List<ObjVerEx> GetTargetsByReference(ObjVerEx host)
         {
-            List<ObjVerEx> l = new List<ObjVerEx>();
+            List<ObjVerEx> references = new List<ObjVerEx>();
 
             if (TargetObj == null)
-                return l;
+                return references;
 
             if (host == null)
-                return l;
+                return references;
 
             if (TargetObj.Direction == CopyDirection.Direct)
-                host.TryGetDirectReferences(out l, TargetObj.PropertyDef, null, null, true);
+                host.TryGetDirectReferences(out references, TargetObj.PropertyDef, null, null, true);
             else if (TargetObj.Direction == CopyDirection.Indirect)
-                host.TryGetIndirectReferences(out l, TargetObj.PropertyDef, null, null, SearchTimeout);
+                host.TryGetIndirectReferences(out references, TargetObj.PropertyDef, null, null, SearchTimeout);
 
             // Only referenced objects that pass the target filter conditions are kept; a null
             // reference list becomes an empty one, so callers never get null.
-            return (l == null ? null : l.Where(t => TargetObj.MatchesFilterConditions(t)).ToList()) ?? new List<ObjVerEx>();
+            return (references == null ? null : references.Where(t => TargetObj.MatchesFilterConditions(t)).ToList()) ?? new List<ObjVerEx>();
         }
     }
 }
