@@ -119,11 +119,11 @@ namespace Fenleno.ExtensionKit.VAF.Config.Versioning.VersioningTypes
             if (numberingProperty == null)
                 return null;
 
-            MFiles.VAF.Common.MFSearchBuilder s = GroupingSearchConditions(obj, numberingProperty);
+            MFiles.VAF.Common.MFSearchBuilder search = GroupingSearchConditions(obj, numberingProperty);
 
             // Only the latest visible version of each related object is searched, with the
             // configured timeout.
-            List<ObjVerEx> objects = s?.FindEx(MFSearchFlags.MFSearchFlagReturnLatestVisibleVersion, false, 0, this.SearchTimeout);
+            List<ObjVerEx> objects = search?.FindEx(MFSearchFlags.MFSearchFlagReturnLatestVisibleVersion, false, 0, this.SearchTimeout);
             Version highestVal = objects?.Select(o => {
                 // If no prop data return null
                 if (o == null) return null;
@@ -131,11 +131,11 @@ namespace Fenleno.ExtensionKit.VAF.Config.Versioning.VersioningTypes
                 // skipped below.
                 string value = o.GetPropertyText(numberingProperty) ?? "";
 
-                Version tempV;
+                Version parsed;
                 // Check if valid version value
-                if (!Version.TryParse(value, out tempV))
+                if (!Version.TryParse(value, out parsed))
                     return null;
-                return tempV;
+                return parsed;
             })
                 .Where(v => v != null)
                 .OrderByDescending(v => v.Major)

@@ -76,9 +76,9 @@ namespace Fenleno.ExtensionKit.VAF.Config.Versioning.VersioningTypes
             MFIdentifier numberingProperty = prop;
             if (numberingProperty == null)
                 return null;
-            MFiles.VAF.Common.MFSearchBuilder s = this.GroupingSearchConditions(obj, numberingProperty);
+            MFiles.VAF.Common.MFSearchBuilder search = this.GroupingSearchConditions(obj, numberingProperty);
 
-            System.Collections.Generic.List<ObjVerEx> objects = s?.FindEx(MFSearchFlags.MFSearchFlagReturnLatestVisibleVersion, false, 0, this.SearchTimeout);
+            System.Collections.Generic.List<ObjVerEx> objects = search?.FindEx(MFSearchFlags.MFSearchFlagReturnLatestVisibleVersion, false, 0, this.SearchTimeout);
 
             int? highestVal = objects?.Select(o => {
                 // If no prop data return null

@@ -81,14 +81,14 @@ namespace Fenleno.ExtensionKit.VAF.Config.Versioning.VersioningTypes
         /// </summary>
         public override INumbering Next(INumbering num, ObjVerEx obj, MFIdentifier prop)
         {
-            var nt = num as TwoPartNumbering;
+            var numbering = num as TwoPartNumbering;
 
-            nt?.Increment(Increment);
+            numbering?.Increment(Increment);
 
-            if (nt == null)
-                nt = new TwoPartNumbering(DefaultTwoPartValue, NumberFormat);
+            if (numbering == null)
+                numbering = new TwoPartNumbering(DefaultTwoPartValue, NumberFormat);
 
-            return nt;
+            return numbering;
         }
 
         /// <summary>

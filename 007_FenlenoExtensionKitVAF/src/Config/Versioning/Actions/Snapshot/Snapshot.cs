@@ -20,11 +20,11 @@ namespace Fenleno.ExtensionKit.VAF.Config.Versioning.Actions.Snapshot
         /// </summary>
         protected override ObjVerEx CreateObject(ObjVerEx source, MFPropertyValuesBuilder props)
         {
-            int t = (this.Type ?? (MFIdentifier)source.Type).ID;
-            int id = source.Vault.ObjectOperations.CreateNewObjectExQuick(t, props.Values);
+            int objType = (this.Type ?? (MFIdentifier)source.Type).ID;
+            int id = source.Vault.ObjectOperations.CreateNewObjectExQuick(objType, props.Values);
             // A new object starts at version 1, so the handle can be built from the returned ID
             // without a further lookup.
-            ObjVerEx newObject = new ObjVerEx(source.Vault, t, id, 1);
+            ObjVerEx newObject = new ObjVerEx(source.Vault, objType, id, 1);
             // Refresh loads the new object's properties, so callers get a filled-in object and not
             // just a bare ID.
             newObject.Refresh();
