@@ -14,11 +14,11 @@ namespace Fenleno.ExtensionKit.VAF.Config.Http
     /// </summary>
     public static class ResultCardinalityExtensions
     {
-        public static List<string> ApplyResultCardinality(this IEnumerable<string> its, global::Fenleno.ExtensionKit.VAF.Config.Common.ResultCardinality? propResultCardinality)
+        public static List<string> ApplyResultCardinality(this IEnumerable<string> items, global::Fenleno.ExtensionKit.VAF.Config.Common.ResultCardinality? propResultCardinality)
         {
             // A null sequence becomes an empty list, so callers always receive a list and never
             // null.
-            var data = its?.ToList() ?? new List<string>();
+            var data = items?.ToList() ?? new List<string>();
 
             if (propResultCardinality.HasValue)
                 switch (propResultCardinality.Value)
