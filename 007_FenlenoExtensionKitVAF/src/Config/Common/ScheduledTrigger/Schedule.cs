@@ -204,9 +204,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
         private static DateTime GetThisHourSchedule(DateTime now, int minutes)
         {
             // Seconds are dropped. A minutes value outside 0–59 makes this constructor throw.
-            DateTime result = new DateTime(now.Year, now.Month, now.Day, now.Hour, minutes, 0);
-
-            return result;
+            return new DateTime(now.Year, now.Month, now.Day, now.Hour, minutes, 0);
         }
     }
 }
