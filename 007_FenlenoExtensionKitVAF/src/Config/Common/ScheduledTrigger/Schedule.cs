@@ -176,8 +176,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.ScheduledTrigger
         private DateTime? GetOnceSchedule()
 
         {
-            var last = Date;
-            if (last.HasValue == false)
+            if (Date.HasValue == false)
                 return null;
 
             // Only the date part of Date is kept; the time always comes from TimeOfDay.
