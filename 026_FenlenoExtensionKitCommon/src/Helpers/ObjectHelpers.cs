@@ -603,12 +603,12 @@ namespace Fenleno.ExtensionKit.Common.Helpers
 		{
 			if (file == null)
 				return false;
-			var processedWildards = wildcards?.ToList();
+			var processedWildcards = wildcards?.ToList();
 			// A null or empty wildcard list matches every non-null file.
-			if (processedWildards == null
-			    || !processedWildards.Any())
+			if (processedWildcards == null
+			    || !processedWildcards.Any())
 				return true;
-			foreach (string w in processedWildards)
+			foreach (string w in processedWildcards)
 			{
 				// Placeholders in each wildcard are expanded from obj; with a null obj the source
 				// is null and, if the conversion then yields no regex, the wildcard is skipped.

@@ -18,7 +18,7 @@ namespace Fenleno.ExtensionKit.Common.Helpers
         throw new ArgumentNullException(nameof(doc));
       }
 
-      var nmsp = new XmlNamespaceManager(doc.NameTable);
+      var namespaceManager = new XmlNamespaceManager(doc.NameTable);
 
       System.Xml.XPath.IXPathNavigable nav = doc;
       var ns = nav.CreateNavigator();
@@ -34,12 +34,12 @@ namespace Fenleno.ExtensionKit.Common.Helpers
           // in the document overwrites the earlier mapping.
           if (!string.IsNullOrWhiteSpace(pair.Key) && !string.IsNullOrWhiteSpace(pair.Value))
           {
-            nmsp.AddNamespace(pair.Key, pair.Value);
+            namespaceManager.AddNamespace(pair.Key, pair.Value);
           }
         }
       }
 
-      return nmsp;
+      return namespaceManager;
     }
   }
 }

@@ -73,11 +73,11 @@ namespace Fenleno.ExtensionKit.Common.OperationExecution
             var partially = Results?.Count(r => r.Value == OperationResult.PartiallySucceeded) ?? 0;
             var failed = Results?.Count(r => r.Value == OperationResult.Failed) ?? 0;
             var skipped = Results?.Count(r => r.Value == OperationResult.Skipped) ?? 0;
-            var notrun = Results?.Count(r => r.Value == OperationResult.NotRun) ?? 0;
+            var notRun = Results?.Count(r => r.Value == OperationResult.NotRun) ?? 0;
 
             var log =
                 $"Out of {total} {ItemType?.ToLower()}s that were found, {Operation?.ToLower()} succeeded for {succeeded}, "
-                + $"partially succeded for {partially}, failed for {failed}, skipped for {skipped}, and was not run for {notrun}.";
+                + $"partially succeded for {partially}, failed for {failed}, skipped for {skipped}, and was not run for {notRun}.";
 
             if (PartiallySucceededObjects.Any())
             {

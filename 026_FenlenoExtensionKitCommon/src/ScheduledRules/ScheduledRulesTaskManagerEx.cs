@@ -143,8 +143,8 @@ namespace Fenleno.ExtensionKit.Common.ScheduledRules
             }
             // The original directive is queued again unchanged, so the new task carries the same
             // rule name and type as the one that just finished.
-            var reshceduledTaskId = AddTask(Vault, task.QueueID, task.TaskType, directive, nextTime);
-            _loggerTaskManager.Trace("Rule {RuleName} rescheduled to be executed at {NextExecutionTime} as task {TaskID}.", ruleName, nextTime.Value, reshceduledTaskId);
+            var rescheduledTaskId = AddTask(Vault, task.QueueID, task.TaskType, directive, nextTime);
+            _loggerTaskManager.Trace("Rule {RuleName} rescheduled to be executed at {NextExecutionTime} as task {TaskID}.", ruleName, nextTime.Value, rescheduledTaskId);
         }
         /// <summary>
         /// Reschedule operations.

@@ -199,10 +199,10 @@ namespace Fenleno.ExtensionKit.Common.Triggers
                 else if (conditions.LookIn == LookIn.AllObjVersions)
                 {
                     // Check all object versions
-                    var objectHistroy = source.TryLoadFullHistory();
+                    var objectHistory = source.TryLoadFullHistory();
 
                     // Do we have history?
-                    var objVerHistory = objectHistroy != null ? objectHistroy.ToList() : null;
+                    var objVerHistory = objectHistory != null ? objectHistory.ToList() : null;
 
                     // In any case we need an empty lists if not included
                     if (objVerHistory == null)
@@ -259,10 +259,10 @@ namespace Fenleno.ExtensionKit.Common.Triggers
                 else if (conditions.LookIn == LookIn.AllObjVersions)
                 {
                     // Check all object versions
-                    var objectHistroy = source.TryLoadFullHistory();
+                    var objectHistory = source.TryLoadFullHistory();
 
                     // Do we have history?
-                    var objVerHistory = objectHistroy != null ? objectHistroy.ToList() : null;
+                    var objVerHistory = objectHistory != null ? objectHistory.ToList() : null;
 
                     // In any case we need an empty lists if not included
                     if (objVerHistory == null)
@@ -308,10 +308,10 @@ namespace Fenleno.ExtensionKit.Common.Triggers
             if (conditions.LookIn == LookIn.AllObjVersions)
             {
                 // Check all object versions
-                var objectHistroy = source.TryLoadFullHistory();
+                var objectHistory = source.TryLoadFullHistory();
 
                 // Do we have history?
-                var objVerHistory = objectHistroy != null ? objectHistroy.ToList() : null;
+                var objVerHistory = objectHistory != null ? objectHistory.ToList() : null;
 
                 // In any case we need an empty lists if not included
                 if (objVerHistory == null)
@@ -353,10 +353,10 @@ namespace Fenleno.ExtensionKit.Common.Triggers
             if (conditions.LookIn == LookIn.AllObjVersions)
             {
                 // Check all object versions
-                var objectHistroy = source.TryLoadFullHistory();
+                var objectHistory = source.TryLoadFullHistory();
 
                 // Do we have history?
-                var objVerHistory = objectHistroy != null ? objectHistroy.ToList() : null;
+                var objVerHistory = objectHistory != null ? objectHistory.ToList() : null;
 
                 // In any case we need an empty lists if not included
                 if (objVerHistory == null)
@@ -398,10 +398,10 @@ namespace Fenleno.ExtensionKit.Common.Triggers
             if (conditions.LookIn == LookIn.AllObjVersions)
             {
                 // Check all object versions
-                var objectHistroy = source.TryLoadFullHistory();
+                var objectHistory = source.TryLoadFullHistory();
 
                 // Do we have history?
-                var objVerHistory = objectHistroy != null ? objectHistroy.ToList() : null;
+                var objVerHistory = objectHistory != null ? objectHistory.ToList() : null;
 
                 // In any case we need an empty lists if not included
                 if (objVerHistory == null)

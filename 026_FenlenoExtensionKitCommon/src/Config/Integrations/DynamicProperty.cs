@@ -59,10 +59,10 @@ namespace Fenleno.ExtensionKit.Common.Config.Integrations
                     case PropertyAttribute.ExternalID:
                         return obj.GetProperty(this.Property)?.TypedValue?.GetValueAsLookup()?.DisplayID;
                     case PropertyAttribute.Name:
-                        var tekst = obj?.GetPropertyText(this.Property);
+                        var text = obj?.GetPropertyText(this.Property);
                         // Blank or whitespace-only text is returned as null so that "no value"
                         // looks the same for every attribute.
-                        return string.IsNullOrWhiteSpace(tekst) ? null : tekst;
+                        return string.IsNullOrWhiteSpace(text) ? null : text;
                     default:
                         // Only reached when Attribute holds a number outside the enum, for example
                         // one deserialized from a bad config value.

@@ -60,14 +60,14 @@ namespace Fenleno.ExtensionKit.Common.Functions.Numeric
 
                     var distinctMultiSelectLookups = new HashSet<int>();
 
-                    var multiSelectlookups = this.CalculateMultiSelectLookups(tvsList);
+                    var multiSelectLookups = this.CalculateMultiSelectLookups(tvsList);
                     // A null result from the override is treated as no lookups rather than
                     // failing.
-                    var multiSelectlookupIds = multiSelectlookups != null ? multiSelectlookups.Select(i => i.Item) : null;
+                    var multiSelectLookupIds = multiSelectLookups != null ? multiSelectLookups.Select(i => i.Item) : null;
 
-                    multiSelectlookupIds = multiSelectlookupIds ?? Enumerable.Empty<int>();
+                    multiSelectLookupIds = multiSelectLookupIds ?? Enumerable.Empty<int>();
 
-                    foreach (var l in multiSelectlookupIds)
+                    foreach (var l in multiSelectLookupIds)
                     {
                         distinctMultiSelectLookups.Add(l);
                     }

@@ -129,9 +129,9 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Conditions
         {
             // A null target object, or a property it lacks, leaves the actual value null, and that
             // null is what gets compared.
-            var tperty = targetObj?.GetProperty(Property)?.TypedValue;
+            var actualValue = targetObj?.GetProperty(Property)?.TypedValue;
             var expected = CreateTypedValue(sourceObj, targetObj);
-            return Matches(tperty, expected);
+            return Matches(actualValue, expected);
         }
 
         public TypedValue CreateTypedValue(ObjVerEx source, ObjVerEx searchResult)

@@ -66,7 +66,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Conditions
         /// </summary>
         public override bool Matches(ObjVerEx targetObj, ObjVerEx sourceObj)
         {
-            var tperty = targetObj?.GetProperty(Property)?.TypedValue;
+            var actualValue = targetObj?.GetProperty(Property)?.TypedValue;
             var expected = CreateTypedValue(sourceObj);
             var comparer = OperatorsFactory.GetOperator(Operator);
             // An operator that has no comparer makes the condition fail rather than throw.
@@ -74,7 +74,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Conditions
             {
                 return false;
             }
-            return comparer.Compare(tperty, expected);
+            return comparer.Compare(actualValue, expected);
         }
 
         public void AddToSearchConditions(SearchConditions conditions, ObjVerEx obj)

@@ -162,9 +162,9 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Conditions
             // property and the referenced object.
             try
             {
-                var mfConditonType = ConvertToMfConditionType(Operator);
+                var mfConditionType = ConvertToMfConditionType(Operator);
                 conditions.AddPropertyCondition(Property.ID,
-                    mfConditonType,
+                    mfConditionType,
                     CreateTypedValue(obj));
             }
             catch (Exception ex)
@@ -184,11 +184,11 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Conditions
 
             try
             {
-                MFilesAPI.MFConditionType mfConditonType = ConvertToMfConditionType(Operator);
+                MFilesAPI.MFConditionType mfConditionType = ConvertToMfConditionType(Operator);
                 MFilesAPI.TypedValue propValue = CreateTypedValue(vault);
                 // The guard above ensures Property is set, so the -1 fallback is not reached
                 // through this path.
-                conditions.AddPropertyCondition(Property?.ID ?? -1, mfConditonType, propValue);
+                conditions.AddPropertyCondition(Property?.ID ?? -1, mfConditionType, propValue);
             }
             catch (Exception ex)
             {

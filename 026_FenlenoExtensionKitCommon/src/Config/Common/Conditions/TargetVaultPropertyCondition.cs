@@ -71,12 +71,12 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Conditions
 		{
 		  get
 		  {
-				MFConditionType enumstatus;
+				MFConditionType conditionType;
 
 			  // A stored operator name that does not parse falls back to Equal, so a mistyped
 			  // setting still gives an equality search rather than an error.
-			  return Enum.TryParse(OperatorDropdown, out enumstatus)
-						 ? enumstatus
+			  return Enum.TryParse(OperatorDropdown, out conditionType)
+						 ? conditionType
 						 : MFConditionType.MFConditionTypeEqual;
 		  }
 		  

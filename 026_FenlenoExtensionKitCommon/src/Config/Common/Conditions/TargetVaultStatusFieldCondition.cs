@@ -155,14 +155,14 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Conditions
 		{
 		  get
 		  {
-				MFConditionType enumoperator;
+				MFConditionType conditionType;
 				// An operator that does not parse gives null here, and both AddToSearchConditions
 				// methods then skip the condition without an error.
-				if(Enum.TryParse(Operator, out enumoperator)== false)
+				if(Enum.TryParse(Operator, out conditionType)== false)
 				{
 					return default(MFConditionType?);
 				}
-				return enumoperator;
+				return conditionType;
 		  }
 		}
 

@@ -212,21 +212,21 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters
             // text below has a value to hold it.
             PropertyValue currValue = target?.Properties?.GetProperty(Property) ?? CreateEmptyPropertyValue(MFDataType.MFDatatypeMultiLineText);
 
-            string valueAStr = target?.GetPropertyText(Property) ?? "";
+            string targetText = target?.GetPropertyText(Property) ?? "";
 
             // The target text is split on the environment newline, so a line is removed only if it
             // matches the source display value exactly.
-            List<string> results = new List<string>(Regex.Split(valueAStr, NewLine));
+            List<string> results = new List<string>(Regex.Split(targetText, NewLine));
 
-            List<string> results1 = new List<string>();
+            List<string> keptLines = new List<string>();
 
             foreach (string item in results)
             {
                 if (item != currObjPropVal.Value.DisplayValue)
-                    results1.Add(item);
+                    keptLines.Add(item);
             }
 
-            string val = String.Join(NewLine, results1) ?? "";
+            string val = String.Join(NewLine, keptLines) ?? "";
 
             switch (currValue?.TypedValue?.DataType)
             {

@@ -95,7 +95,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters
             ObjVerEx triggerSource,
             ObjVerEx vaultSearchResult,
             ObjVerEx target,
-            ErrorHandlingBehaviour propertyErrorHandlingBeahviour
+            ErrorHandlingBehaviour propertyErrorHandlingBehaviour
         )
         {
             // A null list yields null, not an empty sequence, so callers must check for it.
@@ -104,7 +104,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters
 
             // Evaluated lazily: each setter runs, and may throw under Stop, only when the result
             // is enumerated.
-            return setters.Select(s => s?.CreatePropertyValue(triggerSource, vaultSearchResult, target, propertyErrorHandlingBeahviour)).Where(s => s != null);
+            return setters.Select(s => s?.CreatePropertyValue(triggerSource, vaultSearchResult, target, propertyErrorHandlingBehaviour)).Where(s => s != null);
         }
 
         public MFilesAPI.PropertyValue CreatePropertyValue
@@ -112,7 +112,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters
             ObjVerEx triggerSource,
             ObjVerEx vaultSearchResult,
             ObjVerEx target,
-            ErrorHandlingBehaviour propertyErrorHandlingBeahviour
+            ErrorHandlingBehaviour propertyErrorHandlingBehaviour
         )
         {
             try
@@ -135,7 +135,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters
             {
                 // Any failure while resolving the source or building the value ends here, so the
                 // chosen behaviour covers both steps.
-                switch(propertyErrorHandlingBeahviour)
+                switch(propertyErrorHandlingBehaviour)
                 {
                     case ErrorHandlingBehaviour.Stop:
                         // Stop wraps the error with the property so the whole rule run ends here.
