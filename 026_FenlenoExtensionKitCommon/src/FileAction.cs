@@ -78,8 +78,7 @@ namespace Fenleno.ExtensionKit.Common
 
                 // CheckIn runs even when filesForUpdate is empty; only a null list skips the
                 // checkout.
-                var result = CheckIn(objVerEx, filesForUpdate);
-                return result;
+                return CheckIn(objVerEx, filesForUpdate);
             }
         }
 

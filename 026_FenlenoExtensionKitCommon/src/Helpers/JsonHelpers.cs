@@ -247,9 +247,8 @@ namespace Fenleno.ExtensionKit.Common.Helpers
 		private static void RemoveEmptyOrNullParamsFromArray(JProperty prop)
         {
 			var arrItems = ((JArray)prop.Value);
-			foreach(var childo in arrItems)
+			foreach(var child in arrItems)
             {
-				JToken child = childo;
 				// Only objects inside arrays are cleaned; null, empty-string and nested-array
 				// elements stay.
 				switch (child.Type)

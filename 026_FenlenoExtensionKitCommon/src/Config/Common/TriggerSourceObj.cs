@@ -390,11 +390,10 @@ namespace Fenleno.ExtensionKit.Common.Config.Common
             if (allObjTypes is null)
                 return null;
 
-            var result = allObjTypes.Cast<ObjType>()
+            return allObjTypes.Cast<ObjType>()
                 .Where(ot => ot != null)
                 .Select(ot => ot.ID)
                 .ToList();
-            return result;
         }
 
         private MFSearchBuilder GetBaseSearchConditions(Vault vault, int objType)
