@@ -436,10 +436,10 @@ namespace Fenleno.ExtensionKit.Common.HttpBodies
         /// </summary>
         protected static object ValueListItemLookupValue(Lookup lookup, HttpBodySimpleParameter parameter)
         {
-            if ((string)parameter?.DynamicValue == "%OBJTITLE%")
+            if (parameter?.DynamicValue == "%OBJTITLE%")
                 return lookup?.DisplayValue;
 
-            if ((string)parameter?.DynamicValue == "%OBJID%")
+            if (parameter?.DynamicValue == "%OBJID%")
             {
                 var val = lookup?.DisplayID ?? "";
                 // The ID is returned as an int, not a string, so the serialized body can hold a

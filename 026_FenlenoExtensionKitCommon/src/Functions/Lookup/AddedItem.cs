@@ -26,7 +26,7 @@ public class AddedItem : Function
         {
             var prev = valuesList.FirstOrDefault();
             var curr = valuesList.LastOrDefault();
-            var prevIDs = curr?.GetValueAsLookups()?.Cast<Lookup>()?.Where(l => l != null)?.Select(l => (int)l.Item)?.ToHashSet() ?? [];
+            var prevIDs = curr?.GetValueAsLookups()?.Cast<Lookup>()?.Where(l => l != null)?.Select(l => l.Item)?.ToHashSet() ?? [];
             var prevItems = prev?.GetValueAsLookups()?.Cast<Lookup>()?.Where(l => l != null) ?? [];
             var items = prevItems.Where(l => !prevIDs.Contains(l.Item)).ToList();
             if (items.Any())
@@ -68,7 +68,7 @@ public class AddedItem : Function
 
         var prev = valuesList.FirstOrDefault();
         var curr = valuesList.LastOrDefault();
-        var prevIDs = curr?.GetValueAsLookups()?.Cast<Lookup>()?.Where(l => l != null)?.Select(l => (int)l.Item)?.ToHashSet() ?? [];
+        var prevIDs = curr?.GetValueAsLookups()?.Cast<Lookup>()?.Where(l => l != null)?.Select(l => l.Item)?.ToHashSet() ?? [];
         var prevItems = prev?.GetValueAsLookups()?.Cast<Lookup>()?.Where(l => l != null) ?? [];
         var items = prevItems.Where(l => !prevIDs.Contains(l.Item)).ToList();
         switch (fromDataType)
@@ -76,7 +76,7 @@ public class AddedItem : Function
             case MFDataType.MFDatatypeLookup:
                 return items.FirstOrDefault()?.Item ?? 0;
             case MFDataType.MFDatatypeMultiSelectLookup:
-                var itemsList = items.Select(l => (int)l.Item).ToList();
+                var itemsList = items.Select(l => l.Item).ToList();
                 if (!itemsList.Any())
                     return new List<int>();
                 return itemsList;
