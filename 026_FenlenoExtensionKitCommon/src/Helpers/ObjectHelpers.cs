@@ -68,7 +68,7 @@ namespace Fenleno.ExtensionKit.Common.Helpers
 			{
 				// Check pre requisites and determine if the setting of the SFD property is necessary.
 				bool updateSingleFile
-					= obj.Type == 0
+					= obj.Type == (int)MFBuiltInObjectType.MFBuiltInObjectTypeDocument
 					  && updatedFiles is
 					  {
 						  Count: 1

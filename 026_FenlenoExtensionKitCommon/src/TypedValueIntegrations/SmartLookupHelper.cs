@@ -613,7 +613,7 @@ namespace Fenleno.ExtensionKit.Common.TypedValueIntegrations
         {
             try
             {
-                return obj.GetProperty(0)?.TypedValue?.DisplayValue;
+                return obj.GetProperty((int)MFilesAPI.MFBuiltInPropertyDef.MFBuiltInPropertyDefNameOrTitle)?.TypedValue?.DisplayValue;
             }
             catch
             {

@@ -71,7 +71,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters
 
             // Property 33 is let through before the existence and emptiness checks, so it is
             // written even when absent from the object and class.
-            if (Property.ID == 33)
+            if (Property.ID == (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefVersionComment)
             {
                 return true;
             }

@@ -67,7 +67,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Search
 
             // Find class property condition (property 100)
             var classCondition = propertyConditions
-                .FirstOrDefault(c => c?.Property?.ID == 100);
+                .FirstOrDefault(c => c?.Property?.ID == (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefClass);
 
             // Only an equal-to operator pins exactly one class; other operators such as not-equal
             // or one-of cannot be mapped to a single object type.
