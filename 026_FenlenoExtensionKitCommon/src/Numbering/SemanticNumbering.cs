@@ -144,12 +144,10 @@ namespace Fenleno.ExtensionKit.Common.Numbering
 
             do
             {
-                var tmp = DeconstructVersionString(versionString);
+                var versionParts = DeconstructVersionString(versionString);
 
-                if (tmp == null)
+                if (versionParts == null)
                     break;
-
-                var versionParts = tmp;
 
                 if (versionParts.Length != 3)
                     break;
@@ -168,12 +166,10 @@ namespace Fenleno.ExtensionKit.Common.Numbering
            string versionString,
            string numberFormat)
         {
-            var tmp = DeconstructVersionString(versionString);
+            var versionParts = DeconstructVersionString(versionString);
 
-            if (tmp == null || tmp.Length != 3)
+            if (versionParts == null || versionParts.Length != 3)
                 throw new ArgumentException("Invalid string. Semantic version string should be in format #.#.#", "versionString");
-
-            var versionParts = tmp;
 
             return new SemanticNumbering(
                versionParts[0],

@@ -111,9 +111,8 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Calendar
 		public bool DateMatches(Vault vault, DateTime date)
 		{
 			// Year is ignored: 25 December matches in every year, both for static and vault dates.
-			var day = date;
 			// FromVault types run a new vault search on every call.
-			return GetDates(vault).Any((d) => day.Month == d.Month && day.Day == d.Day);
+			return GetDates(vault).Any((d) => date.Month == d.Month && date.Day == d.Day);
 		}
 
 		/// <summary>
