@@ -26,9 +26,9 @@ public class AddedItem : Function
         {
             var prev = valuesList.FirstOrDefault();
             var curr = valuesList.LastOrDefault();
-            var prevIDs = curr?.GetValueAsLookups()?.Cast<Lookup>()?.Where(l => l != null)?.Select(l => l.Item)?.ToHashSet() ?? [];
+            var currIds = curr?.GetValueAsLookups()?.Cast<Lookup>()?.Where(l => l != null)?.Select(l => l.Item)?.ToHashSet() ?? [];
             var prevItems = prev?.GetValueAsLookups()?.Cast<Lookup>()?.Where(l => l != null) ?? [];
-            var items = prevItems.Where(l => !prevIDs.Contains(l.Item)).ToList();
+            var items = prevItems.Where(l => !currIds.Contains(l.Item)).ToList();
             if (items.Any())
             {
                 switch (toPropDefDataType)
@@ -68,9 +68,9 @@ public class AddedItem : Function
 
         var prev = valuesList.FirstOrDefault();
         var curr = valuesList.LastOrDefault();
-        var prevIDs = curr?.GetValueAsLookups()?.Cast<Lookup>()?.Where(l => l != null)?.Select(l => l.Item)?.ToHashSet() ?? [];
+        var currIds = curr?.GetValueAsLookups()?.Cast<Lookup>()?.Where(l => l != null)?.Select(l => l.Item)?.ToHashSet() ?? [];
         var prevItems = prev?.GetValueAsLookups()?.Cast<Lookup>()?.Where(l => l != null) ?? [];
-        var items = prevItems.Where(l => !prevIDs.Contains(l.Item)).ToList();
+        var items = prevItems.Where(l => !currIds.Contains(l.Item)).ToList();
         switch (fromDataType)
         {
             case MFDataType.MFDatatypeLookup:

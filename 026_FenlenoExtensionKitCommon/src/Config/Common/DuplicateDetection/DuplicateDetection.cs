@@ -31,19 +31,19 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.DuplicateDetection
                 return null;
             if (propertyIdentifiers == null)
                 return null;
-            var pi = propertyIdentifiers.ToList();
-            if (pi == null || !pi.Any())
+            var propertyIds = propertyIdentifiers.ToList();
+            if (propertyIds == null || !propertyIds.Any())
                 return null;
             // Later entries for the same property definition overwrite earlier ones, so the last
             // value wins.
-            var sv = builder.Values?.Cast<PropertyValue>()?.ToList();
+            var builderValues = builder.Values?.Cast<PropertyValue>()?.ToList();
             var values = new Dictionary<int, PropertyValue>();
-            if (sv != null && sv.Any())
+            if (builderValues != null && builderValues.Any())
             {
-                foreach (var ppv in sv)
+                foreach (var propertyValue in builderValues)
                 {
-                    if (ppv != null)
-                        values[ppv.PropertyDef] = ppv;
+                    if (propertyValue != null)
+                        values[propertyValue.PropertyDef] = propertyValue;
                 }
             }
             var search = new MFSearchBuilder(builder.Vault);
@@ -53,7 +53,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.DuplicateDetection
             // A key property absent from the builder is searched as empty, so an object matches
             // only if it also lacks a value there. With keys 100 and 101 and only 100 set, matches
             // need 100 equal and 101 empty.
-            foreach (var p in pi)
+            foreach (var p in propertyIds)
             {
                 PropertyValue pv = null;
                 if (values.ContainsKey(p))
@@ -76,23 +76,23 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.DuplicateDetection
                 return null;
             if (propertyIdentifiers == null)
                 return null;
-            var pi = propertyIdentifiers.ToList();
-            if (pi == null || !pi.Any())
+            var propertyIds = propertyIdentifiers.ToList();
+            if (propertyIds == null || !propertyIds.Any())
                 return null;
             var values = new Dictionary<int, PropertyValue>();
             if (propertyValues != null)
             {
-                foreach (PropertyValue ppv in propertyValues)
+                foreach (PropertyValue propertyValue in propertyValues)
                 {
-                    if (ppv != null)
-                        values[ppv.PropertyDef] = ppv;
+                    if (propertyValue != null)
+                        values[propertyValue.PropertyDef] = propertyValue;
                 }
             }
             var search = new MFSearchBuilder(vault);
             search.Deleted(false);
             search.ObjType(objType);
 
-            foreach (var p in pi)
+            foreach (var p in propertyIds)
             {
                 PropertyValue pv = null;
                 if (values.ContainsKey(p))
