@@ -46,7 +46,7 @@ namespace Fenleno.ExtensionKit.Common.NamedValueStorage.Exceptions
 
         #endregion
 
-        #region Overriden methods
+        #region Overridden methods
 
         /// <summary>
         /// Returns the direct inner exception, not the deepest one in the chain as the base
