@@ -181,35 +181,35 @@ namespace Fenleno.ExtensionKit.Common.Config.Integrations
             // selector.
             var selectedFile = GetSelectedFile(obj); // Get selected file for maximum efficiency.
 
-            Object obj2;
+            Object value;
             // The HasValue check above guarantees the type is set when this switch runs.
             switch (this.DynamicType ?? DynamicParameterType.Expression)
             {
                 case DynamicParameterType.Expression:
                     {
-                        obj2 = GetDynamicValueExpression(obj, dataType, valueListID, defaultValue);
+                        value = GetDynamicValueExpression(obj, dataType, valueListID, defaultValue);
                         break;
                     }
                 case DynamicParameterType.Property:
                     {
-                        obj2 = GetDynamicValueProperty(obj, defaultValue);
+                        value = GetDynamicValueProperty(obj, defaultValue);
                         break;
                     }
                 case DynamicParameterType.EmailAddress:
                     {
-                        obj2 = GetDynamicEmailAddress(obj);
+                        value = GetDynamicEmailAddress(obj);
                         break;
                     }
                 case DynamicParameterType.Filename:
                     {
                         // Yields null when no file is selected, which then falls through to the
                         // default value.
-                        obj2 = (selectedFile?.GetNameForFileSystem());
+                        value = (selectedFile?.GetNameForFileSystem());
                         break;
                     }
                 case DynamicParameterType.File:
                     {
-                        obj2 = GetDynamicValueFile(obj, selectedFile);
+                        value = GetDynamicValueFile(obj, selectedFile);
                         break;
                     }
                 default:
@@ -218,8 +218,8 @@ namespace Fenleno.ExtensionKit.Common.Config.Integrations
 
             // DBNull is treated like null, so a missing database-style value also falls through to
             // the default.
-            if ((obj2 != null) && (!(obj2 is DBNull))) // If not null.
-                return obj2;
+            if ((value != null) && (!(value is DBNull))) // If not null.
+                return value;
 
             // With DefaultValueMode.Null the result is null even if defaultValue was supplied.
             // Only Specify returns it.
@@ -265,7 +265,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Integrations
         /// </summary>
         private Object GetDynamicValueExpression(ObjVerEx obj, MFDataType dataType, int valueListID, Object defaultValue)
         {
-            Object obj2 = null;
+            Object value = null;
 
             if (obj != null)
             {
@@ -273,10 +273,10 @@ namespace Fenleno.ExtensionKit.Common.Config.Integrations
                 // typed getter asks for its own data type.
                 var typedValue = TypedValueCreate.CreateDynamicTypedValue(obj, DynamicValue, dataType, valueListID, true);
 
-                obj2 = (typedValue != null ? typedValue.Value : null);
+                value = (typedValue != null ? typedValue.Value : null);
             }
 
-            return (obj2 != null ? obj2 : defaultValue);
+            return (value != null ? value : defaultValue);
         }
         #endregion
 
