@@ -19,7 +19,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Conditions
 	public class TargetVaultStatusFieldCondition : TargetVaultStatusField
 	{
 		private string _operator = MFConditionType.MFConditionTypeEqual.ToString();
-		private string _ObjTypeOperator = MFConditionType.MFConditionTypeEqual.ToString();
+		private string _objTypeOperator = MFConditionType.MFConditionTypeEqual.ToString();
 		private TargetVaultStructureItem _objTypeValue;
 		private string _simpleValue;
 
@@ -69,8 +69,8 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Conditions
 		)]
 		public string ObjTypeOperator
 		{
-			get { return this._ObjTypeOperator; }
-			set { this._ObjTypeOperator = value; }
+			get { return this._objTypeOperator; }
+			set { this._objTypeOperator = value; }
 		}
 		/// <doc-ignore />
 		[DataMember(Order = 3, Name = "ObjectTypeValue")]
