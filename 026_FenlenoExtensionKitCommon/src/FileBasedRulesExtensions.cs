@@ -67,21 +67,19 @@ namespace Fenleno.ExtensionKit.Common
         /// <param name="ruleName">Name of the rule.</param>
         public static FileBasedRule GetUniqueRuleByName(this IEnumerable<FileBasedRule> rules, string ruleName)
         {
-            // Captured once so the lambda and the exception message use the same value.
-            var ruleNameLocalCopy = ruleName;
             // Empty or whitespace names never match anything; null is returned instead of
             // searching.
-            if (string.IsNullOrWhiteSpace(ruleNameLocalCopy)) { return null; }
+            if (string.IsNullOrWhiteSpace(ruleName)) { return null; }
             if (rules == null) { return null; }
 
             // Materialised so the count can be checked without enumerating the source twice; the
             // comparison is ordinal and case sensitive.
-            var rulesWithMatchingName = rules?.Where(r => r?.Name == ruleNameLocalCopy).ToList();
+            var rulesWithMatchingName = rules?.Where(r => r?.Name == ruleName).ToList();
             if (rulesWithMatchingName == null) { return null; }
             if (!rulesWithMatchingName.Any()) { return null; }
             // Two or more matches are treated as a configuration error, not resolved by picking
             // one.
-            if (rulesWithMatchingName.Count > 1) { throw new FileBasedRulesExtensionsException($"Rule name '{ruleNameLocalCopy}' is not unique."); }
+            if (rulesWithMatchingName.Count > 1) { throw new FileBasedRulesExtensionsException($"Rule name '{ruleName}' is not unique."); }
             return rulesWithMatchingName.FirstOrDefault();
         }
 
@@ -93,18 +91,17 @@ namespace Fenleno.ExtensionKit.Common
         /// <param name="ruleAlias">Name of the rule.</param>
         public static FileBasedRule GetUniqueRuleByAlias(this IEnumerable<FileBasedRule> rules, string ruleAlias)
         {
-            var ruleAliasLocalCopy = ruleAlias;
             // Empty or whitespace aliases never match anything; null is returned instead of
             // searching.
-            if (string.IsNullOrWhiteSpace(ruleAliasLocalCopy)) { return null; }
+            if (string.IsNullOrWhiteSpace(ruleAlias)) { return null; }
             if (rules == null) { return null; }
 
             // Alias comparison is ordinal and case sensitive, and null entries are skipped.
-            var rulesWithMatchingName = rules?.Where(r => r?.Alias == ruleAliasLocalCopy).ToList();
+            var rulesWithMatchingName = rules?.Where(r => r?.Alias == ruleAlias).ToList();
             if (rulesWithMatchingName == null) { return null; }
             if (!rulesWithMatchingName.Any()) { return null; }
             // An alias shared by two or more rules throws rather than choosing one.
-            if (rulesWithMatchingName.Count > 1) { throw new FileBasedRulesExtensionsException($"Rule alias '{ruleAliasLocalCopy}' is not unique."); }
+            if (rulesWithMatchingName.Count > 1) { throw new FileBasedRulesExtensionsException($"Rule alias '{ruleAlias}' is not unique."); }
             return rulesWithMatchingName.FirstOrDefault();
         }
     }
