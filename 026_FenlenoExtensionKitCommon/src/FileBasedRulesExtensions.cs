@@ -88,7 +88,7 @@ namespace Fenleno.ExtensionKit.Common
         /// Returns null if no rule is found with the given alias.
         /// </summary>
         /// <param name="rules">List of file based rules.</param>
-        /// <param name="ruleAlias">Name of the rule.</param>
+        /// <param name="ruleAlias">Alias of the rule.</param>
         public static FileBasedRule GetUniqueRuleByAlias(this IEnumerable<FileBasedRule> rules, string ruleAlias)
         {
             // Empty or whitespace aliases never match anything; null is returned instead of
@@ -97,12 +97,12 @@ namespace Fenleno.ExtensionKit.Common
             if (rules == null) { return null; }
 
             // Alias comparison is ordinal and case sensitive, and null entries are skipped.
-            var rulesWithMatchingName = rules?.Where(r => r?.Alias == ruleAlias).ToList();
-            if (rulesWithMatchingName == null) { return null; }
-            if (!rulesWithMatchingName.Any()) { return null; }
+            var rulesWithMatchingAlias = rules?.Where(r => r?.Alias == ruleAlias).ToList();
+            if (rulesWithMatchingAlias == null) { return null; }
+            if (!rulesWithMatchingAlias.Any()) { return null; }
             // An alias shared by two or more rules throws rather than choosing one.
-            if (rulesWithMatchingName.Count > 1) { throw new FileBasedRulesExtensionsException($"Rule alias '{ruleAlias}' is not unique."); }
-            return rulesWithMatchingName.FirstOrDefault();
+            if (rulesWithMatchingAlias.Count > 1) { throw new FileBasedRulesExtensionsException($"Rule alias '{ruleAlias}' is not unique."); }
+            return rulesWithMatchingAlias.FirstOrDefault();
         }
     }
 }
