@@ -132,12 +132,12 @@ namespace Fenleno.ExtensionKit.VAF.AutoNumbering
                 case NumberingType.Simple:
                     // A stored value that no longer parses in the configured format is treated as
                     // absent rather than as an error.
-                    if (!SimpleNumbering.TryParse(val, out var interNr)) { return null; }
-                    return interNr;
+                    if (!SimpleNumbering.TryParse(val, out var simpleNr)) { return null; }
+                    return simpleNr;
 
                 case NumberingType.TwoPart:
-                    if (!TwoPartNumbering.TryParse(val, config.NumberFormat, out var dableNr)) { return null; }
-                    return dableNr;
+                    if (!TwoPartNumbering.TryParse(val, config.NumberFormat, out var twoPartNr)) { return null; }
+                    return twoPartNr;
 
                 case NumberingType.Semantic:
                     if (!SemanticNumbering.TryParse(val, config.NumberFormat, out var semanticNr)) { return null; }

@@ -110,15 +110,15 @@ namespace Fenleno.ExtensionKit.VAF.ExtensionMethods
 					return;
 
 				//Define value and where to set it
-				ObjVerEx targerObjForResult = rule.UpdatePropertyOn == ExecuteOn.VaultSearch ? vaultSearchResult : triggerObj;
-				var prop = targerObjForResult?.Vault?.PropertyDefOperations?.GetPropertyDef(rule.Property.ID);
+				ObjVerEx targetObjForResult = rule.UpdatePropertyOn == ExecuteOn.VaultSearch ? vaultSearchResult : triggerObj;
+				var prop = targetObjForResult?.Vault?.PropertyDefOperations?.GetPropertyDef(rule.Property.ID);
 				// The single returned string is converted to the property's data type; lookup
 				// results may search by object type and class, and create the object when
 				// CreateIfNotExists is set.
 				// 026's settings-based CreateTypedValue does it, with the result type split into lookup kind
 				// and key (007's own Integrations class is out of the build: class/namespace clash).
 				var resultType = rule.ExtensionMethodSettings.ResultType;
-				var typedValue = TypedValueIntegrations.Integrations.CreateTypedValue(targerObjForResult?.Vault, new TypedValueIntegrations.TypedValueObjectSettings
+				var typedValue = TypedValueIntegrations.Integrations.CreateTypedValue(targetObjForResult?.Vault, new TypedValueIntegrations.TypedValueObjectSettings
 				{
 					Items = new[] { result },
 					ResultType = resultType == MFilesResultType.ObjectID || resultType == MFilesResultType.ObjectName ? MFilesPropertyType.ObjectLookup
@@ -137,11 +137,11 @@ namespace Fenleno.ExtensionKit.VAF.ExtensionMethods
 				// written to the other object.
 				if (!retry)
 				{
-					Retry(targetObj.ObjID, () => UpdatePropertyOnObjectIfChanged(rule, targerObjForResult, value, userID, workflowChangesAllowed));
+					Retry(targetObj.ObjID, () => UpdatePropertyOnObjectIfChanged(rule, targetObjForResult, value, userID, workflowChangesAllowed));
 				}
 				else
 				{
-					UpdatePropertyOnObjectIfChanged(rule, targerObjForResult, value, userID, workflowChangesAllowed);
+					UpdatePropertyOnObjectIfChanged(rule, targetObjForResult, value, userID, workflowChangesAllowed);
 				}			
 			}
 			catch (Exception ex)

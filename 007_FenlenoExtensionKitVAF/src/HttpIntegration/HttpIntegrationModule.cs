@@ -130,16 +130,16 @@ namespace Fenleno.ExtensionKit.VAF.HttpIntegration
             {
                 Log.Trace("Trigger source object {Obj} matches rule {Rule}.", triggerObj.TryGetObjIDString(), rule.Name);
 
-                var traget = triggerObj;
+                var requestObj = triggerObj;
                 // With ValueFrom set to VaultSearch, the request goes to the saved-search object
                 // rather than the host object.
                 if (rule.HttpSettings.ValueFrom == ValueFromExt.VaultSearch && vaultSearch != null)
-                    traget = vaultSearch;
+                    requestObj = vaultSearch;
 
                 Log.Trace("Invoking Http {HttpMethod} request to URL {HttpRequestURL}.", rule.HttpSettings.Method, rule.HttpSettings.URL);
 
-                using (var response = HttpIntegrations.Invoke(_httpClient, GetCredentials(rule, traget),
-                    rule.HttpSettings, traget.ObjVer, traget.Vault, LogFlags))
+                using (var response = HttpIntegrations.Invoke(_httpClient, GetCredentials(rule, requestObj),
+                    rule.HttpSettings, requestObj.ObjVer, requestObj.Vault, LogFlags))
                 {
                     if (response == null) return ret;
                     var result = response.Content?.ReadAsByteArrayAsync().GetAwaiter().GetResult() ?? new byte[0];

@@ -58,20 +58,20 @@ namespace Fenleno.ExtensionKit.VAF.Logging
 
             // Only COM exceptions have their message appended; any other exception leaves just the
             // rendered message.
-            if (!(logEvent.Exception is System.Runtime.InteropServices.COMException complusExption)) { return output; }
+            if (!(logEvent.Exception is System.Runtime.InteropServices.COMException comException)) { return output; }
 
-            if (complusExption.Message == null) { return output; }
+            if (comException.Message == null) { return output; }
 
             // Only the first line of the COM message is kept. If the break is at index 0 or
             // absent, the whole message is used, so "\r\nText" is appended in full rather than as
             // an empty string.
-            int CrIndex = complusExption.Message.IndexOfAny(new[] { '\r', '\n' });
-            if (CrIndex <= 0)
+            int lineBreakIndex = comException.Message.IndexOfAny(new[] { '\r', '\n' });
+            if (lineBreakIndex <= 0)
             {
-                CrIndex = complusExption.Message.Length;
+                lineBreakIndex = comException.Message.Length;
             }
 
-            return output + " " + complusExption.Message.Substring(0, CrIndex);
+            return output + " " + comException.Message.Substring(0, lineBreakIndex);
         }
     }
 }

@@ -50,14 +50,14 @@ namespace Fenleno.ExtensionKit.VAF.Notifications
         /// Runs every enabled digest rule once for this scheduled tick; a disabled module sends
         /// nothing, and a null config is treated as having no rules.
         /// </summary>
-        public void Digest(Config config, Vault vault, TimeSpan reccurrenceInterval)
+        public void Digest(Config config, Vault vault, TimeSpan recurrenceInterval)
         {
             if (!this.Enabled)
                 return;
             var rules = config?.Rules ?? Enumerable.Empty<Rule>();
             foreach (var rule in rules)
             {
-                ProcessDigestBasedRule(config, vault, reccurrenceInterval, rule);
+                ProcessDigestBasedRule(config, vault, recurrenceInterval, rule);
             }
         }
 
@@ -67,9 +67,9 @@ namespace Fenleno.ExtensionKit.VAF.Notifications
         /// </summary>
         /// <param name="config"></param>
         /// <param name="vault"></param>
-        /// <param name="reccurrenceInterval"></param>
+        /// <param name="recurrenceInterval"></param>
         /// <param name="rule"></param>
-        private void ProcessDigestBasedRule(Config config, Vault vault, TimeSpan reccurrenceInterval, Rule rule)
+        private void ProcessDigestBasedRule(Config config, Vault vault, TimeSpan recurrenceInterval, Rule rule)
         {
             // Only rules derived from NotificationRule<Notification> can carry digest settings, so
             // any other rule type is skipped before the cast.
@@ -82,7 +82,7 @@ namespace Fenleno.ExtensionKit.VAF.Notifications
                 return;
             DateTime? pastScheduledTime, nextScheduledTime;
             // Check if scheduled. If not scheduled, just bail.
-            if (!ScheduleHelpers.IsScheduledToExecute(notificationRule.DigestSettings, rule.Name, reccurrenceInterval, out pastScheduledTime, out nextScheduledTime))
+            if (!ScheduleHelpers.IsScheduledToExecute(notificationRule.DigestSettings, rule.Name, recurrenceInterval, out pastScheduledTime, out nextScheduledTime))
             {
                 return;
             }
@@ -121,19 +121,19 @@ namespace Fenleno.ExtensionKit.VAF.Notifications
             // The search returns at most what FindEx allows with these arguments, so objects
             // beyond that limit are left out of this digest.
             var objectVersions = search.FindEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking, false, 0, 60);
-            var finalvers = new List<ObjVerEx> { };
+            var matchingObjects = new List<ObjVerEx> { };
             // An object is included when any one of the monitored properties changed after the
             // cut-off; with an empty list, no object can qualify.
             var proplist = rule.MonitoredProperties.Select(p => p.ID);
-            foreach (var ObjVer in objectVersions)
+            foreach (var objVerEx in objectVersions)
             {
-                if (!rule.TriggerObj.IsMatch(ObjVer))
+                if (!rule.TriggerObj.IsMatch(objVerEx))
                     continue;
-                if (Common.SearchHelpers.HasAnyPropChangedAfterDateTime(ObjVer, proplist, after))
-                    finalvers.Add(ObjVer);
+                if (Common.SearchHelpers.HasAnyPropChangedAfterDateTime(objVerEx, proplist, after))
+                    matchingObjects.Add(objVerEx);
             }
 
-            return finalvers;
+            return matchingObjects;
         }
 
         public override void ExecuteRuleOnDemand(Rule rule, Vault vault)

@@ -378,9 +378,9 @@ namespace Fenleno.ExtensionKit.VAF.CalculatedProperties.Config
         /// Get parents where teh given <paramref name="child"/> has references based on <see cref="ChildrenObjects"/>.
         /// </summary>
         /// <param name="child">Child to get parents from based on <see cref="ChildrenObjects"/>.</param>
-        /// <param name="vaultSsearchResult">Object from vault search result where <paramref name="child"/> is included from.</param>
+        /// <param name="vaultSearchResult">Object from vault search result where <paramref name="child"/> is included from.</param>
         /// <returns>List of objects.</returns>
-        public IEnumerable<ObjVerEx> GetParents(ObjVerEx child, ObjVerEx vaultSsearchResult)
+        public IEnumerable<ObjVerEx> GetParents(ObjVerEx child, ObjVerEx vaultSearchResult)
         {
             // A null return here means the child does not qualify, which is different from an
             // empty list. Callers must handle both cases.
@@ -390,7 +390,7 @@ namespace Fenleno.ExtensionKit.VAF.CalculatedProperties.Config
             if(Mode == Mode.SingleObject) { return new List<ObjVerEx>() { child }; }
             // When parent type is VaultSearch, the parent comes from the search result and not
             // from the relationships.
-            if (ParentType == ParentType.VaultSearch) { return new List<ObjVerEx>() { vaultSsearchResult }; }
+            if (ParentType == ParentType.VaultSearch) { return new List<ObjVerEx>() { vaultSearchResult }; }
 
             List<ObjVerEx> parents = new List<ObjVerEx>();
             // This direction is stated from the parent's point of view. Starting from the child,

@@ -55,8 +55,8 @@ namespace Fenleno.ExtensionKit.VAF.DocumentApproval.Helpers
             return XImage.FromStream(imageStream);
         }
 
-        public static void CreateFile(Stream sourceStraeam,
-                                      Stream destSttream,
+        public static void CreateFile(Stream sourceStream,
+                                      Stream destStream,
                                       IEnumerable<PdfOverlay> overlays)
         {
             // With no overlays nothing is written to the destination stream, so the caller
@@ -80,7 +80,7 @@ namespace Fenleno.ExtensionKit.VAF.DocumentApproval.Helpers
 
                 // Import mode is required so that AddPage can copy pages of this document into
                 // another one; each copied page becomes a new page of newPdf.
-                originalPdf = PdfReader.Open(sourceStraeam, PdfDocumentOpenMode.Import);
+                originalPdf = PdfReader.Open(sourceStream, PdfDocumentOpenMode.Import);
 
                 newPdf = new PdfDocument();
 
@@ -91,7 +91,7 @@ namespace Fenleno.ExtensionKit.VAF.DocumentApproval.Helpers
                     CreatePage(originalPdf, newPdf, originalPage, overlays, pageCounter);
                 }
 
-                newPdf.Save(destSttream);
+                newPdf.Save(destStream);
 
             }
             catch (Exception exception)

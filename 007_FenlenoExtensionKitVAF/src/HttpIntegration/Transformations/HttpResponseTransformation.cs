@@ -23,9 +23,9 @@ namespace Fenleno.ExtensionKit.VAF.HttpIntegration.Transformations
         public string Transform(string jsonResponse)
         {
             // The root has to be a JSON object; a top-level array or scalar throws here.
-            var ob = JObject.Parse(jsonResponse);
+            var json = JObject.Parse(jsonResponse);
 
-            var res = ob.SelectTokens(JsonPathExpression);
+            var res = json.SelectTokens(JsonPathExpression);
             var resList = res?.Select(t => t.ToString()) ?? new string[0];
 
             return String.Join(ListSeparator, resList);

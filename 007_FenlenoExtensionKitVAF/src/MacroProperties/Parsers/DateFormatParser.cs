@@ -20,16 +20,16 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers
 
         public override string ParseExpression(string expression)
         {
-            if ((expression?.Trim()) is string expresion)
-                if (ContainsExpression(expresion))
+            if ((expression?.Trim()) is string expr)
+                if (ContainsExpression(expr))
                 {
-                    expresion = RemoveTokens(expresion);
+                    expr = RemoveTokens(expr);
 
-                    if (expresion.StartsWith("NOW"))
+                    if (expr.StartsWith("NOW"))
                     {
                         // Parentheses are trimmed after the keyword, so NOW(yyyy) yields the mask
                         // yyyy; NOW or NOW() falls back to the default date-time string.
-                        var formatMask = expresion.Substring("NOW".Length)?.Trim().TrimStart(new[] { '(' }).TrimEnd(new[] { ')' });
+                        var formatMask = expr.Substring("NOW".Length)?.Trim().TrimStart(new[] { '(' }).TrimEnd(new[] { ')' });
 
                         if (string.IsNullOrWhiteSpace(formatMask))
                             return DateTime.Now.ToString();
@@ -37,9 +37,9 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers
                         return DateTime.Now.ToString(formatMask);
                     }
 
-                    if (expresion.StartsWith("TODAY"))
+                    if (expr.StartsWith("TODAY"))
                     {
-                        var formatMask = expresion.Substring("TODAY".Length)?.Trim().TrimStart(new[] { '(' }).TrimEnd(new[] { ')' });
+                        var formatMask = expr.Substring("TODAY".Length)?.Trim().TrimStart(new[] { '(' }).TrimEnd(new[] { ')' });
 
                         // Without a mask TODAY uses the short date form, unlike NOW which includes
                         // the time.
@@ -49,9 +49,9 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers
                         return DateTime.Today.ToString(formatMask);
                     }
 
-                    if (expresion.StartsWith("DATE"))
+                    if (expr.StartsWith("DATE"))
                     {
-                        var formatString = expresion?.Substring("DATE".Length)?.TrimStart(new[] { '(' })?.TrimEnd(new[] { ')' })?.Trim();
+                        var formatString = expr?.Substring("DATE".Length)?.TrimStart(new[] { '(' })?.TrimEnd(new[] { ')' })?.Trim();
 
                         if (string.IsNullOrWhiteSpace(formatString))
                             return string.Empty;

@@ -18,41 +18,41 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers
 
         public override string ParseExpression(string expression)
         {
-            if ((expression?.Trim()) is string expresion)
-                if (ContainsExpression(expresion))
+            if ((expression?.Trim()) is string expr)
+                if (ContainsExpression(expr))
                 {
-                    expresion = RemoveTokens(expresion);
+                    expr = RemoveTokens(expr);
 
                     // Keywords are tested in enum order; none is a prefix of a later one, so
                     // checking order does not change the match.
-                    if (expresion.StartsWith("YEAR"))
+                    if (expr.StartsWith("YEAR"))
                     {
-                        return TryParseDate(expresion.Substring("YEAR".Length))?.Year.ToString() ?? string.Empty;
+                        return TryParseDate(expr.Substring("YEAR".Length))?.Year.ToString() ?? string.Empty;
                     }
 
-                    if (expresion.StartsWith("MONTH"))
+                    if (expr.StartsWith("MONTH"))
                     {
-                        return TryParseDate(expresion.Substring("MONTH".Length))?.Month.ToString() ?? string.Empty;
+                        return TryParseDate(expr.Substring("MONTH".Length))?.Month.ToString() ?? string.Empty;
                     }
 
-                    if (expresion.StartsWith("DAY"))
+                    if (expr.StartsWith("DAY"))
                     {
-                        return TryParseDate(expresion.Substring("DAY".Length))?.Day.ToString() ?? string.Empty;
+                        return TryParseDate(expr.Substring("DAY".Length))?.Day.ToString() ?? string.Empty;
                     }
 
-                    if (expresion.StartsWith("HOUR"))
+                    if (expr.StartsWith("HOUR"))
                     {
-                        return TryParseDate(expresion.Substring("HOUR".Length))?.Hour.ToString() ?? string.Empty;
+                        return TryParseDate(expr.Substring("HOUR".Length))?.Hour.ToString() ?? string.Empty;
                     }
 
-                    if (expresion.StartsWith("MINUTE"))
+                    if (expr.StartsWith("MINUTE"))
                     {
-                        return TryParseDate(expresion.Substring("MINUTE".Length))?.Minute.ToString() ?? string.Empty;
+                        return TryParseDate(expr.Substring("MINUTE".Length))?.Minute.ToString() ?? string.Empty;
                     }
 
-                    if (expresion.StartsWith("SECOND"))
+                    if (expr.StartsWith("SECOND"))
                     {
-                        return TryParseDate(expresion.Substring("SECOND".Length))?.Second.ToString() ?? string.Empty;
+                        return TryParseDate(expr.Substring("SECOND".Length))?.Second.ToString() ?? string.Empty;
                     }
 
                     throw new ArgumentException($"String {expression} is not a valid DatePartParser experssion.");

@@ -74,9 +74,9 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedReporting.DataConverters.Word
                 var nodes = GetChildNodes(NodeType.Run, true)?.Cast<Node>() ?? new List<Node>();
                 foreach (Node node in nodes)
                 {
-                    var arun = node as Run;
-                    if (arun?.Font != null)
-                        arun.Font.Style = pStyle;
+                    var childRun = node as Run;
+                    if (childRun?.Font != null)
+                        childRun.Font.Style = pStyle;
                 }
             }
             // Replacement comes last so the placeholder's runs are read before the paragraph

@@ -337,12 +337,12 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.HttpIntegration.HttpBodies
             {
                 if (variables == null)
                     return;
-                List<HttpBodyVariable<V, S, A>> variables2;
-                if ((variables2 = variables?.ToList()) == null || !variables2.Any())
+                List<HttpBodyVariable<V, S, A>> variableList;
+                if ((variableList = variables?.ToList()) == null || !variableList.Any())
                 {
                     return;
                 }
-                foreach (var item in variables2.Where(v => v?.Cardinality == VariableCardinality.Array).Select(v => v?.ArrayValue).ToList())
+                foreach (var item in variableList.Where(v => v?.Cardinality == VariableCardinality.Array).Select(v => v?.ArrayValue).ToList())
                 {
                     if (item != null)
                     {

@@ -27,12 +27,12 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.HttpIntegration.HttpBodies
             string bodyTemplate,
             IEnumerable<JsonHttpBodyVariable> variables)
         {
-            var cnstructedBody = ConstructBody(obj, bodyTemplate, variables);
+            var constructedBody = ConstructBody(obj, bodyTemplate, variables);
             // Runs after all substitution so objects emptied by missing values are collapsed
             // before the text is stored.
-            NullifyObjects(ref cnstructedBody);
-            Log.Verbose("Json http body after resolving null objects: {HttpBody}", cnstructedBody);
-            _text = cnstructedBody;
+            NullifyObjects(ref constructedBody);
+            Log.Verbose("Json http body after resolving null objects: {HttpBody}", constructedBody);
+            _text = constructedBody;
         }
 
         #region Overrides of HttpBody

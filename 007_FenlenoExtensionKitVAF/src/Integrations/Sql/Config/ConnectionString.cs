@@ -48,8 +48,8 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Sql.Config
 			var startRemove = value.IndexOf("Password=");
 			if (startRemove >= 0)
             {
-				var sr2 = value.IndexOf(';', startRemove + 1);
-				var endRemove = sr2 < 0 ? value.Length : sr2;
+				var semicolonIndex = value.IndexOf(';', startRemove + 1);
+				var endRemove = semicolonIndex < 0 ? value.Length : semicolonIndex;
 				value = value.Remove(startRemove, endRemove - startRemove);
 			}
 			value = value.TrimEnd();

@@ -57,8 +57,8 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers.BeforeExpansion
                 return string.Empty;
             }
 
-            var langauges = GetPropertyChainFromParams(parameters);
-            var propChain = langauges != null ? langauges.ToList() : null;
+            var chainFromParams = GetPropertyChainFromParams(parameters);
+            var propChain = chainFromParams != null ? chainFromParams.ToList() : null;
 
             propChain = propChain ?? new List<string>();
 
