@@ -147,8 +147,7 @@ namespace Fenleno.ExtensionKit.VAF.AutoNumbering
                     // Custom numbering needs the integer bounds, which only CustomNumberingConfig
                     // carries.
                     var customConfig = (config as CustomNumberingConfig); 
-                    var customNr = new CustomNumbering(val, config.NumberFormat, customConfig.IntegerMin, customConfig.IntegerMax);
-                    return customNr;
+                    return new CustomNumbering(val, config.NumberFormat, customConfig.IntegerMin, customConfig.IntegerMax);
 
                 default:
                     // Reached only if NumberingType holds a value outside the enum.

@@ -44,8 +44,8 @@ namespace Fenleno.ExtensionKit.VAF.DocumentApproval.Models
         {
             var width = 1.0;
             var height = 1.0;
-            if (maxWidth.HasValue) width = (double)maxWidth.Value / image.PointWidth;
-            if (maxHeight.HasValue) height = (double)maxHeight.Value / image.PointHeight;
+            if (maxWidth.HasValue) width = maxWidth.Value / image.PointWidth;
+            if (maxHeight.HasValue) height = maxHeight.Value / image.PointHeight;
             var ratio = Math.Min(width, height); // max allowed ratio
             return new XSize(ratio * image.PointWidth, ratio * image.PointHeight);
         }

@@ -60,7 +60,7 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedReporting.DataConverters.Word
             if (this.Data == null || data?.Rows == null)
                 return;
 
-            var allColumns = data?.Columns?.Cast<DataColumn>().ToList().ToList();
+            var allColumns = data?.Columns?.Cast<DataColumn>().ToList();
 
             for (var i = 0; i < data.Rows.Count; i++)
             {
