@@ -363,7 +363,7 @@ namespace Fenleno.ExtensionKit.VAF.AdvancedTemplates
 
 
             // set correct workflow state
-            if (!props.TryGetProperty(100, out var stateProp))
+            if (!props.TryGetProperty((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefClass, out var stateProp))
                 return props;
 
             var stateId = (stateProp == null ? (int?)null : stateProp.TypedValue.GetLookupID());

@@ -234,7 +234,7 @@ namespace Fenleno.ExtensionKit.VAF.Assignments
 				}
 				// Property 100 is the built-in Class property. The class check above must pass
 				// before it is used.
-				values.Add(-1, PropertyValueCreation.CreateProperty(100, MFDataType.MFDatatypeLookup, base.Config.VaultStructure.AssignmentCompletionClass.ID));
+				values.Add(-1, PropertyValueCreation.CreateProperty((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefClass, MFDataType.MFDatatypeLookup, base.Config.VaultStructure.AssignmentCompletionClass.ID));
 				if (props.CompletionNameProp is null || props.CompletionNameProp.IsEmpty)
 				{
 					throw new ArgumentNullException("Completion Name property", "Completion Name property must be set in config!");

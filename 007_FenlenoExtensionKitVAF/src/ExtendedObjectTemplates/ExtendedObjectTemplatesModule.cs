@@ -336,7 +336,7 @@ public class ExtendedObjectTemplatesModule : BaseModule<Config.ExtendedObjectTem
         var files = MFFileHelper.ObjectFilesToSourceFiles(reference.Vault, reference);
 
         // Single-file mode is requested only for type 0 objects that carry exactly one file.
-        var singleFile = files?.Count == 1 && reference.Type == 0;
+        var singleFile = files?.Count == 1 && reference.Type == (int)MFBuiltInObjectType.MFBuiltInObjectTypeDocument;
 
         var newObjId =
             template.Vault?.ObjectOperations?.CreateNewObjectExQuick(
@@ -433,7 +433,7 @@ public class ExtendedObjectTemplatesModule : BaseModule<Config.ExtendedObjectTem
 
         // If property 100 holds a lookup, its id is passed to set a forced workflow on the new
         // object.
-        if (properties.TryGetProperty(100, out var basedOnWfObjTypeProp) &&
+        if (properties.TryGetProperty((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefClass, out var basedOnWfObjTypeProp) &&
             basedOnWfObjTypeProp?.TypedValue?.GetLookupID() is { } basedOnWfObjTypeLid)
             MFilesHelpers.SetForcedWorkflow(properties, basedOnWfObjTypeLid, instance.Vault);
 

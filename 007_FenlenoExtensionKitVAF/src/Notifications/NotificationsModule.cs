@@ -130,7 +130,7 @@ namespace Fenleno.ExtensionKit.VAF.Notifications
 
             // Property 21 is filtered on timestamp at or after the local-time conversion of the
             // schedule's search start, so every object modified since the last run is returned.
-            search.Conditions.AddPropertyCondition(21, MFConditionType.MFConditionTypeGreaterThanOrEqual, MFDataType.MFDatatypeTimestamp, after.ToLocalTime());
+            search.Conditions.AddPropertyCondition((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefLastModified, MFConditionType.MFConditionTypeGreaterThanOrEqual, MFDataType.MFDatatypeTimestamp, after.ToLocalTime());
 
             List<ObjVerEx> objs = search
                 .FindEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking, false, 0, rule.SearchTimeout) ?? new List<ObjVerEx>();
