@@ -363,15 +363,15 @@ namespace Fenleno.ExtensionKit.VAF.AdvancedTemplates
 
 
             // set correct workflow state
-            if (!props.TryGetProperty((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefClass, out var stateProp))
+            if (!props.TryGetProperty((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefClass, out var classProp))
                 return props;
 
-            var stateId = (stateProp == null ? (int?)null : stateProp.TypedValue.GetLookupID());
+            var classId = (classProp == null ? (int?)null : classProp.TypedValue.GetLookupID());
 
-            if (stateId == null)
+            if (classId == null)
                 return props;
 
-            props.SetForcedWorkflow(stateId.Value, instance.Vault);
+            props.SetForcedWorkflow(classId.Value, instance.Vault);
 
             return props;
         }

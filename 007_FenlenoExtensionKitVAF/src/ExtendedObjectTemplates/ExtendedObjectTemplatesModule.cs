@@ -433,9 +433,9 @@ public class ExtendedObjectTemplatesModule : BaseModule<Config.ExtendedObjectTem
 
         // If property 100 holds a lookup, its id is passed to set a forced workflow on the new
         // object.
-        if (properties.TryGetProperty((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefClass, out var basedOnWfObjTypeProp) &&
-            basedOnWfObjTypeProp?.TypedValue?.GetLookupID() is { } basedOnWfObjTypeLid)
-            MFilesHelpers.SetForcedWorkflow(properties, basedOnWfObjTypeLid, instance.Vault);
+        if (properties.TryGetProperty((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefClass, out var classProp) &&
+            classProp?.TypedValue?.GetLookupID() is { } classId)
+            MFilesHelpers.SetForcedWorkflow(properties, classId, instance.Vault);
 
         return properties;
     }
