@@ -233,16 +233,16 @@ namespace Fenleno.ExtensionKit.VAF.CopyProperties
 
             foreach (var mapping in mappings ?? new List<PropertySetterWithUpdateBehavior>())
             {
-                var o = host;
+                var valueSource = host;
                 // Mappings marked VaultSearch read from the vault search object instead of the
                 // host; if that object is null, the mapping's CreatePropertyValue receives null.
                 if (mapping != null && mapping.ValueFrom == ValueFrom.VaultSearch)
                 {
-                    o = vaultSearch;
+                    valueSource = vaultSearch;
                 }
 
                 // Get the new property value based on the mapping.
-                var newPropVal = mapping?.CreatePropertyValue(o, target);
+                var newPropVal = mapping?.CreatePropertyValue(valueSource, target);
 
                 // Check if we should update this property value on the target object based on configured property behavior.
                 if (ShouldUpdateProperty(mapping, target, newPropVal))
