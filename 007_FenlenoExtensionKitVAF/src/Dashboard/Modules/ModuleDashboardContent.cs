@@ -132,8 +132,8 @@ namespace Fenleno.ExtensionKit.VAF.Dashboard.Modules
                 // directive fails the cast, are left out of the table.
                 if (t.DirectiveType == typeof(ExecuteRuleTaskDirective))
                 {
-                    var erd = t.Directive as ExecuteRuleTaskDirective;
-                    if (erd != null)
+                    var directive = t.Directive as ExecuteRuleTaskDirective;
+                    if (directive != null)
                     {
                         var taskCell = new DashboardCustomContentEx(WebUtility.HtmlEncode(t.TaskId));
                         taskCell.Styles.AddOrUpdate("width", "1%");
@@ -155,18 +155,18 @@ namespace Fenleno.ExtensionKit.VAF.Dashboard.Modules
                         // The tooltip shows the exact timestamp behind the relative text.
                         runningCell.Attributes.Add("title", t.ActivationTime.ToString("yyyy-MM-dd HH:mm:ss"));
 
-                        var srcId = new DashboardCustomContentEx(WebUtility.HtmlEncode(erd.SourceObjIDString));
-                        srcId.Styles.AddOrUpdate("width", "1%");
-                        srcId.Styles.AddOrUpdate("white-space", "nowrap");
+                        var sourceObjCell = new DashboardCustomContentEx(WebUtility.HtmlEncode(directive.SourceObjIDString));
+                        sourceObjCell.Styles.AddOrUpdate("width", "1%");
+                        sourceObjCell.Styles.AddOrUpdate("white-space", "nowrap");
 
                         // A null rule list gives an empty cell.
-                        var rules = new DashboardCustomContentEx(WebUtility.HtmlEncode(string.Join(", ", erd.Rules?.Select(x => x.Item1) ?? new string[] { })));
-                        rules.Styles.AddOrUpdate("width", "1%");
-                        rules.Styles.AddOrUpdate("white-space", "nowrap");
+                        var rulesCell = new DashboardCustomContentEx(WebUtility.HtmlEncode(string.Join(", ", directive.Rules?.Select(x => x.Item1) ?? new string[] { })));
+                        rulesCell.Styles.AddOrUpdate("width", "1%");
+                        rulesCell.Styles.AddOrUpdate("white-space", "nowrap");
 
                         var row = table.AddRow();
                         row.Styles.AddOrUpdate("color", GetRowColor(t.State));
-                        row.AddCells(taskCell, stateCell, runningCell, srcId, rules);
+                        row.AddCells(taskCell, stateCell, runningCell, sourceObjCell, rulesCell);
                     }
                 }
             }
@@ -303,9 +303,9 @@ namespace Fenleno.ExtensionKit.VAF.Dashboard.Modules
         /// Failed rows are coloured as errors and canceled rows as warnings; every other state uses
         /// the primary colour.
         /// </summary>
-        private static string GetRowColor(MFTaskState moduleEventLevel)
+        private static string GetRowColor(MFTaskState taskState)
         {
-            switch (moduleEventLevel)
+            switch (taskState)
             {
                 case MFTaskState.MFTaskStateFailed:
                     return ErrColor;
