@@ -47,10 +47,10 @@ namespace Fenleno.ExtensionKit.VAF.Utils
                 {
                     try
                     {
-                        if (taskQueueID.ToString().StartsWith("Fenleno.ExtensionKit"))
+                        if (taskQueueID.StartsWith("Fenleno.ExtensionKit"))
                         {
-                            _vault.ApplicationTaskOperations.ClearAndDestroyTaskQueue(taskQueueID.ToString());
-                            Log.Info("Tasks in queue {QueueID} were destroyed.", taskQueueID.ToString());
+                            _vault.ApplicationTaskOperations.ClearAndDestroyTaskQueue(taskQueueID);
+                            Log.Info("Tasks in queue {QueueID} were destroyed.", taskQueueID);
                         }
                     }
                     catch (Exception ex)
