@@ -134,9 +134,7 @@ namespace Fenleno.ExtensionKit.VAF.Validation
             if (validationErrors is null)
                 validationErrors = new List<string>();
 
-            var errors = validationErrors;
-
-            ThrowIfErrorsExist(errors);
+            ThrowIfErrorsExist(validationErrors);
         }
 
         public override void OnConfigUpdate(Vault vault, Config.Validation.Configuration oldConfig, Config.Validation.Configuration newConfig)

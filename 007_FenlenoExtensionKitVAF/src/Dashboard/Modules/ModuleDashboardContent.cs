@@ -139,11 +139,10 @@ namespace Fenleno.ExtensionKit.VAF.Dashboard.Modules
                         taskCell.Styles.AddOrUpdate("width", "1%");
                         taskCell.Styles.AddOrUpdate("white-space", "nowrap");
 
-                        var stateText = t.State;
                         // The enum name carries an "MFTaskState" prefix that is cut off for
                         // display, e.g. MFTaskStateWaiting becomes "Waiting". This relies on every
                         // state name starting with that prefix.
-                        var stateCell = new DashboardCustomContentEx(WebUtility.HtmlEncode(stateText.ToString().Substring(@"MFTaskState".Length)));
+                        var stateCell = new DashboardCustomContentEx(WebUtility.HtmlEncode(t.State.ToString().Substring(@"MFTaskState".Length)));
                         stateCell.Styles.AddOrUpdate("width", "1%");
                         stateCell.Styles.AddOrUpdate("white-space", "nowrap");
 

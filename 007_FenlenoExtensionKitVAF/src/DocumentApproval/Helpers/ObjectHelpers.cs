@@ -38,8 +38,7 @@ namespace Fenleno.ExtensionKit.VAF.DocumentApproval.Helpers
         private static bool VersionContainsFile(Vault vault, ObjVerEx ver)
         {
             var files = vault.ObjectFileOperations.GetFiles(ver.ObjVer);
-            IEnumerable<ObjectFile> enumerable = files == null ? null : files.Cast<ObjectFile>();
-            var verFiles = enumerable;
+            IEnumerable<ObjectFile> verFiles = files == null ? null : files.Cast<ObjectFile>();
 
             if (verFiles == null || !verFiles.Any()) return false;
             return true;
@@ -53,8 +52,7 @@ namespace Fenleno.ExtensionKit.VAF.DocumentApproval.Helpers
             if (!pdfFiles.Any()) return false;
 
             var files = vault.ObjectFileOperations.GetFiles(ver.ObjVer);
-            IEnumerable<ObjectFile> enumerable = files == null ? null : files.Cast<ObjectFile>();
-            var verFiles = enumerable;
+            IEnumerable<ObjectFile> verFiles = files == null ? null : files.Cast<ObjectFile>();
 
             if (verFiles == null || !verFiles.Any()) return false;
 

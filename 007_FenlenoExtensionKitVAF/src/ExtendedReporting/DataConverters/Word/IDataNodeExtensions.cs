@@ -142,15 +142,13 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedReporting.DataConverters.Word
         /// </summary>
         public static Paragraph GetParagraphNode(this Document document, string placeholderParagraph)
         {
-            var contents = placeholderParagraph;
-
-            if (document is null || string.IsNullOrWhiteSpace(contents))
+            if (document is null || string.IsNullOrWhiteSpace(placeholderParagraph))
             {
                 return null;
             }
 
             var sectionList = document.Sections?.Cast<Node>()
-                .Where(s => s?.Range?.Text is not null && s.Range.Text.Contains(contents))
+                .Where(s => s?.Range?.Text is not null && s.Range.Text.Contains(placeholderParagraph))
                 .Where(s => s is Section).Cast<Section>().ToList();
             if (sectionList is null || !sectionList.Any())
             {
@@ -159,7 +157,7 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedReporting.DataConverters.Word
 
             foreach (var section in sectionList)
             {
-                var paragraph = GetParagraphFromSection(section, contents);
+                var paragraph = GetParagraphFromSection(section, placeholderParagraph);
                 if (paragraph is not null)
                 {
                     return paragraph;
