@@ -39,8 +39,8 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
 
         public override string ParseExpression(AutoPropertyRule rule, string expression, Vault vault = null)
         {
-            if ((expression?.Trim()) is string expresion)
-                if (ContainsExpression(expresion))
+            if ((expression?.Trim()) is string expr)
+                if (ContainsExpression(expr))
                 {
                     var firstDateMatch = System.Text.RegularExpressions.Regex.Match(expression, FirstDateRegex);
                     var secondDateMatch = System.Text.RegularExpressions.Regex.Match(expression, SecondDateRegex);
