@@ -32,14 +32,14 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers
 
         public override string ParseExpression(string input, ObjVerEx obj)
         {
-            string expansionParser = input?.Trim();
+            string expression = input?.Trim();
 
-            if (expansionParser == null || !ContainsExpression(expansionParser))
+            if (expression == null || !ContainsExpression(expression))
             {
                 throw new ArgumentException($"String {input} is not a valid FilterLookupsParser experssion.");
             }
 
-            Match match = new Regex(Regex).Match(expansionParser);
+            Match match = new Regex(Regex).Match(expression);
             var groups = match?.Groups;
             // A successful match always yields three groups, and a failed match leaves only the
             // whole-match group. This count check therefore also rejects non-matches.

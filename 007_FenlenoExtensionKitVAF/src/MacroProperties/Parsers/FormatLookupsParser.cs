@@ -20,14 +20,14 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers
 
         public override string ParseExpression(string expression, ObjVerEx obj)
         {
-            string expansionParser = expression?.Trim();
+            string trimmedExpression = expression?.Trim();
 
-            if (expansionParser == null || !ContainsExpression(expansionParser))
+            if (trimmedExpression == null || !ContainsExpression(trimmedExpression))
             {
                 throw new ArgumentException($"String {expression} is not a valid FormatLookups experssion.");
             }
 
-            Match match = new Regex(Regex).Match(expansionParser);
+            Match match = new Regex(Regex).Match(trimmedExpression);
             var groups = match?.Groups;
             // Exactly two groups means a real match: the whole expression plus the bracketed
             // parameters.

@@ -84,13 +84,13 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers.BeforeExpansion
 
         public Lookup Function(Operators op, IEnumerable<Lookup> parameters)
         {
-            var params2 = parameters != null
+            var parameterList = parameters != null
                 ? parameters.ToList()
                 : null;
 
-            params2 = params2 ?? new List<Lookup>();
+            parameterList = parameterList ?? new List<Lookup>();
 
-            var hasParams = params2.Any();
+            var hasParams = parameterList.Any();
 
             if (!hasParams)
             {
@@ -101,11 +101,11 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers.BeforeExpansion
             {
                 case Operators.First:
                 {
-                    return params2.First();
+                    return parameterList.First();
                 }
                 case Operators.Last:
                 {
-                    return params2.Last();
+                    return parameterList.Last();
                 }
             }
 
