@@ -50,8 +50,8 @@ namespace Fenleno.ExtensionKit.VAF.CopyProperties
             // The log properties are pushed before the null check, so the rule name and
             // criticality stay on every log entry written during this call; a null rule logs them
             // as null.
-            using var _ruleMethodCtxt = LogContext.PushProperty("Rule", rule?.Name);
-            using var _ruleMethodBusinessCriticalCtxt = LogContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
+            using var ruleNameContext = LogContext.PushProperty("Rule", rule?.Name);
+            using var businessCriticalContext = LogContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
 
             if (triggerObj is null || rule is null || !rule.Enabled)
             {
@@ -189,8 +189,8 @@ namespace Fenleno.ExtensionKit.VAF.CopyProperties
         /// <param name="source">The object.</param>
         public void ExecuteRule(CopyPropertiesRule rule, ObjVerEx source, ObjVerEx vaultSearch, IEnumerable<ObjVerEx> targets, int userID, bool workflowChangesAllowed)
         {
-            using var _ruleMethodCtxt = LogContext.PushProperty("Rule", rule?.Name);
-            using var _ruleMethodBusinessCriticalCtxt = LogContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
+            using var ruleNameContext = LogContext.PushProperty("Rule", rule?.Name);
+            using var businessCriticalContext = LogContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
 
             if (rule is null)
             {

@@ -95,13 +95,13 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Common
 				res = new List<Lookup>();
 				foreach (var objName in objNames)
 				{
-					var result2 = vault.TryGetObjOrValueListItem(valueList, resultObjClassID, objName);
-					if (result2.HasValue == false)
+					var itemId = vault.TryGetObjOrValueListItem(valueList, resultObjClassID, objName);
+					if (itemId.HasValue == false)
 						continue;
 
 					res.Add(new Lookup()
 					{
-						Item = result2.Value,
+						Item = itemId.Value,
 						ObjectType = valueList.ID
 					});
 				}
@@ -118,13 +118,13 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Common
 				res = new List<Lookup>();
 				foreach (var objId in objIds)
 				{
-					var result2 = vault.TryGetObjOrValueListItem(valueList, objId);
-					if (result2.HasValue == false)
+					var itemId = vault.TryGetObjOrValueListItem(valueList, objId);
+					if (itemId.HasValue == false)
 						continue;
 
 					res.Add(new Lookup()
 					{
-						Item = result2.Value,
+						Item = itemId.Value,
 						ObjectType = valueList.ID
 					});
 				}
