@@ -36,7 +36,7 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync
     }
 
     /// <summary>
-    /// Helpers the module calls (VaultToVaultSyncModule.cs, .2.cs).
+    /// Helpers the module calls (VaultToVaultSyncModule.cs, VaultToVaultSyncModule.TriggerBasedBase.cs).
     /// </summary>
     public static class Helpers
     {

@@ -1,6 +1,6 @@
 // The action members of the file-based module that its modules call or override
 // (054 ExcelWriterModule.RunActions/CheckIn, 046 XmlProcessingModule.RunActions/CheckIn), in the manner of
-// TriggerBasedModule.7 (SetModifiedBy) and 017 SqlIntegrationModule (AddStaticProperties).
+// TriggerBasedModule.ObjectModification (SetModifiedBy) and 017 SqlIntegrationModule (AddStaticProperties).
 using System.Collections.Generic;
 using System.Linq;
 using MFiles.VAF.Common;

@@ -1,8 +1,8 @@
 // The ITriggerBasedModule members that the other pieces of this
-// partial class do not hold, built on the members they do have (ExecuteRuleOnDemand(R...) of .3,
+// partial class do not hold, built on the members they do have (ExecuteRuleOnDemand(R...) of TriggerBasedModule.RuleExecution.cs,
 // ExecuteAndCommitLogic of TriggerBasedModule.cs, GetRule). Callers: VaultApplication_2.cs (run-once
 // and on-demand tasks), VaultApplication.3.cs (the "ExecuteAndCommit" vault extension method that
-// RunExecuteAndCommitExtMethod of .4 calls), 015 OrchestratorModuleBase.cs.
+// RunExecuteAndCommitExtMethod of TriggerBasedModule.TransactionCommit.cs calls), 015 OrchestratorModuleBase.cs.
 using System;
 using MFiles.VAF.Common;
 using MFilesAPI;
