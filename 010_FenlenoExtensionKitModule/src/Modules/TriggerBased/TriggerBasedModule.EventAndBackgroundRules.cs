@@ -112,7 +112,7 @@ public abstract partial class TriggerBasedModule<C, G, R, A>
 
         var backgroundRules = matchedRules.Where(r => r.Item1?.ExecutionMode == ExecutionMode.BackgroundTransaction).ToList();
 
-        a.Trace("There are {RuleCnt} transactional background rules to execute on source {Obj}: {Rules}.",
+        Log.Trace("There are {RuleCnt} transactional background rules to execute on source {Obj}: {Rules}.",
             backgroundRules.Count,
             source?.TryGetObjIDString(),
             backgroundRules.Select(r => r.Item1?.Name)
@@ -128,7 +128,7 @@ public abstract partial class TriggerBasedModule<C, G, R, A>
                 new ExecuteRuleTaskDirective(source?.ObjVer?.ObjID, Key, backgroundRules.Select(r => (r.Item1?.Name, r.Item2)))
             );
 
-            a.Trace("Queued {TaskType} task {TaskID} for background rules execution on object {Obj} in queue {TaskQueueId}.",
+            Log.Trace("Queued {TaskType} task {TaskID} for background rules execution on object {Obj} in queue {TaskQueueId}.",
                 ExecuteRuleTransactionTaskType,
                 taskId,
                 source.TryGetObjIDString(),
@@ -140,7 +140,7 @@ public abstract partial class TriggerBasedModule<C, G, R, A>
         // are ignored here.
         var nonTransactionalBackgroundRules = matchedRules.Where(r => r.Item1?.ExecutionMode == ExecutionMode.Background).ToList();
 
-        a.Trace("There are {RuleCnt} non-transactional background rules to execute on source {Obj}: {Rules}.",
+        Log.Trace("There are {RuleCnt} non-transactional background rules to execute on source {Obj}: {Rules}.",
             nonTransactionalBackgroundRules.Count,
             source?.TryGetObjIDString(),
             nonTransactionalBackgroundRules.Select(r => r.Item1?.Name)
@@ -154,7 +154,7 @@ public abstract partial class TriggerBasedModule<C, G, R, A>
                 new ExecuteRuleTaskDirective(source?.ObjVer?.ObjID, Key, nonTransactionalBackgroundRules.Select(r => (r.Item1?.Name, r.Item2)))
             );
 
-            a.Trace("Queued {TaskType} task {TaskID} for non-transactional background rules execution on object {Obj} in queue {TaskQueueId}.",
+            Log.Trace("Queued {TaskType} task {TaskID} for non-transactional background rules execution on object {Obj} in queue {TaskQueueId}.",
                 ExecuteRuleNoTransactionTaskType,
                 taskId2,
                 source.TryGetObjIDString(),

@@ -23,7 +23,6 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
         where A : AdvancedModuleSettings, new()
     {
         private static readonly Logger _logger = LogManager.GetCurrentClassLogger();
-        private static Logger a => _logger; // the other pieces log through 'a' (and .3 through 'Log')
         private static Logger Log => _logger;
 
         protected IEnumerable<(ObjVerEx newObject,

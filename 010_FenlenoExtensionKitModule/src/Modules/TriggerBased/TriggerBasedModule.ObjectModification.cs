@@ -38,12 +38,12 @@ public abstract partial class TriggerBasedModule<C, G, R, A> : BaseModule<C, A>,
             // Checkout happens before any change so that every property and file edit lands on the
             // same checked-out version.
             obj.BeginRequireCheckedOut(-1);
-            a.Trace("Checked out object {Obj}, version {ObjVer}.", obj.TryGetObjIDString(), obj.TryGetObjVerString());
+            Log.Trace("Checked out object {Obj}, version {ObjVer}.", obj.TryGetObjIDString(), obj.TryGetObjVerString());
         }
 
         var updatedProperties = update.UpdatedProperties;
 
-        a.Trace("The following properties will be updated on object {Obj}, version {ObjVer}: {ModifiedProperties}.", obj.TryGetObjIDString(), obj.TryGetObjVerString(), updatedProperties.Select(p => $"{p?.PropertyDef}={p?.TypedValue?.DisplayValue}"));
+        Log.Trace("The following properties will be updated on object {Obj}, version {ObjVer}: {ModifiedProperties}.", obj.TryGetObjIDString(), obj.TryGetObjVerString(), updatedProperties.Select(p => $"{p?.PropertyDef}={p?.TypedValue?.DisplayValue}"));
 
         foreach (var p in updatedProperties)
         {
@@ -52,7 +52,7 @@ public abstract partial class TriggerBasedModule<C, G, R, A> : BaseModule<C, A>,
 
         var removedProperties = update.RemovedProperties;
 
-        a.Trace("The following properties will be removed from object {Obj}, version {ObjVer}: {DeletedProperties}.", obj.TryGetObjIDString(), obj.TryGetObjVerString(), removedProperties.Select(p => p?.PropertyDef));
+        Log.Trace("The following properties will be removed from object {Obj}, version {ObjVer}: {DeletedProperties}.", obj.TryGetObjIDString(), obj.TryGetObjVerString(), removedProperties.Select(p => p?.PropertyDef));
 
         foreach (var p in removedProperties)
         {
@@ -63,7 +63,7 @@ public abstract partial class TriggerBasedModule<C, G, R, A> : BaseModule<C, A>,
 
         var filesForUpdate = update.FilesForUpdate;
 
-        a.Trace("The following files will be updated on object {Obj}, version {ObjVer}: {ModifiedFiles}.", obj.TryGetObjIDString(), obj.TryGetObjVerString(), filesForUpdate.Select(f => f.CurrentFile.Title));
+        Log.Trace("The following files will be updated on object {Obj}, version {ObjVer}: {ModifiedFiles}.", obj.TryGetObjIDString(), obj.TryGetObjVerString(), filesForUpdate.Select(f => f.CurrentFile.Title));
 
         foreach (var f in filesForUpdate)
         {
@@ -72,7 +72,7 @@ public abstract partial class TriggerBasedModule<C, G, R, A> : BaseModule<C, A>,
 
         var filesToAdd = update.FilesToAdd;
 
-        a.Trace("The following files will be added to object {Obj}, version {ObjVer}: {NewFiles}.", obj.TryGetObjIDString(), obj.TryGetObjVerString(), filesToAdd.Select(f => f.Title));
+        Log.Trace("The following files will be added to object {Obj}, version {ObjVer}: {NewFiles}.", obj.TryGetObjIDString(), obj.TryGetObjVerString(), filesToAdd.Select(f => f.Title));
 
         foreach (var f in filesToAdd)
         {
@@ -93,7 +93,7 @@ public abstract partial class TriggerBasedModule<C, G, R, A> : BaseModule<C, A>,
         // leaves the permissions as they are.
         if (updatedAcl?.Acl != null)
         {
-            a.Trace("The following ACL will be set on object {Obj}, version {ObjVer}.", obj.TryGetObjIDString(), obj.TryGetObjVerString());
+            Log.Trace("The following ACL will be set on object {Obj}, version {ObjVer}.", obj.TryGetObjIDString(), obj.TryGetObjVerString());
             obj.Vault.ObjectOperations.ChangePermissionsToACL(obj.ObjVer, updatedAcl.Acl, updatedAcl.AllVersions);
         }
 
@@ -113,7 +113,7 @@ public abstract partial class TriggerBasedModule<C, G, R, A> : BaseModule<C, A>,
         // The check-in trace is written only when this method did the checkout itself; otherwise
         // the object stays checked out for the caller.
         if (checkout)
-            a.Trace("Checked in object {Obj}, version {ObjVer}.", obj.TryGetObjIDString(), obj.TryGetObjVerString());
+            Log.Trace("Checked in object {Obj}, version {ObjVer}.", obj.TryGetObjIDString(), obj.TryGetObjVerString());
     }
 
     /// <summary>
@@ -256,7 +256,7 @@ public abstract partial class TriggerBasedModule<C, G, R, A> : BaseModule<C, A>,
 
         // A log entry is written only for a cancellation, not for every check.
         if (res)
-            a.Info("Execution canceled by user.");
+            Log.Info("Execution canceled by user.");
 
         return res;
     }

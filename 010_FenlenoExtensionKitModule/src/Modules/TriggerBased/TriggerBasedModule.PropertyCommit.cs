@@ -101,7 +101,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 				if (workflowChanges != null && eventType == MFEventHandlerType.MFEventHandlerAfterCreateNewObjectFinalize)
 				{
 					var taskID = TaskManager?.AddTask(obj.Vault, QueueId, ChangeStateRuleName, new ChangeStateInRuleTaskDirective(obj.ObjVer?.ObjID, workflowChanges, obj.Vault, Key, rule.Name));
-					a.Trace(@"Queued {TaskType} task {TaskID} for background state change on object {Obj} in queue {TaskQueueId}.", ChangeStateRuleName, taskID, obj.TryGetObjIDString(), QueueId);
+					Log.Trace(@"Queued {TaskType} task {TaskID} for background state change on object {Obj} in queue {TaskQueueId}.", ChangeStateRuleName, taskID, obj.TryGetObjIDString(), QueueId);
 				}
 				
 				var workflowRemovals = workflowPropertyRemovals.FirstOrDefault(p => MFilesHelpers.IsStateProperty(p)) ??
@@ -112,7 +112,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 					return;
 
 				var taskID1 = TaskManager?.AddTask(obj.Vault, QueueId, RemoveStateRuleName, new RemoveStateInRuleTaskDirective(obj.ObjVer?.ObjID, Key, rule.Name));
-				a.Trace(@"Queued {TaskType} task {TaskID} for background state removal on object {Obj} in queue {TaskQueueId}.", RemoveStateRuleName, taskID1, obj.TryGetObjIDString(), QueueId);
+				Log.Trace(@"Queued {TaskType} task {TaskID} for background state removal on object {Obj} in queue {TaskQueueId}.", RemoveStateRuleName, taskID1, obj.TryGetObjIDString(), QueueId);
 			}
 		}
 
@@ -156,7 +156,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 					}
 					catch (Exception ex)
 					{
-						a.Warn(ex, @"Error undoing checkout of object {Obj}, version {ObjVer}.", obj.TryGetObjIDString(), obj.TryGetObjVerString());
+						Log.Warn(ex, @"Error undoing checkout of object {Obj}, version {ObjVer}.", obj.TryGetObjIDString(), obj.TryGetObjVerString());
 					}
 				}
 

@@ -43,7 +43,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             using var scopeProperty = NLog.ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
             using var scopeProperty2 = NLog.ScopeContext.PushProperty("ModuleName", Name);
 
-            a.Trace("Checking if object {Obj}, version {ObjVer}, matches rule source conditions", source.TryGetObjIDString(), source.TryGetObjVerString());
+            Log.Trace("Checking if object {Obj}, version {ObjVer}, matches rule source conditions", source.TryGetObjIDString(), source.TryGetObjVerString());
             try
             {
                 // The finalize stage checks no conditions; it only consults what the earlier
@@ -69,7 +69,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             {
                 // Any failure while matching is logged and treated as no match, so one faulty rule
                 // does not stop event handling.
-                a.Trace(exc, "Error checking source for rule.");
+                Log.Trace(exc, "Error checking source for rule.");
                 return Common.Config.Common.TriggerMatchType.None;
             }
 
@@ -83,7 +83,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                 var matchInfo = NamedValueStorageOperations.GetValueFromNVS(source.Vault, transactionID, "Fenleno.ExtensionKit.VAF.VaultApplication.EventHandlerTransactions", MFNamedValueType.MFTransactionScopeValue);
                 if (matchInfo == null)
                 {
-                    a.Trace("Object {Obj}, version {ObjVer} does not match rule source conditions", source.TryGetObjIDString(), source.TryGetObjVerString());
+                    Log.Trace("Object {Obj}, version {ObjVer} does not match rule source conditions", source.TryGetObjIDString(), source.TryGetObjVerString());
                     return Common.Config.Common.TriggerMatchType.None;
                 }
                 else
@@ -93,7 +93,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                     var matchInfoDict = JsonConvert.DeserializeObject<Dictionary<string, string>>(matchInfo);
                     matchInfoDict.TryGetValue("RuleName", out var ruleName);
                     matchInfoDict.TryGetValue("MatchType", out var matchType);
-                    a.Trace("Object {Obj}, version {ObjVer} matches rule source conditions", source.TryGetObjIDString(), source.TryGetObjVerString());
+                    Log.Trace("Object {Obj}, version {ObjVer} matches rule source conditions", source.TryGetObjIDString(), source.TryGetObjVerString());
                     // A stored match counts only when its rule name equals this rule's name; the
                     // trace above is written before that comparison, so it can report a match that
                     // this line then rejects.
@@ -102,7 +102,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             }
             catch (Exception exc)
             {
-                a.Trace(exc, "Error checking source for rule.");
+                Log.Trace(exc, "Error checking source for rule.");
                 return Common.Config.Common.TriggerMatchType.None;
             }
 
@@ -114,7 +114,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             using var scopeProperty = NLog.ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
             using var scopeProperty2 = NLog.ScopeContext.PushProperty("ModuleName", Name);
 
-            a.Trace("Checking rule vault search conditions are matched for object {Obj}, version {ObjVer}", source.TryGetObjIDString(), source.TryGetObjVerString());
+            Log.Trace("Checking rule vault search conditions are matched for object {Obj}, version {ObjVer}", source.TryGetObjIDString(), source.TryGetObjVerString());
             vaultSearchResult = null;
             bool result = false;
             if (rule != null && rule.Enabled && source != null)
@@ -128,10 +128,10 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                 }
                 catch (Exception exc)
                 {
-                    a.Trace(exc, "Error checking vault search for rule.");
+                    Log.Trace(exc, "Error checking vault search for rule.");
                 }
             }
-            a.Trace(result ? $"Rule vault search conditions are matched for object {{Obj}}, version {{ObjVer}}" : $"Rule vault search conditions are not matched for object {{Obj}}, version {{ObjVer}}", source.TryGetObjIDString(), source.TryGetObjVerString());
+            Log.Trace(result ? $"Rule vault search conditions are matched for object {{Obj}}, version {{ObjVer}}" : $"Rule vault search conditions are not matched for object {{Obj}}, version {{ObjVer}}", source.TryGetObjIDString(), source.TryGetObjVerString());
             return result;
         }
 
@@ -152,12 +152,12 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                 // ToList forces the lazy iterator here, so exceptions from storage reads or
                 // searches are raised inside this try.
                 var objs = GetMatchingObjects(rule, vault, transactionID, eventType)?.ToList();
-                a.Trace("Got {Cnt} matching objects.", objs != null ? objs.Count : 0);
+                Log.Trace("Got {Cnt} matching objects.", objs != null ? objs.Count : 0);
                 return objs;
             }
             catch (Exception exc)
             {
-                a.Trace(exc, "Error getting all objects matching trigger object conditions for rule.");
+                Log.Trace(exc, "Error getting all objects matching trigger object conditions for rule.");
                 return null;
             }
         }
@@ -176,7 +176,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                     transactionStorageDict.TryGetValue("MatchType", out var matchType);
                     if (ruleName == rule.Name)
                     {
-                        a.Trace("Object ID {Id} has been set on the NVS from the SourceMatches step", transactionStorageDict["TriggerObjectID"]);
+                        Log.Trace("Object ID {Id} has been set on the NVS from the SourceMatches step", transactionStorageDict["TriggerObjectID"]);
                         // "5:123" splits into "5" and 123; a value without a colon makes the index
                         // or the Int32 conversion throw, which the caller catches and turns into a
                         // null result.
@@ -198,7 +198,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                         }
                         else
                         {
-                            a.Trace("Trigger was null");
+                            Log.Trace("Trigger was null");
                             // Failures in this branch yield a single (null, null) pair instead of
                             // an empty sequence, so callers must skip null source objects.
                             yield return (null, null);
@@ -206,13 +206,13 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                     }
                     else
                     {
-                        a.Trace("RuleName did not match the NVS storage value");
+                        Log.Trace("RuleName did not match the NVS storage value");
                         yield return (null, null);
                     }
                 }
                 else
                 {
-                    a.Trace("Transaction storage was null");
+                    Log.Trace("Transaction storage was null");
                     yield return (null, null);
                 }
             }
@@ -276,7 +276,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                     var newValue = newProp.Value;
                     if (currValue == null && newValue == null)
                     {
-                        a.Trace("Property {Prop} value hasn't changed on object {Obj}, version {ObjVer}.", newProp.PropertyDef, obj.TryGetObjIDString(), obj.TryGetObjVerString());
+                        Log.Trace("Property {Prop} value hasn't changed on object {Obj}, version {ObjVer}.", newProp.PropertyDef, obj.TryGetObjIDString(), obj.TryGetObjVerString());
                         continue;
                     }
                     // Derived classes can narrow or widen which differences count, for example by
@@ -284,7 +284,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                     var changeOnUpdateOnly = ShouldPropertyBeChanged(newProp, currValue, newValue, eventType);
                     if (!changeOnUpdateOnly)
                     {
-                        a.Trace("Property {Prop} value hasn't changed on object {Obj}, version {ObjVer}.", newProp.PropertyDef, obj.TryGetObjIDString(), obj.TryGetObjVerString());
+                        Log.Trace("Property {Prop} value hasn't changed on object {Obj}, version {ObjVer}.", newProp.PropertyDef, obj.TryGetObjIDString(), obj.TryGetObjVerString());
                         continue;
                     }
 

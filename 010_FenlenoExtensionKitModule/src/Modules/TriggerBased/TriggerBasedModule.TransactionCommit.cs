@@ -44,20 +44,20 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 		{
 			try
 			{
-				using var voperation = new Operation(a, $"Execution of rule for object {source?.TryGetObjIDString()}, version {source?.TryGetObjVerString()}", LogLevel.Debug, LogLevel.Trace);
+				using var voperation = new Operation(Log, $"Execution of rule for object {source?.TryGetObjIDString()}, version {source?.TryGetObjVerString()}", LogLevel.Debug, LogLevel.Trace);
 
 				// An error reported by the extension method is turned into an exception so the
 				// shared catch below logs it and returns an Error result instead of passing it on.
 				var operationResult = RunExecuteAndCommitExtMethod(rule, permanentVault, executionContext, out string? error, source, searchResult);
 				if (error is not null) throw new TriggerBasedModuleException(error);
 
-				a.Info("Rule execution for object {Obj}, version {ObjVer} {OperationResult}.", source?.TryGetObjIDString(), source?.TryGetObjVerString(), operationResult.OperationResult);
+				Log.Info("Rule execution for object {Obj}, version {ObjVer} {OperationResult}.", source?.TryGetObjIDString(), source?.TryGetObjVerString(), operationResult.OperationResult);
 				voperation?.Complete();
 				return operationResult;
 			}
 			catch (Exception ex)
 			{
-				a.Warn(ex, "Error executing rule on source {Obj}, version {ObjVer}.", source?.TryGetObjIDString(), source?.TryGetObjVerString());
+				Log.Warn(ex, "Error executing rule on source {Obj}, version {ObjVer}.", source?.TryGetObjIDString(), source?.TryGetObjVerString());
 				return new OperationResultObject(OperationResult.Failed, ex.Message);
 			}
 		}
@@ -81,16 +81,16 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 		{
 			try
 			{
-				using var voperation = new Operation(a, $"Rule execution", LogLevel.Debug, LogLevel.Trace);
+				using var voperation = new Operation(Log, $"Rule execution", LogLevel.Debug, LogLevel.Trace);
 
 				var operationResult = RunExecuteAndCommitExtMethod(rule, permanentVault, ExecutionContext.MFiles, out string? error);
 				if (operationResult?.OperationResult == OperationResult.Failed)
 				{
-					a.Warn("Rule execution {RuleExecutionResult}. {RuleExecutionError}", operationResult, error);
+					Log.Warn("Rule execution {RuleExecutionResult}. {RuleExecutionError}", operationResult, error);
 				}
 				else
 				{
-					a.Info("Rule execution {RuleExecutionResult}.", operationResult);
+					Log.Info("Rule execution {RuleExecutionResult}.", operationResult);
 				}
 
 				// The operation is marked complete only on Succeeded, so Failed and NotRun outcomes are left
@@ -102,7 +102,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 			}
 			catch (Exception ex)
 			{
-				a.Warn(ex, $"Error executing rule.");
+				Log.Warn(ex, $"Error executing rule.");
 				return new OperationResultObject(OperationResult.Failed, ex.Message);
 			}
 		}
@@ -180,7 +180,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 						if (modifications.Rule?.ErrorHandlingBehaviour == default(ErrorHandlingBehaviour))
 							throw new TriggerBasedModuleException($"Error committing rule '{modifications.Rule.Name}' changes in vault.", ex);
 
-						a.Warn(ex, "Error committing rule changes in vault on source {Obj}.", modifications?.Source?.TryGetObjIDString());
+						Log.Warn(ex, "Error committing rule changes in vault on source {Obj}.", modifications?.Source?.TryGetObjIDString());
 						continue;
 					}
 				}
@@ -226,7 +226,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 				CommitObjectPropertyChanges(rule, objVerEx, objectForUpdate,
 					currentUserID, eventType, executionContext == ExecutionContext.FromEvent);
 
-				a.Info("Rule updated object {Obj}, version {ObjVer}.", objVerEx.TryGetObjIDString(), objVerEx.TryGetObjVerString());
+				Log.Info("Rule updated object {Obj}, version {ObjVer}.", objVerEx.TryGetObjIDString(), objVerEx.TryGetObjVerString());
 
 				// Only objects actually committed are listed, so the result reflects real changes
 				// rather than the requested ones.

@@ -269,7 +269,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 
             // Logs each matched rule with its execution mode, so the log shows which rules ran in
             // the handler and which went to the background.
-            a.Trace("There are {RuleCnt} rules to execute on source {Obj}: {Rules}.", rules.Count, source?.TryGetObjIDString(), rules.Select(r => $"{r.Rule?.Name} (runs in {r.Rule?.ExecutionMode} mode)"));
+            Log.Trace("There are {RuleCnt} rules to execute on source {Obj}: {Rules}.", rules.Count, source?.TryGetObjIDString(), rules.Select(r => $"{r.Rule?.Name} (runs in {r.Rule?.ExecutionMode} mode)"));
 
             // Returning here also skips queuing background rules, which is fine because every rule
             // in the background split comes from this same matched list.
@@ -279,7 +279,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             // Rules executed directly in the event handler
             var eventHandlerRules = rules.Where(t => t.Rule?.ExecutionMode == ExecutionMode.EventHandler).ToList();
 
-            a.Trace("There are {RuleCnt} event handler rules to execute on source {Obj}: {Rules}.", eventHandlerRules.Count, source?.TryGetObjIDString(), eventHandlerRules);
+            Log.Trace("There are {RuleCnt} event handler rules to execute on source {Obj}: {Rules}.", eventHandlerRules.Count, source?.TryGetObjIDString(), eventHandlerRules);
 
             // Rules in EventHandler mode run synchronously inside the event handler, before any
             // background rules are queued for the same event.
