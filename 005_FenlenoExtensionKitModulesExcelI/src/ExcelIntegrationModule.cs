@@ -134,9 +134,9 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
             updates = new Dictionary<ObjVerEx, List<PropertyValue>>();
             objectsForCreation = new List<ObjectForCreation>();
 
-            bool cokoliv = rule == null
+            bool missingRuleOrSource = rule == null
                 || source == null;
-            if (cokoliv == true)
+            if (missingRuleOrSource == true)
             {
                 _logger.Trace("No rule or source object matches the specified configuration");
                 return;

@@ -254,15 +254,15 @@ namespace Fenleno.ExtensionKit.Module
         /// </summary>
         public ObjVer RunActionMeasurePerformance(R rule, StateActionConfig action, ObjID objID, Vault vault)
         {
-            ObjVer retVali = null;
+            ObjVer result = null;
             // The timing is completed only when the action returns; if it throws, the operation is
             // disposed without completing.
             using (Operation loggingOperation = Operation.At(LogEventLevel.Debug)?.Begin("Elapsed time of execution: "))
             {
-                retVali = RunAction(rule, action, objID, vault);
+                result = RunAction(rule, action, objID, vault);
                 if (loggingOperation != null) loggingOperation.Complete();
             }
-            return retVali;
+            return result;
         }
     }
 }

@@ -51,7 +51,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.DuplicateDetection
 
             var values = builder.Values?.Cast<PropertyValue>().ToList();
 
-            var defed = new Dictionary<int, PropertyValue>();
+            var valuesByPropertyDef = new Dictionary<int, PropertyValue>();
 
             if (values != null)
             {
@@ -64,7 +64,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.DuplicateDetection
                             // Keyed by property definition, so a later value for the same property
                             // replaces an earlier one; only the last value per property is
                             // searched.
-                            defed[value.PropertyDef] = value;
+                            valuesByPropertyDef[value.PropertyDef] = value;
                         }
                     }
                 }
@@ -82,9 +82,9 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.DuplicateDetection
             {
                 PropertyValue pv = null;
 
-                if (defed.ContainsKey(id))
+                if (valuesByPropertyDef.ContainsKey(id))
                 {
-                    pv = defed[id];
+                    pv = valuesByPropertyDef[id];
                 }
 
                 // A key property the record does not carry is searched as an empty value, so it

@@ -67,8 +67,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.Importers
         public (string, bool) Import(Vault vault, IEnumerable<string> identifiers)
         {
             var warning = string.Empty;
-            var idors = identifiers?.ToList();
-            if (idors == null || !idors.Any())
+            var identifierList = identifiers?.ToList();
+            if (identifierList == null || !identifierList.Any())
             {
                 return (warning, false);
             }
@@ -78,7 +78,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.Importers
             var created = new Dictionary<string, int>();
             var success = false;
             ObjVerEx imported = null;
-            foreach (var identifier in idors)
+            foreach (var identifier in identifierList)
             {
                 imported = null;
                 try

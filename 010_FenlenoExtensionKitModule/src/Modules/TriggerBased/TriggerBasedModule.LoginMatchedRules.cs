@@ -63,7 +63,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                     // or its login ID as text equals the vault GUID, and its name is among the
                     // requested names. A rule with no login information never matches. Two rules
                     // sharing a requested name are both kept.
-                    var commitedRules = Config.RuleGroups
+                    var vaultLoginRules = Config.RuleGroups
                                                 .SelectMany(x => x.Rules.Where(y => y.Enabled)
                                                                         .Where(y => y.VaultLoginInformation?.VaultAccountLogin.GetGUID() == vault.GetGUID() ||
                                                                                     y.VaultLoginInformation?.VaultAccountLogin.ID.ToString() == vault.GetGUID())
@@ -72,7 +72,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 
                     // Rules whose trigger reference comes back null are dropped. A rule with
                     // several matches yields several tuples.
-                    return from r in commitedRules
+                    return from r in vaultLoginRules
                            let triggerReference = CalculateTriggerReference(r, triggerObj)
                            where triggerReference != null
                            from m in GetRuleMatches(rules, r, triggerObj, vault, operations)

@@ -130,16 +130,16 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
         /// </summary>
         public IEnumerable<R> GetRules(params string[] ruleTypes)
         {
-            IDictionary<string, bool> ti = new Dictionary<string, bool>();
+            IDictionary<string, bool> requestedTypes = new Dictionary<string, bool>();
             foreach (string ruleType in ruleTypes ?? new string[] { })
             {
                 // Dictionary.Add throws ArgumentException when the same rule type is passed twice
                 // in ruleTypes.
-                ti.Add(ruleType, true);
+                requestedTypes.Add(ruleType, true);
             }
             foreach (R r in Config?.Rules ?? new List<R>())
             {
-                if (r != null && ti.ContainsKey(r.GetRuleType()))
+                if (r != null && requestedTypes.ContainsKey(r.GetRuleType()))
                 {
                     yield return r;
                 }
@@ -311,7 +311,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 
         public IEnumerable<R> GetScheduledAndTriggeredRules()
         {
-            IDictionary<R, TriggerMatchType> ti = new Dictionary<R, TriggerMatchType>();
+            IDictionary<R, TriggerMatchType> ruleMatchTypes = new Dictionary<R, TriggerMatchType>();
             foreach (R rule in GetRules(RULE_TYPE_SCHEDULED))
             {
                 // Scheduled rules without a schedule trigger are left out of the result entirely.
@@ -347,12 +347,12 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                                     // Dictionary.Add throws on a duplicate key, so each rule must
                                     // be added at most once; the break after each Add leaves the
                                     // object loop after the first object.
-                                    ti.Add(rule, TriggerMatchType.ScheduledAndTriggered);
+                                    ruleMatchTypes.Add(rule, TriggerMatchType.ScheduledAndTriggered);
                                     break;
                                 }
                                 else
                                 {
-                                    ti.Add(rule, TriggerMatchType.ScheduledOnly);
+                                    ruleMatchTypes.Add(rule, TriggerMatchType.ScheduledOnly);
                                     break;
                                 }
                             }
@@ -381,12 +381,12 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                                 // the rule counts as also triggered.
                                 if (vaultObjectsToExecute.Contains(input.Item1))
                                 {
-                                    ti.Add(rule, TriggerMatchType.ScheduledAndTriggered);
+                                    ruleMatchTypes.Add(rule, TriggerMatchType.ScheduledAndTriggered);
                                     break;
                                 }
                                 else
                                 {
-                                    ti.Add(rule, TriggerMatchType.ScheduledOnly);
+                                    ruleMatchTypes.Add(rule, TriggerMatchType.ScheduledOnly);
                                     break;
                                 }
                             }
@@ -400,12 +400,12 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             // here.
             foreach (R rule in GetRules(RULE_TYPE_TRIGGERED))
             {
-                ti.Add(rule, TriggerMatchType.Triggered);
+                ruleMatchTypes.Add(rule, TriggerMatchType.Triggered);
             }
 
             // Only the keys are returned; the match type recorded per rule is not yielded, and
             // order follows the dictionary, not the configuration.
-            foreach (var item in ti)
+            foreach (var item in ruleMatchTypes)
             {
                 yield return item.Key;
             }
