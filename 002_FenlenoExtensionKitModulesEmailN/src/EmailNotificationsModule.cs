@@ -355,25 +355,25 @@ namespace Fenleno.ExtensionKit.Modules.EmailNotifications
         // To {a, b} with CC {b} gives 2.
         if (notificationsRequired)
         {
-          HashSet<string> receipients = new HashSet<string>();
+          HashSet<string> recipients = new HashSet<string>();
           foreach (string toEmail in message.To)
           {
-            receipients.Add(toEmail);
+            recipients.Add(toEmail);
           }
 
           foreach (string ccEmail in message.CC)
           {
-            receipients.Add(ccEmail);
+            recipients.Add(ccEmail);
           }
 
           foreach (string bccEmail in message.BCC)
           {
-            receipients.Add(bccEmail);
+            recipients.Add(bccEmail);
           }
 
           // The receipt record is keyed by the message ID returned from Send. If the server gives
           // no ID, SaveDeliveryNotificationSettingsToNvs stores nothing.
-          SaveDeliveryNotificationSettingsToNvs(rule.DeliveryNotificationSettings, receipients.Count, obj, messageId);
+          SaveDeliveryNotificationSettingsToNvs(rule.DeliveryNotificationSettings, recipients.Count, obj, messageId);
         }
       }
       catch (Exception ex)
@@ -418,21 +418,21 @@ namespace Fenleno.ExtensionKit.Modules.EmailNotifications
         // are not tracked by message ID.
         if (notificationsRequired)
         {
-          HashSet<string> receipients = new HashSet<string>();
+          HashSet<string> recipients = new HashSet<string>();
 
           foreach (string toEmail in message.To)
           {
-            receipients.Add(toEmail);
+            recipients.Add(toEmail);
           }
 
           foreach (string ccEmail in message.CC)
           {
-            receipients.Add(ccEmail);
+            recipients.Add(ccEmail);
           }
 
           foreach (string bccEmail in message.BCC)
           {
-            receipients.Add(bccEmail);
+            recipients.Add(bccEmail);
           }
         }
       }

@@ -222,10 +222,10 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
 
             List<string> hierarchyDirectoriesList = hierarchyDirectories?.ToList();
 
-            HashSet<string> objectHhierarchyPaths = new HashSet<string>();
+            HashSet<string> objectHierarchyPaths = new HashSet<string>();
 
             if (hierarchyDirectoriesList == null)
-                return objectHhierarchyPaths;
+                return objectHierarchyPaths;
 
             foreach (string hierarchyDirectory in hierarchyDirectoriesList)
             {
@@ -254,10 +254,10 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
                 }
 
                 // The directory name is stored, not its full path.
-                objectHhierarchyPaths.Add(this.Connection.GetDirectoryName(hierarchyDirectory));
+                objectHierarchyPaths.Add(this.Connection.GetDirectoryName(hierarchyDirectory));
             }
 
-            return objectHhierarchyPaths;
+            return objectHierarchyPaths;
         }
 
         private IEnumerable<string> GetFilesForImportFromHierarchy()

@@ -376,9 +376,9 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import
         {
             // An empty or whitespace prefix selects matching by file name without extension; any
             // other prefix selects matching by prefix plus separator.
-            var uprefixed = string.IsNullOrWhiteSpace(prefix);
+            var unprefixed = string.IsNullOrWhiteSpace(prefix);
 
-            var filePaths = uprefixed
+            var filePaths = unprefixed
                 ? GetUnPrefixedFiles(path, identifier)
                 : GetPrefixedFiles(path, prefix, filenamePrefixSeparator);
 
@@ -393,9 +393,9 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import
         private IEnumerable<SourceObjectFileClassExt> DownloadFiles(UniqueTmpFileDownloadLocation downloadLocation,
             string path, string identifier, string prefix = null, string filenamePrefixSeparator = null)
         {
-            var uprefixed = string.IsNullOrWhiteSpace(prefix);
+            var unprefixed = string.IsNullOrWhiteSpace(prefix);
 
-            var files = (uprefixed
+            var files = (unprefixed
                 ? DownloadUnPrefixedFiles(path, identifier, downloadLocation?.Directory?.FullName)
                 : DownloadPrefixedFiles(path, prefix, filenamePrefixSeparator, downloadLocation?.Directory?.FullName))
                 ?.Where(f => f != null)?.ToList() ?? new List<SourceObjectFileClassExt>();

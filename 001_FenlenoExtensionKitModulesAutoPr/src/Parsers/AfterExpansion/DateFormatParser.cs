@@ -133,7 +133,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
 			{
 				// With one argument the culture's default DateTime rendering is used.
 				if (args.Length < 2)
-					return date.ToString(); // Return the date using locle settings.
+					return date.ToString(); // Return the date using locale settings.
 				else
 					return date.ToString(args[1]); // Return the date using specified format.
 			}

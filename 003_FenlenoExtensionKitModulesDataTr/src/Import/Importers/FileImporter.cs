@@ -48,13 +48,13 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.Importers
 		public IEnumerable<ImportedObjectFileAttributeProperty> ImportedObjectFileAttributeProperties { get; set; }
 		public IEnumerable<StaticPropertySetter> ImportedObjectStaticProperties { get; set; }
 
-		public (string ImportExceptionOrEmptytring, bool AtLeastOneImportSuccessful) Import(Vault vault, string identifier) => Import(vault, new List<string> { identifier });
+		public (string ImportExceptionOrEmptyString, bool AtLeastOneImportSuccessful) Import(Vault vault, string identifier) => Import(vault, new List<string> { identifier });
 
 		/// <summary>
 		/// Returns only the last post-import error message; failures of the import itself are
 		/// logged but never reported in the string.
 		/// </summary>
-		public (string ImportExceptionOrEmptytring, bool AtLeastOneImportSuccessful) Import(Vault vault, IEnumerable<string> identifiers)
+		public (string ImportExceptionOrEmptyString, bool AtLeastOneImportSuccessful) Import(Vault vault, IEnumerable<string> identifiers)
 		{
 			string importExceptionOrEmptyString = string.Empty;
 			var identifierList = identifiers?.ToList();

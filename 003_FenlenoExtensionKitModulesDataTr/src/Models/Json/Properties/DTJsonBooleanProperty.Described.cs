@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using Fenleno.ExtensionKit.Common.FileTransfer.Models;
 using Fenleno.ExtensionKit.Modules.DataTransfer.Managers;
 using DTDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto;
-using ProperyPVDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties.DTBooleanProperty;
+using PropertyPVDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties.DTBooleanProperty;
 
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
 {
@@ -26,7 +26,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
         /// <summary>
         /// A null dto leaves Value null, and DataType is always set to Boolean.
         /// </summary>
-        public DTJsonBooleanProperty(ProperyPVDto dto) : base(dto)
+        public DTJsonBooleanProperty(PropertyPVDto dto) : base(dto)
         {
             this.DataType = DTJsonDataType.Boolean;
             this.Value = dto?.BooleanValue;
@@ -46,7 +46,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
 
         public override DTDto.Properties.DTProperty ToCanonical(FileSystemConnection connection)
         {
-            return new ProperyPVDto(this.ID, this.Name, this.Alias, this.Guid, this.Value);
+            return new PropertyPVDto(this.ID, this.Name, this.Alias, this.Guid, this.Value);
         }
     }
 }

@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using Fenleno.ExtensionKit.Common.FileTransfer.Models;
 using Fenleno.ExtensionKit.Modules.DataTransfer.Managers;
 using DTDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto;
-using ProperyPVDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties.DTDateProperty;
+using PropertyPVDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties.DTDateProperty;
 
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
 {
@@ -25,7 +25,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
         /// <summary>
         /// DataType is always set to Date. A null dto leaves Value null.
         /// </summary>
-        public DTJsonDateProperty(ProperyPVDto dto) : base(dto)
+        public DTJsonDateProperty(PropertyPVDto dto) : base(dto)
         {
             this.DataType = DTJsonDataType.Date;
             this.Value = dto?.DateValue;
@@ -46,7 +46,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
 
         public override DTDto.Properties.DTProperty ToCanonical(FileSystemConnection connection)
         {
-            return new ProperyPVDto(this.ID, this.Name, this.Alias, this.Guid, this.Value);
+            return new PropertyPVDto(this.ID, this.Name, this.Alias, this.Guid, this.Value);
         }
     }
 }

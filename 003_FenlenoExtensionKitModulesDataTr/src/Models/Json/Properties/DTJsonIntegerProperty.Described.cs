@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using Fenleno.ExtensionKit.Common.FileTransfer.Models;
 using Fenleno.ExtensionKit.Modules.DataTransfer.Managers;
 using DTDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto;
-using ProperyPVDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties.DTIntegerProperty;
+using PropertyPVDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties.DTIntegerProperty;
 
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
 {
@@ -22,7 +22,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
         /// <summary>
         /// DataType is always set to Integer. A null dto leaves Value null.
         /// </summary>
-        public DTJsonIntegerProperty(ProperyPVDto dto) : base(dto)
+        public DTJsonIntegerProperty(PropertyPVDto dto) : base(dto)
         {
             this.DataType = DTJsonDataType.Integer;
             this.Value = dto?.IntegerValue;
@@ -43,7 +43,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
 
         public override DTDto.Properties.DTProperty ToCanonical(FileSystemConnection connection)
         {
-            return new ProperyPVDto(this.ID, this.Name, this.Alias, this.Guid, this.Value);
+            return new PropertyPVDto(this.ID, this.Name, this.Alias, this.Guid, this.Value);
         }
     }
 }

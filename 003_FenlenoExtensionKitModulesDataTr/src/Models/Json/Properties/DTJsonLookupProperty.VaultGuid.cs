@@ -5,7 +5,7 @@ using Fenleno.ExtensionKit.Common.FileTransfer.Models;
 using Fenleno.ExtensionKit.Common.HTTP.Exceptions;
 using Fenleno.ExtensionKit.Modules.DataTransfer.Managers;
 using DTDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto;
-using ProperyPVDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties.DTLookupProperty;
+using PropertyPVDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties.DTLookupProperty;
 
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
 {
@@ -18,7 +18,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
         {
         }
 
-        public DTJsonLookupProperty(ProperyPVDto dto) : base(dto)
+        public DTJsonLookupProperty(PropertyPVDto dto) : base(dto)
         {
             this.DataType = DTJsonDataType.Lookup;
             this.VaultGuid = dto?.VaultGuid;
@@ -69,7 +69,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
                 }
             }
 
-            return new ProperyPVDto(this.ID, this.Name, this.Alias, this.Guid, lookupValue);
+            return new PropertyPVDto(this.ID, this.Name, this.Alias, this.Guid, lookupValue);
         }
     }
 }

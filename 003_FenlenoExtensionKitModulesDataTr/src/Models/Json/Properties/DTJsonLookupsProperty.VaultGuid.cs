@@ -6,7 +6,7 @@ using Fenleno.ExtensionKit.Common.FileTransfer.Models;
 using Fenleno.ExtensionKit.Common.HTTP.Exceptions;
 using Fenleno.ExtensionKit.Modules.DataTransfer.Managers;
 using DTDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto;
-using ProperyPVDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties.DTLookupsProperty;
+using PropertyPVDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties.DTLookupsProperty;
 
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
 {
@@ -19,7 +19,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
         {
         }
 
-        public DTJsonLookupsProperty(ProperyPVDto dto) : base(dto)
+        public DTJsonLookupsProperty(PropertyPVDto dto) : base(dto)
         {
             this.DataType = DTJsonDataType.Lookups;
             this.VaultGuid = dto?.VaultGuid;
@@ -76,7 +76,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
                 }
             }
 
-            return new ProperyPVDto(this.ID, this.Name, this.Alias, this.Guid, lookupValues);
+            return new PropertyPVDto(this.ID, this.Name, this.Alias, this.Guid, lookupValues);
         }
     }
 }

@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using Fenleno.ExtensionKit.Common.FileTransfer.Models;
 using Fenleno.ExtensionKit.Modules.DataTransfer.Managers;
 using DTDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto;
-using ProperyPVDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties.DTMultilineTextProperty;
+using PropertyPVDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties.DTMultilineTextProperty;
 
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
 {
@@ -22,7 +22,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
         /// <summary>
         /// DataType is always set to MultilineText. A null dto leaves Value null.
         /// </summary>
-        public DTJsonMultilineTextProperty(ProperyPVDto dto) : base(dto)
+        public DTJsonMultilineTextProperty(PropertyPVDto dto) : base(dto)
         {
             this.DataType = DTJsonDataType.MultilineText;
             this.Value = dto?.MultilineTextValue;
@@ -48,7 +48,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
         public override DTDto.Properties.DTProperty ToCanonical(FileSystemConnection connection)
         {
             // The text is passed through unchanged, with no trimming or line-ending conversion.
-            return new ProperyPVDto(this.ID, this.Name, this.Alias, this.Guid, this.Value);
+            return new PropertyPVDto(this.ID, this.Name, this.Alias, this.Guid, this.Value);
         }
     }
 }

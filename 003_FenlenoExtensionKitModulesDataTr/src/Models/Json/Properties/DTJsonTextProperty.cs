@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using Fenleno.ExtensionKit.Common.FileTransfer.Models;
 using Fenleno.ExtensionKit.Modules.DataTransfer.Managers;
 using DTDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto;
-using ProperyPVDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties.DTTextProperty;
+using PropertyPVDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties.DTTextProperty;
 
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
 {
@@ -22,7 +22,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
         /// <summary>
         /// DataType is always set to Text. A null dto leaves Value null.
         /// </summary>
-        public DTJsonTextProperty(ProperyPVDto dto) : base(dto)
+        public DTJsonTextProperty(PropertyPVDto dto) : base(dto)
         {
             this.DataType = DTJsonDataType.Text;
             this.Value = dto?.TextValue;
@@ -48,7 +48,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
         public override DTDto.Properties.DTProperty ToCanonical(FileSystemConnection connection)
         {
             // A null Value is passed through, so the property can be cleared.
-            return new ProperyPVDto(this.ID, this.Name, this.Alias, this.Guid, this.Value);
+            return new PropertyPVDto(this.ID, this.Name, this.Alias, this.Guid, this.Value);
         }
     }
 }

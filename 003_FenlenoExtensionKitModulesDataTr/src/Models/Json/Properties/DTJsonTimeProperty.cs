@@ -4,7 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using Fenleno.ExtensionKit.Common.FileTransfer.Models;
 using Fenleno.ExtensionKit.Modules.DataTransfer.Managers;
 using DTDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto;
-using ProperyPVDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties.DTTimeProperty;
+using PropertyPVDto = Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties.DTTimeProperty;
 
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
 {
@@ -20,7 +20,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
         {
         }
 
-        public DTJsonTimeProperty(ProperyPVDto dto) : base(dto)
+        public DTJsonTimeProperty(PropertyPVDto dto) : base(dto)
         {
             // DataType is always set to Time. A null dto leaves Value null.
             this.DataType = DTJsonDataType.Time;
@@ -47,7 +47,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
 
         public override DTDto.Properties.DTProperty ToCanonical(FileSystemConnection connection)
         {
-            return new ProperyPVDto(this.ID, this.Name, this.Alias, this.Guid, this.Value);
+            return new PropertyPVDto(this.ID, this.Name, this.Alias, this.Guid, this.Value);
         }
     }
 }
