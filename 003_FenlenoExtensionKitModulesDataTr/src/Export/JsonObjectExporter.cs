@@ -41,8 +41,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Export
 
             // Indented formatting gives one member per line, which makes larger files but ones
             // that are easy to read and compare.
-            var content = JsonConvert.SerializeObject(jsonObject, Formatting.Indented, serializerSettings);
-            return content;
+            return JsonConvert.SerializeObject(jsonObject, Formatting.Indented, serializerSettings);
         }
     }
 }

@@ -107,8 +107,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Factories
 
             // importFiles is true only for FilesAndMetadata, so a Metadata import reads the
             // metadata without the object files.
-            var importer = config.MetadataFormat.CreateObjectImporter(importFiles, config.Folder, importSettings, duplicateDetectionSettings, mappingSettings, config.FileAttributeProperties, config.StaticProperties);
-            return importer;
+            return config.MetadataFormat.CreateObjectImporter(importFiles, config.Folder, importSettings, duplicateDetectionSettings, mappingSettings, config.FileAttributeProperties, config.StaticProperties);
         }
 
         /// <summary>
