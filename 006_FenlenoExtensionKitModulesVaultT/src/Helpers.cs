@@ -1,9 +1,5 @@
 using Fenleno.ExtensionKit.Modules.VaultToVaultSync.Config.Vault;
 
-// Namespace that Config/Actions/VaultToVaultActionConfiguration.cs imports ("using VAF.Extensions.MFilesAPI;")
-// but that holds no type.
-namespace Fenleno.ExtensionKit.VAF.Extensions.MFilesAPI { }
-
 namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync
 {
     /// <summary>

@@ -3,7 +3,6 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Config.Actions
     using System.Collections.Generic;
     using System.Runtime.Serialization;
 
-    using VAF.Extensions.MFilesAPI;
     using Fenleno.VAF.Helpers.Extensions;
 
     using MFilesAPI;
