@@ -172,14 +172,14 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
 
 			// Starting from UTC keeps the result independent of the server's local time zone.
 			Instant now = Instant.FromDateTimeUtc(DateTime.UtcNow);
-			var result1 = now.InZone(zone);
+			var zonedNow = now.InZone(zone);
 
 			// ToDateTimeUnspecified drops the offset, so the string shows the zone's wall-clock
 			// time without any zone marker.
 			if (args.Length > 1)
-				return result1.ToDateTimeUnspecified().ToString(args[1]);
+				return zonedNow.ToDateTimeUnspecified().ToString(args[1]);
 			else
-				return result1.ToDateTimeUnspecified().ToString();
+				return zonedNow.ToDateTimeUnspecified().ToString();
 		}
 
 		/// <summary>

@@ -125,18 +125,18 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
 		/// </summary>
 		private static DateTime? MaxDate(IEnumerable<DateTime?> parameters)
 		{
-			List<DateTime> params2 = parameters?.Where(p => p.HasValue).Select(p => p.Value).ToList() ?? new List<DateTime>();
-			if (params2.Any())
-				return params2.Max();
+			List<DateTime> nonNullDates = parameters?.Where(p => p.HasValue).Select(p => p.Value).ToList() ?? new List<DateTime>();
+			if (nonNullDates.Any())
+				return nonNullDates.Max();
 			else
 				return null;
 		}
 
 		private static DateTime? MinDate(IEnumerable<DateTime?> parameters)
 		{
-			List<DateTime> params2 = parameters?.Where(p => p.HasValue).Select(p => p.Value).ToList() ?? new List<DateTime>();
-			if (params2.Any())
-				return params2.Min();
+			List<DateTime> nonNullDates = parameters?.Where(p => p.HasValue).Select(p => p.Value).ToList() ?? new List<DateTime>();
+			if (nonNullDates.Any())
+				return nonNullDates.Min();
 			else
 				return null;
 		}

@@ -150,13 +150,13 @@ public abstract partial class TriggerBasedModule<C, G, R, A>
         {
             // Non-transactional rules get a separate task type, so they are queued apart from the
             // transactional task.
-            var taskId2 = TaskManager?.AddTask(source?.Vault, QueueId, ExecuteRuleNoTransactionTaskType,
+            var nonTransactionalTaskId = TaskManager?.AddTask(source?.Vault, QueueId, ExecuteRuleNoTransactionTaskType,
                 new ExecuteRuleTaskDirective(source?.ObjVer?.ObjID, Key, nonTransactionalBackgroundRules.Select(r => (r.Item1?.Name, r.Item2)))
             );
 
             Log.Trace("Queued {TaskType} task {TaskID} for non-transactional background rules execution on object {Obj} in queue {TaskQueueId}.",
                 ExecuteRuleNoTransactionTaskType,
-                taskId2,
+                nonTransactionalTaskId,
                 source.TryGetObjIDString(),
                 QueueId
             );

@@ -84,7 +84,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             return triggerMatches;
         }
 
-        public IEnumerable<ValidationFinding> GetStateEnumerator(C config)
+        public IEnumerable<ValidationFinding> FindDuplicateRuleNames(C config)
         {
             var ruleNames = new HashSet<string>();
             foreach (var r in (config as TriggerBasedModuleConfig<G, R, A>)?.Rules ?? new List<R>())

@@ -111,8 +111,8 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 				if (workflowRemovals == null || eventType != MFEventHandlerType.MFEventHandlerAfterCreateNewObjectFinalize)
 					return;
 
-				var taskID1 = TaskManager?.AddTask(obj.Vault, QueueId, RemoveStateRuleName, new RemoveStateInRuleTaskDirective(obj.ObjVer?.ObjID, Key, rule.Name));
-				Log.Trace(@"Queued {TaskType} task {TaskID} for background state removal on object {Obj} in queue {TaskQueueId}.", RemoveStateRuleName, taskID1, obj.TryGetObjIDString(), QueueId);
+				var removeStateTaskID = TaskManager?.AddTask(obj.Vault, QueueId, RemoveStateRuleName, new RemoveStateInRuleTaskDirective(obj.ObjVer?.ObjID, Key, rule.Name));
+				Log.Trace(@"Queued {TaskType} task {TaskID} for background state removal on object {Obj} in queue {TaskQueueId}.", RemoveStateRuleName, removeStateTaskID, obj.TryGetObjIDString(), QueueId);
 			}
 		}
 
