@@ -87,7 +87,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 
                 // The predicate compares this module's Name on every candidate, so a rollback
                 // recorded by a different module never matches any rule and is skipped.
-                var matchedRule = (Config as TriggerBasedModuleConfig<G, R, A>)?.Rules?.FirstOrDefault(r =>
+                var matchedRule = Config?.Rules?.FirstOrDefault(r =>
                     module.Name == localRollback.ModuleName && (r as Rule)?.Name == localRollback.RuleName);
 
                 if(matchedRule is null)

@@ -42,7 +42,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 
             // A rule counts only when both it and its rule group are enabled.
             var rule =
-                (Config as TriggerBasedModuleConfig<G, R, A>)?.Rules?.Where(rr => rr.Enabled && (Config.GetRuleGroup(rr)?.Enabled ?? false));
+                Config?.Rules?.Where(rr => rr.Enabled && (Config.GetRuleGroup(rr)?.Enabled ?? false));
 
             var rulesWithSearch = rule?.ToList();
 
@@ -87,7 +87,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
         public IEnumerable<ValidationFinding> FindDuplicateRuleNames(C config)
         {
             var ruleNames = new HashSet<string>();
-            foreach (var r in (config as TriggerBasedModuleConfig<G, R, A>)?.Rules ?? new List<R>())
+            foreach (var r in config?.Rules ?? new List<R>())
             {
                 // Null rules and unnamed rules are skipped and are never reported as duplicates.
                 if (r == null || string.IsNullOrEmpty(r.Name)) continue;
