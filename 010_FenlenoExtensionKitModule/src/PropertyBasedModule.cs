@@ -327,7 +327,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.PropertyBased
         public bool MatchesSource(ObjVerEx source, R rule)
         {
             using var rulesLoggingContext = LogContext.PushProperty("Rules", new[] { rule?.Name });
-            using var businessRuleLoggingContext = LogContext.PushProperty("BusinessCritical", (rule as PropertyBasedRule)?.BusinessCritical);
+            using var businessRuleLoggingContext = LogContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
             using var matchOperation = Operation.At(LogEventLevel.Debug).Begin("Checking if object {Obj}, version {ObjVer}, matches rule source conditions", source.TryGetObjIDString(), source.TryGetObjVerString())?.EnrichWith("ModuleName", Name);
             {
                 // A disabled rule never matches, even when it is passed in explicitly. Timings of

@@ -325,7 +325,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
 			// The rule is read through StateBasedRule so ExecutionMode can be checked for any R; a
 			// null rule yields a null mode and is dropped. A null input becomes an empty list, so
 			// nothing is queued.
-			var ntRules = (rules?.Where(r => (r.Item1 as StateBasedRule)?.ExecutionMode == ExecutionMode.Background)?.ToList()) ?? new List<(R, TriggerMatchType)>();
+			var ntRules = (rules?.Where(r => r.Item1?.ExecutionMode == ExecutionMode.Background)?.ToList()) ?? new List<(R, TriggerMatchType)>();
 			Log.Trace("There are {RuleCnt} non-transactional background rules to execute on source {Obj}: {Rules}.", ntRules.Count, source.TryGetObjIDString(), ntRules.Select(r => r.Item1?.Name));
 
 			if (!ntRules.Any())
@@ -361,7 +361,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
 				return;
 			}
 
-			var tRules = (rules?.Where(r => (r.Item1 as StateBasedRule)?.ExecutionMode == ExecutionMode.BackgroundTransaction)?.ToList()) ?? new List<(R, TriggerMatchType)>();
+			var tRules = (rules?.Where(r => r.Item1?.ExecutionMode == ExecutionMode.BackgroundTransaction)?.ToList()) ?? new List<(R, TriggerMatchType)>();
 			Log.Trace("There are {RuleCnt} transactional background rules to execute on source {Obj}: {Rules}.", tRules.Count, source.TryGetObjIDString(), tRules.Select(r => r.Item1?.Name));
 
 			if (!tRules.Any())
@@ -398,7 +398,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
 
 			// Only InEventHandler rules run synchronously here; background modes are left for the
 			// queueing methods, so each rule runs on exactly one path.
-			var irRules = (rules?.Where(r => (r as StateBasedRule)?.ExecutionMode == ExecutionMode.EventHandler)?.ToList());
+			var irRules = (rules?.Where(r => r?.ExecutionMode == ExecutionMode.EventHandler)?.ToList());
 
 			if (irRules == null || !irRules.Any())
 			{
@@ -459,12 +459,12 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
             // are popped when the using blocks end.
             using (NLog.ScopeContext.PushProperty("ModuleName", Name))
             using (NLog.ScopeContext.PushProperty("Rules", new[] { rule?.Name }))
-            using (NLog.ScopeContext.PushProperty("BusinessCritical", (rule as StateBasedRule)?.BusinessCritical))
+            using (NLog.ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical))
             using (var operation = new Operation(Log, $"Executing rule state actions for object {triggerSource.TryGetObjIDString()} in state {currentStateID}.", LogLevel.Debug, LogLevel.Trace))
             {
                 // A rule that is not a StateBasedRule or has no StateActions runs nothing, but the
                 // outer operation still completes.
-                foreach (var action in (rule as StateBasedRule)?.StateActions ?? new StateActionConfig[0])
+                foreach (var action in rule?.StateActions ?? new StateActionConfig[0])
                 {
                     // Enabled is compared to true, so a null or false flag both skip the action.
                     if (action != null && action.Enabled == true)

@@ -88,7 +88,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                 // The predicate compares this module's Name on every candidate, so a rollback
                 // recorded by a different module never matches any rule and is skipped.
                 var matchedRule = Config?.Rules?.FirstOrDefault(r =>
-                    module.Name == localRollback.ModuleName && (r as Rule)?.Name == localRollback.RuleName);
+                    module.Name == localRollback.ModuleName && r?.Name == localRollback.RuleName);
 
                 if(matchedRule is null)
                     return false;
@@ -128,12 +128,12 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             TryPersistRollbackData(source, transactionID, eventBasedRules.Select(r => r.Rule).ToList());
             
             ExecuteInEventHandler(source,
-                eventBasedRules.Where(r => (r.Rule as TriggerBasedRule)?.ExecutionMode == ExecutionMode.EventHandler),
+                eventBasedRules.Where(r => r.Rule?.ExecutionMode == ExecutionMode.EventHandler),
                 currentUserID,
                 eventType);
 
             var backgroundableRules = eventBasedRules
-                .Where(r => (r.Rule as TriggerBasedRule)?.ExecutionMode == ExecutionMode.BackgroundTransaction).ToList();
+                .Where(r => r.Rule?.ExecutionMode == ExecutionMode.BackgroundTransaction).ToList();
 
             // Background tasks are queued only on the after-create-finalize event; on any other
             // event, rules in the background modes are matched and their undo data stored, but
@@ -145,12 +145,12 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                     QueueId,
                     ExecuteRuleTransactionTaskType,
                     new ExecuteRuleTaskDirective(source?.ObjVer?.ObjID, Key,
-                        backgroundableRules.Select(r => (Rule: (r.Rule as Rule)?.Name, r.MatchType))));
+                        backgroundableRules.Select(r => (Rule: r.Rule?.Name, r.MatchType))));
                 Logger.Trace("Queued {TaskType} task {TaskID} for background rules execution on object {Obj} in queue {TaskQueueId}.", ExecuteRuleTransactionTaskType, taskId, source.TryGetObjIDString(), QueueId);
             }
             
             var nonTransactionBackgroundable = eventBasedRules
-                .Where(r => (r.Rule as TriggerBasedRule)?.ExecutionMode == ExecutionMode.Background).ToList();
+                .Where(r => r.Rule?.ExecutionMode == ExecutionMode.Background).ToList();
             
             // Non-transactional background rules go in a separate task of their own type, and only
             // on the after-create-finalize event.
@@ -162,7 +162,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                 QueueId,
                 ExecuteRuleNoTransactionTaskType,
                 new ExecuteRuleTaskDirective(source?.ObjVer?.ObjID, Key,
-                    nonTransactionBackgroundable.Select(r => (Rule: (r.Rule as Rule)?.Name, r.MatchType))));
+                    nonTransactionBackgroundable.Select(r => (Rule: r.Rule?.Name, r.MatchType))));
             Logger.Trace("Queued {TaskType} task {TaskID} for non-transactional background rules execution on object {Obj} in queue {TaskQueueId}.", ExecuteRuleNoTransactionTaskType, nonTransTaskId, source.TryGetObjIDString(), QueueId);
         }
         

@@ -139,7 +139,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
         {
             using var ruleScopeProperty = NLog.ScopeContext.PushProperty("Rules", new[] { rule?.Name });
 
-            using var scopeProperty = NLog.ScopeContext.PushProperty("BusinessCritical", (rule as TriggerBasedRule)?.BusinessCritical);
+            using var scopeProperty = NLog.ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
 
             if (rule == null || vault == null)
             {

@@ -53,7 +53,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             using (var loggingProperties = ScopeContext.PushProperty("ModuleKey", Key))
             using (var loggingScopeProperties = ScopeContext.PushProperty("ModuleName", Name))
             using (var loggingScopePropertiesRules = ScopeContext.PushProperty("Rules", new[] { rule?.Name }))
-            using (var loggingScopePropertiesBusinessCritical = ScopeContext.PushProperty("BusinessCritical", (rule as TriggerBasedRule)?.BusinessCritical ?? false))
+            using (var loggingScopePropertiesBusinessCritical = ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical ?? false))
             {
                 // The in-memory step and the commit both use the caller's context.
                 var result = ExecuteRuleInMemory(triggerObj, vaultSearch, rule, matchType, executionContext, currentUserID);

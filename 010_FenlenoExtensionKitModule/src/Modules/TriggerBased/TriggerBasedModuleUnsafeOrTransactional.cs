@@ -85,7 +85,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             using (var loggingProperties = ScopeContext.PushProperty("ModuleKey", Key))
             using (var loggingScopeProperties = ScopeContext.PushProperty("ModuleName", Name))
             using (var loggingScopePropertiesRules = ScopeContext.PushProperty("Rules", new[] { rule?.Name }))
-            using (var loggingScopePropertiesBusinessCritical = ScopeContext.PushProperty("BusinessCritical", (rule as TriggerBasedRule)?.BusinessCritical ?? false))
+            using (var loggingScopePropertiesBusinessCritical = ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical ?? false))
             {
                 // A true result yields a record holding the rule with null modifications. False
                 // yields null.
