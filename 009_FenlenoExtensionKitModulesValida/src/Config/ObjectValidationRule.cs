@@ -44,7 +44,7 @@ namespace Fenleno.ExtensionKit.Modules.Validator.Config
             set => base.MonitoredProperties = value;
         }
         
-        private TriggerSourceObj _TriggerSourceObj;
+        private TriggerSourceObj _triggerObjConfig;
 
         /// <summary>
         /// Hidden for Orchestrated and ObjectLeftState triggers, so a configured source may stay
@@ -54,8 +54,8 @@ namespace Fenleno.ExtensionKit.Modules.Validator.Config
         [JsonConfEditor(IsRequired = false, Label = "Trigger source", HelpText = "These filters define source object whose change will trigger rule execution.", HideWhen = ".parent._children{(.key == 'Trigger' && (.value == 'Orchestrated' || .value == 'ObjectLeftState' ) )}")]
         public override TriggerSourceObj TriggerObjConfig
         {
-            get => _TriggerSourceObj;
-            set => _TriggerSourceObj = value;
+            get => _triggerObjConfig;
+            set => _triggerObjConfig = value;
         }
         /// <summary>
         /// Default enum value is All, so an unset MatchType requires every property rule to pass.

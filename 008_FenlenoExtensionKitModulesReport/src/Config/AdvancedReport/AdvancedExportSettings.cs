@@ -1,5 +1,5 @@
 using System;
-using A = Aspose.Words;
+using AsposeWords = Aspose.Words;
 using System.IO;
 using System.Runtime.Serialization;
 using Fenleno.ExtensionKit.Modules.Reporting.Config.AdvancedReport.AdvancedWordSettings;
@@ -33,7 +33,7 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.Config.AdvancedReport
             switch(this.AdvancedFileFormat)
             {
                 case ExportFileFormatExt.Word:
-                    A.Document document = source == null ? CreateEmptyWordDocument() : new A.Document(source);      // create empty word document if no template is provided
+                    AsposeWords.Document document = source == null ? CreateEmptyWordDocument() : new AsposeWords.Document(source);      // create empty word document if no template is provided
                     return new AdvancedWordDataConverter(document, this.WordSettings);
                 // Only reached if the enum gains values or a stored integer does not match any
                 // member.
@@ -46,14 +46,14 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.Config.AdvancedReport
         /// A new Aspose document starts with one section whose body holds an empty paragraph.
         /// Clearing the body stops that paragraph from appearing ahead of the generated content.
         /// </summary>
-        private static A.Document CreateEmptyWordDocument()
+        private static AsposeWords.Document CreateEmptyWordDocument()
         {
-            A.Document document = new A.Document();
+            AsposeWords.Document document = new AsposeWords.Document();
 
-            A.Section section = document.FirstSection;
+            AsposeWords.Section section = document.FirstSection;
             if (section != null)
             {
-                A.Body body = section.Body;
+                AsposeWords.Body body = section.Body;
 
                 if (body != null)
                 {
