@@ -209,7 +209,7 @@ public abstract class ObjectImporter : ObjectTransferBase<ObjectImportSettings>,
         
         // Rewrites the DTObject's ID to the vault ID so that later lookups pointing at this
         // instance carry the imported ID.
-        var id = created[key];;
+        var id = created[key];
         obj.SetID(id);
 
         return id;
