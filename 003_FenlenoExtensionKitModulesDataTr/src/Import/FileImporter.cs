@@ -268,7 +268,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import
                 // ImportAs set to SingleFileDocument. Zero or several files always give a
                 // multi-file object.
                 var sfd = files.Count == 1 &&
-                    Type?.ID == 0 &&
+                    Type?.ID == (int)MFBuiltInObjectType.MFBuiltInObjectTypeDocument &&
                     importAs == ImportAsType.SingleFileDocument;
 
                 if(sfd)

@@ -265,7 +265,7 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
 				// Check-in on create is allowed only for object type 0 with exactly one file. With
 				// IncludeFiles off, files is null, the comparison is false and the object stays
 				// checked out.
-				var allowCheckIn = this.Configuration.ResolvedObjType.ID == 0 && files?.Count == 1;
+				var allowCheckIn = this.Configuration.ResolvedObjType.ID == (int)MFilesAPI.MFBuiltInObjectType.MFBuiltInObjectTypeDocument && files?.Count == 1;
 
 				if (Vault?.ObjectOperations == null)
 					throw new Exception("Reference to target vault is NULL.");

@@ -226,7 +226,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import.Importers
 
                 // Example: type ID 0 with ImportAs SingleFileDocument gives true; any other type
                 // or format yields a multi-file object.
-                bool sfd = Type?.ID == 0 && importAs == ImportAsType.SingleFileDocument;
+                bool sfd = Type?.ID == (int)MFBuiltInObjectType.MFBuiltInObjectTypeDocument && importAs == ImportAsType.SingleFileDocument;
 
                 if (sfd)
                 {
