@@ -325,10 +325,10 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
 			// The rule is read through StateBasedRule so ExecutionMode can be checked for any R; a
 			// null rule yields a null mode and is dropped. A null input becomes an empty list, so
 			// nothing is queued.
-			var ntRules = (rules?.Where(r => r.Item1?.ExecutionMode == ExecutionMode.Background)?.ToList()) ?? new List<(R, TriggerMatchType)>();
-			Log.Trace("There are {RuleCnt} non-transactional background rules to execute on source {Obj}: {Rules}.", ntRules.Count, source.TryGetObjIDString(), ntRules.Select(r => r.Item1?.Name));
+			var nonTransactionalRules = (rules?.Where(r => r.Item1?.ExecutionMode == ExecutionMode.Background)?.ToList()) ?? new List<(R, TriggerMatchType)>();
+			Log.Trace("There are {RuleCnt} non-transactional background rules to execute on source {Obj}: {Rules}.", nonTransactionalRules.Count, source.TryGetObjIDString(), nonTransactionalRules.Select(r => r.Item1?.Name));
 
-			if (!ntRules.Any())
+			if (!nonTransactionalRules.Any())
 			{
 				return;
 			}
@@ -343,7 +343,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
 				new ExecuteRuleTaskDirective(                                        // Directive
 					source.ObjVer?.ObjID,
 					Key,                                                             // Module key
-					ntRules.Select(r => (r.Item1?.Name, r.Item2)))                   // Rules to execute
+					nonTransactionalRules.Select(r => (r.Item1?.Name, r.Item2)))                   // Rules to execute
 				{ SourceObjStateId = source.State == -1 ? 0 : source.State },
 				null);                                                               // No date
 			Log.Trace("Queued {TaskType} task {TaskID} for non transactional background rules execution on object {Obj} in queue {TaskQueueId}.", ExecuteRuleNoTransactionTaskType, taskId, source.TryGetObjIDString(), QueueId);
@@ -361,10 +361,10 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
 				return;
 			}
 
-			var tRules = (rules?.Where(r => r.Item1?.ExecutionMode == ExecutionMode.BackgroundTransaction)?.ToList()) ?? new List<(R, TriggerMatchType)>();
-			Log.Trace("There are {RuleCnt} transactional background rules to execute on source {Obj}: {Rules}.", tRules.Count, source.TryGetObjIDString(), tRules.Select(r => r.Item1?.Name));
+			var transactionalRules = (rules?.Where(r => r.Item1?.ExecutionMode == ExecutionMode.BackgroundTransaction)?.ToList()) ?? new List<(R, TriggerMatchType)>();
+			Log.Trace("There are {RuleCnt} transactional background rules to execute on source {Obj}: {Rules}.", transactionalRules.Count, source.TryGetObjIDString(), transactionalRules.Select(r => r.Item1?.Name));
 
-			if (!tRules.Any())
+			if (!transactionalRules.Any())
 			{
 				return;
 			}
@@ -378,7 +378,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
 				new ExecuteRuleTaskDirective(                                        // Directive
 					source.ObjVer?.ObjID,
 					Key,                                                             // Module key
-					tRules.Select(r => (r.Item1?.Name, r.Item2)))                    // Rules to execute
+					transactionalRules.Select(r => (r.Item1?.Name, r.Item2)))                    // Rules to execute
 				{ SourceObjStateId = source.State == -1 ? 0 : source.State },
 				null);                                                               // No date
 			Log.Trace("Queued {TaskType} task {TaskID} for transactional background rules execution on object {Obj} in queue {TaskQueueId}.", ExecuteRuleTransactionTaskType, taskId, source.TryGetObjIDString(), QueueId);
@@ -398,14 +398,14 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
 
 			// Only InEventHandler rules run synchronously here; background modes are left for the
 			// queueing methods, so each rule runs on exactly one path.
-			var irRules = (rules?.Where(r => r?.ExecutionMode == ExecutionMode.EventHandler)?.ToList());
+			var eventHandlerRules = (rules?.Where(r => r?.ExecutionMode == ExecutionMode.EventHandler)?.ToList());
 
-			if (irRules == null || !irRules.Any())
+			if (eventHandlerRules == null || !eventHandlerRules.Any())
 			{
 				return;
 			}
 
-			ExecuteRules(irRules, obj.ObjID, obj.Vault, obj.State);
+			ExecuteRules(eventHandlerRules, obj.ObjID, obj.Vault, obj.State);
         }
 
         /// <summary>
