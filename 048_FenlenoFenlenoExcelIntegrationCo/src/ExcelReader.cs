@@ -58,8 +58,8 @@ namespace Fenleno.ExcelIntegration.Core
         {
             // Kept as "?" until the cell bounds are known, so the wrapping error message still
             // reads sensibly when failing early.
-            string read_A1 = "?";
-            string read_B1 = "?";
+            string firstCell = "?";
+            string lastCell = "?";
             try
             {
                 if (string.IsNullOrEmpty(filenameOrWildcard)) throw new ArgumentNullException(nameof(filenameOrWildcard), "Filename not set.");
@@ -81,21 +81,21 @@ namespace Fenleno.ExcelIntegration.Core
                         {
                             return null;
                         }
-                        read_A1 = $"{firstColumn}{firstRow ?? 1}";
+                        firstCell = $"{firstColumn}{firstRow ?? 1}";
                         // Default end row is MaxDataRow + 1, converting the zero-based index to a
                         // one-based row number; e.g. MaxDataRow 9 gives row 10.
                         var lastRowIndex = lastRow ?? sheet.Cells.MaxDataRow + 1; // lastRow from 1 -> Index from 0
                         // The default last column comes from the zero-based MaxDataColumn, so
                         // index 3 names column D.
                         var lastColumnName = !string.IsNullOrWhiteSpace(lastColumn) ? lastColumn : CellsHelper.ColumnIndexToName(sheet.Cells.MaxDataColumn);
-                        read_B1 = $"{lastColumnName}{lastRowIndex}";
+                        lastCell = $"{lastColumnName}{lastRowIndex}";
 
-                        var data = ExtractDataFromExcel(sheet, filenameOrWildcard, columnNamesInFirstRow, mixedValueTypesInColumns, skipErrorValueInColumns, isVertical, read_A1, read_B1, exportAsString);
+                        var data = ExtractDataFromExcel(sheet, filenameOrWildcard, columnNamesInFirstRow, mixedValueTypesInColumns, skipErrorValueInColumns, isVertical, firstCell, lastCell, exportAsString);
                         data.SetDataTableExtendedProperty("fileName", fileName);
                         data.SetDataTableExtendedProperty("fileId", fileId);
                         // Column cell positions are only recorded for sheet reads; named-range
                         // reads get file properties only.
-                        data.SetColumnExtensionProperties(columnNamesInFirstRow, isVertical, sheet, read_A1, read_B1);
+                        data.SetColumnExtensionProperties(columnNamesInFirstRow, isVertical, sheet, firstCell, lastCell);
 
                         return data;
                     }
@@ -131,7 +131,7 @@ namespace Fenleno.ExcelIntegration.Core
             {
                 // Every failure, including argument checks, is rethrown wrapped with the attempted
                 // cell bounds.
-                throw new Exception("Error reading range (" + read_A1 + "-"+read_B1+").", ex);
+                throw new Exception("Error reading range (" + firstCell + "-"+lastCell+").", ex);
             }
         }
         /// <summary>
@@ -154,8 +154,8 @@ namespace Fenleno.ExcelIntegration.Core
             // and column.
             var rows = range.RowCount;
             var cols = range.ColumnCount;
-            var first_data_row = range.FirstRow;
-            var first_data_column = range.FirstColumn;
+            var firstDataRow = range.FirstRow;
+            var firstDataColumn = range.FirstColumn;
 
             var options = new ExportTableOptions
             {
@@ -169,7 +169,7 @@ namespace Fenleno.ExcelIntegration.Core
                 ExportAsString = exportAsString,
             };
 
-            DataTable data = sheet.Cells.ExportDataTable(first_data_row, first_data_column, rows, cols, options);
+            DataTable data = sheet.Cells.ExportDataTable(firstDataRow, firstDataColumn, rows, cols, options);
             if (data != null)
             {
                 Logger.Debug("Extracted {TotalRows} rows and {TotalColumns} columns of data from range {Range} of sheet {WorkSheet} in file {File}.",

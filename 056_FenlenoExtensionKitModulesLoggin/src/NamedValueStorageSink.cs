@@ -138,10 +138,10 @@ namespace Fenleno.ExtensionKit.Modules.Logging
             // 500-character message with a limit of 200 keeps 200.
             message = message.Length > _maxMessageLength ? message.Substring(0, _maxMessageLength) : message;
             LogEventPropertyValue rulesValue = null;
-            var hasrulesValue = logEvent.Properties?.TryGetValue("Rules", out rulesValue) ?? false;
+            var hasRulesValue = logEvent.Properties?.TryGetValue("Rules", out rulesValue) ?? false;
             // A rendered sequence looks like ["a","b"]; the outer quotes and brackets are trimmed
             // and the rest split on "," to give a, b. Without a Rules property the list is empty.
-            var rules = hasrulesValue ? (rulesValue?.ToString().Trim('"', '[', ']')?.Split(new[] { "\",\"" }, StringSplitOptions.RemoveEmptyEntries) ?? new string[0]) : new string[0];
+            var rules = hasRulesValue ? (rulesValue?.ToString().Trim('"', '[', ']')?.Split(new[] { "\",\"" }, StringSplitOptions.RemoveEmptyEntries) ?? new string[0]) : new string[0];
             LogEventPropertyValue taskIdValue = null;
             // TaskID is blank when the property is absent.
             var taskId = (logEvent.Properties?.TryGetValue("TaskID", out taskIdValue) ?? false) ? taskIdValue?.ToString().Trim('"') : string.Empty;

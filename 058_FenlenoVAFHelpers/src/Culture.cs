@@ -56,18 +56,18 @@ namespace Fenleno.VAF.Helpers
             {
                 // UserDefaultCulture is a non-public static member of CultureInfo, so it can only
                 // be reached by reflection and may be absent on some runtimes.
-                PropertyInfo cultureGetInfo = typeof(CultureInfo).GetProperty(
+                PropertyInfo userDefaultCultureProperty = typeof(CultureInfo).GetProperty(
                     "UserDefaultCulture",
                     BindingFlags.Static | BindingFlags.NonPublic);
 
                 // Without the property, the thread culture is left untouched.
-                if (cultureGetInfo == null)
+                if (userDefaultCultureProperty == null)
                     return;
 
                 // A value that is not a CultureInfo becomes null here, and the assignment below
                 // then throws into the empty catch.
                 CultureInfo culture =
-                        cultureGetInfo.GetValue(null) as CultureInfo;
+                        userDefaultCultureProperty.GetValue(null) as CultureInfo;
 
                 // Only the thread culture changes. The static patterns of this class were read
                 // when the class was initialized and keep their values.

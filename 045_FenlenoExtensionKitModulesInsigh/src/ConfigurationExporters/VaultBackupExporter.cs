@@ -42,10 +42,10 @@ namespace Fenleno.ExtensionKit.Modules.Insights.ConfigurationExporters
 
             try
             {
-                var properyValues = SetProperties(_settings, _vault, metadata);
+                var propertyValues = SetProperties(_settings, _vault, metadata);
                 // The object is created with no files; its content is added in a checkout
                 // afterwards.
-                var objVer = _vault.ObjectOperations.CreateNewObjectEx(_settings.ObjType.ID, properyValues).ObjVer;
+                var objVer = _vault.ObjectOperations.CreateNewObjectEx(_settings.ObjType.ID, propertyValues).ObjVer;
                 var backupObject = new ObjVerEx(_vault, objVer);
 
                 // The returned value records whether this call checked the object out, so the

@@ -48,14 +48,14 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter.FileActions
             using (var operation = new Operation(Log, $"Writing Excel cell values for object {(obj == null ? null : obj.TryGetObjIDString())}", LogLevel.Info, TraceActivity.ActivitySource, TraceActivity.InternalOperations))
             {
                 var objVerEx = new ObjVerEx(vault, obj);
-                List<CellConfig> excludeN = CellConfig?.ToList() ?? new List<CellConfig>();
+                List<CellConfig> cellConfigList = CellConfig?.ToList() ?? new List<CellConfig>();
 
                 List<CellObjectConfig> cellObjConfig = new List<CellObjectConfig>();
 
                 // A missing file or stream yields null, which callers treat as "nothing written".
                 if (objFile == null || objFileStream == null)
                     return null;
-                foreach (CellConfig config in excludeN)
+                foreach (CellConfig config in cellConfigList)
                 {
                     // Each cell value is expanded against the target object, so placeholders take
                     // that object's property values.

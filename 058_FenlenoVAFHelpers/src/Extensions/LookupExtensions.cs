@@ -227,11 +227,11 @@ namespace Fenleno.VAF.Helpers.Extensions
             {
                 // Name matching is exact and case-sensitive, and the first item with that name
                 // wins.
-                MFilesAPI.ValueListItem vali = vault?.ValueListItemOperations?.GetValueListItems(valueListId)?.Cast<MFilesAPI.ValueListItem>()?.FirstOrDefault(i => i != null && i.Name == itemIdOrGuidOrName);
-                if (vali == null)
+                MFilesAPI.ValueListItem valueListItem = vault?.ValueListItemOperations?.GetValueListItems(valueListId)?.Cast<MFilesAPI.ValueListItem>()?.FirstOrDefault(i => i != null && i.Name == itemIdOrGuidOrName);
+                if (valueListItem == null)
                     throw new Exception("PropertySetError");
 
-                lookup.Item = vali.ID;
+                lookup.Item = valueListItem.ID;
                 lookup.DisplayValue = itemIdOrGuidOrName;
             }
 
@@ -263,13 +263,13 @@ namespace Fenleno.VAF.Helpers.Extensions
         /// <exception cref="Exception">Exception thrown here make the lookup invalid in some way.</exception>
         public static Lookup CreateLookupToValueList(Vault vault, int valueListId, int item)
         {
-            MFilesAPI.ValueListItem vali = vault?.ValueListItemOperations?.GetValueListItemByID(valueListId, item);
-            if (vali != null)
+            MFilesAPI.ValueListItem valueListItem = vault?.ValueListItemOperations?.GetValueListItemByID(valueListId, item);
+            if (valueListItem != null)
             {
                 return new Lookup()
                 {
                     Item = item,
-                    DisplayValue = vali.Name,
+                    DisplayValue = valueListItem.Name,
                 };
             }
             // An unknown item gives null, so the Try wrapper also returns null without any

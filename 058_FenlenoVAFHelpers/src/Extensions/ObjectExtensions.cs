@@ -163,14 +163,14 @@ namespace Fenleno.VAF.Helpers.Extensions
                 // Both lookups always run, even if the first fails, so partial results are still
                 // returned. The method returns true only if both succeeded.
                 var directRefResult = TryGetDirectReferences(obj, out var directRef, prop, objType, objClass, preLoad);
-                var indirecteResult = TryGetIndirectReferences(obj, out var indirectRef, prop, objType, objClass, searchTimeoutInSeconds);
+                var indirectRefResult = TryGetIndirectReferences(obj, out var indirectRef, prop, objType, objClass, searchTimeoutInSeconds);
 
                 // Unlike GetReferences, this combined list is not deduplicated, so an object found
                 // both ways appears twice.
                 references = directRef ?? new List<ObjVerEx>();
                 references.AddRange(indirectRef ?? new List<ObjVerEx>());
 
-                return directRefResult && indirecteResult;
+                return directRefResult && indirectRefResult;
             }
             catch (Exception)
             {
@@ -674,12 +674,12 @@ namespace Fenleno.VAF.Helpers.Extensions
                 return obj;
             }
 
-            var oco = vault.ClassOperations;
+            var classOperations = vault.ClassOperations;
 
             // A class belongs to exactly one object type. Creating with a mismatched pair is
             // rejected here with a descriptive message rather than leaving it to the vault call. A
             // null admin record also fails this comparison and throws.
-            if (oco?.GetObjectClassAdmin(classID)?.ObjectType != objTypeID)
+            if (classOperations?.GetObjectClassAdmin(classID)?.ObjectType != objTypeID)
             {
                 throw new ArgumentException(
                     $"Creating object with type {objTypeID} and class {classID} failed. Class does not belong to specified object type.");

@@ -157,26 +157,26 @@ namespace Fenleno.VAF.Helpers.Helpers
         /// </summary>
         public static IEnumerable<int> GetLookupIds(this TypedValue tv)
         {
-            var rez = new List<int>();
-            if (tv is null) return rez;
+            var lookupIds = new List<int>();
+            if (tv is null) return lookupIds;
             if (tv.DataType == MFDataType.MFDatatypeLookup)
             {
-                var lid = tv?.GetValueAsLookup()?.Item;
-                if (lid != null)
-                    rez.Add((int)lid);
+                var lookupId = tv?.GetValueAsLookup()?.Item;
+                if (lookupId != null)
+                    lookupIds.Add((int)lookupId);
             }
             else if (tv.DataType == MFDataType.MFDatatypeMultiSelectLookup)
             {
                 // Null lookups and items without a value are dropped, so a list of [4, null]
                 // yields [4].
-                rez = tv.GetValueAsLookups()
+                lookupIds = tv.GetValueAsLookups()
                     ?.Cast<Lookup>()
                     ?.Select(l => l?.Item)?
                     .Where(i => i.HasValue)
-                    .Select(i => i.Value).ToList() ?? rez;
+                    .Select(i => i.Value).ToList() ?? lookupIds;
             }
 
-            return rez;
+            return lookupIds;
         }
 
         /// <summary>

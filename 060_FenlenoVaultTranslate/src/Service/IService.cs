@@ -9,6 +9,6 @@ namespace Fenleno.VaultTranslate.Service
     /// <summary>
     /// Several codes may come back. Input is accepted if any of them matches.
     /// </summary>
-    IEnumerable<string> DetectLanguages(string inpuutText);
+    IEnumerable<string> DetectLanguages(string inputText);
   }
 }

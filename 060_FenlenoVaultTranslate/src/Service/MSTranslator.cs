@@ -37,9 +37,9 @@ namespace Fenleno.VaultTranslate.Service.MicrosoftTranslate
     /// <summary>
     /// POST {endpoint}/detect?api-version=3.0; the detected language first, then its alternatives.
     /// </summary>
-    public IEnumerable<string> DetectLanguages(string inpuutText)
+    public IEnumerable<string> DetectLanguages(string inputText)
     {
-      var first = Post("/detect?api-version=3.0", inpuutText).FirstOrDefault();
+      var first = Post("/detect?api-version=3.0", inputText).FirstOrDefault();
       if (first == null) return new List<string>();
       var languages = new List<string> { (string)first["language"] };
       languages.AddRange((first["alternatives"] as JArray ?? new JArray()).Select(a => (string)a["language"]));

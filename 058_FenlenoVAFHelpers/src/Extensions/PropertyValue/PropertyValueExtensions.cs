@@ -106,15 +106,15 @@ namespace Fenleno.VAF.Helpers.Extensions.PropertyValue
         private static void ReplacePropertyValuesForLookup(
             this PropertyValues propertyValues, PropertyValue prop, ObjVerEx toReplace, ObjVerEx replaceWith)
         {
-            Lookup des = prop.TypedValue?.GetValueAsLookup();
+            Lookup lookup = prop.TypedValue?.GetValueAsLookup();
 
             // Also returns when the lookup is empty, because a null Item never equals the object
             // ID.
-            if (des?.Item != toReplace.ID)
+            if (lookup?.Item != toReplace.ID)
                 return;
 
-            des.Item = replaceWith.ID;
-            prop.TypedValue.SetValueToLookup(des);
+            lookup.Item = replaceWith.ID;
+            prop.TypedValue.SetValueToLookup(lookup);
             // The edited value is removed and re-added so the collection holds the updated entry,
             // which then sits at the end.
             propertyValues.RemoveProperty(prop.PropertyDef);
@@ -128,20 +128,20 @@ namespace Fenleno.VAF.Helpers.Extensions.PropertyValue
             Lookups lookups = prop.TypedValue?.GetValueAsLookups();
             // Only the first lookup that matches is redirected; further entries with the same item
             // stay as they are.
-            Lookup des = lookups?.Cast<Lookup>().ToList().FirstOrDefault(l => l?.Item == toReplace.ID);
+            Lookup lookup = lookups?.Cast<Lookup>().ToList().FirstOrDefault(l => l?.Item == toReplace.ID);
 
-            if (des is null)
+            if (lookup is null)
                 return;
 
             // The lookup is found again by item so the index matches the collection's own lookup
             // order.
-            int indexOfDes = lookups.GetLookupIndexByItem(des.Item);
+            int lookupIndex = lookups.GetLookupIndexByItem(lookup.Item);
 
-            lookups.Remove(indexOfDes);
-            des.Item = replaceWith.ID;
+            lookups.Remove(lookupIndex);
+            lookup.Item = replaceWith.ID;
             // The redirected lookup is added at the end, so its position within the multi-select
             // changes.
-            lookups.Add(-1, des);
+            lookups.Add(-1, lookup);
 
             prop.TypedValue.SetValueToMultiSelectLookup(lookups);
 

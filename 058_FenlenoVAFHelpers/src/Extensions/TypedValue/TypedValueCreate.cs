@@ -259,12 +259,12 @@ namespace Fenleno.VAF.Helpers.Extensions.TypedValue
 
             Culture.SetThreadCultureToUserCulture();
 
-            int iint = 0;
+            int parsedValue = 0;
             // A value parsed with the given culture is returned here; otherwise the
             // thread-culture parse below decides whether the method returns or throws.
-            if (!string.IsNullOrWhiteSpace(culture) && TryParseInt(value, culture, out iint))
+            if (!string.IsNullOrWhiteSpace(culture) && TryParseInt(value, culture, out parsedValue))
             {
-                typedValue.SetValue(dataType, iint);
+                typedValue.SetValue(dataType, parsedValue);
                 return typedValue;
             }
 
