@@ -96,7 +96,6 @@ public static class DatabaseExtensions
         // Opening here means a closed connection passed to TableExists is left open afterwards.
         if (connection?.State == ConnectionState.Closed) connection.Open();
 
-        var result = connection?.Execute(query, transaction: transaction, commandTimeout: timeout);
-        return result;
+        return connection?.Execute(query, transaction: transaction, commandTimeout: timeout);
     }
 }

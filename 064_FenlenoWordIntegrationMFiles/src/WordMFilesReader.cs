@@ -55,8 +55,7 @@ namespace Fenleno.WordIntegration.MFiles
                 SourceObject.TryGetObjVerString());
 
             // The caller owns the returned stream and must dispose it.
-            Stream result = this.SourceObject.Vault?.ObjectFileOperations.OpenFileForReading(fileToDownload, SourceObject.Vault);
-            return result;
+            return this.SourceObject.Vault?.ObjectFileOperations.OpenFileForReading(fileToDownload, SourceObject.Vault);
         }
     }
 }

@@ -432,8 +432,7 @@ namespace Fenleno.VAF.Helpers.Extensions
 
             try
             {
-                var obj = GetObject(vault, objectTypeId, objectClassId, name, searchTimeoutInSeconds, conditions);
-                return obj;
+                return GetObject(vault, objectTypeId, objectClassId, name, searchTimeoutInSeconds, conditions);
             }
             catch (Exception)
             {
@@ -485,9 +484,7 @@ namespace Fenleno.VAF.Helpers.Extensions
                 sb.Conditions?.Add(-1, cond);
             }
             
-            var obj = sb.FindOneEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking, searchTimeoutInSeconds);
-            
-            return obj;
+            return sb.FindOneEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking, searchTimeoutInSeconds);
         }
 
         /// <summary>
@@ -503,8 +500,7 @@ namespace Fenleno.VAF.Helpers.Extensions
 
             try
             {
-                var obj = GetObject(vault, objectTypeId, id, searchTimeoutInSeconds);
-                return obj;
+                return GetObject(vault, objectTypeId, id, searchTimeoutInSeconds);
             }
             catch (Exception)
             {
@@ -531,9 +527,7 @@ namespace Fenleno.VAF.Helpers.Extensions
 
             sb.Deleted(false);
         
-            var obj = sb.FindOneEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking, searchTimeoutInSeconds);
-
-            return obj;
+            return sb.FindOneEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking, searchTimeoutInSeconds);
         }
 
         /// <summary>
@@ -550,8 +544,7 @@ namespace Fenleno.VAF.Helpers.Extensions
            
             try
             {
-                var obj = GetObject(vault, title, objTypeID, searchTimeoutInSeconds, conditions);
-                return obj;
+                return GetObject(vault, title, objTypeID, searchTimeoutInSeconds, conditions);
             }
             catch (Exception)
             {
@@ -647,8 +640,7 @@ namespace Fenleno.VAF.Helpers.Extensions
         {
             try
             {
-                var obj = vault.GetOrCreateObject(title, objTypeID, classID, searchTimeoutInSeconds, additionalConditions);
-                return obj;
+                return vault.GetOrCreateObject(title, objTypeID, classID, searchTimeoutInSeconds, additionalConditions);
             }
             catch (Exception)
             {

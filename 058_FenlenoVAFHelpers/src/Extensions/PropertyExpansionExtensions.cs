@@ -29,8 +29,7 @@ namespace Fenleno.VAF.Helpers.Extensions
                 return null;
             }
 
-            var result = expression.Substring(start, end - start).TrimStart(1, '{').TrimEnd(1, '}');
-            return result;
+            return expression.Substring(start, end - start).TrimStart(1, '{').TrimEnd(1, '}');
         }
 
         /// <summary>
