@@ -587,10 +587,10 @@ namespace Fenleno.ExtensionKit.Modules.Archiving
             // Property definition 100 is the built-in class property and 0 is the built-in name or
             // title. Both are appended after the configured properties, since index -1 adds at the
             // end of the collection.
-            var classProperty = new PropertyValue() { PropertyDef = 100 };
+            var classProperty = new PropertyValue() { PropertyDef = (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefClass };
             classProperty.TypedValue?.SetValue(MFDataType.MFDatatypeLookup, newObjectSettings.ObjectClass.ID);
             propertyValues.Add(-1, classProperty);
-            var nameProperty = new PropertyValue() { PropertyDef = 0 };
+            var nameProperty = new PropertyValue() { PropertyDef = (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefNameOrTitle };
             nameProperty.TypedValue?.SetValue(MFDataType.MFDatatypeText, title);
             propertyValues.Add(-1, nameProperty);
             return propertyValues;
