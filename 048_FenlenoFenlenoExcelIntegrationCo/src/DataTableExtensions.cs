@@ -149,9 +149,9 @@ namespace Fenleno.ExcelIntegration.Core
             if (rowOrdinal == null) return null;
 
             var list = new List<object>();
-            foreach (DataRow row2 in dataTable.Rows)
+            foreach (DataRow dataRow in dataTable.Rows)
             {
-                list.Add(row2?[rowOrdinal.Value]);
+                list.Add(dataRow?[rowOrdinal.Value]);
             }
             return list;
         }

@@ -449,13 +449,13 @@ namespace Fenleno.ExcelIntegration.Sql
                     continue;
                 }
 
-                if (!schemaColumns.TryGetValue(column.ColumnName.ToLower(), out Common.Sql.TableColumnSchema schema1))
+                if (!schemaColumns.TryGetValue(column.ColumnName.ToLower(), out Common.Sql.TableColumnSchema columnSchema))
                 {
                     result.Add(column);
                     continue;
                 }
 
-                if (schema1?.DataType == column.DataType)
+                if (columnSchema?.DataType == column.DataType)
                 {
                     continue;
                 }
@@ -463,12 +463,12 @@ namespace Fenleno.ExcelIntegration.Sql
                 // A Nullable<T> on one side and a plain T on the other count as the same type, so
                 // nullability alone never triggers a drop and re-add. For example, int? against
                 // int is unchanged.
-                if (schema1?.DataType?.Name == "Nullable`1" && schema1?.DataType?.GenericTypeArguments?.FirstOrDefault() == column.DataType)
+                if (columnSchema?.DataType?.Name == "Nullable`1" && columnSchema?.DataType?.GenericTypeArguments?.FirstOrDefault() == column.DataType)
                 {
                     continue;
                 }
 
-                if (column?.DataType?.Name == "Nullable`1" && column?.DataType?.GenericTypeArguments?.FirstOrDefault() == schema1?.DataType)
+                if (column?.DataType?.Name == "Nullable`1" && column?.DataType?.GenericTypeArguments?.FirstOrDefault() == columnSchema?.DataType)
                 {
                     continue;
                 }

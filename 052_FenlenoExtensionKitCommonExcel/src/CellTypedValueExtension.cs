@@ -34,10 +34,10 @@ namespace Fenleno.ExtensionKit.Common.Excel
                     return TypedValueCreate.CreateIntegerTypedValue(prop.DataType, intval);
 
                 case MFDataType.MFDatatypeInteger64:
-                    var intval2 = cell.TryGetDoubleValue();
+                    var doubleValue = cell.TryGetDoubleValue();
                     // 64-bit properties are read through the double reader so cell values
                     // outside the int range are kept.
-                    return TypedValueCreate.CreateInteger64TypedValue(prop.DataType, (long?)intval2);
+                    return TypedValueCreate.CreateInteger64TypedValue(prop.DataType, (long?)doubleValue);
 
                 case MFDataType.MFDatatypeFloating:
                     var floatvalue = cell.TryGetFloatValue();

@@ -45,9 +45,9 @@ namespace Fenleno.DocumentAi.TextExtractor
                         // page still returns true with empty text.
                         if (pageNumber >= 1 && pageNumber <= doc.PageCount)
                         {
-                            var doc1 = splitter.GetDocumentOfPage(pageNumber);
+                            var pageDocument = splitter.GetDocumentOfPage(pageNumber);
                             // Page texts are joined with no separator added.
-                            sb.Append(doc1.GetText());
+                            sb.Append(pageDocument.GetText());
                         }
                     }
 
