@@ -184,12 +184,12 @@ namespace Fenleno.VAF.Helpers.Extensions.TypedValue
                 return typedValue;
 
             Culture.SetThreadCultureToUserCulture();
-            double fdouble = 0;
+            double parsedValue = 0;
             // A culture-specific parse comes first when a culture is given; if it fails, the value
             // is parsed again with the current thread culture before the method gives up.
-            if (!string.IsNullOrWhiteSpace(culture) && TryParseDouble(value, culture, out fdouble))
+            if (!string.IsNullOrWhiteSpace(culture) && TryParseDouble(value, culture, out parsedValue))
             {
-                typedValue.SetValue(dataType, fdouble);
+                typedValue.SetValue(dataType, parsedValue);
             }
             else if (double.TryParse(value, out var vdouble))
             {
@@ -331,12 +331,12 @@ namespace Fenleno.VAF.Helpers.Extensions.TypedValue
                 return typedValue;
 
             Culture.SetThreadCultureToUserCulture();
-            long llong = 0;
+            long parsedValue = 0;
             // Same order as the integer case: a successful culture parse is returned, otherwise
             // the thread-culture parse below decides the result.
-            if (!string.IsNullOrWhiteSpace(culture) && TryParseLong(value, culture, out llong))
+            if (!string.IsNullOrWhiteSpace(culture) && TryParseLong(value, culture, out parsedValue))
             {
-                typedValue.SetValue(dataType, llong);
+                typedValue.SetValue(dataType, parsedValue);
                 return typedValue;
             }
 
