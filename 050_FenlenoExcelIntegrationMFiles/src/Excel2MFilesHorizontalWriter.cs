@@ -124,7 +124,7 @@ namespace Fenleno.ExcelIntegration.MFiles
                 switch (mapping.ResultType)
                 {
                     case MFilesPropertyType.MFilesPropertyTypeObjectId:
-                        var to = new TypedValueObject
+                        var typedValueObject = new TypedValueObject
                         {
                             Items = values,
                             ItemFormat = mapping.ItemFormat,
@@ -141,7 +141,7 @@ namespace Fenleno.ExcelIntegration.MFiles
                             OwnerItem = -1,
                             ParentItem = -1,
                         };
-                        typedValue = Helpers.CreateTypedValue.ObjectBasedLookup(Vault, to, propDef, values, to.ItemFormat, to.Culture, to.ItemsSeparator);
+                        typedValue = Helpers.CreateTypedValue.ObjectBasedLookup(Vault, typedValueObject, propDef, values, typedValueObject.ItemFormat, typedValueObject.Culture, typedValueObject.ItemsSeparator);
                     break;
 
                     case MFilesPropertyType.MFilesPropertyTypeValueListId:

@@ -149,9 +149,9 @@ namespace Fenleno.WordIntegration.Core
             var start = bookmark.BookmarkStart;
             var end = bookmark.BookmarkEnd;
             var all = ((CompositeNode)start.Document).GetChildNodes(NodeType.Any, true).ToArray();
-            int i0 = Array.IndexOf(all, start), i1 = end == null ? -1 : Array.IndexOf(all, end);
-            if (i0 < 0 || i1 < 0) return;
-            var inside = new HashSet<Node>(all.Skip(i0 + 1).Take(i1 - i0 - 1));
+            int startIndex = Array.IndexOf(all, start), endIndex = end == null ? -1 : Array.IndexOf(all, end);
+            if (startIndex < 0 || endIndex < 0) return;
+            var inside = new HashSet<Node>(all.Skip(startIndex + 1).Take(endIndex - startIndex - 1));
             foreach (var n in inside.ToList())
             {
                 if (n.ParentNode != null && inside.Contains(n.ParentNode)) continue;
