@@ -235,7 +235,7 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
         // modules of several kinds, each of those modules would run the rule in turn and its cast
         // would apply to the same rule object.
         TryExecutePropertyBasedOrchestratedRule(propBasedModule, rule, config, source, searchResult, executionContext);
-        TryExecuteTriggeredBasedOrchestratedRule(trigBasedModule, rule, config, source, searchResult, executionContext);
+        TryExecuteTriggerBasedOrchestratedRule(trigBasedModule, rule, config, source, searchResult, executionContext);
         TryExecuteFileBasedOrchestratedRule(fileBasedModule, rule, config, source, searchResult, executionContext);
       }
     }
@@ -265,7 +265,7 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
       }
     }
 
-    private static void TryExecuteTriggeredBasedOrchestratedRule(Module.Modules.TriggerBased.ITriggerBasedModule trigBasedModule, Common.Config.Common.Rules.Rule rule, OR config, ObjVerEx source, ObjVerEx searchResult, Common.ExecutionContext executionContext)
+    private static void TryExecuteTriggerBasedOrchestratedRule(Module.Modules.TriggerBased.ITriggerBasedModule trigBasedModule, Common.Config.Common.Rules.Rule rule, OR config, ObjVerEx source, ObjVerEx searchResult, Common.ExecutionContext executionContext)
     {
       if (trigBasedModule == null)
       {

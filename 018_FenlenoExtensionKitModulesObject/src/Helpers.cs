@@ -52,9 +52,9 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
             if (templateObject.Type == null || templateObject.Type.IsEmpty || !templateObject.ID.HasValue)
                 throw new ObjectOperationsRuleException("Rule not configured properly. Template object is not selected.");
 
-            var templateObjTemplateOjbVer = source.Vault?.ObjectOperations?.GetLatestObjVerEx(new ObjIDClass { ID = templateObject.ID.Value, Type = (int)templateObject.Type }, true);
+            var templateObjVer = source.Vault?.ObjectOperations?.GetLatestObjVerEx(new ObjIDClass { ID = templateObject.ID.Value, Type = (int)templateObject.Type }, true);
 
-            return new List<ObjVerEx> { new ObjVerEx(source.Vault, templateObjTemplateOjbVer) };
+            return new List<ObjVerEx> { new ObjVerEx(source.Vault, templateObjVer) };
         }
         #endregion Choose static template
 

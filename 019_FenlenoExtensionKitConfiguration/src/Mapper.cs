@@ -187,7 +187,7 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper
 
                 // With neither "path" nor "searchPath" set, the change produces no paths and is
                 // silently skipped.
-                HashSet<string> paths = SerachPaths(change, json);
+                HashSet<string> paths = SearchPaths(change, json);
                 if (paths != null)
                 {
                     foreach (string p in paths)
@@ -203,7 +203,7 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper
         /// token named "searchPath" anywhere in the configuration. Being a set, duplicates are
         /// applied only once.
         /// </summary>
-        private static HashSet<string> SerachPaths(JToken token, JObject json)
+        private static HashSet<string> SearchPaths(JToken token, JObject json)
         {
             var tempPath = new HashSet<string>();
             var path = token?["path"]?.Value<string>();

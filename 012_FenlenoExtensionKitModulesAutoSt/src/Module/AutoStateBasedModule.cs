@@ -209,12 +209,12 @@ namespace Fenleno.ExtensionKit.Modules.AutoStateTransition.Module
                         if (ConditionsMatched(objEx, vault, autoStateObj, conditionType, out int currStateID, out var workflow, out int moveToState))
                         {
                             bool success = false;
-                            using var stateTransationScope = new Operation(log, "Executing auto state transition action.", LogLevel.Debug, LogLevel.Debug);
+                            using var stateTransitionScope = new Operation(log, "Executing auto state transition action.", LogLevel.Debug, LogLevel.Debug);
                             // The first successful action ends this rule's evaluation, and the
                             // caller's loop then restarts from the first rule against the new
                             // state.
                             success = RunAction(rule, conditionType, objEx, vault, workflow, currStateID, moveToState);
-                            stateTransationScope?.Complete();
+                            stateTransitionScope?.Complete();
 
                             if (success)
                             {

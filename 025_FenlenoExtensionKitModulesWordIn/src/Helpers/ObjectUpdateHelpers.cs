@@ -49,13 +49,13 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Helpers
                     null
                     );
 
-                var oujs = changed.ObjectsForUpdate;
+                var objectsForUpdate = changed.ObjectsForUpdate;
 
                 // If ObjectsForUpdate is null, the modification is still queued but carries no
                 // object update.
-                if (oujs != null)
+                if (objectsForUpdate != null)
                 {
-                    oujs.Add(
+                    objectsForUpdate.Add(
                         new ObjectForUpdate(
                             target.TryGetObjIDString(),
                             properties
@@ -64,13 +64,13 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Helpers
 
                 // When the modifications list is null the built modification is dropped, and
                 // nothing is queued for this target.
-                var mes = modifications.Modifications;
-                if(mes == null)
+                var modificationList = modifications.Modifications;
+                if(modificationList == null)
                 {
                     continue;
                 }
 
-                mes.Add(changed);
+                modificationList.Add(changed);
             }            
         }
 

@@ -521,12 +521,12 @@ namespace Fenleno.ExtensionKit.Common.Email.DeliveryNotifications
                 // Index 0 is skipped because in a delivery-status report the first group holds
                 // per-message fields and each later group describes one recipient; a report with
                 // only the per-message group queues nothing.
-                for (int messageFwdperiod = 1; messageFwdperiod < deliveryStatus.StatusGroups.Count; messageFwdperiod++)
+                for (int recipientGroupIndex = 1; recipientGroupIndex < deliveryStatus.StatusGroups.Count; recipientGroupIndex++)
                 {
                     // Original-Recipient is preferred over Final-Recipient; a group with neither,
                     // or with only whitespace, is skipped and queues nothing.
-                    string deliveryStatusInfo = deliveryStatus.StatusGroups[messageFwdperiod]?["Original-Recipient"]
-                        ?? deliveryStatus.StatusGroups[messageFwdperiod]?["Final-Recipient"];
+                    string deliveryStatusInfo = deliveryStatus.StatusGroups[recipientGroupIndex]?["Original-Recipient"]
+                        ?? deliveryStatus.StatusGroups[recipientGroupIndex]?["Final-Recipient"];
 
                     if (String.IsNullOrWhiteSpace(deliveryStatusInfo))
                     {
@@ -534,7 +534,7 @@ namespace Fenleno.ExtensionKit.Common.Email.DeliveryNotifications
                     }
                     // Action may be absent from the group, in which case the task carries a null
                     // delivery result.
-                    string action = deliveryStatus.StatusGroups[messageFwdperiod]?["Action"];
+                    string action = deliveryStatus.StatusGroups[recipientGroupIndex]?["Action"];
 
                     Logger.Info("Delivery notification {DeliveryNotification} ({DeliveryNotificationId}) received in reply to {InReplyTo}.",
                         message.Subject,

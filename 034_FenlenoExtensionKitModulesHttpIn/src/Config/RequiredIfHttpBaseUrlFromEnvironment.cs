@@ -12,7 +12,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Config
         {
 			// Objects that don't implement IHttpBaseUrlSourceSettings, null included, never make
 			// the field required; JsPath must give the same answer in the editor.
-			return conf is IHttpBaseUrlSourceSettings instanse && instanse.BaseUrlSource == Common.Config.SettingSource.FromEnvironment;
+			return conf is IHttpBaseUrlSourceSettings settings && settings.BaseUrlSource == Common.Config.SettingSource.FromEnvironment;
         }
     }
 }

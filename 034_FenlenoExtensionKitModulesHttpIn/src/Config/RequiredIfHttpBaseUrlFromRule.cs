@@ -14,7 +14,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.Config
 
         public bool IsRequired(object conf)
         {
-			return conf is IHttpBaseUrlSourceSettings instanse && instanse.BaseUrlSource != Common.Config.SettingSource.FromEnvironment;
+			return conf is IHttpBaseUrlSourceSettings settings && settings.BaseUrlSource != Common.Config.SettingSource.FromEnvironment;
         }
     }
 }

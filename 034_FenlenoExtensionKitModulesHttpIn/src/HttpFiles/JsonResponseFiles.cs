@@ -25,10 +25,10 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpFiles
         {
             var responseStr = Encoding.UTF8.GetString(httpResult);
 
-            var fileTranformation = HttpHelpers.GetHttpFileResponseTransformation(file, source);
+            var fileTransformation = HttpHelpers.GetHttpFileResponseTransformation(file, source);
 
             // A missing transformation yields null, which is treated like an empty result.
-            var responseTransformed = fileTranformation?.Transform(responseStr);
+            var responseTransformed = fileTransformation?.Transform(responseStr);
 
             if (responseTransformed == null)
             {

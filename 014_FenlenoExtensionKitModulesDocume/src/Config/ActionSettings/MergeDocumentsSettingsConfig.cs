@@ -157,10 +157,10 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.ActionSettings
                 if (merged != null)
                 {
                     var mergedFilenames = merged.Select(t => t.Title).ToList();
-                    var restolders = ObjectHelpers.GetFilesFromObject(newObject, "*").Where(s => !mergedFilenames.Contains(s.Title)).Select(s => s.ID).ToList();
+                    var unmergedFileIds = ObjectHelpers.GetFilesFromObject(newObject, "*").Where(s => !mergedFilenames.Contains(s.Title)).Select(s => s.ID).ToList();
                     // Plain assignment replaces any list under this key; it runs first, so later
                     // steps only append to it.
-                    objFileDictionary[newObject.TryGetObjIDString()] = restolders;
+                    objFileDictionary[newObject.TryGetObjIDString()] = unmergedFileIds;
 
                     var list = ObjectHelpers.GetFilesFromObject(committedObj, "*").Where(s => mergedFilenames.Contains(s.Title)).Select(s => s.ID).ToList();
                     objFileDictionary[committedObj.TryGetObjIDString()] = list;

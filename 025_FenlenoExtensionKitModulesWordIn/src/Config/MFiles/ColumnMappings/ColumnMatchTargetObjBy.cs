@@ -84,8 +84,8 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Config.MFiles.ColumnMappi
                     return objId.ToString() == statusFieldObjId;
                 case Common.Config.Common.StatusFieldTypeExt.ExternalID:
                     var objDispId = target.Info.DisplayID;
-                    var keyValuePairIbjDispId = statusFieldValues.SingleOrDefault(s => s.Key == statusFieldProperty.Field.ToString());
-                    var statusFieldObjDispId = keyValuePairIbjDispId.Value[index];
+                    var keyValuePairObjDispId = statusFieldValues.SingleOrDefault(s => s.Key == statusFieldProperty.Field.ToString());
+                    var statusFieldObjDispId = keyValuePairObjDispId.Value[index];
                     return objDispId == statusFieldObjDispId;
                 case Common.Config.Common.StatusFieldTypeExt.Property:
                     // Only the first configured condition column decides; at most one word row
