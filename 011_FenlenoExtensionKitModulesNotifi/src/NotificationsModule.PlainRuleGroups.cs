@@ -223,10 +223,9 @@ namespace Fenleno.ExtensionKit.Modules.Notifications
 
             builder.Deleted(false);
 
-            // Property 21 is the last-modified timestamp; only objects changed at or after the
-            // last digest run are returned. The value is converted to local time before it is
-            // compared.
-            builder.Conditions.AddPropertyCondition(21, MFConditionType.MFConditionTypeGreaterThanOrEqual, MFDataType.MFDatatypeTimestamp, after.ToLocalTime());
+            // Only objects changed at or after the last digest run are returned. The value is
+            // converted to local time before it is compared.
+            builder.Conditions.AddPropertyCondition((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefLastModified, MFConditionType.MFConditionTypeGreaterThanOrEqual, MFDataType.MFDatatypeTimestamp, after.ToLocalTime());
             return builder.FindEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking, searchTimeout: rule.SearchTimeout) ?? new List<ObjVerEx>();
         }
     }

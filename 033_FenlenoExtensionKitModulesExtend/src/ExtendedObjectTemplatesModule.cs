@@ -183,7 +183,7 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates
                 var isTemplatePropDef = (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefIsTemplate;
                 // Only a set boolean value counts as a template. Empty, NULL, uninitialized or
                 // non-boolean values are treated as not a template.
-                var isTemplate = (bool)(obj.Properties?.SearchForPropertyEx(isTemplatePropDef, true)?.Value?.IsEmpty() == false && obj.Properties?.SearchForPropertyEx(isTemplatePropDef, true)?.Value?.IsNULL() == false && obj.Properties?.SearchForPropertyEx(isTemplatePropDef, true)?.Value?.IsUninitialized() == false ? obj.Properties?.SearchForPropertyEx(isTemplatePropDef, true)?.Value?.Value is bool ? (bool)obj.Properties?.SearchForPropertyEx(isTemplatePropDef, true)?.Value?.Value : false : false);
+                var isTemplate = obj.Properties?.SearchForPropertyEx(isTemplatePropDef, true)?.Value?.IsEmpty() == false && obj.Properties?.SearchForPropertyEx(isTemplatePropDef, true)?.Value?.IsNULL() == false && obj.Properties?.SearchForPropertyEx(isTemplatePropDef, true)?.Value?.IsUninitialized() == false ? obj.Properties?.SearchForPropertyEx(isTemplatePropDef, true)?.Value?.Value is bool ? (bool)obj.Properties?.SearchForPropertyEx(isTemplatePropDef, true)?.Value?.Value : false : false;
                 _logger.Trace("Object {Obj}, version {ObjVer}, is template: {IsTemplate}.", obj.TryGetObjIDString(), obj.TryGetObjVerString(), isTemplate);
 
                 return isTemplate;

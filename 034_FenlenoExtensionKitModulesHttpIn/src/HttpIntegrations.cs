@@ -597,7 +597,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
         {
             // Any exception is logged and turned into a null result with isSuccessStatusCode set
             // to false. It is never passed on to the caller.
-            var result = (string) null;
+            string result = null;
 
             try
             {

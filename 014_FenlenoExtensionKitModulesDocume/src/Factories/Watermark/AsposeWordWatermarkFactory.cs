@@ -50,8 +50,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Factories.Watermark
             // Image watermarks do not draw text, but the overlay still takes a color, so black is
             // supplied.
             var color = Color.Black; // Default color for image watermark
-            var text = new AsposeWordWatermark(pageFilter, watermarkType: WatermarkType.Image, imageStream: image, maxWidth: maxWidth, maxHeight: maxHeight, opacity: opacity, fontSize: 0, text: null, color: color);
-            return text;
+            return new AsposeWordWatermark(pageFilter, watermarkType: WatermarkType.Image, imageStream: image, maxWidth: maxWidth, maxHeight: maxHeight, opacity: opacity, fontSize: 0, text: null, color: color);
         }
     }
 }
