@@ -71,7 +71,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         {
             // Uses the latest version of the object rather than the version being processed, so
             // the logged object and property lookups reflect that latest version.
-            MFiles.VAF.Common.ObjVerEx objVerEx1 = new MFiles.VAF.Common.ObjVerEx(vault, vault.ObjectOperations.GetLatestObjVer(obj, true, false));
+            MFiles.VAF.Common.ObjVerEx latestObjVerEx = new MFiles.VAF.Common.ObjVerEx(vault, vault.ObjectOperations.GetLatestObjVer(obj, true, false));
             List<PropertyValue> propertyValues = new List<PropertyValue>();
             foreach (ReadBarcodeConfig readBarcodeConfig in configs ?? new ReadBarcodeConfig[0])
             {
@@ -79,7 +79,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                 // so the remaining barcodes still produce values.
                 try
                 {
-                    PropertyValue barcodeValue = this.GetBarcodeValue(objVerEx1, readBarcodeConfig, objFile, file);
+                    PropertyValue barcodeValue = this.GetBarcodeValue(latestObjVerEx, readBarcodeConfig, objFile, file);
                     // A null result adds nothing, so the returned list may be shorter than the
                     // configuration, down to empty.
                     if (barcodeValue != null)
@@ -89,7 +89,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                 {
                     ReadBarcodeStateAction._logger.Warn(ex, "Failed reading barcode for object {ObjVerEx}.", new object[]
                     {
-                        objVerEx1
+                        latestObjVerEx
                     });
                 }
             }

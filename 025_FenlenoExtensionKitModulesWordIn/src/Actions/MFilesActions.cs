@@ -139,8 +139,8 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Actions
                     ActionName(ruleActions, actionIdx), updates?.Count);
                 return;
             }
-            List<ObjVerEx> targets2 = ToMFilesActionRule.GetTargetObjects(source, ruleActions[actionIdx], rule?.SearchTimeout ?? 60);
-            Word2MFilesRange(source, objFile, ruleActions, actionIdx, targets2, out var updatesFromRange, out var newObjects);
+            List<ObjVerEx> rangeTargets = ToMFilesActionRule.GetTargetObjects(source, ruleActions[actionIdx], rule?.SearchTimeout ?? 60);
+            Word2MFilesRange(source, objFile, ruleActions, actionIdx, rangeTargets, out var updatesFromRange, out var newObjects);
             // Property values taken from the source object are added to every update and every new
             // object from this range action, on top of the values from the table.
             AddPropertiesFromSourceObj(source, ruleActions, actionIdx, updatesFromRange, newObjects);

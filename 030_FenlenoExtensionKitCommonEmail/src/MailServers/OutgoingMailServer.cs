@@ -205,28 +205,28 @@ namespace Fenleno.ExtensionKit.Common.Email.MailServers
         private string SendRetryUserCredentials(MimeMessage email, bool deliveryNotification)
         {
             string text = null;
-            DSNSmtpClient dSNSmtpClient = new DSNSmtpClient(deliveryNotification);
+            DSNSmtpClient smtpClient = new DSNSmtpClient(deliveryNotification);
             try
             {
                 // LocalDomain is set before Connect, which sends the EHLO.
                 if (!string.IsNullOrWhiteSpace(LocalDomain))
                 {
-                    dSNSmtpClient.LocalDomain = LocalDomain;
+                    smtpClient.LocalDomain = LocalDomain;
                 }
-                dSNSmtpClient.Connect(Host, Port, SecurityToSecureSocketOptions());
+                smtpClient.Connect(Host, Port, SecurityToSecureSocketOptions());
 
                 // Authentication is skipped unless both UserName and Password are non-blank, so a
                 // partly filled configuration sends without authenticating instead of failing.
                 if (!string.IsNullOrWhiteSpace(UserName) && !string.IsNullOrWhiteSpace(Password))
                 {
-                    dSNSmtpClient.Authenticate(UserName, Password);
+                    smtpClient.Authenticate(UserName, Password);
                 }
 
                 // Return-Path is set immediately before sending; a value already present on the
                 // header is overwritten.
                 email.Headers[HeaderId.ReturnPath] = From;
-                dSNSmtpClient.Send(email);
-                dSNSmtpClient.Disconnect(quit: true);
+                smtpClient.Send(email);
+                smtpClient.Disconnect(quit: true);
                 // MimeKit assigns the Message-ID when the message is built, so this value matches
                 // what the server received.
                 text = email.MessageId;
@@ -237,9 +237,9 @@ namespace Fenleno.ExtensionKit.Common.Email.MailServers
                 // The cast is needed because the client is disposed through its IDisposable
                 // interface. The dispose runs on every path, so a connect or auth failure still
                 // releases the socket before Polly retries.
-                if (dSNSmtpClient != null)
+                if (smtpClient != null)
                 {
-                    ((IDisposable)dSNSmtpClient).Dispose();
+                    ((IDisposable)smtpClient).Dispose();
                 }
             }
         }
@@ -273,13 +273,13 @@ namespace Fenleno.ExtensionKit.Common.Email.MailServers
             // application object is rebuilt each call and keeps no cache. UserName is still passed
             // as the SASL user and must name the sending mailbox.
             SaslMechanismOAuth2 saslMechanismOAuth = new SaslMechanismOAuth2(UserName, (await confidentialClientApplication.AcquireTokenForClient(scopes).ExecuteAsync()).AccessToken);
-            using (DSNSmtpClient dSNSmtpClient = new DSNSmtpClient(deliveryNotification))
+            using (DSNSmtpClient smtpClient = new DSNSmtpClient(deliveryNotification))
             {
-                await dSNSmtpClient.ConnectAsync(Host, Port, SecurityToSecureSocketOptions());
-                await dSNSmtpClient.AuthenticateAsync(saslMechanismOAuth);
+                await smtpClient.ConnectAsync(Host, Port, SecurityToSecureSocketOptions());
+                await smtpClient.AuthenticateAsync(saslMechanismOAuth);
                 email.Headers[HeaderId.ReturnPath] = From;
-                await dSNSmtpClient.SendAsync(email);
-                await dSNSmtpClient.DisconnectAsync(quit: true);
+                await smtpClient.SendAsync(email);
+                await smtpClient.DisconnectAsync(quit: true);
                 text = email.MessageId;
             }
 

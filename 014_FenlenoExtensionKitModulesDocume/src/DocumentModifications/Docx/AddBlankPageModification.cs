@@ -77,26 +77,26 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
 			if (string.IsNullOrWhiteSpace(filePath))
 				throw new BlankPageException("File not set.");
 
-			var doc2 = new Aspose.Words.Document(new FileInfo(filePath).FullName);
+			var doc = new Aspose.Words.Document(new FileInfo(filePath).FullName);
 
 			// The new section has no page setup of its own and holds a single empty paragraph; it
 			// is inserted at index 0 so it comes before all existing content.
-			var sec = new Section(doc2);
-			var body = new Body(doc2);
+			var sec = new Section(doc);
+			var body = new Body(doc);
 
 			sec.AppendChild(body);
 
 			// Create an empty paragraph
-			Paragraph para = new Paragraph(doc2);
+			Paragraph para = new Paragraph(doc);
 
 			body.AppendChild(para);
 
-			doc2.Sections.Insert(0, sec);
+			doc.Sections.Insert(0, sec);
 			
 
 			// Saving to the same path overwrites the source; the format follows the file
 			// extension.
-			doc2.Save(filePath);
+			doc.Save(filePath);
 		}
 
 		private static void AddBlankPageToEnd(string filePath)
@@ -104,22 +104,22 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
 			if (string.IsNullOrWhiteSpace(filePath))
 				throw new BlankPageException("File not set.");
 
-			var doc2 = new Aspose.Words.Document(new FileInfo(filePath).FullName);
+			var doc = new Aspose.Words.Document(new FileInfo(filePath).FullName);
 
 			//Add a new section.
-			var sec = new Section(doc2); 
+			var sec = new Section(doc); 
 			// The section is attached before its body is filled; the order does not matter,
-			// because nodes are created for doc2 and only linked here.
-			doc2.Sections.Add(sec);
+			// because nodes are created for doc and only linked here.
+			doc.Sections.Add(sec);
 
 			//Append a body to the section.
-			var body = new Body(doc2); 
+			var body = new Body(doc); 
 			sec.AppendChild(body);
 
 			//Add a paragraph to the body. Default format and no text, so a blank line is created.
-			var para = new Paragraph(doc2); 
+			var para = new Paragraph(doc); 
 			body.AppendChild(para);
-			doc2.Save(filePath);
+			doc.Save(filePath);
 		}
 	}
 }

@@ -84,11 +84,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
             using (var tmp = new UniqueTmpFileDownloadLocation() { CleanDirectoryOnDisposal = true })
             {
                 var path = new FileInfo(Path.Combine(tmp.Directory.FullName, res.GetNameForFileSystem()));
-                var file2 = res.Download(vault, path).TargetFile;
+                var downloadedFile = res.Download(vault, path).TargetFile;
 
-                Merge(file2.FullName, file, objEx, mergeConfig);
+                Merge(downloadedFile.FullName, file, objEx, mergeConfig);
 
-                using (var fi = File.OpenRead(file2.FullName))
+                using (var fi = File.OpenRead(downloadedFile.FullName))
                 {
                     // Disposing the stream commits the upload, so the content is stored when the
                     // inner using ends.
