@@ -353,19 +353,19 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
         throw new ArgumentOutOfRangeException($"Unrecognized rule module {ruleModule.RuleModule} set in config.");
       }
 
-      if (TryGetPropertyBasedOrchestratedRule(propBasedModule, ruleModule, out var r1))
+      if (TryGetPropertyBasedOrchestratedRule(propBasedModule, ruleModule, out var propertyBasedMatch))
       {
-        return r1;
+        return propertyBasedMatch;
       }
 
-      if (TryGetTriggerBasedOrchestratedRule(trigBasedModule, ruleModule, out var r2))
+      if (TryGetTriggerBasedOrchestratedRule(trigBasedModule, ruleModule, out var triggerBasedMatch))
       {
-        return r2;
+        return triggerBasedMatch;
       }
 
-      if (TryGetFileBasedOrchestratedRule(fileBasedModule, ruleModule, out var r3))
+      if (TryGetFileBasedOrchestratedRule(fileBasedModule, ruleModule, out var fileBasedMatch))
       {
-        return r3;
+        return fileBasedMatch;
       }
 
       return (null, null, default(OR));

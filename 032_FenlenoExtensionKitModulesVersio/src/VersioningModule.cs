@@ -120,9 +120,9 @@ namespace Fenleno.ExtensionKit.Modules.Versioning
             // one run ends up removed.
             if (modifiedProperties?.Any() == true)
             {
-                foreach (var p1 in modifiedProperties)
+                foreach (var property in modifiedProperties)
                 {
-                    host.SetProperty(p1);
+                    host.SetProperty(property);
                 }
             }
 

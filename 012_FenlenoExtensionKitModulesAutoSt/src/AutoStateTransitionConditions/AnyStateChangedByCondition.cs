@@ -80,12 +80,12 @@ namespace Fenleno.ExtensionKit.Modules.AutoStateTransition.AutoStateTransitionCo
 
 			// The label and comment are set on the same version as the state change and written
 			// together by the single save below.
-			PropertyValue templabel = Common.Helpers.ObjectHelpers.CreateVersionLabel(objEx, "Triggered by Extension Kit");
-			objEx.SetProperty(templabel);
+			PropertyValue versionLabel = Common.Helpers.ObjectHelpers.CreateVersionLabel(objEx, "Triggered by Extension Kit");
+			objEx.SetProperty(versionLabel);
 
 			objEx.SetWorkflowState(wfIdentifier, nextStateId);
-			PropertyValue tempcomment = CreateVersionComment(objEx, currentState);
-			objEx.SetProperty(tempcomment);
+			PropertyValue versionComment = CreateVersionComment(objEx, currentState);
+			objEx.SetProperty(versionComment);
 			Log.Information("Auto state transition rule for action {Action} on object {Obj}, version {ObjVer} moved object to state {State}.", rule.AutoStateTransitionCondition.Value, objVer.TryGetObjIDString(), objVer.TryGetObjVerString(), nextState.Name);
 			objEx.SaveProperties();
 			// True only when the state was changed and saved.

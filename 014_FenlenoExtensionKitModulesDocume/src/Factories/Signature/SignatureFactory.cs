@@ -49,8 +49,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Factories.Signature
         /// </summary>
         public IEnumerable<O> CreateSignatures(ObjID obj, Vault vault, IEnumerable<SignatureConfig> configs)
         {
-            ObjVer vObj = vault.ObjectOperations.GetLatestObjVer(obj, true, false);
-            ObjVerEx objEx = new ObjVerEx(vault, vObj);
+            ObjVer latestObjVer = vault.ObjectOperations.GetLatestObjVer(obj, true, false);
+            ObjVerEx objEx = new ObjVerEx(vault, latestObjVer);
             var ovs = new List<O>();
 
             // Null configs are treated as none rather than throwing before any work is done.
