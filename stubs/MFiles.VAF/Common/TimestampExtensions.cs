@@ -1,4 +1,4 @@
-// Stand-in for the VAF's timestamp conversion used on TaskInfo.ActivationTimestamp (VaultApplication.16):
+// Stand-in for the VAF's timestamp conversion used on TaskInfo.ActivationTimestamp (VaultApplication.RecalculationAndDigestTasks):
 // ToDateTime(kind). The in-memory task manager keeps activation times as UTC DateTime values, so the
 // conversion gives that instant in the requested kind (Local: the server's local time).
 using System;

@@ -1,7 +1,7 @@
 // The ITriggerBasedModule members that the other pieces of this
 // partial class do not hold, built on the members they do have (ExecuteRuleOnDemand(R...) of TriggerBasedModule.RuleExecution.cs,
-// ExecuteAndCommitLogic of TriggerBasedModule.cs, GetRule). Callers: VaultApplication_2.cs (run-once
-// and on-demand tasks), VaultApplication.3.cs (the "ExecuteAndCommit" vault extension method that
+// ExecuteAndCommitLogic of TriggerBasedModule.cs, GetRule). Callers: VaultApplication.ScheduledAndRunOnceTasks.cs (run-once
+// and on-demand tasks), VaultApplication.OrchestratorAndConstructor.cs (the "ExecuteAndCommit" vault extension method that
 // RunExecuteAndCommitExtMethod of TriggerBasedModule.TransactionCommit.cs calls), 015 OrchestratorModuleBase.cs.
 using System;
 using MFiles.VAF.Common;

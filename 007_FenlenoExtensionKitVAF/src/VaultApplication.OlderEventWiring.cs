@@ -92,7 +92,7 @@ namespace Fenleno.ExtensionKit.VAF
         #region Event handlers
 
         /// <summary>
-        /// Document creation goes to the same property calculation handler as document change (.10).
+        /// Document creation goes to the same property calculation handler as document change (VaultApplication.ModuleLookup.cs).
         /// </summary>
         [EventHandler(MFEventHandlerType.MFAdvancedEventHandlerObjectTypeOnCreate, Class = "MFBuiltInObjectTypeDocument", Event = "Create")]
         public void CalculatePropertiesOnChangeCreateSavedQueriesEventHandler(EventHandlerEnvironment env)

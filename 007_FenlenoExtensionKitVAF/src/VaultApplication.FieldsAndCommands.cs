@@ -44,7 +44,7 @@ namespace Fenleno.ExtensionKit.VAF
     /// <summary>
     /// Members the other pieces use but none declares: the fields behind the keys, the logger and the
     /// refresh command, the static module backing fields, and the Initialize/Update/Validate methods of
-    /// AutoStateTransition and AutoNumberingProperties (same pattern as the .18 factories and .20 updates).
+    /// AutoStateTransition and AutoNumberingProperties (same pattern as the ModuleFactories and ModuleConfigUpdates pieces).
     /// </summary>
     public partial class VaultApplication
     {
@@ -82,7 +82,7 @@ namespace Fenleno.ExtensionKit.VAF
 
         // Vault extension methods the modules call by name (TriggerBasedModule/PropertyBasedModule dashboard
         // commands, BaseModule.ExecuteExtMethodInBackground). The input is the module name; the work is done by the
-        // RunOnceRule (VaultApplication_2) and RecalculateRule (.16) task processors.
+        // RunOnceRule (VaultApplication.ScheduledAndRunOnceTasks.cs) and RecalculateRule (VaultApplication.RecalculationAndDigestTasks.cs) task processors.
         // The queue ids and task types the pieces read by short names (those of the [TaskProcessor] attributes).
         private const string TaskQueueId = Fenleno.ExtensionKit.Common.Constants.TaskQueues.Rules.TaskQueueId;
         private const string ExtendedObjectTemplateTaskType = Fenleno.ExtensionKit.Common.Constants.TaskQueues.Rules.ExtendedObjectTemplateTaskType;
@@ -157,4 +157,4 @@ namespace Fenleno.ExtensionKit.VAF
     }
 }
 
-// Namespaces that pieces .8 and .15 import but that hold no type.
+// Namespaces that the ModuleValidation and StateChangeTasks pieces import but that hold no type.
