@@ -126,7 +126,7 @@ namespace Fenleno.ExtensionKit.VAF
                 {
                     // Exceptions from rule execution are logged as warnings and rethrown, so
                     // the retry-on-HRESULT behavior above applies to them as well.
-                    af.Warn(
+                    logger.Warn(
                         ex,
                         "Error executing task {TaskID} in module {Module} on source {Obj} with the following directive {TaskDirective}",
                         job?.TaskInfo?.TaskID,
@@ -169,7 +169,7 @@ namespace Fenleno.ExtensionKit.VAF
                 {
                     // As in the transactional processor, rule failures are logged and rethrown
                     // here so the configured retry behavior applies.
-                    af.Warn(
+                    logger.Warn(
                         ex,
                         "Error executing task {TaskID} in module {Module} on source {Obj} with the following directive {TaskDirective}",
                         job?.TaskInfo?.TaskID,

@@ -239,7 +239,7 @@ namespace Fenleno.ExtensionKit.VAF
                 {
                     // The warning is written while the scope is still open, so it carries the
                     // module's key, name and event id.
-                    af.Warn(ex, actionErrorMessage);
+                    logger.Warn(ex, actionErrorMessage);
                 }
             }
         }
@@ -277,7 +277,7 @@ namespace Fenleno.ExtensionKit.VAF
                 catch (Exception ex)
                 {
                     // Same message for every failure; the exception itself carries the detail.
-                    af.Warn(ex, actionErrorMessage);
+                    logger.Warn(ex, actionErrorMessage);
                     // Discards any partial result so a failed call always returns default(T).
                     result = default;
                 }

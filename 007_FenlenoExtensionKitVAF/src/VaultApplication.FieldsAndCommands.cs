@@ -48,10 +48,10 @@ namespace Fenleno.ExtensionKit.VAF
     /// </summary>
     public partial class VaultApplication
     {
-        private static readonly Logger af = LogManager.GetCurrentClassLogger();
+        private static readonly Logger logger = LogManager.GetCurrentClassLogger();
 
         // The refresh command built in the constructor; the keys read by SetLicenseDecoder (c stays unset).
-        private CustomDomainCommand a;
+        private CustomDomainCommand refreshDashboardCommand;
         private string c, d, e, f;
 
         private static OrchestratorModule _orchestratorModule;
@@ -92,8 +92,8 @@ namespace Fenleno.ExtensionKit.VAF
         private const string DailyPropertyRecalculationTaskQueueId = Fenleno.ExtensionKit.Common.Constants.TaskQueues.DailyPropertyRecalculation.TaskQueueId;
         private const string EmailDigestTaskQueueId = Fenleno.ExtensionKit.Common.Constants.TaskQueues.EmailNotifications.Digest.TaskQueueId;
         private const string EmailMailboxListenerTaskQueueId = Fenleno.ExtensionKit.Common.Constants.TaskQueues.EmailNotifications.MailboxListener.TaskQueueId;
-        private static Logger Logger => af;
-        private static Logger log => af;
+        private static Logger Logger => logger;
+        private static Logger log => logger;
 
         private const string RunOnceQueueId = "Fenleno.ExtensionKit.VAF.VaultApplication.RunOnce";
         private const string RecalculateQueueId = "Fenleno.ExtensionKit.VAF.VaultApplication.Recalculate";
@@ -132,7 +132,7 @@ namespace Fenleno.ExtensionKit.VAF
             System.Threading.Tasks.Task.Run(() =>
             {
                 try { vault.ExtensionMethodOperations.ExecuteVaultExtensionMethod(input.ExtMethodName, input.ExtMethodInput); }
-                catch (System.Exception ex) { af.Warn(ex, "Error running extension method {Method} in background.", input.ExtMethodName); }
+                catch (System.Exception ex) { logger.Warn(ex, "Error running extension method {Method} in background.", input.ExtMethodName); }
             });
             return string.Empty;
         }

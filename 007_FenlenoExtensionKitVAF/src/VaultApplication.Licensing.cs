@@ -74,7 +74,7 @@ namespace Fenleno.ExtensionKit.VAF
         }
         public override void SetApplicationLicense(string license)
         {
-            af.Trace("Setting application license.");
+            logger.Trace("Setting application license.");
             // A null licence skips storing a new one, but the current licence is still evaluated
             // and handed to the modules.
             if (license != null)
@@ -133,18 +133,18 @@ namespace Fenleno.ExtensionKit.VAF
                     case MFilesAPI.MFApplicationLicenseStatus.MFApplicationLicenseStatusValid:
                         prettyLicenseStatus = LicenseStatusPretty();
                         logMsg = $"Application license is {prettyLicenseStatus}.";
-                        af.Info(logMsg);
+                        logger.Info(logMsg);
                         break;
                     default:
                         prettyLicenseStatus = LicenseStatusPretty();
                         logMsg = $"Application license is {prettyLicenseStatus}.";
-                        af.Warn(logMsg);
+                        logger.Warn(logMsg);
                         break;
                 }
             }
             catch (Exception e)
             {
-                af.Warn("Error evaluating license", e);
+                logger.Warn("Error evaluating license", e);
             }
         }
         private string LicenseStatusPretty()

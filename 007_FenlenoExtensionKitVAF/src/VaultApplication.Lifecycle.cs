@@ -226,11 +226,11 @@ namespace Fenleno.ExtensionKit.VAF
                 // An error from the base startup is logged as a warning and not rethrown, so the
                 // call returns normally even when startup fails.
                 base.StartOperations(vaultPersistent);
-                af.Info("Started application.");
+                logger.Info("Started application.");
             }
-            catch (Exception ouch)
+            catch (Exception ex)
             {
-                af.Warn(ouch, "Error starting application.");
+                logger.Warn(ex, "Error starting application.");
             }
         }
 
@@ -293,7 +293,7 @@ namespace Fenleno.ExtensionKit.VAF
         /// <param name="updateExternals">Is an update to all external systems needed?</param>
         protected override void OnConfigurationUpdated(Fenleno.ExtensionKit.VAF.Config.Configuration oldConfiguration, bool isValid, bool updateExternals)
         {
-            using (var op = new Fenleno.ExtensionKit.Common.Config.Common.Logging.Operation(af, "Configuration update", NLog.LogLevel.Debug, NLog.LogLevel.Trace))
+            using (var op = new Fenleno.ExtensionKit.Common.Config.Common.Logging.Operation(logger, "Configuration update", NLog.LogLevel.Debug, NLog.LogLevel.Trace))
             {
                 base.OnConfigurationUpdated(oldConfiguration, isValid, updateExternals);
                 // Modules are updated before the task queues, and both receive the old

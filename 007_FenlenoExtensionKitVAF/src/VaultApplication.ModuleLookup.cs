@@ -138,11 +138,11 @@ namespace Fenleno.ExtensionKit.VAF
 		/// Any exception from the lookup counts as unsupported, not only the unsupported-type one.
 		/// A true result can still carry a null module when that module is not initialized.
 		/// </summary>
-		public bool TryGetModuleByRuleType(string fullTtypeName, out IEKModule module)
+		public bool TryGetModuleByRuleType(string fullTypeName, out IEKModule module)
 		{
 			try
 			{
-				module = GetModuleByRuleType(fullTtypeName);
+				module = GetModuleByRuleType(fullTypeName);
 				return true;
 			}
 			catch (Exception) { module = null; return false; } //rule type not supported

@@ -69,7 +69,7 @@ namespace Fenleno.ExtensionKit.VAF
             // Complete is reached only when every validator returns without throwing. If one
             // throws, the exception leaves this block, Dispose still runs on the operation, and no
             // findings are returned to the caller.
-            using (var operation = new Operation(af, "Validation of all module configurations", NLog.LogLevel.Debug, NLog.LogLevel.Trace))
+            using (var operation = new Operation(logger, "Validation of all module configurations", NLog.LogLevel.Debug, NLog.LogLevel.Trace))
             {
                 //Orchestrator module
                 validationFindings.AddRange(ValidateOrchestratorModule(config) ?? new List<ValidationFinding>());

@@ -139,7 +139,7 @@ namespace Fenleno.ExtensionKit.VAF
         }
         public VaultApplication()
         {
-            a = new CustomDomainCommand
+            refreshDashboardCommand = new CustomDomainCommand
             {
                 ID = "refreshCmdButtonCommand",
                 Execute = (context, operations) => operations.RefreshDashboard(),

@@ -57,7 +57,7 @@ namespace Fenleno.ExtensionKit.VAF
                         {
                             // The exception is logged and swallowed here, so the job still
                             // completes instead of failing.
-                            af.Warn(ex, "Error executing task {TaskID} in module {Module} with the following directive {TaskDirective}", job?.TaskInfo?.TaskID, module?.Name, job?.Directive);
+                            logger.Warn(ex, "Error executing task {TaskID} in module {Module} with the following directive {TaskDirective}", job?.TaskInfo?.TaskID, module?.Name, job?.Directive);
                         }
                     break;
                 default:
@@ -96,7 +96,7 @@ namespace Fenleno.ExtensionKit.VAF
                 }
                 catch (Exception ex)
                 {
-                    af.Warn(ex, "Error executing task {TaskID} in module {Module} with the following directive {TaskDirective}", job?.TaskInfo?.TaskID, module?.Name, job?.Directive);
+                    logger.Warn(ex, "Error executing task {TaskID} in module {Module} with the following directive {TaskDirective}", job?.TaskInfo?.TaskID, module?.Name, job?.Directive);
                 }
             }
         }
@@ -120,7 +120,7 @@ namespace Fenleno.ExtensionKit.VAF
             // The directive carries the rule name in Item1 and the rule type in Item2.
             var ruleName = job?.Directive?.Item1;
             var ruleType = job?.Directive?.Item2;
-            af.Trace("Executing digest {RuleType} rule {RuleName} in task {TaskID}", ruleType, ruleName, job?.TaskInfo?.TaskID);
+            logger.Trace("Executing digest {RuleType} rule {RuleName} in task {TaskID}", ruleType, ruleName, job?.TaskInfo?.TaskID);
 
             // Set rule execution timestamp to current execution timestamp.
 
@@ -129,13 +129,13 @@ namespace Fenleno.ExtensionKit.VAF
             // rule still gets an execution timestamp.
             if (executionTimestamp == null || executionTimestamp == default(DateTime))
                 executionTimestamp = DateTime.Now;
-            af.Trace($"Checking digest {{RuleType}} rule {{RuleName}}. Using task activation timestamp {{DigestTaskActivationTs}}", ruleType, ruleName, executionTimestamp);
+            logger.Trace($"Checking digest {{RuleType}} rule {{RuleName}}. Using task activation timestamp {{DigestTaskActivationTs}}", ruleType, ruleName, executionTimestamp);
 
             // Get rule module based on rule type.
 
             if (!TryGetModuleByRuleType(ruleType, out var moduleBased) || moduleBased == null)
             {
-                af.Trace("Unable to get rule module for {RuleType} rule {RuleName}. Rule will not be executed.", ruleType, ruleName);
+                logger.Trace("Unable to get rule module for {RuleType} rule {RuleName}. Rule will not be executed.", ruleType, ruleName);
                 return;
             }
 
@@ -143,7 +143,7 @@ namespace Fenleno.ExtensionKit.VAF
             // job without processing.
             if (moduleBased is not INotificationsModule notificationsModule)
             {
-                af.Trace("Module {ModuleName} ({ModuleKey}) for {RuleType} rule {RuleName} is not notifications module. Rule will not be executed.", moduleBased.Name, moduleBased.Key, ruleType, ruleName);
+                logger.Trace("Module {ModuleName} ({ModuleKey}) for {RuleType} rule {RuleName} is not notifications module. Rule will not be executed.", moduleBased.Name, moduleBased.Key, ruleType, ruleName);
                 return;
             }
 
@@ -158,7 +158,7 @@ namespace Fenleno.ExtensionKit.VAF
             // once it is known to be a notifications module.
             if (!moduleBased.Enabled)
             {
-                af.Trace("Module {ModuleName} is disabled. Rule {RuleName} will not be executed.", moduleBased.Name, ruleName);
+                logger.Trace("Module {ModuleName} is disabled. Rule {RuleName} will not be executed.", moduleBased.Name, ruleName);
                 return;
             }
 
@@ -169,7 +169,7 @@ namespace Fenleno.ExtensionKit.VAF
             // The rule covers the period after its last recorded execution. The lookup is given
             // the activation time converted to local time, and a null configuration manager yields
             // a null timestamp.
-            af.Trace("Checking digest rule {RuleName} for period after {LastExecution}.", ruleName, lastExecutionTimestamp);
+            logger.Trace("Checking digest rule {RuleName} for period after {LastExecution}.", ruleName, lastExecutionTimestamp);
 
             try
             {
@@ -180,7 +180,7 @@ namespace Fenleno.ExtensionKit.VAF
             }
             catch (Exception ex)
             {
-                af.Warn(ex, "Error executing rule {RuleName} in task {TaskID} in module {Module} on source {Obj} with the following directive {TaskDirective}",
+                logger.Warn(ex, "Error executing rule {RuleName} in task {TaskID} in module {Module} on source {Obj} with the following directive {TaskDirective}",
                     ruleName,
                     job?.TaskInfo?.TaskID, moduleBased.Name, job?.Directive);
             }

@@ -23,11 +23,11 @@ namespace Fenleno.ExtensionKit.VAF
             using (ScopeContext.PushProperty("EventId", module.EventId))
             using (ScopeContext.PushProperty("TaskID", job.TaskInfo?.TaskID))
             {
-                ObjID o = MFiles.VAF.Common.MFUtils.ParseObjIDString(job.Directive?.SourceObjIDString);
+                ObjID objID = MFiles.VAF.Common.MFUtils.ParseObjIDString(job.Directive?.SourceObjIDString);
                 // A missing or unparsable object id ends the job quietly with no error.
-                if (o is null) return;
+                if (objID is null) return;
 
-                MFiles.VAF.Common.ObjVerEx objverex = new MFiles.VAF.Common.ObjVerEx(job.Vault, o.Type, o.ID);
+                MFiles.VAF.Common.ObjVerEx objverex = new MFiles.VAF.Common.ObjVerEx(job.Vault, objID.Type, objID.ID);
                 // The object must be checked out before its properties can change, and saving and
                 // checking in must follow in this order; an exception in between undoes the
                 // check-out.
@@ -68,15 +68,15 @@ namespace Fenleno.ExtensionKit.VAF
                 // A missing setting, zero or a negative delay means no wait at all.
                 if (moduleAdvancedSettings?.TimeToWait > 0)
                 {
-                    af.Trace("Waiting for {TimeToWaitMs}ms before executing rules {RuleNames} for module {ModuleKey}", moduleAdvancedSettings.TimeToWait, ruleNames, module.Key);
+                    logger.Trace("Waiting for {TimeToWaitMs}ms before executing rules {RuleNames} for module {ModuleKey}", moduleAdvancedSettings.TimeToWait, ruleNames, module.Key);
                     Thread.Sleep(moduleAdvancedSettings.TimeToWait);
 
-                    af.Trace("Time to wait of {TimeToWaitMs}ms elapsed. Rules {RuleNames} can now be executed.", moduleAdvancedSettings.TimeToWait, ruleNames);
+                    logger.Trace("Time to wait of {TimeToWaitMs}ms elapsed. Rules {RuleNames} can now be executed.", moduleAdvancedSettings.TimeToWait, ruleNames);
                 }
             }
             catch (Exception ex)
             {
-                af.Warn(ex, "Unable to get advanced configuration for module {ModuleKey}", module?.Key);
+                logger.Warn(ex, "Unable to get advanced configuration for module {ModuleKey}", module?.Key);
             }
         }
 
@@ -95,14 +95,14 @@ namespace Fenleno.ExtensionKit.VAF
                 var ruleName = job?.Directive?.Item1;
                 var ruleType = job?.Directive?.Item2;
 
-                af.Trace("Executing scheduled {RuleType} rule {RuleName}.", ruleType, ruleName);
+                logger.Trace("Executing scheduled {RuleType} rule {RuleName}.", ruleType, ruleName);
 
                 // An unknown rule type, a module that is not trigger-based, an unknown rule name
                 // or a disabled rule each end the task after a trace message, with no error
                 // raised.
                 if (!TryGetModuleByRuleType(ruleType, out var module))
                 {
-                    af.Trace("Unable to get rule module for {RuleType} rule {RuleName}. Rule will not be executed.", ruleType, ruleName);
+                    logger.Trace("Unable to get rule module for {RuleType} rule {RuleName}. Rule will not be executed.", ruleType, ruleName);
                     return;
                 }
                 using (ScopeContext.PushProperty("ModuleName", module?.Name))
@@ -111,7 +111,7 @@ namespace Fenleno.ExtensionKit.VAF
                 {
                     if (module is not ITriggerBasedModule triggerBasedModule)
                     {
-                        af.Trace("{ModuleName} module is not trigger-based. {RuleType} rule {RuleName}. Rule will not be executed.", module?.Name, ruleType, ruleName);
+                        logger.Trace("{ModuleName} module is not trigger-based. {RuleType} rule {RuleName}. Rule will not be executed.", module?.Name, ruleType, ruleName);
                         return;
                     }
                     var scheduledRules = triggerBasedModule.GetScheduledRules();
@@ -120,7 +120,7 @@ namespace Fenleno.ExtensionKit.VAF
 
                     if (rule is null)
                     {
-                        af.Trace("{RuleType} rule {RuleName} not found in {ModuleName} configuration. Rule will not be executed.", ruleType, ruleName, module.Name);
+                        logger.Trace("{RuleType} rule {RuleName} not found in {ModuleName} configuration. Rule will not be executed.", ruleType, ruleName, module.Name);
                         return;
                     }
                     // These scopes push the module key, name and event id a second time, with
@@ -132,7 +132,7 @@ namespace Fenleno.ExtensionKit.VAF
                     {
                         if (!rule.Enabled)
                         {
-                            af.Trace("{RuleType} rule {RuleName} is not enabled. Rule will not be executed.", ruleType, ruleName);
+                            logger.Trace("{RuleType} rule {RuleName} is not enabled. Rule will not be executed.", ruleType, ruleName);
                             return;
                         }
 
@@ -145,7 +145,7 @@ namespace Fenleno.ExtensionKit.VAF
                         }
                         catch (Exception ex)
                         {
-                            af.Warn(ex, @"Error executing rule {RuleName} in task {TaskID} in module {Module} with the following directive {TaskDirective}", ruleName, job?.TaskInfo?.TaskID, module.Name, job?.Directive);
+                            logger.Warn(ex, @"Error executing rule {RuleName} in task {TaskID} in module {Module} with the following directive {TaskDirective}", ruleName, job?.TaskInfo?.TaskID, module.Name, job?.Directive);
                         }
                     }
                 }
@@ -183,7 +183,7 @@ namespace Fenleno.ExtensionKit.VAF
                         }
                         catch (Exception ex)
                         {
-                            af.Warn(ex, @"Error executing rule {RuleName} in task {TaskID} in module {Module} with the following directive {TaskDirective}", rule.Name, job?.TaskInfo?.TaskID, module?.Name, job?.Directive);
+                            logger.Warn(ex, @"Error executing rule {RuleName} in task {TaskID} in module {Module} with the following directive {TaskDirective}", rule.Name, job?.TaskInfo?.TaskID, module?.Name, job?.Directive);
                         }
                     }
                 }

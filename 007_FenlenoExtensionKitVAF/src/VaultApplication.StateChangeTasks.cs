@@ -74,7 +74,7 @@ namespace Fenleno.ExtensionKit.VAF
         /// Holds everything the closures below need, so each lambda captures one object instead of
         /// several separate locals.
         /// </summary>
-        class HelperObject
+        class HybridCommitState
         {
             public ITaskProcessingJob<ExecuteRuleTaskDirective> job;
             public ITriggerBasedModuleHybrid hybridModule;
@@ -89,28 +89,28 @@ namespace Fenleno.ExtensionKit.VAF
         /// </summary>
         private static void CommitHybridModuleJobInBackgroundTransaction(ITaskProcessingJob<ExecuteRuleTaskDirective> job, List<(string Rule, TriggerMatchType TriggerMatchType)> transactionalRules, ITriggerBasedModuleHybrid hybridModule)
         {
-            HelperObject helper = new HelperObject();
+            HybridCommitState state = new HybridCommitState();
 
-            helper.job = job;
-            helper.hybridModule = hybridModule;
-            helper.transactionalRules = transactionalRules;
-            log.Trace("Performing transactional changes in memory for rules {Rules} and source {Obj}.", helper.transactionalRules, helper.job.Directive?.SourceObjIDString);
+            state.job = job;
+            state.hybridModule = hybridModule;
+            state.transactionalRules = transactionalRules;
+            log.Trace("Performing transactional changes in memory for rules {Rules} and source {Obj}.", state.transactionalRules, state.job.Directive?.SourceObjIDString);
             // A blank or missing source ID string becomes a null ObjID for Retry rather than being
             // parsed.
-            helper.uncommittedRuleModifications = helper.hybridModule.Retry(String.IsNullOrWhiteSpace(helper.job.Directive?.SourceObjIDString) ? null : MFUtils.ParseObjIDString(helper.job.Directive.SourceObjIDString), () =>
+            state.uncommittedRuleModifications = state.hybridModule.Retry(String.IsNullOrWhiteSpace(state.job.Directive?.SourceObjIDString) ? null : MFUtils.ParseObjIDString(state.job.Directive.SourceObjIDString), () =>
             {
-                return helper.hybridModule.ExecuteRulesInMemory(MFUtils.ParseObjIDString(helper.job.Directive?.SourceObjIDString), helper.job.Vault, helper.transactionalRules);
+                return state.hybridModule.ExecuteRulesInMemory(MFUtils.ParseObjIDString(state.job.Directive?.SourceObjIDString), state.job.Vault, state.transactionalRules);
             });
             // The commit step below always receives a non-null sequence. When processing returned
             // nothing, it commits an empty set of modifications.
-            if (helper.uncommittedRuleModifications == null)
-                helper.uncommittedRuleModifications = new List<UncommittedRuleModifications>();
-            log.Trace("Commiting transactional changes for rules {Rules} and source {Obj}.", helper.transactionalRules, helper.job.Directive?.SourceObjIDString);
+            if (state.uncommittedRuleModifications == null)
+                state.uncommittedRuleModifications = new List<UncommittedRuleModifications>();
+            log.Trace("Commiting transactional changes for rules {Rules} and source {Obj}.", state.transactionalRules, state.job.Directive?.SourceObjIDString);
             // The vault passed to this callback is the only place the prepared modifications are
             // written. Nothing from the in-memory pass above touches the vault on its own.
-            helper.job.Commit(vault =>
+            state.job.Commit(vault =>
             {
-                foreach (var changes in helper.uncommittedRuleModifications) helper.hybridModule.CommitRuleModifications(changes, vault, Fenleno.ExtensionKit.Common.ExecutionContext.Internal, default(MFEventHandlerType));
+                foreach (var changes in state.uncommittedRuleModifications) state.hybridModule.CommitRuleModifications(changes, vault, Fenleno.ExtensionKit.Common.ExecutionContext.Internal, default(MFEventHandlerType));
             });
         }
 

@@ -44,7 +44,7 @@ namespace Fenleno.ExtensionKit.VAF
             
             try
             {
-                af.Trace("Processing delivery notification {DeliveryNotificationId}.", job.Directive?.MessageId);
+                logger.Trace("Processing delivery notification {DeliveryNotificationId}.", job.Directive?.MessageId);
                 
                 // A blank or whitespace-only body leaves the message null, and the commit step
                 // then does nothing. Invalid Base64 throws and is logged as a warning, so the
@@ -55,7 +55,7 @@ namespace Fenleno.ExtensionKit.VAF
             }
             catch (Exception ex)
             {
-                af.Warn(ex, "Error getting delivery notification {DeliveryNotificationId} from server.", job.Directive?.MessageId);
+                logger.Warn(ex, "Error getting delivery notification {DeliveryNotificationId} from server.", job.Directive?.MessageId);
             }
             
             try
@@ -67,7 +67,7 @@ namespace Fenleno.ExtensionKit.VAF
             }
             catch (Exception ex)
             {
-                af.Warn(ex, "Error executing task {TaskID} with the following directive {TaskDirective}", job?.TaskInfo?.TaskID, job?.Directive);
+                logger.Warn(ex, "Error executing task {TaskID} with the following directive {TaskDirective}", job?.TaskInfo?.TaskID, job?.Directive);
             }
         }
         
@@ -103,11 +103,11 @@ namespace Fenleno.ExtensionKit.VAF
                     job.Directive.DeliveryResult,
                     job.Directive.EmailNotificationsNvsNamespace);
 
-                af.Trace("Processed delivery notification {DeliveryNotificationId}.", job.Directive.MessageId);
+                logger.Trace("Processed delivery notification {DeliveryNotificationId}.", job.Directive.MessageId);
             }
             catch (Exception ex)
             {
-                af.Warn(ex, "Error processing delivery notification  {DeliveryNotificationId}.", job.Directive?.MessageId);
+                logger.Warn(ex, "Error processing delivery notification  {DeliveryNotificationId}.", job.Directive?.MessageId);
             }
         }
  
@@ -143,7 +143,7 @@ namespace Fenleno.ExtensionKit.VAF
             }
             catch (Exception ex)
             {
-                af.Warn(ex, "Error removing expired values from NVS namespace {Namespace}", ns);
+                logger.Warn(ex, "Error removing expired values from NVS namespace {Namespace}", ns);
             }
         }
         
@@ -201,7 +201,7 @@ namespace Fenleno.ExtensionKit.VAF
             {
                 if (newConfiguredSettings is null)
                 {
-                    af.Trace("Settings for task queue {TaskQueueId} have not been configured", taskQueueId);
+                    logger.Trace("Settings for task queue {TaskQueueId} have not been configured", taskQueueId);
                     return;
                 }
                 
@@ -209,7 +209,7 @@ namespace Fenleno.ExtensionKit.VAF
                 // unrelated settings changed.
                 if (newConfiguredSettings.Equals(oldConfiguredSettings))
                 {
-                    af.Trace("Configured settings for task queue {TaskQueueId} have not been changed", taskQueueId);
+                    logger.Trace("Configured settings for task queue {TaskQueueId} have not been changed", taskQueueId);
                     return;
                 }
 
@@ -217,7 +217,7 @@ namespace Fenleno.ExtensionKit.VAF
 
                 if (queue is null)
                 {
-                    af.Trace("Could not get task queue {TaskQueueId}", taskQueueId);
+                    logger.Trace("Could not get task queue {TaskQueueId}", taskQueueId);
                     return;
                 }
 
@@ -225,7 +225,7 @@ namespace Fenleno.ExtensionKit.VAF
 
                 if (queueSettings is null)
                 {
-                    af.Trace("Could not get current settings for task queue {TaskQueueId}", taskQueueId);
+                    logger.Trace("Could not get current settings for task queue {TaskQueueId}", taskQueueId);
                     return;
                 }
 
@@ -235,11 +235,11 @@ namespace Fenleno.ExtensionKit.VAF
 
                 if (differences is null || !differences.Any())
                 {
-                    af.Trace("No differences found between configured and current settings for task queue {TaskQueueId}", taskQueueId);
+                    logger.Trace("No differences found between configured and current settings for task queue {TaskQueueId}", taskQueueId);
                     return;
                 }
                 
-                af.Trace("Configured settings for task queue {TaskQueueId} are different than current settings: {TaskQueueSettingChanges}", 
+                logger.Trace("Configured settings for task queue {TaskQueueId} are different than current settings: {TaskQueueSettingChanges}", 
                     taskQueueId, differences.Select(ch => ch.PropertyName + " changed from " + ch.ValueA + " to " + ch.ValueB));
 
                 // Seconds convert to a TimeSpan, so a configured 30 becomes a 30-second poll
@@ -250,11 +250,11 @@ namespace Fenleno.ExtensionKit.VAF
 
                 queue.UpdateSettings(queueSettings);
 
-                af.Info("Updated settings for task queue {TaskQueueId}", taskQueueId);
+                logger.Info("Updated settings for task queue {TaskQueueId}", taskQueueId);
             }
             catch (Exception ex)
             {
-                af.Warn(ex, "Error updating settings for task queue {TaskQueueId}", taskQueueId);
+                logger.Warn(ex, "Error updating settings for task queue {TaskQueueId}", taskQueueId);
             }     
         }
     }

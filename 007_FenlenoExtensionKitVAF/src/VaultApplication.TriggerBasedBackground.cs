@@ -54,7 +54,7 @@ namespace Fenleno.ExtensionKit.VAF
                 .Where(r => r.Item1 != null && allNonTransactionRules.Contains(r.Item1))
                 .ToList();
             
-            af.Trace("Found {RuleCnt} non transactional background rules to execute for source {Obj}: {Rules}.", rules?.Count ?? 0, data?.SourceObjIDString, rules);
+            logger.Trace("Found {RuleCnt} non transactional background rules to execute for source {Obj}: {Rules}.", rules?.Count ?? 0, data?.SourceObjIDString, rules);
 
             // Only hybrid modules get the in-memory path with per-rule commits; full-transactional
             // and unsafe modules apply their changes directly against the job's vault.
@@ -64,12 +64,12 @@ namespace Fenleno.ExtensionKit.VAF
                 // implements both runs through the full-transactional interface.
                 if (module is ITriggerBasedModuleFullTransactional allTransactionalModule)
                 {
-                    af.Trace("Performing and commiting non-transactional changes for rules {Rules} and source {Obj}.", rules, data?.SourceObjIDString);
+                    logger.Trace("Performing and commiting non-transactional changes for rules {Rules} and source {Obj}.", rules, data?.SourceObjIDString);
                     allTransactionalModule.ExecuteRulesUnsafe(sourceObjId, job.Vault, rules);
                 }
                 else if (module is ITriggerBasedModuleUnsafe unsafeModule)
                 {
-                    af.Trace("Performing and commiting non-transactional changes for rules {Rules} and source {Obj}.", rules, data?.SourceObjIDString);
+                    logger.Trace("Performing and commiting non-transactional changes for rules {Rules} and source {Obj}.", rules, data?.SourceObjIDString);
                     unsafeModule.ExecuteRulesUnsafe(sourceObjId, job.Vault, rules);
                 }
             }
@@ -84,7 +84,7 @@ namespace Fenleno.ExtensionKit.VAF
         /// </summary>
         private static void CommitHybridModuleInBackgroundWithoutTransaction(ITaskProcessingJob<ExecuteRuleTaskDirective> job, List<(string, TriggerMatchType)> nonTransactionalRules, ITriggerBasedModuleHybrid hybridModule)
         {
-            af.Trace("Performing non-transactional changes in memory for rules {Rules} and source {Obj}.", nonTransactionalRules, job.Directive?.SourceObjIDString);
+            logger.Trace("Performing non-transactional changes in memory for rules {Rules} and source {Obj}.", nonTransactionalRules, job.Directive?.SourceObjIDString);
 
             // The retry identifier is null when the source string is blank, but the execute call
             // inside the delegate still parses the raw string, so both paths have to handle an
@@ -103,7 +103,7 @@ namespace Fenleno.ExtensionKit.VAF
                 allChanges = new List<UncommittedRuleModifications>();
             }
 
-            af.Trace("Commiting non-transactional changes for rules {Rules} and source {Obj}.", nonTransactionalRules, job.Directive?.SourceObjIDString);
+            logger.Trace("Commiting non-transactional changes for rules {Rules} and source {Obj}.", nonTransactionalRules, job.Directive?.SourceObjIDString);
 
             // Each rule's changes are committed in their own retry, so a failure on one rule does
             // not roll back rules that were already committed.
@@ -149,7 +149,7 @@ namespace Fenleno.ExtensionKit.VAF
                 .Where(r => rules.Contains(r.Item1))
                 .ToList();
 
-            af.Trace("Found {RuleCnt} transactional background rules to execute for source {Obj}: {Rules}.", ruleTuples?.Count ?? 0, data?.SourceObjIDString, ruleTuples);
+            logger.Trace("Found {RuleCnt} transactional background rules to execute for source {Obj}: {Rules}.", ruleTuples?.Count ?? 0, data?.SourceObjIDString, ruleTuples);
 
             // Even when no rule applies, the job is committed with an empty action so the task
             // still completes its transaction.
@@ -165,7 +165,7 @@ namespace Fenleno.ExtensionKit.VAF
 
                     if (fullTransactionalModule != null)
                     {
-                        af.Trace("Performing and commiting transactional changes for rules {Rules} and source {Obj}.", ruleTuples, data?.SourceObjIDString);
+                        logger.Trace("Performing and commiting transactional changes for rules {Rules} and source {Obj}.", ruleTuples, data?.SourceObjIDString);
 
                         var srcId = MFUtils.ParseObjIDString(data?.SourceObjIDString);
 
@@ -179,7 +179,7 @@ namespace Fenleno.ExtensionKit.VAF
 
                         if (unsafeModule != null)
                         {
-                            af.Trace("Performing and commiting transactional changes for rules {Rules} and source {Obj}.", ruleTuples, data?.SourceObjIDString);
+                            logger.Trace("Performing and commiting transactional changes for rules {Rules} and source {Obj}.", ruleTuples, data?.SourceObjIDString);
 
                             var srcId = MFUtils.ParseObjIDString(data?.SourceObjIDString);
 

@@ -105,7 +105,7 @@ namespace Fenleno.ExtensionKit.VAF
 
             // The trace is written only after execution returns, so an exception in the rules
             // leaves no trace entry.
-            af.Trace("New event handler rules execution on object {Obj}.", env.ObjVer?.TryGetObjIDString());
+            logger.Trace("New event handler rules execution on object {Obj}.", env.ObjVer?.TryGetObjIDString());
         }
 
         #region EXCEL INTEGRATION - submodule -
@@ -151,16 +151,14 @@ namespace Fenleno.ExtensionKit.VAF
             var permanentVault = PermanentVault;
             var configuration = Configuration?.ExcelIntegration;
             var objVer = env.ObjVerEx;
-            // This holds the current user ID, not an object ID; it is passed to the module under
-            // that name.
-            var objectIdValue = env.CurrentUserID;
+            var currentUserId = env.CurrentUserID;
             var transactionIdValue = env.CurrentTransactionID;
             // The transaction ID is passed on as its display string, or null when the environment
             // has none.
             var transactionIdString = transactionIdValue is not null ? transactionIdValue.DisplayValue : null;
             var eventType = env.EventType;
 
-            excelIntegrationModule.EventHandler(permanentVault, configuration, objVer, objectIdValue, transactionIdString, eventType);
+            excelIntegrationModule.EventHandler(permanentVault, configuration, objVer, currentUserId, transactionIdString, eventType);
         }
         #endregion
 
@@ -285,9 +283,9 @@ namespace Fenleno.ExtensionKit.VAF
                 dashboardActions.AddRange(module?.Commands ?? new List<CustomDomainCommand>());
             }
 
-            // Appends the command held in the field a after all base and module commands, so it
+            // Appends the refresh dashboard command after all base and module commands, so it
             // always shows last in the list.
-            dashboardActions.Add(a);
+            dashboardActions.Add(refreshDashboardCommand);
 
             return dashboardActions;
         }
