@@ -108,10 +108,10 @@ namespace Fenleno.ExtensionKit.VAF.Common.Email
 
             // Each semicolon-separated part is resolved on its own and the results are merged;
             // duplicates collapse in the set.
-            var any = text.Split(';')?
+            var addresses = text.Split(';')?
                 .SelectMany((i) => GetAddressFromPropertyExpression(obj, i));
 
-            return new HashSet<string>(any ?? new string[] { });
+            return new HashSet<string>(addresses ?? new string[] { });
         }
 
         private static HashSet<string> GetEmailAddressesFromStaticText(string text)

@@ -142,18 +142,18 @@ namespace Fenleno.ExtensionKit.VAF.Common.Numbering
         /// </summary>
         public static bool TryParse(string versionString, string numberFormat, out SemanticNumbering version)
         {
-            SemanticNumbering r = null;
+            SemanticNumbering parsed = null;
             
-            var r0 = DeconstructVersionString(versionString);
+            var parts = DeconstructVersionString(versionString);
 
-            if (r0 != null && r0.Length == 3)
+            if (parts != null && parts.Length == 3)
             {
-                r = new SemanticNumbering(r0[0], r0[1], r0[2], numberFormat);
+                parsed = new SemanticNumbering(parts[0], parts[1], parts[2], numberFormat);
             }
 
-            version = r;
+            version = parsed;
 
-            return r != null;
+            return parsed != null;
         }
 
         public static SemanticNumbering Parse(string versionString, string numberFormat)

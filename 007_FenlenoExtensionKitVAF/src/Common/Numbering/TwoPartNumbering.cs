@@ -110,19 +110,19 @@ namespace Fenleno.ExtensionKit.VAF.Common.Numbering
         
         public static bool TryParse(string versionString, string numberFormat, out TwoPartNumbering version)
         {
-            TwoPartNumbering r = null;
+            TwoPartNumbering parsed = null;
             
-            var r0 = DeconstructVersionString(versionString);
+            var parts = DeconstructVersionString(versionString);
 
             // Exactly two numeric segments are required; "1.2.3" is rejected.
-            if (r0 != null && r0.Length == 2)
+            if (parts != null && parts.Length == 2)
             {
-                r = new TwoPartNumbering(r0[0], r0[1], numberFormat);
+                parsed = new TwoPartNumbering(parts[0], parts[1], numberFormat);
             }
 
-            version = r;
+            version = parsed;
 
-            return r != null;
+            return parsed != null;
         }
 
         public static TwoPartNumbering Parse(string versionString, string numberFormat)
