@@ -91,9 +91,7 @@ namespace Fenleno.ExtensionKit.VAF
             // empty source.
             IEnumerable<UncommittedRuleModifications> allChanges = hybridModule.Retry<IEnumerable<UncommittedRuleModifications>>((string.IsNullOrWhiteSpace(job.Directive?.SourceObjIDString) ? null : MFUtils.ParseObjIDString(job.Directive.SourceObjIDString)), () =>
             {
-                var retVal = hybridModule.ExecuteRulesInMemory(MFUtils.ParseObjIDString(job.Directive?.SourceObjIDString), job.Vault, nonTransactionalRules);
-
-                return retVal;
+                return hybridModule.ExecuteRulesInMemory(MFUtils.ParseObjIDString(job.Directive?.SourceObjIDString), job.Vault, nonTransactionalRules);
             });
 
             // A null result is treated as "no changes", so the commit loop below simply runs zero

@@ -19,7 +19,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
         public static Lookup ToLookup(this MFiles.VAF.Common.ObjVerEx obj, bool exactVersion)
         {
             if (obj == null)
-                return (Lookup)null;
+                return null;
             Lookup lookup = new Lookup();
             lookup.ObjectType = obj.Type;
             lookup.Item = obj.ID;
@@ -45,7 +45,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
             {
                 // Each wildcard has placeholders expanded against the object before conversion;
                 // with no object the pattern is null and that wildcard is skipped.
-                string pattern = FileHelpers.WildcardToRegex(obj != null ? obj.ExpandPlaceholderText(wildcard, true, false) : (string)null);
+                string pattern = FileHelpers.WildcardToRegex(obj != null ? obj.ExpandPlaceholderText(wildcard, true, false) : null);
                 if (pattern != null)
                 {
                     string input = ((IObjectFile)file).GetNameForFileSystem() ?? string.Empty;
@@ -71,11 +71,11 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
             if (objectFile == null)
                 throw new System.Exception("File was not found.");
             MemoryStream destination = new MemoryStream();
-            using (Stream stream = (Stream)new FileDownloadStream(objectFile, obj.Vault, MFFileFormat.MFFileFormatNative))
-                stream.CopyTo((Stream)destination);
+            using (Stream stream = new FileDownloadStream(objectFile, obj.Vault, MFFileFormat.MFFileFormatNative))
+                stream.CopyTo(destination);
             // The position is reset to the start after copying, so callers can read directly.
             destination.Position = 0L;
-            return (Stream)destination;
+            return destination;
         }
 
         /// <summary>
@@ -95,12 +95,12 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
                 MFiles.VAF.Common.ObjVerEx referenced;
                 if (source == null)
                 {
-                    referenced = (MFiles.VAF.Common.ObjVerEx)null;
+                    referenced = null;
                 }
                 else
                 {
                     IEnumerable<MFiles.VAF.Common.ObjVerEx> ts = source.ExpandReferenceTree(targetPropertyExpression, true);
-                    referenced = ts != null ? ts.FirstOrDefault<MFiles.VAF.Common.ObjVerEx>() : (MFiles.VAF.Common.ObjVerEx)null;
+                    referenced = ts != null ? ts.FirstOrDefault<MFiles.VAF.Common.ObjVerEx>() : null;
                 }
                 target = referenced;
             }
@@ -111,16 +111,16 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
             if (target != null && target.CanModify && MFiles.VAF.Common.MFUtils.ObjIDString(target.ObjID) == MFiles.VAF.Common.MFUtils.ObjIDString(obj.ObjID))
                 target = target.PreviousVersion;
             if (target == null)
-                return (ObjectFile)null;
+                return null;
             // A missing vault, file operations or file collection all yield an empty list, so the
             // method returns null rather than throwing.
             List<ObjectFile> files = ((IVaultObjectFileOperations)((IVault)target.Vault)?.ObjectFileOperations)?.GetFiles(target.ObjVer) is MFilesAPI.ObjectFiles objectFiles ? objectFiles.Cast<ObjectFile>().ToList<ObjectFile>() : (List<ObjectFile>)null ?? new List<ObjectFile>();
-            if (!((IEnumerable<ObjectFile>)files).Any<ObjectFile>())
-                return (ObjectFile)null;
-            List<string> wildcardList = wildcards != null ? wildcards.ToList<string>() : (List<string>)null;
+            if (!files.Any<ObjectFile>())
+                return null;
+            List<string> wildcardList = wildcards != null ? wildcards.ToList<string>() : null;
             // Without wildcards the first file of the version is returned.
             if (wildcardList == null || !wildcardList.Any<string>())
-                return ((IEnumerable<ObjectFile>)files).FirstOrDefault<ObjectFile>();
+                return files.FirstOrDefault<ObjectFile>();
             // Wildcards are tried in the given order, and for each one files in vault order, so an
             // earlier wildcard wins over a better match later.
             foreach (string wildcard in wildcardList)
@@ -128,12 +128,12 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
                 string pattern = FileHelpers.WildcardToRegex(wildcard);
                 foreach (ObjectFile objectFile in files)
                 {
-                    string input = objectFile != null ? ((IObjectFile)objectFile).GetNameForFileSystem() : (string)null;
+                    string input = objectFile != null ? ((IObjectFile)objectFile).GetNameForFileSystem() : null;
                     if (!string.IsNullOrWhiteSpace(input) && Regex.IsMatch(input, pattern, RegexOptions.None, TimeSpan.FromMinutes(1.0)))
                         return objectFile;
                 }
             }
-            return (ObjectFile)null;
+            return null;
         }
 
         public static MFiles.VAF.Common.ObjVerEx GeNextVersion(
@@ -151,7 +151,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
                     // A null entry ends the search with null instead of skipping to later
                     // versions.
                     if (obj == null || ver == null)
-                        return (MFiles.VAF.Common.ObjVerEx)null;
+                        return null;
                     if (ver.Version > obj.Version)
                     {
                         if (filter != null && !filter(ver))
@@ -164,7 +164,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
             {
                 enumerator?.Dispose();
             }
-            return (MFiles.VAF.Common.ObjVerEx)null;
+            return null;
         }
 
         public static MFiles.VAF.Common.ObjVerEx GeNextLabeledVersion(
@@ -179,7 +179,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
                 {
                     MFiles.VAF.Common.ObjVerEx ver = enumerator.Current;
                     if (obj == null || ver == null)
-                        return (MFiles.VAF.Common.ObjVerEx)null;
+                        return null;
                     // Only versions with a non-empty label qualify; a null label accepts any
                     // labeled version, otherwise the label must match exactly, case-sensitively.
                     if (ver.Version > obj.Version && ObjectHelpers.HasVersionLabel(ver, out string versionLabel) && (label == null || !(versionLabel != label)))
@@ -194,7 +194,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
             {
                 enumerator?.Dispose();
             }
-            return (MFiles.VAF.Common.ObjVerEx)null;
+            return null;
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
                 if (filter == null || filter(objVerEx))
                     return objVerEx;
             }
-            return (MFiles.VAF.Common.ObjVerEx)null;
+            return null;
         }
 
         public static MFiles.VAF.Common.ObjVerEx GetFirstLabeledVersion(
@@ -222,7 +222,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
                 if (ObjectHelpers.HasVersionLabel(ver, out string versionLabel) && (label == null || !(versionLabel != label)) && (filter == null || filter(ver)))
                     return ver;
             }
-            return (MFiles.VAF.Common.ObjVerEx)null;
+            return null;
         }
 
         /// <summary>
@@ -238,7 +238,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
                 if (filter == null || filter(objVerEx))
                     return objVerEx;
             }
-            return (MFiles.VAF.Common.ObjVerEx)null;
+            return null;
         }
 
         public static MFiles.VAF.Common.ObjVerEx GetLatestLabeledVersion(
@@ -251,7 +251,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
                 if (ObjectHelpers.HasVersionLabel(ver, out string versionLabel) && (label == null || !(versionLabel != label)) && (filter == null || filter(ver)))
                     return ver;
             }
-            return (MFiles.VAF.Common.ObjVerEx)null;
+            return null;
         }
 
         /// <summary>
@@ -270,13 +270,13 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
         /// </summary>
         public static bool VersionContainsFile(this MFiles.VAF.Common.ObjVerEx ver, ObjectFile file)
         {
-            IEnumerable<ObjectFile> source = ((IVaultObjectFileOperations)((IVault)ver.Vault).ObjectFileOperations).GetFiles(ver.ObjVer) is MFilesAPI.ObjectFiles objectFiles ? objectFiles.Cast<ObjectFile>() : (IEnumerable<ObjectFile>)null;
-            return source != null && source.Any<ObjectFile>((Func<ObjectFile, bool>)(f => f.ID == file.ID));
+            IEnumerable<ObjectFile> source = ((IVaultObjectFileOperations)((IVault)ver.Vault).ObjectFileOperations).GetFiles(ver.ObjVer) is MFilesAPI.ObjectFiles objectFiles ? objectFiles.Cast<ObjectFile>() : null;
+            return source != null && source.Any<ObjectFile>(f => f.ID == file.ID);
         }
 
         public static bool VersionContainsFiles(this MFiles.VAF.Common.ObjVerEx ver)
         {
-            IEnumerable<ObjectFile> source = ((IVaultObjectFileOperations)((IVault)ver.Vault).ObjectFileOperations).GetFiles(ver.ObjVer) is MFilesAPI.ObjectFiles objectFiles ? objectFiles.Cast<ObjectFile>() : (IEnumerable<ObjectFile>)null;
+            IEnumerable<ObjectFile> source = ((IVaultObjectFileOperations)((IVault)ver.Vault).ObjectFileOperations).GetFiles(ver.ObjVer) is MFilesAPI.ObjectFiles objectFiles ? objectFiles.Cast<ObjectFile>() : null;
             return source != null && source.Any<ObjectFile>();
         }
     }
