@@ -88,7 +88,7 @@ namespace Fenleno.ExtensionKit.VAF
         /// Runs after an assignment object of type 10 is checked out, wrapping the real handler in
         /// Enrich so its log output is attributed to the assignments module.
         /// </summary>
-        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckOut, ObjectType = 10)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckOut, ObjectType = (int)MFBuiltInObjectType.MFBuiltInObjectTypeAssignment)]
         public void AssignmentsEventHandlerWithEnrichment(EventHandlerEnvironment env)
         {
             Enrich(AssignmentsModule, () =>
@@ -120,7 +120,7 @@ namespace Fenleno.ExtensionKit.VAF
         /// Runs once check-in changes of an assignment object of type 10 are finalized, so the
         /// completion is added on the source only after the assignment's changes are committed.
         /// </summary>
-        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize, ObjectType = 10)]
+        [EventHandler(MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize, ObjectType = (int)MFBuiltInObjectType.MFBuiltInObjectTypeAssignment)]
         public void AssignmentsEventHandlerAfterCheckinWithEnrichment(EventHandlerEnvironment env)
         {
             Enrich(AssignmentsModule, () =>
