@@ -42,9 +42,9 @@ using Fenleno.ExtensionKit.VAF.HttpIntegration;
 namespace Fenleno.ExtensionKit.VAF
 {
     /// <summary>
-    /// Members the other pieces use but none declares: the fields behind the keys, the logger and the
-    /// refresh command, the static module backing fields, and the Initialize/Update/Validate methods of
-    /// AutoStateTransition and AutoNumberingProperties (same pattern as the ModuleFactories and ModuleConfigUpdates pieces).
+    /// The fields behind the keys, the logger and the refresh command, the static module backing
+    /// fields, and the Initialize/Update/Validate methods of AutoStateTransition and
+    /// AutoNumberingProperties (same pattern as the module factories and configuration updates).
     /// </summary>
     public partial class VaultApplication
     {
@@ -156,5 +156,3 @@ namespace Fenleno.ExtensionKit.VAF
             => TryEnrich(AutoNumberingPropertiesModule, () => AutoNumberingPropertiesModule?.Validate(config?.AutoNumberingProperties), "There was an error validating module configuration.");
     }
 }
-
-// Namespaces that the ModuleValidation and StateChangeTasks pieces import but that hold no type.
