@@ -11,19 +11,19 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions.Regex
     public class Extract : RegexFunction
     {
         private readonly string regexString;
-        private readonly int matchGroup;
+        private readonly int matchIndex;
         private readonly int startIndex;
 
         public Extract(string separator, string regex, int group, int start) : base(separator)
         {
             this.regexString = regex;
-            this.matchGroup = group;
+            this.matchIndex = group;
             this.startIndex = start;
         }
 
         public override string Modify(string input)
         {
-            var r = new System.Text.RegularExpressions.Regex(this.regexString);
+            var regex = new System.Text.RegularExpressions.Regex(this.regexString);
             if (input.Length < this.startIndex)
             {
                 Log.Verbose("Regex {Regex} for input string {Input} was not matched.", this.regexString, input);
@@ -32,7 +32,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions.Regex
 
             // Matching begins at startIndex, but anchors and lookbehinds still see the text before
             // it.
-            var matches = r.Matches(input, this.startIndex);
+            var matches = regex.Matches(input, this.startIndex);
 
             if (matches.Count < 1)
             {
@@ -40,16 +40,16 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions.Regex
                 return string.Empty;
             }
 
-            // matchGroup is a zero-based index into the list of matches, not a capture group; with
+            // matchIndex is a zero-based index into the list of matches, not a capture group; with
             // 2 matches, index 2 yields an empty string.
-            if (matches.Count <= this.matchGroup)
+            if (matches.Count <= this.matchIndex)
             {
-                Log.Verbose("Regex {Regex} for input string {Input} returned {NoMatches}, but regex is configured to look for match at index {RegexMatchGroup}.", this.regexString, input, matches.Count, this.matchGroup);
+                Log.Verbose("Regex {Regex} for input string {Input} returned {NoMatches}, but regex is configured to look for match at index {RegexMatchGroup}.", this.regexString, input, matches.Count, this.matchIndex);
                 return string.Empty;
             }
 
-            var result = matches[this.matchGroup].Value;
-            Log.Verbose("Regex {Regex} for input string {Input} returned match {Match} at index {RegexMatchGroup}.", this.regexString, input, result, this.matchGroup);
+            var result = matches[this.matchIndex].Value;
+            Log.Verbose("Regex {Regex} for input string {Input} returned match {Match} at index {RegexMatchGroup}.", this.regexString, input, result, this.matchIndex);
             return result;
         }
     }
