@@ -15,9 +15,8 @@ namespace Fenleno.ExtensionKit.VAF.Common.Config
         /// Keeps only actions of one execution type. A null from GetActions passes through as null,
         /// and the filtering is lazy.
         /// </summary>
-        public IEnumerable<StateActionConfig> GetActions(ActionExecutionType rt)
+        public IEnumerable<StateActionConfig> GetActions(ActionExecutionType executionType)
         {
-            var executionType = rt;
             var actions = GetActions();
 
             if (actions == null)
@@ -30,9 +29,8 @@ namespace Fenleno.ExtensionKit.VAF.Common.Config
         /// Applies the same execution-type filter to the actions for one state ID. A null from
         /// GetActions is passed through.
         /// </summary>
-        public IEnumerable<StateActionConfig> GetActions(int stateID, ActionExecutionType rt)
+        public IEnumerable<StateActionConfig> GetActions(int stateID, ActionExecutionType executionType)
         {
-            var executionType = rt;
             var actions = GetActions(stateID);
 
             if (actions == null)

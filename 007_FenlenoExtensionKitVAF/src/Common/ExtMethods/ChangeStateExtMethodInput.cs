@@ -42,13 +42,13 @@ namespace Fenleno.ExtensionKit.VAF.Common.ExtMethods
                 Workflow = lookup.Item;
                 // For a workflow alone, the first state returned by the vault is chosen; State
                 // stays -1 if the workflow has none.
-                var wf = vault?.WorkflowOperations?
+                var firstState = vault?.WorkflowOperations?
                     .GetWorkflowStates(Workflow)?
                     .Cast<State>()?
-                    .FirstOrDefault() ?? null;
-                if (wf != null)
+                    .FirstOrDefault();
+                if (firstState != null)
                 {
-                    State = wf.ID;
+                    State = firstState.ID;
                 }
             }
         }
