@@ -35,10 +35,10 @@ namespace Fenleno.ExtensionKit.VAF
             
             // Log scope properties last until the method returns, so every entry below carries the
             // module and task identifiers.
-            using var mn = ScopeContext.PushProperty("ModuleName", EmailNotificationsModule.Name);
-            using var mk = ScopeContext.PushProperty("ModuleKey", EmailNotificationsModule.Key);
-            using var id = ScopeContext.PushProperty("EventId", EmailNotificationsModule.EventId);
-            using var tk = ScopeContext.PushProperty("TaskID", job.TaskInfo?.TaskID);
+            using var moduleName = ScopeContext.PushProperty("ModuleName", EmailNotificationsModule.Name);
+            using var moduleKey = ScopeContext.PushProperty("ModuleKey", EmailNotificationsModule.Key);
+            using var eventId = ScopeContext.PushProperty("EventId", EmailNotificationsModule.EventId);
+            using var taskId = ScopeContext.PushProperty("TaskID", job.TaskInfo?.TaskID);
             
             byte[] message = null;
             
@@ -83,10 +83,10 @@ namespace Fenleno.ExtensionKit.VAF
 
             // The module may be null here, unlike the public overload, so the null-conditional
             // keeps scope setup from throwing.
-            using var mn = ScopeContext.PushProperty("ModuleName", EmailNotificationsModule?.Name);
-            using var mk = ScopeContext.PushProperty("ModuleKey", EmailNotificationsModule?.Key);
-            using var id = ScopeContext.PushProperty("EventId", EmailNotificationsModule?.EventId);
-            using var tk = ScopeContext.PushProperty("TaskID", job.TaskInfo?.TaskID);
+            using var moduleName = ScopeContext.PushProperty("ModuleName", EmailNotificationsModule?.Name);
+            using var moduleKey = ScopeContext.PushProperty("ModuleKey", EmailNotificationsModule?.Key);
+            using var eventId = ScopeContext.PushProperty("EventId", EmailNotificationsModule?.EventId);
+            using var taskId = ScopeContext.PushProperty("TaskID", job.TaskInfo?.TaskID);
             
             try
             {
@@ -119,7 +119,7 @@ namespace Fenleno.ExtensionKit.VAF
             if (job?.Vault is null)
                 return;
 
-            using var tk = ScopeContext.PushProperty("TaskID", job.TaskInfo?.TaskID);
+            using var taskId = ScopeContext.PushProperty("TaskID", job.TaskInfo?.TaskID);
 
             // Each namespace is cleaned separately. A failure in the first is logged and does not
             // stop the second.
