@@ -67,7 +67,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Config.ScheduledTrigger
 		public static bool IsScheduledToExecute(
 			this List<Schedule> settings
 			, string ruleName
-			, TimeSpan reccurrenceInterval
+			, TimeSpan recurrenceInterval
 			, out DateTime? last
 			, out DateTime? next
 		)
@@ -80,7 +80,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Config.ScheduledTrigger
 			last = settings?.LastExecution(now);
 			next = settings?.NextExecution(now, last);
 
-			shouldExecute = IsScheduledToExecute(now, next, last, reccurrenceInterval);
+			shouldExecute = IsScheduledToExecute(now, next, last, recurrenceInterval);
 
 			Log.Verbose("Rule {Rule} was last executed at {LastExecTime}, next execution is at {NextExecTime}. Rule is now scheduled to execute: {IsExec}."
 				, ruleName
