@@ -1,4 +1,4 @@
-// Stand-in for the M-Files COM API interface IVaultObjectOperations, which VaultObjectOperations implements (CreateNewObjectExQuick, 058_FenlenoVAFHelpers).
+// Stand-in for the M-Files COM API interface IVaultObjectOperations, which VaultObjectOperations implements (CreateNewObjectExQuick, Fenleno.VAF.Helpers).
 namespace MFilesAPI
 {
     public interface IVaultObjectOperations

@@ -1,4 +1,4 @@
-// Stand-in for MFilesAPI.PropertyValue (continued): GetValue<T> (058_FenlenoVAFHelpers).
+// Stand-in for MFilesAPI.PropertyValue (continued): GetValue<T> (Fenleno.VAF.Helpers).
 using System;
 using System.Globalization;
 

@@ -1,4 +1,4 @@
-// Stand-in for MFilesAPI.PropertyValues (continued): RemoveProperty and TryGetProperty (058_FenlenoVAFHelpers).
+// Stand-in for MFilesAPI.PropertyValues (continued): RemoveProperty and TryGetProperty (Fenleno.VAF.Helpers).
 namespace MFilesAPI
 {
     public partial class PropertyValues

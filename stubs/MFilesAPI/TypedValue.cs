@@ -1,4 +1,4 @@
-// Stand-in for MFilesAPI.TypedValue (continued): IsEmpty (058_FenlenoVAFHelpers).
+// Stand-in for MFilesAPI.TypedValue (continued): IsEmpty (Fenleno.VAF.Helpers).
 namespace MFilesAPI
 {
     public partial class TypedValue

@@ -1,4 +1,4 @@
-// Stand-in for MFilesAPI.VaultValueListItemOperations (continued): GetValueListItemIDByGUID with its refresh flag (058_FenlenoVAFHelpers).
+// Stand-in for MFilesAPI.VaultValueListItemOperations (continued): GetValueListItemIDByGUID with its refresh flag (Fenleno.VAF.Helpers).
 namespace MFilesAPI
 {
     public partial class VaultValueListItemOperations

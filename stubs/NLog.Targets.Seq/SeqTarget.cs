@@ -1,5 +1,5 @@
 // Stand-in for NLog.Targets.Seq (the NLog target that sends events to a Seq server): SeqTarget and
-// SeqPropertyItem as 059_FenlenoVAFLogging's SeqTargetConfiguration uses them. Each event is posted to
+// SeqPropertyItem as Fenleno.VAF.Logging's SeqTargetConfiguration uses them. Each event is posted to
 // <ServerUrl>/api/events/raw?clef as one compact JSON line (@t, @mt, @m, @l, @x and the properties),
 // with the API key in the X-Seq-ApiKey header.
 using System;

@@ -33,7 +33,7 @@ using KeyValuePair = Fenleno.ExtensionKit.Common.Config.Common.KeyValuePair;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Parts 017 (SQL integration on 016) and 034 (HTTP integration; module class in 007/src/HttpIntegration), built as
+    // Parts 017 (SQL integration on 016) and 034 (HTTP integration; module class in Fenleno.ExtensionKit.VAF/HttpIntegration), built as
     // VaultApplication's startups build them. The licence stand-in refuses, so the runs go in at ExecuteAndCommitLogic (the
     // rule, RuleStep), EventHandler with the rule list (keeps the rollback) and RollbackEventHandler (BeforeRollbackTransaction).
     // SQL runs against the local PostgreSQL, HTTP against an HttpListener on 127.0.0.1.

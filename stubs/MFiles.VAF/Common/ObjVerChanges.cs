@@ -1,4 +1,4 @@
-// Stand-in for the VAF's ObjVerChanges: the property values that differ between two versions (058_FenlenoVAFHelpers).
+// Stand-in for the VAF's ObjVerChanges: the property values that differ between two versions (Fenleno.VAF.Helpers).
 using System.Collections.Generic;
 using System.Linq;
 using MFilesAPI;

@@ -1,4 +1,4 @@
-// Stand-in for MFiles.VAF.Common.ObjVerEx (continued): LoadFullHistory and GetLookupsFromProperty (058_FenlenoVAFHelpers).
+// Stand-in for MFiles.VAF.Common.ObjVerEx (continued): LoadFullHistory and GetLookupsFromProperty (Fenleno.VAF.Helpers).
 using System.Collections.Generic;
 using System.Linq;
 using MFilesAPI;

@@ -1,4 +1,4 @@
-// Stand-in for VAF extensions that 058_FenlenoVAFHelpers calls: ObjID.ObjIDString, Lookup.ToObjVerEx, List<ObjVerEx>.EnsureAllLoaded, SearchConditions.NameOrTitle.
+// Stand-in for VAF extensions that Fenleno.VAF.Helpers calls: ObjID.ObjIDString, Lookup.ToObjVerEx, List<ObjVerEx>.EnsureAllLoaded, SearchConditions.NameOrTitle.
 using System.Collections.Generic;
 using MFilesAPI;
 
