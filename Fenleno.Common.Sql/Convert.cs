@@ -6,7 +6,7 @@ namespace Fenleno.Common.Sql;
 
 /// <summary>
 /// Type conversions between DbType, .NET types, column type names of each engine in Database, and
-/// cell values (used by the Excel SQL writer, 051).
+/// cell values (used by the Excel SQL writer, Fenleno.ExcelIntegration.Sql).
 /// </summary>
 public static class Convert
 {

@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace Fenleno.DocumentAi.MicrosoftFoundry
 {
-    // AvailableModelIds, which the IML configuration's model dropdown (041 FoundryServiceModels) reads.
+    // AvailableModelIds, which the IML configuration's model dropdown (Fenleno.ExtensionKit.DocumentAi.IML FoundryServiceModels) reads.
     public partial class MicrosoftFoundryService
     {
         /// <summary>

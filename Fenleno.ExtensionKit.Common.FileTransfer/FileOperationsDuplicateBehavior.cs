@@ -5,7 +5,7 @@ namespace Fenleno.ExtensionKit.Common.FileTransfer
 {
     /// <summary>
     /// The DuplicateBehavior forms of file creation that FileSystemConnection.cs calls (the newer generation of this
-    /// API), on the overwrite flag every transport (parts 022, 023, 053) has: Skip keeps an existing file, Overwrite
+    /// API), on the overwrite flag every transport (Fenleno.ExtensionKit.Common.NetworkFileTransfer, Fenleno.ExtensionKit.Common.Sftp, Fenleno.ExtensionKit.Common.LocalFileTransfer) has: Skip keeps an existing file, Overwrite
     /// replaces it, CreateNew writes beside it under the first free "name-N.ext" (the suffix vault files get in
     /// DuplicateBehaviorExtensions).
     /// </summary>

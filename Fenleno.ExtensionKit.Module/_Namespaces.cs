@@ -11,6 +11,6 @@ namespace Fenleno.ExtensionKit.Module.PublicProcess.Context { }
 namespace Fenleno.ExtensionKit.Module.Utils { }
 namespace Fenleno.ExtensionKit.Module.Utils.Factory { }
 namespace Fenleno.ExtensionKit.Module.VAFLogic.VAFExtensions { }
-// Imported by 010's files; they hold no type either.
+// Imported by Fenleno.ExtensionKit.Module's files; they hold no type either.
 namespace Fenleno.ExtensionKit.Common.Schedule { }
 namespace Fenleno.ExtensionKit.Common.Helpers.Extensions { }

@@ -9,8 +9,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer
     /// <summary>
     /// The constructor the importers and exporters call (<c>new FileSystemConnection(folder, settings)</c>),
     /// which FileSystemConnection.cs lacks: it opens the transport the settings name and hands file,
-    /// directory and path work on to the file transfer libraries (SFTP: part 023; network share
-    /// (\\server\share): part 022; local folder: part 053).
+    /// directory and path work on to the file transfer libraries (SFTP: Fenleno.ExtensionKit.Common.Sftp; network share
+    /// (\\server\share): Fenleno.ExtensionKit.Common.NetworkFileTransfer; local folder: Fenleno.ExtensionKit.Common.LocalFileTransfer).
     /// </summary>
     public partial class FileSystemConnection
     {
@@ -27,7 +27,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer
                     _pathOperations = new Fenleno.ExtensionKit.Common.Sftp.PathOperations(sftpConnection);
                     break;
                 case TransportType.FileShare when !(folder ?? "").StartsWith(@"\\") && !(folder ?? "").StartsWith("//"):
-                    // A local disk folder (no UNC server to open a session with): part 053, under the configured
+                    // A local disk folder (no UNC server to open a session with): Fenleno.ExtensionKit.Common.LocalFileTransfer, under the configured
                     // account when one is given, else the service's own.
                     var local = settings.FileShareSettings;
                     var localConnection = string.IsNullOrEmpty(local?.Username)

@@ -1,4 +1,4 @@
-// Own type of part 024, used by ExtendedPermissionsModule:
+// Own type of Fenleno.ExtensionKit.Modules.ExtendedPermissions, used by ExtendedPermissionsModule:
 // the NLog scope-property names that the other modules write as literals ("Rules", "BusinessCritical").
 namespace Fenleno.ExtensionKit.Modules.ExtendedPermissions
 {

@@ -12,7 +12,7 @@ namespace Fenleno.ExtensionKit.VAF.Installer
     public static class MFOperations
     {
         /// <summary>
-        /// The Extension Kit application's guid (the same as AdditionalApplications.ExtensionKitGuid in part 026).
+        /// The Extension Kit application's guid (the same as AdditionalApplications.ExtensionKitGuid in Fenleno.ExtensionKit.Common).
         /// </summary>
         public const string ExtensionKitGuid = "0c5ecf2d-7f21-4009-8270-bd5f3e3c8d51";
 

@@ -21,7 +21,7 @@ namespace Fenleno.ExcelIntegration.Core.Common
         /// External value list item ID
         /// </summary>
         ExternalValueListItemID,
-        // Names the 050 mappings use for the same choices.
+        // Names the Fenleno.ExcelIntegration.MFiles mappings use for the same choices.
         NameBasedAutomaticLookup = ValueListItemName,
         ItemName = ValueListItemName,
         FindBasedDisplayIDLookup = ValueListItemID,
@@ -52,7 +52,7 @@ namespace Fenleno.ExcelIntegration.Core.Common
         /// Object property
         /// </summary>
         ObjectProperty,
-        // Names the 050 mappings and CreateTypedValue use for the same choices.
+        // Names the Fenleno.ExcelIntegration.MFiles mappings and CreateTypedValue use for the same choices.
         NameBasedAutomaticLookup = ObjectName,
         ObjectDisplayName = ObjectName,
         FindBasedIDLookup = ObjectID,
@@ -69,7 +69,7 @@ namespace Fenleno.ExcelIntegration.Core.Common
         SimpleValue,
         ValueListLookup,
         ObjectLookup,
-        // Names the 050 writers use for the same choices.
+        // Names the Fenleno.ExcelIntegration.MFiles writers use for the same choices.
         MFilesPropertyTypeNone = None,
         MFilesPropertyTypeValue = SimpleValue,
         MFilesPropertyTypeValueListId = ValueListLookup,

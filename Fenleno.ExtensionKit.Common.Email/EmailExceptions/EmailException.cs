@@ -1,4 +1,4 @@
-// The e-mail error thrown by 002's EmailNotificationsModule ("Server is not configured").
+// The e-mail error thrown by Fenleno.ExtensionKit.Modules.EmailNotifications's EmailNotificationsModule ("Server is not configured").
 using System;
 
 namespace Fenleno.ExtensionKit.Common.Email.EmailExceptions

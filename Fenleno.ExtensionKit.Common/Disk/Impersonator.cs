@@ -7,7 +7,7 @@ namespace Fenleno.ExtensionKit.Common.Disk
 {
 	/// <summary>
 	/// Runs the code inside its using block as the given Windows account (LogonUser + impersonation);
-	/// disposing ends the impersonation. Used by DiskOperations and 053 LocalFileTransfer.
+	/// disposing ends the impersonation. Used by DiskOperations and Fenleno.ExtensionKit.Common.LocalFileTransfer LocalFileTransfer.
 	/// With no user name the current account is kept.
 	/// </summary>
 	public sealed class Impersonator : IDisposable

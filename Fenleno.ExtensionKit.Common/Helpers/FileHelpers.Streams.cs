@@ -1,6 +1,6 @@
-// The file helpers 046 (Helpers/Files.cs) calls for files read out of an XML file
+// The file helpers Fenleno.ExtensionKit.Modules.XmlProcessing (Helpers/Files.cs) calls for files read out of an XML file
 // (extension from a MIME type, a new file queued from bytes, an existing file queued for new content), in the
-// manner of 034 HttpHelpers.AddFile/UpdateFile.
+// manner of Fenleno.ExtensionKit.Modules.HttpIntegration HttpHelpers.AddFile/UpdateFile.
 using System;
 using System.Collections.Generic;
 using System.IO;

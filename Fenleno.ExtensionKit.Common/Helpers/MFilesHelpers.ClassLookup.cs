@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Fenleno.ExtensionKit.Common.Helpers
 {
-    // Class lookup that the Document AI callers (041 DocumentAiImlProvider, 043 AiSuggestedProperties)
+    // Class lookup that the Document AI callers (Fenleno.ExtensionKit.DocumentAi.IML DocumentAiImlProvider, Fenleno.ExtensionKit.Modules.DocumentAi AiSuggestedProperties)
     // use to turn a suggested document type into a vault class.
     public static partial class MFilesHelpers
     {

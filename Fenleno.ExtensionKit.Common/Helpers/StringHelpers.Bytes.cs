@@ -1,4 +1,4 @@
-// The bytes of a text in a given encoding, called by 046 (XmlProcessingHelpers) on each
+// The bytes of a text in a given encoding, called by Fenleno.ExtensionKit.Modules.XmlProcessing (XmlProcessingHelpers) on each
 // XML fragment it re-reads.
 namespace Fenleno.ExtensionKit.Common.Helpers
 {

@@ -6,7 +6,7 @@ using MFiles.VAF.Common;
 namespace Fenleno.ExtensionKit.Common.Helpers
 {
     /// <summary>
-    /// Look-ups in an object's version history, for 014 DocumentModifications/Pdf/UndoMergeModification.cs.
+    /// Look-ups in an object's version history, for Fenleno.ExtensionKit.Modules.DocumentProcessing DocumentModifications/Pdf/UndoMergeModification.cs.
     /// </summary>
     public static class VersionHelpers
     {

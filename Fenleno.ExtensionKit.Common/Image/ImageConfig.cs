@@ -1,4 +1,4 @@
-// The image settings of 028 (InsertImageConfig, InsertImageFileAction) and 014 (SignatureFactory): an image resource
+// The image settings of Fenleno.ExtensionKit.Modules.WordWriter (InsertImageConfig, InsertImageFileAction) and Fenleno.ExtensionKit.Modules.DocumentProcessing (SignatureFactory): an image resource
 // is a ResourceConfig with a maximum size.
 using System.Runtime.Serialization;
 using MFiles.VAF.Configuration;

@@ -1,5 +1,5 @@
-// TargetSearch.GetDataTable(ExportData<T>, source or vault, timeout), the export table of 008
-// ExtendedReportingModule and 028 FileAction: finds the export objects (TargetSearch.GetTargets
+// TargetSearch.GetDataTable(ExportData<T>, source or vault, timeout), the export table of Fenleno.ExtensionKit.Modules.Reporting
+// ExtendedReportingModule and Fenleno.ExtensionKit.Modules.WordWriter FileAction: finds the export objects (TargetSearch.GetTargets
 // from the source; with the vault alone only the target searches can run), sorts them by ExportData.Sort and builds the
 // table with DataGenerator (one column per property, one row per object).
 using System.Collections.Generic;

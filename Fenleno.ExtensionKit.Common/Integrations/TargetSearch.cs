@@ -1,5 +1,5 @@
 // TargetSearch.GetTargets(TargetObject, ObjVerEx, timeout): the objects a target setting points at from a source,
-// as 042, 054, 010, 026 and 005 look them up.
+// as Fenleno.ExtensionKit.Modules.Archiving, Fenleno.ExtensionKit.Modules.ExcelWriter, Fenleno.ExtensionKit.Module, Fenleno.ExtensionKit.Common and Fenleno.ExtensionKit.Modules.ExcelIntegration look them up.
 using System.Collections.Generic;
 using System.Linq;
 using MFiles.VAF.Common;
@@ -30,7 +30,7 @@ namespace Fenleno.ExtensionKit.Common.Integrations
             return (references ?? new List<ObjVerEx>()).Where(target.MatchesFilterConditions).ToList();
         }
 
-        /// <summary>The same, in the argument order 010 FileBasedModule, 026 ToMFilesActionRule and 005 use.</summary>
+        /// <summary>The same, in the argument order Fenleno.ExtensionKit.Module FileBasedModule, Fenleno.ExtensionKit.Common ToMFilesActionRule and Fenleno.ExtensionKit.Modules.ExcelIntegration use.</summary>
         public static IEnumerable<ObjVerEx> GetTargets(ObjVerEx source, TargetObject target, int timeout = 0) => GetTargets(target, source, timeout);
     }
 }

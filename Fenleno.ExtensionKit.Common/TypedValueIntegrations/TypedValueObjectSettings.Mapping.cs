@@ -1,4 +1,4 @@
-// The empty-value mapping flag that 043 (AiSuggestedProperties) and 046 (XMLProperties)
+// The empty-value mapping flag that Fenleno.ExtensionKit.Modules.DocumentAi (AiSuggestedProperties) and Fenleno.ExtensionKit.Modules.XmlProcessing (XMLProperties)
 // copy from their property mappings (TryToMapEmptyValue) into the settings.
 namespace Fenleno.ExtensionKit.Common.TypedValueIntegrations
 {

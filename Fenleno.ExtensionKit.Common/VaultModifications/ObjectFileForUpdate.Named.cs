@@ -1,5 +1,5 @@
-// A file update named by title and extension (043 DocumentAiModule builds it so) and the
-// title and extension 046 XmlProcessingModule reads to find the file to replace.
+// A file update named by title and extension (Fenleno.ExtensionKit.Modules.DocumentAi DocumentAiModule builds it so) and the
+// title and extension Fenleno.ExtensionKit.Modules.XmlProcessing XmlProcessingModule reads to find the file to replace.
 using System.IO;
 
 namespace Fenleno.ExtensionKit.Common.VaultModifications

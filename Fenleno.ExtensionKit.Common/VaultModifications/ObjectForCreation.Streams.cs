@@ -1,6 +1,6 @@
-// An object to create whose new files are given as streams (ObjectFileToAdd), as 043
-// (DocumentAiModule) and 046 (XmlProcessingHelpers) build it; the streams become files on disk only at commit time
-// (046 XmlProcessingModule.CommitModifications: FilesToAdd, ConvertStreamsToObjectFiles).
+// An object to create whose new files are given as streams (ObjectFileToAdd), as Fenleno.ExtensionKit.Modules.DocumentAi
+// (DocumentAiModule) and Fenleno.ExtensionKit.Modules.XmlProcessing (XmlProcessingHelpers) build it; the streams become files on disk only at commit time
+// (Fenleno.ExtensionKit.Modules.XmlProcessing XmlProcessingModule.CommitModifications: FilesToAdd, ConvertStreamsToObjectFiles).
 using System;
 using System.Collections.Generic;
 using System.IO;

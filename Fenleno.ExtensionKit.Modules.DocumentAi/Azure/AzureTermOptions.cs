@@ -2,7 +2,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi.Config.Azure
 {
     /// <summary>
     /// Ids of the Azure Document Intelligence prebuilt models that the action settings switch on;
-    /// they are the model ids the service lists (036 AzurePrebuilt*Model) and the values stored in
+    /// they are the model ids the service lists (Fenleno.DocumentAi.Azure AzurePrebuilt*Model) and the values stored in
     /// the configuration.
     /// </summary>
     public static class AzureTermOptions

@@ -1,7 +1,7 @@
 namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
 {
     // The document processing enums the module's files use from this namespace. The older DocumentApproval copy
-    // (007 Config/DocumentApproval/DocumentApproval.cs, namespace Fenleno.ExtensionKit.VAF.Config.DocumentApproval)
+    // (Fenleno.ExtensionKit.VAF Config/DocumentApproval/DocumentApproval.cs, namespace Fenleno.ExtensionKit.VAF.Config.DocumentApproval)
     // holds the first members of these with the same values; the later members are this module's own.
 
     public enum Anchor

@@ -115,8 +115,8 @@ namespace Fenleno.ExtensionKit.VAF.ExtensionMethods
 				// The single returned string is converted to the property's data type; lookup
 				// results may search by object type and class, and create the object when
 				// CreateIfNotExists is set.
-				// 026's settings-based CreateTypedValue does it, with the result type split into lookup kind
-				// and key (007's own Integrations class is out of the build: class/namespace clash).
+				// Fenleno.ExtensionKit.Common's settings-based CreateTypedValue does it, with the result type split into lookup kind
+				// and key (Fenleno.ExtensionKit.VAF's own Integrations class is out of the build: class/namespace clash).
 				var resultType = rule.ExtensionMethodSettings.ResultType;
 				var typedValue = TypedValueIntegrations.Integrations.CreateTypedValue(targetObjForResult?.Vault, new TypedValueIntegrations.TypedValueObjectSettings
 				{

@@ -1,4 +1,4 @@
-// Models of part 060 that VaultTranslator and ExtTranslationsFile use.
+// Models of Fenleno.VaultTranslate that VaultTranslator and ExtTranslationsFile use.
 // ExtTranslations is the XLIFF 1.2 document around ExtTranslationsFile;
 // Translations/Translation are its simple (flat) form that TranslateVault returns.
 using System;

@@ -1,4 +1,4 @@
-// Microsoft Translator (Translator Text API v3.0) client of part 060, created by
+// Microsoft Translator (Translator Text API v3.0) client of Fenleno.VaultTranslate, created by
 // VaultTranslateFramework.CreateService as its IService. Endpoint is a setting
 // (ServiceConfiguration.Endpoint); runs point it at a local HTTP stand-in.
 using System;

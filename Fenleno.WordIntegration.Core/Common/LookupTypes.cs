@@ -14,7 +14,7 @@ namespace Fenleno.WordIntegration.Core.Common
 
     /// <summary>
     /// What a Word value is matched against when looking up a value list item.
-    /// (the members the M-Files writer switches on, and the names 025 uses for two of them)
+    /// (the members the M-Files writer switches on, and the names Fenleno.ExtensionKit.Modules.WordIntegration uses for two of them)
     /// </summary>
     public enum ValueListLookupResultType
     {
@@ -23,14 +23,14 @@ namespace Fenleno.WordIntegration.Core.Common
         ItemName,
         ExternalItemID,
         SingleValue,
-        // Names 025 uses: Id (its converter's default) is the item ID; ValueAlias (its one-value table path) the single value.
+        // Names Fenleno.ExtensionKit.Modules.WordIntegration uses: Id (its converter's default) is the item ID; ValueAlias (its one-value table path) the single value.
         Id = ItemID,
         ValueAlias = SingleValue
     }
 
     /// <summary>
     /// What a Word value is matched against when looking up an object.
-    /// (the members the M-Files writer switches on, and the names 025 uses for two of them)
+    /// (the members the M-Files writer switches on, and the names Fenleno.ExtensionKit.Modules.WordIntegration uses for two of them)
     /// </summary>
     public enum ObjectLookupResultTypeExt
     {
@@ -39,7 +39,7 @@ namespace Fenleno.WordIntegration.Core.Common
         ExternalID,
         ByProperty,
         SingleValue,
-        // Names 025 uses: Id (its converter's default) is the object ID; MFilesObject (its one-value table path) the single value.
+        // Names Fenleno.ExtensionKit.Modules.WordIntegration uses: Id (its converter's default) is the object ID; MFilesObject (its one-value table path) the single value.
         Id = ID,
         MFilesObject = SingleValue
     }

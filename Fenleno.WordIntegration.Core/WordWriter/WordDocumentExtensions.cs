@@ -1,4 +1,4 @@
-// The Word document helpers that WordReader, MFiles2WordWriter and the 065 writers call.
+// The Word document helpers that WordReader, MFiles2WordWriter and the Fenleno.WordIntegration.Word writers call.
 // They work on the Aspose.Words document model (stub on
 // DocumentFormat.OpenXml). Kept in namespace Fenleno.WordIntegration.Core, which every caller imports.
 using System;

@@ -8,8 +8,8 @@ namespace Fenleno.WordIntegration.Core.WordWriter
         Bookmark,
         Textbox,
         Cell,
-        // The configuration (028 InsertMFilesValuesConfig) names a table cell target Cell, the writer
-        // (064 MFiles2WordWriter) Table: one target under two names.
+        // The configuration (Fenleno.ExtensionKit.Modules.WordWriter InsertMFilesValuesConfig) names a table cell target Cell, the writer
+        // (Fenleno.WordIntegration.MFiles MFiles2WordWriter) Table: one target under two names.
         Table = Cell
     }
 

@@ -1,4 +1,4 @@
-// The M-Files Intelligence Service host's part for 041: loads the vault, starts the application class
+// The M-Files Intelligence Service host's part for Fenleno.ExtensionKit.DocumentAi.IML: loads the vault, starts the application class
 // Fenleno.ExtensionKit.DocumentAi.IML.ImlApplication by name (as the host does), builds the provider from
 // config.json, sends it a metadata request for a new, unclassified PDF and prints what comes back. The licence
 // stand-in refuses, so the application has no Document AI service and gives no suggestions.

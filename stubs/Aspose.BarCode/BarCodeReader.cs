@@ -1,5 +1,5 @@
 // Stand-in for Aspose.BarCode's barcode recognition (BarCodeReader, DecodeType), called by the document
-// processing module (014 StateActions/ReadBarcodeStateAction.Read.cs): the symbols in an image are decoded by
+// processing module (Fenleno.ExtensionKit.Modules.DocumentProcessing StateActions/ReadBarcodeStateAction.Read.cs): the symbols in an image are decoded by
 // ZXing.Net 0.16 (BarcodeReader on a System.Drawing bitmap).
 using System.Collections.Generic;
 using System.Drawing;

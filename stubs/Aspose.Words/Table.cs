@@ -1,5 +1,5 @@
 // Stands in for Aspose.Words.Tables.Table.LeftIndent (the table's indent from the left margin, in points), as its
-// caller in part 008 (advanced Word report tables) sets it. Kept in the table's w:tblInd, which DocxIO writes out.
+// caller in Fenleno.ExtensionKit.Modules.Reporting (advanced Word report tables) sets it. Kept in the table's w:tblInd, which DocxIO writes out.
 using W = DocumentFormat.OpenXml.Wordprocessing;
 
 namespace Aspose.Words.Tables

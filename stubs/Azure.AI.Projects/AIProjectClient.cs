@@ -1,5 +1,5 @@
 // Stand-in for Azure.AI.Projects.AIProjectClient and its Deployments sub-client (not served here):
-// only what 037 MicrosoftFoundryService calls, listing the model deployments of a Foundry project.
+// only what Fenleno.DocumentAi.MicrosoftFoundry MicrosoftFoundryService calls, listing the model deployments of a Foundry project.
 // It really calls the project's REST endpoint ({endpoint}/deployments) with a bearer token from the
 // given credential and reads the "value" array of the JSON reply.
 using System;

@@ -1,5 +1,5 @@
 // Stands in for MFiles.VAF.Configuration.ConfEditorTypes (names of the configuration editor's type editors),
-// as its callers use them: part 008 sets JsonConfEditor(TypeEditor = ConfEditorTypes.PlaceholderText); the other
+// as its callers use them: Fenleno.ExtensionKit.Modules.Reporting sets JsonConfEditor(TypeEditor = ConfEditorTypes.PlaceholderText); the other
 // parts spell the same editor "placeholderText".
 namespace MFiles.VAF.Configuration
 {

@@ -1,5 +1,5 @@
 // Stand-in for MFIdentifier's conversion from a built-in property definition (callers cast
-// `(MFIdentifier)MFBuiltInPropertyDef.X` in 021/026/032, and pass it to MFIdentifier parameters in 007/026).
+// `(MFIdentifier)MFBuiltInPropertyDef.X` in Fenleno.ExtensionKit.Modules.ExtendedAssignments/Fenleno.ExtensionKit.Common/Fenleno.ExtensionKit.Modules.Versioning, and pass it to MFIdentifier parameters in Fenleno.ExtensionKit.VAF/Fenleno.ExtensionKit.Common).
 using MFilesAPI;
 
 namespace MFiles.VAF.Configuration

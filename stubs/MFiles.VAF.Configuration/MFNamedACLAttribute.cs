@@ -1,4 +1,4 @@
-// Stand-in for MFiles.VAF.Configuration's [MFNamedACL] reference attribute, which 026 ConfigHelpers tests configuration members for.
+// Stand-in for MFiles.VAF.Configuration's [MFNamedACL] reference attribute, which Fenleno.ExtensionKit.Common ConfigHelpers tests configuration members for.
 namespace MFiles.VAF.Configuration
 {
 	/// <summary>Named access control list reference.</summary>

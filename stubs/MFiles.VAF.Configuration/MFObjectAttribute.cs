@@ -1,4 +1,4 @@
-// Stand-in for MFiles.VAF.Configuration's [MFObject] reference attribute, which 026 ConfigHelpers tests configuration members for.
+// Stand-in for MFiles.VAF.Configuration's [MFObject] reference attribute, which Fenleno.ExtensionKit.Common ConfigHelpers tests configuration members for.
 namespace MFiles.VAF.Configuration
 {
 	/// <summary>Object reference; ObjectType is the type of the object.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for MFiles.VAF.Extensions.TimeSpanEx: a plain interval as a recurrence configuration (026
+// Stand-in for MFiles.VAF.Extensions.TimeSpanEx: a plain interval as a recurrence configuration (Fenleno.ExtensionKit.Common
 // ScheduledRulesConfigurationManager wraps TimeSpan members in it): the next run is one interval after the last.
 using System;
 

@@ -1,4 +1,4 @@
-// Stand-in for MFiles.VAF.VaultApplicationBase (continued): the application's running status (026 ScheduledRulesTaskManagerEx).
+// Stand-in for MFiles.VAF.VaultApplicationBase (continued): the application's running status (Fenleno.ExtensionKit.Common ScheduledRulesTaskManagerEx).
 namespace MFiles.VAF
 {
     /// <summary>Where the application is in its life cycle.</summary>

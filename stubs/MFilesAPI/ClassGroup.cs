@@ -1,4 +1,4 @@
-// Stand-in for the M-Files COM API class ClassGroup, a structure element kind that 026 ConfigHelpers names.
+// Stand-in for the M-Files COM API class ClassGroup, a structure element kind that Fenleno.ExtensionKit.Common ConfigHelpers names.
 namespace MFilesAPI
 {
     public partial class ClassGroup

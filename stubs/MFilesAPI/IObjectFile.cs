@@ -3,7 +3,7 @@ namespace MFilesAPI
 {
     /// <summary>
     /// Stand-in for the M-Files COM API interface IObjectFile, which ObjectFile implements; only the
-    /// members the parts call through it (014 Helpers/FileHelpers.cs, 007 and 028 log file names).
+    /// members the parts call through it (Fenleno.ExtensionKit.Modules.DocumentProcessing Helpers/FileHelpers.cs, Fenleno.ExtensionKit.VAF and Fenleno.ExtensionKit.Modules.WordWriter log file names).
     /// </summary>
     public interface IObjectFile
     {

@@ -1,4 +1,4 @@
-// Stand-in for MFilesAPI.Vault (continued): TestConnectionToVault (007 AdminModule).
+// Stand-in for MFilesAPI.Vault (continued): TestConnectionToVault (Fenleno.ExtensionKit.VAF AdminModule).
 namespace MFilesAPI
 {
     public partial class Vault

@@ -1,5 +1,5 @@
 // Stand-in for the M-Files COM API (MFilesAPI) member VaultObjectOperations.GetLatestObjVerEx, called by the
-// document processing module (014) and others: the latest version of an object, optionally the checked-out one.
+// document processing module (Fenleno.ExtensionKit.Modules.DocumentProcessing) and others: the latest version of an object, optionally the checked-out one.
 namespace MFilesAPI
 {
     public partial class VaultObjectOperations

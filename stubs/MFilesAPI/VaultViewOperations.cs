@@ -1,4 +1,4 @@
-// Stand-in for MFilesAPI.VaultViewOperations (continued): GetViews(category, recursive, parent) (026 VaultViewsProvider).
+// Stand-in for MFilesAPI.VaultViewOperations (continued): GetViews(category, recursive, parent) (Fenleno.ExtensionKit.Common VaultViewsProvider).
 using System.Linq;
 
 namespace MFilesAPI
@@ -7,7 +7,7 @@ namespace MFilesAPI
     {
         /// <summary>The views under <paramref name="parentView"/> (-1: the top level), all levels below when
         /// <paramref name="recursive"/>; the in-memory vault has one view category, so every category gives the same views
-        /// (026 VaultViewsProvider).</summary>
+        /// (Fenleno.ExtensionKit.Common VaultViewsProvider).</summary>
         public Views GetViews(MFViewCategory category, bool recursive, int parentView)
         {
             var all = GetViews().Cast<View>().ToList();

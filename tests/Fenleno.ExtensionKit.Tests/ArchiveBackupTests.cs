@@ -1,4 +1,4 @@
-// Archiving (042) zip actions and Insights (045) configuration backup to named value storage.
+// Archiving (Fenleno.ExtensionKit.Modules.Archiving) zip actions and Insights (Fenleno.ExtensionKit.Modules.Insights) configuration backup to named value storage.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -14,7 +14,7 @@ using AssignmentsConfiguration = Fenleno.ExtensionKit.Modules.ExtendedAssignment
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Parts 021 and 033: module jobs on in-memory vault objects, behind the licence check (the stand-in refuses, so
+    // Fenleno.ExtensionKit.Modules.ExtendedAssignments and Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates: module jobs on in-memory vault objects, behind the licence check (the stand-in refuses, so
     // the modules stay Unavailable); the tests go in at the module's own execution member below the Enabled gate.
     public class AssignmentTemplateJobTests
     {
@@ -51,7 +51,7 @@ namespace Fenleno.ExtensionKit.Tests
         private static int LookupID(Vault vault, ObjID id, int property) =>
             Latest(vault, id).SearchForProperty(property).TypedValue.GetLookupID();
 
-        #region 033 Extended object templates
+        #region Extended object templates
 
         [Fact]
         public void NewObjectFromTemplateGetsDeepClonesOfTheTemplatesReferences()
@@ -128,7 +128,7 @@ namespace Fenleno.ExtensionKit.Tests
 
         #endregion
 
-        #region 021 Extended assignments
+        #region Extended assignments
 
         [Fact]
         public void TwoLinkedCompletionsOfOneUserDoNotStopTheCompletionSync()

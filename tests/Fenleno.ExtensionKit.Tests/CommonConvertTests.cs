@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 027: conversions and number checks.
+    // Fenleno.Common: conversions and number checks.
     public class CommonConvertTests
     {
         [Fact]

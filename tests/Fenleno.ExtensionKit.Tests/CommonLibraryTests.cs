@@ -25,7 +25,7 @@ using Xunit;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 026 (common library): trigger matching, a numeric function, an operator, custom numbering, schedules, an HTTP body parameter, placeholders.
+    // Fenleno.ExtensionKit.Common (common library): trigger matching, a numeric function, an operator, custom numbering, schedules, an HTTP body parameter, placeholders.
     public class CommonLibraryTests
     {
         public CommonLibraryTests() => Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 019: stored configuration migrated between versions (Mapper.Remap) and checked against a schema.
+    // Fenleno.ExtensionKit.ConfigurationMapper: stored configuration migrated between versions (Mapper.Remap) and checked against a schema.
     public class ConfigurationMapperTests
     {
         private const string Config = @"{""Rules"":[{""Name"":""R1"",""Trigger"":""Changed"",""Old"":5}],""Level"":""Info""}";

@@ -1,4 +1,4 @@
-// Part 014 (document processing) and 040 (OCR): state actions run through DocumentProcessingModule.RunAction (the
+// Fenleno.ExtensionKit.Modules.DocumentProcessing (document processing) and Fenleno.ExtensionKit.Common.Ocr (OCR): state actions run through DocumentProcessingModule.RunAction (the
 // step ExecuteRule reaches after the closed licence gate) on objects with a docx/PDF file in the in-memory vault;
 // output files are read back with poppler (pdftotext, pdfinfo). DocumentOperationsTests covers the PDF helpers beneath.
 using System;

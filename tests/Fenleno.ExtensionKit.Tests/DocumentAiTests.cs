@@ -1,5 +1,5 @@
-// Document AI (035/036/037): text extraction through 035's extractor factory; classification and extraction on
-// 036's Azure service at a local receiver and on 037's own mock service, built directly (the licence never enables them).
+// Document AI (Fenleno.DocumentAi/Fenleno.DocumentAi.Azure/Fenleno.DocumentAi.MicrosoftFoundry): text extraction through Fenleno.DocumentAi's extractor factory; classification and extraction on
+// Fenleno.DocumentAi.Azure's Azure service at a local receiver and on Fenleno.DocumentAi.MicrosoftFoundry's own mock service, built directly (the licence never enables them).
 using System;
 using System.Collections.Generic;
 using System.Globalization;

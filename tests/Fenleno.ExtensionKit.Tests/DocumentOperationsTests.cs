@@ -1,4 +1,4 @@
-// Document processing (014, its PDF code outside the module) and OCR (040) on PDFs made here.
+// Document processing (Fenleno.ExtensionKit.Modules.DocumentProcessing, its PDF code outside the module) and OCR (Fenleno.ExtensionKit.Common.Ocr) on PDFs made here.
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;

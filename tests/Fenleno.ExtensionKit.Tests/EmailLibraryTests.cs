@@ -14,7 +14,7 @@ using OutgoingMailServerConfig = Fenleno.ExtensionKit.Common.Email.Config.Outgoi
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 030: mail sent through OutgoingMailServer (delivery-status client) to a local SMTP receiver, read back with EmailFileParser.
+    // Fenleno.ExtensionKit.Common.Email: mail sent through OutgoingMailServer (delivery-status client) to a local SMTP receiver, read back with EmailFileParser.
     public class EmailLibraryTests
     {
         // Accepts one SMTP session on 127.0.0.1 (offering DSN), keeps the commands and the message text.

@@ -41,7 +41,7 @@ using ResultType = Fenleno.ExcelIntegration.Core.Common.MFilesPropertyType;
 
 namespace Fenleno.ExtensionKit.Tests;
 
-// Parts 005 (on 048-052) and 054: Excel jobs on xlsx files made here with ClosedXML, behind the closed licence gate:
+// Fenleno.ExtensionKit.Modules.ExcelIntegration (on Fenleno.ExcelIntegration.Core, Fenleno.ExcelIntegration.Excel, Fenleno.ExcelIntegration.MFiles, Fenleno.ExcelIntegration.Sql, Fenleno.ExtensionKit.Common.Excel) and Fenleno.ExtensionKit.Modules.ExcelWriter: Excel jobs on xlsx files made here with ClosedXML, behind the closed licence gate:
 // the integration rule at ExecuteAndCommitLogic (RuleStep), the writer at RunAction.
 public class ExcelJobTests : IDisposable
 {

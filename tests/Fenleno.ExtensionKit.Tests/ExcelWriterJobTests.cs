@@ -19,7 +19,7 @@ using Fenleno.ExtensionKit.Modules.ExcelWriter.Config.Cells;
 
 namespace Fenleno.ExtensionKit.Tests;
 
-// Part 054 on 010's RunActions: the rule's actions run below the closed licence gate at RunActions, the step the
+// Fenleno.ExtensionKit.Modules.ExcelWriter on Fenleno.ExtensionKit.Module's RunActions: the rule's actions run below the closed licence gate at RunActions, the step the
 // file-based rule execution takes for each rule.
 public class ExcelWriterJobTests
 {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // 007's VafLogging section through the host: the application base hands it to the log manager on each
+    // Fenleno.ExtensionKit.VAF's VafLogging section through the host: the application base hands it to the log manager on each
     // configuration update, the program's own loggers write the configured file, the dashboard shows the target.
     [Collection("VaultHost")]
     public class HostLoggingTests

@@ -19,7 +19,7 @@ using KeyValuePair = Fenleno.ExtensionKit.Common.Config.Common.KeyValuePair;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 034: an HTTP rule's call (query string from object properties, Content-Type header, JSON body) and its XPath
+    // Fenleno.ExtensionKit.Modules.HttpIntegration: an HTTP rule's call (query string from object properties, Content-Type header, JSON body) and its XPath
     // mapping of the reply to properties and files, run at the module's own step below the licence check against a local
     // HTTP listener.
     public class HttpIntegrationsTests

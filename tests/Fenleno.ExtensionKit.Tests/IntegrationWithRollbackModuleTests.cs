@@ -24,7 +24,7 @@ using KeyValuePair = Fenleno.ExtensionKit.Common.Config.Common.KeyValuePair;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 010's IntegrationWithRollbackModule under the two modules built on it, SQL (017) and HTTP (034), which keep
+    // Fenleno.ExtensionKit.Module's IntegrationWithRollbackModule under the two modules built on it, SQL (Fenleno.ExtensionKit.Modules.SqlIntegration) and HTTP (Fenleno.ExtensionKit.Modules.HttpIntegration), which keep
     // their undo data for one transaction in one named value storage record. Built as VaultApplication's startups build
     // them; EventHandler and RollbackEventHandler (BeforeRollbackTransaction) run behind the closed licence gate.
     // SQL runs against the local PostgreSQL of .ci/services.sh.

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 059: Operation logs once at start and once at its end, and restores the ambient activity.
+    // Fenleno.VAF.Logging: Operation logs once at start and once at its end, and restores the ambient activity.
     public class LoggingOperationTests
     {
         private static (Logger, MemoryTarget) NewLogger()

@@ -18,7 +18,7 @@ using Sql = Fenleno.ExtensionKit.Common.Sql;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 010: a trigger-based rule through TriggerBasedModule on in-memory vault objects; part 016: a query whose
+    // Fenleno.ExtensionKit.Module: a trigger-based rule through TriggerBasedModule on in-memory vault objects; Fenleno.ExtensionKit.Common.Sql: a query whose
     // parameter comes from an object's property, against the local PostgreSQL of .ci/services.sh.
     public class ModuleFrameworkTests
     {

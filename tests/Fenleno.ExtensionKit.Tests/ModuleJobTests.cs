@@ -23,7 +23,7 @@ using AutoNumberingConfiguration = Fenleno.ExtensionKit.Modules.AutoNumberingPro
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Parts 009 and 004: module jobs run on in-memory vault objects. The licence stand-in refuses, so the modules
+    // Fenleno.ExtensionKit.Modules.Validator and Fenleno.ExtensionKit.Modules.AutoNumberingProperties: module jobs run on in-memory vault objects. The licence stand-in refuses, so the modules
     // stay Unavailable; the tests go in at the module's own step right after its Enabled check (RuleStep:
     // ExecuteAndCommitLogic for the validator, CalculateAndSaveProperties for auto numbering).
     public class ModuleJobTests
@@ -60,7 +60,7 @@ namespace Fenleno.ExtensionKit.Tests
 
         private static string ObjVerString(ObjVerEx obj) => $"({obj.ObjVer.Type}-{obj.ObjVer.ID}-{obj.ObjVer.Version})";
 
-        #region 009 Validator
+        #region Validator
 
         private static PropertyValidationRule TextEquals(string name, int property, string expected) => new PropertyValidationRule
         {
@@ -159,7 +159,7 @@ namespace Fenleno.ExtensionKit.Tests
 
         #endregion
 
-        #region 004 Auto numbering
+        #region Auto numbering
 
         [Fact]
         public void NextNumberGoesIntoTheEmptyPropertyAndTheCounterIsKeptInNamedValueStorage()

@@ -1,5 +1,5 @@
-// Extension methods (055/007), logging (007), insights backup (045), archiving (042), embedded dashboards
-// (044). The licence refuses: jobs go in at the module's own step right after Enabled (RuleStep).
+// Extension methods (Fenleno.ExtensionKit.Modules.ExtensionMethods/Fenleno.ExtensionKit.VAF), logging (Fenleno.ExtensionKit.VAF), insights backup (Fenleno.ExtensionKit.Modules.Insights), archiving (Fenleno.ExtensionKit.Modules.Archiving), embedded dashboards
+// (Fenleno.ExtensionKit.Modules.EmbeddedDashboards). The licence refuses: jobs go in at the module's own step right after Enabled (RuleStep).
 using System;
 using System.Collections.Generic;
 using System.IO;

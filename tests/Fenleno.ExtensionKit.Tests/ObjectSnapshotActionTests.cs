@@ -12,7 +12,7 @@ using ExecutionContext = Fenleno.ExtensionKit.Common.ExecutionContext;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 032: the snapshot action of the Versioning module, run at the module's own step below the licence check.
+    // Fenleno.ExtensionKit.Modules.Versioning: the snapshot action of the Versioning module, run at the module's own step below the licence check.
     public class ObjectSnapshotActionTests
     {
         private static MFIdentifier Id(int id) => new MFIdentifier(id);

@@ -38,8 +38,8 @@ using FindTargetsType = Fenleno.ExtensionKit.Common.Config.Common.Target.FindTar
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Parts 015/007 (orchestrator), 018 (object creator), 020 (property operations), 031 (property calculations) and
-    // 032 (versioning): module jobs on in-memory vault objects. The licence stand-in refuses, so each test goes in
+    // Fenleno.ExtensionKit.Modules.Orchestrator/Fenleno.ExtensionKit.VAF (orchestrator), Fenleno.ExtensionKit.Modules.ObjectCreator (object creator), Fenleno.ExtensionKit.Modules.PropertyOperations (property operations), Fenleno.ExtensionKit.Modules.PropertyCalculations (property calculations) and
+    // Fenleno.ExtensionKit.Modules.Versioning (versioning): module jobs on in-memory vault objects. The licence stand-in refuses, so each test goes in
     // below the licence check: the module's own match (SourceMatches) and execution (ExecuteAndCommitLogic, also
     // through RuleStep with the rule and objects the "ExecuteAndCommit" extension method hands over).
     public class OrchJobTests
@@ -112,7 +112,7 @@ namespace Fenleno.ExtensionKit.Tests
             Value = new TypedValueSetter { Mode = TypedValueSettingMode.Dynamic, DynamicValue = expression }
         };
 
-        #region 020 Property operations
+        #region Property operations
 
         public class CopyModule : PropertyOperationsModule
         {
@@ -193,7 +193,7 @@ namespace Fenleno.ExtensionKit.Tests
 
         #endregion
 
-        #region 031 Property calculations
+        #region Property calculations
 
         public class CalcModule : PropertyCalculationsModule
         {
@@ -262,7 +262,7 @@ namespace Fenleno.ExtensionKit.Tests
 
         #endregion
 
-        #region 018 Object creator
+        #region Object creator
 
         [Fact]
         public void ObjectCreatorMakesOneObjectPerIteratorLookupAndWritesTheReferencesBack()
@@ -319,7 +319,7 @@ namespace Fenleno.ExtensionKit.Tests
 
         #endregion
 
-        #region 015/007 Orchestrator
+        #region Orchestrator
 
         // The orchestrated module's own OrchestrateRule stops at the closed licence gate; this one goes on below it.
         public class OrchestratedCopy : CopyModule, ITriggerBasedModule
@@ -383,7 +383,7 @@ namespace Fenleno.ExtensionKit.Tests
 
         #endregion
 
-        #region 032 Versioning
+        #region Versioning
 
         [Fact]
         public void VersioningIncrementsATwoPartVersionAndStartsAnEmptySimpleVersionAtItsDefault()

@@ -31,7 +31,7 @@ using AssignmentsConfiguration = Fenleno.ExtensionKit.Modules.ExtendedAssignment
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Parts 001, 013, 021 and 060 (through 001's TRANSLATE parser): module jobs on in-memory vault objects behind the
+    // Fenleno.ExtensionKit.Modules.AutoProperties, Fenleno.ExtensionKit.Modules.PropertyBuilder, Fenleno.ExtensionKit.Modules.ExtendedAssignments and Fenleno.VaultTranslate (through Fenleno.ExtensionKit.Modules.AutoProperties's TRANSLATE parser): module jobs on in-memory vault objects behind the
     // closed licence gate, entered at the module's own step right after its Enabled check (CalculateAndSaveProperties, see RuleStep).
     public class PropsJobTests
     {
@@ -235,7 +235,7 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.Equal("", Text(vault, doc.ObjID, due));
         }
 
-        // 021: RefreshAssignmentCompletions (after check-out) and AddAssignmentCompletionOnSource (after check-in) begin
+        // Fenleno.ExtensionKit.Modules.ExtendedAssignments: RefreshAssignmentCompletions (after check-out) and AddAssignmentCompletionOnSource (after check-in) begin
         // with the Enabled gate and have no other entry; their private steps below it are called in the same order.
         private static object Step(ExtendedAssignmentsModule module, string name, params object[] args) =>
             typeof(ExtendedAssignmentsModule).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(module, args);

@@ -47,7 +47,7 @@ using ReportingConfiguration = Fenleno.ExtensionKit.Modules.Reporting.Config.Con
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 008: report rules run behind the closed licence gate, entered at ExecuteAndCommitLogic (the module's own
+    // Fenleno.ExtensionKit.Modules.Reporting: report rules run behind the closed licence gate, entered at ExecuteAndCommitLogic (the module's own
     // step after its Enabled check, RuleStep); items found by a vault search, the report delivered to a folder, over SFTP
     // (the local sshd), to the source object or by mail to a receiver the test starts on 127.0.0.1.
     public class ReportJobTests : IDisposable

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 023: files over SFTP against the local openssh-server of .ci/services.sh (user sftptest on 127.0.0.1:22).
+    // Fenleno.ExtensionKit.Common.Sftp: files over SFTP against the local openssh-server of .ci/services.sh (user sftptest on 127.0.0.1:22).
     public class SftpLibraryTests : IDisposable
     {
         private readonly SftpConnection _connection = new SftpConnection("127.0.0.1", 22, "sftptest", "sftptest");

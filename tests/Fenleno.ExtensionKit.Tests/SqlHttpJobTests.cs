@@ -33,7 +33,7 @@ using KeyValuePair = Fenleno.ExtensionKit.Common.Config.Common.KeyValuePair;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Parts 017 (SQL integration on 016) and 034 (HTTP integration; module class in Fenleno.ExtensionKit.VAF/HttpIntegration), built as
+    // Fenleno.ExtensionKit.Modules.SqlIntegration (SQL integration on Fenleno.ExtensionKit.Common.Sql) and Fenleno.ExtensionKit.Modules.HttpIntegration (HTTP integration; module class in Fenleno.ExtensionKit.VAF/HttpIntegration), built as
     // VaultApplication's startups build them. The licence stand-in refuses, so the runs go in at ExecuteAndCommitLogic (the
     // rule, RuleStep), EventHandler with the rule list (keeps the rollback) and RollbackEventHandler (BeforeRollbackTransaction).
     // SQL runs against the local PostgreSQL, HTTP against an HttpListener on 127.0.0.1.
@@ -84,7 +84,7 @@ namespace Fenleno.ExtensionKit.Tests
             return rule;
         }
 
-        #region 017 SQL integration
+        #region SQL integration
 
         private static long Pgsql(string sql, object args = null)
         {
@@ -220,7 +220,7 @@ namespace Fenleno.ExtensionKit.Tests
 
         #endregion
 
-        #region 034 HTTP integration
+        #region HTTP integration
 
         // /json and /xml answer with a customer, /token with an OAuth token, /rollback with 204, anything else with 500 and a text body.
         private sealed class Server : IDisposable

@@ -8,7 +8,7 @@ using KitSql = Fenleno.ExtensionKit.Common.Sql;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Parts 016 and 047: connection factory, parameterised query and table-schema helpers against the local
+    // Fenleno.ExtensionKit.Common.Sql and Fenleno.Common.Sql: connection factory, parameterised query and table-schema helpers against the local
     // PostgreSQL of .ci/services.sh (each test makes its own table).
     public class SqlLibraryTests
     {

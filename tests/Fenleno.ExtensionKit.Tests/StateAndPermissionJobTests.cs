@@ -17,11 +17,11 @@ using AutoStateConfiguration = Fenleno.ExtensionKit.Modules.AutoStateTransition.
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 012 (and 024): module jobs run on in-memory vault objects behind the closed licence gate, entered where the
+    // Fenleno.ExtensionKit.Modules.AutoStateTransition (and Fenleno.ExtensionKit.Modules.ExtendedPermissions): module jobs run on in-memory vault objects behind the closed licence gate, entered where the
     // module's own execution path starts (ExecuteRules), which does not look at the module status.
     public class StateAndPermissionJobTests
     {
-        #region 012 Auto state transition
+        #region Auto state transition
 
         private const int Draft = 501, Review = 502, Approved = 503, ToApproved = 601;
 
@@ -135,7 +135,7 @@ namespace Fenleno.ExtensionKit.Tests
 
         #endregion
     
-        #region 024 Extended permissions
+        #region Extended permissions
 
         private static MFPermission ReadOf(Vault vault, ObjVerEx obj, int user)
         {

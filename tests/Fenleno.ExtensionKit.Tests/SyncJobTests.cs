@@ -18,7 +18,7 @@ using SyncConfiguration = Fenleno.ExtensionKit.Modules.VaultToVaultSync.Config.C
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 006: vault-to-vault sync, built as VaultApplication.VaultToVaultSyncModule_Startup builds it. The licence
+    // Fenleno.ExtensionKit.Modules.VaultToVaultSync: vault-to-vault sync, built as VaultApplication.VaultToVaultSyncModule_Startup builds it. The licence
     // stand-in refuses, so each job goes in at ExecuteAndCommitLogic (the module's own step right after its Enabled
     // check, RuleStep). The other vault is a second in-memory vault on
     // 127.0.0.1, reached through MFilesServerApplication with a login account and a user it knows.

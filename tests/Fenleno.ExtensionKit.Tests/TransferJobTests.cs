@@ -27,7 +27,7 @@ using TransferConfiguration = Fenleno.ExtensionKit.Modules.DataTransfer.Config.C
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 003 on 022/023: data transfer rules run as the scheduler runs them (no trigger object) behind the closed
+    // Fenleno.ExtensionKit.Modules.DataTransfer on Fenleno.ExtensionKit.Common.NetworkFileTransfer/Fenleno.ExtensionKit.Common.Sftp: data transfer rules run as the scheduler runs them (no trigger object) behind the closed
     // licence gate, entered at ExecuteAndCommitLogic (the module's own step right after its Enabled check, RuleStep).
     public class TransferJobTests : IDisposable
     {
@@ -254,7 +254,7 @@ namespace Fenleno.ExtensionKit.Tests
         [Fact]
         public void FileTransferConnectionKeepsOverwritesOrAddsBesideAnExistingFile()
         {
-            // Part 039's connection (the newer API generation, used by archiving) over SFTP.
+            // Fenleno.ExtensionKit.Common.FileTransfer's connection (the newer API generation, used by archiving) over SFTP.
             var folder = "/home/sftptest/fsc" + Guid.NewGuid().ToString("N");
             using var connection = new Fenleno.ExtensionKit.Common.FileTransfer.FileSystemConnection(
                 new Fenleno.ExtensionKit.Common.FileTransfer.Config.SftpServerSettings { Host = "127.0.0.1", Username = "sftptest", Password = "sftptest" });

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Parts 060-062: VaultTranslator with the Microsoft translator service, pointed at a local HTTP stand-in
+    // Fenleno.VaultTranslate, Fenleno.VaultTranslate.Framework, Fenleno.VaultTranslate.Storage.SqlServer: VaultTranslator with the Microsoft translator service, pointed at a local HTTP stand-in
     // (word-by-word en->de dictionary, /detect answers "de" for German words, key checked).
     public class TranslateTests : IDisposable
     {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 058: typed-value conversion (.NET <-> TypedValue) and the comparison operators.
+    // Fenleno.VAF.Helpers: typed-value conversion (.NET <-> TypedValue) and the comparison operators.
     public class VafHelpersTests
     {
         public VafHelpersTests() => Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;

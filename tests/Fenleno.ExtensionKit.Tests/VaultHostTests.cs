@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Part 007 through the host with the example vault, configuration and script: install and start VaultApplication,
+    // Fenleno.ExtensionKit.VAF through the host with the example vault, configuration and script: install and start VaultApplication,
     // raise events, call the "ExecuteAndCommit" extension method and the "Execute RunOnce rules" command, render the
     // dashboard. The licence stays refused, so the rules stop at the modules' Enabled check and the objects stay as they were.
     [Collection("VaultHost")]

@@ -36,7 +36,7 @@ using FileActionType = Fenleno.ExtensionKit.Modules.WordWriter.Enums.FileActionT
 
 namespace Fenleno.ExtensionKit.Tests;
 
-// Parts 025 (on 063/064) and 028 (on 064/065): Word jobs on docx files made here with DocumentFormat.OpenXml, behind
+// Fenleno.ExtensionKit.Modules.WordIntegration (on Fenleno.WordIntegration.Core/Fenleno.WordIntegration.MFiles) and Fenleno.ExtensionKit.Modules.WordWriter (on Fenleno.WordIntegration.MFiles/Fenleno.WordIntegration.Word): Word jobs on docx files made here with DocumentFormat.OpenXml, behind
 // the closed licence gate: the reader rule at ExecuteAndCommitLogic (RuleStep), the
 // writer at RunAction. Written files are read back with DocumentFormat.OpenXml.
 public class WordJobTests : IDisposable
@@ -130,7 +130,7 @@ public class WordJobTests : IDisposable
         } }
     };
 
-    #region 025 Word reader
+    #region Word reader
 
     private void Read(ObjVerEx trigger, WordIntegrationsRule rule)
     {
@@ -308,7 +308,7 @@ public class WordJobTests : IDisposable
 
     #endregion
 
-    #region 028 Word writer
+    #region Word writer
 
     private class Writer : WordWriterModule
     {

@@ -1,4 +1,4 @@
-// Word reading (063) and writing (065, and 028's sheet insert) on docx files made here, read back with DocumentFormat.OpenXml.
+// Word reading (Fenleno.WordIntegration.Core) and writing (Fenleno.WordIntegration.Word, and Fenleno.ExtensionKit.Modules.WordWriter's sheet insert) on docx files made here, read back with DocumentFormat.OpenXml.
 using System;
 using System.IO;
 using System.Linq;

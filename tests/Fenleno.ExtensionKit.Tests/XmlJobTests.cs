@@ -23,9 +23,9 @@ using Fenleno.ExtensionKit.Modules.XmlProcessing.FileActions;
 
 namespace Fenleno.ExtensionKit.Tests;
 
-// Part 046: the file actions run on the rule's files of the object and check in one new version, as the module's
+// Fenleno.ExtensionKit.Modules.XmlProcessing: the file actions run on the rule's files of the object and check in one new version, as the module's
 // RunAction does below the licence gate; a rule in Extract mode runs XmlProcessingModule.ExecuteDataExtraction, the
-// step 010's rule execution takes for it.
+// step Fenleno.ExtensionKit.Module's rule execution takes for it.
 public class XmlJobTests
 {
     private class Xml : XmlProcessingModule

@@ -1,4 +1,4 @@
-// The module setting that 046 XmlProcessingModule reads before labelling a changed
+// The module setting that Fenleno.ExtensionKit.Modules.XmlProcessing XmlProcessingModule reads before labelling a changed
 // object's version (ObjectHelpers.TrySetLabel).
 using MFiles.VAF.Configuration;
 using System.Runtime.Serialization;

@@ -1,5 +1,5 @@
-// The result-mapping settings that SqlIntegrations (016), SqlIntegrationModule (017)
-// and HttpSettings (034) read from an integration result property.
+// The result-mapping settings that SqlIntegrations (Fenleno.ExtensionKit.Common.Sql), SqlIntegrationModule (Fenleno.ExtensionKit.Modules.SqlIntegration)
+// and HttpSettings (Fenleno.ExtensionKit.Modules.HttpIntegration) read from an integration result property.
 using System.Runtime.Serialization;
 using MFiles.VAF.Configuration;
 using Fenleno.ExtensionKit.Common.Config.Integrations;

@@ -1,5 +1,5 @@
 // The GetObjects overloads that also take a setter's multi-level references (and a
-// search timeout), called by 043 (AiSuggestedProperties) and 046 (XMLProperties).
+// search timeout), called by Fenleno.ExtensionKit.Modules.DocumentAi (AiSuggestedProperties) and Fenleno.ExtensionKit.Modules.XmlProcessing (XMLProperties).
 using System.Collections.Generic;
 using MFiles.VAF.Common;
 using Fenleno.ExtensionKit.Common.Config.Common.PropertySetters;

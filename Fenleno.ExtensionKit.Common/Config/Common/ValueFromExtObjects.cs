@@ -1,5 +1,5 @@
 // The objects a ValueFromExt setting names (the trigger source, the rule's vault search result, or a search
-// specified by static filters and dynamic conditions), for its callers in 002/008/009/017/020/024/034
+// specified by static filters and dynamic conditions), for its callers in Fenleno.ExtensionKit.Modules.EmailNotifications/Fenleno.ExtensionKit.Modules.Reporting/Fenleno.ExtensionKit.Modules.Validator/Fenleno.ExtensionKit.Modules.SqlIntegration/Fenleno.ExtensionKit.Modules.PropertyOperations/Fenleno.ExtensionKit.Modules.ExtendedPermissions/Fenleno.ExtensionKit.Modules.HttpIntegration
 // (`x.ValueFrom.GetObjects(source, vaultSearch, exclude, static, dynamic, sort)`).
 using System.Collections.Generic;
 using System.Linq;

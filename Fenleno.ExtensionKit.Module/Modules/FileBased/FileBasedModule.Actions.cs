@@ -1,6 +1,6 @@
 // The action members of the file-based module that its modules call or override
-// (054 ExcelWriterModule.RunActions/CheckIn, 046 XmlProcessingModule.RunActions/CheckIn), in the manner of
-// TriggerBasedModule.ObjectModification (SetModifiedBy) and 017 SqlIntegrationModule (AddStaticProperties).
+// (Fenleno.ExtensionKit.Modules.ExcelWriter ExcelWriterModule.RunActions/CheckIn, Fenleno.ExtensionKit.Modules.XmlProcessing XmlProcessingModule.RunActions/CheckIn), in the manner of
+// TriggerBasedModule.ObjectModification (SetModifiedBy) and Fenleno.ExtensionKit.Modules.SqlIntegration SqlIntegrationModule (AddStaticProperties).
 using System.Collections.Generic;
 using System.Linq;
 using MFiles.VAF.Common;

@@ -1,5 +1,5 @@
 // The per-target action and the data-extraction step of the file-based module that
-// 046 XmlProcessingModule overrides (RunAction with targets, ExecuteDataExtraction).
+// Fenleno.ExtensionKit.Modules.XmlProcessing XmlProcessingModule overrides (RunAction with targets, ExecuteDataExtraction).
 using System.Collections.Generic;
 using MFiles.VAF.Common;
 using MFilesAPI;

@@ -2,7 +2,7 @@
 // partial class do not hold, built on the members they do have (ExecuteRuleOnDemand(R...) of TriggerBasedModule.RuleExecution.cs,
 // ExecuteAndCommitLogic of TriggerBasedModule.cs, GetRule). Callers: VaultApplication.ScheduledAndRunOnceTasks.cs (run-once
 // and on-demand tasks), VaultApplication.OrchestratorAndConstructor.cs (the "ExecuteAndCommit" vault extension method that
-// RunExecuteAndCommitExtMethod of TriggerBasedModule.TransactionCommit.cs calls), 015 OrchestratorModuleBase.cs.
+// RunExecuteAndCommitExtMethod of TriggerBasedModule.TransactionCommit.cs calls), Fenleno.ExtensionKit.Modules.Orchestrator OrchestratorModuleBase.cs.
 using System;
 using MFiles.VAF.Common;
 using MFilesAPI;

@@ -6,7 +6,7 @@ using Fenleno.ExtensionKit.Modules.AutoProperties.Config;
 namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
 {
     /// <summary>
-    /// Base of the parsers applied to the text after placeholder expansion (the MacroProperties copy in 007 has
+    /// Base of the parsers applied to the text after placeholder expansion (the MacroProperties copy in Fenleno.ExtensionKit.VAF has
     /// another ParseExpression): the IAfterExpansionParser member the parsers of this folder override and the
     /// parameter splitting they call.
     /// </summary>

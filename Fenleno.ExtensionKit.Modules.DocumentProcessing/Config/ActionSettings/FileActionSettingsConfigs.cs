@@ -8,7 +8,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.ActionSettings
 {
     // Settings of the state actions that only select files by wildcard (plus the remove-file choice), read by
     // DocumentProcessingStateActionConfig, DocumentProcessingModule, Factories/StateActionFactory and
-    // StateActions/RemoveFileStateAction, in the pattern of RestoreFromPdfSettingsConfig (007's DocumentApproval holds
+    // StateActions/RemoveFileStateAction, in the pattern of RestoreFromPdfSettingsConfig (Fenleno.ExtensionKit.VAF's DocumentApproval holds
     // thinner older copies of the first two under Fenleno.ExtensionKit.VAF.Config.DocumentApproval.ActionSettings).
 
     [DataContract]

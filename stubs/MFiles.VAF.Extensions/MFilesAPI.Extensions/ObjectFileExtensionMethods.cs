@@ -1,4 +1,4 @@
-// Stand-in for MFiles.VAF.Extensions' ObjectFile.ReplaceFileContent(vault, stream[, blockSize]) (010, 026, 046, 054): the stream uploaded as the file's new content.
+// Stand-in for MFiles.VAF.Extensions' ObjectFile.ReplaceFileContent(vault, stream[, blockSize]) (Fenleno.ExtensionKit.Module, Fenleno.ExtensionKit.Common, Fenleno.ExtensionKit.Modules.XmlProcessing, Fenleno.ExtensionKit.Modules.ExcelWriter): the stream uploaded as the file's new content.
 using System;
 using System.IO;
 

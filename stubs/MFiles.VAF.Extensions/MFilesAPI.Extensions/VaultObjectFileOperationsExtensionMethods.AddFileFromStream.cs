@@ -1,4 +1,4 @@
-// Stand-in for MFiles.VAF.Extensions' VaultObjectFileOperations.AddFile(objVer, vault, title, extension, stream) (007/008, 010, 045, 046): a stream added as a file of a checked-out object.
+// Stand-in for MFiles.VAF.Extensions' VaultObjectFileOperations.AddFile(objVer, vault, title, extension, stream) (Fenleno.ExtensionKit.VAF/Fenleno.ExtensionKit.Modules.Reporting, Fenleno.ExtensionKit.Module, Fenleno.ExtensionKit.Modules.Insights, Fenleno.ExtensionKit.Modules.XmlProcessing): a stream added as a file of a checked-out object.
 using System;
 using System.IO;
 

@@ -1,4 +1,4 @@
-// Stand-in for MFiles.VAF.AppTasks.TaskDirective (continued): Parse<T> of stored task data (026 scheduled rules).
+// Stand-in for MFiles.VAF.AppTasks.TaskDirective (continued): Parse<T> of stored task data (Fenleno.ExtensionKit.Common scheduled rules).
 using System.Text;
 using Newtonsoft.Json;
 

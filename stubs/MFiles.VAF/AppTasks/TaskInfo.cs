@@ -1,4 +1,4 @@
-// Stand-in for MFiles.VAF.AppTasks.TaskInfo (continued): LatestActivity (007 dashboard).
+// Stand-in for MFiles.VAF.AppTasks.TaskInfo (continued): LatestActivity (Fenleno.ExtensionKit.VAF dashboard).
 using System;
 
 namespace MFiles.VAF.AppTasks

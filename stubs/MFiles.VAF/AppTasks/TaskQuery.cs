@@ -1,4 +1,4 @@
-// Stand-in for MFiles.VAF.AppTasks.TaskQuery: a filter over the task manager's tasks (010 TriggerBasedModule run-once tasks).
+// Stand-in for MFiles.VAF.AppTasks.TaskQuery: a filter over the task manager's tasks (Fenleno.ExtensionKit.Module TriggerBasedModule run-once tasks).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +6,7 @@ using MFilesAPI;
 
 namespace MFiles.VAF.AppTasks
 {
-    /// <summary>A filter over the task manager's tasks by state, task type and queue (010 TriggerBasedModule run-once tasks).
+    /// <summary>A filter over the task manager's tasks by state, task type and queue (Fenleno.ExtensionKit.Module TriggerBasedModule run-once tasks).
     /// Each criterion left unset matches every task.</summary>
     public partial class TaskQuery
     {

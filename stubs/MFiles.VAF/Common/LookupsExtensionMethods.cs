@@ -1,11 +1,11 @@
-// Stand-in for the VAF's LookupsExtensionMethods.IsEqual with EqualityCompareOptions (046 XmlProcessingModule).
+// Stand-in for the VAF's LookupsExtensionMethods.IsEqual with EqualityCompareOptions (Fenleno.ExtensionKit.Modules.XmlProcessing XmlProcessingModule).
 using System;
 using System.Linq;
 using MFilesAPI;
 
 namespace MFiles.VAF.Common
 {
-    /// <summary>How two collections are compared (046 XmlProcessingModule compares multi-select lookups as sets).</summary>
+    /// <summary>How two collections are compared (Fenleno.ExtensionKit.Modules.XmlProcessing XmlProcessingModule compares multi-select lookups as sets).</summary>
     [Flags]
     public enum EqualityCompareOptions { None = 0, IgnoreOrdering = 1, IgnoreVersions = 2 }
 

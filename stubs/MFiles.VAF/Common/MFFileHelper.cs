@@ -1,5 +1,5 @@
 // Stand-in for MFiles.VAF.Common.MFFileHelper.ObjectFilesToSourceFiles (its
-// callers in 007/018/033): downloads an object's files from the vault to a new temporary folder and lists them as
+// callers in Fenleno.ExtensionKit.VAF/Fenleno.ExtensionKit.Modules.ObjectCreator/Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates): downloads an object's files from the vault to a new temporary folder and lists them as
 // SourceObjectFiles, ready for CreateNewObject / file replacement.
 using System.IO;
 using MFilesAPI;

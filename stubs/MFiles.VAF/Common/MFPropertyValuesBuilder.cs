@@ -1,5 +1,5 @@
 // Stands in for MFiles.VAF.Common.MFPropertyValuesBuilder.Add(property, typed value) of the Vault Application
-// Framework (called by 006 Actions/VaultToVaultActionBase.cs).
+// Framework (called by Fenleno.ExtensionKit.Modules.VaultToVaultSync Actions/VaultToVaultActionBase.cs).
 using MFilesAPI;
 
 namespace MFiles.VAF.Common

@@ -1,4 +1,4 @@
-// Stand-in for MFiles.VAF.Common.MFSearchBuilder (continued): FilterString (004 AutoNumber).
+// Stand-in for MFiles.VAF.Common.MFSearchBuilder (continued): FilterString (Fenleno.ExtensionKit.Modules.AutoNumberingProperties AutoNumber).
 using System.Linq;
 using MFilesAPI;
 
@@ -6,7 +6,7 @@ namespace MFiles.VAF.Common
 {
     public partial class MFSearchBuilder
     {
-        /// <summary>The builder's conditions as one text (expression, operator, value per condition; 004 AutoNumber keys its
+        /// <summary>The builder's conditions as one text (expression, operator, value per condition; Fenleno.ExtensionKit.Modules.AutoNumberingProperties AutoNumber keys its
         /// per-group counters with it): the same conditions give the same text.</summary>
         public string FilterString => string.Join(";", Conditions.Cast<SearchCondition>().Select(c =>
         {

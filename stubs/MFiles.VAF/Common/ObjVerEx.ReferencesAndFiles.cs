@@ -1,4 +1,4 @@
-// Stand-in for MFiles.VAF.Common.ObjVerEx (continued): ExpandReferenceTreesAsLookup (object selectors) and ReplaceFiles (026 ObjectHelpers).
+// Stand-in for MFiles.VAF.Common.ObjVerEx (continued): ExpandReferenceTreesAsLookup (object selectors) and ReplaceFiles (Fenleno.ExtensionKit.Common ObjectHelpers).
 using System.Linq;
 using MFilesAPI;
 

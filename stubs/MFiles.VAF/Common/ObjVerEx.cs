@@ -426,7 +426,7 @@ namespace MFiles.VAF.Common
                 case "OBJID": case "INTERNALID": return ID.ToString(CultureInfo.InvariantCulture);
                 case "OBJTYPE": return Type.ToString(CultureInfo.InvariantCulture);
                 case "OBJVER": return ObjVer.Type + "-" + ObjVer.ID + "-" + Version;
-                case "OBJVERSTR": return "(" + ObjVer.Type + "-" + ObjVer.ID + "-" + Version + ")";   // 003's export id: "(type-id-version)"
+                case "OBJVERSTR": return "(" + ObjVer.Type + "-" + ObjVer.ID + "-" + Version + ")";   // Fenleno.ExtensionKit.Modules.DataTransfer's export id: "(type-id-version)"
                 case "VERSION": return Version.ToString(CultureInfo.InvariantCulture);
                 case "TITLE": case "OBJTITLE": return Title;
                 case "DISPLAYID": case "EXTERNALID": return string.IsNullOrEmpty(DisplayID) ? ID.ToString(CultureInfo.InvariantCulture) : DisplayID;

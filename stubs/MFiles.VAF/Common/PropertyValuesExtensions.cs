@@ -1,4 +1,4 @@
-// Stand-in for the VAF's PropertyValues helpers Exists and GetProperty by property ID (005/018; RemoveProperty: MFilesAPI/PropertyValues.cs).
+// Stand-in for the VAF's PropertyValues helpers Exists and GetProperty by property ID (Fenleno.ExtensionKit.Modules.ExcelIntegration/Fenleno.ExtensionKit.Modules.ObjectCreator; RemoveProperty: MFilesAPI/PropertyValues.cs).
 using MFilesAPI;
 
 namespace MFiles.VAF.Common

@@ -1,4 +1,4 @@
-// Stand-in for the VAF's SearchConditions.AddPropertyCondition(propertyDef, conditionType, typedValue | dataType+value) (004/007/011/012/026).
+// Stand-in for the VAF's SearchConditions.AddPropertyCondition(propertyDef, conditionType, typedValue | dataType+value) (Fenleno.ExtensionKit.Modules.AutoNumberingProperties/Fenleno.ExtensionKit.VAF/Fenleno.ExtensionKit.Modules.Notifications/Fenleno.ExtensionKit.Modules.AutoStateTransition/Fenleno.ExtensionKit.Common).
 using MFilesAPI;
 
 namespace MFiles.VAF.Common

@@ -1,4 +1,4 @@
-// Stand-in for the VAF's SearchConditionsJA.IsMatch(obj, returnIfNoConditions[, timeout]) (026): whether an object meets a configured condition list.
+// Stand-in for the VAF's SearchConditionsJA.IsMatch(obj, returnIfNoConditions[, timeout]) (Fenleno.ExtensionKit.Common): whether an object meets a configured condition list.
 using MFiles.VAF.Configuration.JsonAdaptor;
 
 namespace MFiles.VAF.Common

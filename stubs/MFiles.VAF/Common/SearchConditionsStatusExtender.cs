@@ -1,4 +1,4 @@
-// Stand-in for the VAF's SearchConditions.AddStatusCondition (007/026 status-field conditions).
+// Stand-in for the VAF's SearchConditions.AddStatusCondition (Fenleno.ExtensionKit.VAF/Fenleno.ExtensionKit.Common status-field conditions).
 using MFilesAPI;
 
 namespace MFiles.VAF.Common

@@ -1,4 +1,4 @@
-// Stand-in for MFiles.VAF.Placeholders.ClientPlaceholderCommand (continued): Chainable (026 SelfPlaceholder, 044 EmbeddedDashboardsRule).
+// Stand-in for MFiles.VAF.Placeholders.ClientPlaceholderCommand (continued): Chainable (Fenleno.ExtensionKit.Common SelfPlaceholder, Fenleno.ExtensionKit.Modules.EmbeddedDashboards EmbeddedDashboardsRule).
 namespace MFiles.VAF.Placeholders
 {
     public partial class ClientPlaceholderCommand

@@ -1,4 +1,4 @@
-// Stand-in for the VAF's IExpansionContext.Clone (026 SelfPlaceholder, 044 EmbeddedDashboardsRule).
+// Stand-in for the VAF's IExpansionContext.Clone (Fenleno.ExtensionKit.Common SelfPlaceholder, Fenleno.ExtensionKit.Modules.EmbeddedDashboards EmbeddedDashboardsRule).
 using System;
 
 namespace MFiles.VAF.Placeholders

@@ -1,4 +1,4 @@
-// Stand-in for MFiles.VAF.Placeholders.TemplateContext (continued): the context of one ObjVerEx (026 SelfPlaceholder, 044 EmbeddedDashboardsRule).
+// Stand-in for MFiles.VAF.Placeholders.TemplateContext (continued): the context of one ObjVerEx (Fenleno.ExtensionKit.Common SelfPlaceholder, Fenleno.ExtensionKit.Modules.EmbeddedDashboards EmbeddedDashboardsRule).
 namespace MFiles.VAF.Placeholders
 {
     public partial class TemplateContext

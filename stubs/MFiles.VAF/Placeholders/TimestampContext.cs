@@ -1,11 +1,11 @@
-// Stand-in for MFiles.VAF.Placeholders.TimestampContext: timestamps produced by a placeholder level (026 CommonTimestampPlaceholderBase).
+// Stand-in for MFiles.VAF.Placeholders.TimestampContext: timestamps produced by a placeholder level (Fenleno.ExtensionKit.Common CommonTimestampPlaceholderBase).
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace MFiles.VAF.Placeholders
 {
-    /// <summary>Timestamps produced by a placeholder level (026 CommonTimestampPlaceholderBase).</summary>
+    /// <summary>Timestamps produced by a placeholder level (Fenleno.ExtensionKit.Common CommonTimestampPlaceholderBase).</summary>
     public partial class TimestampContext : List<DateTime>, IExpansionContext
     {
         public TimestampContext() { }

@@ -1,5 +1,5 @@
 // The static value of a setter built from the vault alone (no source or target object),
-// which 043 (AiSuggestedProperties) and 046 (XMLProperties) call when there is no source object, in the
+// which Fenleno.ExtensionKit.Modules.DocumentAi (AiSuggestedProperties) and Fenleno.ExtensionKit.Modules.XmlProcessing (XMLProperties) call when there is no source object, in the
 // manner of StaticPropertySetter.CreatePropertyValue(vault).
 using MFilesAPI;
 using Fenleno.VAF.Helpers.Extensions.TypedValue;

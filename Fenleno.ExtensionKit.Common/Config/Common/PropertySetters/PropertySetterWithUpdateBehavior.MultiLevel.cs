@@ -1,5 +1,5 @@
-// The multi-level references of the setter with update behaviour, which 043
-// (AiSuggestedProperties) and 046 (XMLProperties) pass on to ValueFromExt.GetObjects, in the
+// The multi-level references of the setter with update behaviour, which Fenleno.ExtensionKit.Modules.DocumentAi
+// (AiSuggestedProperties) and Fenleno.ExtensionKit.Modules.XmlProcessing (XMLProperties) pass on to ValueFromExt.GetObjects, in the
 // manner of PropertySetterWithUpdateBehaviorExt.MultiLevelReferences.
 using System.Collections.Generic;
 using System.Runtime.Serialization;

@@ -1,5 +1,5 @@
-// The data extraction settings of a file-based rule (046 XmlProcessingRule.DataExtraction),
-// read in 046 by XmlProcessingModule.ExecuteDataExtraction, Helpers/XMLProperties and XmlProcessingHelpers.
+// The data extraction settings of a file-based rule (Fenleno.ExtensionKit.Modules.XmlProcessing XmlProcessingRule.DataExtraction),
+// read in Fenleno.ExtensionKit.Modules.XmlProcessing by XmlProcessingModule.ExecuteDataExtraction, Helpers/XMLProperties and XmlProcessingHelpers.
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using MFiles.VAF.Configuration;

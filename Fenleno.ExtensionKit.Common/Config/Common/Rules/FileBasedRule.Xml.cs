@@ -1,5 +1,5 @@
-// The members of the file-based rule that 046 XmlProcessingRule overrides and its
-// module reads (and 054 ExcelWriterRule declares for itself). Not serialized here: the
+// The members of the file-based rule that Fenleno.ExtensionKit.Modules.XmlProcessing XmlProcessingRule overrides and its
+// module reads (and Fenleno.ExtensionKit.Modules.ExcelWriter ExcelWriterRule declares for itself). Not serialized here: the
 // rules that use them declare them with their own data members.
 using System.Collections.Generic;
 using System.Linq;
