@@ -48,7 +48,7 @@ namespace Fenleno.ExtensionKit.Common
     {
         EventHandler,
         Task,
-        // Also used by the Modules.* framework of part 010.
+        // Also used by the Modules.* framework of Fenleno.ExtensionKit.Module.
         MFiles, FromEvent, Internal, External
     }
 

@@ -32,7 +32,7 @@ using BodyPart = Fenleno.ExtensionKit.Common.Email.Config.Type;
 
 namespace Fenleno.ExtensionKit.Tests
 {
-    // Fenleno.ExtensionKit.Modules.EmailNotifications/Fenleno.ExtensionKit.Modules.Notifications on 030. The licence stand-in refuses, so Send, SendDigestInSingleMail and TestConnection stop at
+    // Fenleno.ExtensionKit.Modules.EmailNotifications/Fenleno.ExtensionKit.Modules.Notifications on Fenleno.ExtensionKit.Common.Email. The licence stand-in refuses, so Send, SendDigestInSingleMail and TestConnection stop at
     // their Enabled check; mail is sent through the private steps below that check (CreateEmailMessage + SendEmail,
     // CreateDigestEmailMessage + SendInSingleEmail) to an SMTP sink on 127.0.0.1.
     [Collection("VaultHost")]
