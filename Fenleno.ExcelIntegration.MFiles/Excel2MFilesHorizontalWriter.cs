@@ -97,7 +97,7 @@ namespace Fenleno.ExcelIntegration.MFiles
 
             try
             {
-                string valueAsString = Convert.ToString(value) as string;
+                string valueAsString = Convert.ToString(value);
 
                 // An empty cell clears the property by writing the empty value of its data type,
                 // and no lookup or creation is attempted.
@@ -274,7 +274,7 @@ namespace Fenleno.ExcelIntegration.MFiles
                 // Convert.ToString of a null or DBNull cell gives an empty string, so the split
                 // still runs and the empty check below picks the empty typed value of the
                 // property's data type.
-                string valueAsString = (Convert.ToString(value) as string);
+                string valueAsString = Convert.ToString(value);
 
                 // Split on each row splitter
                 string[] valuesOnRow = valueAsString.Split(new string[] { itemsSeparator }, StringSplitOptions.None);

@@ -192,7 +192,7 @@ namespace Fenleno.ExtensionKit.Modules.Notifications
             if (rule is null || vault is null || !rule.Enabled || !rule.GetType().IsSubclassOf(typeof(NotificationRule<N>)))
                 return;
 
-            if (((NotificationRule<N>)rule).NotificationType != NotificationType.Digest)
+            if (rule.NotificationType != NotificationType.Digest)
                 return;
 
             using (NLog.ScopeContext.PushProperty("Rules", new string[] { rule.Name }))

@@ -83,28 +83,28 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter
                         insertImage.InsertImages,
                         rule?.FilenameWildcards,
                         Config
-                    ).ExecuteAction(rule, target, vault, (CopyModeExt?)rule?.SourceMode ?? CopyModeExt.LatestVersion) != null;
+                    ).ExecuteAction(rule, target, vault, rule?.SourceMode ?? CopyModeExt.LatestVersion) != null;
 
                 case InsertExcelObjectSettingsConfig insertExcelObject:
                     return new InsertExcelSheetAction(
                         insertExcelObject.InsertImages,
                         rule?.FilenameWildcards,
                         Config
-                    ).ExecuteAction(rule, target, vault, (CopyModeExt?)rule?.SourceMode ?? CopyModeExt.LatestVersion) != null;
+                    ).ExecuteAction(rule, target, vault, rule?.SourceMode ?? CopyModeExt.LatestVersion) != null;
 
                 case InsertMFilesValuesSettingsConfig insertMFilesValues:
                     return new InsertMFilesValuesAction(
                         insertMFilesValues.InsertMFilesValues,
                         rule?.FilenameWildcards,
                         Config
-                    ).ExecuteAction(rule, target, vault, (CopyModeExt?)rule?.SourceMode ?? CopyModeExt.LatestVersion) != null;
+                    ).ExecuteAction(rule, target, vault, rule?.SourceMode ?? CopyModeExt.LatestVersion) != null;
 
                 case InsertTableSettingsConfig insertTables:
                     return new InsertTableFileAction(
                         insertTables.InsertTables,
                         rule?.FilenameWildcards,
                         Config
-                    ).ExecuteAction(rule, target, vault, (CopyModeExt?)rule?.SourceMode ?? CopyModeExt.LatestVersion) != null;
+                    ).ExecuteAction(rule, target, vault, rule?.SourceMode ?? CopyModeExt.LatestVersion) != null;
 
                 // The other settings types (ReplaceHeaderFooter, UpdateStyles, CopyContentFromBookmark,
                 // ApplyFullTemplate) get their action from FileActionFactory, which throws for a null or
@@ -112,7 +112,7 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter
                 default:
                     var fileAction = Helpers.FileActionFactory.CreateAction(rule, action, actionSettings, Config);
                     fileAction.ErrorHandlingBehaviour = rule?.ErrorHandlingBehaviour ?? fileAction.ErrorHandlingBehaviour;
-                    return fileAction.ExecuteAction(rule, target, vault, (CopyModeExt?)rule?.SourceMode ?? CopyModeExt.LatestVersion) != null;
+                    return fileAction.ExecuteAction(rule, target, vault, rule?.SourceMode ?? CopyModeExt.LatestVersion) != null;
             }
         }
     }

@@ -91,7 +91,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoStateTransition.Module
                 // Each requested name adds every rule with that name, so duplicate names or a name
                 // requested twice produce repeated rules. Unlike GetRules, this keeps the order of
                 // ruleNames.
-                IEnumerable<R> rules = (Config as C)?.Rules?.Where(r => r.Name == name);
+                IEnumerable<R> rules = Config?.Rules?.Where(r => r.Name == name);
                 if (rules != null)
                 {
                     results.AddRange(rules);
@@ -109,7 +109,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoStateTransition.Module
 
             // Keeps config order and includes each rule at most once, unlike the overload above.
             // It throws if Config is not C or Rules is null.
-            return ((C)Config).Rules.Where(r => ruleNames.Contains(r.Name)).ToList();
+            return Config.Rules.Where(r => ruleNames.Contains(r.Name)).ToList();
         }
 
         public void ExecuteInEventHandler(ObjVerEx obj, IEnumerable<AutoStateTransitionRule> rules)

@@ -112,7 +112,7 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
             Exception propertyValuesError;
             if (!TryGetPropertyValuesForUpdate(
                 source, target,
-                ((TriggerBasedRule)rule).PropertyErrorHandlingBehaviour,
+                rule.PropertyErrorHandlingBehaviour,
                out propertyValues, out propertyValuesError))
             {
                 result.Errors.Add(

@@ -24,7 +24,7 @@ namespace Fenleno.ExtensionKit.Modules.Versioning.Actions
 
         public VersionNumber(NumberingType numberingType, MFIdentifier property) : base()
         {
-            this.NumberingType = (NumberingType)numberingType;
+            this.NumberingType = numberingType;
             this.Property = property;
         }
 
@@ -42,7 +42,7 @@ namespace Fenleno.ExtensionKit.Modules.Versioning.Actions
                 {
                     // Numbered mode looks up the highest existing value of this property in the vault
                     // before stepping to the next.
-                    var maxVersionNumber = ((NumberingConfig)config).GetMaxFromVault(obj, this.Property);
+                    var maxVersionNumber = config.GetMaxFromVault(obj, this.Property);
                     return config.Next(maxVersionNumber, obj, this.Property);
                 }
                 // A missing type is reported separately from an unknown one, so the message tells

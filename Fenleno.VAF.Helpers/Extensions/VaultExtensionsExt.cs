@@ -9,7 +9,7 @@ namespace Fenleno.VAF.Helpers.Extensions
         {
             // The cast picks the AdminConfig overload; Password reads through to base, so login
             // sees the stored value.
-            return VaultExtensions.LoginAsAdmin(vault, (AdminConfig)config);
+            return VaultExtensions.LoginAsAdmin(vault, config);
         }
     }
 }

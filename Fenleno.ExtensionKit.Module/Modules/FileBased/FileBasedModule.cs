@@ -76,7 +76,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.FileBased
       // A disabled module gives an empty list, but a missing config or rule list gives null, so
       // callers must check for both.
       if (!Enabled) return new List<R>();
-      FileBasedModuleConfig<R, A> cfg = (FileBasedModuleConfig<R, A>) Config;
+      FileBasedModuleConfig<R, A> cfg = Config;
       if (cfg is null) return null;
       var rules = cfg.Rules;
       if (rules is null) return null;
@@ -96,7 +96,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.FileBased
       var rules = new List<R>();
       foreach (string ruleName in ruleNames)
       {
-        FileBasedModuleConfig<R, A> cfg = (FileBasedModuleConfig<R, A>) Config;
+        FileBasedModuleConfig<R, A> cfg = Config;
         var ruleRecords = cfg?.Rules?
           .Where(r => r is not null && r.Name == ruleName);
         if (ruleRecords is null) continue;
@@ -107,7 +107,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.FileBased
     public IEnumerable<R> GetRules(IEnumerable<string> ruleNames)
     {
       if (!(Enabled) || ruleNames is null) return new List<R>();
-      FileBasedModuleConfig<R, A> cfg = (FileBasedModuleConfig<R, A>) Config;
+      FileBasedModuleConfig<R, A> cfg = Config;
       if (cfg is null) return null;
       if (cfg.Rules is null) return null;
       // ToList fixes the result at the moment of the call; names with no matching rule are simply
@@ -137,7 +137,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.FileBased
 
     public IEnumerable<FileBasedRule> GetOrchestratedRules()
     {
-      FileBasedModuleConfig<R, A> cfg = (FileBasedModuleConfig<R, A>) Config;
+      FileBasedModuleConfig<R, A> cfg = Config;
       var rules = Enabled ? cfg?.Rules?.ToList() : null;
       // A disabled module, missing rules or an empty rule list all give an empty list rather than
       // null.

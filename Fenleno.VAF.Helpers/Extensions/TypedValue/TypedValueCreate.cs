@@ -1114,7 +1114,7 @@ namespace Fenleno.VAF.Helpers.Extensions.TypedValue
                 case MFDataType.MFDatatypeLookup:
                     // A single lookup keeps only the first converted lookup; if there is none, a
                     // null lookup is passed on.
-                    Lookup lookup = expanded?.ToLookups(valueList)?.Cast<Lookup>().FirstOrDefault() as Lookup;
+                    Lookup lookup = expanded?.ToLookups(valueList)?.Cast<Lookup>().FirstOrDefault();
                     typedValue.SetValueToLookup(lookup);
                     break;
                 case MFDataType.MFDatatypeMultiSelectLookup:

@@ -162,7 +162,7 @@ namespace Fenleno.ExtensionKit.Common.Config.AutoNumbering.NumberingTypes
                     {
                         if (int.TryParse(p?.GetValueAsUnlocalizedText(), out int res))
                         {
-                            return (int?)res;
+                            return res;
                         }
                         return null;
                     }
