@@ -243,7 +243,7 @@ namespace Fenleno.ExtensionKit.Common.NetworkFileTransfer
                 // A failed cancel, for example while another session still uses the server, is
                 // ignored and leaves no log entry. With the force flag false, a disconnect with
                 // open files fails instead of closing them.
-                if (WNetCancelConnection2(_remoteUncName, RESOURCE_CONNECTED, false) == NO_ERROR)
+                if (WNetCancelConnection2(_remoteUncName, CONNECT_UPDATE_PROFILE, false) == NO_ERROR)
                 {
                     _logger.Trace("Disconnected from {RemoteUncName}.", _remoteUncName);
                 }
