@@ -45,7 +45,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         /// (set to the source file title) write it.
         /// </summary>
         [ThreadStatic]
-        private static string VersionComment = string.Empty;
+        private static string ReplacedFileTitle = string.Empty;
 
         private readonly AddOrReplaceFileSettingsConfig _addOrReplaceFileConfig;
         public AddOrReplaceFileSettingsConfig AddOrReplaceFileConfig => _addOrReplaceFileConfig;
@@ -123,24 +123,24 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                 var objVer = vault.ObjectOperations?.GetLatestObjVerEx(objId, false, false, false);
                 // The handler uses the committed version fetched here. The later checkout creates
                 // a separate version object.
-                var checkedOutObj = new ObjVerEx(vault, objVer);
-                Log.Trace("Modifying object {Obj}, version {ObjVer}.", checkedOutObj.TryGetObjIDString(), checkedOutObj.TryGetObjVerString());
+                var committedObj = new ObjVerEx(vault, objVer);
+                Log.Trace("Modifying object {Obj}, version {ObjVer}.", committedObj.TryGetObjIDString(), committedObj.TryGetObjVerString());
 
                 // Run the action
-                ExecuteActionOnFile(vault, checkedOutObj?.ObjVer, null, null, out ObjectFile[] createdFiles, out List<PropertyValue> propertyValues);
+                ExecuteActionOnFile(vault, committedObj?.ObjVer, null, null, out ObjectFile[] createdFiles, out List<PropertyValue> propertyValues);
 
                 // Check out the object
-                var objInfo = vault.ObjectOperations?.CheckOut(checkedOutObj.ObjVer?.ObjID);
+                var objInfo = vault.ObjectOperations?.CheckOut(committedObj.ObjVer?.ObjID);
                 var checkedOutObjInfo = new ObjVerEx(vault, objInfo);
 
                 // Set the version label property
-                var versionCommentPropertyValue = GetVersionLabel(vault);
+                var versionLabelPropertyValue = GetVersionLabel(vault);
                 // The version label is written to the checked-out version, so it is saved by the
                 // check-in below.
-                vault.ObjectPropertyOperations?.SetProperty(objInfo?.ObjVer, versionCommentPropertyValue);
+                vault.ObjectPropertyOperations?.SetProperty(objInfo?.ObjVer, versionLabelPropertyValue);
 
                 // If impersonation is enabled, set the last modification info from the impersonated user
-                var modifiedByUserPropertyValue = Impersonation?.GetUser(checkedOutObj);
+                var modifiedByUserPropertyValue = Impersonation?.GetUser(committedObj);
                 // The modification info is overridden only when impersonation is configured and it
                 // resolves a user for the object.
                 if (Impersonation != null && modifiedByUserPropertyValue != null)
@@ -209,7 +209,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                     string extensionWithNoDot = newSourceFileInfo.Extension.TrimStart(new char[] { '.' }).ToLower();
 
                     // This adds the file to the already checked out object
-                    string newFileName = string.IsNullOrEmpty(VersionComment) ? orphanFile.Title : VersionComment;
+                    string newFileName = string.IsNullOrEmpty(ReplacedFileTitle) ? orphanFile.Title : ReplacedFileTitle;
 
                     // In replace mode, the added file takes the replaced source file's title.
                     // Otherwise it keeps the title it had on the related object.
@@ -253,20 +253,20 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
 
             // Get the object
             ObjVer objVer = vault.ObjectOperations?.GetLatestObjVerEx(obj.ObjID, false, false, false);
-            ObjVerEx checkedOutObj = new ObjVerEx(vault, objVer);
+            ObjVerEx sourceObj = new ObjVerEx(vault, objVer);
 
             // Refresh file information
-            checkedOutObj.Refresh();
+            sourceObj.Refresh();
 
             // Get the files using the filename wildcards
-            List<ObjectFile> sourceFiles = checkedOutObj.Vault?.ObjectFileOperations?.GetFiles(checkedOutObj.ObjVer)?.Cast<ObjectFile>().Where(f => ObjectHelpers.FilenameMatchesWildcard(checkedOutObj, f, config.SourceFilenameWildcards)).ToList();
+            List<ObjectFile> sourceFiles = sourceObj.Vault?.ObjectFileOperations?.GetFiles(sourceObj.ObjVer)?.Cast<ObjectFile>().Where(f => ObjectHelpers.FilenameMatchesWildcard(sourceObj, f, config.SourceFilenameWildcards)).ToList();
 
             // If no files were found, use an empty list
             if (sourceFiles == null)
                 sourceFiles = new List<ObjectFile>();
 
             // Find the target object
-            if (!(GetVaultSearchResult(checkedOutObj, config, out ObjVerEx dependant)))
+            if (!(GetVaultSearchResult(sourceObj, config, out ObjVerEx dependant)))
                 return;
 
             // If no files match - don't proceed
@@ -306,7 +306,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                 // If original files should be deleted, add them to the list
                 if (config.DeleteOriginalFile)
                 {
-                    var sourceObjectKey = checkedOutObj.TryGetObjIDString();
+                    var sourceObjectKey = sourceObj.TryGetObjIDString();
 
                     // Intialize list if not initialized already
                     if (!FilesToDelete.TryGetValue(sourceObjectKey, out var _))
@@ -318,7 +318,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
 
                 // If the source object should be deleted, add it to the list
                 if (config.DeleteSourceObject)
-                    SourceObjectsToDelete.Add(checkedOutObj);
+                    SourceObjectsToDelete.Add(sourceObj);
 
             }
             catch (Exception ex)
@@ -351,17 +351,17 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             FilesToDelete = new Dictionary<string, List<int>>();
             SourceObjectsToDelete = new List<ObjVerEx>();
             // Cleared so that AddFilesToSourceObject keeps the original file titles.
-            VersionComment = string.Empty;
+            ReplacedFileTitle = string.Empty;
 
             // Get the object
             ObjVer objVer = vault.ObjectOperations?.GetLatestObjVerEx(obj.ObjID, false, false, false);
 
             // Check if the object is found
-            if (!(GetVaultSearchResult(new ObjVerEx(vault, objVer), config, out ObjVerEx checkedOutObj)))
+            if (!(GetVaultSearchResult(new ObjVerEx(vault, objVer), config, out ObjVerEx targetObj)))
                 return;
 
             // Get the files using the filename wildcards
-            List<ObjectFile> sourceFiles = checkedOutObj.Vault?.ObjectFileOperations?.GetFiles(checkedOutObj.ObjVer)?.Cast<ObjectFile>().Where(f => ObjectHelpers.FilenameMatchesWildcard(checkedOutObj, f, config.TargetFilenameWildcards)).ToList();
+            List<ObjectFile> sourceFiles = targetObj.Vault?.ObjectFileOperations?.GetFiles(targetObj.ObjVer)?.Cast<ObjectFile>().Where(f => ObjectHelpers.FilenameMatchesWildcard(targetObj, f, config.TargetFilenameWildcards)).ToList();
 
             // If no files were found, use an empty list
             if (sourceFiles == null)
@@ -380,7 +380,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             {
                 // The files are queued against the related object, because that is where they came
                 // from.
-                var targetObjectKey = checkedOutObj.TryGetObjIDString();
+                var targetObjectKey = targetObj.TryGetObjIDString();
 
                 // Intialize list if not initialized already
                 if (!FilesToDelete.TryGetValue(targetObjectKey, out var _))
@@ -391,7 +391,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
 
                 // If the source object should be deleted, add it to the list
                 if (config.DeleteSourceObject)
-                    SourceObjectsToDelete.Add(checkedOutObj);
+                    SourceObjectsToDelete.Add(targetObj);
             }
         }
 
@@ -408,32 +408,32 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
 
             // Get the object
             ObjVer objVer = vault.ObjectOperations?.GetLatestObjVerEx(obj.ObjID, false, false, false);
-            ObjVerEx checkedOutObj = new ObjVerEx(vault, objVer);
+            ObjVerEx sourceObj = new ObjVerEx(vault, objVer);
 
             // Refresh file information
-            checkedOutObj.Refresh();
+            sourceObj.Refresh();
 
             // Check if the object is found
-            if (!(GetVaultSearchResult(checkedOutObj, config, out ObjVerEx checkedOutTargetObj)))
+            if (!(GetVaultSearchResult(sourceObj, config, out ObjVerEx targetObj)))
                 return;
 
             // Get the file using the filename wildcards
-            ObjectFile sourceFile = checkedOutObj.Vault?.ObjectFileOperations?.GetFiles(checkedOutObj.ObjVer)?.Cast<ObjectFile>().Where(f => ObjectHelpers.FilenameMatchesWildcard(checkedOutObj, f, config.SourceFilenameWildcards)).FirstOrDefault();
+            ObjectFile sourceFile = sourceObj.Vault?.ObjectFileOperations?.GetFiles(sourceObj.ObjVer)?.Cast<ObjectFile>().Where(f => ObjectHelpers.FilenameMatchesWildcard(sourceObj, f, config.SourceFilenameWildcards)).FirstOrDefault();
 
             // Get the file using the filename wildcards
-            ObjectFile targetFile = checkedOutTargetObj.Vault?.ObjectFileOperations?.GetFiles(checkedOutTargetObj.ObjVer)?.Cast<ObjectFile>().Where(f => ObjectHelpers.FilenameMatchesWildcard(checkedOutTargetObj, f, config.TargetFilenameWildcards)).FirstOrDefault();
+            ObjectFile targetFile = targetObj.Vault?.ObjectFileOperations?.GetFiles(targetObj.ObjVer)?.Cast<ObjectFile>().Where(f => ObjectHelpers.FilenameMatchesWildcard(targetObj, f, config.TargetFilenameWildcards)).FirstOrDefault();
 
             // If no matching files were found - don't proceed
             if (sourceFile == null || targetFile == null)
                 return;
 
             // ExecuteAction adds this file to the source object under the title stored in
-            // VersionComment.
+            // ReplacedFileTitle.
             createdFiles = new List<ObjectFile>() { targetFile }.ToArray();
 
             // The source file is replaced, add it to the list
-            VersionComment = sourceFile.Title;
-            var sourceObjectKey = checkedOutObj.TryGetObjIDString();
+            ReplacedFileTitle = sourceFile.Title;
+            var sourceObjectKey = sourceObj.TryGetObjIDString();
 
             // Intialize list if not initialized already
             if (!FilesToDelete.TryGetValue(sourceObjectKey, out var _))
@@ -447,7 +447,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             {
                 // With DeleteOriginalFile set, the file is also removed from the related object.
                 // DeleteSourceObject is checked only inside this branch.
-                var targetObjectKey = checkedOutTargetObj.TryGetObjIDString();
+                var targetObjectKey = targetObj.TryGetObjIDString();
 
                 // Intialize list if not initialized already
                 if (!FilesToDelete.TryGetValue(targetObjectKey, out var _))
@@ -458,7 +458,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
 
                 // If the source object should be deleted, add it to the list
                 if (config.DeleteSourceObject)
-                    SourceObjectsToDelete.Add(checkedOutTargetObj);
+                    SourceObjectsToDelete.Add(targetObj);
             }
         }
 
@@ -474,16 +474,16 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
 
             // Get the object
             ObjVer objVer = vault.ObjectOperations?.GetLatestObjVerEx(obj.ObjID, false, false, false);
-            ObjVerEx checkedOutObj = new ObjVerEx(vault, objVer);
+            ObjVerEx sourceObj = new ObjVerEx(vault, objVer);
 
             // Refresh file information
-            checkedOutObj.Refresh();
+            sourceObj.Refresh();
 
             // Get the file using the filename wildcards
-            ObjectFile sourceFile = checkedOutObj.Vault?.ObjectFileOperations?.GetFiles(checkedOutObj.ObjVer)?.Cast<ObjectFile>().Where(f => ObjectHelpers.FilenameMatchesWildcard(checkedOutObj, f, config.SourceFilenameWildcards)).FirstOrDefault();
+            ObjectFile sourceFile = sourceObj.Vault?.ObjectFileOperations?.GetFiles(sourceObj.ObjVer)?.Cast<ObjectFile>().Where(f => ObjectHelpers.FilenameMatchesWildcard(sourceObj, f, config.SourceFilenameWildcards)).FirstOrDefault();
 
             // Find the target object
-            if (!(GetVaultSearchResult(checkedOutObj, config, out ObjVerEx checkedOutTargetObj)))
+            if (!(GetVaultSearchResult(sourceObj, config, out ObjVerEx targetObj)))
                 return;
 
             // If no matching file was found - don't proceed
@@ -491,7 +491,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                 return;
 
             // Both a found related object and a matching source file are required to get here.
-            ReplaceFileOnCustomObject(vault, config, checkedOutObj, sourceFile, checkedOutTargetObj);
+            ReplaceFileOnCustomObject(vault, config, sourceObj, sourceFile, targetObj);
         }
 
         /// <summary>
@@ -621,12 +621,12 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             if (!(isSingleFile))
                 return;
 
-            var fileCount = obj.Vault.ObjectFileOperations.GetFiles(obj.ObjVer)?.Cast<ObjectFile>().ToList();
+            var files = obj.Vault.ObjectFileOperations.GetFiles(obj.ObjVer)?.Cast<ObjectFile>().ToList();
 
-            if (fileCount == null)
-                fileCount = new List<ObjectFile>();
+            if (files == null)
+                files = new List<ObjectFile>();
 
-            if (fileCount.Count == 1)
+            if (files.Count == 1)
                 obj.SaveProperty(MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFileObject, MFDataType.MFDatatypeBoolean, true);
         }
 
