@@ -133,7 +133,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                                               .Where(f => ObjectHelpers.FilenameMatchesWildcard(checkedOutObject, f, FilenameWildcards)).ToList() ??
                                           new List<ObjectFile>();
 
-            ObjectFile[] objectsForDeletion =
+            ObjectFile[] createdFiles =
             {
             };
 
@@ -146,15 +146,15 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                 var objFile = objFiles.FirstOrDefault(o => o != null && o.FileGUID == f.FileGUID);
                 if (objFile == null) continue;
 
-                // objectsForDeletion is overwritten on every iteration, so only the files returned
+                // createdFiles is overwritten on every iteration, so only the files returned
                 // for the last matched file reach GetFilesForDelete.
-                ExecuteActionOnFile(vault, objectVersionAfterCheckOut?.ObjVer, objFile, f, out objectsForDeletion, out var newPropValue);
+                ExecuteActionOnFile(vault, objectVersionAfterCheckOut?.ObjVer, objFile, f, out createdFiles, out var newPropValue);
             }
 
             checkedOutObject.Refresh();
 
             // Sets created object
-            var objectForDelete =
+            var newObject =
                 MergeConfig is { MergeMode: MergeMode.CreateNewObject } ? MergeConfig.NewObject?.CreateObject(checkedOutObject, false) : null;
 
             // Update version label
@@ -181,7 +181,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             // both are null.
             Dictionary<string, List<int>> filesForDeleteList =
                 MergeConfig.MergeMode == MergeMode.CreateNewObject
-                    ? MergeConfig.GetFilesForDelete(objectVersion, objectForDelete, objectsForDeletion)
+                    ? MergeConfig.GetFilesForDelete(objectVersion, newObject, createdFiles)
                     : MergeConfig.GetFilesForDelete(objectVersion, null, null);
 
             // Delete files
@@ -200,9 +200,9 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
 
             _logger.Info("Rule executed {Action} on object {Obj}, version {ObjVer}.", this.GetType().Name, objId.TryGetObjIDString(), newObjVer?.TryGetObjVerString());
 
-            if (objectForDelete != null)
+            if (newObject != null)
             {
-                var newObjectObjVer = vault.ObjectOperations?.CheckIn(objectForDelete.ObjVer)?.ObjVer;
+                var newObjectObjVer = vault.ObjectOperations?.CheckIn(newObject.ObjVer)?.ObjVer;
                 _logger.Info("Rule {Action} created new object {Obj}, version {ObjVer}.", this.GetType().Name, newObjectObjVer?.TryGetObjIDString(), newObjectObjVer?.TryGetObjVerString());
             }
 
