@@ -60,13 +60,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             if (mergeFiles == null)
                 mergeFiles = new List<ObjectFile>();
 
-            var objectsForMerging = mergeFiles;
-
             var actualFileExtension = new FileInfo(file).Extension.TrimStart('.').ToLower();
             // The direct Word merge is taken only when the object file and every selected file are
             // Word files; an empty selection also satisfies All, so a lone Word file goes this
             // way.
-            if (FileHelpers.IsWordFileExtension(actualFileExtension) && objectsForMerging.All(f => f != null && FileHelpers.IsWordFileExtension(f.Extension)))
+            if (FileHelpers.IsWordFileExtension(actualFileExtension) && mergeFiles.All(f => f != null && FileHelpers.IsWordFileExtension(f.Extension)))
             {
                 return new DocumentModifications.Docx.MergeDocsModification(MergeConfig, Config).Execute(vault, obj, objFile, file, out createdFiles);
             }

@@ -163,12 +163,10 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
         /// </summary>
         protected static ObjectFile CreateObjectFile(Vault vault, ObjVerEx checkedOutObj, ObjectFile committedFile, string fileName, MergeMode mergeMode)
         {
-            var name = fileName;
-
             if (vault == null 
                 || checkedOutObj == null
                 || committedFile == null 
-                || string.IsNullOrWhiteSpace(name)) return null;
+                || string.IsNullOrWhiteSpace(fileName)) return null;
 
             UniqueTmpFileDownloadLocation tempLocation = null;
             try
@@ -195,12 +193,12 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
                     }
                 }
 
-                vault.ObjectFileOperations?.AddFile(checkedOutObj.ObjVer, name, committedFile.Extension, downloaded?.TargetFile?.FullName);
+                vault.ObjectFileOperations?.AddFile(checkedOutObj.ObjVer, fileName, committedFile.Extension, downloaded?.TargetFile?.FullName);
                 var objFiles = checkedOutObj.Vault?.ObjectFileOperations?.GetFiles(checkedOutObj.ObjVer)?.Cast<ObjectFile>()?.ToList() ?? new List<ObjectFile>();
 
                 // Matched by title, so if the object already had a file with this name the first
                 // match is returned, which may not be the new one.
-                return objFiles.FirstOrDefault(f => f?.Title == name);
+                return objFiles.FirstOrDefault(f => f?.Title == fileName);
             }
             finally
             {
