@@ -647,7 +647,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
 
             foreach (var vaultSearch in config.Search)
             {
-                // The number 60 is passed as given to IsVaultSearchResultMatched.
+                // The search times out after 60 seconds.
                 if (vaultSearch != null && vaultSearch.IsVaultSearchResultMatched(source, config.SearchSort, 60, out target))
                     return true;
             }
