@@ -44,7 +44,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         /// Indicates whether the object should be converted back to a single file.
         /// </summary>
         [ThreadStatic]
-        private static bool _isSingleFile;
+        private static bool _convertToSingleFile;
 
         /// <summary>
         /// Gets the remove file action config settings.
@@ -142,8 +142,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                 var checkedOutObject = vault.ObjectOperations?.CheckOut(obj.ObjVer?.ObjID);
                 var newObj = new ObjVerEx(vault, checkedOutObject);
 
-                var versionInfo = GetVersionLabel(vault);
-                vault.ObjectPropertyOperations?.SetProperty(checkedOutObject?.ObjVer, versionInfo);
+                var versionLabel = GetVersionLabel(vault);
+                vault.ObjectPropertyOperations?.SetProperty(checkedOutObject?.ObjVer, versionLabel);
 
                 var user = Impersonation?.GetUser(obj);
                 if (Impersonation != null && user != null)
@@ -158,7 +158,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
 
                 // This runs after the file deletion so the file count it reads reflects the
                 // removals; the flag is only set when exactly one file remains.
-                ConvertBackToSingleFile(newObj, _isSingleFile);
+                ConvertBackToSingleFile(newObj, _convertToSingleFile);
                 var checkedInObject = vault.ObjectOperations?.CheckIn(checkedOutObject?.ObjVer);
                 var output = checkedInObject?.ObjVer;
 
@@ -222,7 +222,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             // own copy of these fields.
             _removedDocumentIds = new Dictionary<string, List<int>>();
             _removedObjects = new List<ObjVerEx>();
-            _isSingleFile = false;
+            _convertToSingleFile = false;
 
             var objVer = vault.ObjectOperations?.GetLatestObjVerEx(obj.ObjID, false);
             var source = new ObjVerEx(vault, objVer);
@@ -237,7 +237,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             if (!objectFiles.Any()) return;
 
             // This is set only when at least one file matched; with no match it stays false.
-            _isSingleFile = config.ConvertToSingleFile;
+            _convertToSingleFile = config.ConvertToSingleFile;
 
             var sourceIdString = source.TryGetObjIDString();
             // The key is the source ID string, so repeated matches for one object append to a
@@ -267,7 +267,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             // _removedDocumentIds stays empty here.
             _removedDocumentIds = new Dictionary<string, List<int>>();
             _removedObjects = new List<ObjVerEx>();
-            _isSingleFile = false;
+            _convertToSingleFile = false;
 
             var objVer = vault.ObjectOperations?.GetLatestObjVerEx(obj.ObjID, false);
             var source = new ObjVerEx(vault, objVer);
@@ -358,12 +358,12 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         /// Converts a converted Input file type back to a single document file.
         /// </summary>
         /// <param name="obj">The object to convert back to a single document file.</param>
-        /// <param name="isSingleFile">Indicates whether to convert the object back to a single file.</param>
-        private static void ConvertBackToSingleFile(ObjVerEx obj, bool isSingleFile)
+        /// <param name="convertToSingleFile">Indicates whether to convert the object back to a single file.</param>
+        private static void ConvertBackToSingleFile(ObjVerEx obj, bool convertToSingleFile)
         {
             // With two or more files, or zero files, nothing is changed; the flag is never set to
             // false here.
-            if (!isSingleFile) return;
+            if (!convertToSingleFile) return;
 
             var objectFiles = obj.Vault.ObjectFileOperations.GetFiles(obj.ObjVer)?
                 .Cast<ObjectFile>().ToList();
