@@ -94,9 +94,9 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
 					return null;
 
 				var file = new FileInfo(Path.Combine(dir, name));
-				var td = createdObjectFile.Download(vault, file);
+				var downloadedFile = createdObjectFile.Download(vault, file);
 
-				string sourcePath = td?.TargetFile?.FullName;
+				string sourcePath = downloadedFile?.TargetFile?.FullName;
 
 				if (string.IsNullOrWhiteSpace(sourcePath))
 					return null;
