@@ -77,29 +77,29 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentModifications.
         {
             // The new object file is created first and then downloaded, so the merge works on its
             // own content, not on the caller's working file.
-            var res = CreateObjectFile(vault, objEx, file, mergeConfig.GetMergedFilename(objEx, file.Title), mergeConfig.MergeMode);
+            var createdFile = CreateObjectFile(vault, objEx, file, mergeConfig.GetMergedFilename(objEx, file.Title), mergeConfig.MergeMode);
 
             // The temporary directory is deleted on disposal, so the upload must finish inside
             // this block.
             using (var tmp = new UniqueTmpFileDownloadLocation() { CleanDirectoryOnDisposal = true })
             {
-                var path = new FileInfo(Path.Combine(tmp.Directory.FullName, res.GetNameForFileSystem()));
-                var downloadedFile = res.Download(vault, path).TargetFile;
+                var path = new FileInfo(Path.Combine(tmp.Directory.FullName, createdFile.GetNameForFileSystem()));
+                var downloadedFile = createdFile.Download(vault, path).TargetFile;
 
                 Merge(downloadedFile.FullName, file, objEx, mergeConfig);
 
-                using (var fi = File.OpenRead(downloadedFile.FullName))
+                using (var mergedFileStream = File.OpenRead(downloadedFile.FullName))
                 {
                     // Disposing the stream commits the upload, so the content is stored when the
                     // inner using ends.
-                    using (var ms = new FileUploadStream(res.FileVer, objEx.ObjID, vault, true) { AutomaticallyCommitOnDisposal = true })
+                    using (var uploadStream = new FileUploadStream(createdFile.FileVer, objEx.ObjID, vault, true) { AutomaticallyCommitOnDisposal = true })
                     {
-                        fi.CopyTo(ms);
+                        mergedFileStream.CopyTo(uploadStream);
                     }
                 }
             }
 
-            return res;
+            return createdFile;
         }
 
 
