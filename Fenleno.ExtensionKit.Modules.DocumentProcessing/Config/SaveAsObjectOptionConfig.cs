@@ -65,10 +65,10 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
             var pv = new MFPropertyValuesBuilder(source.Vault);
             // A null config or an unset class falls back to the source class, and a blank title
             // falls back to the source title.
-            var OnNewClass = config?.Class ?? source.Class;
+            var newClass = config?.Class ?? source.Class;
             var titleToSet = !string.IsNullOrWhiteSpace(title) ? title : source.Title;
 
-            pv.SetClass(OnNewClass);
+            pv.SetClass(newClass);
 
             // Add configuration properties
 
@@ -89,7 +89,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config
                 namePropertyValue.TypedValue.IsUninitialized() ||
                 string.IsNullOrWhiteSpace(namePropertyValue.TypedValue.Value as string))
             {
-                pv.SetTitle(titleToSet, OnNewClass);
+                pv.SetTitle(titleToSet, newClass);
             }
 
             // With no source reference configured the values are returned with just the class, the
