@@ -274,12 +274,12 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                 return;
 
             // Check out the target object that we need to modify, then modify
-            bool originallyCheckedOut = false;
+            bool checkedOut = false;
             // Files are added to the related object only when it is found and at least one source
             // file matches.
             try
             {
-                originallyCheckedOut = dependant.StartRequireCheckedOut();
+                checkedOut = dependant.StartRequireCheckedOut();
                 ConvertToMultiFile(dependant);
 
                 foreach (var orphanFile in sourceFiles)
@@ -301,7 +301,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                 }
                 // Files queued here are deleted from the source object by ExecuteAction, not from
                 // the related object.
-                dependant.EndRequireCheckedOut(originallyCheckedOut);
+                dependant.EndRequireCheckedOut(checkedOut);
 
                 // If original files should be deleted, add them to the list
                 if (config.DeleteOriginalFile)
@@ -325,7 +325,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             {
                 // Only the flag returned by StartRequireCheckedOut decides whether the checkout is
                 // undone. The exception itself is not logged.
-                if (originallyCheckedOut)
+                if (checkedOut)
                 {
                     try
                     {
@@ -501,11 +501,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
         /// </summary>
         private static void ReplaceFileOnCustomObject(Vault vault, AddOrReplaceFileConfig config, ObjVerEx source, ObjectFile fileToAdd, ObjVerEx target)
         {
-            bool originallyCheckedOut = false;
+            bool checkedOut = false;
 
             try
             {
-                originallyCheckedOut = target.StartRequireCheckedOut();
+                checkedOut = target.StartRequireCheckedOut();
 
                 // Refresh object properties and file information
                 target.Refresh();
@@ -517,7 +517,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                 // If no target file is specified, don't proceed
                 if (targetFile == null)
                 {
-                    target.EndRequireCheckedOut(originallyCheckedOut);
+                    target.EndRequireCheckedOut(checkedOut);
 
                     return;
                 }
@@ -549,7 +549,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
                 ConvertBackToSingleFile(target, isSingleFile);
 
                 // Save file for checkin
-                target.EndRequireCheckedOut(originallyCheckedOut);
+                target.EndRequireCheckedOut(checkedOut);
 
                 // If original files should be deleted, add them to the list
                 if (config.DeleteOriginalFile)
@@ -570,7 +570,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             }
             catch (Exception ex) // General exception
             {
-                if (originallyCheckedOut)
+                if (checkedOut)
                 {
                     try
                     {
