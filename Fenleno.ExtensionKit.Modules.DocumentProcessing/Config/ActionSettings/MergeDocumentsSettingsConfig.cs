@@ -131,7 +131,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Config.ActionSettings
             {
                 // With a null object the result is null rather than the raw template, so a
                 // configured name never appears unexpanded.
-                return obj?.ExpandPlaceholderText(MergedFileName) ?? null;
+                return obj?.ExpandPlaceholderText(MergedFileName);
             }
             else
             {
