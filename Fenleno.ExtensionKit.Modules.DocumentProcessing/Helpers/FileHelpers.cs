@@ -138,7 +138,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers
         private static void DeleteFilesForObj(Vault vault, string objString, IEnumerable<int> fileList)
         {
             ObjVerEx objEx = null;
-            bool checkOutStatus = false;
+            bool checkedOut = false;
             IObjectFile currentlyDeleting = null;
 
             try
@@ -154,7 +154,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers
                 objEx = new ObjVerEx(vault, objVer);
                 // The returned status is handed back to EndRequireCheckedOut so the object is
                 // checked in only if this call checked it out.
-                checkOutStatus = objEx.StartRequireCheckedOut();
+                checkedOut = objEx.StartRequireCheckedOut();
                 // The object is re-read after checkout so the later file operations act on the
                 // checked-out version.
                 objEx = ObjectHelpers.GeLatestVersion(objEx, null);
@@ -203,7 +203,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers
                 // started here is always ended.
                 try
                 {
-                    objEx?.EndRequireCheckedOut(checkOutStatus);
+                    objEx?.EndRequireCheckedOut(checkedOut);
                 }
                 catch (Exception e)
                 {
