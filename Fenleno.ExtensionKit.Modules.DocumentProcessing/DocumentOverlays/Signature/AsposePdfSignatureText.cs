@@ -56,24 +56,24 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Signa
 
             if (Border != null)
             {
-                ImageStamp stampBord = new ImageStamp(DrawBorder((int) borderX, (int) borderY, Border.BorderOffset, Border.ColorRGBA));
+                ImageStamp borderStamp = new ImageStamp(DrawBorder((int) borderX, (int) borderY, Border.BorderOffset, Border.ColorRGBA));
                 // The bitmap is offset pixels larger than the text box, so shifting it back by
                 // half the offset centres the text inside the frame.
-                stampBord.XIndent = posX - Border.BorderOffset / 2d;
-                stampBord.YIndent = posY - Border.BorderOffset / 2d;
+                borderStamp.XIndent = posX - Border.BorderOffset / 2d;
+                borderStamp.YIndent = posY - Border.BorderOffset / 2d;
                 // BorderOpacity is read as a percentage; 50 becomes an opacity of 0.5.
-                stampBord.Opacity = Border.BorderOpacity / 100d;
+                borderStamp.Opacity = Border.BorderOpacity / 100d;
                 
-                page.AddStamp(stampBord);
+                page.AddStamp(borderStamp);
             }
 
-            TextFragment watermarkText = new TextFragment();
+            TextFragment signatureText = new TextFragment();
             {
-                watermarkText.Text = Text;
-                watermarkText.TextState.FontSize = Size;
-                watermarkText.TextState.ForegroundColor = Aspose.Pdf.Color.FromRgb(Color);
-                watermarkText.Position = new Position(posX, posY);
-                page.Paragraphs.Add(watermarkText);
+                signatureText.Text = Text;
+                signatureText.TextState.FontSize = Size;
+                signatureText.TextState.ForegroundColor = Aspose.Pdf.Color.FromRgb(Color);
+                signatureText.Position = new Position(posX, posY);
+                page.Paragraphs.Add(signatureText);
             }
         }
 
@@ -81,10 +81,10 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Signa
         {
             // Every occurrence of the placeholder on this page is replaced, not only the first
             // one.
-            TextFragmentAbsorber tfa = new TextFragmentAbsorber(Placeholder);
-            page.Accept(tfa);
+            TextFragmentAbsorber absorber = new TextFragmentAbsorber(Placeholder);
+            page.Accept(absorber);
 
-            foreach (TextFragment t in tfa.TextFragments)
+            foreach (TextFragment t in absorber.TextFragments)
             {
                 // The font size is set before measuring, because MeasureString uses the fragment's
                 // current text state.
@@ -198,16 +198,16 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Signa
         
         private (float width, float height) GetBorderSize(Rectangle pr, string text, float formatHeight)
         {
-            string[] check = text.Split('\n');
-            // Split always returns at least one element, so countStr is never below 1.
-            int countStr = check.Length == 0 ? 1 : check.Length;
+            string[] lines = text.Split('\n');
+            // Split always returns at least one element, so lineCount is never below 1.
+            int lineCount = lines.Length == 0 ? 1 : lines.Length;
 
             bool isLong = false;
 
-            double widthStr = 0;
+            double maxLineWidth = 0;
             float curWidth;
             
-            foreach (string str in check)
+            foreach (string str in lines)
             {
                 curWidth = new Aspose.Pdf.Facades.FormattedText(str, Color, Aspose.Pdf.Facades.FontStyle.Unknown, Aspose.Pdf.Facades.EncodingType.Identity_v, false, Size).TextWidth;
                 if (curWidth > pr.Width)
@@ -215,17 +215,17 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Signa
                     isLong = true;
                     // Each line wider than the page adds one extra wrapped row per whole page
                     // width; a line 2.5 page widths long adds 2.
-                    countStr += (int)(curWidth / pr.Width);
+                    lineCount += (int)(curWidth / pr.Width);
                 }
 
-                if (curWidth > widthStr)
-                    widthStr = curWidth;
+                if (curWidth > maxLineWidth)
+                    maxLineWidth = curWidth;
             }
 
             // If any line wraps, the width is held 15 points inside the page width instead of
             // using the widest line.
-            float resWidth = isLong ? (float)pr.Width - 15f : (float)widthStr;
-            float resHeight = formatHeight * countStr;
+            float resWidth = isLong ? (float)pr.Width - 15f : (float)maxLineWidth;
+            float resHeight = formatHeight * lineCount;
 
             return (resWidth, resHeight);
         }
