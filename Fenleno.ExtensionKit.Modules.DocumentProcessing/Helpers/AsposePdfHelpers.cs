@@ -32,16 +32,16 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers
 
             // Pages are 1-based. A null Pages collection makes the comparison false, so the loop
             // never runs.
-            for (int k = 1; k <= pdfDocument.Pages?.Count; k++)
+            for (int pageNumber = 1; pageNumber <= pdfDocument.Pages?.Count; pageNumber++)
             {
-                StampInfo[] stamps = pdfContentEditor.GetStamps(k);
+                StampInfo[] stamps = pdfContentEditor.GetStamps(pageNumber);
                 // Null stamp entries are skipped; a null array becomes an empty one, so
                 // DeleteStamp is only called with at least one index.
                 var stampsToRemove = stamps?.Where(s => s != null).Select(s => s.IndexOnPage).ToArray() ?? new int[] { };
 
                 if (stampsToRemove.Any())
                 {
-                    pdfContentEditor.DeleteStamp(k, stampsToRemove);
+                    pdfContentEditor.DeleteStamp(pageNumber, stampsToRemove);
                 }
             }
 
@@ -92,11 +92,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers
                 // becomes an empty list.
                 overlays = overlays?.ToList() ?? new List<AsposePdfOverlay>();
 
-                int intPageNo = 0;
+                int pageNo = 0;
                 foreach (var page in originalPdf.Pages)
                 {
-                    intPageNo++;
-                    CreatePage(originalPdf, newPdf, page, overlays, intPageNo);
+                    pageNo++;
+                    CreatePage(originalPdf, newPdf, page, overlays, pageNo);
                 }
 
                 newPdf.Save(destFile);
