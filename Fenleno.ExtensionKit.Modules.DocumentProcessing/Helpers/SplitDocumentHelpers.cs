@@ -177,11 +177,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Helpers
             var props = SaveAsObjectOptionConfig.GetPropertiesForNewObject(saveAsObjectOptionConfig, sourceObjEx, file.Title);
             int type = SaveAsObjectOptionConfig.GetTypeForNewObject(saveAsObjectOptionConfig, sourceObjEx);
 
-            var ver = BaseModification.CreateNewObjectWithFiles(sourceObjEx.Vault, type, props, files);
+            var newObject = BaseModification.CreateNewObjectWithFiles(sourceObjEx.Vault, type, props, files);
 
             // The "*" wildcard picks a file from the new object, which here holds only the one
             // added file.
-            return (ObjectHelpers.GetFileFromObject(ver, new[] { "*" }), ver);
+            return (ObjectHelpers.GetFileFromObject(newObject, new[] { "*" }), newObject);
         }
 
         public static void UpdateReferencesOnSource(List<ObjVerEx> newObjects, ObjVerEx sourceObjEx, SaveOptionsConfig saveOptionsConfig)
