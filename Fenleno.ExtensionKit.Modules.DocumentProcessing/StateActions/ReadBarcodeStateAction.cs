@@ -51,10 +51,9 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             IEnumerable<PropertyValue> barcodes = this.ReadBarcodes(file, objFile, obj.ObjID, vault, this.ReadBarcodeConfig);
             // A null result from ReadBarcodes becomes an empty list so callers always get a
             // non-null propertyValues.
-            List<PropertyValue> propertyValueList = barcodes != null ? barcodes.ToList<PropertyValue>() : null;
-            if (propertyValueList == null)
-                propertyValueList = new List<PropertyValue>();
-            propertyValues = propertyValueList;
+            propertyValues = barcodes != null ? barcodes.ToList<PropertyValue>() : null;
+            if (propertyValues == null)
+                propertyValues = new List<PropertyValue>();
             // The input file is returned as the result; this action only produces property values
             // and creates no files.
             return file;
@@ -106,9 +105,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             // without an extension yields an empty string and ends in the unsupported-type
             // exception.
             string extension = new FileInfo(file).Extension.TrimStart('.').ToLower();
-            string str = extension;
             int num;
-            if (!(str == "docx") && !(extension == "doc"))
+            if (!(extension == "docx") && !(extension == "doc"))
             {
                 num = 0;
             }
