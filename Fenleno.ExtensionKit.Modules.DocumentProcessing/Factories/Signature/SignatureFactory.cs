@@ -51,18 +51,18 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Factories.Signature
         {
             ObjVer latestObjVer = vault.ObjectOperations.GetLatestObjVer(obj, true, false);
             ObjVerEx objEx = new ObjVerEx(vault, latestObjVer);
-            var ovs = new List<O>();
+            var signatures = new List<O>();
 
             // Null configs are treated as none rather than throwing before any work is done.
             foreach (SignatureConfig sig in configs ?? new SignatureConfig[0])
             {
                 try
                 {
-                    O ov = CreateSignature(objEx, sig);
+                    O signature = CreateSignature(objEx, sig);
                     // Configs with an unknown type or placement produce default(O), which is not
                     // added.
-                    if (ov is object)
-                        ovs.Add(ov);
+                    if (signature is object)
+                        signatures.Add(signature);
                 }
                 catch (Exception ex)
                 {
@@ -72,7 +72,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Factories.Signature
                 }
             }
 
-            return ovs;
+            return signatures;
         }
 
         /// <summary>
