@@ -170,7 +170,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Digit
             // O: Acme}, which later fills @CertificateCN@ and @CertificateO@. Each part is split
             // on '=', so a value with its own '=' keeps only the text before it, and a repeated
             // key keeps only its first value.
-            var dictionaryCert = cert.SubjectName.Decode(X500DistinguishedNameFlags.UseSemicolons)?.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)?.Select(certAttr => certAttr.Split('=')).GroupBy(s => s[0].Trim()).ToDictionary(g => g.Key, g => g.First()[1].Trim())
+            var subjectAttributes = cert.SubjectName.Decode(X500DistinguishedNameFlags.UseSemicolons)?.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)?.Select(certAttr => certAttr.Split('=')).GroupBy(s => s[0].Trim()).ToDictionary(g => g.Key, g => g.First()[1].Trim())
                 ?? new Dictionary<string, string>();
 
             // Vault placeholders are expanded first; the signature and certificate tokens are
@@ -196,7 +196,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Digit
                 ?.Replace("@CertificateSubjectSemicolons@", cert.SubjectName.Decode(X500DistinguishedNameFlags.UseSemicolons));
 
             // Tokens whose names are not keys of the subject map stay in the HTML unchanged.
-            foreach (var item in dictionaryCert)
+            foreach (var item in subjectAttributes)
                 content = content?.Replace("@Certificate" + item.Key + "@", item.Value);
 
             return content;
