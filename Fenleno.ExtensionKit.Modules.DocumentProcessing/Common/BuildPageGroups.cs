@@ -91,17 +91,17 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Common
 
             // Points at or past the last page are dropped because they would leave no pages after
             // them; duplicates are removed so no empty range is built.
-            var groups = splitPoints
+            var sortedSplitPoints = splitPoints
                     .Where(b => b > 0 && b < pageCount)
                     .Distinct()
                     .OrderBy(b => b)
                     .ToList();
 
-            if (groups.Any())
+            if (sortedSplitPoints.Any())
             {
                 int prev = 1;
 
-                foreach (var split in groups)
+                foreach (var split in sortedSplitPoints)
                 {
                     // Each range ends on the split point itself; prev then moves to the page after
                     // it.
