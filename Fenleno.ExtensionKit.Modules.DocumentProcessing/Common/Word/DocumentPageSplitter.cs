@@ -94,9 +94,9 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.Word
             {
                 // Pages outside the document or repeated are dropped and the rest sorted, so the
                 // output is always in page order.
-                var page = groups[i].Distinct().Where(p => p > 0 && p <= Document.PageCount).OrderBy(p => p).ToList();
+                var pages = groups[i].Distinct().Where(p => p > 0 && p <= Document.PageCount).OrderBy(p => p).ToList();
 
-                if (!page.Any())
+                if (!pages.Any())
                 {
                     continue;
                 }
@@ -106,7 +106,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.Word
                 // out of the result.
                 outputDoc.RemoveAllChildren();
 
-                foreach (var pageNo in page)
+                foreach (var pageNo in pages)
                 {
                     // Each page is cut out separately, so every page is re-laid-out once per call;
                     // large groups cost one extraction per page.
@@ -116,8 +116,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.Common.Word
                 documents.Add(new SplitDocumentWord()
                 {
                     Document = outputDoc,
-                    StartPage = page.First(),
-                    EndPage = page.Last(),
+                    StartPage = pages.First(),
+                    EndPage = pages.Last(),
                     DocumentNumber = (i + 1)
                 });
             }
