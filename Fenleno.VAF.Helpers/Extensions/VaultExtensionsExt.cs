@@ -7,7 +7,7 @@ namespace Fenleno.VAF.Helpers.Extensions
     {
         public static Vault LoginAsAdmin(this Vault vault, AdminConfigExt config)
         {
-            // The cast picks the AdminConfig overload; Password reads through to base, so login
+            // This calls the AdminConfig overload; Password reads through to base, so login
             // sees the stored value.
             return VaultExtensions.LoginAsAdmin(vault, config);
         }
