@@ -433,14 +433,14 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
                 if (createNewObject.ObjectCardinality == ResultCardinality.Single)
                 {
                     GetCreateObjectsSingleModifications(host, target, vaultSearch, rule, action, createNewObject,
-                        createNewObject.SetProperties, aiSuggestions, out var createableObjects);
-                    objectsForCreation.AddRange(createableObjects ?? Enumerable.Empty<ObjectForCreation>());
+                        createNewObject.SetProperties, aiSuggestions, out var creatableObjects);
+                    objectsForCreation.AddRange(creatableObjects ?? Enumerable.Empty<ObjectForCreation>());
                 }
                 else
                 {
                     GetCreateObjectsArrayModifications(host, target, vaultSearch, rule, action, createNewObject,
-                        aiSuggestions, out var createableObjects);
-                    objectsForCreation.AddRange(createableObjects ?? Enumerable.Empty<ObjectForCreation>());
+                        aiSuggestions, out var creatableObjects);
+                    objectsForCreation.AddRange(creatableObjects ?? Enumerable.Empty<ObjectForCreation>());
                 }
             }
         }
