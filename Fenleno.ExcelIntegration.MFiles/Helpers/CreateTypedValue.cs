@@ -181,15 +181,15 @@ namespace Fenleno.ExcelIntegration.MFiles.Helpers
                     throw new PropertyCreationException(String.Format("No object found for value '{0}' by property {1}.", value, propBasedLookupObj.ResultObjProperty.ID), null);
             }
 
-            List<string> valueIns = new List<string>();
-            foreach (var ownerId in ownerObjVerEx)
+            List<string> ownerIds = new List<string>();
+            foreach (var owner in ownerObjVerEx)
             {
-                valueIns.Add(ownerId.ID.ToString());
+                ownerIds.Add(owner.ID.ToString());
             }
             
             // Found objects are passed by internal ID, so externalID is false; an empty list here
             // gives an empty value.
-            return CreateLookupBasedValueByID(vault, propBasedLookupObj.DataType, valueIns, propBasedLookupObj.ResultObjectType.ID, false, throwIfNotExists);
+            return CreateLookupBasedValueByID(vault, propBasedLookupObj.DataType, ownerIds, propBasedLookupObj.ResultObjectType.ID, false, throwIfNotExists);
         }
         
         #endregion
