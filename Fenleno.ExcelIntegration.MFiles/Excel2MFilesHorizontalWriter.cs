@@ -323,8 +323,8 @@ namespace Fenleno.ExcelIntegration.MFiles
                     // Only the first split item is used for every single-value type; with
                     // separator ";" a cell "1;0" writes True and the remaining items are dropped
                     // without notice.
-                    string b = CheckValue(valuesList.FirstOrDefault());
-                    return propDef.DataType.CreateBooleanTypedValue(b);
+                    string boolStringResult = ToBooleanText(valuesList.FirstOrDefault());
+                    return propDef.DataType.CreateBooleanTypedValue(boolStringResult);
 
                 case MFDataType.MFDatatypeFloating:
                     return propDef.DataType.CreateFloatingTypedValue(valuesList.FirstOrDefault(), culture);
@@ -364,7 +364,7 @@ namespace Fenleno.ExcelIntegration.MFiles
         /// <summary>
         /// Checks the value and returns a string representation of a boolean value
         /// </summary>
-        private string CheckValue(string value)
+        private string ToBooleanText(string value)
         {
             switch (string.IsNullOrEmpty(value) ? value : char.ToUpperInvariant(value[0]) + value.Substring(1).ToLowerInvariant())
             {

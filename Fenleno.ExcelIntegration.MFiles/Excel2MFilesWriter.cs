@@ -329,7 +329,7 @@ public class Excel2MFilesWriter : IExcelWriter<PropertyValue>
                  return TypedValueCreate.CreateTextTypedValue(propDef.DataType, string.Join(separator, itemCollection));
 
              case MFDataType.MFDatatypeBoolean:
-                 var boolStringResult = CheckValue(itemCollection.FirstOrDefault());
+                 var boolStringResult = ToBooleanText(itemCollection.FirstOrDefault());
                  return TypedValueCreate.CreateBooleanTypedValue(propDef.DataType, boolStringResult);
 
              case MFDataType.MFDatatypeFloating:
@@ -379,7 +379,7 @@ public class Excel2MFilesWriter : IExcelWriter<PropertyValue>
     /// anything unrecognised, including null and "y", becomes "False" instead of raising an
     /// error.
     /// </summary>
-    private string CheckValue(string value)
+    private string ToBooleanText(string value)
     {
         return (string.IsNullOrEmpty(value) ? value : char.ToUpperInvariant(value[0]) + value.Substring(1).ToLowerInvariant()) switch
         {
