@@ -31,12 +31,12 @@ public partial class AiInputTermSchemaBuilder
     /// <returns>JSON schema as a string with an enum of distinct class labels.</returns>
     public static string BuildJsonSchemaClassify(IEnumerable<AiDocument> classifyExamples)
     {
-        var distinctLabels = classifyExamples?.ToList();
-        if (distinctLabels == null || !distinctLabels.Any())
+        var exampleList = classifyExamples?.ToList();
+        if (exampleList == null || !exampleList.Any())
         {
             return string.Empty;
         }
-        var enumValues = distinctLabels?
+        var enumValues = exampleList?
             .Where(e => !string.IsNullOrWhiteSpace(e.ClassLabel))
             .Select(e => e.ClassLabel)
             .Distinct()
