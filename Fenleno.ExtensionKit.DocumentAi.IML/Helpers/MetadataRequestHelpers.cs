@@ -54,7 +54,7 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML.Helpers
 				return string.Empty;
 			}
 
-			return format(target); 
+			return FormatObjVer(target); 
 
 		}
 
@@ -69,7 +69,7 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML.Helpers
 				return $"Metadata request for newly created file \"{request.GetObjectFilename()}\"";
 			}
 
-			return $"Metadata request for file {request.GetObjectFilename()} on object {format(target)}";
+			return $"Metadata request for file {request.GetObjectFilename()} on object {FormatObjVer(target)}";
 		}
 
 		private static string GetObjectFilename(this MetadataRequest request)
@@ -86,7 +86,7 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML.Helpers
 			}
 		}
 
-		private static string format(ObjVer target)
+		private static string FormatObjVer(ObjVer target)
 		{
 			return $"({target.Type}-{target.ID}-{target.Version})";
 		}
