@@ -77,7 +77,7 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML
 			using (NLog.ScopeContext.PushProperty("Customer", Service?.License?.LicensedTo ?? ""))
 			using (NLog.ScopeContext.PushProperty("VaultName", operationContext?.TransactionVault?.Name ?? ""))
 			using (NLog.ScopeContext.PushProperty("VaultGuid", operationContext?.TransactionVault?.GetGUID() ?? ""))
-			using (Operation previousActivity = new Operation(Log, request.GetLogMessage(), LogLevel.Debug, TraceActivity.ActivitySourceIml, TraceActivity.InternalOperations))
+			using (Operation operation = new Operation(Log, request.GetLogMessage(), LogLevel.Debug, TraceActivity.ActivitySourceIml, TraceActivity.InternalOperations))
 			{
 				// Results are marked non-cacheable, so every request runs classification and
 				// extraction again instead of reusing an earlier answer.
@@ -89,7 +89,7 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML
 				{
 					Log.Warn("Cannot extract metadata. Service, file or vault is null.");
 
-					previousActivity.Cancel();
+					operation.Cancel();
 					return result;
 				}
 
@@ -110,7 +110,7 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML
                     if (fileContentSource == null)
                     {
                         Log.Warn("Cannot classify document. No file found with file format that supports classification.");
-                        previousActivity.Cancel();
+                        operation.Cancel();
                         return result;
                     }
 					string fileExtension = fileContentSource.Extension.TrimStart('.').ToLowerInvariant();
@@ -121,7 +121,7 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML
 					if (!AiDocument.TryCreate(fileContentSource.GetFileStream(), "temp", fileContentSource.Extension, out var classificationDocument, classId.ToString(), pagesToProcess))
 					{
 						Log.Warn("Failed to create AI document from the provided file for classification.");
-						previousActivity.Cancel();
+						operation.Cancel();
                         return result;
 					}
 
@@ -138,7 +138,7 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML
                 if (extractionModels == null || !extractionModels.Any())
                 {
                     Log.Info("No extraction models configured for class ID {ClassId}.", classId);
-                    previousActivity.Cancel();
+                    operation.Cancel();
                     return result;
                 }
 
@@ -149,7 +149,7 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML
                 if (supportedExtractionFile == null)
                 {
                     Log.Warn("Cannot extract metadata. No file found with file format that supports extraction.");
-                    previousActivity.Cancel();
+                    operation.Cancel();
                     return result;
                 }
 
@@ -158,7 +158,7 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML
                 if (!AiDocument.TryCreate(supportedExtractionFile.GetFileStream(), "temp", supportedExtractionFile.Extension, out var document, classId.ToString(), ""))
                 {
                     Log.Warn("Failed to create AI document from the provided file.");
-                    previousActivity.Cancel();
+                    operation.Cancel();
                     return result;
                 }
 
@@ -231,39 +231,39 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML
         /// </summary>
         private void GetClassifyMetadataResult(MetadataResult result, ClassifierModel classifier, AiDocument document, Vault vault, Dictionary<string, int> documentTypeMappings, double confidenceThreshold, out int newClassId)
 		{
-            using (Operation previousActivity = new Operation(Log, $"Classifying with model {classifier.ModelId} and service {classifier.ServiceKey}",
+            using (Operation operation = new Operation(Log, $"Classifying with model {classifier.ModelId} and service {classifier.ServiceKey}",
 						   LogLevel.Debug,
 						   TraceActivity.ActivitySourceIml,
 						   TraceActivity.ExternalConsumer))
             {
 				newClassId = -1;
 
-                AiSuggestion AiSuggestion = classifier?
+                AiSuggestion aiSuggestion = classifier?
                     .ClassifyDocument(document)
                     .OrderByDescending(t => t.Confidence)
                     .FirstOrDefault();
 
-                if (AiSuggestion == null)
+                if (aiSuggestion == null)
                 {
                     Log.Warn("No classification suggestion returned from model {ModelId} and service {ServiceKey}", classifier.ModelId, classifier.ServiceKey);
-                    previousActivity.Cancel();
+                    operation.Cancel();
                     return;
                 }
-                string ClassName = AiSuggestion?.StringValue;
+                string className = aiSuggestion?.StringValue;
 
                 // Only intended to set values for the Class metadata property
-                if (AiSuggestion.Confidence < confidenceThreshold)
+                if (aiSuggestion.Confidence < confidenceThreshold)
                 {
-                    Log.Info("Classification suggestion for class property has confidence {Confidence} below the minimum threshold of {Threshold}. Not setting class.", AiSuggestion.Confidence, confidenceThreshold);
+                    Log.Info("Classification suggestion for class property has confidence {Confidence} below the minimum threshold of {Threshold}. Not setting class.", aiSuggestion.Confidence, confidenceThreshold);
                     return;
                 }
 
                 // The suggestion is added before the class ID is resolved, so it appears even when
                 // no vault class matches the name.
-                result.Suggestions.Add(new TextValueMetadataSuggestion($"[{classifier.ServiceKey} {classifier.ModelId}] AI suggested classification", ClassName, AiSuggestion.Confidence, true));
+                result.Suggestions.Add(new TextValueMetadataSuggestion($"[{classifier.ServiceKey} {classifier.ModelId}] AI suggested classification", className, aiSuggestion.Confidence, true));
 
-				newClassId = MFilesHelpers.TryGetObjectClassId(vault, ClassName, documentTypeMappings);
-                Log.Info("Classified document as '{ClassName}' with confidence {Confidence}", ClassName, AiSuggestion.Confidence);
+				newClassId = MFilesHelpers.TryGetObjectClassId(vault, className, documentTypeMappings);
+                Log.Info("Classified document as '{ClassName}' with confidence {Confidence}", className, aiSuggestion.Confidence);
             }
         }
 
