@@ -268,7 +268,7 @@ public partial class DocumentAiImlService :
         return new DashboardCustomContent(DocAiServices.GenerateServicesEnabledParagraph());
     }
 
-    private void StartTracing(MFilesAPI.Vault vault, Fenleno.VAF.Logging.Configuration.ExtendedLoggingConfiguration imlConfiguration)
+    private void StartTracing(MFilesAPI.Vault vault, Fenleno.VAF.Logging.Configuration.ExtendedLoggingConfiguration loggingConfiguration)
     {
         try
         {
@@ -301,7 +301,7 @@ public partial class DocumentAiImlService :
 
             // One OTLP exporter is added per log server with a URL; with none, spans are made but
             // not exported.
-            foreach (var configuration in imlConfiguration?.SeqTargetConfigurations ?? new List<Fenleno.VAF.Logging.Configuration.Targets.SeqTargetConfiguration>())
+            foreach (var configuration in loggingConfiguration?.SeqTargetConfigurations ?? new List<Fenleno.VAF.Logging.Configuration.Targets.SeqTargetConfiguration>())
             {
                 if (!string.IsNullOrWhiteSpace(configuration?.ServerUrl))
                 {
