@@ -164,10 +164,10 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
                 changes.Add(modifications);
             }
 
-            foreach (var updatedObject in toCreateObjects ?? Enumerable.Empty<ObjectForCreation>())
+            foreach (var newObject in toCreateObjects ?? Enumerable.Empty<ObjectForCreation>())
             {
                 var modifications = new UncommittedModification(null, null, null);
-                modifications.ObjectsForCreation?.Add(updatedObject);
+                modifications.ObjectsForCreation?.Add(newObject);
                 changes.Add(modifications);
             }
 
