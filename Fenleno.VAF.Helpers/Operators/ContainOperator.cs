@@ -21,9 +21,9 @@ namespace Fenleno.VAF.Helpers.Operators
         {
             // A missing value or a failed conversion becomes an empty string, and every string
             // contains the empty string, so an empty second value always matches.
-            var type1 = tv1?.ToBool()?.ToString() ?? string.Empty;
-            var type2 = tv2?.ToBool()?.ToString() ?? string.Empty;
-            return type1.Contains(type2);
+            var text1 = tv1?.ToBool()?.ToString() ?? string.Empty;
+            var text2 = tv2?.ToBool()?.ToString() ?? string.Empty;
+            return text1.Contains(text2);
         }
 
         /// <inheritdoc />
@@ -31,9 +31,9 @@ namespace Fenleno.VAF.Helpers.Operators
         {
             // Only the date part is kept, but it is formatted with the current culture, so the
             // match depends on the server's date format.
-            var type1 = tv1?.ToDateTime()?.Date.ToString() ?? string.Empty;
-            var type2 = tv2?.ToDateTime()?.Date.ToString() ?? string.Empty;
-            return type1.Contains(type2);
+            var text1 = tv1?.ToDateTime()?.Date.ToString() ?? string.Empty;
+            var text2 = tv2?.ToDateTime()?.Date.ToString() ?? string.Empty;
+            return text1.Contains(text2);
         }
 
         /// <inheritdoc />
@@ -41,9 +41,9 @@ namespace Fenleno.VAF.Helpers.Operators
         {
             // The float text uses the current culture, so "1.5" may become "1,5" and a substring
             // such as "5" matches 15 as well as 0.5.
-            var type1 = tv1?.ToFloat()?.ToString() ?? string.Empty;
-            var type2 = tv2?.ToFloat()?.ToString() ?? string.Empty;
-            return type1.Contains(type2);
+            var text1 = tv1?.ToFloat()?.ToString() ?? string.Empty;
+            var text2 = tv2?.ToFloat()?.ToString() ?? string.Empty;
+            return text1.Contains(text2);
         }
 
         /// <inheritdoc />
@@ -51,17 +51,17 @@ namespace Fenleno.VAF.Helpers.Operators
         {
             // This is a text match on digits, not a numeric one: 1234 contains 23 and 12 contains
             // 1.
-            var type1 = tv1?.ToLong()?.ToString() ?? string.Empty;
-            var type2 = tv2?.ToLong()?.ToString() ?? string.Empty;
-            return type1.Contains(type2);
+            var text1 = tv1?.ToLong()?.ToString() ?? string.Empty;
+            var text2 = tv2?.ToLong()?.ToString() ?? string.Empty;
+            return text1.Contains(text2);
         }
 
         /// <inheritdoc />
         protected override bool CompareStrings(TypedValue tv1, TypedValue tv2)
         {
-            var type1 = tv1?.ToText()?.ToString() ?? string.Empty;
-            var type2 = tv2?.ToText()?.ToString() ?? string.Empty;
-            return type1.Contains(type2);
+            var text1 = tv1?.ToText()?.ToString() ?? string.Empty;
+            var text2 = tv2?.ToText()?.ToString() ?? string.Empty;
+            return text1.Contains(text2);
         }
 
         /// <inheritdoc />
@@ -69,17 +69,17 @@ namespace Fenleno.VAF.Helpers.Operators
         {
             // TimeOfDay formats as hh:mm:ss, so a second value of 10:30:00 matches any first time
             // at that same moment only.
-            var type1 = tv1?.ToDateTime()?.TimeOfDay.ToString() ?? string.Empty;
-            var type2 = tv2?.ToDateTime()?.TimeOfDay.ToString() ?? string.Empty;
-            return type1.Contains(type2);
+            var text1 = tv1?.ToDateTime()?.TimeOfDay.ToString() ?? string.Empty;
+            var text2 = tv2?.ToDateTime()?.TimeOfDay.ToString() ?? string.Empty;
+            return text1.Contains(text2);
         }
 
         /// <inheritdoc />
         protected override bool CompareTimestamps(TypedValue tv1, TypedValue tv2)
         {
-            var type1 = tv1?.ToDateTime()?.ToString() ?? string.Empty;
-            var type2 = tv2?.ToDateTime()?.ToString() ?? string.Empty;
-            return type1.Contains(type2);
+            var text1 = tv1?.ToDateTime()?.ToString() ?? string.Empty;
+            var text2 = tv2?.ToDateTime()?.ToString() ?? string.Empty;
+            return text1.Contains(text2);
         }
 
         /// <inheritdoc />
