@@ -59,8 +59,8 @@ namespace Fenleno.VAF.Helpers.Operators
         /// <inheritdoc />
         protected override bool CompareStrings(TypedValue tv1, TypedValue tv2)
         {
-            var text1 = tv1?.ToText()?.ToString() ?? string.Empty;
-            var text2 = tv2?.ToText()?.ToString() ?? string.Empty;
+            var text1 = tv1?.ToText() ?? string.Empty;
+            var text2 = tv2?.ToText() ?? string.Empty;
             return text1.Contains(text2);
         }
 
