@@ -36,8 +36,8 @@ namespace Fenleno.WordIntegration.MFiles.Configuration
 
         public SourceNameMapping(MFIdentifier targetProperty, WordValueType resultType, int classId = -1,
             bool createIfDoesNotExist = false, string itemsSeparator = ";", bool simpleConfiguration = true,
-            string itemFormat = "", string culture = "", ValueListLookupResultType vlResultType = 0,
-            ObjectLookupResultTypeExt olResultType = 0, MFIdentifier resultObjectType = null,
+            string itemFormat = "", string culture = "", ValueListLookupResultType vlResultType = ValueListLookupResultType.Title,
+            ObjectLookupResultTypeExt olResultType = ObjectLookupResultTypeExt.Title, MFIdentifier resultObjectType = null,
             MFIdentifier resultObjClass = null, MFIdentifier resultObjProperty = null, int searchTimeout = 60)
         {
             TargetProperty = targetProperty;

@@ -50,7 +50,7 @@ namespace Fenleno.WordIntegration.MFiles.Configuration
         public TableMapping(int dataTableColumn, int dataTableRow, MFIdentifier targetProperty, WordValueType resultType,
             int classId = -1, bool createIfDoesNotExist = false, string itemsSeparator = ";",
             bool simpleConfiguration = true, string itemFormat = "", string culture = "",
-            ValueListLookupResultType vlResultType = 0, ObjectLookupResultTypeExt olResultType = 0,
+            ValueListLookupResultType vlResultType = ValueListLookupResultType.Title, ObjectLookupResultTypeExt olResultType = ObjectLookupResultTypeExt.Title,
             MFIdentifier resultObjectType = null, MFIdentifier resultObjClass = null,
             MFIdentifier resultObjProperty = null, int searchTimeout = 60)
         {
