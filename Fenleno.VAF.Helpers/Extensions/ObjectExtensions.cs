@@ -279,9 +279,7 @@ namespace Fenleno.VAF.Helpers.Extensions
 
             // Relevancy ranking is disabled because the order does not matter. The 0 is passed as
             // the result-count argument, and the timeout bounds this possibly slow search.
-            var references = sb.FindEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking, false, 0, searchTimeoutInSeconds);
-
-            return references;
+            return sb.FindEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking, false, 0, searchTimeoutInSeconds);
         }
 
         /// <summary>

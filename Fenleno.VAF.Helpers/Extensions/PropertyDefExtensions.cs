@@ -152,12 +152,10 @@ namespace Fenleno.VAF.Helpers.Extensions
             if (prop == null || vault == null)
                 return null;
 
-            var objects = new MFSearchBuilder(vault)
+            return new MFSearchBuilder(vault)
                 .Deleted(false)
                 .PropertyNotMissing(prop.ID)
                 .FindEx(MFSearchFlags.MFSearchFlagReturnOnlyTitleProps, false, 0, searchTimeoutInSeconds);
-
-            return objects;
         }
     }
 }

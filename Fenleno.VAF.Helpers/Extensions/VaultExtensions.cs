@@ -29,9 +29,8 @@ namespace Fenleno.VAF.Helpers.Extensions
             {
                 // A null vault or a null result is turned into an exception so it lands in the
                 // same warn-and-return-null path as a lookup error.
-                var result = vault?.PropertyDefOperations?.GetPropertyDef(property) ??
+                return vault?.PropertyDefOperations?.GetPropertyDef(property) ??
                              throw new Exception($"Property definition not found for property {property}");
-                return result;
             }
             catch (Exception ex)
             {
