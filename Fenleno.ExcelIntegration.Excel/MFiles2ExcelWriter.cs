@@ -60,7 +60,7 @@ namespace Fenleno.ExcelIntegration.Excel
                         var sheet = sourceWorkbook.Worksheets?[config.Sheet];
                         var pageSetup = sheet?.PageSetup;
 
-                        var headerfooterValue = "";
+                        var headerFooterValue = "";
                         // Any HeaderFooter value other than exactly "Header" is treated as a
                         // footer. Position must have a value, or reading .Value throws.
                         if (config.HeaderFooter == "Header")
@@ -68,10 +68,10 @@ namespace Fenleno.ExcelIntegration.Excel
                             // When the value is unchanged, the write is skipped so that the
                             // workbook is not modified needlessly. The workbook is still saved and
                             // returned.
-                            headerfooterValue = pageSetup.GetHeader(config.Position.Value);
-                            if (headerfooterValue == config.Value)
+                            headerFooterValue = pageSetup.GetHeader(config.Position.Value);
+                            if (headerFooterValue == config.Value)
                             {
-                                Logger.Debug("Header value won't be set, because current value [{Current}] is the same as the new value [{NewValue}]", headerfooterValue, config.Value);
+                                Logger.Debug("Header value won't be set, because current value [{Current}] is the same as the new value [{NewValue}]", headerFooterValue, config.Value);
                                 continue;
                             }
 
@@ -79,10 +79,10 @@ namespace Fenleno.ExcelIntegration.Excel
                         }
                         else
                         {
-                            headerfooterValue = pageSetup.GetFooter(config.Position.Value);
-                            if (headerfooterValue == config.Value)
+                            headerFooterValue = pageSetup.GetFooter(config.Position.Value);
+                            if (headerFooterValue == config.Value)
                             {
-                                Logger.Debug("Footer value won't be set, because current value [{Current}] is the same as the new value [{NewValue}]", headerfooterValue, config.Value);
+                                Logger.Debug("Footer value won't be set, because current value [{Current}] is the same as the new value [{NewValue}]", headerFooterValue, config.Value);
                                 continue;
                             }
 
@@ -183,13 +183,13 @@ namespace Fenleno.ExcelIntegration.Excel
                         var sheet = sourceWorkbook.Worksheets?[config.Sheet];
                         var pageSetup = sheet?.PageSetup;
 
-                        var headerfooterValue = "";
+                        var headerFooterValue = "";
                         if (config.HeaderFooter == "Header")
                         {
-                            headerfooterValue = pageSetup.GetHeader(config.Position.Value);
-                            if (headerfooterValue == config.Value)
+                            headerFooterValue = pageSetup.GetHeader(config.Position.Value);
+                            if (headerFooterValue == config.Value)
                             {
-                                Logger.Debug("Header value won't be set, because current value [{Current}] is the same as the new value [{NewValue}]", headerfooterValue, config.Value);
+                                Logger.Debug("Header value won't be set, because current value [{Current}] is the same as the new value [{NewValue}]", headerFooterValue, config.Value);
                                 continue;
                             }
 
@@ -197,10 +197,10 @@ namespace Fenleno.ExcelIntegration.Excel
                         }
                         else
                         {
-                            headerfooterValue = pageSetup.GetFooter(config.Position.Value);
-                            if (headerfooterValue == config.Value)
+                            headerFooterValue = pageSetup.GetFooter(config.Position.Value);
+                            if (headerFooterValue == config.Value)
                             {
-                                Logger.Debug("Footer value won't be set, because current value [{Current}] is the same as the new value [{NewValue}]", headerfooterValue, config.Value);
+                                Logger.Debug("Footer value won't be set, because current value [{Current}] is the same as the new value [{NewValue}]", headerFooterValue, config.Value);
                                 continue;
                             }
 
