@@ -322,18 +322,18 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
 
             if (pattern != null)
             {
-                string startRegEx = pattern;
+                string anchoredPattern = pattern;
 
-                if (startRegEx != null)
+                if (anchoredPattern != null)
                 {
-                    if (!startRegEx.StartsWith("^"))
-                        startRegEx = $"^{startRegEx}";
+                    if (!anchoredPattern.StartsWith("^"))
+                        anchoredPattern = $"^{anchoredPattern}";
                 }
 
-                if (startRegEx != null && !startRegEx.EndsWith("$"))
-                    startRegEx = startRegEx + "$";
+                if (anchoredPattern != null && !anchoredPattern.EndsWith("$"))
+                    anchoredPattern = anchoredPattern + "$";
 
-                pattern = startRegEx;
+                pattern = anchoredPattern;
             }
 
             return pattern;

@@ -24,13 +24,13 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
             if (obj == null || vault == null)
                 return null;
 
-            var ot = vault.ObjectTypeOperations?.GetObjectTypeAdmin(obj.ObjectType);
-            if (ot?.ObjectType == null)
+            var objectTypeAdmin = vault.ObjectTypeOperations?.GetObjectTypeAdmin(obj.ObjectType);
+            if (objectTypeAdmin?.ObjectType == null)
                 throw new DataTransferException($"Unrecognized object type {obj.ObjectType}.");
 
             // Real objects have versions, properties and files and go through the ObjVerEx
             // overload; value list items have only a name, an owner and a parent.
-            if (ot.ObjectType.RealObjectType)
+            if (objectTypeAdmin.ObjectType.RealObjectType)
             {
                 // Non-Value List objects
                 return new ObjVerEx(vault, obj).ToDTObject(downloadFiles, visited, parents);
@@ -41,12 +41,12 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
             if (item == null)
                 return null;
 
-            var owner = GetOwner(vault, ot.ObjectType, item);
-            var parent = GetParent(vault, ot, item);
+            var owner = GetOwner(vault, objectTypeAdmin.ObjectType, item);
+            var parent = GetParent(vault, objectTypeAdmin, item);
 
             // Value list items carry no properties, class or files, only their owner and parent
             // chains.
-            return new DTObject(vault.GetGUID(), obj.Item, obj.DisplayID, obj.DisplayValue, new DTObjectType(ot), owner, parent);
+            return new DTObject(vault.GetGUID(), obj.Item, obj.DisplayID, obj.DisplayValue, new DTObjectType(objectTypeAdmin), owner, parent);
         }
 
         public static DTObject ToDTObject(this ObjVerEx obj, bool downloadFiles, 
@@ -122,7 +122,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
 
             ValueListItem parent;
             DTObjectType parentType;
-            DTObject parentOwner, result;
+            DTObject parentOfParent, result;
 
             try
             {
@@ -136,11 +136,11 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
                 parentType = new DTObjectType(valueListAdmin.ObjectType.ID, valueListAdmin.ObjectType.NameSingular,
                     valueListAdmin.SemanticAliases?.Value, valueListAdmin.ObjectType.GUID);
 
-                parentOwner = null;
+                parentOfParent = null;
                 if (parent.HasParent)
-                    parentOwner = GetParent(vault, valueListAdmin, parent);
+                    parentOfParent = GetParent(vault, valueListAdmin, parent);
 
-                result = new DTObject(vault.GetGUID(), parent.ID, parent.DisplayID, parent.Name, parentType, null, null, null, null, null, parentOwner);
+                result = new DTObject(vault.GetGUID(), parent.ID, parent.DisplayID, parent.Name, parentType, null, null, null, null, null, parentOfParent);
             }
             catch (Exception ex)
             {
@@ -161,8 +161,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
 
             ObjTypeAdmin ownerType;
             ValueListItem ownerItem;
-            DTObjectType parentType;
-            DTObject parentOwner, result;
+            DTObjectType ownerItemType;
+            DTObject ownerOfOwner, result;
 
             try
             {
@@ -179,16 +179,16 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Common
                 if (ownerItem == null)
                     return null;
 
-                parentType = new DTObjectType(ownerType.ObjectType.ID, ownerType.ObjectType.NameSingular,
+                ownerItemType = new DTObjectType(ownerType.ObjectType.ID, ownerType.ObjectType.NameSingular,
                     ownerType.SemanticAliases?.Value, ownerType.ObjectType.GUID);
 
-                parentOwner = null;
+                ownerOfOwner = null;
                 // The recursive call uses the owner list's type, because the next owner is looked
                 // up in that list's own owner type.
                 if (ownerItem.HasOwner)
-                    parentOwner = GetOwner(vault, ownerType.ObjectType, ownerItem);
+                    ownerOfOwner = GetOwner(vault, ownerType.ObjectType, ownerItem);
 
-                result = new DTObject(vault.GetGUID(), ownerItem.ID, ownerItem.DisplayID, ownerItem.Name, parentType, null, null, null, null, parentOwner, null);
+                result = new DTObject(vault.GetGUID(), ownerItem.ID, ownerItem.DisplayID, ownerItem.Name, ownerItemType, null, null, null, null, ownerOfOwner, null);
             }
             catch (Exception ex)
             {

@@ -690,12 +690,12 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import
                 return null;
             }
 
-            var loc = Path.Combine(downloadLocation, filename);
+            var localFilePath = Path.Combine(downloadLocation, filename);
 
             Logger.Trace("Downloaded file {Filename} from remote path {RemotePath} to {DownloadLocation}.",
                 filename, remotePath, downloadLocation);
 
-            File.WriteAllBytes(loc, file);
+            File.WriteAllBytes(localFilePath, file);
 
             // RemoteFilePath keeps the source location alongside the local copy. The title
             // excludes any import prefix.
@@ -703,7 +703,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import
             {
                 Title = title,
                 Extension = extension,
-                SourceFilePath = loc,
+                SourceFilePath = localFilePath,
                 RemoteFilePath = remotePath
             } };
         }

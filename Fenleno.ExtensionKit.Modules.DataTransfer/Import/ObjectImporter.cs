@@ -464,8 +464,8 @@ public abstract class ObjectImporter : ObjectTransferBase<ObjectImportSettings>,
                 
         // Only the first entry decides whether this is a real-object lookup list. Returning false
         // without importing leaves the property to the generic conversion below.
-        var anyRealObject = lookups.LookupsValue.First();
-        if (anyRealObject == null || !anyRealObject.RealObject)
+        var firstLookup = lookups.LookupsValue.First();
+        if (firstLookup == null || !firstLookup.RealObject)
         {
             return false;
         }
@@ -581,8 +581,8 @@ public abstract class ObjectImporter : ObjectTransferBase<ObjectImportSettings>,
 
         // When duplicate detection is configured but has no entry for this object type, mode is
         // null and the import of this object fails.
-        var behaviour = (DuplicateDetectionSettings == null || DuplicateDetectionSettings!.Settings?.ContainsKey(obj.Type!.Id!.Value) != true) ? null : DuplicateDetectionSettings!.Settings[obj.Type!.Id!.Value];
-        var mode = behaviour?.Behavior;
+        var duplicateSetting = (DuplicateDetectionSettings == null || DuplicateDetectionSettings!.Settings?.ContainsKey(obj.Type!.Id!.Value) != true) ? null : DuplicateDetectionSettings!.Settings[obj.Type!.Id!.Value];
+        var mode = duplicateSetting?.Behavior;
         if (mode == null) {
             throw new ImportException($"Unrecognized duplicate object behavior {mode}");
         }

@@ -176,17 +176,17 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Mapping
             {
                 throw new MappingException("Target object class not configured.");
             }
-            var typeDef = Vault?.ClassOperations?.GetObjectClassAdmin(settings.ObjectClass.Target.ID);
-            if (typeDef == null)
+            var classAdmin = Vault?.ClassOperations?.GetObjectClassAdmin(settings.ObjectClass.Target.ID);
+            if (classAdmin == null)
             {
                 throw new MappingException("Invalid target object class configured.");
             }
 
-            var propDef = Vault?.PropertyDefOperations?.GetPropertyDefAdmin(typeDef.NamePropertyDef);
+            var propDef = Vault?.PropertyDefOperations?.GetPropertyDefAdmin(classAdmin.NamePropertyDef);
             // A workflow ID of zero or below means the class has no workflow, so no lookup is made
             // and null is passed on.
-            var wfAdmin = typeDef.Workflow <= 0 ? null : Vault?.WorkflowOperations?.GetWorkflowAdmin(typeDef.Workflow);
-            return new DTObjectClass(typeDef, propDef, wfAdmin);
+            var wfAdmin = classAdmin.Workflow <= 0 ? null : Vault?.WorkflowOperations?.GetWorkflowAdmin(classAdmin.Workflow);
+            return new DTObjectClass(classAdmin, propDef, wfAdmin);
         }
 
         private DTObjectType MapObjectType(MappingSetting settings)

@@ -137,23 +137,23 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Object
             foreach (var property in Properties)
             {
                 // Single and multi lookups both recurse; other property types are skipped.
-                if (property.Value is DTLookupProperty property_singleLookup)
+                if (property.Value is DTLookupProperty singleLookup)
                 {
-                    property_singleLookup.LookupValue?.UnsetIDs(visited);
+                    singleLookup.LookupValue?.UnsetIDs(visited);
                     continue;
                 }
 
-                if (!(property.Value is DTLookupsProperty property_multiLookup))
+                if (!(property.Value is DTLookupsProperty multiLookup))
                     continue;
 
-                if (property_multiLookup.LookupsValue == null)
+                if (multiLookup.LookupsValue == null)
                     continue;
 
-                if (!property_multiLookup.LookupsValue.Any())
+                if (!multiLookup.LookupsValue.Any())
                     continue;
 
                 // Null entries in a multi lookup are skipped.
-                foreach (var lookup in property_multiLookup.LookupsValue)
+                foreach (var lookup in multiLookup.LookupsValue)
                     lookup?.UnsetIDs(visited);
             }
         }

@@ -37,13 +37,13 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Converters
             DTJsonProperty result = null;
             JObject jObject = JObject.Load(reader);
             // A missing or non-string "dataType" gives null, and parsing then fails.
-            string dt = jObject["dataType"]?.Value<string>();
-            // The parse result is ignored. On failure propDt keeps the default enum value, so
+            string dataType = jObject["dataType"]?.Value<string>();
+            // The parse result is ignored. On failure propertyDataType keeps the default enum value, so
             // whether bad input throws depends on that value lying outside the cases. Parsing is
             // case-sensitive, and numeric strings also parse.
-            Enum.TryParse(dt, out DTJsonDataType propDt);
+            Enum.TryParse(dataType, out DTJsonDataType propertyDataType);
             
-            switch (propDt)
+            switch (propertyDataType)
             {
                 case DTJsonDataType.Text:
                     result = new DTJsonTextProperty();
@@ -87,7 +87,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Converters
 
                 default:
                     // The message contains the raw "dataType" text, which may be empty.
-                    throw new DataTransferException($"Unsupported type: {dt}.");
+                    throw new DataTransferException($"Unsupported type: {dataType}.");
             }
 
             // Without a serializer the instance is returned with none of its properties filled in.
