@@ -29,7 +29,7 @@ public static class SourceObjectModifications
 	/// </summary>
 	/// <exception cref="ReportingException"></exception>
 	public static void GetModifications(
-		this UncommittedRuleModifications ret,
+		this UncommittedRuleModifications ruleModifications,
 		ObjVerEx triggerObj,
 		ObjVerEx vaultSearch,
 		ExtendedReportingRule rule,
@@ -63,7 +63,7 @@ public static class SourceObjectModifications
 			updatedProperties.Add(newDataValue!);
 		}
 		// With no properties collected, the modification is never queued, so
-		// ret.HasModifications() below may stay false and the report goes to AdditionalData
+		// ruleModifications.HasModifications() below may stay false and the report goes to AdditionalData
 		// instead of the vault.
 		if (updatedProperties.Any())
 		{
@@ -75,20 +75,20 @@ public static class SourceObjectModifications
 				null,
 				null));
 
-			ret.Modifications?.Add(modification);
+			ruleModifications.Modifications?.Add(modification);
 		}
 
 		// File changes are attached only when something is already queued, the rule targets the
 		// vault destination and a trigger object exists; otherwise the raw bytes are returned for
 		// another destination.
-		if (ret.HasModifications() && rule is not null && rule.ExportDestinationSettings?.Destination ==
+		if (ruleModifications.HasModifications() && rule is not null && rule.ExportDestinationSettings?.Destination ==
 		    ExportDestination.Vault && triggerObj is not null)
 		{
 			SetSourceObjectModifications(modification, triggerObj, rule, data);
 		}
 		else
 		{
-			ret.AdditionalData = data;
+			ruleModifications.AdditionalData = data;
 		}
 	}
 

@@ -85,7 +85,7 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.DataExporters.Sftp
       if (string.IsNullOrWhiteSpace(filename))
         throw new ArgumentNullException("filename", "File not set.");
       // The remote path is always joined with a forward slash, whatever the local separator is.
-      string str = directory.TrimEnd('/', '\\') + "/" + filename;
+      string remotePath = directory.TrimEnd('/', '\\') + "/" + filename;
       using (SftpClient sftpClient = new SftpClient(host, port, username, password))
       {
         log.Trace("Connecting to host: {Host}, port: {Port}", host, port);
@@ -95,7 +95,7 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.DataExporters.Sftp
           log.Trace("Uploading report: {Report} in folder: {Folder}.", filename, directory);
           // The caller's stream is read from its current position, and the file mode in settings
           // is not passed to the upload.
-          sftpClient.UploadFile(data, str, null);
+          sftpClient.UploadFile(data, remotePath, null);
         }
         catch (Exception ex)
         {
@@ -105,7 +105,7 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.DataExporters.Sftp
         }
       }
       log.Trace("Created file {File}.", filename);
-      return str;
+      return remotePath;
     }
   }
 }

@@ -54,14 +54,14 @@ public class VaultDataExporter : DataExporter
 		Stream data,
 		VaultExportDestination settings)
 	{
-		ObjVerEx objVer;
-		ObjVer? objVerEx = @object is not null
+		ObjVerEx latestObject;
+		ObjVer? sourceObjVer = @object is not null
 			? @object.ObjVer
 			: null;
 
 		// The vault comes from the source, so a missing source cannot fall back to the exporter's
 		// own vault.
-		if (objVerEx is null)
+		if (sourceObjVer is null)
 			throw new ReportingException("Source Object file export type cannot be used when no source is selected in configuration.");
 
 		MFilesAPI.Vault? vault = @object.Vault;
@@ -71,20 +71,20 @@ public class VaultDataExporter : DataExporter
 			return null;
 
 		bool checkedOut = false;
-		objVer = null;
+		latestObject = null;
 
 		try
 		{
 			//convert objVer to ObjVerEx to be able to start require CheckOut
-			objVer = new ObjVerEx(vault, @object.ObjVer.ObjID.Type, @object.ObjVer.ObjID.ID, -1);
+			latestObject = new ObjVerEx(vault, @object.ObjVer.ObjID.Type, @object.ObjVer.ObjID.ID, -1);
 			// Remembers whether this call did the checkout, so only a checkout made here is undone
 			// or completed.
-			checkedOut = objVer.StartRequireCheckedOut();
+			checkedOut = latestObject.StartRequireCheckedOut();
 
 			//get files for modification inside vault
-			List<ObjectFile> objFiles = objVer.Vault
+			List<ObjectFile> objFiles = latestObject.Vault
 				   ?.ObjectFileOperations
-				   ?.GetFilesForModificationInEventHandler(objVer.ObjVer)
+				   ?.GetFilesForModificationInEventHandler(latestObject.ObjVer)
 				   ?.Cast<ObjectFile>()
 				   ?.ToList()
 			  ?? new List<ObjectFile>();
@@ -94,25 +94,25 @@ public class VaultDataExporter : DataExporter
 				settings = new VaultExportDestination();
 
 			//modify object
-			IObjectFileModifyAction? objFileModifier = settings.ObjectFileModifyFactory(objVer, data, objFiles);
+			IObjectFileModifyAction? objFileModifier = settings.ObjectFileModifyFactory(latestObject, data, objFiles);
 
 			objFileModifier?.Modify();
 
-			objVer.EndRequireCheckedOut(checkedOut);//check back in
-			_logger.Trace("Updated files on object {Obj}, version {ObjVer}.", objVer.TryGetObjIDString(), objVer.TryGetObjVerString());
+			latestObject.EndRequireCheckedOut(checkedOut);//check back in
+			_logger.Trace("Updated files on object {Obj}, version {ObjVer}.", latestObject.TryGetObjIDString(), latestObject.TryGetObjVerString());
 
 		}
 		catch (Exception ex)
 		{
 			// An undo runs only for a checkout made here, leaving an object already checked out by
 			// others untouched before rethrowing as ReportingException.
-			if (checkedOut && objVer?.ObjVer is not null)
+			if (checkedOut && latestObject?.ObjVer is not null)
 			{
-				vault?.ObjectOperations?.UndoCheckout(objVer.ObjVer);
+				vault?.ObjectOperations?.UndoCheckout(latestObject.ObjVer);
 			}
-			throw new ReportingException($"Error executing rule on source {objVer?.TryGetObjIDString()}, version {objVer?.TryGetObjVerString()}.", ex);
+			throw new ReportingException($"Error executing rule on source {latestObject?.TryGetObjIDString()}, version {latestObject?.TryGetObjVerString()}.", ex);
 		}
 
-		return objVer.TryGetObjIDString();
+		return latestObject.TryGetObjIDString();
 	}
 }
