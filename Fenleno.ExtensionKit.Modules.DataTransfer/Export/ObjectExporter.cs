@@ -193,11 +193,9 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Export
 
                 // Resolved per file; a null result falls back to the configured folder, and a
                 // blank folder skips the file.
-                var folderResult = fileTransportSettings.GetObjectFolder(connection, obj, folder);
-                if (folderResult == null)
-                    folderResult = folder;
-
-                var objectSpecificFolder = folderResult;
+                var objectSpecificFolder = fileTransportSettings.GetObjectFolder(connection, obj, folder);
+                if (objectSpecificFolder == null)
+                    objectSpecificFolder = folder;
 
                 if (string.IsNullOrWhiteSpace(objectSpecificFolder))
                     continue;
@@ -220,7 +218,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Export
         {
             try
             {
-                var contents = ExportMetadata(obj, dto, config, source);
+                ExportMetadata(obj, dto, config, source);
 
                 Logger.Trace("Exported metadata for object {Obj}, version {ObjVer}.", obj?.TryGetObjIDString(), obj?.TryGetObjVerString());
 

@@ -38,13 +38,11 @@ public class PropertyForExport : BasePropertyForExport
 	/// </summary>
 	public ColumnSettings ToWordColumnSettings()
 	{
-		ColumnSettings settings = new ColumnSettings()
+		return new ColumnSettings()
 		{
 			Style = this.Style,
 			ShowName = this.ShowColumnName,
 			NameBold = this.ColumnNameBold
 		};
-
-		return settings;
 	}
 }

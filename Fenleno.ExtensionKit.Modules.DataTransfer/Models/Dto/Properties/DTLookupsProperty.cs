@@ -131,15 +131,14 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties
         valuesToIterate = dtObject != null ? new List<DTObject>() { dtObject } : null;
       }
 
-      var values = valuesToIterate;
-      if (mapper == null || values == null)
+      if (mapper == null || valuesToIterate == null)
       {
         return null;
       }
 
       List<DTObject> mappedObjects = null;
 
-      foreach (var item in values)
+      foreach (var item in valuesToIterate)
       {
         if (item == null)
           continue;

@@ -49,7 +49,7 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.Config.FileFormat.Csv
                 // must be written by the exporter itself. ShouldQuote ignores the field and quotes
                 // all fields or none by the Quote flag. MultiLineValues is not passed to CsvHelper
                 // here.
-                var config = new CsvConfiguration(CultureInfo.InvariantCulture)
+                return new CsvConfiguration(CultureInfo.InvariantCulture)
                 {
                     Delimiter = Delimiter,
                     HasHeaderRecord = false,
@@ -57,8 +57,6 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.Config.FileFormat.Csv
                     IgnoreBlankLines = true,
                     InjectionOptions = SanitizeForInjection ? CsvHelper.Configuration.InjectionOptions.Escape : CsvHelper.Configuration.InjectionOptions.None
                 };
-
-                return config;
             }
         }
     }
