@@ -37,8 +37,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import
             IEnumerable<ImportedObjectFileAttributeProperty> importedObjectFileAttributeProperties = null,
             IEnumerable<StaticPropertySetter> importedObjectStaticProperties = null) : base(folder, fileTransportSettings)
         {
-            this.type = type ?? null;
-            this.@class = @class ?? null;
+            this.type = type;
+            this.@class = @class;
             
             DuplicateDetectionSettings = duplicateDetectionSettings;
             ImportedObjectFileAttributeProperties = importedObjectFileAttributeProperties;

@@ -36,7 +36,7 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.DataConverters.Word
 			var nodes = new List<Node>();
 			// On null data or rows, Nodes stays unset and the empty list is dropped.
 			if (Data == null || data?.Rows == null) return;
-			var columns = Data?.Columns.Cast<DataColumn>().ToList().ToList();
+			var columns = Data?.Columns.Cast<DataColumn>().ToList();
 
 			for (var i = 0; i < data.Rows.Count; i++)
 			{

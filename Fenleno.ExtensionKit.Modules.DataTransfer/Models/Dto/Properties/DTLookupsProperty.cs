@@ -258,7 +258,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties
       }
 
       // Convert the list of IDs to a "multi-select lookup" type typed value.
-      var itemIds = mObjects.Select(tv => tv?.GetValueAsLookup()?.Item ?? null).Where(tv => tv.HasValue).Select(tv => tv.Value);
+      var itemIds = mObjects.Select(tv => tv?.GetValueAsLookup()?.Item).Where(tv => tv.HasValue).Select(tv => tv.Value);
       return itemIds.ConvertTo(MFDataType.MFDatatypeMultiSelectLookup, vault, primaryObjectTypeId ?? -1, true);
     }
 
