@@ -31,7 +31,18 @@ public abstract class ObjectImporter : ObjectTransferBase<ObjectImportSettings>,
     /// title and workflow state are set separately in ConvertProperties, and any other ID listed
     /// here is dropped silently.
     /// </summary>
-    private static readonly int[] reservedPropertyDefs = { 100, 20, 21, 22, 40, 23, 24, 25, 30, 31, 32, 89, 101 };
+    private static readonly int[] reservedPropertyDefs =
+    {
+        (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefClass,
+        (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefCreated,
+        (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefLastModified,
+        (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFileObject,
+        40,
+        (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefLastModifiedBy,
+        24,
+        (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefCreatedBy,
+        30, 31, 32, 89, 101
+    };
     public bool ImportObjectFiles { get; set; }
     public DuplicateDetectionSettings? DuplicateDetectionSettings { get; set; }
     public MappingSettings? MappingSettings { get; set; }
@@ -546,9 +557,9 @@ public abstract class ObjectImporter : ObjectTransferBase<ObjectImportSettings>,
         }
         
         var files = ImportObjectFiles ? ConvertFiles(obj) : null;
-        // Only object type 0 with exactly one file is created as a single-file document. Any other
-        // count, or any other type, stays multi-file.
-        var singleFileDocument = obj.Type?.Id == 0 && files?.Count == 1;
+        // Only the document object type with exactly one file is created as a single-file
+        // document. Any other count, or any other type, stays multi-file.
+        var singleFileDocument = obj.Type?.Id == (int)MFBuiltInObjectType.MFBuiltInObjectTypeDocument && files?.Count == 1;
         created ??= new Dictionary<string, int>();
         
         try {
