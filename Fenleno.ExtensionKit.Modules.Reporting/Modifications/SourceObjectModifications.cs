@@ -119,9 +119,9 @@ public static class SourceObjectModifications
 					objectForUpdate.FilesToAdd = objectFilesToAdd;
 				}
 
-				// The default enum value selects replacing an existing file; any other type other
-				// than AddAsAdditionalFile adds no file change.
-				if (destSettings.Type == default(FileExportType))
+				// ReplaceExistingFile replaces the file matching the wildcard; any type other than
+				// these two adds no file change.
+				if (destSettings.Type == FileExportType.ReplaceExistingFile)
 				{
 					ObjectFileForUpdate updates = new ObjectFileForUpdate(currentFile: null!, updatedFile: null!);
 					ObjectFile? objectFile = ObjectHelpers.GetFilesFromObject(triggerObj, "*").FirstOrDefault(f =>
