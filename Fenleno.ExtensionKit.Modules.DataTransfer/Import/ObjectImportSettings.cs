@@ -45,8 +45,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Import
             // object do not reach an existing settings instance.
             DeleteAfterImport = config.DeleteAfterImport;
             FileUpdateBehavior = config.FileUpdateBehavior;
-            // The config member is spelled "Behaviour" while this property is spelled "Behavior";
-            // both names must be kept as they stand when renaming.
+            // The config member is spelled "Behaviour" while this property is spelled "Behavior".
             PropertyErrorHandlingBehavior = config.PropertyErrorHandlingBehaviour;
         }
     }

@@ -347,7 +347,7 @@ public abstract class ObjectImporter : ObjectTransferBase<ObjectImportSettings>,
             try {
                 AddPropertyToPropertyBuilder(prop.Value, properties, vault, root, ref created, identifier);
             } catch (Exception e) {
-                // With ThrowException, one bad property aborts the whole object. Otherwise that
+                // With Stop, one bad property aborts the whole object. Otherwise that
                 // property is skipped and logged, and the rest are still set.
                 if (propErrorHandlingBehaviour == ErrorHandlingBehaviour.Stop) {
                     throw new ImportException($"Error setting property {prop.Key}.", e);

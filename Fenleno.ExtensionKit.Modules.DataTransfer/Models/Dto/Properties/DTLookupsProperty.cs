@@ -12,7 +12,7 @@ using Fenleno.VAF.Helpers.Extensions.TypedValue;
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties
 {
   /// <summary>
-  /// dt prop lookups.
+  /// Multi-select lookup property of a data transfer object.
   /// </summary>
   public class DTLookupsProperty : DTProperty
   {

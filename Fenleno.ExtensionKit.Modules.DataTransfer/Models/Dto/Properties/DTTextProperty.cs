@@ -6,7 +6,7 @@ using Fenleno.VAF.Helpers.Extensions.TypedValue;
 namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties
 {
   /// <summary>
-  /// dt prop text.
+  /// Text property of a data transfer object.
   /// </summary>
   public class DTTextProperty : DTProperty
   {
