@@ -76,13 +76,13 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Config
             var regex = 
                 !string.IsNullOrWhiteSpace(regexPattern) ? new Regex(regexPattern) : throw new DataTransferException("Filename regex pattern not set");
 
-            var match = regex.IsMatch(input);
+            var isMatch = regex.IsMatch(input);
 
             // Only the whole first match is used, never a capture group; for pattern \d+ and name
             // "inv_2023_07.pdf" the value is "2023".
-            var matchValue = match ? regex.Match(input).Value : null;
+            var matchValue = isMatch ? regex.Match(input).Value : null;
 
-            _logger.Trace(match ? "Filename {FileName} matches regex {Regex} with match {Match}." : "Filename {FileName} does not match regex {Regex}.", 
+            _logger.Trace(isMatch ? "Filename {FileName} matches regex {Regex} with match {Match}." : "Filename {FileName} does not match regex {Regex}.", 
                 input, regex, matchValue);
 
             return matchValue;
@@ -98,11 +98,11 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Config
             var regex =
                 !string.IsNullOrWhiteSpace(regexPattern) ? new Regex(regexPattern) : throw new DataTransferException("File path regex pattern not set");
                 
-            var match = regex.IsMatch(filePath);
+            var isMatch = regex.IsMatch(filePath);
 
-            var matchValue = match ? regex.Match(filePath).Value : null;
+            var matchValue = isMatch ? regex.Match(filePath).Value : null;
 
-            _logger.Trace(match ? "Path {FilePath} matches regex {Regex} with match {Match}." : "Path {FilePath} does not match regex {Regex}.",
+            _logger.Trace(isMatch ? "Path {FilePath} matches regex {Regex} with match {Match}." : "Path {FilePath} does not match regex {Regex}.",
                 filePath, regex, matchValue);
 
             return matchValue;

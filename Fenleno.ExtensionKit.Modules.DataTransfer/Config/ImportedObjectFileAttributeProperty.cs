@@ -96,8 +96,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Config
         public static IEnumerable<PropertyValue> CreatePropertyValues(
             this IEnumerable<ImportedObjectFileAttributeProperty> fileAttributeProperties, Vault vault, FileSystemConnection connection, string filePath, string identifier)
         {
-            foreach (var fap in fileAttributeProperties ?? new ImportedObjectFileAttributeProperty[] { })
-                if (fap.TryCreatePropertyValue(vault, connection, filePath, identifier, out var propertyValue))
+            foreach (var fileAttributeProperty in fileAttributeProperties ?? new ImportedObjectFileAttributeProperty[] { })
+                if (fileAttributeProperty.TryCreatePropertyValue(vault, connection, filePath, identifier, out var propertyValue))
                     if (!(propertyValue is null)) yield return propertyValue;
         }
     }

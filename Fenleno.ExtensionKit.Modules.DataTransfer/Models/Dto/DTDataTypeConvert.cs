@@ -13,9 +13,9 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto
         /// Only the ten listed types map. Any other enum value, including a cast integer, throws
         /// DataTransferException.
         /// </summary>
-        public static MFDataType ToMFDataType(this DTDataType dtt)
+        public static MFDataType ToMFDataType(this DTDataType dataType)
         {
-            switch (dtt)
+            switch (dataType)
             {
                 case DTDataType.Text:
                     return MFDataType.MFDatatypeText;
@@ -39,7 +39,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto
                 case DTDataType.Lookups:
                     return MFDataType.MFDatatypeMultiSelectLookup;
                 default:
-                    throw new DataTransferException($"Data type {dtt} is not supported.");
+                    throw new DataTransferException($"Data type {dataType} is not supported.");
             }
         }
 
@@ -48,9 +48,9 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto
         /// DataTransferException. A caller reading a whole class can therefore fail on one
         /// unsupported property.
         /// </summary>
-        public static DTDataType ToDTDataType(this MFDataType mft)
+        public static DTDataType ToDTDataType(this MFDataType mfDataType)
         {
-            switch (mft)
+            switch (mfDataType)
             {
                 case MFDataType.MFDatatypeText:
                     return DTDataType.Text;
@@ -73,7 +73,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto
                 case MFDataType.MFDatatypeMultiLineText:
                     return DTDataType.MultilineText;
                 default:
-                    throw new DataTransferException($"M-Files data type {mft} is not supported.");
+                    throw new DataTransferException($"M-Files data type {mfDataType} is not supported.");
             }
         }
     }

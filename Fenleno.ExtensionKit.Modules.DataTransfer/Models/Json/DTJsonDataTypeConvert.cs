@@ -9,8 +9,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json
         /// Mapping between the canonical and JSON data types is one to one, so a value survives a
         /// round trip; any other value throws DataTransferException.
         /// </summary>
-        public static DTJsonDataType ToJsonDataType(this DTDataType t) =>
-            t switch
+        public static DTJsonDataType ToJsonDataType(this DTDataType dataType) =>
+            dataType switch
             {
                 DTDataType.Text => DTJsonDataType.Text,
                 DTDataType.Integer => DTJsonDataType.Integer,
@@ -22,15 +22,15 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json
                 DTDataType.Lookup => DTJsonDataType.Lookup,
                 DTDataType.Lookups => DTJsonDataType.Lookups,
                 DTDataType.MultilineText => DTJsonDataType.MultilineText,
-                _ => throw new DataTransferException($"Data type {t} is not supported."),
+                _ => throw new DataTransferException($"Data type {dataType} is not supported."),
             };
 
         /// <summary>
         /// Reverse of ToJsonDataType; both switches must list the same members, or a round trip
         /// will throw for the value left out.
         /// </summary>
-        public static DTDataType ToCanonical(this DTJsonDataType jft) =>
-            jft switch
+        public static DTDataType ToCanonical(this DTJsonDataType jsonDataType) =>
+            jsonDataType switch
             {
                 DTJsonDataType.Text => DTDataType.Text,
                 DTJsonDataType.Integer => DTDataType.Integer,
@@ -42,7 +42,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json
                 DTJsonDataType.Lookup => DTDataType.Lookup,
                 DTJsonDataType.Lookups => DTDataType.Lookups,
                 DTJsonDataType.MultilineText => DTDataType.MultilineText,
-                _ => throw new DataTransferException($"Json data type {jft} is not supported."),
+                _ => throw new DataTransferException($"Json data type {jsonDataType} is not supported."),
             };
     }
 }

@@ -28,8 +28,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties {
                 case DTDataType.MultilineText:
                     // bool.TryParse accepts only "true"/"false", in any case and trimmed. "1",
                     // "yes" or a non-string value give null rather than an error.
-                    if (bool.TryParse(value as string, out bool boolTemp)) {
-                        BooleanValue = boolTemp;
+                    if (bool.TryParse(value as string, out bool parsedBool)) {
+                        BooleanValue = parsedBool;
                     } else {
                         BooleanValue = null;
                     }

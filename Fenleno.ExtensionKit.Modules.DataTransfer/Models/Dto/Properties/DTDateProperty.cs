@@ -11,10 +11,10 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties {
         }
         public DTDateProperty(PropertyDefAdmin def, PropertyValue property=null):base(def) {
             // Only the date part is kept. For example, 2020-05-04 13:30 becomes 2020-05-04 00:00.
-            DateTime? tempDate = property?.TypedValue?.ToDateTime();
-            DateValue = tempDate == null
+            DateTime? dateTime = property?.TypedValue?.ToDateTime();
+            DateValue = dateTime == null
                 ? null
-                : tempDate.Value.Date;
+                : dateTime.Value.Date;
         }
         /// <summary>
         /// Converts an outside value. A null value leaves DateValue null.
@@ -28,8 +28,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties {
                 case DTDataType.MultilineText:
                     // The parse uses the current culture. The time of day from the text is kept
                     // here, unlike the other two paths.
-                    if (DateTime.TryParse(value as string, out DateTime dateTemp)) {
-                        DateValue = dateTemp;
+                    if (DateTime.TryParse(value as string, out DateTime parsedDate)) {
+                        DateValue = parsedDate;
                     } else {
                         DateValue = null;
                     }

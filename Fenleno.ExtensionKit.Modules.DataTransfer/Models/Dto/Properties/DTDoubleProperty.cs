@@ -28,8 +28,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties {
                 case DTDataType.MultilineText:
                     // The parse uses the current culture, so "1,5" and "1.5" read differently
                     // depending on the locale. Non-string input gives null.
-                    if (double.TryParse(value as string, out double doubleTemp)) {
-                        DoubleValue = doubleTemp;
+                    if (double.TryParse(value as string, out double parsedDouble)) {
+                        DoubleValue = parsedDouble;
                     } else {
                         DoubleValue = null;
                     }

@@ -28,8 +28,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties {
                 case DTDataType.MultilineText:
                     // int.TryParse rejects decimals such as "2.5", returning null, whereas a
                     // Double source is rounded below.
-                    if (int.TryParse(value as string, out int intTemp)) {
-                        IntegerValue = intTemp;
+                    if (int.TryParse(value as string, out int parsedInt)) {
+                        IntegerValue = parsedInt;
                     } else {
                         IntegerValue = null;
                     }

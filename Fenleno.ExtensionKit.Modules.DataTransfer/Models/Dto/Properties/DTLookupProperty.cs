@@ -75,36 +75,36 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties
             if (LookupValue == null)
                 return TypedValueCreate.CreateEmptyTypedValue(DTDataTypeConvert.ToMFDataType(DataType));
             var dtObjectType = LookupValue.Type;
-            int? nullable;
+            int? lookupTypeId;
             if (dtObjectType == null)
             {
-                nullable = new int?();
+                lookupTypeId = new int?();
             }
             else
             {
-                nullable = dtObjectType.Id;
+                lookupTypeId = dtObjectType.Id;
             }
             // A lookup needs a known object type or value list, so a missing type ID fails here
             // rather than producing a value with -1.
-            if (nullable == null)
+            if (lookupTypeId == null)
                 throw new DataTransferException(!this.LookupValue.RealObject ? "Value list ID not set." : "Object type ID not set.");
             // A non-negative ID refers to an existing object or list item, so it is written by ID;
             // a negative ID means the item is looked up or created by its title instead.
             if (LookupValue.ID >= 0)
                 return ConvertFromNetType.ConvertTo(LookupValue.ID, DTDataTypeConvert.ToMFDataType(DataType), vault, LookupValue.Type.Id ?? -1);
-            int? nullable1 = new int?();
+            int? ownerId = new int?();
             // Owner and parent that are themselves value list items are resolved or created first,
             // so their IDs exist before the item referring to them is written.
             if (this.LookupValue?.Owner != null && !LookupValue.Owner.RealObject)
-                nullable1 = GetOrCreateOwner(LookupValue, vault);
-            int? nullable2 = new int?();
+                ownerId = GetOrCreateOwner(LookupValue, vault);
+            int? parentId = new int?();
             if (this.LookupValue?.Parent != null)
             {
                 if (!LookupValue.Parent.RealObject)
-                    nullable2 = GetOrCreateParent(LookupValue, vault);
+                    parentId = GetOrCreateParent(LookupValue, vault);
             }
             // When no owner or parent was resolved, -1 is passed in its place.
-            return LookupValue == null? null : ConvertFromNetType.ConvertTo(LookupValue.Title, DTDataTypeConvert.ToMFDataType(DataType), vault, true, LookupValue.Type.Id ?? -1, LookupValue.Class?.Id ?? -1, true, 60, nullable1 ?? -1, nullable2 ?? -1);
+            return LookupValue == null? null : ConvertFromNetType.ConvertTo(LookupValue.Title, DTDataTypeConvert.ToMFDataType(DataType), vault, true, LookupValue.Type.Id ?? -1, LookupValue.Class?.Id ?? -1, true, 60, ownerId ?? -1, parentId ?? -1);
         }
 
     }

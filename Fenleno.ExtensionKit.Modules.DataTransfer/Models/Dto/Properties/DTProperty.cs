@@ -90,7 +90,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties {
         /// </summary>
         protected int? GetOrCreateParent(DTObject obj, Vault vault) {
 
-            int? parentOwnerId =
+            int? parentOfParentId =
                 obj?.Parent != null
                 && obj.Parent.Parent != null
                 ? GetOrCreateParent(obj.Parent, vault) :
@@ -107,7 +107,7 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties {
                         true,
                         60,
                         -1,
-                        parentOwnerId ?? -1
+                        parentOfParentId ?? -1
                     );
             return parentValue?.GetLookupID();
         }

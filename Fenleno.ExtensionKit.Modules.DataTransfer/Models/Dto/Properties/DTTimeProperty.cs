@@ -45,8 +45,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties
                     }
                 case DTDataType.Text:
                 case DTDataType.MultilineText:
-                    if (value is String _s)
-                        TimeValue = TimeSpan.TryParse(_s, out TimeSpan _d) ? (TimeSpan?)_d : null;
+                    if (value is String text)
+                        TimeValue = TimeSpan.TryParse(text, out TimeSpan parsedTime) ? (TimeSpan?)parsedTime : null;
                     break;
                 default:
                     // Only date, timestamp, time and text sources are accepted; any other type fails

@@ -33,13 +33,13 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Dto.Properties
                 case DTDataType.Timestamp:
                     // A value of any type other than DateTime is ignored and leaves TimestampValue
                     // null.
-                    if (value is DateTime _d)
-                        TimestampValue = _d;
+                    if (value is DateTime dateTime)
+                        TimestampValue = dateTime;
                     break;
                 case DTDataType.Text:
                 case DTDataType.MultilineText:
-                    if (value is String _s)
-                        TimestampValue = DateTime.TryParse(_s, out DateTime _date) ? (DateTime?)_date : null;
+                    if (value is String text)
+                        TimestampValue = DateTime.TryParse(text, out DateTime parsedTimestamp) ? (DateTime?)parsedTimestamp : null;
                     break;
                 default:
                     // Only date, timestamp and text sources are accepted; any other type fails
