@@ -47,8 +47,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer
             // These scope properties tag every log entry written while the rule runs, including
             // entries from the exporters and importers it calls. They are removed when the method
             // returns.
-            using var _ = ScopeContext.PushProperty("Rules", new[] { rule?.Name });
-            using var _1 = ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
+            using var ruleContext = ScopeContext.PushProperty("Rules", new[] { rule?.Name });
+            using var businessCriticalContext = ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
 
             // Null and disabled rules return false before the context check. Such a rule therefore
             // never throws, even when called from an event handler.
@@ -87,8 +87,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer
         private bool ExecuteRuleWithTriggerObj(DataTransferRule rule, ObjVerEx source,
             Func<DataTransferRule, bool> cancelFunction = null)
         {
-            using var _ = ScopeContext.PushProperty("Rules", new[] { rule?.Name });
-            using var _1 = ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
+            using var ruleContext = ScopeContext.PushProperty("Rules", new[] { rule?.Name });
+            using var businessCriticalContext = ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
 
             // A source without a vault returns false rather than throwing, because the import path
             // needs source.Vault.
@@ -144,8 +144,8 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer
         private bool ExecuteRuleWithoutTriggerObj(DataTransferRule rule, Vault vault,
             Func<DataTransferRule, bool> cancelFunction = null)
         {
-            using var _ = ScopeContext.PushProperty("Rules", new[] { rule?.Name });
-            using var _1 = ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
+            using var ruleContext = ScopeContext.PushProperty("Rules", new[] { rule?.Name });
+            using var businessCriticalContext = ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
 
             if (rule == null || vault == null)
             {
