@@ -217,9 +217,9 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper
             {
                 Regex rx = new Regex(@"\[\d+\]");
 
-                List<JToken> svr = json?.FindTokens(searchPath) ?? new List<JToken>();
+                List<JToken> matchingTokens = json?.FindTokens(searchPath) ?? new List<JToken>();
 
-                foreach (JToken s in svr)
+                foreach (JToken s in matchingTokens)
                 {
                     if (s == null || string.IsNullOrEmpty(s.Path)) continue;
 

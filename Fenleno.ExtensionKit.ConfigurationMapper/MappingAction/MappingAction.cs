@@ -60,33 +60,33 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction
 
                     while (queueToActOn.Count() != 0)
                     {
-                        var queH = queueToActOn.Dequeue();
+                        var current = queueToActOn.Dequeue();
 
                         var isArray = int.TryParse(pathPart, out var idx);
 
                         // When the segment names an array, every element becomes a separate result
                         // and its position is appended to the trail, e.g. trail "1" plus element 2
                         // gives the result of AddArrStr for "1" and "2".
-                        if (queH.Token?[pathPart]?.Type == JTokenType.Array)
+                        if (current.Token?[pathPart]?.Type == JTokenType.Array)
                         {
-                            var nextToken = isArray ? ((JArray) queH.Token)[idx] : queH.Token[pathPart];
+                            var nextToken = isArray ? ((JArray) current.Token)[idx] : current.Token[pathPart];
                             if (nextToken == null) continue;
                             for (var i = 0; i < nextToken.Count(); i++)
                             {
-                                var childIdx = JObjectExt.AddArrStr(queH.PrevArr, i.ToString());
+                                var childIdx = JObjectExt.AddArrStr(current.PrevArr, i.ToString());
                                 nextBatch.Enqueue(new JObjectExt(nextToken[i], childIdx));
                             }
 
                             continue;
                         }
 
-                        var pathEnqueue = new JObjectExt(queH);
+                        var pathEnqueue = new JObjectExt(current);
                         // A numeric segment keeps the current token rather than descending, so
                         // indexes in the path do not select one element.
                         if (!isArray)
-                            pathEnqueue.Token = queH.Token?[pathPart];
+                            pathEnqueue.Token = current.Token?[pathPart];
                         else
-                            pathEnqueue.Token = queH.Token;
+                            pathEnqueue.Token = current.Token;
 
                         if (pathEnqueue.Token != null)
                             nextBatch.Enqueue(pathEnqueue);
@@ -117,21 +117,21 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction
 
                 if (string.IsNullOrEmpty(path)) return queueToActOn;
 
-                foreach (var obj in path.Split('.'))
+                foreach (var pathPart in path.Split('.'))
                 {
                     var nextBatch = new Queue<JToken>();
 
                     while (queueToActOn.Count() != 0)
                     {
-                        var queH = queueToActOn.Dequeue();
+                        var current = queueToActOn.Dequeue();
 
-                        var isArray = int.TryParse(obj, out var idx);
+                        var isArray = int.TryParse(pathPart, out var idx);
 
                         // An array under the segment is flattened here, so the next segment
                         // applies to each element.
-                        if (queH?[obj]?.Type == JTokenType.Array)
+                        if (current?[pathPart]?.Type == JTokenType.Array)
                         {
-                            var nextToken = isArray ? ((JArray) queH)[idx] : queH[obj];
+                            var nextToken = isArray ? ((JArray) current)[idx] : current[pathPart];
                             if (nextToken == null) continue;
 
                             foreach (var nextObject in nextToken)
@@ -140,10 +140,10 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction
                             continue;
                         }
 
-                        var queTok = isArray ? queH : queH?[obj];
+                        var childToken = isArray ? current : current?[pathPart];
 
-                        if (queTok != null)
-                            nextBatch.Enqueue(queTok);
+                        if (childToken != null)
+                            nextBatch.Enqueue(childToken);
                     }
 
                     queueToActOn = nextBatch;
@@ -175,19 +175,19 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction
 
                     while (queueToActOn.Count() != 0)
                     {
-                        var queH = queueToActOn.Dequeue();
+                        var current = queueToActOn.Dequeue();
 
-                        if (queH.Type == JTokenType.Array)
+                        if (current.Type == JTokenType.Array)
                         {
-                            foreach (var queHToken in (JArray) queH)
-                                if (queHToken?[pathPart] != null)
-                                    nextBatch.Enqueue(queHToken?[pathPart]);
+                            foreach (var element in (JArray) current)
+                                if (element?[pathPart] != null)
+                                    nextBatch.Enqueue(element?[pathPart]);
 
                             continue;
                         }
 
-                        if (queH[pathPart] != null)
-                            nextBatch.Enqueue(queH[pathPart]);
+                        if (current[pathPart] != null)
+                            nextBatch.Enqueue(current[pathPart]);
                     }
 
                     queueToActOn = nextBatch;
@@ -229,9 +229,9 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction
         /// Collects property names from a parsed configuration into the set, recursing into nested
         /// objects and objects held in arrays.
         /// </summary>
-        public static void GetAllPropertiesFromConfig(IDictionary<string, object> schema, HashSet<string> properties)
+        public static void GetAllPropertiesFromConfig(IDictionary<string, object> config, HashSet<string> properties)
         {
-            foreach (var pair in schema)
+            foreach (var pair in config)
             {
                 var key = pair.Key;
                 var value = pair.Value;

@@ -69,32 +69,32 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction
                         var currentNode = currentNodes.Dequeue();
                         if (currentNode?.Token?[pathPart]?.Type == JTokenType.Array)
                         {
-                            JToken tar;
+                            JToken array;
                             if (isInt)
-                                tar = ((JArray) currentNode.Token)[number];
+                                array = ((JArray) currentNode.Token)[number];
                             else
-                                tar = currentNode.Token[pathPart];
+                                array = currentNode.Token[pathPart];
 
-                            if (tar != null)
+                            if (array != null)
                                 // Add each item in array as you always want to peek into each item in an array
-                                for (var i = 0; i < tar.Count(); i++)
+                                for (var i = 0; i < array.Count(); i++)
                                 {
                                     // The index is recorded so that PushUp and PushDown can pair
                                     // nodes from two traversals by where they sit in arrays.
                                     var newArr = JObjectExt.AddArrStr(currentNode.PrevArr, i.ToString());
-                                    newCurrentNodes.Enqueue(new JObjectExt(tar[i], newArr));
+                                    newCurrentNodes.Enqueue(new JObjectExt(array[i], newArr));
                                 }
                         }
                         else
                         {
-                            var jix = new JObjectExt(currentNode);
+                            var nextNode = new JObjectExt(currentNode);
                             if (!isInt)
-                                jix.Token = currentNode.Token?[pathPart];
+                                nextNode.Token = currentNode.Token?[pathPart];
                             else
-                                jix.Token = currentNode.Token;
+                                nextNode.Token = currentNode.Token;
 
-                            if (jix.Token != null)
-                                newCurrentNodes.Enqueue(jix);
+                            if (nextNode.Token != null)
+                                newCurrentNodes.Enqueue(nextNode);
                         }
                     }
 
@@ -138,13 +138,13 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction
                         var currentNode = currentNodes.Dequeue();
                         if (currentNode?[pathPart]?.Type == JTokenType.Array)
                         {
-                            JToken tar;
+                            JToken array;
                             if (isInt)
-                                tar = ((JArray) currentNode)[number];
+                                array = ((JArray) currentNode)[number];
                             else
-                                tar = currentNode[pathPart];
+                                array = currentNode[pathPart];
 
-                            if (tar != null) foreach (var child in tar) newCurrentNodes.Enqueue(child);
+                            if (array != null) foreach (var child in array) newCurrentNodes.Enqueue(child);
                         }
                         else
                         {
@@ -244,9 +244,9 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction
         /// Collects property names from a deserialized configuration, descending into nested
         /// objects and into objects inside arrays.
         /// </summary>
-        public static void GetAllPropertiesFromConfig(IDictionary<string, object> schema, HashSet<string> properties)
+        public static void GetAllPropertiesFromConfig(IDictionary<string, object> config, HashSet<string> properties)
         {
-            foreach (var prop in schema)
+            foreach (var prop in config)
             {
                 properties.Add(prop.Key);
                 // By not searching these properties we dont need to make a JSchema that captures the search and filter conditions,

@@ -41,53 +41,53 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.CastAction
                         batchItem[_key] = new JArray(tokenValue);
                         break;
                     case JTokenType.Integer:
-                        bool ite;
-                        int it;
+                        bool intParsed;
+                        int intValue;
                         
                         // Parsing goes through the text form, so "42" and 42 both convert; on
                         // failure the original value stays and a warning is logged.
-                        ite = int.TryParse(tokenValue.ToString(), out it);
-                        if (ite)
+                        intParsed = int.TryParse(tokenValue.ToString(), out intValue);
+                        if (intParsed)
                         {
-                            batchItem[_key] = (JToken)it;
+                            batchItem[_key] = (JToken)intValue;
                             break;
                         }
                         
                         Log.Warning($"[{nameof(CastValue)}] Failed to cast {tokenValue} to integer on json {batchItem}.");
                         break;
                     case JTokenType.Float:
-                        bool fte;
-                        decimal ft;
+                        bool decimalParsed;
+                        decimal decimalValue;
                         
                         // decimal is used so the parsed number keeps its decimal digits, e.g.
                         // "1.10" stays 1.10.
-                        fte = decimal.TryParse(Convert.ToString((tokenValue as JValue)?.Value ?? tokenValue, CultureInfo.InvariantCulture),
-                            NumberStyles.Number, CultureInfo.InvariantCulture, out ft);
-                        if (fte)
+                        decimalParsed = decimal.TryParse(Convert.ToString((tokenValue as JValue)?.Value ?? tokenValue, CultureInfo.InvariantCulture),
+                            NumberStyles.Number, CultureInfo.InvariantCulture, out decimalValue);
+                        if (decimalParsed)
                         {
-                            batchItem[_key] = (JToken)ft;
+                            batchItem[_key] = (JToken)decimalValue;
                             break;
                         }
                         
                         Log.Warning($"[{nameof(CastValue)}] Failed to cast {tokenValue} to float on json {batchItem}.");
-                        batchItem[_key] = fte ? (JToken)ft : tokenValue;
+                        batchItem[_key] = decimalParsed ? (JToken)decimalValue : tokenValue;
                         break;
                     case JTokenType.String:
                         // Any value, including objects and arrays, becomes its JSON text.
                         batchItem[_key] = (JToken) tokenValue.ToString();
                         break;
                     case JTokenType.Boolean:
-                        bool bte, bt;
+                        bool boolParsed, boolValue;
                         
-                        bte = bool.TryParse(tokenValue.ToString(), out bt);
-                        if (bte)
+                        boolParsed = bool.TryParse(tokenValue.ToString(), out boolValue);
+                        if (boolParsed)
                         {
-                            batchItem[_key] = (JToken)bt;
+                            batchItem[_key] = (JToken)boolValue;
                             break;
                         }
                         
                         Log.Warning($"[{nameof(CastValue)}] Failed to cast {tokenValue} to boolean on json {batchItem}.");
-                        batchItem[_key] = bte ? (JToken)bt : tokenValue;
+                        batchItem[_key] = boolParsed ? (JToken)boolValue : tokenValue;
                         break;
                     case JTokenType.Null:
                         batchItem[_key] = JValue.CreateNull();
@@ -96,62 +96,62 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.CastAction
                         batchItem[_key] = JValue.CreateUndefined();
                         break;
                     case JTokenType.Date:
-                        bool dte;
-                        DateTime dt;
+                        bool dateParsed;
+                        DateTime dateValue;
                         
-                        dte = DateTime.TryParse(tokenValue.ToString(), out dt);
-                        if (dte)
+                        dateParsed = DateTime.TryParse(tokenValue.ToString(), out dateValue);
+                        if (dateParsed)
                         {
-                            batchItem[_key] = (JToken)dt;
+                            batchItem[_key] = (JToken)dateValue;
                             break;
                         }
                         
                         Log.Warning($"[{nameof(CastValue)}] Failed to cast {tokenValue} to date on json {batchItem}.");
-                        batchItem[_key] = dte ? (JToken)dt : tokenValue;
+                        batchItem[_key] = dateParsed ? (JToken)dateValue : tokenValue;
                         break;
                     case JTokenType.Bytes:
-                        bool bye;
-                        byte byt;
+                        bool byteParsed;
+                        byte byteValue;
                         
                         // Only values from 0 to 255 parse as a byte; anything else keeps its
                         // value.
-                        bye = byte.TryParse(tokenValue.ToString(), out byt);
-                        if (bye)
+                        byteParsed = byte.TryParse(tokenValue.ToString(), out byteValue);
+                        if (byteParsed)
                         {
-                            batchItem[_key] = (JToken)byt;
+                            batchItem[_key] = (JToken)byteValue;
                             break;
                         }
                         
                         Log.Warning($"[{nameof(CastValue)}] Failed to cast {tokenValue} to byte on json {batchItem}.");
-                        batchItem[_key] = bye ? (JToken)byt : tokenValue;
+                        batchItem[_key] = byteParsed ? (JToken)byteValue : tokenValue;
                         break;
                     case JTokenType.Guid:
-                        bool gte;
-                        Guid gt;
+                        bool guidParsed;
+                        Guid guidValue;
                         
-                        gte = Guid.TryParse(tokenValue.ToString(), out gt);
-                        if (gte)
+                        guidParsed = Guid.TryParse(tokenValue.ToString(), out guidValue);
+                        if (guidParsed)
                         {
-                            batchItem[_key] = (JToken)gt;
+                            batchItem[_key] = (JToken)guidValue;
                             break;
                         }
                         
                         Log.Warning($"[{nameof(CastValue)}] Failed to cast {tokenValue} to GUID on json {batchItem}.");
-                        batchItem[_key] = gte ? (JToken)gt : tokenValue;
+                        batchItem[_key] = guidParsed ? (JToken)guidValue : tokenValue;
                         break;
                     case JTokenType.TimeSpan:
-                        bool tte;
-                        TimeSpan tt;
+                        bool timeSpanParsed;
+                        TimeSpan timeSpanValue;
                         
-                        tte = TimeSpan.TryParse(tokenValue.ToString(), out tt);
-                        if (tte)
+                        timeSpanParsed = TimeSpan.TryParse(tokenValue.ToString(), out timeSpanValue);
+                        if (timeSpanParsed)
                         {
-                            batchItem[_key] = (JToken)tt;
+                            batchItem[_key] = (JToken)timeSpanValue;
                             break;
                         }
 
                         Log.Warning($"[{nameof(CastValue)}] Failed to cast {tokenValue} to time span on json {batchItem}.");
-                        batchItem[_key] = tte ? (JToken)tt : tokenValue;
+                        batchItem[_key] = timeSpanParsed ? (JToken)timeSpanValue : tokenValue;
                         break;
                     default:
                         // Token types with no conversion listed here make the step fail through
