@@ -317,10 +317,10 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
                 return;
 
             var template = GetFirstArrayElement(parent);
-            var sparameters = ((HttpBodyVariable<V, S, A>)variable)?.ArrayValue?.Values?.Where(v => v?.Cardinality == VariableCardinality.Single)
+            var singleParameters = ((HttpBodyVariable<V, S, A>)variable)?.ArrayValue?.Values?.Where(v => v?.Cardinality == VariableCardinality.Single)
                               .Select(s => s.SingleValue)
                               .ToList();
-            if (sparameters == null)
+            if (singleParameters == null)
                 return;
             var lookupsEnumeration = lookups ?? new Lookup[0];
             ObjType? ot = null;
@@ -340,7 +340,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
                 // lookup from the first single parameter only; other parameters are ignored.
                 if (!IsObject(template))
                 {
-                    var simpleParameter = sparameters.FirstOrDefault();
+                    var simpleParameter = singleParameters.FirstOrDefault();
                     children.Add(CreateSimpleArrayElement(simpleParameter, lookup, ot, obj.Vault));
                 }
                 else
@@ -424,48 +424,48 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
             // template shared by later lookups.
             var cloned = Clone(template);
 
-            var vparameters = variable.ArrayValue?.Values?.Where(v => v?.Cardinality == VariableCardinality.Single)
+            var singleParameters = variable.ArrayValue?.Values?.Where(v => v?.Cardinality == VariableCardinality.Single)
                                       .Select(s => s.SingleValue) ?? new List<S>();
-            foreach (var vparameter in vparameters)
+            foreach (var singleParameter in singleParameters)
             {
-                if (vparameter == null)
+                if (singleParameter == null)
                     continue;
 
                 // The selected file is set on the shared parameter instance before formatting; a
                 // null file clears any file set by an earlier element.
-                vparameter.SetSelectedFile(objectFile);
+                singleParameter.SetSelectedFile(objectFile);
                 var value = ot.RealObjectType
-                    ? vparameter.FormatStringValue(new ObjVerEx(vault, lookup))
-                    : ValueListItemLookupValue(lookup, vparameter);
+                    ? singleParameter.FormatStringValue(new ObjVerEx(vault, lookup))
+                    : ValueListItemLookupValue(lookup, singleParameter);
 
                 // Properties are read again for each parameter because an earlier SetPropValue may
                 // already have replaced values in the clone.
                 var properties = GetAllObjectProperties(cloned) ?? new List<object>();
                 foreach (var prop in properties)
-                    if ((dynamic)GetPropValue(prop) == variable.ArrayValue?.ArrayItemPlaceholderValue(vparameter))
+                    if ((dynamic)GetPropValue(prop) == variable.ArrayValue?.ArrayItemPlaceholderValue(singleParameter))
                         SetPropValue(prop, value);
             }
 
             var objVerEx = new ObjVerEx(vault, lookup);
-            var cparms = variable.ArrayValue?.Values?.Where(v => v?.Cardinality == VariableCardinality.Array)?.ToList();
-            var cavs = (cparms ?? new List<V>()).ToList();
+            var arrayVariables = variable.ArrayValue?.Values?.Where(v => v?.Cardinality == VariableCardinality.Array)?.ToList();
+            var childArrayVariables = (arrayVariables ?? new List<V>()).ToList();
             // Nested arrays are resolved against the referenced object rather than the source
             // object, so inner lookup expressions are evaluated relative to each item.
-            foreach (var cav in cavs)
+            foreach (var childArrayVariable in childArrayVariables)
             {
-                var cparameter = cav.ArrayValue;
+                var childArrayValue = childArrayVariable.ArrayValue;
 
-                var cparms2 = cparameter?.Values?.ToList();
-                if (cparms2 == null || !cparms2.Any())
+                var childArrayValues = childArrayValue?.Values?.ToList();
+                if (childArrayValues == null || !childArrayValues.Any())
                     continue;
-                var clookup = GetLookups(objVerEx, cparameter);
-                if (clookup == null)
+                var childLookups = GetLookups(objVerEx, childArrayValue);
+                if (childLookups == null)
                     continue;
-                var pp = GetVariableParents(cav, cloned);
-                if (pp == null)
+                var variableParents = GetVariableParents(childArrayVariable, cloned);
+                if (variableParents == null)
                     continue;
-                foreach (var pparent in pp)
-                    AddArrayItem(objVerEx, cav, clookup.ToList(), pparent);
+                foreach (var variableParent in variableParents)
+                    AddArrayItem(objVerEx, childArrayVariable, childLookups.ToList(), variableParent);
             }
 
             return cloned;
@@ -565,11 +565,11 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
                 return null;
 
             // A missing DisplayID becomes an empty string, which fails the parse and returns null.
-            var lId = lookup?.DisplayID;
-            if (lId == null)
-                lId = "";
+            var displayId = lookup?.DisplayID;
+            if (displayId == null)
+                displayId = "";
 
-            var parse = int.TryParse(lId, out var lookupId);
+            var parse = int.TryParse(displayId, out var lookupId);
             if (!parse)
                 return null;
 

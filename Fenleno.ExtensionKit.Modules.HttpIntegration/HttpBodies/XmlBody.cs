@@ -110,8 +110,8 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
         protected override void AppendArray(object array, object element)
         {
             var xNode = array as XmlNode;
-            var nwXNode = element as XmlNode;
-            if (xNode == null || nwXNode == null) return;
+            var elementNode = element as XmlNode;
+            if (xNode == null || elementNode == null) return;
             var parent = xNode.ParentNode;
             if (parent == null)
             {
@@ -119,7 +119,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
             }
             // New copies are inserted before the template, so they keep their order and end up
             // ahead of it until the template is removed.
-            parent.InsertBefore(nwXNode, xNode);
+            parent.InsertBefore(elementNode, xNode);
         }
 
         protected override bool IsObject(object obj)
