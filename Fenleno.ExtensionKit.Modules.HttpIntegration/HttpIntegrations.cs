@@ -597,13 +597,9 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration
         {
             // Any exception is logged and turned into a null result with isSuccessStatusCode set
             // to false. It is never passed on to the caller.
-            string result = null;
-
             try
             {
-                result = ExecuteAccessTokenRequest(httpClient, request, out isSuccessStatusCode);
-
-                return result;
+                return ExecuteAccessTokenRequest(httpClient, request, out isSuccessStatusCode);
             }
             catch (Exception ex)
             {

@@ -51,11 +51,9 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
             bool removeEmptyElements
         )
         {
-            // With a null object the template is not expanded and str stays null, so the method
+            // With a null object the template is not expanded and body stays null, so the method
             // returns null when no variables are configured.
-            var str = obj?.ExpandPlaceholderText(bodyTemplate);
-
-            var body = str;
+            var body = obj?.ExpandPlaceholderText(bodyTemplate);
             var vars = variables?.ToList();
             // Without variables the expanded template is returned as is; empty-element removal is
             // skipped too, even when requested.
@@ -317,7 +315,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
                 return;
 
             var template = GetFirstArrayElement(parent);
-            var singleParameters = ((HttpBodyVariable<V, S, A>)variable)?.ArrayValue?.Values?.Where(v => v?.Cardinality == VariableCardinality.Single)
+            var singleParameters = variable?.ArrayValue?.Values?.Where(v => v?.Cardinality == VariableCardinality.Single)
                               .Select(s => s.SingleValue)
                               .ToList();
             if (singleParameters == null)
@@ -573,10 +571,9 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpBodies
             if (!parse)
                 return null;
 
-            var id = lookupId;
             // The ID is returned as a boxed int rather than a string so the element can be written
             // as a number.
-            return id;
+            return lookupId;
         }
 
         #endregion

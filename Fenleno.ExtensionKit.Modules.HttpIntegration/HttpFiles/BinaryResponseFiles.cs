@@ -34,8 +34,7 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpFiles
                 return;
             };
 
-            var expandedFilename = source.ExpandPlaceholderText(file.Filename);
-            string filename = expandedFilename;
+            string filename = source.ExpandPlaceholderText(file.Filename);
             bool createNew = true;
 
             // Splits on the last dot, e.g. "report.v2.pdf" gives "report.v2" and "pdf". A name

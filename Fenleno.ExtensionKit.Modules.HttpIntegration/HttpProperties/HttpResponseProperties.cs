@@ -193,9 +193,8 @@ namespace Fenleno.ExtensionKit.Modules.HttpIntegration.HttpProperties
         /// that property. Returns null whenever the property is unset, unmapped, not a list-based
         /// property, or fails.
         /// </summary>
-        private static TypedValue? SetRelatedProperty(ObjVerEx source, string httpResult, HttpIntegrationRule? rule, MFIdentifier relatedProperty)
+        private static TypedValue? SetRelatedProperty(ObjVerEx source, string httpResult, HttpIntegrationRule? rule, MFIdentifier property)
         {
-            var property = relatedProperty;
             try
             {
                 if (property == null || property.IsEmpty || !property.IsIDAvailable)
