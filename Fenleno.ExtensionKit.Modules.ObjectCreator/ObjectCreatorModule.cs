@@ -523,14 +523,14 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
                     return files;
             }
 
-            var template_ot = source.Vault?.ClassOperations?.GetObjectClass(template.Class);
-            switch (template_ot)
+            var template_class = source.Vault?.ClassOperations?.GetObjectClass(template.Class);
+            switch (template_class)
             {
-                case var _ when template_ot == null:
+                case var _ when template_class == null:
                     return files;
             }
-            var folder_name = template?.GetPropertyText((MFIdentifier)template_ot.NamePropertyDef)?.ToValidFileName();
-            var file_name = properties?.FirstOrDefault(p => p?.PropertyDef == template_ot?.NamePropertyDef)?.GetValueAsUnlocalizedText()?.ToValidFileName();
+            var folder_name = template?.GetPropertyText((MFIdentifier)template_class.NamePropertyDef)?.ToValidFileName();
+            var file_name = properties?.FirstOrDefault(p => p?.PropertyDef == template_class?.NamePropertyDef)?.GetValueAsUnlocalizedText()?.ToValidFileName();
             // Files keep their template names when the new object's name property is missing or
             // blank.
             if (string.IsNullOrWhiteSpace(file_name))
@@ -748,11 +748,11 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
                 // changed since the rule fired.
                 var object_with_latest_version = new ObjVerEx(vault, vault?.ObjectOperations?.GetLatestObjVerEx(host.ObjID, true, false, false));
                 var property_value = object_with_latest_version.GetProperty(reference.Property);
-                PropertyValue extab_property_value = UpdateReferenceProperty(vault, reference.Property, property_value, newValues, reference.MultiSelectLookupBehaviour);
+                PropertyValue updated_property_value = UpdateReferenceProperty(vault, reference.Property, property_value, newValues, reference.MultiSelectLookupBehaviour);
                 // The check-out state is recorded so that EndRequireCheckedOut can restore it;
                 // modified-by is only set when this code did the check-out itself.
                 bool checked_out = object_with_latest_version.StartRequireCheckedOut();
-                object_with_latest_version.SaveProperty(extab_property_value);
+                object_with_latest_version.SaveProperty(updated_property_value);
                 if (currentUserID >= 0 && !checked_out)
                     object_with_latest_version?.TrySetModifiedBy(currentUserID);
                 object_with_latest_version.EndRequireCheckedOut(checked_out);
