@@ -170,9 +170,8 @@ namespace Fenleno.ExtensionKit.Modules.Archiving
             var archivedFile = archiver.CompressFiles(targetDirectory, new FileInfo(targetLocationFilepath));
             Log.Debug(
                 $"Getting vault modification for files in {targetLocationFilepath}.");
-            result = GetCompressDestinationModification(triggerObj, vaultSearch, action.Destination, result,
+            return GetCompressDestinationModification(triggerObj, vaultSearch, action.Destination, result,
                 File.ReadAllBytes(archivedFile.FullName), targetFileName);
-            return result;
         }
 
         /// <summary>
