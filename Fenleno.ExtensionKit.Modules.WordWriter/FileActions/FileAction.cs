@@ -215,9 +215,9 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.FileActions
 
         private IEnumerable<InsertTableActionConfig> InsertTableConfigs => _insertTableConfigs;
 
-        public InsertTableFileAction(IEnumerable<InsertTableActionConfig> insertImageConfigs, IEnumerable<string> sourceFilenameWildcards, Configuration config) : base(sourceFilenameWildcards, config)
+        public InsertTableFileAction(IEnumerable<InsertTableActionConfig> insertTableConfigs, IEnumerable<string> sourceFilenameWildcards, Configuration config) : base(sourceFilenameWildcards, config)
         {
-            _insertTableConfigs = insertImageConfigs;
+            _insertTableConfigs = insertTableConfigs;
         }
 
         protected override void ExecuteModifications(Vault vault, ObjVer obj, ObjectFile objFile, CopyModeExt copyMode, out ObjectFileForUpdate updatedFile, ObjVer sourceObj = null, ObjectFile sourceFile = null)

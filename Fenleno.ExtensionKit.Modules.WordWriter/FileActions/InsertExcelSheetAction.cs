@@ -83,11 +83,11 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.FileActions
             var sourceFile = config?.ExcelSheet?.GetFile(source);
             // Same object serves as both source and target of the sheet conversion.
             var excel2Excel = new Excel2ExcelWriter(source, source);
-            var wbs = excel2Excel.ConvertWorksheetToImage(sourceFile, config?.ExcelSheet?.ExcelSheetName);
+            var sheetImages = excel2Excel.ConvertWorksheetToImage(sourceFile, config?.ExcelSheet?.ExcelSheetName);
             Stream docStream = current ?? tmpDest.DownloadFile(objFile, vault).TargetFile
                                       ?.Open(FileMode.Open, FileAccess.ReadWrite);
 
-            foreach (var image in wbs)
+            foreach (var image in sheetImages)
             {
                 var insertImageObjectConfig =
                     new InsertImageObjectConfig(docStream, config?.WordBookmark, new List<Stream> { image },

@@ -204,7 +204,7 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.Config.InsertMFilesValues
             }
         }
 
-        private MultiValueBehaviour _multiValueLookupConfig = new MultiValueBehaviour();
+        private MultiValueBehaviour _multiValueBehaviour = new MultiValueBehaviour();
 
         /// <summary>
         /// Shown only for the Lookup value type. GetWordFormat reads it only in that case.
@@ -219,11 +219,11 @@ namespace Fenleno.ExtensionKit.Modules.WordWriter.Config.InsertMFilesValues
         {
             get
             {
-                return _multiValueLookupConfig;
+                return _multiValueBehaviour;
             }
             set
             {
-                _multiValueLookupConfig = value;
+                _multiValueBehaviour = value;
             }
         }
 
