@@ -204,7 +204,6 @@ namespace Fenleno.ExtensionKit.Common.Email.MailServers
         //     The Message-ID of the e-mail.
         private string SendRetryUserCredentials(MimeMessage email, bool deliveryNotification)
         {
-            string text = null;
             DSNSmtpClient smtpClient = new DSNSmtpClient(deliveryNotification);
             try
             {
@@ -229,8 +228,7 @@ namespace Fenleno.ExtensionKit.Common.Email.MailServers
                 smtpClient.Disconnect(quit: true);
                 // MimeKit assigns the Message-ID when the message is built, so this value matches
                 // what the server received.
-                text = email.MessageId;
-                return text;
+                return email.MessageId;
             }
             finally
             {
