@@ -27,12 +27,12 @@ namespace Fenleno.ExtensionKit.Common.Email.DeliveryNotifications.Handlers
             // parse; for example "Delivered (5)".
             int? version = MFUtils.IsObjVerString(nvsValue.ObjVerID) ? MFUtils.ParseObjVerString(nvsValue.ObjVerID)?.Version : -1;
 
-            using (var fl = new FileDownloadLocation())
+            using (var fileDownloadLocation = new FileDownloadLocation())
             {
                 // The temporary .eml only has to exist until AddFile copies it into the vault, so
                 // the directory is removed on dispose.
-                fl.CleanDirectoryOnDisposal = true;
-                var messageFilePath = DownloadMessageToFile(body, fl.Directory?.FullName);
+                fileDownloadLocation.CleanDirectoryOnDisposal = true;
+                var messageFilePath = DownloadMessageToFile(body, fileDownloadLocation.Directory?.FullName);
                 _logger.Trace("Downloaded message to file {MessageFilePath}.", messageFilePath);
 
                 AddFileToObject(obj, messageFilePath, $"{subject} ({(version ?? -1)})");
