@@ -61,11 +61,11 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.OnPath.MoveActi
             if (string.IsNullOrEmpty(path))
                 return newPart;
 
-            var v = path.Split('.').ToList();
+            var pathParts = path.Split('.').ToList();
 
-            v.Add(newPart);
+            pathParts.Add(newPart);
 
-            return string.Join(".", v.ToArray());
+            return string.Join(".", pathParts.ToArray());
         }
     }
 }

@@ -59,14 +59,14 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.OnPath.MoveActi
             if (string.IsNullOrEmpty(path))
                 return path;
 
-            var v = path.Split('.').ToList();
+            var pathParts = path.Split('.').ToList();
 
-            if (v.Count <= 1)
+            if (pathParts.Count <= 1)
                 return path;
 
-            v.RemoveAt(v.Count - 1);
+            pathParts.RemoveAt(pathParts.Count - 1);
 
-            return string.Join(".", v.ToArray());
+            return string.Join(".", pathParts.ToArray());
         }
     }
 }
