@@ -444,16 +444,16 @@ namespace Fenleno.ExtensionKit.Modules.ObjectCreator
                 // The template's own single-file flag is dropped first, so the new object never
                 // inherits it and gets exactly one value computed for this creation.
                 props.RemoveProperty((int)MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFileObject);
-                PropertyValue property_file_count_p = new PropertyValueClass
+                PropertyValue single_file_property = new PropertyValueClass
                 {
                     PropertyDef = (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFileObject
                 };
                 // With exactly one file, a multi-file template still yields a single-file object,
                 // but a one-file template whose rule has SingleFile off stays multi-file.
-                property_file_count_p?.Value?.SetValue(MFDataType.MFDatatypeBoolean, single_file_object);
+                single_file_property?.Value?.SetValue(MFDataType.MFDatatypeBoolean, single_file_object);
                 if (props != null)
                 {
-                    props.Add(-1, property_file_count_p);
+                    props.Add(-1, single_file_property);
                 }
 
                 // This strips the properties in RemoveOnObjectCreation and then writes the rule's
