@@ -47,12 +47,12 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedPermissions
 			using (var scopedRules = NLog.ScopeContext.PushProperty(NLogConstants.Rules, new[] { rule?.Name }))
 			using (var scopedBusinessCritical = NLog.ScopeContext.PushProperty(NLogConstants.BusinessCritical, rule?.BusinessCritical))
 			{
-				var uncommitedRuleModifications = new UncommittedRuleModifications(rule, triggerObj?.ObjID, vaultSearch?.ObjID);
+				var uncommittedRuleModifications = new UncommittedRuleModifications(rule, triggerObj?.ObjID, vaultSearch?.ObjID);
 				// A null trigger object, a null rule or a disabled rule yields a modification set
 				// with no entries rather than null, so callers can always inspect the result.
 				if (triggerObj == null || rule is not { Enabled: true })
 				{
-					return uncommitedRuleModifications;
+					return uncommittedRuleModifications;
 				}
 
 				return GetUncommittedModifications(rule, triggerObj, vaultSearch);
