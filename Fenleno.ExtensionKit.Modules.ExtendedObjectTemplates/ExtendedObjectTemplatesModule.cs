@@ -290,13 +290,13 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates
 
             // Get properties.
             var props = CloneProperties(reference.Properties, template, instance, clonedRefs, removeProps, overrideProps);
-            var loose = MFFileHelper.ObjectFilesToSourceFiles(reference.Vault, reference);
+            var sourceFiles = MFFileHelper.ObjectFilesToSourceFiles(reference.Vault, reference);
             // The files are passed as source files only for a document with exactly one file.
             // Otherwise the creation call gets false here.
-            var hasSourceFiles = loose != null && loose.Count == 1 && reference.Type == (int)MFBuiltInObjectType.MFBuiltInObjectTypeDocument;
+            var hasSourceFiles = sourceFiles != null && sourceFiles.Count == 1 && reference.Type == (int)MFBuiltInObjectType.MFBuiltInObjectTypeDocument;
 
             // Create object.
-            var objID = template.Vault?.ObjectOperations?.CreateNewObjectExQuick(reference.Type, props, loose, hasSourceFiles, true, null);
+            var objID = template.Vault?.ObjectOperations?.CreateNewObjectExQuick(reference.Type, props, sourceFiles, hasSourceFiles, true, null);
             // If creation yields no ID, -1 is still recorded and returned. The reference counts as
             // cloned, so the outer loop cannot retry it forever.
             var objIDValue = objID ?? -1;
