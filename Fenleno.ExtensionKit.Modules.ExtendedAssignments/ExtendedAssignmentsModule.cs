@@ -317,8 +317,8 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedAssignments
                     var user = o.GetLookups(userProp);
                     if (user is null)
                         return (int?)null;
-                    var ls = user.Cast<Lookup>();
-                    return ls.Where(l => l != null).Select(l => l.Item).FirstOrDefault();
+                    var lookups = user.Cast<Lookup>();
+                    return lookups.Where(l => l != null).Select(l => l.Item).FirstOrDefault();
                 }).Where(g => g.Key != null).ToDictionary(g => g.Key, g => g.First());
 
                 // The identifier is written only when the Identifier property resolves and a
