@@ -281,19 +281,19 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Actions
             if (condition.Field == StatusFieldTypeExt.None)
                 return;
 
-            List<string> columndata = new List<string>();
+            List<string> columnData = new List<string>();
 
             // Steps through the columns in strides of ColumnsForOneObject, so each entry is the
             // cell in WordRow of the first column of one object's block. With 6 columns and 2
             // columns per object, it reads columns 0, 2 and 4, giving three values.
             for (int c = 0; c < data.Columns; c += action.ColumnsForOneObject)
             {
-                columndata.Add(data[condition.WordRow, c].ToString());
+                columnData.Add(data[condition.WordRow, c].ToString());
             }
             // Only the first condition seen for a status field type is kept. Later conditions with
             // the same Field are ignored, even when they point at another row.
             if (!statusFieldsData.ContainsKey($"{condition.Field}"))
-                statusFieldsData.Add($"{condition.Field}", columndata);
+                statusFieldsData.Add($"{condition.Field}", columnData);
         }
 
         /// <summary>

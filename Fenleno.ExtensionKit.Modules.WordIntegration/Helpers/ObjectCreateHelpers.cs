@@ -64,11 +64,11 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Helpers
                             propValuesForCreate.Add(-1, prop);
                         }
 
-                        var objForCr = new ObjectForCreation(
+                        var objectForCreation = new ObjectForCreation(
                             action.ObjType.ID,
                             propValuesForCreate
                         );
-                        objectsForCreation.Add(objForCr);
+                        objectsForCreation.Add(objectForCreation);
                     }
                 }
             }

@@ -125,11 +125,11 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Helpers
                     );
             }
 
-            var rConditions = action.RowMatchTargetConfig;
+            var rowMatchConditions = action.RowMatchTargetConfig;
 
-            if(rConditions == null)
+            if(rowMatchConditions == null)
             {
-                rConditions = Enumerable.Empty<RowMatchTargetObjBy>();
+                rowMatchConditions = Enumerable.Empty<RowMatchTargetObjBy>();
             }
 
             // Each target is paired with its first matching row only; later matches are ignored.
@@ -142,7 +142,7 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Helpers
                             obj = obj,
                             index = index
                         }).Where(
-                            x => rConditions.Any(
+                            x => rowMatchConditions.Any(
                                 condition => condition.Matches(
                                     target, x.obj, x.index,
                                     statusFieldValues
