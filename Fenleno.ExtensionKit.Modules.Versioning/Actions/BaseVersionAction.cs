@@ -87,9 +87,9 @@ namespace Fenleno.ExtensionKit.Modules.Versioning.Actions
 
             // The result always holds exactly one property value, built for the configured version
             // property.
-            var acp = vn.CreatePropertyValue(obj, n);
+            var versionPropertyValue = vn.CreatePropertyValue(obj, n);
 
-            return new VersioningActionResult(new PropertyValue[] { acp }, null);
+            return new VersioningActionResult(new PropertyValue[] { versionPropertyValue }, null);
         }
     }
 
@@ -139,9 +139,9 @@ namespace Fenleno.ExtensionKit.Modules.Versioning.Actions
             if (n == null)
                 n = this.Config?.DefaultValue;
 
-            var acp = vn.CreatePropertyValue(obj, n);
+            var versionPropertyValue = vn.CreatePropertyValue(obj, n);
 
-            return new VersioningActionResult(new PropertyValue[] { acp }, null);
+            return new VersioningActionResult(new PropertyValue[] { versionPropertyValue }, null);
         }
     }
 
