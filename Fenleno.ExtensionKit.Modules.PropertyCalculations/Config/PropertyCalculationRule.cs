@@ -172,7 +172,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Config
 
                 // In SingleObject mode the parent is its own only source, so the same loop reads
                 // the calculation properties from the target object.
-                var cs = Mode == Mode.SingleObject
+                var sourceObjects = Mode == Mode.SingleObject
                     ? new List<ObjVerEx>{ parent }
                     : children?.ToList();
                 
@@ -182,7 +182,7 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations.Config
                 // Order-sensitive functions depend on this.
                 foreach (var calcProp in CalculationProps ?? new List<MFIdentifier>())
                 {
-                    foreach (var c in cs ?? new List<ObjVerEx>())
+                    foreach (var c in sourceObjects ?? new List<ObjVerEx>())
                     {
                         // Objects lacking the property are skipped, so the result may hold fewer
                         // values than properties times objects.
