@@ -74,13 +74,11 @@ namespace Fenleno.ExtensionKit.Modules.EmbeddedDashboards.Config
             if (UrlEditorType == UrlTextEditorType.Rich)
             {
                 // An empty Rich field yields an empty string, not the plain text.
-                string output = UrlPlaceholderText?.ExpandText((TemplateContext)obj) ?? string.Empty;
-                return output;
+                return UrlPlaceholderText?.ExpandText((TemplateContext)obj) ?? string.Empty;
             }
             // With no object, the plain text is returned unexpanded; with neither object nor text,
             // an empty string.
-            string text = obj?.ExpandPlaceholderText(UrlPlainText, true, false) ?? UrlPlainText ?? string.Empty;
-            return text;
+            return obj?.ExpandPlaceholderText(UrlPlainText, true, false) ?? UrlPlainText ?? string.Empty;
         }
     }
 
