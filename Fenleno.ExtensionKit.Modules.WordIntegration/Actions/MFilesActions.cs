@@ -169,13 +169,13 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Actions
                         prop.Add(propval);
                     }
                 }
-                foreach (ObjectForCreation newPropval in newObjects)
+                foreach (ObjectForCreation newObject in newObjects)
                 {
                     foreach (PropertyValue propval in _builder.Values)
                     {
                         // Each source property is added to the new object's property set under the
                         // key -1.
-                        newPropval.Properties.Add(-1, propval);
+                        newObject.Properties.Add(-1, propval);
                     }
                 }
             }
