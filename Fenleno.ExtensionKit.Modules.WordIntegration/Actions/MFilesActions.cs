@@ -239,22 +239,22 @@ namespace Fenleno.ExtensionKit.Modules.WordIntegration.Actions
                 if (valuesMax == 0 && (propValuesForCreation.Count > 0 || propValuesForUpdate.Count > 0)) {
                     valuesMax = 1;
                 }
-                List<List<PropertyValue>> pValues = new List<List<PropertyValue>>();
+                List<List<PropertyValue>> propertySets = new List<List<PropertyValue>>();
                 for (int pvi = 0; pvi < valuesMax; pvi++)
                 {
                     // Shorter mapped lists give null past their end, and those nulls are dropped.
                     // For lists of length 3 and 1, set 0 holds both values, while sets 1 and 2
                     // hold only the value from the longer list.
-                    var PValuesInList = values.Select(p => p.Value.ElementAtOrDefault(pvi)).Where(t => t is not null).ToList();
-                    PValuesInList.AddRange(propValuesForCreation);
-                    PValuesInList.AddRange(propValuesForUpdate);
-                    pValues.Add(PValuesInList);
+                    var propertySet = values.Select(p => p.Value.ElementAtOrDefault(pvi)).Where(t => t is not null).ToList();
+                    propertySet.AddRange(propValuesForCreation);
+                    propertySet.AddRange(propValuesForUpdate);
+                    propertySets.Add(propertySet);
                 }
 
-                Integration.Helpers.AddNewUpdatesFromRangeAction(updates, ObjectUpdateHelpers.GetObjectsForUpdate(action, targets, pValues, newStatusFieldValue));
+                Integration.Helpers.AddNewUpdatesFromRangeAction(updates, ObjectUpdateHelpers.GetObjectsForUpdate(action, targets, propertySets, newStatusFieldValue));
                 // Creation is worked out after the updates for this data block have been added.
                 // This order lets GetObjectsForCreation see which rows already matched a target.
-                Integration.Helpers.AddNewObjectsForCreation(objectsForCreation, ObjectCreateHelpers.GetObjectsForCreation(action, updates, pValues));
+                Integration.Helpers.AddNewObjectsForCreation(objectsForCreation, ObjectCreateHelpers.GetObjectsForCreation(action, updates, propertySets));
             }
         }
 
