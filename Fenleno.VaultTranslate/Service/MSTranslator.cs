@@ -1,6 +1,6 @@
 // Microsoft Translator (Translator Text API v3.0) client of Fenleno.VaultTranslate, created by
 // VaultTranslateFramework.CreateService as its IService. Endpoint is a setting
-// (ServiceConfiguration.Endpoint); runs point it at a local HTTP stand-in.
+// (ServiceConfiguration.Endpoint), so the client can be pointed at any compatible host.
 using System;
 using System.Collections.Generic;
 using System.Linq;
