@@ -13,16 +13,16 @@ namespace Fenleno.ExtensionKit.VAF.Common
             get
             {
                 return new int[] {
-                    20,
-                    25,
-                    21,
-                    23,
+                    (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefCreated,
+                    (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefCreatedBy,
+                    (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefLastModified,
+                    (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefLastModifiedBy,
                     24,
                     27,
                     28,
                     37,
                     40,
-                    22
+                    (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefSingleFileObject
                 };
             }
         }
