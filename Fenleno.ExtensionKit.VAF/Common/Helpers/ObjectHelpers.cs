@@ -37,11 +37,11 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
         {
             if (file == null)
                 return false;
-            List<string> source = wildcards?.ToList<string>();
+            List<string> wildcardList = wildcards?.ToList<string>();
             // No wildcards means no restriction, so any non-null file matches.
-            if (source == null || !source.Any<string>())
+            if (wildcardList == null || !wildcardList.Any<string>())
                 return true;
-            foreach (string wildcard in source)
+            foreach (string wildcard in wildcardList)
             {
                 // Each wildcard has placeholders expanded against the object before conversion;
                 // with no object the pattern is null and that wildcard is skipped.
@@ -99,8 +99,8 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
                 }
                 else
                 {
-                    IEnumerable<MFiles.VAF.Common.ObjVerEx> ts = source.ExpandReferenceTree(targetPropertyExpression, true);
-                    referenced = ts != null ? ts.FirstOrDefault<MFiles.VAF.Common.ObjVerEx>() : null;
+                    IEnumerable<MFiles.VAF.Common.ObjVerEx> referencedObjects = source.ExpandReferenceTree(targetPropertyExpression, true);
+                    referenced = referencedObjects != null ? referencedObjects.FirstOrDefault<MFiles.VAF.Common.ObjVerEx>() : null;
                 }
                 target = referenced;
             }
@@ -270,14 +270,14 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
         /// </summary>
         public static bool VersionContainsFile(this MFiles.VAF.Common.ObjVerEx ver, ObjectFile file)
         {
-            IEnumerable<ObjectFile> source = ((IVaultObjectFileOperations)((IVault)ver.Vault).ObjectFileOperations).GetFiles(ver.ObjVer) is MFilesAPI.ObjectFiles objectFiles ? objectFiles.Cast<ObjectFile>() : null;
-            return source != null && source.Any<ObjectFile>(f => f.ID == file.ID);
+            IEnumerable<ObjectFile> files = ((IVaultObjectFileOperations)((IVault)ver.Vault).ObjectFileOperations).GetFiles(ver.ObjVer) is MFilesAPI.ObjectFiles objectFiles ? objectFiles.Cast<ObjectFile>() : null;
+            return files != null && files.Any<ObjectFile>(f => f.ID == file.ID);
         }
 
         public static bool VersionContainsFiles(this MFiles.VAF.Common.ObjVerEx ver)
         {
-            IEnumerable<ObjectFile> source = ((IVaultObjectFileOperations)((IVault)ver.Vault).ObjectFileOperations).GetFiles(ver.ObjVer) is MFilesAPI.ObjectFiles objectFiles ? objectFiles.Cast<ObjectFile>() : null;
-            return source != null && source.Any<ObjectFile>();
+            IEnumerable<ObjectFile> files = ((IVaultObjectFileOperations)((IVault)ver.Vault).ObjectFileOperations).GetFiles(ver.ObjVer) is MFilesAPI.ObjectFiles objectFiles ? objectFiles.Cast<ObjectFile>() : null;
+            return files != null && files.Any<ObjectFile>();
         }
     }
 }
