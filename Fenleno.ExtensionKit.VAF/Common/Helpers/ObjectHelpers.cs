@@ -87,25 +87,23 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
             string targetPropertyExpression,
             IEnumerable<string> wildcards)
         {
-            MFiles.VAF.Common.ObjVerEx start = obj;
             MFiles.VAF.Common.ObjVerEx target;
             if (!string.IsNullOrWhiteSpace(targetPropertyExpression))
             {
-                MFiles.VAF.Common.ObjVerEx source = obj;
                 MFiles.VAF.Common.ObjVerEx referenced;
-                if (source == null)
+                if (obj == null)
                 {
                     referenced = null;
                 }
                 else
                 {
-                    IEnumerable<MFiles.VAF.Common.ObjVerEx> referencedObjects = source.ExpandReferenceTree(targetPropertyExpression, true);
+                    IEnumerable<MFiles.VAF.Common.ObjVerEx> referencedObjects = obj.ExpandReferenceTree(targetPropertyExpression, true);
                     referenced = referencedObjects != null ? referencedObjects.FirstOrDefault<MFiles.VAF.Common.ObjVerEx>() : null;
                 }
                 target = referenced;
             }
             else
-                target = start;
+                target = obj;
             // When the resolved object is the same object as the input and can still be modified,
             // its previous version is read instead, so files come from the last committed state.
             if (target != null && target.CanModify && MFiles.VAF.Common.MFUtils.ObjIDString(target.ObjID) == MFiles.VAF.Common.MFUtils.ObjIDString(obj.ObjID))
