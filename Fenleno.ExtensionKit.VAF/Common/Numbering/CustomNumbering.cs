@@ -102,15 +102,13 @@ namespace Fenleno.ExtensionKit.VAF.Common.Numbering
                 // extract matching part
                 var match = reg.Match(ValueStr).Value;
 
-                var procesPart = match;
-
                 // check if we have a possible numeric part
                 int number;
                 IEnumerable<int> indices;
 
                 // Tried first, so a part of pure digits always takes the integer path even if the
                 // regex was written with letters in mind.
-                if (int.TryParse(procesPart, out number))
+                if (int.TryParse(match, out number))
                 {
                     number = number + step;
                     // Wrap is to IntegerMinValue, not by the overflow amount: with max 99, min 1
@@ -121,11 +119,11 @@ namespace Fenleno.ExtensionKit.VAF.Common.Numbering
                     this.ValueStr = reg.Replace(this.ValueStr, number.ToString(this.NumberFormat), 1);                    
                 }
                 // check if we have a charset part
-                else if (IsValidString(procesPart, Charset, out indices))
+                else if (IsValidString(match, Charset, out indices))
                 {
                     // Letter parts do not use the integer limits; they roll over like base-26
                     // digits, so "AZ" plus 1 is "BA".
-                    var replacement = IncrementString(procesPart, step);
+                    var replacement = IncrementString(match, step);
                     ValueStr = reg.Replace(ValueStr, replacement, 1);
                 }
                 // alphanumeric part
@@ -133,7 +131,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Numbering
                 {
                     // Letters-plus-digits codes such as "B12"; this may return null, in which case
                     // the whole value is lost and the check at the end throws.
-                    var replacement = IncrementStringAndNumbers(procesPart, step);
+                    var replacement = IncrementStringAndNumbers(match, step);
                     ValueStr = reg.Replace(ValueStr, replacement, 1);
                 }
             }
@@ -181,13 +179,11 @@ namespace Fenleno.ExtensionKit.VAF.Common.Numbering
                 // extract matching part
                 var match = reg.Match(ValueStr).Value;
 
-                var procesPart = match;
-
                 // check if we have a possible numeric part
                 int number;
                 IEnumerable<int> indices;
 
-                if (int.TryParse(procesPart, out number))
+                if (int.TryParse(match, out number))
                 {
                     number = number - step;
                     // Mirror of the increment wrap: going below IntegerMinValue jumps straight to
@@ -196,10 +192,10 @@ namespace Fenleno.ExtensionKit.VAF.Common.Numbering
                     this.ValueStr = reg.Replace(this.ValueStr, number.ToString(this.NumberFormat), 1);
                 }
                 // check if we have a charset part
-                else if (IsValidString(procesPart, Charset, out indices))
+                else if (IsValidString(match, Charset, out indices))
                 {
                     // Decrement reuses the increment helpers with a negated step.
-                    var replacement = IncrementString(procesPart, -step);
+                    var replacement = IncrementString(match, -step);
                     ValueStr = reg.Replace(ValueStr, replacement, 1);
                 }
                 // alphanumeric part
@@ -207,7 +203,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Numbering
                 {
                     // With a negative step the digit part wraps below IntegerMinValue to
                     // IntegerMaxValue and borrows one step from the letter part.
-                    var replacement = IncrementStringAndNumbers(procesPart, -step);
+                    var replacement = IncrementStringAndNumbers(match, -step);
                     ValueStr = reg.Replace(ValueStr, replacement, 1);
                 }
             }
