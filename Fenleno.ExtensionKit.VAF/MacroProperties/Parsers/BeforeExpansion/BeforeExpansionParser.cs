@@ -15,27 +15,27 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers.BeforeExpansion
         /// </summary>
         private static IEnumerable<string> SplitProperties(IEnumerable<string> propParams)
         {
-            var params2 = propParams != null
+            var paramList = propParams != null
                 ? propParams.ToList()
                 : null;
 
-            params2 = params2 ?? new List<string>();
+            paramList = paramList ?? new List<string>();
 
-            var hasParams = params2.Any();
+            var hasParams = paramList.Any();
 
             if (!hasParams)
             {
-                return params2;
+                return paramList;
             }
 
-            if (params2.Count == 1)
+            if (paramList.Count == 1)
             {
                 // A single parameter bypasses the blank filter below, but the string overload
                 // already removes blank entries.
-                return SplitProperties(params2.First());
+                return SplitProperties(paramList.First());
             }
 
-            var splitProperties = params2.SelectMany(SplitProperties);
+            var splitProperties = paramList.SelectMany(SplitProperties);
 
             return splitProperties == null ? null : splitProperties.Where(s => !string.IsNullOrWhiteSpace(s));
         }
@@ -72,13 +72,13 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers.BeforeExpansion
 
         protected static IEnumerable<string> GetPropertyChainFromParams(IEnumerable<string> propParams)
         {
-            var params2 = propParams != null
+            var paramList = propParams != null
                 ? propParams.ToList()
                 : null;
 
-            params2 = params2 ?? new List<string>();
+            paramList = paramList ?? new List<string>();
 
-            var hasParams = params2.Any();
+            var hasParams = paramList.Any();
 
             if (!hasParams)
             {
@@ -87,7 +87,7 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers.BeforeExpansion
                 return null;
             }
 
-            return SplitProperties(params2);
+            return SplitProperties(paramList);
         }
     }
 }
