@@ -78,8 +78,8 @@ namespace Fenleno.ExtensionKit.VAF.Config.Integrations
                         return obj.GetProperty(Property)?.TypedValue is MFilesAPI.TypedValue tv && !tv.IsNULL() ? tv.GetLookupID() : (int?)null;
 
                     case PropertyAttribute.ExternalID:
-                        var lu = obj.GetProperty(Property)?.TypedValue?.GetValueAsLookup();
-                        return lu?.DisplayID;
+                        var lookup = obj.GetProperty(Property)?.TypedValue?.GetValueAsLookup();
+                        return lookup?.DisplayID;
 
                     case PropertyAttribute.Name:
                         // The Name case reads the property's display text instead of the lookup's
@@ -103,14 +103,14 @@ namespace Fenleno.ExtensionKit.VAF.Config.Integrations
                         return tv == null ? null : Fenleno.ExtensionKit.VAF.Common.MFilesHelpers.GetLookupIds(tv)?.FirstOrDefault();
 
                     case PropertyAttribute.ExternalID:
-                        var lups = obj.GetProperty(Property)?.TypedValue?.GetValueAsLookups();
-                        var lup = lups?.Cast<MFilesAPI.Lookup>().FirstOrDefault();
-                        return lup?.DisplayID;
+                        var lookups = obj.GetProperty(Property)?.TypedValue?.GetValueAsLookups();
+                        var firstLookup = lookups?.Cast<MFilesAPI.Lookup>().FirstOrDefault();
+                        return firstLookup?.DisplayID;
 
                     case PropertyAttribute.Name:
-                        var lups2 = obj.GetProperty(Property)?.TypedValue?.GetValueAsLookups();
-                        var lup2 = lups2?.Cast<MFilesAPI.Lookup>().FirstOrDefault();
-                        return lup2?.DisplayValue;
+                        var nameLookups = obj.GetProperty(Property)?.TypedValue?.GetValueAsLookups();
+                        var nameLookup = nameLookups?.Cast<MFilesAPI.Lookup>().FirstOrDefault();
+                        return nameLookup?.DisplayValue;
 
                     default:
                         throw new Exception("Invalid property selected in config. Selected property should be lookup based.");
