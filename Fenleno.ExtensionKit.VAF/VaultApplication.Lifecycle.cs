@@ -276,13 +276,13 @@ namespace Fenleno.ExtensionKit.VAF
             // A null configuration is swapped for a default one, so the base and module checks
             // never get null.
             config = config ?? new Fenleno.ExtensionKit.VAF.Config.Configuration();
-            List<ValidationFinding> retVal = 
+            List<ValidationFinding> findings = 
                 base.CustomValidation(vault, config)?.ToList()
                 ?? new List<ValidationFinding>();
             // Module findings are appended after the base findings, and a null result from the
             // modules adds nothing.
-            retVal.AddRange(ValidateModules(config) ?? new List<ValidationFinding>());
-            return retVal;
+            findings.AddRange(ValidateModules(config) ?? new List<ValidationFinding>());
+            return findings;
         }
 
         /// <summary>
