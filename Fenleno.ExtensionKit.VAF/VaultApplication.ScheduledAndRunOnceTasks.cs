@@ -27,24 +27,24 @@ namespace Fenleno.ExtensionKit.VAF
                 // A missing or unparsable object id ends the job quietly with no error.
                 if (objID is null) return;
 
-                MFiles.VAF.Common.ObjVerEx objverex = new MFiles.VAF.Common.ObjVerEx(job.Vault, objID.Type, objID.ID);
+                MFiles.VAF.Common.ObjVerEx objVerEx = new MFiles.VAF.Common.ObjVerEx(job.Vault, objID.Type, objID.ID);
                 // The object must be checked out before its properties can change, and saving and
                 // checking in must follow in this order; an exception in between undoes the
                 // check-out.
-                objverex.CheckOut();
+                objVerEx.CheckOut();
                 try
                 {
                 // Workflow and state are both removed so the object is left with no workflow and
                 // no state, rather than a state that belongs to no workflow.
-                objverex.RemoveProperty((MFiles.VAF.Configuration.MFIdentifier)MFBuiltInPropertyDef.MFBuiltInPropertyDefWorkflow);
-                objverex.RemoveProperty((MFiles.VAF.Configuration.MFIdentifier)MFBuiltInPropertyDef.MFBuiltInPropertyDefState);
-                ObjectHelpers.TrySetLabel(objverex);
-                objverex.SaveProperties();
-                objverex.CheckIn();
+                objVerEx.RemoveProperty((MFiles.VAF.Configuration.MFIdentifier)MFBuiltInPropertyDef.MFBuiltInPropertyDefWorkflow);
+                objVerEx.RemoveProperty((MFiles.VAF.Configuration.MFIdentifier)MFBuiltInPropertyDef.MFBuiltInPropertyDefState);
+                ObjectHelpers.TrySetLabel(objVerEx);
+                objVerEx.SaveProperties();
+                objVerEx.CheckIn();
                 }
                 catch
                 {
-                    job.Vault.ObjectOperations.UndoCheckout(objverex.ObjVer);
+                    job.Vault.ObjectOperations.UndoCheckout(objVerEx.ObjVer);
                     throw;
                 }
             }
