@@ -73,9 +73,9 @@ namespace Fenleno.ExtensionKit.VAF.HttpIntegration
 
         private Credentials GetCredentials(HttpIntegrationRule rule, ObjVerEx obj)
         {
-            var sc = (Config?.GetRuleGroup(rule) as HttpIntegrationRuleGroup)?.Credentials;
-            if (sc == null) return null;
-            return new Credentials(sc.BasicServiceCredentials.Convert(), sc.ApiKeyServiceCredentials.Convert(), sc.OAuth2ServiceCredentials.Convert(obj));
+            var credentials = (Config?.GetRuleGroup(rule) as HttpIntegrationRuleGroup)?.Credentials;
+            if (credentials == null) return null;
+            return new Credentials(credentials.BasicServiceCredentials.Convert(), credentials.ApiKeyServiceCredentials.Convert(), credentials.OAuth2ServiceCredentials.Convert(obj));
         }
 
         protected override bool RollbackConfigured(HttpIntegrationRule rule)
@@ -85,15 +85,15 @@ namespace Fenleno.ExtensionKit.VAF.HttpIntegration
 
         protected override object GenerateRollbackQuery(ObjVerEx source, HttpIntegrationRule matchedRule)
         {
-            var s = matchedRule?.RollbackHttpSettings;
-            if (s == null || source == null) return null;
+            var rollbackSettings = matchedRule?.RollbackHttpSettings;
+            if (rollbackSettings == null || source == null) return null;
             return new HttpRollbackData
             {
-                BaseUrl = source.ExpandPlaceholderText(s.URL ?? String.Empty, true, false)?.Trim(),
-                QueryParams = s.QueryParameters?.Where(p => p != null).Select(p => p.ToKeyValuePair(source)).ToList(),
-                Headers = s.Headers?.Where(p => p != null).Select(p => p.ToKeyValuePair(source)).ToList(),
-                Timeout = s.RequestTimeout,
-                Body = s.GetBody(source, s.RemoveEmptyBodyElements),
+                BaseUrl = source.ExpandPlaceholderText(rollbackSettings.URL ?? String.Empty, true, false)?.Trim(),
+                QueryParams = rollbackSettings.QueryParameters?.Where(p => p != null).Select(p => p.ToKeyValuePair(source)).ToList(),
+                Headers = rollbackSettings.Headers?.Where(p => p != null).Select(p => p.ToKeyValuePair(source)).ToList(),
+                Timeout = rollbackSettings.RequestTimeout,
+                Body = rollbackSettings.GetBody(source, rollbackSettings.RemoveEmptyBodyElements),
                 Type = source.ObjID.Type,
                 ID = source.ObjID.ID
             };
@@ -101,8 +101,8 @@ namespace Fenleno.ExtensionKit.VAF.HttpIntegration
 
         protected override void ExecuteRuleRollback(RuleRollback rollback, HttpIntegrationRule rule)
         {
-            var s = rule?.RollbackHttpSettings;
-            if (rollback == null || s == null) return;
+            var rollbackSettings = rule?.RollbackHttpSettings;
+            if (rollback == null || rollbackSettings == null) return;
             var data = JsonConvert.DeserializeObject<HttpRollbackData>(rollback.Data);
             if (data == null) return;
             // The credentials (OAuth2 authorization URL) are resolved from the last committed version of the
@@ -118,7 +118,7 @@ namespace Fenleno.ExtensionKit.VAF.HttpIntegration
             {
                 Log.Trace(ex, "Source object of rollback of rule {Rule} not found.", rule.Name);
             }
-            using (var response = HttpIntegrations.Invoke(PermanentVault, _httpClient, GetCredentials(rule, source), s.Method, (s.BodyType, data.Body), data, LogFlags))
+            using (var response = HttpIntegrations.Invoke(PermanentVault, _httpClient, GetCredentials(rule, source), rollbackSettings.Method, (rollbackSettings.BodyType, data.Body), data, LogFlags))
                 Log.Trace("Rollback request of rule {Rule} returned {StatusCode}.", rule.Name, response?.StatusCode);
         }
 
@@ -177,9 +177,9 @@ namespace Fenleno.ExtensionKit.VAF.HttpIntegration
                         if (!filesForUpdate.Any() && !filesToAdd.Any()
                             && !target.ObjVer.WasAnyPropertyModifiedOrDeleted(target.Properties, propertyValues, null))
                             continue;
-                        var m = new UncommittedModification(null, null, null);
-                        m.ObjectsForUpdate?.Add(new ObjectForUpdate(target.TryGetObjIDString(), propertyValues, null, filesForUpdate, filesToAdd, null, rule.ConvertToSfd));
-                        ret.Modifications?.Add(m);
+                        var modification = new UncommittedModification(null, null, null);
+                        modification.ObjectsForUpdate?.Add(new ObjectForUpdate(target.TryGetObjIDString(), propertyValues, null, filesForUpdate, filesToAdd, null, rule.ConvertToSfd));
+                        ret.Modifications?.Add(modification);
                     }
                 }
             }
