@@ -23,21 +23,21 @@ namespace Fenleno.ExtensionKit.VAF.DocumentApproval.Factories.Watermark
         {
             ObjVerEx objVer = new ObjVerEx(vault, obj);
 
-            List<O> ret = new List<O>();
+            List<O> watermarks = new List<O>();
             // A null config list yields an empty result.
             foreach (var config in configs ?? new WatermarkConfig[0])
             {
                 try
                 {
                     var text = objVer?.ExpandPlaceholderText(config.Text ?? string.Empty, true, false) ?? string.Empty;
-                    ret.Add(CreateWatermark(config.OnPages, text, config.ColorRGBA, config.Size));
+                    watermarks.Add(CreateWatermark(config.OnPages, text, config.ColorRGBA, config.Size));
                 }
                 catch (Exception)
                 {
                 }
             }
 
-            return ret;
+            return watermarks;
         }
 
         /// <summary>
