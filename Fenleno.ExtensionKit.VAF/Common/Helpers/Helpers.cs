@@ -52,7 +52,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Helpers
     public static class XmlHelpers
     {
         /// <summary>
-        ///  Application.config.xml files are XHHTML. XML Namespace Manager functionality is requried to parse these XML files.
+        ///  Application.config.xml files are XHTML. XML Namespace Manager functionality is required to parse these XML files.
         ///  This is a utility method that handles the processing which is required to enumerate the namespaces of the XmlDocument.
         /// </summary>       
         public static XmlNamespaceManager CreateNamespaceManagerForDocument(this XmlDocument doc)
