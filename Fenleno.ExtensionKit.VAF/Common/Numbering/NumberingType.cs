@@ -11,7 +11,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Numbering
         Simple,
 
         /// <summary>
-        /// Dable part alphanumeric - ex. A.1.
+        /// Double part alphanumeric - ex. A.1.
         /// </summary>
         TwoPart,
 
