@@ -36,7 +36,7 @@ namespace Fenleno.ExtensionKit.VAF.Logging
 
 			// Scalar string properties render with surrounding quotes; trimming them yields the
 			// bare key, e.g. "\"Logging\"" becomes "Logging".
-			string moduleKey = value?.ToString().Trim('"') ?? null;
+			string moduleKey = value?.ToString().Trim('"');
 			if (string.IsNullOrWhiteSpace(moduleKey))
 				return;
 			string renderedEvent = logEvent?.RenderLogMessage(this.formatProvider);

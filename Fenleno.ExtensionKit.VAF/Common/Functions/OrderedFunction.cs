@@ -124,7 +124,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions
 			{
 				// With no values there is nothing to compare, so an empty ordered sequence is
 				// returned before any lookup or vault call is made.
-				return collection?.OrderBy(i => i) ?? null;
+				return collection?.OrderBy(i => i);
 			}
 
 			switch (dataType)
