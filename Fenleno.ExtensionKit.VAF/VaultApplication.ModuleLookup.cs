@@ -271,11 +271,11 @@ namespace Fenleno.ExtensionKit.VAF
 		{
 			base.UninitializeApplication(vault);
 
-			var mod = EmailNotificationsModule;
-			if (mod == null)
+			var module = EmailNotificationsModule;
+			if (module == null)
 				return;
 
-			IncomingMailServer mailServer = mod.IncomingMailServer;
+			IncomingMailServer mailServer = module.IncomingMailServer;
 			if (mailServer == null)
 				return;
 
