@@ -126,33 +126,33 @@ namespace Fenleno.ExtensionKit.VAF.Dashboard.Modules
             table.AddRow(DashboardTableRowType.Header).AddCells(new DashboardCustomContent("Task"), new DashboardCustomContent("State"), new DashboardCustomContent("Time"), new DashboardCustomContent("Source object"), new DashboardCustomContent("Rules"));
 
             // Newest activity first.
-            foreach (var t in executions.OrderByDescending(e => e.LatestActivity))
+            foreach (var execution in executions.OrderByDescending(e => e.LatestActivity))
             {
                 // Only rule-execution tasks get a row. Tasks of any other directive type, or whose
                 // directive fails the cast, are left out of the table.
-                if (t.DirectiveType == typeof(ExecuteRuleTaskDirective))
+                if (execution.DirectiveType == typeof(ExecuteRuleTaskDirective))
                 {
-                    var directive = t.Directive as ExecuteRuleTaskDirective;
+                    var directive = execution.Directive as ExecuteRuleTaskDirective;
                     if (directive != null)
                     {
-                        var taskCell = new DashboardCustomContentEx(WebUtility.HtmlEncode(t.TaskId));
+                        var taskCell = new DashboardCustomContentEx(WebUtility.HtmlEncode(execution.TaskId));
                         taskCell.Styles.AddOrUpdate("width", "1%");
                         taskCell.Styles.AddOrUpdate("white-space", "nowrap");
 
                         // The enum name carries an "MFTaskState" prefix that is cut off for
                         // display, e.g. MFTaskStateWaiting becomes "Waiting". This relies on every
                         // state name starting with that prefix.
-                        var stateCell = new DashboardCustomContentEx(WebUtility.HtmlEncode(t.State.ToString().Substring(@"MFTaskState".Length)));
+                        var stateCell = new DashboardCustomContentEx(WebUtility.HtmlEncode(execution.State.ToString().Substring(@"MFTaskState".Length)));
                         stateCell.Styles.AddOrUpdate("width", "1%");
                         stateCell.Styles.AddOrUpdate("white-space", "nowrap");
 
                         // A waiting task's activation time is when it will run next. For any other
                         // state it is treated as the last run.
-                        var runningCell = new DashboardCustomContentEx(ToTimeOffset(t.ActivationTime, t.State == MFTaskState.MFTaskStateWaiting ? DateTimeRepresentationOf.NextRun : DateTimeRepresentationOf.LastRun));
+                        var runningCell = new DashboardCustomContentEx(ToTimeOffset(execution.ActivationTime, execution.State == MFTaskState.MFTaskStateWaiting ? DateTimeRepresentationOf.NextRun : DateTimeRepresentationOf.LastRun));
                         runningCell.Styles.AddOrUpdate("width", "1%");
                         runningCell.Styles.AddOrUpdate("white-space", "nowrap");
                         // The tooltip shows the exact timestamp behind the relative text.
-                        runningCell.Attributes.Add("title", t.ActivationTime.ToString("yyyy-MM-dd HH:mm:ss"));
+                        runningCell.Attributes.Add("title", execution.ActivationTime.ToString("yyyy-MM-dd HH:mm:ss"));
 
                         var sourceObjCell = new DashboardCustomContentEx(WebUtility.HtmlEncode(directive.SourceObjIDString));
                         sourceObjCell.Styles.AddOrUpdate("width", "1%");
@@ -164,7 +164,7 @@ namespace Fenleno.ExtensionKit.VAF.Dashboard.Modules
                         rulesCell.Styles.AddOrUpdate("white-space", "nowrap");
 
                         var row = table.AddRow();
-                        row.Styles.AddOrUpdate("color", GetRowColor(t.State));
+                        row.Styles.AddOrUpdate("color", GetRowColor(execution.State));
                         row.AddCells(taskCell, stateCell, runningCell, sourceObjCell, rulesCell);
                     }
                 }
