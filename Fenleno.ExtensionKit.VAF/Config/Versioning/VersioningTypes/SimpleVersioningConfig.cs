@@ -25,11 +25,11 @@ namespace Fenleno.ExtensionKit.VAF.Config.Versioning.VersioningTypes
         /// The value that will be used.
         /// </summary>
         [DataMember(Order = 1, Name = "StaticValue")]
-        [JsonConfIntegerEditor(Label = "Static value", IsRequired = false, DefaultValue = 1, Hidden = false, HideWhen = ".parent{._children{.key == 'ValueType' && .value == 'Numbered' }}")] 
+        [JsonConfIntegerEditor(Label = "Static value", IsRequired = false, DefaultValue = Default, Hidden = false, HideWhen = ".parent{._children{.key == 'ValueType' && .value == 'Numbered' }}")] 
         public override int StaticValue { get; set; } = Default;
 
         [DataMember(Order = 2, Name = "DefaultValue")]
-        [JsonConfIntegerEditor(Label = "Default value", HelpText = "Default value to use when none found in vault.", IsRequired = false, DefaultValue = 1, Hidden = true, ShowWhen = ".parent{._children{.key == 'ValueType' && .value == 'Numbered' }}")]
+        [JsonConfIntegerEditor(Label = "Default value", HelpText = "Default value to use when none found in vault.", IsRequired = false, DefaultValue = Default, Hidden = true, ShowWhen = ".parent{._children{.key == 'ValueType' && .value == 'Numbered' }}")]
         public int DefaultValue { get; set; } = Default;
 
         [DataMember(Order = 11, Name = "ValueIncrement")]
