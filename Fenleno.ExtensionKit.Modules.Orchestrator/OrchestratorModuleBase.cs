@@ -147,7 +147,7 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
     /// </summary>
     protected override bool ExecuteRule(ObjVerEx triggerObj, ObjVerEx vaultSearch, OrchestratorRule<OR> rule, Common.ExecutionContext executionContext, int currentUserID = -1)
     {
-      using var tags = NLog.ScopeContext.PushProperty("Rules", new[] { rule?.Name });
+      using var rulesScope = NLog.ScopeContext.PushProperty("Rules", new[] { rule?.Name });
 
       if (triggerObj == null || rule == null)
       {
@@ -214,13 +214,13 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
     {
       foreach (var (module, rule, config) in rules)
       {
-        using var tag1 = NLog.ScopeContext.PushProperty("OrchestratedByRule", orchestratorRule.Name);
-        using var tag2 = NLog.ScopeContext.PushProperty("ModuleKey", module?.Key);
-        using var tag3 = NLog.ScopeContext.PushProperty("ModuleName", module?.Name);
+        using var orchestratedByRuleScope = NLog.ScopeContext.PushProperty("OrchestratedByRule", orchestratorRule.Name);
+        using var moduleKeyScope = NLog.ScopeContext.PushProperty("ModuleKey", module?.Key);
+        using var moduleNameScope = NLog.ScopeContext.PushProperty("ModuleName", module?.Name);
         // The refreshes are per orchestrated rule because an earlier rule in this loop may already
         // have changed the source or search-result object; without them later rules would read
         // stale properties.
-        using var tags = NLog.ScopeContext.PushProperty("Rules", new[] { rule.Name });
+        using var rulesScope = NLog.ScopeContext.PushProperty("Rules", new[] { rule.Name });
 
         // Just to be safe, refresh the objects (possibly multiple rule scripts are firing off, which might have modified the properties, vault object props, etc.).
         source?.Refresh();

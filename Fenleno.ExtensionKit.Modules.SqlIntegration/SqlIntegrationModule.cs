@@ -69,7 +69,7 @@ namespace Fenleno.ExtensionKit.Modules.SqlIntegration
         {
             using var _ = NLog.ScopeContext.PushProperty("Rules",
                 new string[] { rule?.Name });
-            using var p_ = NLog.ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
+            using var businessCriticalScope = NLog.ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
             var ret = new UncommittedRuleModifications(rule, triggerObj?.ObjID, vaultSearch?.ObjID, null);
             if (rule?.SqlSettings == null || !rule.Enabled) return ret;
             return triggerObj == null ? ExecuteRuleWithoutTriggerObj(rule, ret) : ExecuteRuleWithTriggerObj(triggerObj, vaultSearch, rule, ret, executionContext);

@@ -74,8 +74,8 @@ namespace Fenleno.ExtensionKit.Modules.Validator
             {
                 foreach (var (ruleObj, matchType) in rulesList)
                 {
-                    using var scopedProperty = ScopeContext.PushProperty("Rules", new string[] { ruleObj?.Name });
-                            using var nestedScopedProperty2 = ScopeContext.PushProperty("BusinessCritical", ruleObj?.BusinessCritical);
+                    using var rulesScope = ScopeContext.PushProperty("Rules", new string[] { ruleObj?.Name });
+                            using var businessCriticalScope = ScopeContext.PushProperty("BusinessCritical", ruleObj?.BusinessCritical);
 
                     try
                     {

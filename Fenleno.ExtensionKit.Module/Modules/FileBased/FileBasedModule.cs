@@ -254,7 +254,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.FileBased
     {
       // The logging scope properties are disposed in reverse order when the method ends, so they
       // are attached to every log line written by the actions.
-      using var ruleRecordScope = ScopeContext.PushProperty("ModuleName", Name);
+      using var moduleNameScope = ScopeContext.PushProperty("ModuleName", Name);
       using var ruleScope = ScopeContext.PushProperty("Rules", new string[] { rule?.Name });
       using var businessCriticalScope = ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
       using var operation = new Operation(_logger, $"Executing rule file actions for object {triggerSource.TryGetObjIDString()}.", LogLevel.Debug, LogLevel.Trace);
@@ -297,7 +297,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.FileBased
       if (rule is null || !rule.Enabled || source is null) return false;
       using var ruleScope = ScopeContext.PushProperty("Rules", new string[] { rule?.Name });
       using var businessCriticalScope = ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
-      using var ruleRecordScope = ScopeContext.PushProperty("ModuleName", Name);
+      using var moduleNameScope = ScopeContext.PushProperty("ModuleName", Name);
       // first match source
       _logger.Trace("Checking if object {Obj}, version {ObjVer}, matches rule source conditions", source.TryGetObjIDString(), source.TryGetObjVerString());
       // Errors while building or evaluating the trigger count as no match and are logged only at

@@ -246,8 +246,8 @@ public abstract partial class TriggerBasedModule<C, G, R, A> : BaseModule<C, A>,
     {
         // The scope properties are pushed before the null check, so the cancellation log entry
         // carries the rule name and its BusinessCritical flag. A null rule pushes null values.
-        using var scope = NLog.ScopeContext.PushProperty("Rules", new[] { rule?.Name });
-        using var marker = NLog.ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
+        using var rulesScope = NLog.ScopeContext.PushProperty("Rules", new[] { rule?.Name });
+        using var businessCriticalScope = NLog.ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
         // With no rule or no cancel function the execution is treated as not cancelled.
         if (rule == null || cancelFunction == null)
             return false;

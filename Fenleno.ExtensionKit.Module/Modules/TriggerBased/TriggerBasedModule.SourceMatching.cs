@@ -40,8 +40,8 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             // below carries them until the method returns.
             using var ruleScopeProperty = NLog.ScopeContext.PushProperty("Rules", new[] { rule?.Name });
 
-            using var scopeProperty = NLog.ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
-            using var scopeProperty2 = NLog.ScopeContext.PushProperty("ModuleName", Name);
+            using var businessCriticalScope = NLog.ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
+            using var moduleNameScope = NLog.ScopeContext.PushProperty("ModuleName", Name);
 
             Log.Trace("Checking if object {Obj}, version {ObjVer}, matches rule source conditions", source.TryGetObjIDString(), source.TryGetObjVerString());
             try
@@ -111,8 +111,8 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
         {
             using var ruleScopeProperty = NLog.ScopeContext.PushProperty("Rules", new[] { rule?.Name });
 
-            using var scopeProperty = NLog.ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
-            using var scopeProperty2 = NLog.ScopeContext.PushProperty("ModuleName", Name);
+            using var businessCriticalScope = NLog.ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
+            using var moduleNameScope = NLog.ScopeContext.PushProperty("ModuleName", Name);
 
             Log.Trace("Checking rule vault search conditions are matched for object {Obj}, version {ObjVer}", source.TryGetObjIDString(), source.TryGetObjVerString());
             vaultSearchResult = null;
@@ -139,7 +139,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
         {
             using var ruleScopeProperty = NLog.ScopeContext.PushProperty("Rules", new[] { rule?.Name });
 
-            using var scopeProperty = NLog.ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
+            using var businessCriticalScope = NLog.ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
 
             if (rule == null || vault == null)
             {
@@ -243,7 +243,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
         bool UpdatePropertiesOnObjectIfChanged(TriggerBasedRule rule, ObjVerEx obj, IEnumerable<PropertyValue> newProps, IEnumerable<PropertyValue> deletedProps, AclForUpdate aclForUpdate, MFEventHandlerType eventType)
         {
             using var ruleScopeProperty = NLog.ScopeContext.PushProperty("Rules", new[] { rule?.Name });
-            using var scopeProperty = NLog.ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
+            using var businessCriticalScope = NLog.ScopeContext.PushProperty("BusinessCritical", rule?.BusinessCritical);
             if (obj == null)
             {
                 return false;

@@ -44,7 +44,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 		{
 			try
 			{
-				using var voperation = new Operation(Log, $"Execution of rule for object {source?.TryGetObjIDString()}, version {source?.TryGetObjVerString()}", LogLevel.Debug, LogLevel.Trace);
+				using var operation = new Operation(Log, $"Execution of rule for object {source?.TryGetObjIDString()}, version {source?.TryGetObjVerString()}", LogLevel.Debug, LogLevel.Trace);
 
 				// An error reported by the extension method is turned into an exception so the
 				// shared catch below logs it and returns an Error result instead of passing it on.
@@ -52,7 +52,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 				if (error is not null) throw new TriggerBasedModuleException(error);
 
 				Log.Info("Rule execution for object {Obj}, version {ObjVer} {OperationResult}.", source?.TryGetObjIDString(), source?.TryGetObjVerString(), operationResult.OperationResult);
-				voperation?.Complete();
+				operation?.Complete();
 				return operationResult;
 			}
 			catch (Exception ex)
@@ -81,7 +81,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 		{
 			try
 			{
-				using var voperation = new Operation(Log, $"Rule execution", LogLevel.Debug, LogLevel.Trace);
+				using var operation = new Operation(Log, $"Rule execution", LogLevel.Debug, LogLevel.Trace);
 
 				var operationResult = RunExecuteAndCommitExtMethod(rule, permanentVault, ExecutionContext.MFiles, out string? error);
 				if (operationResult?.OperationResult == OperationResult.Failed)
@@ -96,7 +96,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 				// The operation is marked complete only on Succeeded, so Failed and NotRun outcomes are left
 				// uncompleted when it is disposed.
 				if (operationResult?.OperationResult == OperationResult.Succeeded)
-					voperation?.Complete();
+					operation?.Complete();
 
 				return operationResult;
 			}
@@ -138,11 +138,11 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 		public virtual CommittedRuleVaultModifications? CommitRuleModifications(UncommittedRuleModifications modifications, Vault vault,
 			ExecutionContext executionContext, MFEventHandlerType eventType, int currentUserID = -1)
 		{
-			using var modulekey = NLog.ScopeContext.PushProperty("ModuleKey", Key);
-			using var modulename = NLog.ScopeContext.PushProperty("ModuleName", Name);
+			using var moduleKeyScope = NLog.ScopeContext.PushProperty("ModuleKey", Key);
+			using var moduleNameScope = NLog.ScopeContext.PushProperty("ModuleName", Name);
 			// Scope properties are pushed before the null check, so even a null modifications set
 			// is logged with the module context; the rule name is then null.
-			using var rules = NLog.ScopeContext.PushProperty("Rules", new string[] { modifications?.Rule?.Name });
+			using var rulesScope = NLog.ScopeContext.PushProperty("Rules", new string[] { modifications?.Rule?.Name });
 
 			if (modifications is null) return null;
 
