@@ -313,7 +313,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             }
             // Properties 33 and 29 are always written whenever either value is non-null, even if
             // the values compare equal.
-            if (newProp.PropertyDef == 33 || newProp.PropertyDef == 29)
+            if (newProp.PropertyDef == (int)MFBuiltInPropertyDef.MFBuiltInPropertyDefVersionComment || newProp.PropertyDef == 29)
             {
                 return true;
             }
