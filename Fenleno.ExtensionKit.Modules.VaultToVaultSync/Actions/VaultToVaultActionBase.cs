@@ -653,9 +653,9 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
 			switch (vlResType)
 			{
 				case ValueListLookupResultType.ID:
-					var lk = src.GetValueAsLookups();
+					var lookups = src.GetValueAsLookups();
 					// This ID is the internal item ID, not the display ID.
-					var values = lk?.Cast<MFilesAPI.Lookup>().Where(l => l != null).Select(l => l.Item.ToString());
+					var values = lookups?.Cast<MFilesAPI.Lookup>().Where(l => l != null).Select(l => l.Item.ToString());
 
 					// If the value has no lookups, values is null and string.Join receives a null
 					// sequence.
@@ -663,17 +663,17 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
 
 				case ValueListLookupResultType.DisplayID:
 
-					var disp_lk = src.GetValueAsLookups();
-					var disp_values = disp_lk?.Cast<MFilesAPI.Lookup>().Where(l => l != null).Select(l => l.DisplayID.ToString());
+					var displayIdLookups = src.GetValueAsLookups();
+					var displayIds = displayIdLookups?.Cast<MFilesAPI.Lookup>().Where(l => l != null).Select(l => l.DisplayID.ToString());
 
-					return string.Join(";", disp_values?.Select(v => v is not null ? v.ToString() : null));
+					return string.Join(";", displayIds?.Select(v => v is not null ? v.ToString() : null));
 
 				case ValueListLookupResultType.GUID:
 
-					var guid_lk = src.GetValueAsLookups();
-					var guid_values = guid_lk?.Cast<MFilesAPI.Lookup>().Where(l => l != null).Select(l => l.ItemGUID.ToString());
+					var guidLookups = src.GetValueAsLookups();
+					var guids = guidLookups?.Cast<MFilesAPI.Lookup>().Where(l => l != null).Select(l => l.ItemGUID.ToString());
 
-					return string.Join(";", guid_values?.Select(v => v is not null ? v.ToString() : null));
+					return string.Join(";", guids?.Select(v => v is not null ? v.ToString() : null));
 
 				default:
 					return "";
@@ -688,8 +688,8 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
 			switch (objResType)
 			{
 				case ObjectLookupResultType.ID:
-					var lk = src.GetValueAsLookups();
-					var values = lk?.Cast<MFilesAPI.Lookup>().Where(l => l != null).Select(l => l.Item.ToString());
+					var lookups = src.GetValueAsLookups();
+					var values = lookups?.Cast<MFilesAPI.Lookup>().Where(l => l != null).Select(l => l.Item.ToString());
 
 					// Unlike the value-list version, values is dereferenced without "?.", so a
 					// null lookup collection throws here.
@@ -697,10 +697,10 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
 
 				case ObjectLookupResultType.DisplayID:
 
-					var disp_lk = src.GetValueAsLookups();
-					var disp_values = disp_lk?.Cast<MFilesAPI.Lookup>().Where(l => l != null).Select(l => l.DisplayID.ToString());
+					var displayIdLookups = src.GetValueAsLookups();
+					var displayIds = displayIdLookups?.Cast<MFilesAPI.Lookup>().Where(l => l != null).Select(l => l.DisplayID.ToString());
 
-					return string.Join(";", disp_values.Select(v => v is not null ? v.ToString() : null));
+					return string.Join(";", displayIds.Select(v => v is not null ? v.ToString() : null));
 
 				// Object lookups have no GUID option, so any result type other than Name, ID or
 				// DisplayID gives an empty string.
