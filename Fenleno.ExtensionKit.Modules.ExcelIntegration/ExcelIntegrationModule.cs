@@ -185,14 +185,14 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
             }
             for (int i = 0; i < ruleActions.Length; i++)
             {
-                var rule_action = ruleActions[i];
-                if (rule_action == null)
+                var ruleAction = ruleActions[i];
+                if (ruleAction == null)
                 {
                     continue;
                 }
 
                 // Without a configured behaviour, errors stop the rule.
-                if (!TryUpdateDatabaseFromExcel(source, objFile, new ArrayItem<Excel2DatabaseAction>(rule_action, i), rule?.Name, rule?.ErrorHandlingBehaviour ?? ErrorHandlingBehaviour.Stop, rule?.ErrorProperty, out var errorProperty))
+                if (!TryUpdateDatabaseFromExcel(source, objFile, new ArrayItem<Excel2DatabaseAction>(ruleAction, i), rule?.Name, rule?.ErrorHandlingBehaviour ?? ErrorHandlingBehaviour.Stop, rule?.ErrorProperty, out var errorProperty))
                 {
                     if (errorProperty != null)
                     {

@@ -99,12 +99,12 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator.Config
 
                 // A missing object or missing property becomes an empty value of the property's
                 // data type, so the math comparison still runs instead of failing outright.
-                var csrProperty = objectVersion?.GetProperty(c.Property)?.TypedValue;
-                if (csrProperty == null)
-                    csrProperty = vault?.PropertyDefOperations?.GetPropertyDef((int) c.Property)?.DataType
+                var propertyValue = objectVersion?.GetProperty(c.Property)?.TypedValue;
+                if (propertyValue == null)
+                    propertyValue = vault?.PropertyDefOperations?.GetPropertyDef((int) c.Property)?.DataType
                         .CreateEmptyTypedValue();
 
-                if (!c.Matches(csrProperty, typedValue))
+                if (!c.Matches(propertyValue, typedValue))
                     return false;
             }
 

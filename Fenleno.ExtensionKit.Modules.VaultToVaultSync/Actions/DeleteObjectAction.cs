@@ -70,16 +70,16 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
 
                 // The id is read before deletion so it is still available for the log and error
                 // message.
-                var otID = obj.TryGetObjIDString();
+                var objIDString = obj.TryGetObjIDString();
                 try
                 {
                     obj.Delete();
                     deleted++;
-                    _logger.Info("Deleted object {TargetObject} in vault {TargetVault}.", otID, Vault?.Name);
+                    _logger.Info("Deleted object {TargetObject} in vault {TargetVault}.", objIDString, Vault?.Name);
                 }
                 catch (Exception ex)
                 {
-                    errors.Add(new Exception($"Error deleting object {otID}.", ex));
+                    errors.Add(new Exception($"Error deleting object {objIDString}.", ex));
                     continue;
                 }
             }

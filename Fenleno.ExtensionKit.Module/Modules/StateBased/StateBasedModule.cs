@@ -234,8 +234,8 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
 
 			// Only rule names are passed on; the trigger match types are dropped and play no part
 			// in the filtering.
-			var rvList = rules.Select(r => r.Rule).ToList();
-			var existingRules = GetRules(rvList);
+			var ruleNames = rules.Select(r => r.Rule).ToList();
+			var existingRules = GetRules(ruleNames);
 
 			if (existingRules == null)
 			{
@@ -259,8 +259,8 @@ namespace Fenleno.ExtensionKit.Module.Modules.StateBased
 				return null;
 			}
 
-			var rvList = rules.Select(r => r.Rule).ToList();
-			var existingRules = GetRules(rvList);
+			var ruleNames = rules.Select(r => r.Rule).ToList();
+			var existingRules = GetRules(ruleNames);
 
 			if (existingRules == null)
 			{

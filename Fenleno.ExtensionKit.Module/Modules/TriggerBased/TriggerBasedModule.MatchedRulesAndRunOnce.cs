@@ -41,16 +41,16 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             var objVer = vault.ObjectOperations?.GetLatestObjVer(obj, true, true);
 
             // A rule counts only when both it and its rule group are enabled.
-            var rule =
+            var enabledRules =
                 Config?.Rules?.Where(rr => rr.Enabled && (Config.GetRuleGroup(rr)?.Enabled ?? false));
 
-            var rulesWithSearch = rule?.ToList();
+            var rulesWithSearch = enabledRules?.ToList();
 
             if (rulesWithSearch == null || !rulesWithSearch.Any() || objVer == null) return null;
 
-            var mRuleWithMatchType = rulesWithSearch.ToList();
+            var rulesToMatch = rulesWithSearch.ToList();
 
-            if (!mRuleWithMatchType.Any()) return null;
+            if (!rulesToMatch.Any()) return null;
 
             var newObject = new ObjVerEx(vault, objVer);
             // This version is fetched with the last argument false, unlike objVer above. It fills
@@ -62,7 +62,7 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                 R matchingRule,
                 TriggerMatchType
                 triggerMatchType)>();
-            foreach (var r in mRuleWithMatchType)
+            foreach (var r in rulesToMatch)
             {
                 if (r == null) continue;
                 // These scope properties tag every log entry written during the search with the
