@@ -810,13 +810,12 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
 
         private static void MapMultipleHorizontalValuesToProperties(ObjVerEx source, Excel2MFilesAction? action, DataTable? data, Dictionary<MFIdentifier, List<PropertyValue>> properties)
         {
-            DataTable tmpData = data;
-            // tmpData refers to the same DataTable as data, so the removed rows are also gone from
-            // the table that Excel2MFilesRange later passes to GetRowOrColumnProperties and the
-            // status field mapping.
-            RemoveEmptyRowsFromHorizontalDataTable(action, tmpData);
+            // The empty rows are removed from data itself, so they are also gone from the table
+            // that Excel2MFilesRange later passes to GetRowOrColumnProperties and the status field
+            // mapping.
+            RemoveEmptyRowsFromHorizontalDataTable(action, data);
 
-            double propertiesCount = tmpData.Columns.Count;
+            double propertiesCount = data.Columns.Count;
             int rowsPerObject = action.RowsForOneObject;
             // The number of objects is rounded up so that a partial last block still produces an
             // object. For example, 7 columns with 3 rows per object gives 2.33, which becomes 3
@@ -857,7 +856,7 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
 
 
                     var writer = new Excel2MFilesHorizontalWriter(source.Vault, writerConfig);
-                    List<PropertyValue> properties_list = writer.WriteData(tmpData)?.ToList();
+                    List<PropertyValue> properties_list = writer.WriteData(data)?.ToList();
                     properties_list = properties_list ?? new List<PropertyValue>();
 
                     values.AddRange(properties_list);
