@@ -266,7 +266,6 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
 
             foreach (var mapping in readPropertyMappings)
             {
-                ObjVerEx t = target;
                 if (mapping != null)
                 {
                     // A misconfigured mapping aborts the whole property read, and no property from
@@ -289,9 +288,9 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
                     // The source's current value, read before SetProperty below, so the comparison
                     // is made against what the object stored before this run.
                     PropertyValue propertyValue = source.GetProperty(mapping.ResolvedSource.ID);
-                    // t and target refer to the same object. The error handling behaviour and
-                    // SearchTimeout control how lookup-type values are mapped into this vault.
-                    PropertyValue mappedValue = MapProperty(t, source, tvalue, mapping, propertyErrorHandlingBehaviour, this.SearchTimeout);
+                    // The error handling behaviour and SearchTimeout control how lookup-type values
+                    // are mapped into this vault.
+                    PropertyValue mappedValue = MapProperty(target, source, tvalue, mapping, propertyErrorHandlingBehaviour, this.SearchTimeout);
 
                     // Both empty counts as unchanged. One empty and one set counts as a change and
                     // falls through to the update.
