@@ -294,10 +294,10 @@ namespace Fenleno.ExtensionKit.Modules.EmailNotifications
       HashSet<string> userEmails = new HashSet<string>();
       foreach (ObjVerEx historyItem in obj.History)
       {
-        PropertyValue lastModified = historyItem.GetProperty(MFBuiltInPropertyDef.MFBuiltInPropertyDefLastModifiedBy);
-        if (lastModified == null) continue;
+        PropertyValue lastModifiedBy = historyItem.GetProperty(MFBuiltInPropertyDef.MFBuiltInPropertyDefLastModifiedBy);
+        if (lastModifiedBy == null) continue;
 
-        int? userId = lastModified.Value?.GetValueAsLookup()?.Item;
+        int? userId = lastModifiedBy.Value?.GetValueAsLookup()?.Item;
         if (!userId.HasValue)
         {
           Logger.Trace("Trying to fetch user that last modified {Obj}, version {ObjVer}, failed because Last Modified property was not found on object.", obj.TryGetObjIDString(), obj.TryGetObjVerString());

@@ -856,10 +856,10 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration
 
 
                     var writer = new Excel2MFilesHorizontalWriter(source.Vault, writerConfig);
-                    List<PropertyValue> properties_list = writer.WriteData(data)?.ToList();
-                    properties_list = properties_list ?? new List<PropertyValue>();
+                    List<PropertyValue> writtenValues = writer.WriteData(data)?.ToList();
+                    writtenValues = writtenValues ?? new List<PropertyValue>();
 
-                    values.AddRange(properties_list);
+                    values.AddRange(writtenValues);
                 }
 
                 // The values of all objects for one property are concatenated in object order.
