@@ -280,17 +280,17 @@ namespace Fenleno.ExtensionKit.Modules.VaultToVaultSync.Actions
                         throw new ReadObjectActionException("Invalid mapping target.");
 
                     // A property missing on the target skips this mapping only.
-                    var tproperty = target.GetProperty(resolvedTarget.ID);
-                    if (tproperty == null)
+                    var targetProperty = target.GetProperty(resolvedTarget.ID);
+                    if (targetProperty == null)
                         continue;
-                    var tvalue = tproperty.Value;
+                    var targetValue = targetProperty.Value;
 
                     // The source's current value, read before SetProperty below, so the comparison
                     // is made against what the object stored before this run.
                     PropertyValue propertyValue = source.GetProperty(mapping.ResolvedSource.ID);
                     // The error handling behaviour and SearchTimeout control how lookup-type values
                     // are mapped into this vault.
-                    PropertyValue mappedValue = MapProperty(target, source, tvalue, mapping, propertyErrorHandlingBehaviour, this.SearchTimeout);
+                    PropertyValue mappedValue = MapProperty(target, source, targetValue, mapping, propertyErrorHandlingBehaviour, this.SearchTimeout);
 
                     // Both empty counts as unchanged. One empty and one set counts as a change and
                     // falls through to the update.
