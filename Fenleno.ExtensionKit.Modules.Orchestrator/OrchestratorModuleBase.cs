@@ -339,31 +339,29 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
     /// </summary>
     private (IEKModule, Common.Config.Common.Rules.Rule, OR) GetRule(OR ruleToExecute)
     {
-      var ruleModule = ruleToExecute;
+      SanityRuleAndModuleCheck(ruleToExecute);
 
-      SanityRuleAndModuleCheck(ruleModule);
-
-      var propBasedModule = GetPropertyBasedOrchestratedModules()?.FirstOrDefault(m => m?.Key == ruleModule.RuleModule);
-      var trigBasedModule = GetTriggerBasedOrchestratedModules().FirstOrDefault(m => m?.Key == ruleModule.RuleModule);
-      var fileBasedModule = GetFileBasedOrchestratedModules().FirstOrDefault(m => m?.Key == ruleModule.RuleModule);
+      var propBasedModule = GetPropertyBasedOrchestratedModules()?.FirstOrDefault(m => m?.Key == ruleToExecute.RuleModule);
+      var trigBasedModule = GetTriggerBasedOrchestratedModules().FirstOrDefault(m => m?.Key == ruleToExecute.RuleModule);
+      var fileBasedModule = GetFileBasedOrchestratedModules().FirstOrDefault(m => m?.Key == ruleToExecute.RuleModule);
 
       if (propBasedModule == null && trigBasedModule == null && fileBasedModule == null)
       {
         // Thrown when the configured RuleModule key matches no module of any of the three kinds.
-        throw new ArgumentOutOfRangeException($"Unrecognized rule module {ruleModule.RuleModule} set in config.");
+        throw new ArgumentOutOfRangeException($"Unrecognized rule module {ruleToExecute.RuleModule} set in config.");
       }
 
-      if (TryGetPropertyBasedOrchestratedRule(propBasedModule, ruleModule, out var propertyBasedMatch))
+      if (TryGetPropertyBasedOrchestratedRule(propBasedModule, ruleToExecute, out var propertyBasedMatch))
       {
         return propertyBasedMatch;
       }
 
-      if (TryGetTriggerBasedOrchestratedRule(trigBasedModule, ruleModule, out var triggerBasedMatch))
+      if (TryGetTriggerBasedOrchestratedRule(trigBasedModule, ruleToExecute, out var triggerBasedMatch))
       {
         return triggerBasedMatch;
       }
 
-      if (TryGetFileBasedOrchestratedRule(fileBasedModule, ruleModule, out var fileBasedMatch))
+      if (TryGetFileBasedOrchestratedRule(fileBasedModule, ruleToExecute, out var fileBasedMatch))
       {
         return fileBasedMatch;
       }
@@ -373,26 +371,22 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
 
     private bool TryGetPropertyBasedOrchestratedRule(Module.Modules.PropertyBased.IPropertyBasedModule propModule, OR ruleToExecute, out (IEKModule,Common.Config.Common.Rules.Rule, OR) ret)
     {
-      var ruleModule = ruleToExecute;
-
       if (propModule != null)
       {
-        var ruleToExec = ruleModule;
-
-        var rules = propModule.GetOrchestratedRules()?.Where(r => r?.Alias == ruleToExec.RuleAlias)?.ToList();
+        var rules = propModule.GetOrchestratedRules()?.Where(r => r?.Alias == ruleToExecute.RuleAlias)?.ToList();
         if (rules == null || !rules.Any())
         {
-          throw new ArgumentOutOfRangeException($"Unable to find orchestrated rule with alias {ruleToExec.RuleAlias} in {ruleToExec.RuleModule} module.");
+          throw new ArgumentOutOfRangeException($"Unable to find orchestrated rule with alias {ruleToExecute.RuleAlias} in {ruleToExecute.RuleModule} module.");
         }
 
         // Aliases must be unique within a module; two rules with the same alias make the reference
         // ambiguous, so it is rejected rather than choosing one.
         if (rules.Count > 1)
         {
-          throw new ArgumentException("RuleAlias", $"Multiple rules with alias {ruleToExec.RuleAlias} exist in {ruleToExec.RuleModule} module.");
+          throw new ArgumentException("RuleAlias", $"Multiple rules with alias {ruleToExecute.RuleAlias} exist in {ruleToExecute.RuleModule} module.");
         }
 
-        ret = (propModule, rules.First(), ruleToExec);
+        ret = (propModule, rules.First(), ruleToExecute);
         return true;
       }
 
@@ -402,24 +396,20 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
 
     private bool TryGetTriggerBasedOrchestratedRule(Module.Modules.TriggerBased.ITriggerBasedModule trigModule, OR ruleToExecute, out (IEKModule, Common.Config.Common.Rules.Rule, OR) ret)
     {
-      var ruleModule = ruleToExecute;
-
       if (trigModule != null)
       {
-        var ruleToExec = ruleModule;
-
-        var rules = trigModule.GetOrchestratedRules()?.Where(r => r?.Alias == ruleToExec.RuleAlias)?.ToList();
+        var rules = trigModule.GetOrchestratedRules()?.Where(r => r?.Alias == ruleToExecute.RuleAlias)?.ToList();
         if (rules == null || !rules.Any())
         {
-          throw new ArgumentOutOfRangeException($"Unable to find orchestrated rule with alias {ruleToExec.RuleAlias} in {ruleToExec.RuleModule} module.");
+          throw new ArgumentOutOfRangeException($"Unable to find orchestrated rule with alias {ruleToExecute.RuleAlias} in {ruleToExecute.RuleModule} module.");
         }
 
         if (rules.Count > 1)
         {
-          throw new ArgumentException("RuleAlias", $"Multiple rules with alias {ruleToExec.RuleAlias} exist in {ruleToExec.RuleModule} module.");
+          throw new ArgumentException("RuleAlias", $"Multiple rules with alias {ruleToExecute.RuleAlias} exist in {ruleToExecute.RuleModule} module.");
         }
 
-        ret = (trigModule, rules.First(), ruleToExec);
+        ret = (trigModule, rules.First(), ruleToExecute);
         return true;
       }
 
@@ -429,24 +419,20 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
 
     private bool TryGetFileBasedOrchestratedRule(Module.Modules.FileBased.IFileBasedModule fileBasedModule, OR ruleToExecute, out (IEKModule, Common.Config.Common.Rules.Rule, OR) ret)
     {
-      var ruleModule = ruleToExecute;
-
       if (fileBasedModule != null)
       {
-        var ruleToExec = ruleModule;
-
-        var rules = fileBasedModule.GetOrchestratedRules()?.Where(r => r?.Alias == ruleToExec.RuleAlias)?.ToList();
+        var rules = fileBasedModule.GetOrchestratedRules()?.Where(r => r?.Alias == ruleToExecute.RuleAlias)?.ToList();
         if (rules == null || !rules.Any())
         {
-          throw new ArgumentOutOfRangeException($"Unable to find orchestrated rule with alias {ruleToExec.RuleAlias} in {ruleToExec.RuleModule} module.");
+          throw new ArgumentOutOfRangeException($"Unable to find orchestrated rule with alias {ruleToExecute.RuleAlias} in {ruleToExecute.RuleModule} module.");
         }
 
         if (rules.Count > 1)
         {
-          throw new ArgumentException("RuleAlias", $"Multiple rules with alias {ruleToExec.RuleAlias} exist in {ruleToExec.RuleModule} module.");
+          throw new ArgumentException("RuleAlias", $"Multiple rules with alias {ruleToExecute.RuleAlias} exist in {ruleToExecute.RuleModule} module.");
         }
 
-        ret = (fileBasedModule, rules.First(), ruleToExec);
+        ret = (fileBasedModule, rules.First(), ruleToExecute);
         return true;
       }
 
