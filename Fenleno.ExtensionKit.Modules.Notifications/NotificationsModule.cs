@@ -169,10 +169,9 @@ namespace Fenleno.ExtensionKit.Modules.Notifications
 
         public void ProcessDigestBasedRule(Vault vault, string ruleName, DateTime? after)
         {
-            var name = ruleName;
             // A rule whose name is unknown, or whose type is not R, makes the `as` cast yield
             // null, and the call then does nothing.
-            R rule = GetRule(name) as R;
+            R rule = GetRule(ruleName) as R;
 
             if (rule is null)
                 return;

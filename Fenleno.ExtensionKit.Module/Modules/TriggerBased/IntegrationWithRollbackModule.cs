@@ -78,34 +78,32 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
         
         private bool TryExecuteRuleRollback(RuleRollback rollback)
         {
-            var module = this;
-            var localRollback = rollback;
             try
             {
-                if (localRollback is null)
+                if (rollback is null)
                     return false;
 
                 // The predicate compares this module's Name on every candidate, so a rollback
                 // recorded by a different module never matches any rule and is skipped.
                 var matchedRule = Config?.Rules?.FirstOrDefault(r =>
-                    module.Name == localRollback.ModuleName && r?.Name == localRollback.RuleName);
+                    Name == rollback.ModuleName && r?.Name == rollback.RuleName);
 
                 if(matchedRule is null)
                     return false;
 
                 // A rule whose stored undo data is blank has nothing to replay and is not counted
                 // as executed.
-                if(string.IsNullOrWhiteSpace(localRollback.Data))
+                if(string.IsNullOrWhiteSpace(rollback.Data))
                     return false;
                 
-                ExecuteRuleRollback(localRollback, matchedRule);
+                ExecuteRuleRollback(rollback, matchedRule);
                 return true;
             }
             catch (Exception e)
             {
                 // Failures are caught per rule so one failing rollback does not stop the rollbacks
                 // of the remaining rules.
-                Logger.Warn(e, "Error executing rollback query for rule {RuleName}.", localRollback?.RuleName);
+                Logger.Warn(e, "Error executing rollback query for rule {RuleName}.", rollback?.RuleName);
                 return false;
             }
         }
