@@ -250,12 +250,12 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
             }
             // Removals run before updates, so a property that is both removed and set ends up set
             // to its new value.
-            var firstSave = RemoveDeletedPropertiesFromObject(obj, deletedProps);
+            var propertiesRemoved = RemoveDeletedPropertiesFromObject(obj, deletedProps);
 
-            var secondSave = UpdateModifiedPropertiesOnObject(obj, newProps, eventType);
+            var propertiesUpdated = UpdateModifiedPropertiesOnObject(obj, newProps, eventType);
             // An ACL supplied for update counts as a change even when no property value differs,
             // so the caller still saves.
-            var propertyOrAclChanges = (firstSave || secondSave || aclForUpdate.Acl != null);
+            var propertyOrAclChanges = (propertiesRemoved || propertiesUpdated || aclForUpdate.Acl != null);
             return propertyOrAclChanges;
         }
 
@@ -281,8 +281,8 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
                     }
                     // Derived classes can narrow or widen which differences count, for example by
                     // event type.
-                    var changeOnUpdateOnly = ShouldPropertyBeChanged(newProp, currValue, newValue, eventType);
-                    if (!changeOnUpdateOnly)
+                    var shouldChange = ShouldPropertyBeChanged(newProp, currValue, newValue, eventType);
+                    if (!shouldChange)
                     {
                         Log.Trace("Property {Prop} value hasn't changed on object {Obj}, version {ObjVer}.", newProp.PropertyDef, obj.TryGetObjIDString(), obj.TryGetObjVerString());
                         continue;
