@@ -225,15 +225,15 @@ namespace Fenleno.ExtensionKit.Modules.AutoNumberingProperties
         /// <summary>
         /// Tries to set value.
         /// </summary>
-        /// <param name="ver"></param>
+        /// <param name="number"></param>
         /// <param name="obj"></param>
         /// <param name="prop"></param>
         /// <returns></returns>
-        private static bool TrySetNumberToNVS(AutoNumberingTypeConfig config, INumbering ver, ObjVerEx obj, MFIdentifier prop)
+        private static bool TrySetNumberToNVS(AutoNumberingTypeConfig config, INumbering number, ObjVerEx obj, MFIdentifier prop)
         {
             try
             {
-                SetNumberToNVS(config, ver, obj, prop);
+                SetNumberToNVS(config, number, obj, prop);
                 return true;
             }
             catch (Exception ex)
@@ -246,14 +246,14 @@ namespace Fenleno.ExtensionKit.Modules.AutoNumberingProperties
         /// <summary>
         /// Sets value to NVS.
         /// </summary>
-        /// <param name="ver"></param>
+        /// <param name="number"></param>
         /// <param name="obj"></param>
         /// <param name="prop"></param>
-        private static void SetNumberToNVS(AutoNumberingTypeConfig config, INumbering ver, ObjVerEx obj, MFIdentifier prop)
+        private static void SetNumberToNVS(AutoNumberingTypeConfig config, INumbering number, ObjVerEx obj, MFIdentifier prop)
         {
             // Does nothing when there is no value or the property has no ID, while
             // TrySetNumberToNVS still reports success.
-            if (config == null || ver == null || obj == null || prop == null || !prop.IsIDAvailable)
+            if (config == null || number == null || obj == null || prop == null || !prop.IsIDAvailable)
                 return;
 
             // Read the existing entry first so that numbers stored for other groups are kept when
@@ -268,7 +268,7 @@ namespace Fenleno.ExtensionKit.Modules.AutoNumberingProperties
 
             // Overwrites only this group's entry, e.g. Filters {"A": "7", "B": "3"} becomes {"A":
             // "8", "B": "3"} when group A moves on.
-            value.Filters[filters] = ver.ToString();
+            value.Filters[filters] = number.ToString();
 
 
             // The whole map is written back at once, so groups share one stored string.

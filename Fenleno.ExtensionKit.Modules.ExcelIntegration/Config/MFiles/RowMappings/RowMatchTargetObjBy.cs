@@ -50,18 +50,18 @@ namespace Fenleno.ExtensionKit.Modules.ExcelIntegration.Config.MFiles.RowMapping
             switch (statusFieldProperty.Field)
             {
                 case StatusFieldTypeExt.ID:
-                    string objid = target.ID.ToString();
+                    string objID = target.ID.ToString();
                     // The status-field dictionary is keyed by the enum name as a string, and each
                     // list is indexed by the row position; the key must exist, since
                     // SingleOrDefault yields a null list otherwise.
-                    string value = statusFieldValues.SingleOrDefault(s => s.Key == statusFieldProperty.Field.ToString()).Value[index];
+                    string idValue = statusFieldValues.SingleOrDefault(s => s.Key == statusFieldProperty.Field.ToString()).Value[index];
 
-                    return objid == value;
+                    return objID == idValue;
                 case StatusFieldTypeExt.ExternalID:
                     string displayId = target.Info.DisplayID;
-                    string value1 = statusFieldValues.SingleOrDefault(s => s.Key == statusFieldProperty.Field.ToString()).Value[index];
+                    string displayIdValue = statusFieldValues.SingleOrDefault(s => s.Key == statusFieldProperty.Field.ToString()).Value[index];
 
-                    return displayId == value1;
+                    return displayId == displayIdValue;
                 case StatusFieldTypeExt.Property:
                     // A row with no value for the property gives null here, so it only matches a
                     // target whose display value is also null.
