@@ -784,7 +784,7 @@ namespace Fenleno.ExtensionKit.Common.Helpers
 				if (filter != null && !filter(objHist))
 					continue;
 				// A null history entry returns null rather than being skipped.
-				return objHist ?? null;
+				return objHist;
 			}
 
 			return null;

@@ -165,7 +165,7 @@ namespace Fenleno.ExtensionKit.Common.ScheduledRules
             {
                 _loggerTaskManager.Trace("Task {TaskID} will not be rescheduled to be executed because there exist pending executions for it: {PendingExecutions}.",
                     task.TaskID,
-                    existingPendingExecutions?.Select(e => $"{e?.TaskId ?? null} ({e?.State ?? null})")
+                    existingPendingExecutions?.Select(e => $"{e?.TaskId} ({e?.State})")
                     );
                 return;
             }            

@@ -345,20 +345,20 @@ namespace Fenleno.ExtensionKit.Common.Config.Common
                     MFSearchBuilder search = new MFSearchBuilder(vault);
 
                     // add all base conditions
-                    foreach (SearchCondition searchCondition in ((baseSearch?.Conditions ?? null)?.Cast<SearchCondition>() ?? null) ?? new List<SearchCondition>())
+                    foreach (SearchCondition searchCondition in baseSearch?.Conditions?.Cast<SearchCondition>() ?? new List<SearchCondition>())
                     {
-                        ((search?.Conditions) ?? null)?.Add(-1, searchCondition);
+                        search?.Conditions?.Add(-1, searchCondition);
                     }
 
                     // append filter options
-                    foreach (var filter_condition in ((filter ?? null)?.SearchConditions ?? null)?.ToList() ?? new List<MFiles.VAF.Configuration.JsonAdaptor.SearchConditionJA>())
+                    foreach (var filter_condition in filter?.SearchConditions?.ToList() ?? new List<MFiles.VAF.Configuration.JsonAdaptor.SearchConditionJA>())
                     {
                         // Each filter's conditions are added to a copy of the base conditions, so
                         // a filter only narrows the base search. A filter with no conditions gives
                         // the base search alone.
                         if (filter_condition is not null)
                         {
-                            ((search?.Conditions) ?? null)?.Add(-1, filter_condition.ToApiObject(vault));
+                            search?.Conditions?.Add(-1, filter_condition.ToApiObject(vault));
                         }
                     }
 

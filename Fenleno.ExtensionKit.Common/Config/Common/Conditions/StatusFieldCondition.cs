@@ -220,7 +220,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Conditions
 
             // A null MFField matches no case and falls through to the throw below, as does any
             // status type not listed.
-            switch (MFField ?? null)
+            switch (MFField)
             {
                 case MFStatusType.MFStatusTypeObjectID:
                     return obj.ID;

@@ -268,7 +268,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters
                 case PropertySetterValueType.Function:
                     // With no Function configured, null is returned and, in the loop, becomes the
                     // result for the first source.
-                    return Function?.CreatePropertyValue(source, Property) ?? null;
+                    return Function?.CreatePropertyValue(source, Property);
                 default:
                     // A null Type also ends up here, because it matches neither case.
                     throw new PropertySetterException($"Unrecognized property setter type {Type}.");
