@@ -346,17 +346,17 @@ public static partial class MFilesHelpers
         // Later entries overwrite earlier ones with the same property def, so the last value wins.
         // With inputs for defs 100, 0, 100, the second def-100 value is kept. Null entries are
         // skipped.
-        var tmpDict = new Dictionary<int, MFilesAPI.PropertyValue>();
+        var valuesByPropertyDef = new Dictionary<int, MFilesAPI.PropertyValue>();
         foreach (var p in properties)
         {
             if (p != null)
             {
-                tmpDict[p.PropertyDef] = p;
+                valuesByPropertyDef[p.PropertyDef] = p;
             }
         }
         // The result is a new list, not the dictionary view, so changes to the result do not
         // depend on the dictionary.
-        return tmpDict.Values.ToList();
+        return valuesByPropertyDef.Values.ToList();
     }
 
     public static PropertyValues ToPropertyValues(this IEnumerable<PropertyValue> updatedProperties)

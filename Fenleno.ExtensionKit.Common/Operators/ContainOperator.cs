@@ -92,29 +92,29 @@ namespace Fenleno.ExtensionKit.Common.Operators
         {
             // Ids are materialized once so the later Any, Intersect and Count calls do not
             // enumerate the source more than once.
-            var IDs1 = tv1?.GetLookupIds()?.ToList();
-            var IDs2 = tv2?.GetLookupIds()?.ToList();
+            var ids1 = tv1?.GetLookupIds()?.ToList();
+            var ids2 = tv2?.GetLookupIds()?.ToList();
 
-            if (IDs1 == null && IDs2 == null)
+            if (ids1 == null && ids2 == null)
             {
                 return true; // Both are null, so equal
             }
 
-            if (IDs1 == null || IDs2 == null)
+            if (ids1 == null || ids2 == null)
             {
                 return false; // One is null, the other is not, so not equal
             }
 
             // Check if one list is empty while the other isn't
-            if (!IDs1.Any() && IDs2.Any() || IDs1.Any() &&  !IDs2.Any())
+            if (!ids1.Any() && ids2.Any() || ids1.Any() &&  !ids2.Any())
             {
                 return false; // One is empty, so sets are not equal
             }
 
-            // Check that the intersection of the two lists contains all elements from IDs2
-            // This ensures IDs1 contains all elements of IDs2
-            int intersectionCount = IDs1.Intersect(IDs2).Count();
-            return intersectionCount >= IDs2.Count;
+            // Check that the intersection of the two lists contains all elements from ids2
+            // This ensures ids1 contains all elements of ids2
+            int intersectionCount = ids1.Intersect(ids2).Count();
+            return intersectionCount >= ids2.Count;
         }
     }
 }

@@ -351,14 +351,14 @@ namespace Fenleno.ExtensionKit.Common.Config.Common
                     }
 
                     // append filter options
-                    foreach (var filter_condition in filter?.SearchConditions?.ToList() ?? new List<MFiles.VAF.Configuration.JsonAdaptor.SearchConditionJA>())
+                    foreach (var filterCondition in filter?.SearchConditions?.ToList() ?? new List<MFiles.VAF.Configuration.JsonAdaptor.SearchConditionJA>())
                     {
                         // Each filter's conditions are added to a copy of the base conditions, so
                         // a filter only narrows the base search. A filter with no conditions gives
                         // the base search alone.
-                        if (filter_condition is not null)
+                        if (filterCondition is not null)
                         {
-                            search?.Conditions?.Add(-1, filter_condition.ToApiObject(vault));
+                            search?.Conditions?.Add(-1, filterCondition.ToApiObject(vault));
                         }
                     }
 

@@ -124,21 +124,21 @@ namespace Fenleno.ExtensionKit.Common.Config.Versioning.Actions.VersionManipulat
 						return new SimpleNumbering((int)val, Format);
 					return null;
 				case NumberingType.TwoPart:
-					var stringTwo = prop?.GetValueAsUnlocalizedText();
+					var twoPartText = prop?.GetValueAsUnlocalizedText();
 					// Blank or whitespace text counts as no version, so the caller gets null
 					// rather than a numbering built from an empty string.
-					if (!string.IsNullOrWhiteSpace(stringTwo))
-						return new TwoPartNumbering(stringTwo, Format);
+					if (!string.IsNullOrWhiteSpace(twoPartText))
+						return new TwoPartNumbering(twoPartText, Format);
 					return null;
 				case NumberingType.Semantic:
-					var stringSem = prop?.GetValueAsUnlocalizedText();
-					if (!string.IsNullOrWhiteSpace(stringSem))
-						return new SemanticNumbering(stringSem, Format);
+					var semanticText = prop?.GetValueAsUnlocalizedText();
+					if (!string.IsNullOrWhiteSpace(semanticText))
+						return new SemanticNumbering(semanticText, Format);
 					return null;
 				case NumberingType.Custom:
-					var stringCust = prop?.GetValueAsUnlocalizedText();
-					if (!string.IsNullOrWhiteSpace(stringCust))
-						return new CustomNumbering(stringCust, Format, IntegerMin, IntegerMax);
+					var customText = prop?.GetValueAsUnlocalizedText();
+					if (!string.IsNullOrWhiteSpace(customText))
+						return new CustomNumbering(customText, Format, IntegerMin, IntegerMax);
 					return null;
 				default:
 					// Reached only for a value outside the four known numbering types, for example
