@@ -278,9 +278,9 @@ namespace Fenleno.ExtensionKit.Common
                 List<MFiles.VAF.Common.ObjVerEx> nextSources = new List<MFiles.VAF.Common.ObjVerEx>();
 
                 // The value list of the property identifies the object type it points to.
-                int vlProp = vault.PropertyDefOperations.GetPropertyDef(pid.ID).ValueList;
+                int valueListId = vault.PropertyDefOperations.GetPropertyDef(pid.ID).ValueList;
 
-                var objType = vault.ObjectTypeOperations.GetObjectType(vlProp);
+                var objType = vault.ObjectTypeOperations.GetObjectType(valueListId);
 
                 // Levels whose value list is not a real object type are skipped and leave sources
                 // unchanged.
@@ -320,7 +320,7 @@ namespace Fenleno.ExtensionKit.Common
         {
             HashSet<int> results = new HashSet<int>();
 
-            UserGroup tmpUgroup;
+            UserGroup userGroup;
 
             foreach (var source in sources)
             {
@@ -330,9 +330,9 @@ namespace Fenleno.ExtensionKit.Common
                     // Object type 16 is treated as a user group here and in UserParser.
                     if (lookup.ObjectType == 16)
                     {
-                        tmpUgroup = vault.UserGroupOperations.GetUserGroup(lookup.Item);
+                        userGroup = vault.UserGroupOperations.GetUserGroup(lookup.Item);
 
-                        var groupUsers = vault.GetAllGroupUsers(tmpUgroup);
+                        var groupUsers = vault.GetAllGroupUsers(userGroup);
 
                         if (groupUsers != null)
                             results.UnionWith(groupUsers);

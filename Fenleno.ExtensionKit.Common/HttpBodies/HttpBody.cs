@@ -245,17 +245,17 @@ namespace Fenleno.ExtensionKit.Common.HttpBodies
             if (simpleValues is null)
                 return;
 
-            ObjType lookupOt = null;
+            ObjType lookupObjectType = null;
             foreach (var lookup in lookups ?? Array.Empty<Lookup>())
             {
                 // The object type is read from the first lookup and reused for all the rest, so
                 // every lookup in one array is treated as having the same object type. If the type
                 // cannot be found, the method returns before the template is removed.
-                lookupOt ??= obj.Vault.ObjectTypeOperations?.GetObjectType(lookup.ObjectType);
-                if (lookupOt is null)
+                lookupObjectType ??= obj.Vault.ObjectTypeOperations?.GetObjectType(lookup.ObjectType);
+                if (lookupObjectType is null)
                     return ;
 
-                foreach (var element in CreateArrayElement(variable, lookup, lookupOt, obj, template, simpleValues))
+                foreach (var element in CreateArrayElement(variable, lookup, lookupObjectType, obj, template, simpleValues))
                     AppendArray(parent, element);
             }
 
@@ -268,7 +268,7 @@ namespace Fenleno.ExtensionKit.Common.HttpBodies
 
         private List<object> CreateArrayElement(V variable,
             Lookup lookup,
-            ObjType lookupOT,
+            ObjType lookupObjectType,
             ObjVerEx obj,
             object template,
             List<S> simpleValues)
@@ -287,16 +287,16 @@ namespace Fenleno.ExtensionKit.Common.HttpBodies
                 {
                     var files = variable.ArrayValue.Files?.GetSelectedFiles(new ObjVerEx(obj.Vault, lookup));
                     foreach (var file in files ?? Array.Empty<ObjectFile>())
-                        ret.Add(CreateObjectArrayElement(variable, lookup, lookupOT, obj.Vault, template, file));
+                        ret.Add(CreateObjectArrayElement(variable, lookup, lookupObjectType, obj.Vault, template, file));
                 }
                 else
-                    ret.Add(CreateObjectArrayElement(variable, lookup, lookupOT, obj.Vault, template, null));
+                    ret.Add(CreateObjectArrayElement(variable, lookup, lookupObjectType, obj.Vault, template, null));
             }
             else
             {
                 // A template that is not an object, such as a string or number, can take only one
                 // value, so only the first simple value of the array is used.
-                ret.Add(CreateSimpleArrayElement(simpleValues.FirstOrDefault(), lookup, lookupOT, obj.Vault));
+                ret.Add(CreateSimpleArrayElement(simpleValues.FirstOrDefault(), lookup, lookupObjectType, obj.Vault));
             }
 
             return ret;

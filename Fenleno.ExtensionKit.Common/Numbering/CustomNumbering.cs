@@ -253,25 +253,25 @@ namespace Fenleno.ExtensionKit.Common.Numbering
 
             if (charPart != null && numPart.HasValue)
             {
-                var tmpNumPart = numPart;
+                var newNumPart = numPart;
                 var currentStep = step;
 
-                tmpNumPart = tmpNumPart + currentStep;
+                newNumPart = newNumPart + currentStep;
 
-                if (tmpNumPart > IntegerMaxValue)
+                if (newNumPart > IntegerMaxValue)
                 {
-                    tmpNumPart = IntegerMinValue;
+                    newNumPart = IntegerMinValue;
                     charPart = IncrementString(charPart);
                 }
-                else if (tmpNumPart < IntegerMinValue)
+                else if (newNumPart < IntegerMinValue)
                 {
-                    tmpNumPart = IntegerMaxValue;
+                    newNumPart = IntegerMaxValue;
                     charPart = IncrementString(charPart, -1);
                 }
 
                 // Only the matched letters and digits are rebuilt; any text around them in the
                 // input is not carried over.
-                return $"{charPart}{tmpNumPart.Value.ToString(this.NumberFormat)}";
+                return $"{charPart}{newNumPart.Value.ToString(this.NumberFormat)}";
             }
 
             return null;
@@ -363,8 +363,8 @@ namespace Fenleno.ExtensionKit.Common.Numbering
 
             // The assignment inside the lambda has no effect; only the returned value feeds the
             // next step.
-            var tmp = indices.Aggregate(0, (acc, v) => acc = (acc * CustomNumbering.Charset.Length) + v);
-            int order = (tmp) + step;
+            var letterValue = indices.Aggregate(0, (acc, v) => acc = (acc * CustomNumbering.Charset.Length) + v);
+            int order = (letterValue) + step;
 
             char ch;
             string result = string.Empty;

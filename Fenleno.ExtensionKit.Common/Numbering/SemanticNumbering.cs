@@ -67,13 +67,13 @@ namespace Fenleno.ExtensionKit.Common.Numbering
         /// </summary>
         public SemanticNumbering(string verStr, string numberFormat)
         {
-            var tmp = Parse(verStr, numberFormat);
+            var parsed = Parse(verStr, numberFormat);
 
-            if (tmp != null)
+            if (parsed != null)
             {
-                this.Major = tmp.Major;
-                this.Minor = tmp.Minor;
-                this.Patch = tmp.Patch;
+                this.Major = parsed.Major;
+                this.Minor = parsed.Minor;
+                this.Patch = parsed.Patch;
                 this.NumberFormat = numberFormat;
             }
         }

@@ -108,10 +108,10 @@ namespace Fenleno.ExtensionKit.Common.Numbering
                 return null;
             // Leading and trailing dots are dropped and non-numeric parts skipped, so ".1.x.2."
             // yields [1, 2] and counts as valid.
-            var tmp = versionString.Trim('.').Split('.');
+            var parts = versionString.Trim('.').Split('.');
             // Each part is parsed twice; only parts that pass TryParse reach int.Parse, so that
             // call cannot throw here.
-            var num = tmp.Where(i => int.TryParse(i, out int _)).Select(i => int.Parse(i));
+            var num = parts.Where(i => int.TryParse(i, out int _)).Select(i => int.Parse(i));
             return num.ToArray();
         }
     }
