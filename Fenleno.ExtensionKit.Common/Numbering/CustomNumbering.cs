@@ -254,9 +254,8 @@ namespace Fenleno.ExtensionKit.Common.Numbering
             if (charPart != null && numPart.HasValue)
             {
                 var newNumPart = numPart;
-                var currentStep = step;
 
-                newNumPart = newNumPart + currentStep;
+                newNumPart = newNumPart + step;
 
                 if (newNumPart > IntegerMaxValue)
                 {
