@@ -64,8 +64,8 @@ public static partial class MFilesHelpers
         }
         try
         {
-            var PropertyDefs = obj.Vault?.ClassOperations?.GetObjectClass(obj.Class)?.AssociatedPropertyDefs?.Cast<AssociatedPropertyDef>();
-            return PropertyDefs?.Any(pd => pd != null && pd.PropertyDef == property.ID) == true;
+            var associatedPropertyDefs = obj.Vault?.ClassOperations?.GetObjectClass(obj.Class)?.AssociatedPropertyDefs?.Cast<AssociatedPropertyDef>();
+            return associatedPropertyDefs?.Any(pd => pd != null && pd.PropertyDef == property.ID) == true;
         }
         catch (Exception)
         {
