@@ -101,7 +101,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Tools
         /// </summary>
         /// <param name="newConfig">Remapped configuration.</param>
         /// <param name="newSchema">Out parameter holding new schema.</param>
-        /// <returns>True if successfull, otherwise false.</returns>
+        /// <returns>True if successful, otherwise false.</returns>
         public bool TryUpdateSchema(string newConfig, out JSchema newSchema)
         {
             // Assigned first so the out value is defined even when generation throws.
@@ -150,7 +150,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Tools
         /// <param name="prevConfig">Current configuration in string representation.</param>
         /// <param name="diffs">Difference map</param>
         /// <param name="newConfig">Remapped configuration in string representation.</param>
-        /// <returns>True if successfull, otherwise false.</returns>
+        /// <returns>True if successful, otherwise false.</returns>
         private bool Map(Version prevVersion, Version currVersion, string prevConfig, string diffs, out string newConfig)
         {
             bool returnValue = false;

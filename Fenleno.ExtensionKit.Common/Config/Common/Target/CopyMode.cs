@@ -1,7 +1,7 @@
 namespace Fenleno.ExtensionKit.Common.Config.Common.Target
 {
     /// <summary>
-    /// Represents the copy mode for the target obejct.
+    /// Represents the copy mode for the target object.
     /// </summary>
     public enum CopyMode
     {
