@@ -57,10 +57,10 @@ namespace Fenleno.ExtensionKit.Common.DuplicateDetection
                 }
             }
 
-            var mfSb = new MFSearchBuilder(builder.Vault);
+            var searchBuilder = new MFSearchBuilder(builder.Vault);
             // Deleted objects are excluded, so a deleted match does not count as a duplicate.
-            mfSb.Deleted(false);
-            mfSb.ObjType(objType);
+            searchBuilder.Deleted(false);
+            searchBuilder.ObjType(objType);
             
             foreach (int propDef in properties)
             {
@@ -78,12 +78,12 @@ namespace Fenleno.ExtensionKit.Common.DuplicateDetection
                 if (propVal == null)
                     continue;
                 
-                mfSb.Property(propVal.PropertyDef, propVal.TypedValue);
+                searchBuilder.Property(propVal.PropertyDef, propVal.TypedValue);
             }
             
             // At most one object is returned; when several match, the one chosen is not defined by
             // ranking.
-            var searchResult = mfSb.FindOneEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking);
+            var searchResult = searchBuilder.FindOneEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking);
 
             return searchResult;
         }
@@ -113,9 +113,9 @@ namespace Fenleno.ExtensionKit.Common.DuplicateDetection
                 propertyValuesDict[pv.PropertyDef] = pv;
             }
 
-            var mfSb = new MFSearchBuilder(vault);
-            mfSb.Deleted(false);
-            mfSb.ObjType(objType);
+            var searchBuilder = new MFSearchBuilder(vault);
+            searchBuilder.Deleted(false);
+            searchBuilder.ObjType(objType);
             
             foreach (int propDef in properties)
             {
@@ -131,10 +131,10 @@ namespace Fenleno.ExtensionKit.Common.DuplicateDetection
                 if (propVal == null)
                     continue;
                 
-                mfSb.Property(propVal.PropertyDef, propVal.TypedValue);
+                searchBuilder.Property(propVal.PropertyDef, propVal.TypedValue);
             }
             
-            var searchResult = mfSb.FindOneEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking);
+            var searchResult = searchBuilder.FindOneEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking);
 
             return searchResult;
         }

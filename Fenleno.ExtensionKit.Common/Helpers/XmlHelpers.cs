@@ -21,11 +21,11 @@ namespace Fenleno.ExtensionKit.Common.Helpers
       var namespaceManager = new XmlNamespaceManager(doc.NameTable);
 
       System.Xml.XPath.IXPathNavigable nav = doc;
-      var ns = nav.CreateNavigator();
+      var navigator = nav.CreateNavigator();
 
-      while (ns != null && ns.MoveToFollowing(System.Xml.XPath.XPathNodeType.Element))
+      while (navigator != null && navigator.MoveToFollowing(System.Xml.XPath.XPathNodeType.Element))
       {
-        var result = ns.GetNamespacesInScope(System.Xml.XmlNamespaceScope.Local);
+        var result = navigator.GetNamespacesInScope(System.Xml.XmlNamespaceScope.Local);
         var resultMap = result ?? new Dictionary<string, string>();
 
         foreach (var pair in resultMap)

@@ -62,8 +62,8 @@ namespace Fenleno.ExtensionKit.Common.HttpBodies
             if(doc == null || root == null)
                 return Enumerable.Empty<object>();
 
-            var mgr = XmlHelpers.CreateNamespaceManagerForDocument(doc);
-            var xmlNodes = root.SelectNodes(variable.ArrayValue.XPathExpression, mgr);
+            var namespaceManager = XmlHelpers.CreateNamespaceManagerForDocument(doc);
+            var xmlNodes = root.SelectNodes(variable.ArrayValue.XPathExpression, namespaceManager);
             if(xmlNodes ==  null)
                 return null;
             return xmlNodes.Cast<XmlNode>().Where(n => n?.NodeType == XmlNodeType.Element);

@@ -102,7 +102,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Xml
                 var conditions = groupedConditions[groupIdx];
                 // With a host, the search runs in the host's context. Without one, it runs on the
                 // vault directly. A null filter entry yields null and moves on.
-                var so = host == null
+                var foundObject = host == null
                     ? targetSearch?.FindFirst(vault, conditions.conditions, conditions.conjunction, conditions.indentationLevel,
                         null, searchTimeout, LookIn.LatestObjVersion)
                     : targetSearch?.FindFirst(host, conditions.conditions, conditions.conjunction, conditions.indentationLevel,
@@ -110,8 +110,8 @@ namespace Fenleno.ExtensionKit.Common.Config.Xml
                 // Incremented even when the filter is null, so positions stay aligned with
                 // groupedConditions.
                 groupIdx++;
-                if (so != null)
-                    return so;
+                if (foundObject != null)
+                    return foundObject;
             }
 
             return null;

@@ -233,7 +233,7 @@ public class Holiday : IDate
 
 		// Holidays are fetched for the year of the date being tested, so each call asks the API
 		// for that one year only.
-		var dic = ApiHelper.GetHolidays(vault, HolidayCountries.ToString(), date.Year);
+		var holidayDates = ApiHelper.GetHolidays(vault, HolidayCountries.ToString(), date.Year);
 
 		// A null selection becomes empty, so with ExcludeAllHolidays false and nothing picked no
 		// date matches.
@@ -241,7 +241,7 @@ public class Holiday : IDate
 		// When ExcludeAllHolidays is true every holiday the API returns counts and the per-country
 		// lists are ignored; otherwise only dictionary keys equal to a selected name match, so a
 		// key spelled differently from the lowercased enum name never matches.
-		var holidays = ExcludeAllHolidays ? dic.Values : dic.Where(kvp => compareTo.Contains(kvp.Key)).Select(kvp => kvp.Value);
+		var holidays = ExcludeAllHolidays ? holidayDates.Values : holidayDates.Where(kvp => compareTo.Contains(kvp.Key)).Select(kvp => kvp.Value);
 
 		foreach (var holiday in holidays)
 		{

@@ -91,20 +91,20 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.FunctionParameters
             // or 3 April depending on that culture.
             Culture.SetThreadCultureToUserCulture();
 
-            var typ = new TypedValueClass();
+            var typedValue = new TypedValueClass();
 
             // A blank or unparsable constant becomes an empty date rather than an error.
             if (!string.IsNullOrWhiteSpace(Constant)
                 && DateTime.TryParse(Constant, out var dt))
             {
-                typ.SetValue(MFDataType.MFDatatypeDate, dt);
+                typedValue.SetValue(MFDataType.MFDatatypeDate, dt);
             }
             else
             {
-                typ.SetValueToNULL(MFDataType.MFDatatypeDate);
+                typedValue.SetValueToNULL(MFDataType.MFDatatypeDate);
             }
 
-            return typ;
+            return typedValue;
         }
 
         /// <summary>
@@ -114,18 +114,18 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.FunctionParameters
         {
             Culture.SetThreadCultureToUserCulture();
 
-            var typ = new TypedValueClass();
+            var typedValue = new TypedValueClass();
 
             if (dt.HasValue)
             {
-                typ.SetValue(MFDataType.MFDatatypeDate, dt.Value);
+                typedValue.SetValue(MFDataType.MFDatatypeDate, dt.Value);
             }
             else
             {
-                typ.SetValueToNULL(MFDataType.MFDatatypeDate);
+                typedValue.SetValueToNULL(MFDataType.MFDatatypeDate);
             }
 
-            return typ;
+            return typedValue;
         }
 
         #endregion Functionality

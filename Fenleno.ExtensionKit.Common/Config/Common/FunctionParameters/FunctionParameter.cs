@@ -58,9 +58,9 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.FunctionParameters
         /// </summary>
         protected TypedValue Empty()
         {
-            var typ = new TypedValueClass();
-            typ.SetValueToNULL(DataType);
-            return typ;
+            var typedValue = new TypedValueClass();
+            typedValue.SetValueToNULL(DataType);
+            return typedValue;
         }
 
         #endregion Functionality

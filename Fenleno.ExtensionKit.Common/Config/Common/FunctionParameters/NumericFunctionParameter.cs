@@ -103,20 +103,20 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.FunctionParameters
             // comma is the separator.
             Culture.SetThreadCultureToUserCulture();
 
-            var typ = new TypedValueClass();
+            var typedValue = new TypedValueClass();
 
             // A blank or unparsable constant becomes an empty floating value rather than an error.
             if (!string.IsNullOrWhiteSpace(Constant)
                 && double.TryParse(Constant, out var value))
             {
-                typ.SetValue(MFDataType.MFDatatypeFloating, value);
+                typedValue.SetValue(MFDataType.MFDatatypeFloating, value);
             }
             else
             {
-                typ.SetValueToNULL(MFDataType.MFDatatypeFloating);
+                typedValue.SetValueToNULL(MFDataType.MFDatatypeFloating);
             }
 
-            return typ;
+            return typedValue;
         }
 
         #endregion Functionality

@@ -80,13 +80,13 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Search
             }
 
             // The input is enumerated once here, so a lazy sequence is not re-run by the sort.
-            var rList = results.ToList();
+            var resultList = results.ToList();
 
             // Empty and single-item lists are returned unsorted, so a missing or invalid sort
             // property only throws once there are two or more results.
-            if(rList == null || rList.Count <= 1)
+            if(resultList == null || resultList.Count <= 1)
             {
-                return rList;
+                return resultList;
             }
 
             // A missing vault, missing sort property or unknown ID resolves to -1, which is then
@@ -103,16 +103,16 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Search
                 case SortType.Ascending:
                     // Null results map to a null key instead of failing, and the key's type
                     // follows the property's data type, so results compare like with like.
-                    rList = rList.OrderBy(r => r?.GetProperty(property.ID).GetPropertyValue(property.DataType)).ToList();
+                    resultList = resultList.OrderBy(r => r?.GetProperty(property.ID).GetPropertyValue(property.DataType)).ToList();
                     break;
                 case SortType.Descending:
-                    rList = rList.OrderByDescending(r => r?.GetProperty(property.ID).GetPropertyValue(property.DataType)).ToList();
+                    resultList = resultList.OrderByDescending(r => r?.GetProperty(property.ID).GetPropertyValue(property.DataType)).ToList();
                     break;
                 default:
                     break;
             }
 
-            return rList;
+            return resultList;
 
         }
     }
