@@ -641,22 +641,22 @@ namespace Fenleno.ExtensionKit.Common.ScheduledRules
 
                 // Schedules declared directly on this member come first, and those nested in its
                 // value come after, so for one member the direct ones win the first-found rule.
-                IEnumerable<ScheduledRuleTuple> directlyFound1 = GetMemberValue(input, fieldInfo, fieldInfo.FieldType, fieldInfo.GetValue(input));
+                IEnumerable<ScheduledRuleTuple> directlyFound = GetMemberValue(input, fieldInfo, fieldInfo.FieldType, fieldInfo.GetValue(input));
 
-                if (directlyFound1 != null)
+                if (directlyFound != null)
                 {
-                    scheduledRules.AddRange(directlyFound1);
+                    scheduledRules.AddRange(directlyFound);
                 }
 
                 if (recurse)
                 {
                     // The nested search is always called with recurse left at its default of true,
                     // whatever was passed in here.
-                    this.GetTaskProcessorConfiguration(input, fieldInfo, out List<ScheduledRuleTuple> indirectlyFound1);
+                    this.GetTaskProcessorConfiguration(input, fieldInfo, out List<ScheduledRuleTuple> indirectlyFound);
 
-                    if (indirectlyFound1 != null)
+                    if (indirectlyFound != null)
                     {
-                        scheduledRules.AddRange(indirectlyFound1);
+                        scheduledRules.AddRange(indirectlyFound);
                     }
                 }
             }
