@@ -306,9 +306,7 @@ namespace Fenleno.ExtensionKit.Common
             }
 
             // lastId.Value throws when the path is empty or missing.
-            HashSet<int> results = vault.GetInDirectUsers(sources, lastId.Value);
-
-            return results;
+            return vault.GetInDirectUsers(sources, lastId.Value);
         }
 
         /// <summary>

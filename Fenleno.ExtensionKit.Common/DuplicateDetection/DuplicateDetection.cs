@@ -83,9 +83,7 @@ namespace Fenleno.ExtensionKit.Common.DuplicateDetection
             
             // At most one object is returned; when several match, the one chosen is not defined by
             // ranking.
-            var searchResult = searchBuilder.FindOneEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking);
-
-            return searchResult;
+            return searchBuilder.FindOneEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking);
         }
         
         /// <summary>
@@ -134,9 +132,7 @@ namespace Fenleno.ExtensionKit.Common.DuplicateDetection
                 searchBuilder.Property(propVal.PropertyDef, propVal.TypedValue);
             }
             
-            var searchResult = searchBuilder.FindOneEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking);
-
-            return searchResult;
+            return searchBuilder.FindOneEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking);
         }
     }
 }

@@ -75,9 +75,7 @@ namespace Fenleno.ExtensionKit.Common.Helpers
 
             // Cuts at the last dot anywhere in the string, which can be a dot in a folder name if
             // the file has no extension: "dir.v1/file" becomes "dir.pdf".
-            var result = (srcFile.Contains(".") ? srcFile.Substring(0, srcFile.LastIndexOf(".")) : srcFile) + "." + ext;
-
-            return result;
+            return (srcFile.Contains(".") ? srcFile.Substring(0, srcFile.LastIndexOf(".")) : srcFile) + "." + ext;
         }
 
         /// <summary>

@@ -303,9 +303,7 @@ namespace Fenleno.ExtensionKit.Common.Numbering
             try
             {
                 var match = new Regex(@"([A-Z]+)(\d+)").Match(input);
-                var result = GetCharPart(match);
-
-                return result;
+                return GetCharPart(match);
             }
             catch (Exception ex)
             {
@@ -326,9 +324,7 @@ namespace Fenleno.ExtensionKit.Common.Numbering
             try
             {
                 var match = new Regex(@"([A-Z]+)(\d+)").Match(input);
-                var result = GetDigitPart(match);
-
-                return result;
+                return GetDigitPart(match);
             }
             catch (Exception ex)
             {
