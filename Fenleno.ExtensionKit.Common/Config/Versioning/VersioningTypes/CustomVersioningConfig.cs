@@ -67,12 +67,12 @@ namespace Fenleno.ExtensionKit.Common.Config.Versioning.VersioningTypes
                     {
                         // Copies the current value so incrementing does not change the caller's
                         // instance.
-                        var n = currNum != null ? new CustomNumbering(currNum.ValueStr, currNum.NumberFormat, currNum.IntegerMinValue, currNum.IntegerMaxValue) : null;
+                        var nextNumbering = currNum != null ? new CustomNumbering(currNum.ValueStr, currNum.NumberFormat, currNum.IntegerMinValue, currNum.IntegerMaxValue) : null;
 
                         // Increment receives the step as a string and the regex that selects the
                         // part to increment, e.g. step "1" and regex "\d+".
-                        n?.Increment(new[] { $"{ValueIncrement}", IncrementPartRegex });
-                        return n;
+                        nextNumbering?.Increment(new[] { $"{ValueIncrement}", IncrementPartRegex });
+                        return nextNumbering;
                     }
                 default:
                     return new CustomNumbering(valueStr: DefaultCustomValue, numberFormat: NumberFormat, integerMinValue: IntegerMin, integerMaxValue: IntegerMax);
@@ -85,11 +85,11 @@ namespace Fenleno.ExtensionKit.Common.Config.Versioning.VersioningTypes
         public override INumbering GetMaxFromVault(ObjVerEx obj, MFIdentifier prop)
         {
             var regex = new System.Text.RegularExpressions.Regex(IncrementPartRegex);
-            var s = GroupingSearchConditions(obj, prop);
+            var search = GroupingSearchConditions(obj, prop);
             // Keeps only non-blank property texts that the increment regex matches, so the
             // following Match calls always succeed.
-            var vals = s != null ?
-                s
+            var vals = search != null ?
+                search
                 .FindEx(MFilesAPI.MFSearchFlags.MFSearchFlagNoPhantoms, false, 0, SearchTimeout)
                 ?.Select(o => o != null ? o.GetPropertyText(prop) : null)
                 ?.Where(v => !string.IsNullOrWhiteSpace(v) && regex.IsMatch(v))
@@ -103,12 +103,12 @@ namespace Fenleno.ExtensionKit.Common.Config.Versioning.VersioningTypes
             }
 
             // Reduces each value to its increment part, the substring the regex matches.
-            var ret = vals
+            var incrementParts = vals
                 .Select(v => regex.Match(v))
                 .Select(m => m.Value)
                 .ToList();
 
-            var valStr = ret.FirstOrDefault();
+            var valStr = incrementParts.FirstOrDefault();
 
             // The first value decides the ordering: integers sort numerically (10 above 9),
             // charset strings sort by string, mixed char-and-number parts sort by char part then
@@ -116,20 +116,20 @@ namespace Fenleno.ExtensionKit.Common.Config.Versioning.VersioningTypes
             if (int.TryParse(valStr, out var valInt)) // Numbers
             {
                 // Other extracted parts that are not integers are left out.
-                ret = ret.Where(v => int.TryParse(v, out _)).Select(v => int.Parse(v)).OrderByDescending(v => v).Select(v => v.ToString()).ToList();
+                incrementParts = incrementParts.Where(v => int.TryParse(v, out _)).Select(v => int.Parse(v)).OrderByDescending(v => v).Select(v => v.ToString()).ToList();
             }
             else if (CustomNumbering.IsValidString(valStr, CustomNumbering.Charset, out var valSet))
             {
-                ret = ret.OrderByDescending(v => v).ToList();
+                incrementParts = incrementParts.OrderByDescending(v => v).ToList();
             }
             else if (CustomNumbering.TryGetCharAndNumPart(valStr, out var prefix, out var suffix))
             {
-                ret = ret.Where(v => v != null).OrderByDescending(CustomNumbering.TryGetCharPart).ThenByDescending(CustomNumbering.TryGetDigitPart).ToList();
+                incrementParts = incrementParts.Where(v => v != null).OrderByDescending(CustomNumbering.TryGetCharPart).ThenByDescending(CustomNumbering.TryGetDigitPart).ToList();
             }
 
             // Largest increment part after ordering; if no branch ordered the list, this is simply
             // the first value found.
-            var valKey = ret.FirstOrDefault();
+            var valKey = incrementParts.FirstOrDefault();
 
             // Puts the largest part into the first found value as a template, e.g. template "V-3"
             // with regex "\d+" and largest part "7" gives "V-7".

@@ -109,9 +109,9 @@ namespace Fenleno.ExtensionKit.Common.Config.Versioning.VersioningTypes
         {
             // A numbering that is null or not semantic yields a fresh number from
             // DefaultSemanticValue, and that default is returned as is, with no step added.
-            var t = num as SemanticNumbering;
-            t?.Increment(Increment);
-            return t ?? new SemanticNumbering(DefaultSemanticValue, NumberFormat);
+            var semanticNumbering = num as SemanticNumbering;
+            semanticNumbering?.Increment(Increment);
+            return semanticNumbering ?? new SemanticNumbering(DefaultSemanticValue, NumberFormat);
         }
 
         public override INumbering CalculateStaticVersion()

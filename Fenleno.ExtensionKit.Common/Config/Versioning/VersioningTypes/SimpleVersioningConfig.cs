@@ -49,9 +49,9 @@ namespace Fenleno.ExtensionKit.Common.Config.Versioning.VersioningTypes
         {
             // A numbering that is null or not simple yields DefaultValue unchanged. Otherwise the
             // step is passed to SimpleNumbering as text, so a step of 5 passes "5".
-            var t = num as SimpleNumbering;
-            t?.Increment(ValueIncrement.ToString());
-            return t ?? new SimpleNumbering(DefaultValue, NumberFormat);
+            var simpleNumbering = num as SimpleNumbering;
+            simpleNumbering?.Increment(ValueIncrement.ToString());
+            return simpleNumbering ?? new SimpleNumbering(DefaultValue, NumberFormat);
         }
 
         public override INumbering CalculateStaticVersion()
