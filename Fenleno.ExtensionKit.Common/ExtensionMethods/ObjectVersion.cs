@@ -12,8 +12,8 @@ namespace Fenleno.ExtensionKit.Common.ExtensionMethods
         private int type = -1;
         public int Type { get { return this.type; } set { this.type = value; } }
 
-        private int iD = -1;
-        public int ID { get { return this.iD; } set { this.iD = value; } }
+        private int id = -1;
+        public int ID { get { return this.id; } set { this.id = value; } }
 
         private int version = -1;
         public int Version { get { return this.version; } set { this.version = value; } }

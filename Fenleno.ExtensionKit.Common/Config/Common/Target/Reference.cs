@@ -23,18 +23,18 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.Target
     [DataContract]
     public class Reference
     {
-        private MFIdentifier _mFIdentifier;
+        private MFIdentifier _property;
         [DataMember(Order = 1, Name = "Property")]
         [MFPropertyDef(Datatypes = new[] { MFDataType.MFDatatypeLookup, MFDataType.MFDatatypeMultiSelectLookup }, AllowEmpty = true, Required = false)]
         public MFIdentifier Property
         {
             get 
             { 
-                return _mFIdentifier; 
+                return _property; 
             }
             set 
             { 
-                _mFIdentifier = value; 
+                _property = value; 
             }
         }
         /// <summary>
