@@ -78,17 +78,17 @@ namespace Fenleno.ExtensionKit.Common.Operators
         /// </summary>
         private static MFDataType GetCommonDataType(TypedValue tv1, TypedValue tv2)
         {
-            var dt1 = tv1.DataType;
-            var dt2 = tv2.DataType;
+            var dataType1 = tv1.DataType;
+            var dataType2 = tv2.DataType;
 
-            if (dt1 == dt2)
+            if (dataType1 == dataType2)
                 return tv1.DataType;
 
-            var dts = new[] { tv1.DataType, tv2.DataType };
+            var dataTypes = new[] { tv1.DataType, tv2.DataType };
 
-            if (dts.Contains(MFDataType.MFDatatypeText) && dts.Contains(MFDataType.MFDatatypeMultiLineText))
+            if (dataTypes.Contains(MFDataType.MFDatatypeText) && dataTypes.Contains(MFDataType.MFDatatypeMultiLineText))
                 return MFDataType.MFDatatypeMultiLineText;
-            if (dts.Contains(MFDataType.MFDatatypeLookup) && dts.Contains(MFDataType.MFDatatypeMultiSelectLookup))
+            if (dataTypes.Contains(MFDataType.MFDatatypeLookup) && dataTypes.Contains(MFDataType.MFDatatypeMultiSelectLookup))
                 return MFDataType.MFDatatypeMultiSelectLookup;
 
             return MFDataType.MFDatatypeUninitialized;

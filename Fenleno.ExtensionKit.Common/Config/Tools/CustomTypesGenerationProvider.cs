@@ -30,11 +30,11 @@ namespace Fenleno.ExtensionKit.Common.Config.Tools
                 && context.ParentContract.CreatedType.GetInterfaces().Contains(typeof(IFunctionParameter))
                 )
             {
-                JSchema t = new JSchemaGenerator().Generate(typeof(object), true);
+                JSchema schema = new JSchemaGenerator().Generate(typeof(object), true);
                 // Objects and arrays are excluded, so such a value must be a string, number or
                 // boolean.
-                t.Type = JSchemaType.String | JSchemaType.Number | JSchemaType.Integer | JSchemaType.Boolean;
-                return t;
+                schema.Type = JSchemaType.String | JSchemaType.Number | JSchemaType.Integer | JSchemaType.Boolean;
+                return schema;
             }
             return null;
         }

@@ -122,13 +122,13 @@ namespace Fenleno.ExtensionKit.Common.Config.Versioning.VersioningTypes
 
         public override INumbering GetMaxFromVault(ObjVerEx obj, MFIdentifier prop)
         {
-            var ov = GroupingSearchConditions(obj, prop)?.FindEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking, false, 0, SearchTimeout);
+            var foundObjects = GroupingSearchConditions(obj, prop)?.FindEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking, false, 0, SearchTimeout);
 
             // A null result means either the search conditions came back null or FindEx returned
             // nothing.
-            if (ov == null) return null;
+            if (foundObjects == null) return null;
 
-            var list = ov.Select(o =>
+            var maxVersion = foundObjects.Select(o =>
             {
                 if (Version.TryParse(o?.GetPropertyText(prop) ?? "", out var v))
                     return v;
@@ -138,7 +138,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Versioning.VersioningTypes
 
             // Version.Build is -1 for two-part text, so "2.1" reaches SemanticNumbering as patch
             // -1.
-            return list != null ? new SemanticNumbering(list.Major, list.Minor, list.Build, NumberFormat) : null;
+            return maxVersion != null ? new SemanticNumbering(maxVersion.Major, maxVersion.Minor, maxVersion.Build, NumberFormat) : null;
         }
     }
 }

@@ -62,14 +62,14 @@ namespace Fenleno.ExtensionKit.Common.Config.Versioning.VersioningTypes
 
         public override INumbering GetMaxFromVault(ObjVerEx obj, MFIdentifier prop)
         {
-            var ov = GroupingSearchConditions(obj, prop)?.FindEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking, false, 0, SearchTimeout);
+            var foundObjects = GroupingSearchConditions(obj, prop)?.FindEx(MFSearchFlags.MFSearchFlagDisableRelevancyRanking, false, 0, SearchTimeout);
 
-            var res = ov?.Select(o => o?.GetProperty(prop))
+            var maxValue = foundObjects?.Select(o => o?.GetProperty(prop))
                 .Where(p => p?.TypedValue != null && !p.TypedValue.IsEmpty() && !p.TypedValue.IsNULL() &&!p.TypedValue.IsUninitialized())
                 .Select(p => p.IsNumeric() ? (int.TryParse(p.GetValueAsUnlocalizedText(), out var n) ? n : (int?)null) : p.GetValue<int?>()).Where(v => v.HasValue)
                 .OrderByDescending(v => v).FirstOrDefault();
             // Null when nothing could be read, which lets the caller choose the default instead.
-            return res != null ? new SimpleNumbering(res.Value, NumberFormat) : null;
+            return maxValue != null ? new SimpleNumbering(maxValue.Value, NumberFormat) : null;
         }
     }
 }

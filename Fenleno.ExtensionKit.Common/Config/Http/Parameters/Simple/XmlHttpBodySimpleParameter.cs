@@ -114,52 +114,52 @@ namespace Fenleno.ExtensionKit.Common.Config.Http.Parameters.Simple
             {
                 case HttpParameterType.Integer:
                 case HttpParameterType.Decimal:
-                    string vn = NumberParameterToString(value);
+                    string numberText = NumberParameterToString(value);
 
-                    if (vn == null)
+                    if (numberText == null)
                     {
-                        vn = "";
+                        numberText = "";
                     }
-                    return vn;
+                    return numberText;
 
                 case HttpParameterType.Boolean:
-                    string vb = BooleanParameterToString(value);
-                    if (vb == null)
+                    string booleanText = BooleanParameterToString(value);
+                    if (booleanText == null)
                     {
-                        vb = "";
+                        booleanText = "";
                     }
-                    return vb;
+                    return booleanText;
                 case HttpParameterType.Date:
-                    string vd = DateParameterToString(value);
-                    if (vd == null)
+                    string dateText = DateParameterToString(value);
+                    if (dateText == null)
                     {
-                        vd = "";
+                        dateText = "";
                     }
-                    return vd;
+                    return dateText;
 
                 case HttpParameterType.Time:
-                    string vt = TimeParameterToString(value);
-                    if (vt == null)
+                    string timeText = TimeParameterToString(value);
+                    if (timeText == null)
                     {
-                        vt = "";
+                        timeText = "";
                     }
-                    return vt;
+                    return timeText;
 
                 case HttpParameterType.Timestamp:
-                    string vts = TimestampParameterToString(value);
-                    if (vts == null)
+                    string timestampText = TimestampParameterToString(value);
+                    if (timestampText == null)
                     {
-                        vts = "";
+                        timestampText = "";
                     }
-                    return vts;
+                    return timestampText;
 
                 case HttpParameterType.Text:
-                    string vtx = TextParameterToString(value);
-                    if (vtx == null)
+                    string text = TextParameterToString(value);
+                    if (text == null)
                     {
-                        vtx = "";
+                        text = "";
                     }
-                    return vtx;
+                    return text;
 
                 // Any other parameter type falls back to the value's own ToString.
                 default:
