@@ -109,16 +109,16 @@ namespace Fenleno.ExtensionKit.Common.ScheduledRules
             // Each trigger gives its own latest run. Null triggers and triggers with no result are
             // dropped, and the latest remaining time wins, so a schedule runs as often as all its
             // triggers together.
-            var lastExecutions = schedule.Triggers.Select((t) => t?.GetLastExecution(after)?.ToUniversalTime())
+            var lastExecution = schedule.Triggers.Select((t) => t?.GetLastExecution(after)?.ToUniversalTime())
                                 .Where(d => d.HasValue)
                                 .OrderByDescending(d => d)
                                 .FirstOrDefault();
 
-            if (!lastExecutions.HasValue)
+            if (!lastExecution.HasValue)
             {
                 logger.Trace("Could not get last execution for any of the schedule triggers.");
             }
-            return lastExecutions;
+            return lastExecution;
         }
 
 

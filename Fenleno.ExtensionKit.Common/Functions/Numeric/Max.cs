@@ -84,8 +84,8 @@ namespace Fenleno.ExtensionKit.Common.Functions.Numeric
 					{
 						// Only the last lookup inside the top multi-select value is used; the
 						// other selected items are ignored.
-						var lookupItems = lookups.Cast<Lookup>().LastOrDefault();
-						int? orderByFieldItem = lookupItems?.Item;
+						var lastLookup = lookups.Cast<Lookup>().LastOrDefault();
+						int? orderByFieldItem = lastLookup?.Item;
 						if (orderByFieldItem.HasValue)
 						{
 							returnValue = orderByFieldItem.Value.ConvertTo(toDataType, vault, toValueList);

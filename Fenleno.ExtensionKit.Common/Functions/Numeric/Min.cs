@@ -80,8 +80,8 @@ namespace Fenleno.ExtensionKit.Common.Functions.Numeric
 					{
 						// Only the first lookup within the first multi-select value is kept;
 						// further selections are ignored.
-						var lookupItems = lookups.Cast<Lookup>().FirstOrDefault();
-						int? orderByFieldItem = lookupItems?.Item;
+						var firstLookup = lookups.Cast<Lookup>().FirstOrDefault();
+						int? orderByFieldItem = firstLookup?.Item;
 						if (orderByFieldItem.HasValue)
 						{
 							returnValue = orderByFieldItem.Value.ConvertTo(toDataType, vault, toValueList);
