@@ -12,37 +12,37 @@ namespace Fenleno.ExtensionKit.Common.Operators
     {
         protected override bool CompareStrings(TypedValue tv1, TypedValue tv2)
         {
-            return tv1.CompareAsStrings(tv2) >= 0 ? true : false;
+            return tv1.CompareAsStrings(tv2) >= 0;
         }
 
         protected override bool CompareBooleans(TypedValue tv1, TypedValue tv2)
         {
-            return tv1.CompareAsBooleans(tv2) >= 0 ? true : false;
+            return tv1.CompareAsBooleans(tv2) >= 0;
         }
 
         protected override bool CompareIntegers(TypedValue tv1, TypedValue tv2)
         {
-            return tv1.CompareAsIntegers(tv2) >= 0 ? true : false;
+            return tv1.CompareAsIntegers(tv2) >= 0;
         }
 
         protected override bool CompareDecimals(TypedValue tv1, TypedValue tv2)
         {
-            return tv1.CompareAsDecimals(tv2) >= 0 ? true : false;
+            return tv1.CompareAsDecimals(tv2) >= 0;
         }
 
         protected override bool CompareDates(TypedValue tv1, TypedValue tv2)
         {
-            return tv1.CompareAsDates(tv2) >= 0 ? true : false;
+            return tv1.CompareAsDates(tv2) >= 0;
         }
 
         protected override bool CompareTimestamps(TypedValue tv1, TypedValue tv2)
         {
-            return tv1.CompareAsTimestamps(tv2) >= 0 ? true : false;
+            return tv1.CompareAsTimestamps(tv2) >= 0;
         }
 
         protected override bool CompareTimes(TypedValue tv1, TypedValue tv2)
         {
-            return tv1.CompareAsTimes(tv2) >= 0 ? true : false;
+            return tv1.CompareAsTimes(tv2) >= 0;
         }
 
         /// <summary>
