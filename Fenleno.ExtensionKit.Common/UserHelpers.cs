@@ -17,7 +17,7 @@ namespace Fenleno.ExtensionKit.Common
         public static Dictionary<int, LoginAccount> GetAllGroupUserLoginAccounts(this Vault vault, UserGroup group)
         {
             // Reused for each member. It holds only the last lookup result and is never returned.
-            LoginAccount loginAcount = null;
+            LoginAccount loginAccount = null;
 
             // Returns null rather than empty when vault or group is missing; recursive callers
             // turn that null into an empty dictionary.
@@ -44,13 +44,13 @@ namespace Fenleno.ExtensionKit.Common
                 {
                     // A failed lookup is logged and yields null, so one broken user does not stop
                     // the scan.
-                    loginAcount = TryGetLoginAccountOfUser(vault, id);
+                    loginAccount = TryGetLoginAccountOfUser(vault, id);
 
-                    if (loginAcount == null)
+                    if (loginAccount == null)
                         continue;
 
                     // Keyed by user ID, so a user reached through several groups is stored once.
-                    results[id] = loginAcount;
+                    results[id] = loginAccount;
                 }
                 else
                 {
