@@ -73,7 +73,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters
 
 
 
-        #region Public methodes
+        #region Public methods
         public virtual PropertyValue CreatePropertyValue(IEnumerable<ObjVerEx> sources, ObjVerEx target)
         {
             MultiSelectLookupAndTextBehaviour multiSelectLookupBehaviour;
@@ -240,10 +240,10 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters
                     break;
             }
         }
-        #endregion Public methodes
+        #endregion Public methods
 
 
-        #region Private methodes
+        #region Private methods
         private static void AppendMultilineTextProperty(
             StringBuilder sb,
             PropertyValue currObjPropVal)
@@ -290,7 +290,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters
 
             return pv;
         }
-        #endregion Private methodes
+        #endregion Private methods
 
     }
 }
