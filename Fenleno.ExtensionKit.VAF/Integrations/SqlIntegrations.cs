@@ -42,7 +42,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations
                 throw new ArgumentNullException(nameof(vault));
             }
 
-            DynamicParameters values = settings.StoredProcedureParameters?.ToDynamicParameters(objVer, vault);
+            DynamicParameters values = settings.StoredProcedureParameters.ToDynamicParameters(objVer, vault);
             CommandType commandType = settings.QueryType.ToString()?.ToLower() == "storedprocedure" ? CommandType.StoredProcedure : CommandType.Text;
 
             string connectionString = settings.ConnectionString?.GetValue();
@@ -50,7 +50,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations
 
             using(var conn = new SqlConnection(connectionString))
             {
-                string query = ExpandQueryPlaceholders(new ObjVerEx(vault, objVer), settings.Query)?.Trim();
+                string query = ExpandQueryPlaceholders(new ObjVerEx(vault, objVer), settings.Query, values)?.Trim();
                 conn.Query(query, values, commandType: commandType);
             }
         }
@@ -80,7 +80,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations
                 throw new ArgumentNullException(nameof(vault));
             }
 
-            DynamicParameters values = settings.StoredProcedureParameters?.ToDynamicParameters(objVer, vault);
+            DynamicParameters values = settings.StoredProcedureParameters.ToDynamicParameters(objVer, vault);
             CommandType commandType = settings.QueryType.ToString()?.ToLower() == "storedprocedure" ? CommandType.StoredProcedure : CommandType.Text;
 
             string connectionString = settings.ConnectionString?.GetValue();
@@ -88,7 +88,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations
 
             using (var conn = new SqlConnection(connectionString))
             {
-                string query = ExpandQueryPlaceholders(new ObjVerEx(vault, objVer), settings.Query)?.Trim();
+                string query = ExpandQueryPlaceholders(new ObjVerEx(vault, objVer), settings.Query, values)?.Trim();
 
                 PropertyDef propertyDef = vault.PropertyDefOperations.GetPropertyDef(propertyDefID);
                 var result = GetQueryResult(conn, commandType, query, values, settings.ResultType, propertyDef);
@@ -216,12 +216,25 @@ namespace Fenleno.ExtensionKit.VAF.Integrations
             return result;
         }
 
-        private static string ExpandQueryPlaceholders(ObjVerEx objVerEx, string query)
+        private static string ExpandQueryPlaceholders(ObjVerEx objVerEx, string query, DynamicParameters values)
         {
-            return Regex.Replace(query ?? string.Empty, @"%[A-Za-z_](?:[^%\s{]|\{[^}]*\})*%", m =>
+            return Regex.Replace(query ?? string.Empty, @"('?)(%[A-Za-z_](?:[^%\s{]|\{[^}]*\})*%)('?)", m =>
             {
-                var expanded = objVerEx.ExpandPlaceholderText(m.Value);
-                return expanded == m.Value ? expanded : (expanded ?? string.Empty).Replace("'", "''");
+                var expanded = objVerEx.ExpandPlaceholderText(m.Groups[2].Value);
+                if (expanded == m.Groups[2].Value)
+                {
+                    return m.Value;
+                }
+
+                if (m.Groups[1].Length == 0 || m.Groups[3].Length == 0)
+                {
+                    return m.Groups[1].Value + (expanded ?? string.Empty).Replace("'", "''") + m.Groups[3].Value;
+                }
+
+                // A placeholder that is a whole text literal goes to the command as a parameter.
+                var name = "placeholder" + values.ParameterNames.Count();
+                values.Add(name, expanded ?? string.Empty, DbType.String);
+                return "@" + name;
             });
         }
     }

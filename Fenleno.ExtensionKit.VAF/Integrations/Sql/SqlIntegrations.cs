@@ -25,7 +25,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Sql
             if(vault == null)
                 throw new ArgumentNullException(nameof(vault));
 
-            var queryParameters = settings.StoredProcedureParameters?.ToDynamicParameters(objVer, vault);
+            var queryParameters = settings.StoredProcedureParameters.ToDynamicParameters(objVer, vault);
             var commandType = settings.QueryType.ToString()?.ToLower() == "storedprocedure"
                 ? CommandType.StoredProcedure
                 : CommandType.Text;
@@ -34,7 +34,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Sql
 
             using(var connection = new SqlConnection(connectionString))
             {
-                var query = ExpandQueryPlaceholders(new ObjVerEx(vault, objVer), settings.Query)?
+                var query = ExpandQueryPlaceholders(new ObjVerEx(vault, objVer), settings.Query, queryParameters)?
                     .Trim();
 
                 connection.Query(query, queryParameters, commandType: commandType);
@@ -50,7 +50,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Sql
             if(vault == null)
                 throw new ArgumentNullException(nameof(vault));
 
-            var queryParameters = settings.StoredProcedureParameters?.ToDynamicParameters(objVer, vault);
+            var queryParameters = settings.StoredProcedureParameters.ToDynamicParameters(objVer, vault);
             var commandType = settings.QueryType.ToString()?.ToLower() == "storedprocedure"
                 ? CommandType.StoredProcedure
                 : CommandType.Text;
@@ -59,7 +59,7 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Sql
 
             using(var connection = new SqlConnection(connectionString))
             {
-                var query = ExpandQueryPlaceholders(new ObjVerEx(vault, objVer), settings.Query)?
+                var query = ExpandQueryPlaceholders(new ObjVerEx(vault, objVer), settings.Query, queryParameters)?
                     .Trim();
 
                 var propertyDef = vault.PropertyDefOperations.GetPropertyDef(propertyDefID);
@@ -76,12 +76,20 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Sql
             return null;
         }
 
-        private static string ExpandQueryPlaceholders(ObjVerEx objVerEx, string query)
+        private static string ExpandQueryPlaceholders(ObjVerEx objVerEx, string query, DynamicParameters queryParameters)
         {
-            return Regex.Replace(query ?? string.Empty, @"%[A-Za-z_](?:[^%\s{]|\{[^}]*\})*%", m =>
+            return Regex.Replace(query ?? string.Empty, @"('?)(%[A-Za-z_](?:[^%\s{]|\{[^}]*\})*%)('?)", m =>
             {
-                var expanded = objVerEx.ExpandPlaceholderText(m.Value);
-                return expanded == m.Value ? expanded : (expanded ?? string.Empty).Replace("'", "''");
+                var expanded = objVerEx.ExpandPlaceholderText(m.Groups[2].Value);
+                if(expanded == m.Groups[2].Value)
+                    return m.Value;
+                if(m.Groups[1].Length == 0 || m.Groups[3].Length == 0)
+                    return m.Groups[1].Value + (expanded ?? string.Empty).Replace("'", "''") + m.Groups[3].Value;
+
+                // A placeholder that is a whole text literal goes to the command as a parameter.
+                var name = "placeholder" + queryParameters.ParameterNames.Count();
+                queryParameters.Add(name, expanded ?? string.Empty, DbType.String);
+                return "@" + name;
             });
         }
 
