@@ -36,7 +36,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Functions
         string[] array = TextFunction.ToText(values, fromDataType).Select<string, string>((Func<string, string>) (i => this.Modify(i))).ToArray<string>();
         // An unsupported source type yields no pieces, so the join gives an empty string, not
         // NULL.
-        return string.Join(this._separator, array).ConvertTo(toDataType);
+        return string.Join(this._separator, array).ConvertTo(toDataType, vault, tovalueList, itemsSeparator: this._separator);
       }
 
       private static IEnumerable<string> ToText(
