@@ -295,15 +295,15 @@ namespace Fenleno.ExtensionKit.VAF.Common.Modules
                 if (prop == null)
                     continue;
 
-                if (workflowChangesAllowed == false && MFilesHelpers.IsWorkflowBasedProperty(prop))
-                    continue;
-
                 if (obj.HasProperty(prop.PropertyDef))
                 {
                     // Despite its name, this flag means "something was removed or set". Any
                     // removal or changed value causes a save and makes the method return true.
+                    // A state or workflow removal that is not allowed here is left on the object
+                    // and goes to the background "RemoveState" call.
                     workflowChanges = true;
-                    obj.RemoveProperty(prop.PropertyDef);
+                    if (workflowChangesAllowed || MFilesHelpers.IsWorkflowBasedProperty(prop) == false)
+                        obj.RemoveProperty(prop.PropertyDef);
                 }
             }
 
@@ -311,9 +311,6 @@ namespace Fenleno.ExtensionKit.VAF.Common.Modules
             foreach (var prop in nonLifecycleProps)
             {
                 if (prop == null)
-                    continue;
-
-                if (workflowChangesAllowed == false && MFilesHelpers.IsWorkflowBasedProperty(prop))
                     continue;
 
                 var oldPropVal = obj.GetProperty(prop.PropertyDef);
@@ -332,8 +329,11 @@ namespace Fenleno.ExtensionKit.VAF.Common.Modules
                     continue;
                 }
 
+                // A changed state or workflow that is not allowed here still counts; it is not
+                // set on the object but goes to the background "ChangeState" call.
                 workflowChanges = true;
-                obj.SetProperty(prop);
+                if (workflowChangesAllowed || MFilesHelpers.IsWorkflowBasedProperty(prop) == false)
+                    obj.SetProperty(prop);
             }
 
             if (workflowChanges)
