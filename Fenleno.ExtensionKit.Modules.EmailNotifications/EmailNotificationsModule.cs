@@ -185,6 +185,9 @@ namespace Fenleno.ExtensionKit.Modules.EmailNotifications
           if (SendEmail(message, rule, source))
           {
             isSent = true;
+            // CC and BCC recipients get only the first message that goes out.
+            message.CC?.Clear();
+            message.BCC?.Clear();
             continue;
           }
 
@@ -228,8 +231,15 @@ namespace Fenleno.ExtensionKit.Modules.EmailNotifications
           message.To?.Add(item);
 
           // SendInSingleEmail is called before the && so that a failure for an earlier recipient
-          // does not skip the rest.
-          isAppDigestSent = SendInSingleEmail(message, rule, objs) && isAppDigestSent;
+          // does not skip the rest. CC and BCC recipients get only the first digest that goes out.
+          bool isSent = SendInSingleEmail(message, rule, objs);
+          if (isSent)
+          {
+            message.CC?.Clear();
+            message.BCC?.Clear();
+          }
+
+          isAppDigestSent = isSent && isAppDigestSent;
         }
 
         return isAppDigestSent;

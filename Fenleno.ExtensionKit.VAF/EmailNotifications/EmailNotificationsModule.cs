@@ -112,8 +112,15 @@ namespace Fenleno.ExtensionKit.VAF.EmailNotifications
                 message.To.Clear();
                 message.To.Add(email);
                 // The result is true only if every single-recipient send succeeded; one failure
-                // does not stop the remaining sends.
-                ret &= this.SendEmail(message, rule, valueObj); 
+                // does not stop the remaining sends. CC and BCC recipients get only the first
+                // message that goes out.
+                var sent = this.SendEmail(message, rule, valueObj);
+                if (sent)
+                {
+                    message.CC?.Clear();
+                    message.BCC?.Clear();
+                }
+                ret &= sent;
             }
             return ret;
         }

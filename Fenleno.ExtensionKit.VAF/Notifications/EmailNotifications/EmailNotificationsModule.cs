@@ -159,7 +159,15 @@ namespace Fenleno.ExtensionKit.VAF.Notifications.EmailNotifications
 
                     // SendEmail is evaluated before the &&, so every recipient is attempted even
                     // after a failure. The result stays true only if every send returned true.
-                    anyFailed = SendEmail(message, rule, obj) && anyFailed;
+                    // CC and BCC recipients get only the first message that goes out.
+                    var sent = SendEmail(message, rule, obj);
+                    if (sent)
+                    {
+                        message.CC?.Clear();
+                        message.BCC?.Clear();
+                    }
+
+                    anyFailed = sent && anyFailed;
                 }
 
                 return anyFailed;
