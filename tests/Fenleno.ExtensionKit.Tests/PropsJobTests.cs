@@ -355,5 +355,15 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.True(AutoProperties(vault, rule).CalculateAndSaveProperties(doc, -1, new[] { rule }));
             Assert.Equal("Red Blue", Text(vault, doc.ObjID, summary));
         }
+
+        [Fact]
+        public void DateAddOfAnEmptyUnquotedDateGivesEmptyText()
+        {
+            var (vault, doc, summary, due) = Invoice();
+            var rule = Rule("Summary", summary, $"Due: <<DATEADD(%PROPERTY_{due}%, 3, DAYS)>>");
+
+            Assert.True(AutoProperties(vault, rule).CalculateAndSaveProperties(doc, -1, new[] { rule }));
+            Assert.Equal("Due:", Text(vault, doc.ObjID, summary));
+        }
     }
 }

@@ -35,9 +35,9 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
         }
 
         /// <summary>
-        /// Splits a function's parameter text. Unquoted text is split on commas, trimmed, and empty entries
-        /// are dropped; text in single quotes is split on the quoted-comma separators ('a','b') and empty
-        /// entries are kept only when removeEmpty is false.
+        /// Splits a function's parameter text. Unquoted text is split on commas and trimmed; text in single
+        /// quotes is split on the quoted-comma separators ('a','b'). Either way empty entries are kept only
+        /// when removeEmpty is false.
         /// </summary>
         protected internal static IEnumerable<string> GetFunctionParameters(string input, bool removeEmpty = true)
         {
@@ -46,9 +46,9 @@ namespace Fenleno.ExtensionKit.Modules.AutoProperties.Parsers.AfterExpansion
 
             if (input.Length < 2 || !input.StartsWith("'") || !input.EndsWith("'"))
             {
-                return input.Split(new[] { "," }, System.StringSplitOptions.RemoveEmptyEntries)
+                return input.Split(new[] { "," }, System.StringSplitOptions.None)
                     .Select(s => s.Trim())
-                    .Where(s => !string.IsNullOrEmpty(s))
+                    .Where(s => !removeEmpty || !string.IsNullOrEmpty(s))
                     .ToList();
             }
 
