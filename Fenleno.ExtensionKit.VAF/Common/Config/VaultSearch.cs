@@ -123,9 +123,9 @@ namespace Fenleno.ExtensionKit.VAF.Common.Config
 			}
 			catch (Exception)
 			{
-				// Any failure, including a bad condition or a search error, shows up only as null.
-				// Callers cannot tell it apart from "no search ran".
-				return null;
+				// Any failure, including a bad condition or a search error, goes to the caller, so
+				// it is not taken for a search without results.
+				throw;
 			}
 		}
 
@@ -147,7 +147,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Config
 		{
 			MFSearchBuilder search = new MFSearchBuilder(vault);
 			// Conditions is dereferenced without a check, so a configuration that sets it to null
-			// throws here. Find then reports that as null.
+			// throws here. Find passes that on to its caller.
 			foreach (var pCondition in conditions)
 			{
 				try
@@ -195,7 +195,7 @@ namespace Fenleno.ExtensionKit.VAF.Common.Config
 		/// <returns>True if search registers a match.</returns>
 		public bool IsVaultSearchResultMatched(ObjVerEx source, Vault vault, VaultSearchSort sort, out ObjVerEx searchResult)
 		{
-			// A failed search also gives a null result. With None, that counts as a match.
+			// A failed search throws, so None counts as a match only when nothing was found.
 			ObjVerEx result = FindFirst(source, vault, sort);
 			searchResult = result;
 			switch (SearchResultType)
