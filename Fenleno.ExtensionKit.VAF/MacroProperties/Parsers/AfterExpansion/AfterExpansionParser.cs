@@ -8,9 +8,9 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers.AfterExpansion
         public abstract string ParseExpression(string expression);
 
         /// <summary>
-        /// Unquoted input is split on plain commas, trimmed, and always loses empty entries. Quoted
-        /// input is split on quoted-comma separators, is not trimmed, and keeps empty entries only
-        /// when removeEmpty is false.
+        /// Unquoted input is split on plain commas and trimmed. Quoted input is split on quoted-comma
+        /// separators and is not trimmed. Either way empty entries are kept only when removeEmpty is
+        /// false.
         /// </summary>
         protected static IEnumerable<string> GetFunctionParameters(string input, bool removeEmpty = true)
         {
@@ -18,8 +18,8 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties.Parsers.AfterExpansion
 
             if (!input.StartsWith("'") || !input.EndsWith("'"))
             {
-                expandedProperties = input.Split(new[] { @"," }, System.StringSplitOptions.RemoveEmptyEntries)
-                    .Where(s => !string.IsNullOrEmpty(s))
+                expandedProperties = input.Split(new[] { @"," }, System.StringSplitOptions.None)
+                    .Where(s => !removeEmpty || !string.IsNullOrEmpty(s))
                     .Select(s => s.Trim()).ToList();
             }
             else
