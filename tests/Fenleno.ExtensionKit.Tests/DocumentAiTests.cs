@@ -223,4 +223,16 @@ public class DocumentAiTests
         var suggestions = new AzureSuggestionAdapter(invoice).ParseSuggestion(address, "VendorAddress").ToList();
         Assert.Equal("12345", Assert.Single(suggestions, s => s.SuggestionName == "VendorAddress.PostalCode").StringValue);
     }
+
+    [Fact]
+    public void Azure_ReceiptListTerms_ListTheirOwnSubfields()
+    {
+        using var receiver = new AzureReceiver();
+        var azure = new AzureDocumentIntelligenceService(new AzureDocumentIntelligenceServiceCredentials(receiver.Endpoint, "key"));
+        var terms = azure.Models[AiActionType.Extract].First(m => m.ModelId == "prebuilt-receipt").OutputTerms;
+        Assert.Contains("__LIST__Items.Quantity", terms);
+        Assert.Contains("__LIST__TaxDetails.Rate", terms);
+        Assert.Contains("__LIST__Payments.IBAN", terms);
+        Assert.DoesNotContain("__LIST__Items.IBAN", terms);
+    }
 }

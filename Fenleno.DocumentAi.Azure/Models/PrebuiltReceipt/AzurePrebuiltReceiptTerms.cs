@@ -10,7 +10,7 @@ namespace Fenleno.DocumentAi.Azure.Models.PrebuiltReceipt
     {
         /// <summary>
         /// The list prefix is not an expansion key, so it stays in the expanded names. For example,
-        /// "__LIST__Items__ITEMS__" yields "__LIST__Items" and "__LIST__Items.IBAN".
+        /// "__LIST__Items__ITEMS__" yields "__LIST__Items" and "__LIST__Items.Amount".
         /// </summary>
         private const string ListPrefix = "__LIST__";
 
@@ -18,7 +18,7 @@ namespace Fenleno.DocumentAi.Azure.Models.PrebuiltReceipt
         public static string PaymentsSuffix => "__PAYMENTS__";
         public static string TaxDetailsSuffix => "__TAX_DETAILS__";
 
-        public static string[] ItemsSubterms { get; } =
+        public static string[] PaymentsSubterms { get; } =
         {
            "IBAN",
            "SWIFT",
@@ -27,12 +27,12 @@ namespace Fenleno.DocumentAi.Azure.Models.PrebuiltReceipt
            "BPayReference"
         };
 
-        public static string[] PaymentsSubterms { get; } =
+        public static string[] TaxDetailsSubterms { get; } =
         {
            "Amount",
            "Rate"
         };
-        public static string[] TaxDetailsSubterms { get; } =
+        public static string[] ItemsSubterms { get; } =
         {
             "Amount",
             "Date",
