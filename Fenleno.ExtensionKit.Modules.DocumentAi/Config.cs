@@ -36,11 +36,10 @@ public class
     {
         // Unknown service name ends the sequence with no options, so the editor shows an empty
         // list instead of failing. Services are looked up by the name given to the constructor.
-        if (!DocumentAiModule.Services.TryGetValue(_serviceName,out AiService? service))
+        // A service without a Classify entry ends the sequence the same way.
+        if (!DocumentAiModule.Services.TryGetValue(_serviceName,out AiService? service) ||
+            !service.Models.TryGetValue(AiActionType.Classify, out var modelsList))
             yield break;
-        // The indexer throws if the service has no entry for Classify; only the service lookup
-        // above is guarded.
-        var modelsList = service.Models[AiActionType.Classify];
         // Null model entries are skipped so the label and value can be read from each remaining
         // model.
         foreach (var model in modelsList.Where(model => model is not null))

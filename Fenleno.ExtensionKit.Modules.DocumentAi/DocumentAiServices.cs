@@ -67,12 +67,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi.Config
 
         public IEnumerable<ValueOption> GetOptions(MFiles.VAF.Configuration.AdminConfigurations.IConfigurationRequestContext context)
         {
-            if (!DocumentAiModule.Services.TryGetValue(_serviceName, out var service))
+            // A service without an Extract entry yields no options. There are no null checks on
+            // Models or on the list it returns.
+            if (!DocumentAiModule.Services.TryGetValue(_serviceName, out var service) ||
+                !service.Models.TryGetValue(AiActionType.Extract, out var models))
                 yield break;
-
-            // The indexer throws if the service has no Extract entry, and there are no null
-            // checks on Models or on the list it returns.
-            var models = service.Models[AiActionType.Extract];
 
             foreach (var model in models.Where(model => model != null))
                 yield return new ValueOption

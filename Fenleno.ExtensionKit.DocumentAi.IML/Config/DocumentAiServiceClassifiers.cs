@@ -17,11 +17,12 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML.Config {
 		}
 
 		public IEnumerable<ValueOption> GetOptions(IConfigurationRequestContext context) {
-			// An unknown service name yields no options.
-			if (!DocumentAiImlService.DocAiServices.TryGetValue(_serviceName, out var service)) {
+			// An unknown service name, or a service without classification models, yields no
+			// options.
+			if (!DocumentAiImlService.DocAiServices.TryGetValue(_serviceName, out var service) ||
+				!service.Models.TryGetValue(Fenleno.DocumentAi.AiActionType.Classify, out var models)) {
 				yield break;
 			}
-			var models = service.Models[Fenleno.DocumentAi.AiActionType.Classify];
 			foreach (var model in models.Where(model => model != null)) {
 				yield return new ValueOption {
 					Label = model.ModelId,

@@ -18,11 +18,12 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML.Config {
 		}
 
 		public IEnumerable<ValueOption> GetOptions(IConfigurationRequestContext context) {
-			// An unknown service name yields an empty list instead of failing.
-			if (!DocumentAiImlService.DocAiServices.TryGetValue(_serviceName, out var service)) {
+			// An unknown service name, or a service without extraction models, yields an empty
+			// list instead of failing.
+			if (!DocumentAiImlService.DocAiServices.TryGetValue(_serviceName, out var service) ||
+				!service.Models.TryGetValue(Fenleno.DocumentAi.AiActionType.Extract, out var models)) {
 				yield break;
 			}
-			var models = service.Models[Fenleno.DocumentAi.AiActionType.Extract];
 			foreach (var model in models.Where(model => model != null)) {
 				yield return new ValueOption {
 					Label = model.ModelId,
