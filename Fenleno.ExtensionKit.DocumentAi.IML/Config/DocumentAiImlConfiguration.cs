@@ -40,16 +40,17 @@ namespace Fenleno.ExtensionKit.DocumentAi.IML.Config
 
         public ClassifierModel GetClassifierModel(Dictionary<string, AiService> aiServices)
         {
-            // Returns null when the service or model is unset or the service is not in the given
-            // dictionary.
+            // Returns null when the service or model is unset, the service is not in the given
+            // dictionary or it has no classification models.
             if (string.IsNullOrEmpty(ClassifierConfiguration?.Service) ||
                 string.IsNullOrEmpty(ClassifierConfiguration?.Model) ||
-                !aiServices.TryGetValue(ClassifierConfiguration.Service, out var selectedService))
+                !aiServices.TryGetValue(ClassifierConfiguration.Service, out var selectedService) ||
+                !selectedService.Models.TryGetValue(AiActionType.Classify, out var classifierModels))
             {
                 return null;
             }
             // Returns null also when the model is found but is not a ClassifierModel.
-            return selectedService.Models[AiActionType.Classify]
+            return classifierModels
                 .Find(t => t.ModelId.Equals(ClassifierConfiguration.Model)) as ClassifierModel;
         }
 
