@@ -71,6 +71,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
                     // Wildcards are resolved against the trigger when changes apply to the source,
                     // and against the target otherwise. When there is no rule, "*" is used.
                     IEnumerable<string> filenameWildcards = GetFilenameWildcardsForAction(rule, latestTriggerObj, latestTargetObj);
+                    bool targetError = false;
 
                     try
                     {
@@ -102,7 +103,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
                     }
                     catch (Exception e)
                     {
-                        error = true;
+                        error = targetError = true;
                         // When the error behaviour is to end the process, the exception is
                         // rethrown. In that case CheckIn below is skipped for this target and for
                         // any remaining targets.
@@ -112,8 +113,9 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
                     }
 
                     // CheckIn runs for every target, even after a caught error. This is so the
-                    // rule's static properties and the modified-by value are still applied.
-                    CheckIn(latestTargetObj, rule, latestTriggerObj, vaultSearch, error);
+                    // rule's static properties and the modified-by value are still applied, with
+                    // this target's own error state.
+                    CheckIn(latestTargetObj, rule, latestTriggerObj, vaultSearch, targetError);
                 }
                 // The operation is marked failed if any target failed, but the loop still goes on
                 // through all the targets.
@@ -148,6 +150,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
                     // This collects the file replacements from every action on this target. They
                     // are applied together in CheckIn after all the actions have run.
                     List<ObjectFileForUpdate> modifiedFilesOnTargetObj = new List<ObjectFileForUpdate>();
+                    bool targetError = false;
 
                     // Get the latest version of the target object.
                     ObjVer latestTargetObjVer = vault?.ObjectOperations?.GetLatestObjVerEx(targetID, false, false, false);
@@ -183,7 +186,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
                         }
                         catch (Exception e)
                         {
-                            error = true;
+                            error = targetError = true;
                             if (rule != null && rule.ErrorHandlingBehaviour == ErrorHandlingBehaviour.Stop)
                                 throw;
                             Log.Warn(e, "Error executing action {Action} on object {Obj}.", action?.Name, targetID.TryGetObjIDString());
@@ -191,7 +194,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
                     }
                     // Each target gets a single CheckIn covering all of its actions, even when
                     // some of those actions failed.
-                    CheckIn(latestTargetObj, rule, latestTriggerObj, vaultSearch, error, modifiedFilesOnTargetObj);
+                    CheckIn(latestTargetObj, rule, latestTriggerObj, vaultSearch, targetError, modifiedFilesOnTargetObj);
                 }
                 if (error)
                     op.Fail();

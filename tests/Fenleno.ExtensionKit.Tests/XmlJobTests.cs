@@ -4,10 +4,13 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using MFiles.VAF.Common;
+using MFiles.VAF.Configuration;
+using MFiles.VAF.Configuration.JsonAdaptor;
 using MFilesAPI;
 using MFilesAPI.Extensions;
 using Xunit;
 using Fenleno.ExtensionKit.Common.Config.Common.Enums;
+using Fenleno.ExtensionKit.Common.Config.Common.PropertySetters;
 using Fenleno.ExtensionKit.Common.Config.Common.Rules;
 using Fenleno.ExtensionKit.Common.Config.Common.Selector;
 using Fenleno.ExtensionKit.Common.Config.Common.Target;
@@ -16,6 +19,7 @@ using Fenleno.ExtensionKit.Common.Config.Integrations;
 using Fenleno.ExtensionKit.Common.Placeholders;
 using Fenleno.ExtensionKit.Modules.XmlProcessing;
 using Fenleno.ExtensionKit.Modules.XmlProcessing.Config;
+using Fenleno.ExtensionKit.Modules.XmlProcessing.Config.ActionSettings;
 using Fenleno.ExtensionKit.Modules.XmlProcessing.Config.AddElement;
 using Fenleno.ExtensionKit.Modules.XmlProcessing.Config.RemoveElement;
 using Fenleno.ExtensionKit.Modules.XmlProcessing.Enums;
@@ -32,6 +36,8 @@ public class XmlJobTests
     {
         public Xml(Vault vault) : base(null, new Configuration { Enabled = true }, new EnvironmentsConfiguration(), "XmlJobTests", vault, null) { }
         public bool Extract(XmlProcessingRule rule, ObjID obj, Vault vault) => ExecuteDataExtraction(rule, rule.DataExtraction, obj, vault, new List<ObjID> { obj }, null, null);
+        public bool Run(XmlProcessingRule rule, ObjID trigger, Vault vault, params ObjID[] targets) =>
+            RunActions(rule, rule.XmlFileActions.ToList<FileActionConfig>(), trigger, vault, targets.ToList(), null, null);
     }
 
     [Fact]
@@ -168,5 +174,30 @@ public class XmlJobTests
             using var s = new StreamReader(vault.ObjectFileOperations.OpenFileForReading(note, vault));
             Assert.Equal(("ACME Corp", "hello"), (new ObjVerEx(vault, latest).GetPropertyText(0), s.ReadToEnd()));
         }
+    }
+
+    [Fact]
+    public void ATargetAfterAFailedOneGetsTheSuccessPropertiesOfItsOwnRun()
+    {
+        var vault = new Vault("Xml targets vault", "{0F0F0F0F-0000-0000-0000-000000000950}");
+        var pd = new PropertyDefAdmin();
+        pd.PropertyDef.Name = "Result";
+        pd.PropertyDef.DataType = MFDataType.MFDatatypeText;
+        int result = vault.PropertyDefOperations.AddPropertyDefAdmin(pd).PropertyDef.ID;
+        var broken = XmlObject(vault, System.Text.Encoding.UTF8.GetBytes("<order><id>7</id>"));
+        var good = XmlObject(vault, System.Text.Encoding.UTF8.GetBytes("<order><id>8</id></order>"));
+
+        PropertySetterBasedOnErrorHandling Set(Common.Config.Http.HttpResponseHandling when, string text) => new PropertySetterBasedOnErrorHandling { SetPropertyErrorHandling = when,
+            StaticProperty = new PropertySetterWithUpdateBehavior { Property = new MFIdentifier(result), AdditionalProperty = true,
+                Value = new TypedValueSetter { Mode = TypedValueSettingMode.Static, TypedValue = new TypedValueJA { DataType = MFDataType.MFDatatypeText, Value = text } } } };
+        var rule = new XmlProcessingRule { Name = "Orders", Enabled = true, ErrorHandlingBehaviourConfig = ErrorHandlingBehaviour.Continue,
+            XmlFileActions = new[] { new XmlProcessingFileActionConfig { Name = "Add", Enabled = true, Action = XmlActionType.AddElement,
+                AddElement = new AddElementSettingsConfig { AddElement = new[] { new AddElementActionConfig { Placement = XmlElementPlacement.AddAfterElement, XPath = "/order/id", XmlBody = "<status>new</status>" } } } } },
+            SetProperties = new[] { Set(Common.Config.Http.HttpResponseHandling.OnSuccess, "done"), Set(Common.Config.Http.HttpResponseHandling.OnError, "failed") } };
+
+        // The broken file fails on the first target; the second target's run succeeds on its own.
+        Assert.False(new Xml(vault).Run(rule, good.ObjID, vault, broken.ObjID, good.ObjID));
+        string Result(ObjVerEx obj) => new ObjVerEx(vault, vault.ObjectOperations.GetLatestObjVer(obj.ObjID, false, true)).GetPropertyText(result);
+        Assert.Equal(("failed", "done"), (Result(broken), Result(good)));
     }
 }
