@@ -280,7 +280,7 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
       catch (Exception e)
       {
         Logger.Warn(e, "Orchestration on object {Obj}, version {ObjVer}, encountered an error in orchestrated rule {OrchestratedRule}.", source?.TryGetObjIDString(), source?.TryGetObjVerString(), config.RuleAlias);
-        if (config.OnError != Common.Config.Common.Rules.ErrorHandlingBehaviour.Continue)
+        if (e is ValidationException || config.OnError != Common.Config.Common.Rules.ErrorHandlingBehaviour.Continue)
         {
           throw;
         }
@@ -499,8 +499,9 @@ namespace Fenleno.ExtensionKit.Modules.Orchestrator
           Logger.Warn(e, "Error executing rule on object {Obj}, version {ObjVer}.", src?.TryGetObjIDString(), src?.TryGetObjVerString());
           // With Continue the failure for this source object is logged and the loop continues
           // with the next source. Any other setting rethrows, which stops the remaining sources
-          // and, unless bypassed again higher up, the remaining orchestrated rules.
-          if (ruleToExecute.OnError != Common.Config.Common.Rules.ErrorHandlingBehaviour.Continue)
+          // and, unless bypassed again higher up, the remaining orchestrated rules; a
+          // ValidationException is rethrown under every setting.
+          if (e is ValidationException || ruleToExecute.OnError != Common.Config.Common.Rules.ErrorHandlingBehaviour.Continue)
           {
             throw;
           }

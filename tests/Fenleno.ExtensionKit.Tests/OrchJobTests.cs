@@ -381,6 +381,50 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.NotEmpty(orchestrator.Validate(config).Where(f => f.Type == ValidationFindingType.Error));
         }
 
+        // Below the licence gate too; a refusal comes back as a failed status with the validator's message, as the
+        // module's run in its own transaction (ExecuteAndCommitInTransaction) reports it.
+        public class OrchestratedValidator : Modules.Validator.ValidatorModule, ITriggerBasedModule
+        {
+            public OrchestratedValidator(Modules.Validator.Config.Configuration config, Vault vault) : base(null, config, Env, "OrchJobTests", vault, null) { }
+            public new OperationResultObject OrchestrateRule(TriggerBasedRule rule, Vault vault, ObjVerEx triggerObj, ObjVerEx vaultSearchResult, ExecutionContext executionContext)
+            {
+                try { ExecuteAndCommitLogic(triggerObj, vaultSearchResult, (Modules.Validator.Config.ObjectValidationRule)rule, TriggerMatchType.Source, executionContext, default(MFEventHandlerType)); }
+                catch (Exception e) { return new OperationResultObject(OperationResult.Failed, e.Message); }
+                return new OperationResultObject(OperationResult.Succeeded, null);
+            }
+        }
+
+        [Fact]
+        public void AnOrchestratedValidatorsRefusalReachesTheCallerUnderContinue()
+        {
+            var vault = new Vault("Orchestrated validator vault", "{0F0F0F0F-0000-0000-0000-000000000152}");
+            int approval = AddProperty(vault, "Approval", MFDatatypeText);
+            var doc = Create(vault, 0, "Contract V", (approval, MFDatatypeText, "draft"));
+            var check = new Modules.Validator.Config.ObjectValidationRule
+            {
+                Name = "Approved", Alias = "approved", Enabled = true, TriggerDropdown = "Orchestrated",
+                MatchType = Modules.Validator.Config.PropertyValidationRulesMatchType.All,
+                PropertyValidationRules = new List<Modules.Validator.Config.PropertyValidationRule> { new Modules.Validator.Config.PropertyValidationRule
+                {
+                    Name = "Approved", Enabled = true, ValueFrom = ValueFromExt.Source,
+                    PropertyCondition = new PropertyConditionExt { Property = Id(approval), Value = new TypedValueSetter { Mode = TypedValueSettingMode.StaticValue,
+                        TypedValue = new TypedValueJA { DataType = MFDatatypeText, Value = "approved" } } }
+                } }
+            };
+            var validator = new OrchestratedValidator(new Modules.Validator.Config.Configuration { Enabled = true,
+                RuleGroups = G<Modules.Validator.Config.ObjectValidationRuleGroup, Modules.Validator.Config.ObjectValidationRule>(check) }, vault);
+            var rule = new OrchestratorRule<OrchestratedRule>
+            {
+                Name = "Gate", Enabled = true, TriggerDropdown = "ObjectChanged",
+                ExecuteWhenConditionsTrue = new List<OrchestratedRule> { new OrchestratedRule { RuleModule = "Validator", ValidatorRuleAlias = "approved", OnError = ErrorHandlingBehaviour.Continue } }
+            };
+            var orchestrator = new OrchModule(new Configuration<OrchestratedRule> { Enabled = true,
+                RuleGroups = G<OrchestratorRuleGroup<OrchestratedRule>, OrchestratorRule<OrchestratedRule>>(rule) }, vault, validator);
+
+            var ex = Assert.Throws<Modules.Orchestrator.ValidationException>(() => orchestrator.Run(rule, doc));
+            Assert.Contains("Condition 'Approved' is not satisfied.", ex.Message);
+        }
+
         #endregion
 
         #region Versioning
