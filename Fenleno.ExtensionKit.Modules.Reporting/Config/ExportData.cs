@@ -8,10 +8,6 @@ namespace Fenleno.ExtensionKit.Modules.Reporting.Config
 	[DataContract]
     public class ExportData
     {
-		/// <summary>
-		/// The data contract skips this member, so it is not serialized with this class.
-		/// </summary>
-		[IgnoreDataMember]
 		[DataMember( Order = 100, Name = "ObjectsForExport" )]
 		[JsonConfEditor( Hidden = false, Label = "Objects to export", HelpText = "Search conditions for finding objects to export.")]
 		public TargetObject ObjectsForExport { get; set; } = new TargetObject();
