@@ -382,7 +382,7 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         // Below the licence gate too; a refusal comes back as a failed status with the validator's message, as the
-        // module's run in its own transaction (ExecuteAndCommitInTransaction) reports it.
+        // module's own OrchestrateRule reports it.
         public class OrchestratedValidator : Modules.Validator.ValidatorModule, ITriggerBasedModule
         {
             public OrchestratedValidator(Modules.Validator.Config.Configuration config, Vault vault) : base(null, config, Env, "OrchJobTests", vault, null) { }

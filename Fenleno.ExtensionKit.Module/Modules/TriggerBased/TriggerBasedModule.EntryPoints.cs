@@ -29,16 +29,24 @@ namespace Fenleno.ExtensionKit.Module.Modules.TriggerBased
 
         /// <summary>
         /// Runs the rule for the orchestrator on the object it hands over, in the orchestrator's
-        /// transaction (no extension method round trip).
+        /// transaction (no extension method round trip). An error comes back as a failed result
+        /// with its message, as in ExecuteAndCommitInTransaction.
         /// </summary>
         public OperationResultObject OrchestrateRule(TriggerBasedRule rule, Vault permanentVault, ObjVerEx triggerObj, ObjVerEx vaultSearchResult, ExecutionContext executionContext)
         {
             if (!Enabled || rule is not R r)
                 return new OperationResultObject(OperationResult.NotRun, null);
 
-            var committed = ExecuteAndCommitLogic(triggerObj, vaultSearchResult, r,
-                triggerObj is null ? TriggerMatchType.None : TriggerMatchType.Source, executionContext, default(MFEventHandlerType));
-            return new OperationResultObject(committed is null ? OperationResult.NotRun : OperationResult.Succeeded, null);
+            try
+            {
+                var committed = ExecuteAndCommitLogic(triggerObj, vaultSearchResult, r,
+                    triggerObj is null ? TriggerMatchType.None : TriggerMatchType.Source, executionContext, default(MFEventHandlerType));
+                return new OperationResultObject(committed is null ? OperationResult.NotRun : OperationResult.Succeeded, null);
+            }
+            catch (Exception ex)
+            {
+                return new OperationResultObject(OperationResult.Failed, ex.Message);
+            }
         }
 
         /// <summary>
