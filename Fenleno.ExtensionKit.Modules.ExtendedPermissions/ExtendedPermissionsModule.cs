@@ -194,9 +194,9 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedPermissions
 		}
 
 		/// <summary>
-		/// Unlike append and delete, overwrite starts from a fresh ACL from AclHelpers.OverwriteAcl
-		/// and does not reuse pending ACLs. Any earlier set's changes to this object in the same
-		/// rule are discarded.
+		/// Unlike append and delete, overwrite starts the versions it targets from a fresh ACL from
+		/// AclHelpers.OverwriteAcl and does not reuse their pending ACLs. Any earlier set's changes
+		/// to those versions in the same rule are discarded.
 		/// </summary>
 		private static void OverwriteAction(Dictionary<string, CurrentPermissionModification> currentAcls, CurrentPermissionModification currentModification,
 			ObjVerEx objVerEx, PermissionSet permissionSet, int userOrGroupId, bool isGroup)
@@ -208,14 +208,15 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedPermissions
 				AclHelpers.AddOrReplace(currentModification.AllVersions, permissionSet, userOrGroupId, isGroup);
 			}
 
-			currentModification.LatestVersion = AclHelpers.OverwriteAcl(objVerEx);
-			// For AllPreviousObjVersion the latest version is reset to the object's current ACL.
-			// This drops the fresh ACL and any earlier pending latest-version changes, so only the
-			// older versions change.
+			// For AllPreviousObjVersion the latest version keeps its pending ACL, or the object's
+			// current ACL if none, so only the older versions change.
 			if (permissionSet.SetPermissionVersion == PermissionSetVersion.AllPreviousObjVersion)
-				currentModification.LatestVersion = ((IObjectVersionPermissions)objVerEx.Permissions).AccessControlList.Clone();
+				currentModification.LatestVersion = currentModification.LatestVersion ?? ((IObjectVersionPermissions)objVerEx.Permissions).AccessControlList.Clone();
 			else
+			{
+				currentModification.LatestVersion = AclHelpers.OverwriteAcl(objVerEx);
 				AclHelpers.AddOrReplace(currentModification.LatestVersion, permissionSet, userOrGroupId, isGroup);
+			}
 
 			currentAcls[objVerEx.TryGetObjIDString()] = currentModification;
 		}
@@ -235,12 +236,9 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedPermissions
 			}
 
 			currentModification.LatestVersion = currentModification.LatestVersion ?? ((IObjectVersionPermissions)objVerEx.Permissions).AccessControlList.Clone();
-			// The latest version is reset to the object's current ACL, discarding changes made by
-			// earlier sets in the same rule. This leaves the latest version at its existing
-			// permissions while older versions get the entry.
-			if (permissionSet.SetPermissionVersion == PermissionSetVersion.AllPreviousObjVersion)
-				currentModification.LatestVersion = ((IObjectVersionPermissions)objVerEx.Permissions).AccessControlList.Clone();
-			else
+			// The latest version keeps its pending ACL, or the object's current ACL if none. For
+			// AllPreviousObjVersion only the older versions get the entry.
+			if (permissionSet.SetPermissionVersion != PermissionSetVersion.AllPreviousObjVersion)
 				AclHelpers.AddOrReplace(currentModification.LatestVersion, permissionSet, userOrGroupId, isGroup);
 
 			currentAcls[objVerEx.TryGetObjIDString()] = currentModification;

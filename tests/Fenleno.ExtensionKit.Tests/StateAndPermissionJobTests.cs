@@ -223,6 +223,36 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.Equal(MFPermission.MFPermissionAllow, ReadOf(vault, doc, alice));
         }
 
+        [Theory]
+        [InlineData(PermissionSetMode.Append)]
+        [InlineData(PermissionSetMode.Overwrite)]
+        public void GrantOnPreviousVersionsKeepsAnEarlierSetsGrantOnTheLatestVersion(PermissionSetMode mode)
+        {
+            var (vault, workflow, alice, bob) = StateVault("Permissions vault 3", "{0F0F0F0F-0000-0000-0000-000000000243}");
+            var doc = CreateInReview(vault, workflow, 1);
+
+            // One rule: grant alice on the latest version, then grant bob on the previous versions.
+            var rule = Grant("GrantAliceThenBob", PermissionSetMode.Append, alice);
+            var grantBob = new PermissionSet
+            {
+                SetPermissionsOn = ValueFromExt.Source, SetPermissionMode = mode, SetPermissionVersion = PermissionSetVersion.AllPreviousObjVersion,
+                UserSource = Fenleno.ExtensionKit.Common.Config.UserSource.User, User = new MFIdentifier(bob),
+                ReadPermission = MFPermission.MFPermissionAllow, EditPermission = MFPermission.MFPermissionDeny
+            };
+            rule.PermissionsSet = new List<PermissionSet>(rule.PermissionsSet) { grantBob };
+            var config = new PermissionsConfiguration
+            {
+                Enabled = true,
+                RuleGroups = new List<ExtendedPermissionsRuleGroup> { new ExtendedPermissionsRuleGroup { Name = "G", Rules = new List<ExtendedPermissionsRule> { rule } } }
+            };
+            var module = new ExtendedPermissionsModule(null, config, new EnvironmentsConfiguration(), "StateAndPermissionJobTests", vault, null);
+
+            module.CommitRule(vault, $"({doc.ObjVer.Type}-{doc.ObjVer.ID}-{doc.ObjVer.Version})", null, "GrantAliceThenBob",
+                ExecutionContext.External, MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize);
+            Assert.Equal(MFPermission.MFPermissionAllow, ReadOf(vault, doc, alice));
+            Assert.Equal(MFPermission.MFPermissionNotSet, ReadOf(vault, doc, bob));
+        }
+
         #endregion
 }
 }
