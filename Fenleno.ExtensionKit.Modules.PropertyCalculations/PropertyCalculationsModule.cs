@@ -397,10 +397,10 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations
 
 				List<PropertyValue> calculationPropertyValues = rule.GetCalculationProperties(matchedObj, children)?.ToList() ?? new List<PropertyValue>();
 
-				// With OnlyIfEmpty, nothing is written when every calculated input value is empty.
-				// All() is true on an empty list, so a rule whose inputs resolve to no property
-				// values is also skipped here.
-				if (rule.Update == UpdateOptions.OnlyWhenTargetEmpty && calculationPropertyValues.All(p => p.IsEmpty()))
+				// With OnlyWhenSourceNotEmpty, nothing is written when every calculated input value
+				// is empty. All() is true on an empty list, so a rule whose inputs resolve to no
+				// property values is also skipped here.
+				if (rule.Update == UpdateOptions.OnlyWhenSourceNotEmpty && calculationPropertyValues.All(p => p.IsEmpty()))
 				{
 					Logger.Trace("Rule hasn't changed object {Obj}, version {ObjVer}. Calculated value is empty.", matchedObj.TryGetObjIDString(), matchedObj.TryGetObjVerString());
 					return null;
@@ -417,9 +417,9 @@ namespace Fenleno.ExtensionKit.Modules.PropertyCalculations
 					matchedObj.GetProperty(calculationPropertyDef.ID) ?? new PropertyValue() :
 					new PropertyValue();
 
-				// With OnlyIfNotEmpty, a target whose calculated property already holds a value is
-				// left untouched and no modification is returned.
-				if (rule.Update == UpdateOptions.OnlyWhenSourceNotEmpty && !originalValue.IsEmpty())
+				// With OnlyWhenTargetEmpty, a target whose calculated property already holds a value
+				// is left untouched and no modification is returned.
+				if (rule.Update == UpdateOptions.OnlyWhenTargetEmpty && !originalValue.IsEmpty())
 				{
 					Logger.Trace("Rule hasn't changed object {Obj}, version {ObjVer}. Existing value is not empty.", matchedObj.TryGetObjIDString(), matchedObj.TryGetObjVerString());
 					return null;

@@ -365,5 +365,28 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.True(AutoProperties(vault, rule).CalculateAndSaveProperties(doc, -1, new[] { rule }));
             Assert.Equal("Due:", Text(vault, doc.ObjID, summary));
         }
+
+        [Theory]
+        [InlineData(UpdateOptions.OnlyWhenTargetEmpty, "kept")]
+        [InlineData(UpdateOptions.OnlyWhenSourceNotEmpty, "Invoice from ACME / A1")]
+        public void CalculationUpdateOptionLooksAtTheTargetOrTheSourceItNames(UpdateOptions update, string expected)
+        {
+            var vault = new Vault("Props calculation vault", Guid.NewGuid().ToString("B"));
+            int code = AddProperty(vault, "Code", T), label = AddProperty(vault, "Label", T);
+            var doc = Create(vault, 0, 0, Pv(0, T, "Invoice from ACME"), Pv(code, T, "A1"), Pv(label, T, "kept"));
+            var rule = new Modules.PropertyCalculations.Config.PropertyCalculationRule
+            {
+                Name = "Label", Enabled = true, TriggerDropdown = "ObjectChanged", Mode = Modules.PropertyCalculations.Config.Mode.SingleObject,
+                Function = Modules.PropertyCalculations.Config.Function.Concatenate, Separator = " / ", Update = update,
+                TriggerObjConfig = new TriggerSourceObj { ObjType = M(0) }, CalculationProps = new List<MFIdentifier> { M(0), M(code) }, CalculatedProp = M(label)
+            };
+            var module = new Modules.PropertyCalculations.PropertyCalculationsModule(null, new Modules.PropertyCalculations.Config.Configuration { Enabled = true,
+                RuleGroups = new List<Modules.PropertyCalculations.Config.PropertyCalculationRuleGroup> { new Modules.PropertyCalculations.Config.PropertyCalculationRuleGroup { Name = "G", Rules = new List<Modules.PropertyCalculations.Config.PropertyCalculationRule> { rule } } } },
+                new EnvironmentsConfiguration(), "PropsJobTests", vault, null);
+
+            module.CommitRule(vault, $"({doc.ObjVer.Type}-{doc.ObjVer.ID}-{doc.ObjVer.Version})", null, "Label",
+                Common.ExecutionContext.External, MFEventHandlerType.MFEventHandlerAfterCheckInChangesFinalize);
+            Assert.Equal(expected, Text(vault, doc.ObjID, label));
+        }
     }
 }
