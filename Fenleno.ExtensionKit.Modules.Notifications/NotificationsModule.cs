@@ -251,9 +251,10 @@ namespace Fenleno.ExtensionKit.Modules.Notifications
 
                 var searchByName = SearchHelpers.Find(rule.Search, rule.SearchSort, rule.SearchTimeout, objVer);
 
-                // The result of Send is not checked here. The object's properties are updated and
-                // saved whether or not the notification went out.
-                Send(rule, objVer, searchByName);
+                // As in the single-mail path, an object whose notification did not go out keeps
+                // its properties unchanged.
+                if (!Send(rule, objVer, searchByName))
+                    continue;
 
                 logger.Info("Executed digest rule on object {Obj}, version {ObjVer}.", objVer.TryGetObjIDString(), objVer.TryGetObjVerString());
                 
