@@ -171,9 +171,6 @@ namespace Fenleno.WordIntegration.MFiles.Helpers
 
             switch (typedValueObject.VlResultType)
             {
-                // ItemName takes the same path as ItemID, so its strings are passed on as they
-                // stand rather than searched by name.
-                case ValueListLookupResultType.ItemName:
                 case ValueListLookupResultType.ItemID:
                     return CreateLookupBasedValueByID(vault, propertyDef.DataType,
                         values, typedValueObject.ResultObjectType.ID, false, typedValueObject.ThrowIfAnyItemNotFound);
@@ -183,6 +180,7 @@ namespace Fenleno.WordIntegration.MFiles.Helpers
                         values, typedValueObject.ResultObjectType.ID, true, typedValueObject.ThrowIfAnyItemNotFound);
 
                 case ValueListLookupResultType.Title:
+                case ValueListLookupResultType.ItemName:
 
                     NameBasedLookupObjectSettings nameBasedLookupObjectSettings = new NameBasedLookupObjectSettings();
                     nameBasedLookupObjectSettings.DataType = propertyDef.DataType;

@@ -240,6 +240,34 @@ public class WordJobTests : IDisposable
     }
 
     [Fact]
+    public void AValueListCellMappedByItemNameSetsTheItemOfThatName()
+    {
+        int colors = _vault.ValueListOperations.AddValueListAdmin(new ObjTypeAdmin { ObjectType = new ObjType { NameSingular = "Color", NamePlural = "Colors" } }).ObjectType.ID;
+        _vault.ValueListItemOperations.AddValueListItem(colors, new ValueListItem { Name = "Red" });
+        int blue = _vault.ValueListItemOperations.AddValueListItem(colors, new ValueListItem { Name = "Blue" }).ID;
+        var pd = new PropertyDefAdmin();
+        (pd.PropertyDef.Name, pd.PropertyDef.DataType, pd.PropertyDef.ValueList) = ("Color", MFDataType.MFDatatypeLookup, colors);
+        int color = _vault.PropertyDefOperations.AddPropertyDefAdmin(pd).PropertyDef.ID;
+        var alpha = Create("Alpha", _item, new[] { (_code, "A1") });
+        var order = Create("Order", 0, new (int, string)[0], ("order.docx", Docx("H",
+            Table("Items", new[] { "Code", "Color" }, new[] { "A1", "Blue" }, new[] { "B2", "Red" }))));
+
+        var byCode = new ColumnStatusFieldProperty { Field = StatusFieldTypeExt.Property, Property = new MFIdentifier(_code) };
+        Read(order, new WordIntegrationsRule { Word2MFilesAction = new[] { new Word2MFilesAction
+        {
+            Name = "Rows", ActionType = ActionType.Range, TablesWildcards = new[] { "Item*" }, ColumnNamesInFirstRow = true,
+            TargetSearch = new[] { Items }, ColumnMatchTargetConfig = new[] { new ColumnMatchTargetObjBy { ColumnStatusFieldPropertyCondition = new[] { byCode } } },
+            WordMappingsConfig = new[]
+            {
+                new Word2MFMapping { WordRow = 1, WordColumn = 1, Property = new MFIdentifier(_code) },
+                new Word2MFMapping { WordRow = 1, WordColumn = 2, Property = new MFIdentifier(color), MappingValueType = WordValueType.ValueListItem, MapValueListLookupBy = ValueListLookupResultType.ValueListItemName }
+            }
+        } } });
+
+        Assert.Equal(blue, Latest(alpha).Properties.SearchForProperty(color).TypedValue.GetLookupID());
+    }
+
+    [Fact]
     public void AnItemFoundByTwoTargetSearchesIsUpdatedInBothTableDirections()
     {
         var alpha = Create("Alpha", _item, new[] { (_code, "A1"), (_qty, "1") });
