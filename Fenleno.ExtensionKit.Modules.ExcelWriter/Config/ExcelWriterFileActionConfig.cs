@@ -18,11 +18,6 @@ namespace Fenleno.ExtensionKit.Modules.ExcelWriter.Config
         [JsonConfEditor(IsRequired = true, Label = "Action", HelpText = "Type of action.")]
         public FileActionType? Action { get; set; }
         
-        /// <summary>
-        /// IgnoreDataMember keeps this out of serialization, so the DataMember attribute and editor
-        /// settings have no effect on stored configuration.
-        /// </summary>
-        [IgnoreDataMember]
         [DataMember(Order = 5, Name = "Target")]
         [JsonConfEditor(Hidden = true,  Label = "Target object", ShowWhen = ".parent._children{.key == 'MapMode' && .value == 'SpecifyTargetObject' }", HelpText = "Target object content will be copied to.")]
         public TargetObject TargetObj { get; set; } = new TargetObject();

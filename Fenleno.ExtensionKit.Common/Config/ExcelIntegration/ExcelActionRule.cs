@@ -22,7 +22,6 @@ namespace Fenleno.ExtensionKit.Common.Config.ExcelIntegration
 	public class ExcelActionRule
 	{
 		#region Properties
-		[IgnoreDataMember]
 		[DataMember(Name = "Target", Order = 1)]
 		[JsonConfEditor(Label = "Target object",
 			Hidden = false,
