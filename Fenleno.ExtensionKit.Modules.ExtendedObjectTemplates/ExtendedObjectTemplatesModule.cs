@@ -146,12 +146,14 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates
                     // Save properties (otherwise the CloneTemplateReferences will not be able to replace the correct references).
                     obj.SaveProperties();
 
-                    // Clone templates.
-                    CloneTemplateReferences(obj, originalTemplate, true, rule.SearchTimeout, rule.ClassesToClone?.Where(c => c != null)?.Select(c => c.ID), rule.PropsToRemove?.Where(p => p != null)?.Select(p => p.ID), rule.PropsToOverride?.Where(p => p != null)?.Select(p => p.ID));
+                    // Clone templates. Both rounds share one map, so the copies of the indirect
+                    // references link to the copies of the direct ones.
+                    var clones = new Dictionary<ObjVerEx, ObjVerEx>();
+                    CloneTemplateReferences(obj, originalTemplate, true, rule.SearchTimeout, rule.ClassesToClone?.Where(c => c != null)?.Select(c => c.ID), clones, rule.PropsToRemove?.Where(p => p != null)?.Select(p => p.ID), rule.PropsToOverride?.Where(p => p != null)?.Select(p => p.ID));
                     _logger.Trace("Cloned direct references of object {Obj}, version {ObjVer}.", obj.TryGetObjIDString(), obj.TryGetObjVerString());
 
                     // Clone other references.
-                    CloneTemplateReferences(obj, originalTemplate, false, rule.SearchTimeout, rule.ClassesToClone?.Where(c => c != null)?.Select(c => c.ID), rule.PropsToRemove?.Where(p => p != null)?.Select(p => p.ID), rule.PropsToOverride?.Where(p => p != null)?.Select(p => p.ID));
+                    CloneTemplateReferences(obj, originalTemplate, false, rule.SearchTimeout, rule.ClassesToClone?.Where(c => c != null)?.Select(c => c.ID), clones, rule.PropsToRemove?.Where(p => p != null)?.Select(p => p.ID), rule.PropsToOverride?.Where(p => p != null)?.Select(p => p.ID));
                     _logger.Trace("Cloned indirect references of object {Obj}, version {ObjVer}.", obj.TryGetObjIDString(), obj.TryGetObjVerString());
                 }
                 finally
@@ -196,26 +198,27 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates
             return false;
         }
 
-        private void CloneTemplateReferences(ObjVerEx instance, ObjVerEx template, bool direct, int searchTimeoutInSeconds, IEnumerable<int> classesFilter, IEnumerable<int> removeProperties = null, IEnumerable<int> overrideProperties = null)
+        private void CloneTemplateReferences(ObjVerEx instance, ObjVerEx template, bool direct, int searchTimeoutInSeconds, IEnumerable<int> classesFilter, Dictionary<ObjVerEx, ObjVerEx> clones, IEnumerable<int> removeProperties = null, IEnumerable<int> overrideProperties = null)
         {
             // Init filter.
             classesFilter = classesFilter ?? new int[0];
             var removeProps = removeProperties?.ToList() ?? new List<int>();
             var overrideProps = overrideProperties?.ToList() ?? new List<int>();
 
-            // Get references.
+            // Get references. References already cloned in the direct round are not cloned again.
             var refs = (direct ? template?.GetDirectReferences(null, null, null, true) : template?.GetIndirectReferences(null, null, null, searchTimeoutInSeconds))
-                ?.Where(r => r.TryGetObjIDString() != template.TryGetObjIDString() && classesFilter.Any(c => c == r?.Class))
+                ?.Where(r => r.TryGetObjIDString() != template.TryGetObjIDString() && classesFilter.Any(c => c == r?.Class) && !clones.Keys.Any(k => k.TryGetObjIDString() == r.TryGetObjIDString()))
                 ?.ToList() ?? new List<ObjVerEx>();
 
             _logger.Trace("Cloning {RefCount} references...", refs.Count);
 
-            // Clone objects.
-            var clones = new Dictionary<ObjVerEx, ObjVerEx>();
+            // Clone objects. The map already holds the copies of the direct round, which are not
+            // counted for this round.
+            var clonedBefore = clones.Count;
             // Each pass clones every reference whose own references to other template references
             // are already cloned, so chains resolve in dependency order over several passes. For
             // example, with A referring to B, pass one clones B and pass two clones A.
-            while (clones.Count < refs.Count)
+            while (clones.Count - clonedBefore < refs.Count)
             {
                 var hasCreatedOnce = false;
 
@@ -246,10 +249,10 @@ namespace Fenleno.ExtensionKit.Modules.ExtendedObjectTemplates
             }
 
             // All references cloned.
-            if (clones.Count >= refs.Count)
+            if (clones.Count - clonedBefore >= refs.Count)
                 return;
 
-            _logger.Warn("Created {CreatedCount} of {RefCount} templates.", clones.Count, refs.Count);
+            _logger.Warn("Created {CreatedCount} of {RefCount} templates.", clones.Count - clonedBefore, refs.Count);
 
             // Check fail cases.
             var createdFor = clones?.Keys?.Select(k => k?.TryGetObjIDString()) ?? new string[0];

@@ -101,6 +101,40 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void CopiesOfObjectsReferringToTheTemplateLinkToTheNewCopiesOfItsReferences()
+        {
+            var vault = new Vault("Templates test vault", "{0F0F0F0F-0000-0000-0000-000000000333}");
+            int original = AddProperty(vault, "Original template", MFDataType.MFDatatypeLookup, 0);
+            int part = AddProperty(vault, "Part", MFDataType.MFDatatypeLookup, 0);
+            int project = AddProperty(vault, "Project", MFDataType.MFDatatypeLookup, 0);
+
+            var child = CreateDocument(vault, "Template child");
+            var template = CreateDocument(vault, "Template", (part, child.ID));
+            var task = CreateDocument(vault, "Template task", (project, template.ID), (part, child.ID));
+            var instance = CreateDocument(vault, "Instance", (original, template.ID), (part, child.ID));
+
+            var rule = new ExtendedObjectTemplatesRule
+            {
+                Name = "EOT", Enabled = true, ObjType = new MFIdentifier(0),
+                OriginalTemplatePropertyDef = new MFIdentifier(original),
+                ClassesToClone = new List<MFIdentifier> { new MFIdentifier(0) }
+            };
+            var module = new ExtendedObjectTemplatesModule(null, new TemplatesConfiguration { Enabled = true }, new EnvironmentsConfiguration(), "AssignmentTemplateJobTests", vault, null);
+
+            module.ExecuteMatchedRule(rule, instance, 1);
+
+            // The task refers to the template, so it is copied for the instance; its copy links to
+            // the instance's copy of the child, not to the template's child.
+            int clonedChild = LookupID(vault, instance.ObjID, part);
+            Assert.NotEqual(child.ID, clonedChild);
+            var search = new MFSearchBuilder(vault);
+            search.Property(project, MFDataType.MFDatatypeLookup, instance.ID);
+            var taskCopy = search.FindEx().Single(o => o.Title == "Template task");
+            Assert.Equal(clonedChild, LookupID(vault, taskCopy.ObjID, part));
+            Assert.Equal(child.ID, LookupID(vault, task.ObjID, part));
+        }
+
+        [Fact]
         public void ObjectWithAnEmptyOriginalTemplateIsCheckedInAgainWithoutClones()
         {
             var vault = new Vault("Templates test vault", "{0F0F0F0F-0000-0000-0000-000000000332}");
