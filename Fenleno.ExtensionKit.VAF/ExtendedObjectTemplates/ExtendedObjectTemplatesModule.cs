@@ -143,12 +143,14 @@ public class ExtendedObjectTemplatesModule : BaseModule<Config.ExtendedObjectTem
             obj.SaveProperties();
 
             // Direct references are cloned first so that indirect clones, created in the second call,
-            // can be relinked to them; both calls use their own clone map.
+            // can be relinked to them; both calls share one clone map.
+            var clonedRefs = new Dictionary<ObjVerEx, ObjVerEx>();
             CloneTemplateReferences(obj,
                 template,
                 direct: true,
                 searchTimeoutInSeconds: rule.SearchTimeout,
                 classesFilter: rule.ClassesToClone?.Where(c => c != null).Select(c => c.ID),
+                clonedRefs: clonedRefs,
                 removeProperties: rule.PropsToRemove?.Where(p => p != null).Select(p => p.ID),
                 overrideProperties: rule.PropsToOverride?.Where(p => p != null).Select(p => p.ID));
 
@@ -159,6 +161,7 @@ public class ExtendedObjectTemplatesModule : BaseModule<Config.ExtendedObjectTem
                 direct: false,
                 searchTimeoutInSeconds: rule.SearchTimeout,
                 classesFilter: rule.ClassesToClone?.Where(c => c != null).Select(c => c.ID),
+                clonedRefs: clonedRefs,
                 removeProperties: rule.PropsToRemove?.Where(p => p != null).Select(p => p.ID),
                 overrideProperties: rule.PropsToOverride?.Where(p => p != null).Select(p => p.ID));
 
@@ -218,6 +221,7 @@ public class ExtendedObjectTemplatesModule : BaseModule<Config.ExtendedObjectTem
         bool direct,
         int searchTimeoutInSeconds,
         IEnumerable<int> classesFilter,
+        Dictionary<ObjVerEx, ObjVerEx> clonedRefs,
         IEnumerable<int> removeProperties = null,
         IEnumerable<int> overrideProperties = null)
     {
@@ -229,13 +233,16 @@ public class ExtendedObjectTemplatesModule : BaseModule<Config.ExtendedObjectTem
         var overridePropertiesL =
             overrideProperties?.ToList() ?? new List<int>();
 
+        // References already cloned by the direct call are not cloned again.
         var allRefs = (direct
                 ? template?.GetDirectReferences(null, null, null, true)
                 : template?.GetIndirectReferences(null, null, null, searchTimeoutInSeconds))
-            ?.Where(r => r.UniqueObjectID() != template.UniqueObjectID() && intClassesFilter.Any(c => c == r?.Class))
+            ?.Where(r => r.UniqueObjectID() != template.UniqueObjectID() && intClassesFilter.Any(c => c == r?.Class) &&
+                         !clonedRefs.Keys.Any(k => k.UniqueObjectID() == r.UniqueObjectID()))
             ?.ToList() ?? new List<ObjVerEx>();
 
-        var clonedRefs = new Dictionary<ObjVerEx, ObjVerEx>();
+        // Clones of the direct call stay in the map and are not counted for this call.
+        var clonedBefore = clonedRefs.Count;
 
 
         Log?.Verbose("Cloning {RefCount} references...", allRefs.Count);
@@ -243,7 +250,7 @@ public class ExtendedObjectTemplatesModule : BaseModule<Config.ExtendedObjectTem
         // Repeats passes over all references until every one is cloned; each pass can only clone
         // references whose in-set dependencies were cloned in an earlier pass or earlier in the
         // same pass, so chains are created in dependency order.
-        while (clonedRefs.Count < allRefs.Count)
+        while (clonedRefs.Count - clonedBefore < allRefs.Count)
         {
             var originalRetryCount = clonedRefs.Count;
 
@@ -282,7 +289,7 @@ public class ExtendedObjectTemplatesModule : BaseModule<Config.ExtendedObjectTem
                     ?.Select(k => k?.UniqueObjectID()) ?? new string[0];
 
                 Log.Warning("Created {CreatedCount} of {RefCount} templates.",
-                    clonedRefs.Count,
+                    clonedRefs.Count - clonedBefore,
                     allRefs.Count);
 
                 Log?.Verbose("Created objects from the following templates: {TemplateIDs}.",
