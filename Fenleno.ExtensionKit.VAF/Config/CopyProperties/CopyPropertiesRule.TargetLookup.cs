@@ -104,7 +104,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.CopyProperties
 
             // Only reference-based targeting can be reversed; for ViaSearch the list stays empty
             // and the result is null.
-            if (TargetObj.FindTargets == FindTargetsType.ViaPropertyValue)
+            if (TargetObj.FindTargets == FindTargetsType.ViaProperty)
             {
                 if (TargetObj.Direction == CopyDirection.Direct)
                     target.TryGetDirectReferences(out references, TargetObj.PropertyDef, null, null, true);
@@ -130,7 +130,7 @@ namespace Fenleno.ExtensionKit.VAF.Config.CopyProperties
             if (TargetObj == null)
                 return new List<ObjVerEx>();
 
-            if (TargetObj.FindTargets == FindTargetsType.ViaPropertyValue)
+            if (TargetObj.FindTargets == FindTargetsType.ViaProperty)
                 return GetTargetsByReference(host);
             else if (TargetObj.FindTargets == FindTargetsType.ViaSearch)
                 return GetTargetsBySearch(host);
