@@ -106,9 +106,9 @@ namespace Fenleno.ExtensionKit.VAF.Config.CopyProperties
             // and the result is null.
             if (TargetObj.FindTargets == FindTargetsType.ViaProperty)
             {
-                if (TargetObj.Direction == CopyDirection.Direct)
+                if (TargetObj.Direction == CopyDirection.Indirect)
                     target.TryGetDirectReferences(out references, TargetObj.PropertyDef, null, null, true);
-                else if (TargetObj.Direction == CopyDirection.Indirect)
+                else if (TargetObj.Direction == CopyDirection.Direct)
                     target.TryGetIndirectReferences(out references, TargetObj.PropertyDef, null, null, SearchTimeout);
             }
 
