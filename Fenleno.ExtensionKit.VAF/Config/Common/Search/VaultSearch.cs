@@ -25,18 +25,17 @@ namespace Fenleno.ExtensionKit.VAF.Config.Common.Search
 
         public bool IsVaultSearchResultMatched(ObjVerEx source, VaultSearchSort sort, int searchTimeoutInSeconds, out ObjVerEx searchResult)
         {
-            // searchResult is always assigned, even when SearchResultType is Any and the outcome
-            // does not affect the result.
+            // searchResult is always assigned, even when the outcome does not affect the result.
             searchResult = FindFirst(source, sort, searchTimeoutInSeconds, true);
 
             switch (SearchResultType)
             {
-                case SearchResultType.Found: // Target found
+                case SearchResultType.Any: // Target found
                     return searchResult != null;
                 case SearchResultType.None: // Target not found
                     return searchResult == null;
-                // Any, and every other value, always matches.
-                default: // Any outcome
+                // Every other value always matches.
+                default:
                     return true;
             }
         }
