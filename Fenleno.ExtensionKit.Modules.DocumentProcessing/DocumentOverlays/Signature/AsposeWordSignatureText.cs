@@ -130,8 +130,9 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Signa
         }
 
         /// <summary>
-        /// For top anchors the size is subtracted so the box sits offsetY below the top edge.
-        /// Example: page height 842, offsetY 30, size 12 gives 800.
+        /// Y is measured down from the page top. For bottom anchors the size is subtracted so the
+        /// box sits offsetY above the bottom edge. Example: page height 842, offsetY 30, size 12
+        /// gives 800.
         /// </summary>
         private float GetTextBoxVerticalPosition(PageInfo pi)
         {
@@ -140,11 +141,11 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.DocumentOverlays.Signa
                 case Anchor.TopLeft:
                 case Anchor.TopCenter:
                 case Anchor.TopRight:
-                    return pi.HeightInPoints - OffsetY - Size;
+                    return OffsetY;
                 case Anchor.BottomLeft:
                 case Anchor.BottomCenter:
                 case Anchor.BottomRight:
-                    return OffsetY;
+                    return pi.HeightInPoints - OffsetY - Size;
                 default:
                     throw new InvalidOperationException("Unrecognized anchor.");
             }
