@@ -108,9 +108,9 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Http
                     break;
                 case MFDataType.MFDatatypeDate:
                 case MFDataType.MFDatatypeTimestamp:
-                    // Dates also follow the current culture, so "03/04/2024" can be read as March
-                    // or April depending on the server settings.
-                    if (DateTime.TryParse(httpResult, out DateTime dateValue))
+                    // Dates also use the invariant culture, so "03/04/2024" is read as March on
+                    // every server.
+                    if (DateTime.TryParse(httpResult, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dateValue))
                         resultValue = dateValue;
                     break;
                 case MFDataType.MFDatatypeBoolean:
