@@ -324,7 +324,8 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             catch (Exception ex)
             {
                 // Only the flag returned by StartRequireCheckedOut decides whether the checkout is
-                // undone. The exception itself is not logged.
+                // undone.
+                Log.Warn(ex, "Error adding files to the target of object {Obj}.", sourceObj.TryGetObjIDString());
                 if (checkedOut)
                 {
                     try
@@ -570,6 +571,7 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
             }
             catch (Exception ex) // General exception
             {
+                Log.Warn(ex, "Error replacing the file on the target of object {Obj}.", source.TryGetObjIDString());
                 if (checkedOut)
                 {
                     try
