@@ -539,12 +539,10 @@ namespace Fenleno.ExtensionKit.Modules.DocumentAi
                 }
             }
 
-            // Only the first array property's suggestion count sets how many objects are created.
-            // Example: with 3 suggestions for one array property and 5 for another, only 3 objects
-            // are built when the first holds 3. When the first list is shorter, the extra items of
-            // the other lists are dropped. When the first list is longer, ElementAtOrDefault
-            // yields null for the shorter lists.
-            var maxArrayLength = arrayProperties?.Values?.FirstOrDefault()?.Count ?? 0;
+            // The longest array property's suggestion count sets how many objects are created.
+            // Example: with 3 suggestions for one array property and 5 for another, 5 objects are
+            // built. ElementAtOrDefault yields null for the shorter lists.
+            var maxArrayLength = arrayProperties?.Values?.Select(v => v.Count).DefaultIfEmpty().Max() ?? 0;
             // When no model-set property matched the array key, the action falls back to creating
             // a single object from all array properties.
             if (arrayProperties.Values.Count == 0)
