@@ -242,6 +242,7 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
                         byte[] fileBytesArray = memoryStream.ToArray();
 
                         List<ObjectForUpdate> updatePropsAndFiles;
+                        bool objectsCollected = false;
 
                         // Every target reads the same file bytes. Modifications are only collected
                         // here and committed once after the loop.
@@ -264,12 +265,16 @@ namespace Fenleno.ExtensionKit.Modules.XmlProcessing
                                     modifications.ObjectsForUpdate.AddRange(updatePropsAndFiles);
                                 }
 
-                                // This runs for each target, so with several targets the same
-                                // objects may be created or updated more than once.
-                                XmlProcessingHelpers.CreateOrUpdateObjects(vault, vaultSearch, fileBytesArray, rule, extract, out updatePropsAndFiles, out List<ObjectForCreation> createObjs, currObj);
+                                // The objects come from the trigger's file alone, so they are
+                                // collected once, not again for each further target.
+                                if (!objectsCollected)
+                                {
+                                    XmlProcessingHelpers.CreateOrUpdateObjects(vault, vaultSearch, fileBytesArray, rule, extract, out updatePropsAndFiles, out List<ObjectForCreation> createObjs, currObj);
 
-                                modifications.ObjectsForUpdate.AddRange(updatePropsAndFiles);
-                                modifications.ObjectsForCreation.AddRange(createObjs);
+                                    modifications.ObjectsForUpdate.AddRange(updatePropsAndFiles);
+                                    modifications.ObjectsForCreation.AddRange(createObjs);
+                                    objectsCollected = true;
+                                }
 
                                 // These counts are running totals across all targets so far, not
                                 // counts for this target alone.

@@ -35,7 +35,8 @@ public class XmlJobTests
     private class Xml : XmlProcessingModule
     {
         public Xml(Vault vault) : base(null, new Configuration { Enabled = true }, new EnvironmentsConfiguration(), "XmlJobTests", vault, null) { }
-        public bool Extract(XmlProcessingRule rule, ObjID obj, Vault vault) => ExecuteDataExtraction(rule, rule.DataExtraction, obj, vault, new List<ObjID> { obj }, null, null);
+        public bool Extract(XmlProcessingRule rule, ObjID obj, Vault vault, params ObjID[] targets) =>
+            ExecuteDataExtraction(rule, rule.DataExtraction, obj, vault, targets.Any() ? targets.ToList() : new List<ObjID> { obj }, null, null);
         public bool Run(XmlProcessingRule rule, ObjID trigger, Vault vault, params ObjID[] targets) =>
             RunActions(rule, rule.XmlFileActions.ToList<FileActionConfig>(), trigger, vault, targets.ToList(), null, null);
     }
@@ -199,5 +200,23 @@ public class XmlJobTests
         Assert.False(new Xml(vault).Run(rule, good.ObjID, vault, broken.ObjID, good.ObjID));
         string Result(ObjVerEx obj) => new ObjVerEx(vault, vault.ObjectOperations.GetLatestObjVer(obj.ObjID, false, true)).GetPropertyText(result);
         Assert.Equal(("failed", "done"), (Result(broken), Result(good)));
+    }
+
+    [Fact]
+    public void DataExtractionWithSeveralTargetsCreatesEachObjectOfTheXmlOnce()
+    {
+        var vault = new Vault("Xml new objects vault", "{0F0F0F0F-0000-0000-0000-000000000951}");
+        var doc = XmlObject(vault, System.Text.Encoding.UTF8.GetBytes("<orders><line><name>Line A</name></line><line><name>Line B</name></line></orders>"));
+        var other = XmlObject(vault, System.Text.Encoding.UTF8.GetBytes("<orders/>"));
+        var rule = new XmlProcessingRule { Name = "Order lines", Enabled = true, XmlOperationMode = XmlOperationMode.Extract,
+            DataExtraction = new DataExtractionConfig { SaveObjects = new[] { new Common.Config.Xml.XmlNewObjectRule { Name = "Line",
+                ObjectCardinality = Common.Config.Http.ResultCardinality.Array, ObjectType = new MFIdentifier(0), ObjectClass = new MFIdentifier(0),
+                DuplicateBehaviour = Common.Config.Http.Enums.HttpDuplicateBehavior.CreateNew, XPath = "/orders/line",
+                SetPropertiesAndFiles = new Common.Config.Xml.SetPropertiesAndFiles { SetProperties = new[] {
+                    new Common.Config.Xml.TargetProperty { Property = 0, SetFromXml = true, XPath = "/name", ResultType = MFilesPropertyType.SimpleValue } } } } } } };
+        Assert.True(new Xml(vault).Extract(rule, doc.ObjID, vault, doc.ObjID, other.ObjID));
+
+        var lines = new MFSearchBuilder(vault).FindEx().Select(o => o.Title).Where(t => t.StartsWith("Line")).OrderBy(t => t);
+        Assert.Equal(new[] { "Line A", "Line B" }, lines);
     }
 }
