@@ -184,13 +184,16 @@ namespace Fenleno.ExtensionKit.VAF.AdvancedTemplates
                 obj.SaveProperties();
 
                 // Direct references run first and rewrite the instance's lookups. Indirect
-                // references follow and only create copies.
+                // references follow and only create copies. Both share one clone map, so the
+                // indirect copies link to the direct copies.
+                var clonedRefs = new Dictionary<ObjVerEx, ObjVerEx>();
                 CloneTemplateReferences
                 (
                     instance: obj,
                     template: originalTemplate,
                     direct: true,
                     classesFilter: rule?.ClassesToClone?.Select(c => c.ID),
+                    clonedRefs: clonedRefs,
                     removeProperties: rule?.PropsToRemove?.Select(p => p.ID),
                     overrideProperties: rule?.PropsToOverride?.Select(p => p.ID)
                 );
@@ -203,6 +206,7 @@ namespace Fenleno.ExtensionKit.VAF.AdvancedTemplates
                     template: originalTemplate,
                     direct: false,
                     classesFilter: rule?.ClassesToClone?.Select(c => c.ID),
+                    clonedRefs: clonedRefs,
                     removeProperties: rule?.PropsToRemove?.Select(p => p.ID),
                     overrideProperties: rule?.PropsToOverride?.Select(p => p.ID)
                 );
@@ -215,21 +219,23 @@ namespace Fenleno.ExtensionKit.VAF.AdvancedTemplates
             Log.Information("Created object {Obj} and references from template using rule {Rule}.", obj?.UniqueObjectID(), rule?.Name);
         }
 
-        private void CloneTemplateReferences(ObjVerEx instance, ObjVerEx template, bool direct, IEnumerable<int> classesFilter, IEnumerable<int> removeProperties = null, IEnumerable<int> overrideProperties = null)
+        private void CloneTemplateReferences(ObjVerEx instance, ObjVerEx template, bool direct, IEnumerable<int> classesFilter, Dictionary<ObjVerEx, ObjVerEx> clonedRefs, IEnumerable<int> removeProperties = null, IEnumerable<int> overrideProperties = null)
         {
             // get direct or indirect references of the original template
             var refs = (direct ? template.GetDirectReferences(null, null, null, true) : template.GetIndirectReferences(null, null, null)) // (typeId, directionRelationship, classId);
-                            ?.Where(r => r.UniqueObjectID() != template.UniqueObjectID() && classesFilter.Any(c => c == r.Class))
+                            ?.Where(r => r.UniqueObjectID() != template.UniqueObjectID() && classesFilter.Any(c => c == r.Class) &&
+                                         !clonedRefs.Keys.Any(k => k.UniqueObjectID() == r.UniqueObjectID()))
                             ?.ToList() ?? new List<ObjVerEx>();
 
             Log.Verbose("Cloning {RefCount} references...", refs.Count);
 
-            var clonedRefs = new Dictionary<ObjVerEx, ObjVerEx>();
+            // Copies of the direct round stay in the map and are not counted for this round.
+            var clonedBefore = clonedRefs.Count;
 
             // Each pass clones every reference whose prerequisites already exist. Passes repeat
             // until all are cloned or one pass creates nothing. For example, if A references B and
             // B references C, the first pass creates C, the second B and the third A.
-            while (clonedRefs.Count < refs.Count)
+            while (clonedRefs.Count - clonedBefore < refs.Count)
             {
                 var allCreated = false;
 
@@ -259,7 +265,7 @@ namespace Fenleno.ExtensionKit.VAF.AdvancedTemplates
                 if (allCreated)
                     continue;
 
-                Log.Warning("Created {CreatedCount} of {RefCount} templates.", clonedRefs.Count, refs.Count);
+                Log.Warning("Created {CreatedCount} of {RefCount} templates.", clonedRefs.Count - clonedBefore, refs.Count);
                 Log.Verbose("Created objects from the following templates: {TemplateIDs}.", clonedRefs.Keys.Select(k => k?.UniqueObjectID()));
                 Log.Verbose("Objects were not created from the following templates: {TemplateIDs}.", refs.Where(r => !clonedRefs.Keys.Any(k => k?.UniqueObjectID() == r?.UniqueObjectID())).Select(r => r?.UniqueObjectID()));
 

@@ -139,13 +139,15 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedObjectTemplates
                 var removeProps = rule.PropsToRemove?.Where(p => !(p is null)).Select(p => p.ID);
                 var overrideProps = rule.PropsToOverride?.Where(p => !(p is null)).Select(p => p.ID);
                 // Direct references run first. Each copy is written back into the instance, so the
-                // indirect pass then sees an instance that already links to the new copies.
-                CloneTemplateReferences(obj, template, true, rule.SearchTimeout, cloneClasses, removeProps, overrideProps);
+                // indirect pass then sees an instance that already links to the new copies. Both
+                // passes share one clone map, so indirect copies link to the direct copies too.
+                var createdRefs = new Dictionary<ObjVerEx, ObjVerEx>();
+                CloneTemplateReferences(obj, template, true, rule.SearchTimeout, cloneClasses, createdRefs, removeProps, overrideProps);
 
                 Log.Verbose("Cloned direct references of object {Obj}.", obj.UniqueObjectID());
 
                 CloneTemplateReferences(obj, template, false, rule.SearchTimeout, 
-                    rule.ClassesToClone?.Where(c => !(c is null)).Select(c => c.ID), 
+                    rule.ClassesToClone?.Where(c => !(c is null)).Select(c => c.ID), createdRefs,
                     rule.PropsToRemove?.Where(p => !(p is null)).Select(p => p.ID), 
                     rule.PropsToOverride?.Where(p => !(p is null)).Select(p => p.ID));
 
@@ -183,7 +185,7 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedObjectTemplates
             }
         }
 
-        private void CloneTemplateReferences(ObjVerEx instance, ObjVerEx template, bool direct, int searchTimeoutInSeconds, IEnumerable<int> classesFilter, IEnumerable<int> removeProperties = null, IEnumerable<int> overrideProperties = null)
+        private void CloneTemplateReferences(ObjVerEx instance, ObjVerEx template, bool direct, int searchTimeoutInSeconds, IEnumerable<int> classesFilter, Dictionary<ObjVerEx, ObjVerEx> createdRefs, IEnumerable<int> removeProperties = null, IEnumerable<int> overrideProperties = null)
         {
             // Materialized once so the lazy queries from the caller are not re-run on each use.
             removeProperties = removeProperties?.ToList() ?? new List<int>();
@@ -191,17 +193,19 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedObjectTemplates
             // Direct references come from the template's own properties. Indirect ones come from a
             // search limited by searchTimeoutInSeconds, and a null template gives an empty list.
             List<ObjVerEx> linkedRefs = (direct ? template?.GetDirectReferences() : template?.GetIndirectReferences(null, null, null, searchTimeoutInSeconds))?
-                // Sort out the template itself and references not matching any class from the rule.
-                .Where(r => r.UniqueObjectID() != template.UniqueObjectID() && (classesFilter ?? new int[0]).Any(c => c == r?.Class))
+                // Sort out the template itself, references not matching any class from the rule and
+                // references already cloned by the direct pass.
+                .Where(r => r.UniqueObjectID() != template.UniqueObjectID() && (classesFilter ?? new int[0]).Any(c => c == r?.Class) &&
+                            !createdRefs.Keys.Any(k => k.UniqueObjectID() == r.UniqueObjectID()))
                 .ToList() ?? new List<ObjVerEx>();
 
             Log.Verbose("Cloning {RefCount} references...", linkedRefs.Count);
 
             // Keyed by the template reference; a key is added only after a clone attempt, so the
-            // while loop ends once every filtered reference has one entry.
-            var createdRefs = new Dictionary<ObjVerEx, ObjVerEx>();
+            // while loop ends once every filtered reference of this pass has one entry.
+            var createdBefore = createdRefs.Count;
             // Loop until all references have been planned for creation. If a reference has any missing deps, it can't be created at this point.
-            while (createdRefs.Count < linkedRefs.Count)
+            while (createdRefs.Count - createdBefore < linkedRefs.Count)
             {
                 bool hasAnyCreated = false;
                 foreach (var r in linkedRefs)
@@ -222,7 +226,7 @@ namespace Fenleno.ExtensionKit.VAF.ExtendedObjectTemplates
                 if (hasAnyCreated) continue;
 
                 // Unable to resolve issues with missing dependencies for given references.
-                Log.Warning("Created {CreatedCount} of {RefCount} templates.", createdRefs.Count, linkedRefs.Count);
+                Log.Warning("Created {CreatedCount} of {RefCount} templates.", createdRefs.Count - createdBefore, linkedRefs.Count);
 
                 // Logging
                 var createdTemplates = createdRefs?.Keys?.Select(k => k?.UniqueObjectID()) ?? new string[0];
