@@ -69,11 +69,11 @@ namespace Fenleno.ExtensionKit.VAF.Integrations.Sql.Config
 		public long? IntValue { get; set; }
 
 		/// <summary>
-		/// Static values for every type in this group pass through a float, which keeps about seven
-		/// significant digits. For example, 1234567.89 is held as 1234567.875.
+		/// Static values for every type in this group are held as a double, which keeps about
+		/// fifteen significant digits.
 		/// </summary>
 		[DataMember( Name = "FloatValue", Order = 10 ), JsonConfFloatEditor( Label = "Value", HelpText = "Parameter value.", Hidden = true, ShowWhen = ".parent { ._children{ .key == 'Mode' && .value != 'Dynamic' } && ._children{ .key == 'Type' && (.value == 'Currency' || .value == 'Single' || .value == 'Decimal' || .value == 'Double' || .value == 'VarNumeric') } }" )]
-		public float? FloatValue { get; set; }
+		public double? FloatValue { get; set; }
 
 		[DataMember( Name = "ObjectValue", Order = 10 ), TextEditor( Label = "Value", HelpText = "Parameter value.", Hidden = true, ShowWhen = ".parent { ._children{ .key == 'Mode' && .value != 'Dynamic' } && ._children{ .key == 'Type' && (.value == 'Object' || .value == 'Binary') } }" )]
 		public object ObjectValue { get; set; }
