@@ -86,6 +86,16 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void AmountsAroundAMillionThatDifferByOneCentCompareAsDifferent()
+        {
+            var lower = Tv(MFDataType.MFDatatypeFloating, 1000000.01);
+            var higher = Tv(MFDataType.MFDatatypeFloating, 1000000.02);
+            Assert.False(OperatorsFactory.GetOperator(MFConditionType.MFConditionTypeEqual).Compare(lower, higher));
+            Assert.True(OperatorsFactory.GetOperator(MFConditionType.MFConditionTypeLessThan).Compare(lower, higher));
+            Assert.True(OperatorsFactory.GetOperator(MFConditionType.MFConditionTypeGreaterThan).Compare(higher, lower));
+        }
+
+        [Fact]
         public void UnsupportedConditionTypesThrow()
         {
             Assert.Throws<Exception>(() => OperatorsFactory.GetOperator(MFConditionType.MFConditionTypeIsNull));

@@ -55,10 +55,9 @@ namespace Fenleno.VAF.Helpers.Extensions.TypedValue
 
         public static int CompareAsDecimals(this MFilesAPI.TypedValue tv1, MFilesAPI.TypedValue tv2)
         {
-            // Values are read as float, so very large or very precise numbers lose digits before
-            // they are rounded.
-            float? value1 = ConvertToNetType.ToFloat(tv1);
-            float? value2 = ConvertToNetType.ToFloat(tv2);
+            // Values are read as double, so amounts keep their cents before they are rounded.
+            double? value1 = ConvertToNetType.ToDouble(tv1);
+            double? value2 = ConvertToNetType.ToDouble(tv2);
 
             // Validate empty values firt, null is smallest compable value
             if (IsAnyNull(value1, value2))
