@@ -233,6 +233,36 @@ namespace Fenleno.ExtensionKit.Tests
             Assert.Equal("INV-0013", Text(vault, fresh.ObjID, code));
         }
 
+        [Fact]
+        public void CustomLetterNumberingFromTheVaultStepsTheLongerHigherCode()
+        {
+            var vault = new Vault("Custom letter numbering test vault", "{0F0F0F0F-0000-0000-0000-000000000043}");
+            int code = AddProperty(vault, "Code", MFDataType.MFDatatypeText);
+            CreateDocument(vault, "Older", code, MFDataType.MFDatatypeText, "Y");
+            CreateDocument(vault, "Latest", code, MFDataType.MFDatatypeText, "BA");
+            var fresh = CreateDocument(vault, "Fresh", code, MFDataType.MFDatatypeText, null);
+
+            var rule = new AutoNumberingPropertyRule
+            {
+                Name = "Letter codes", Enabled = true,
+                Value = new AutoNumberingConfig
+                {
+                    NumberingType = NumberingType.Custom,
+                    CustomNumberingProperty = new MFIdentifier(code),
+                    CustomConfig = new CustomNumberingConfig
+                    {
+                        StartNumberingFrom = StartNumberingFrom.Vault,
+                        IncrementPartRegex = "[A-Z]+", DefaultCustomValue = "A"
+                    }
+                }
+            };
+            var module = new AutoNumberingPropertiesModule(null, new AutoNumberingConfiguration { Enabled = true }, new EnvironmentsConfiguration(), "ModuleJobTests", vault, null);
+
+            // In the letter numbering "BA" follows "Z", so it is higher than "Y" and is the code stepped.
+            Assert.True(module.CalculateAndSaveProperties(fresh, -1, new[] { rule }));
+            Assert.Equal("BB", Text(vault, fresh.ObjID, code));
+        }
+
         #endregion
     }
 }

@@ -117,7 +117,7 @@ namespace Fenleno.ExtensionKit.Common.Config.AutoNumbering.NumberingTypes
             }
             else if (CustomNumbering.IsValidString(val, CustomNumbering.Charset, out IEnumerable<int> chars))
             { // string
-                parts = parts.OrderByDescending(v => v).ToList();
+                parts = parts.OrderByDescending(v => v.Length).ThenByDescending(v => v).ToList();
             }
             else if (CustomNumbering.TryGetCharAndNumPart(val, out string charPart, out int? numPart))
             {
