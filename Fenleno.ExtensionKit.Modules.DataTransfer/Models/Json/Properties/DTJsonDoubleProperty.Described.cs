@@ -30,10 +30,10 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
 
         
         /// <summary>
-        /// Required.Always rejects a missing or null "value", so a JSON payload cannot clear the
-        /// number.
+        /// Required.AllowNull rejects a missing "value" but accepts null, so an empty number can
+        /// be read back.
         /// </summary>
-        [Newtonsoft.Json.JsonProperty(Required = Newtonsoft.Json.Required.Always, PropertyName = "value")]
+        [Newtonsoft.Json.JsonProperty(Required = Newtonsoft.Json.Required.AllowNull, PropertyName = "value")]
         public double? Value { get; set; }
 
         public override object GetValue()
