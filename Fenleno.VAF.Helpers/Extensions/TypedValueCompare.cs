@@ -47,9 +47,9 @@ namespace Fenleno.VAF.Helpers.Extensions
 
         public static int CompareAsDecimals(this TypedValue tv1, TypedValue tv2)
         {
-            // Compared as float, rounded to two decimals: 1.001 and 1.004 are equal.
-            var nfv1 = ConvertToNetType.ToFloat(tv1);
-            var nfv2 = ConvertToNetType.ToFloat(tv2);
+            // Compared as double, rounded to two decimals: 1.001 and 1.004 are equal.
+            var nfv1 = ConvertToNetType.ToDouble(tv1);
+            var nfv2 = ConvertToNetType.ToDouble(tv2);
 
             if (IsAnyNull(nfv1, nfv2))
             {

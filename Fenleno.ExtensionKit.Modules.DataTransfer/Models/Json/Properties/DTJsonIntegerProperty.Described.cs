@@ -30,10 +30,11 @@ namespace Fenleno.ExtensionKit.Modules.DataTransfer.Models.Json.Properties
 
         
         /// <summary>
-        /// Required.Always rejects a missing or null "value". A number outside the Int32 range
+        /// Required.AllowNull rejects a missing "value" but accepts null, so an empty number can be
+        /// read back. A number outside the Int32 range
         /// fails during deserialization.
         /// </summary>
-        [Newtonsoft.Json.JsonProperty(Required = Newtonsoft.Json.Required.Always, PropertyName = "value")]
+        [Newtonsoft.Json.JsonProperty(Required = Newtonsoft.Json.Required.AllowNull, PropertyName = "value")]
         public int? Value { get; set; }
 
         public override object GetValue()
