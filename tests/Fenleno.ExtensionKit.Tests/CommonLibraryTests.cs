@@ -211,6 +211,34 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void RemoveTakesTheLineOfEverySourceOutOfTheTargetText()
+        {
+            var target = NewDocument("Offer");
+            var pd = new PropertyDefAdmin();
+            pd.PropertyDef.Name = "Notes";
+            pd.PropertyDef.DataType = MFDataType.MFDatatypeMultiLineText;
+            int notes = target.Vault.PropertyDefOperations.AddPropertyDefAdmin(pd).PropertyDef.ID;
+            target.Vault.ObjectPropertyOperations.SetProperty(target.ObjVer, new PropertyValue { PropertyDef = notes, TypedValue = Tv(MFDataType.MFDatatypeMultiLineText, string.Join(Environment.NewLine, "A", "B", "C")) });
+            var latest = new ObjVerEx(target.Vault, target.Vault.ObjectOperations.GetLatestObjVer(target.ObjID, false, false));
+            ObjVerEx Source(string title)
+            {
+                var props = new PropertyValues();
+                props.Add(-1, new PropertyValue { PropertyDef = 0, TypedValue = Tv(MFDataType.MFDatatypeText, title) });
+                return new ObjVerEx(target.Vault, target.Vault.ObjectOperations.CreateNewObjectEx(0, props));
+            }
+            var setter = new Fenleno.ExtensionKit.Common.Config.Common.PropertySetters.PropertySetter
+            {
+                Property = new MFIdentifier(notes),
+                Value = new TypedValueSetter { Mode = TypedValueSettingMode.Dynamic, DynamicValue = "%PROPERTY_0%" },
+                MultiSelectLookupBehaviour = MultiSelectLookupAndTextBehaviour.Remove
+            };
+
+            var value = setter.CreatePropertyValue(new[] { Source("A"), Source("B") }, latest);
+
+            Assert.Equal("C", value.TypedValue.DisplayValue);
+        }
+
+        [Fact]
         public void PlaceholdersExpandAgainstTheObject()
         {
             var doc = NewDocument("Offer");

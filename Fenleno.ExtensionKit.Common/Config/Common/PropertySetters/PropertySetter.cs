@@ -234,9 +234,11 @@ namespace Fenleno.ExtensionKit.Common.Config.Common.PropertySetters
                 case MFDataType dataType when dataType == MFDataType.MFDatatypeText:
                     currPropVal.Append(currValue);
                     return;
+                // currValue is the target's own value, so the next source removes its line from
+                // the text left here, and the result is that text rather than one copy per source.
                 case MFDataType dataType when dataType == MFDataType.MFDatatypeMultiLineText:
                     currValue.TypedValue.SetValue(MFDataType.MFDatatypeMultiLineText, val);
-                    currPropVal.Append(currValue);
+                    currPropVal.TypedValue.SetValue(MFDataType.MFDatatypeMultiLineText, val);
                     break;
             }
         }
