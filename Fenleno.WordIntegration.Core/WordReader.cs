@@ -15,7 +15,7 @@ namespace Fenleno.WordIntegration.Core
         /// <summary>
         /// Reads a block of cells from every table whose title matches one of the wildcards. Row
         /// and column numbers are 1-based. An unset lastRow falls back to the table's row count,
-        /// and columns always span the widest row.
+        /// and an unset lastColumn to the widest row.
         /// </summary>
         public IEnumerable<WordData> ReadCellsRange(string filenameOrWildcard, IEnumerable<string> tableTitleWildcards = null, 
             int? firstRow = null, int? firstColumn = null, int? lastRow = null, int? lastColumn = null, 
@@ -49,7 +49,7 @@ namespace Fenleno.WordIntegration.Core
                 // Unset bounds become -1, which ExtractDataFromWord rejects with an exception. In
                 // practice firstRow and firstColumn must therefore be given.
                 var totalRows = lastRow ?? table.Rows?.Count;
-                var totalColumns = table.GetMaxColumns();
+                var totalColumns = lastColumn ?? table.GetMaxColumns();
                 var dataTable = ExtractDataFromWord(table, filenameOrWildcard, columnNamesInFirstRow, isVertical,
                     increment, firstRow ?? -1, firstColumn ?? -1, totalRows ?? -1, totalColumns ?? -1);
                 dataTables.Add(dataTable);

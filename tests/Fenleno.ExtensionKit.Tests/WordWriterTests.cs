@@ -138,6 +138,14 @@ public class WordWriterTests
     }
 
     [Fact]
+    public void ReadCellsRange_StopsAtTheLastColumn()
+    {
+        var table = new BytesReader(Target).ReadCellsRange("*.docx", new[] { "Inv*" }, 1, 1, null, 1).Single();
+        Assert.Equal((2, 1), (table.Rows, table.Columns));
+        Assert.Equal("INV-1", table[0, 0]?.ToString());
+    }
+
+    [Fact]
     public void VerticalGridWithMoreRowsThanColumns_EnumeratesEveryRowWhole()
     {
         var table = new BytesReader(Target).ReadCellsRange("*.docx", new[] { "Inv*" }, 1, 1, null, null, false).Single();
