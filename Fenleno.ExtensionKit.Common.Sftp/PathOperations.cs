@@ -102,10 +102,11 @@ namespace Fenleno.ExtensionKit.Common.Sftp
 
         public string GetExtension(string path)
         {
-            // With no dot, LastIndexOfAny returns -1 and the whole path is returned; with a
-            // trailing dot the result is empty. A dot in a directory name also counts, so "a.b/c"
-            // gives "b/c".
-            return path.Substring(path.LastIndexOfAny(new char[] { '.' }) + 1);
+            // Only the file name is looked at, so "a.b/c" gives an empty string, as does a name
+            // without a dot; the extension is returned without its dot, e.g. "dir/report.pdf"
+            // gives "pdf".
+            var filename = path.Substring(path.LastIndexOf(DirectorySeparatorChar) + 1);
+            return filename.Contains('.') ? filename.Substring(filename.LastIndexOfAny(new char[] { '.' }) + 1) : string.Empty;
         }
 
         public string GetFileNameWithoutExtension(string path)

@@ -74,6 +74,17 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void ExtensionComesFromTheFileNameOnly()
+        {
+            using var connection = new Fenleno.ExtensionKit.Common.FileTransfer.FileSystemConnection(
+                new Fenleno.ExtensionKit.Common.FileTransfer.Config.SftpServerSettings { Host = "127.0.0.1", Port = 22, Username = "sftptest", Password = "sftptest" });
+
+            Assert.Equal("pdf", connection.GetExtension(_dir + "/sub/report.pdf"));
+            Assert.Equal("", connection.GetExtension(_dir + "/sub/README"));
+            Assert.Equal("", connection.GetExtension(_dir + "/in.2024/README"));
+        }
+
+        [Fact]
         public void WrongPasswordFailsToConnect()
         {
             var e = Assert.Throws<Exception>(() => new SftpConnection("127.0.0.1", 22, "sftptest", "wrong"));
