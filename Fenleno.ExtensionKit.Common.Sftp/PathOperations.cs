@@ -112,9 +112,9 @@ namespace Fenleno.ExtensionKit.Common.Sftp
         public string GetFileNameWithoutExtension(string path)
         {
             var filename = path.Substring(path.LastIndexOf(DirectorySeparatorChar) + 1);
-            // Cuts at the first dot, not the last, so "dir/report.tar.gz" gives "report", and a
-            // name starting with a dot gives an empty string.
-            return filename.Contains('.') ? filename.Substring(0, filename.IndexOf('.')) : filename;
+            // Cuts at the last dot, the one GetExtension starts after, so "dir/report.v2.pdf"
+            // gives "report.v2", and a name starting with its only dot gives an empty string.
+            return filename.Contains('.') ? filename.Substring(0, filename.LastIndexOf('.')) : filename;
         }
 
         public string Combine(params string[] paths)

@@ -85,6 +85,15 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void FileNameWithoutExtensionKeepsTheDotsBeforeTheExtension()
+        {
+            using var connection = new Fenleno.ExtensionKit.Common.FileTransfer.FileSystemConnection(
+                new Fenleno.ExtensionKit.Common.FileTransfer.Config.SftpServerSettings { Host = "127.0.0.1", Port = 22, Username = "sftptest", Password = "sftptest" });
+
+            Assert.Equal("report.v2", connection.GetFileNameWithoutExtension(_dir + "/sub/report.v2.pdf"));
+        }
+
+        [Fact]
         public void WrongPasswordFailsToConnect()
         {
             var e = Assert.Throws<Exception>(() => new SftpConnection("127.0.0.1", 22, "sftptest", "wrong"));
