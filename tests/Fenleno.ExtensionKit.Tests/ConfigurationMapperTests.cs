@@ -47,6 +47,18 @@ namespace Fenleno.ExtensionKit.Tests
         }
 
         [Fact]
+        public void PushingUpAKeyFromATopLevelObjectMovesItToTheRoot()
+        {
+            const string config = @"{""Mail"":{""Server"":""smtp.example"",""Port"":25}}";
+            const string differences = @"[{""version"":""1.0.0.0"",""changes"":[{""action"":""pushUp"",""path"":""Mail"",""key"":""Server""}]}]";
+
+            var json = JObject.Parse(Mapper.Remap(config, differences, new Version(0, 9, 0, 0), new Version(1, 0, 0, 0)));
+            Assert.Equal("smtp.example", (string)json["Server"]);
+            Assert.Null(json["Mail"]["Server"]);
+            Assert.Equal(25, (int)json["Mail"]["Port"]);
+        }
+
+        [Fact]
         public void FloatCastReadsADotDecimalOnAServerWithACommaCulture()
         {
             const string differences = @"[{""version"":""1.0.0.0"",""changes"":[{""action"":""castValue"",""path"":""Rules"",""key"":""Rate"",""toType"":""float""}]}]";

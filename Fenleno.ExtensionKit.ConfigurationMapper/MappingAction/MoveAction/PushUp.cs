@@ -47,15 +47,15 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.MoveAction
         }
 
         /// <summary>
-        /// Drops the last segment, e.g. "a.b.c" gives "a.b"; a path with one segment or none is
-        /// returned unchanged.
+        /// Drops the last segment, e.g. "a.b.c" gives "a.b"; a path with one segment gives the
+        /// root (an empty path), and an empty path is returned unchanged.
         /// </summary>
         private static string PushUpString(string path)
         {
             if (string.IsNullOrEmpty(path)) return path;
 
             var split = path.Split('.').ToList();
-            if (split.Count <= 1) return path;
+            if (split.Count <= 1) return string.Empty;
 
             split.RemoveAt(split.Count - 1);
 

@@ -17,7 +17,7 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.OnPath.MoveActi
 
         /// <summary>
         /// The target is one level up. For example, "Config.Tables.Columns" becomes
-        /// "Config.Tables"; a one-segment path stays the same.
+        /// "Config.Tables"; a one-segment path gives the root.
         /// </summary>
         public PushUp(JObject json, string oldPath, string key) : base(oldPath, key)
         {
@@ -62,7 +62,7 @@ namespace Fenleno.ExtensionKit.ConfigurationMapper.MappingAction.OnPath.MoveActi
             var pathParts = path.Split('.').ToList();
 
             if (pathParts.Count <= 1)
-                return path;
+                return string.Empty;
 
             pathParts.RemoveAt(pathParts.Count - 1);
 
