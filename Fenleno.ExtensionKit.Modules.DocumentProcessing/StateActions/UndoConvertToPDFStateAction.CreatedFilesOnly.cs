@@ -18,16 +18,18 @@ namespace Fenleno.ExtensionKit.Modules.DocumentProcessing.StateActions
     {
         public IEnumerable<string> OriginalFilenameWildcards { get; set; }
 
-        public UndoConvertToPDFStateAction(Common.Config.Common.Impersonation impersonation, IEnumerable<string> filenameWildcards, Modules.DocumentProcessing.Config.Configuration config)
+        public UndoConvertToPDFStateAction(ExtensionKit.Common.Config.Common.Impersonation impersonation, IEnumerable<string> filenameWildcards, Modules.DocumentProcessing.Config.Configuration config)
             : base(impersonation, new string[] { "*.pdf" }, config)
         {
             OriginalFilenameWildcards = filenameWildcards;
         }
 
-        protected override string ExecuteModifications(Vault vault, ObjVer obj, ObjectFile objFile, string file, out ObjectFile[] createdFiles)
+        protected override string ExecuteModifications(Vault vault, ObjVer obj, ObjectFile objFile, string file, out ObjectFile[] createdFiles, out string newTitle, out List<PropertyValue> propertyValues)
         {
             // Reversing a conversion never adds files, so the created set is always empty.
             createdFiles = new ObjectFile[] { };
+            newTitle = null;
+            propertyValues = null;
             return UndoConvertToPdf(vault, obj, objFile, file, OriginalFilenameWildcards, null);
         }
     }
