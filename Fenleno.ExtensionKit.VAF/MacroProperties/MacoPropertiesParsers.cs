@@ -19,7 +19,7 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties
         public readonly ICollection<IAfterExpansionParser> AfterExpansionParsers = new List<IAfterExpansionParser>();
         public readonly ICollection<IBeforeExpansionParser> BeforeExpansionParsers = new List<IBeforeExpansionParser>();
 
-        public MacoPropertiesParsers(Vault vault, Config.MacroProperties.Configuration configuration)
+        public MacoPropertiesParsers(Vault vault, VAF.Config.MacroProperties.Configuration configuration)
         {
             if (vault == null || configuration == null)
                 return;

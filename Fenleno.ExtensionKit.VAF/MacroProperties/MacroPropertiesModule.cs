@@ -23,7 +23,7 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties
     /// Computes rule-driven property values by expanding expressions with the configured parsers,
     /// then converting the result to the target property's data type.
     /// </summary>
-    public class MacroPropertiesModule : AutomaticPropertyModule<Config.MacroProperties.Configuration, MacroPropertyRule, AdvancedModuleSettings>
+    public class MacroPropertiesModule : AutomaticPropertyModule<VAF.Config.MacroProperties.Configuration, MacroPropertyRule, AdvancedModuleSettings>
     {
         public override ushort EventId => 8050;
 
@@ -35,14 +35,14 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties
 
         public MacoPropertiesParsers Parsers { get; set; }
 
-        public MacroPropertiesModule(IApplicationLicense license, Config.Configuration config, Vault vault) : base(license, config)
+        public MacroPropertiesModule(IApplicationLicense license, VAF.Config.Configuration config, Vault vault) : base(license, config)
         {
             // Parsers are built once from the startup configuration and rebuilt only when
             // OnConfigUpdate sees a relevant change.
             Parsers = new MacoPropertiesParsers(vault, GetConfigFromAppConfig(config));
         }
 
-        public override IEnumerable<ValidationFinding> Validate(Config.MacroProperties.Configuration config)
+        public override IEnumerable<ValidationFinding> Validate(VAF.Config.MacroProperties.Configuration config)
         {
             var result = base.Validate(config)?.ToList() ?? new List<ValidationFinding>();
 
@@ -58,12 +58,12 @@ namespace Fenleno.ExtensionKit.VAF.MacroProperties
             return result;
         }
 
-        public sealed override Config.MacroProperties.Configuration GetConfigFromAppConfig(Config.Configuration appConfig)
+        public sealed override VAF.Config.MacroProperties.Configuration GetConfigFromAppConfig(VAF.Config.Configuration appConfig)
         {
             return appConfig?.MacroProperties;
         }
 
-        public override void OnConfigUpdate(Vault vault, Config.MacroProperties.Configuration oldConfig, Config.MacroProperties.Configuration newConfig)
+        public override void OnConfigUpdate(Vault vault, VAF.Config.MacroProperties.Configuration oldConfig, VAF.Config.MacroProperties.Configuration newConfig)
         {
             base.OnConfigUpdate(vault, oldConfig, newConfig);
 
