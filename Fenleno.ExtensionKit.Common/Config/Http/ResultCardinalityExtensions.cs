@@ -13,7 +13,7 @@ namespace Fenleno.ExtensionKit.Common.Config.Http
 
 			List<string> results = its is null ? [] : its.ToList();
 			results ??= [];
-			// First on ["a","b"] gives ["a"]; on an empty list it gives an empty list.
+			// Single on ["a","b"] gives ["a"]; on an empty list it gives an empty list.
 			return propResultCardinality is { } prc
 					? prc switch { ResultCardinality.Single => results.Any() ? new List<string>() { results.FirstOrDefault() } : [], ResultCardinality.Array => results, _ => results, }
 					: results;
